@@ -1,0 +1,8 @@
+using EnhancedUI.EnhancedScroller;
+using PathologicalGames;
+using UnityEngine;
+
+
+public class CardThumbnailCollectionView : CardThumbnailCellView
+{
+}

@@ -1,0 +1,29 @@
+public class DebugCommandSetFilePanel : DebugCommandSetDisplayPanel
+{
+    /// <summary>
+    /// Null until a file is loaded; GetDisplayedCommandList would throw if asked before then.
+    /// </summary>
+    private DebugCommandSet lo;
+
+    protected override System.Collections.Generic.IReadOnlyList<string> GetDisplayedCommandList()
+    {
+        return lo.Commands;
+    }
+
+    protected override DebugCommandSet GetCommandSetForModification()
+    {
+        return lo;
+    }
+
+    protected override void ReflectChangesToFavoriteStatus()
+    {
+    }
+
+    protected override void AssignLoadedCommandSet(DebugCommandSet loadedCommandSet)
+    {
+        base.AssignLoadedCommandSet(loadedCommandSet);
+        
+        // Null when the chosen file is gone, because LoadFromFile returns null in that case.
+        lo = loadedCommandSet;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component; it adds nothing to its object.
+/// </summary>
+public class DebugServerSetup : MonoBehaviour
+{
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyOnLoad : MonoBehaviour
+{
+    void Awake()
+    {
+        Destroy(this.gameObject);
+    }
+}

@@ -1,0 +1,332 @@
+using System;
+using System.Collections.Generic;
+using DG.Tweening;
+using DG.Tweening.Core;
+using DG.Tweening.Plugins.Options;
+using UnityEngine;
+
+/// <summary>
+/// Marked obsolete with error set to true, so any code that references this type won't compile.
+/// </summary>
+[Obsolete("Deprecated", true)]
+public class HandFanExpandedLayout : HandLayout
+{
+	[Header("Positioning")]
+	public float radius = 10f;
+
+	public float angleMargin = 15f;
+
+	public float minAngleRangeLeft = 10f;
+
+	public float minAngleRangeRight = 10f;
+
+	public float maxAngleRange = 20f;
+
+	public float offsetRightSide;
+
+	public float distanceFromCamera = 45f;
+
+	public Vector2 normalizedOffset = new Vector2(0f, 0f);
+
+	public float lowerDistanceInWorld = 10f;
+
+	public bool holdDown;
+
+	public float paddingMax;
+
+	public float paddingMin;
+
+	[Header("Scrolling")]
+	public float scrollSpeed = 1f;
+
+	public float scrollDeceleration = 0.1f;
+
+	public float elasticTolerance = 10f;
+
+	public float elasticTension = 0.1f;
+
+	public bool sortable = true;
+
+	private Vector3 targetRotation = Vector3.zero;
+
+	private Vector3 correctPosition = Vector3.zero;
+
+	private float currentVel;
+
+	private float rotationClampMin;
+
+	private float rotationClampMax;
+
+	private int trainerI;
+
+	private int energyI;
+
+	private bool dragging;
+
+	private TweenerCore<Vector3, Vector3, VectorOptions> moveTween;
+
+	private int currentNumberOfCards;
+
+	public bool avoidingFocusedCard => offsetRightSide != 0f;
+
+	protected virtual void Update()
+	{
+		UpdateScroll();
+	}
+
+	[ContextMenu("Recalculate Bounds")]
+	public void RecalcWithCurrentNumCards()
+	{
+		RecalculateBounds(currentNumberOfCards);
+	}
+
+	public override void Init(List<HandCardSlot> slots)
+	{
+		holdDown = false;
+		base.Init(slots);
+		foreach (HandCardSlot slot in slots)
+		{
+			((Component)slot).transform.SetParent(null);
+		}
+		UpdateAnchorPosition();
+		// The slot parent is shifted by the radius, below for the local player and above for the
+		// opponent, and turned 90 degrees the opposite way. This puts the fan's arc at the anchor
+		// point.
+		bool flag = layoutController.handController.playerID == PlayerID.LOCAL;
+		((Component)layoutController.slotParent).transform.localPosition = (flag ? new Vector3(0f, 0f - radius, 0f) : new Vector3(0f, radius, 0f));
+		((Component)layoutController.slotParent).transform.localRotation = (flag ? Quaternion.Euler(0f, 0f, 90f) : Quaternion.Euler(0f, 0f, -90f));
+		// Slots are detached before the parent moves and reattached afterwards, so they keep their
+		// world positions. Their running tweens are killed so they don't fight the new parent.
+		foreach (HandCardSlot slot2 in slots)
+		{
+			Component component = slot2;
+			DOTween.Kill(component.transform);
+			component.transform.SetParent(layoutController.slotParent);
+		}
+	}
+
+	public override void Init(HandCardSlot slot)
+	{
+		holdDown = false;
+		((Component)slot).transform.SetParent(layoutController.slotParent);
+		((Component)slot).transform.localPosition = new Vector3(radius, 0f, 0f);
+		((Component)slot).transform.localScale = new Vector3(slotScale, slotScale, slotScale);
+	}
+
+	public override void Close()
+	{
+		holdDown = false;
+		base.Close();
+		KillMoveTween();
+	}
+
+	private void UpdateScroll()
+	{
+		// Only player 0 scrolls. Judging by the LOCAL checks elsewhere, that value is assumed to
+		// be PlayerID.LOCAL.
+		if (!open || layoutController.handController.playerID != 0)
+		{
+			return;
+		}
+		Vector3 a = layoutController.slotParent.localEulerAngles;
+		// The limits are shifted by 90 because the parent sits rotated 90 degrees. For example,
+		// with both clamps at 10 the rest range is 80 to 100 degrees.
+		float num = (0f - rotationClampMin) + 90f;
+		float num2 = rotationClampMax + 90f;
+		// Once the fan has settled inside its range with no velocity, it snaps exactly to the
+		// target and skips the easing.
+		if (Vector3.Distance(a, targetRotation) < 0.01f && Mathf.Approximately(currentVel, 0f) && a.z > num && a.z < num2)
+		{
+			layoutController.slotParent.localEulerAngles = targetRotation;
+			return;
+		}
+		float num3 = currentVel * Time.deltaTime * scrollSpeed;
+		float num4 = targetRotation.z + num3;
+		// The target may go up to elasticTolerance past either limit. The code below then pulls it
+		// back by at most elasticTension each frame.
+		targetRotation.z = MathLannoLix.ClampAngle(num4, num - elasticTolerance, num2 + elasticTolerance);
+		layoutController.slotParent.localEulerAngles = Vector3.Lerp(a, targetRotation, Time.deltaTime * 15f);
+		// During a drag, velocity is used for one frame and then cleared, so no momentum builds up
+		// until the finger is released.
+		if (dragging)
+		{
+			currentVel = 0f;
+			return;
+		}
+		if (num4 > num2)
+		{
+			float num5 = Mathf.Min(1f, (num4 - num2) / elasticTolerance);
+			targetRotation.z -= num5 * elasticTension;
+		}
+		else if (num4 < num)
+		{
+			float num6 = Mathf.Min(1f, (num - num4) / elasticTolerance);
+			targetRotation.z += num6 * elasticTension;
+		}
+		// Velocity decays by scrollDeceleration per second and drops to zero once it is 0.1 or
+		// less.
+		currentVel = ((Mathf.Abs(currentVel) > 0.1f) ? (currentVel * (1f - scrollDeceleration * Time.deltaTime)) : 0f);
+	}
+
+	public override void UpdateLayout(List<HandCardSlot> slots)
+	{
+		UpdateAnchorPosition();
+		Vector3 zero = default(Vector3);
+		zero.x = 0f;
+		zero.y = 0f;
+		zero.z = 0f;
+		Quaternion identity = Quaternion.identity;
+		// The first angle centres the fan on zero. For example, 4 cards 15 degrees apart sit at
+		// -22.5, -7.5, 7.5 and 22.5 degrees.
+		float num = (0f - angleMargin) * (float)slots.Count / 2f + angleMargin / 2f;
+		bool flag = false;
+		bool flag2 = false;
+		int num2 = slots.Count;
+		foreach (HandCardSlot slot in slots)
+		{
+			zero.x = radius * Mathf.Cos(Mathf.Deg2Rad * num);
+			zero.y = radius * Mathf.Sin(Mathf.Deg2Rad * num);
+			if (layoutController.handController.playerID == PlayerID.LOCAL)
+			{
+				identity = Quaternion.Euler(new Vector3(0f, 0f, 270f + num));
+			}
+			else
+			{
+				identity = Quaternion.Euler(new Vector3(0f, 180f, 90f - num));
+			}
+			slot.SetTransform(zero, identity, Vector3.one * slotScale);
+			num += angleMargin;
+			zero.z += Card3D.cardDepth;
+			if (sortable)
+			{
+				// energyI and trainerI count down from the slot total, so they line up with
+				// ScrollTo's reversed indexing. This assumes slots are sorted energy first, then
+				// trainer.
+				if (!flag && slot.type != HandFanController.FilterType.ENERGY)
+				{
+					flag = true;
+					energyI = num2;
+				}
+				else if (flag && !flag2 && slot.type != HandFanController.FilterType.TRAINER)
+				{
+					flag2 = true;
+					trainerI = num2;
+				}
+			}
+			num2--;
+		}
+		currentNumberOfCards = slots.Count;
+		RecalculateBounds(slots.Count);
+	}
+
+	private void UpdateAnchorPosition()
+	{
+		bool flag = layoutController.handController.playerID == PlayerID.LOCAL;
+		((Component)this).transform.rotation = ((Component)MonoSingleton<MatchManager>.instance.cam.mainCamera).transform.rotation;
+		CameraAnchorPoints.AnchorPoint anchorPoint = ((!flag) ? CameraAnchorPoints.AnchorPoint.TOP : CameraAnchorPoints.AnchorPoint.BOTTOM);
+		((Component)this).transform.position = (correctPosition = MonoSingleton<MatchManager>.instance.cam.anchorPoints.GetPoint(anchorPoint, distanceFromCamera, normalizedOffset));
+	}
+
+	private void RecalculateBounds(int numberOfSlots)
+	{
+		// With fewer than 4 cards (3 when avoiding a focused card) there's nothing to scroll, so
+		// the fan just centres.
+		int num = (avoidingFocusedCard ? 3 : 4);
+		if (numberOfSlots < num)
+		{
+			rotationClampMin = 0f;
+			rotationClampMax = 0f;
+			ScrollTo(numberOfSlots / 2);
+			return;
+		}
+		float num2 = MonoSingleton<MatchManager>.instance.cam.mainCamera.WorldToScreenPoint(layoutController.slotParent.position + new Vector3(radius, 0f, 0f)).x;
+		// Screen half-width minus padding, divided by the radius's screen x, gives a cosine. If
+		// that ratio goes past 1, Acos returns NaN.
+		float num3 = ((float)Screen.width / 2f - paddingMax) / num2;
+		float num4 = ((float)Screen.width / 2f - paddingMin) / num2;
+		float num5 = 90f - Mathf.Acos(num4) * 57.29578f;
+		float num6 = 90f - Mathf.Acos(num3) * 57.29578f;
+		rotationClampMin = (rotationClampMax = angleMargin * (float)numberOfSlots / 2f);
+		rotationClampMax += offsetRightSide;
+		rotationClampMin -= Mathf.Min(num5, maxAngleRange);
+		rotationClampMin = Mathf.Max(rotationClampMin, minAngleRangeLeft);
+		rotationClampMax -= Mathf.Min(num6, maxAngleRange);
+		rotationClampMax = Mathf.Max(rotationClampMax, minAngleRangeRight);
+	}
+
+	public void SetVel(float vel)
+	{
+		currentVel = vel;
+	}
+
+	public void OnDragStart()
+	{
+		dragging = true;
+	}
+
+	public void OnDragStop()
+	{
+		dragging = false;
+	}
+
+	public override void SetFilter(HandFanController.FilterType filterType)
+	{
+		int cardI = 0;
+		if (filterType == HandFanController.FilterType.TRAINER)
+		{
+			cardI = trainerI;
+		}
+		else if (filterType == HandFanController.FilterType.ENERGY)
+		{
+			cardI = energyI;
+		}
+		ScrollTo(cardI);
+	}
+
+	public override void ScrollTo(HandCardSlot slot, List<HandCardSlot> allSlots)
+	{
+		for (int i = 0; i < allSlots.Count; i++)
+		{
+			if ((UnityEngine.Object)slot == (UnityEngine.Object)allSlots[i])
+			{
+				ScrollTo(allSlots.Count - 1 - i);
+			}
+		}
+	}
+
+	private void ScrollTo(int cardI)
+	{
+		// The index maps linearly onto the rotation. Each card adds angleMargin, starting from the
+		// lower clamp.
+		targetRotation.z = 90f - rotationClampMin + (float)cardI * angleMargin;
+		currentVel = 0f;
+	}
+
+	public void LowerHand(float lowerDistanceOverride = 0f)
+	{
+		// An override of 0 means the default lowerDistanceInWorld is used.
+		Vector3 endValue = ((Component)this).transform.position + new Vector3(0f, 0f, (lowerDistanceOverride != 0f) ? (0f - lowerDistanceOverride) : (0f - lowerDistanceInWorld));
+		KillMoveTween();
+		moveTween = ((Component)this).transform.DOMove(endValue, 0.3f);
+	}
+
+	public void RaiseHand()
+	{
+		// While holdDown is set, the hand stays lowered. The stored anchor position is the point
+		// it returns to.
+		if (!holdDown)
+		{
+			KillMoveTween();
+			moveTween = ((Component)this).transform.DOMove(correctPosition, 0.3f);
+		}
+	}
+
+	private void KillMoveTween()
+	{
+		if (moveTween != null)
+		{
+			moveTween.Kill();
+			moveTween = null;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+public interface IPageDragManagerUser
+{
+    /// <summary>
+    /// Set by whoever owns the page drag manager.
+    /// </summary>
+    public PageDragManager pageDragManager { get; set; }
+}

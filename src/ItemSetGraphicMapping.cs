@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+[RequireComponent(typeof(ItemSetGraphicsLoader))]
+public class ItemSetDebugGizmo : MonoBehaviour { }
+
+public class ItemSetGraphicMapping : MonoBehaviour
+{
+    public void Reset() { }
+}

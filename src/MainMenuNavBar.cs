@@ -1,0 +1,60 @@
+using UnityEngine;
+
+public class MainMenuNavBar : HUBGroupController
+{
+    /// <summary>
+    /// Visibility is the canvas's enabled state; a missing canvas counts as hidden.
+    /// </summary>
+    bool showing { get { return canvas != null && canvas.enabled; } }
+    Canvas canvas;
+    bool intentToShow = false;
+
+    public GameObject backBtnHolder;
+
+    public void Awake()
+    {
+        canvas = GetComponent<Canvas>();
+    }
+
+    public void Hide(bool temporary = false)
+    {
+        if (!showing)
+        {
+            return;
+        }
+
+        // A temporary hide keeps intentToShow, so Refresh shows the bar again.
+        if (!temporary)
+        {
+            intentToShow = false;
+        }
+
+        canvas.enabled = false;
+    }
+
+    public void Show(bool showBackArrow)
+    {
+        // The back arrow is updated even when the bar is already showing.
+        backBtnHolder.SetActive(showBackArrow);
+
+        if (showing)
+        {
+            return;
+        }
+
+        intentToShow = true;
+        canvas.enabled = true;
+    }
+
+    public void Refresh()
+    {
+        if (intentToShow)
+        {
+            Show(backBtnHolder.activeSelf);
+        }
+        else
+        {
+            Hide();
+        }
+    }
+}

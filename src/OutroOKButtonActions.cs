@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OutroOKButtonActions : MonoBehaviour
+{
+		public void OKButtonClicked() {
+				FrontEndMenuManager.instance.FinishOutro();
+		}
+}

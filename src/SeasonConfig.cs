@@ -1,0 +1,20 @@
+using Rainier.Configurations;
+using SharedLogicUtils.source.DataTypes.Season;
+using UnityBridge.Configurations;
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "SeasonDataConfigDocument", menuName = "SES/Config Document/SeasonData Config Document")]
+public class ConfigDocumentSeasonData : ConfigData
+{
+	public ConfigEntryBaseSeasonData[] values;
+}
+
+/// <summary>
+/// Unlike the quest and prestige entries, this entry type carries no [Serializable] attribute.
+/// </summary>
+public class ConfigEntryBaseSeasonData : ConfigEntry<SeasonConfigContent>
+{
+	public ConfigEntryBaseSeasonData()
+	{
+	}
+}

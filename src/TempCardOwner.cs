@@ -1,0 +1,6 @@
+/// <summary>
+/// Behaves exactly as PlayerCardOwner.
+/// </summary>
+public class TempCardOwner : PlayerCardOwner
+{
+}

@@ -114,8 +114,3 @@ public class TabSelectionMarker : MonoBehaviour
         progressCallback?.Invoke(1);
     }
 }
-
-public interface ISelectionMarkerTargetProvider
-{
-    RectTransform GetTarget();
-}

@@ -255,11 +255,6 @@ public struct EnergyCost
     public int amount;
 }
 
-public interface EnumToggleListener<T> where T : System.Enum
-{
-    void EnumToggleEnabled(EnumToggle<T> enabledToggle);
-}
-
 public enum FTUEDragDirection
 {
     Up = 0,

@@ -1,0 +1,58 @@
+// Replacement for the maker's network library: connectivity checks (here always connected) and queued REST workers.
+using System.Collections;
+
+namespace LANNOLIX.NetworkSystem
+{
+    public class NetworkHandler
+    {
+        private static NetworkHandler _instance;
+        private bool connected;
+
+        public static NetworkHandler instance => _instance ?? (_instance = new NetworkHandler());
+
+        /// <summary>Every address the game uses points at this machine, so the check always finds a connection.</summary>
+        public IEnumerator CheckInternetConnection()
+        {
+            connected = true;
+            yield break;
+        }
+
+        public bool IsConnectedToInternet() => connected;
+    }
+
+    public class RestProgress
+    {
+        public float CurrentProgress { get; set; }
+    }
+
+    /// <summary>One REST call run by RestHandler: Send does the call, Handle takes the result.</summary>
+    public abstract class RestWorkerBase
+    {
+        public int priority;
+        public readonly RestProgress progress = new RestProgress();
+
+        public bool isCancelled { get; private set; }
+        public bool reportsProgress { get; private set; }
+
+        public abstract IEnumerator Send();
+
+        public virtual void Handle()
+        {
+        }
+
+        public void SendProgressUpdates()
+        {
+            reportsProgress = true;
+        }
+
+        public virtual void Cancel()
+        {
+            isCancelled = true;
+        }
+
+        public virtual void Clear()
+        {
+            progress.CurrentProgress = 0f;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+// Stand-in for the game server's client SDK: matchmaking and direct (friend) matches; the StandInServer pairs the player with a local bot.
+using System;
+using System.Collections.Generic;
+using Platform.Sdk.Models.Matchmaking;
+using SharedLogicUtils.DataTypes;
+using SharedLogicUtils.source.Services.Query.Contexts;
+using StandInServer;
+
+namespace RainierClientSDK.source.Matchmaking
+{
+    public class MatchMakerTimerSettings
+    {
+        public int directMatchTimeoutMs;
+        public int matchmakingRetryMs;
+        public int matchCreatedTimeoutMs;
+        public int pollIntervalMs;
+
+        public MatchMakerTimerSettings(int directMatchTimeoutMs, int matchmakingRetryMs, int matchCreatedTimeoutMs, int pollIntervalMs)
+        {
+            this.directMatchTimeoutMs = directMatchTimeoutMs;
+            this.matchmakingRetryMs = matchmakingRetryMs;
+            this.matchCreatedTimeoutMs = matchCreatedTimeoutMs;
+            this.pollIntervalMs = pollIntervalMs;
+        }
+    }
+
+    public static class MatchMaker
+    {
+        public static bool InMatchmaking { get; private set; }
+        public static Dictionary<string, DirectMatchInvitation> pendingDirectMatchInvitations { get; } = new Dictionary<string, DirectMatchInvitation>();
+
+        public static event Action<DirectMatchInvitation> onDirectMatchInvitation;
+        public static event Action<CancellationToken> onDirectMatchCancellation;
+        // (matchID, match) once matchmaking has created the player's match.
+        public static event Action<string, MatchCreated> onMatchCreated;
+
+        // Enters the queue; the StandInServer pairs the player with a bot on the next frame.
+        public static void EnterMatchmaking(MatchmakingContext context, Action<string> onJoined, Action<ErrorResponse> onError)
+        {
+            var server = LocalServer.Instance;
+            if (context?.deckID == null || !server.Decks.ContainsKey(context.deckID))
+            {
+                onError?.Invoke(new ErrorResponse(42060, "no active deck"));
+                return;
+            }
+            InMatchmaking = true;
+            onJoined?.Invoke("joined");
+            server.Later(() =>
+            {
+                if (!InMatchmaking)
+                {
+                    return;
+                }
+                InMatchmaking = false;
+                var created = server.Matches.Create(context.deckID, context.gameplayType.ToString(), context.gameMode.ToString());
+                onMatchCreated?.Invoke(created.matchId, created);
+                server.Later(() => MatchService.RaiseReadyUp(created.matchId));
+            });
+        }
+
+        public static void RequestCancelMatchmaking()
+        {
+            InMatchmaking = false;
+        }
+
+        // No other player is online on this machine: the invitation is never answered.
+        public static void SendDirectMatch(FriendDirectMatchContext context, SignedAccountId friend, Action<string> onSent, Action<ErrorResponse> onError)
+        {
+            if (friend == null || !LocalServer.Instance.Friends.Friends.ContainsKey(friend.accountId))
+            {
+                onError?.Invoke(new ErrorResponse(42061, "not a friend"));
+                return;
+            }
+            onSent?.Invoke("sent");
+        }
+
+        public static void AcceptDirectMatchInvitation(FriendDirectMatchContext context, SignedAccountId friend, Action<string> onAccepted, Action<ErrorResponse> onRejected, Action<ErrorResponse> onError)
+        {
+            if (friend == null || !pendingDirectMatchInvitations.Remove(friend.accountId))
+            {
+                onRejected?.Invoke(new ErrorResponse(42062, "no invitation from this player"));
+                return;
+            }
+            onAccepted?.Invoke("accepted");
+        }
+
+        public static void CancelDirectMatch(SignedAccountId friend)
+        {
+            if (friend != null && pendingDirectMatchInvitations.Remove(friend.accountId))
+            {
+                onDirectMatchCancellation?.Invoke(new CancellationToken { sourceAccountId = friend.accountId });
+            }
+        }
+    }
+}

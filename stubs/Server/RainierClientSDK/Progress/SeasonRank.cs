@@ -1,0 +1,61 @@
+// Stand-in for the game server's client SDK: the player's season rank and season prizes kept by the StandInServer.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using APIs.source.DataTypes;
+using SharedLogicUtils.DataTypes;
+using SharedLogicUtils.source.DataTypes;
+using SharedLogicUtils.source.DataTypes.Analytics;
+using StandInServer;
+
+namespace RainierClientSDK.source.SeasonRank
+{
+    public class SeasonRankKey
+    {
+        public uint currentSeason;
+        public uint exp;
+    }
+
+    public class SeasonRewardsResponse_V_1_0
+    {
+        public List<ItemData> grantedItems = new List<ItemData>();
+        public Dictionary<string, List<PrizeInfo>> seasonRewards;
+    }
+
+    public static class SeasonRank
+    {
+        private static SeasonState State => LocalServer.Instance.Season;
+
+        public static uint seasonIndex => State.seasonIndex;
+        public static uint exp => State.exp;
+        public static uint highestExp => State.highestExp;
+        public static uint previousMatchExpDelta => State.previousMatchExpDelta;
+        public static uint seasonMatches => State.seasonMatches;
+        public static ReadOnlyCollection<string> claimedPrizes_V_1_0 => State.claimedPrizes.AsReadOnly();
+        public static ReadOnlyCollection<PrizeInfo> previouslyClaimedPrizes => State.previouslyClaimedPrizes.AsReadOnly();
+        public static SeasonRewardsResponse_V_1_0 claimedSeasonEndRewards { get; private set; } = new SeasonRewardsResponse_V_1_0();
+
+        public static Task<bool> UpdateSeasonRankInfoAsync(Action<ErrorResponse> onError) => Task.FromResult(true);
+
+        // The stand-in has no prize table of its own: there is nothing new to claim.
+        public static Task<bool> ClaimPrizesAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        {
+            State.previouslyClaimedPrizes.Clear();
+            return Task.FromResult(true);
+        }
+
+        // The stand-in's season does not end by itself, so no end rewards are granted.
+        public static Task<SeasonRewardsResponse_V_1_0> HasSeasonEnded(ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        {
+            claimedSeasonEndRewards = new SeasonRewardsResponse_V_1_0();
+            return Task.FromResult(claimedSeasonEndRewards);
+        }
+
+        public static Task<bool> ClearPreviousMatchExpDelta(Action<ErrorResponse> onError)
+        {
+            State.previousMatchExpDelta = 0;
+            return Task.FromResult(true);
+        }
+    }
+}

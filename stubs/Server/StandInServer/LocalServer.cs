@@ -1,0 +1,357 @@
+// Stand-in for the game server: one in-process object holding the local player's state in memory and answering the SDK facades.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Platform.Sdk.Models.Commerce;
+using Platform.Sdk.Models.Inbox;
+using Platform.Sdk.Models.Migration;
+using RainierClientSDK.Inventory;
+using RainierClientSDK.source.Player;
+using RainierClientSDK.source.Prestige;
+using SharedLogicUtils.Config;
+using SharedLogicUtils.DataTypes;
+using SharedLogicUtils.DataTypes.Quest;
+using SharedLogicUtils.source.DataTypes;
+using SharedLogicUtils.source.DataTypes.ExpansionChallenge;
+using SharedLogicUtils.source.DataTypes.PlayerStats;
+using SharedLogicUtils.source.Services.Query.Responses;
+using SharedSDKUtils;
+using UnityEngine;
+
+namespace StandInServer
+{
+    public class CardRecord
+    {
+        public string id;
+        public string name;
+        public string category;
+        public string typing;
+        public string stage;
+        public string weaknessType;
+        public string resistanceType;
+        public int hp;
+        public int retreatCost;
+        public int weaknessAmount;
+        public int resistanceAmount;
+    }
+
+    public class LocalServer
+    {
+        private static LocalServer instance;
+
+        public static LocalServer Instance => instance ?? (instance = new LocalServer());
+
+        // Starts again from the starting state (tests).
+        public static void Reset()
+        {
+            instance = new LocalServer();
+        }
+
+        // Store (real-money) purchases are answered unpaid unless a test sets this.
+        public bool StorePurchasesPaid { get; set; }
+
+        public string AccountId = "local-player";
+        public string PlayerName = "LocalPlayer";
+        public string AccessToken;
+        // Where the game says the server is: recorded only, nothing connects to it.
+        public string ServerAddress;
+        public string CardDataBuildDate = "local";
+        public TCGOMigrationStatus MigrationStatus = TCGOMigrationStatus.MIGRATION_COMPLETE;
+        public IConfigLoader ConfigLoader;
+
+        public readonly Dictionary<string, CardRecord> Cards = new Dictionary<string, CardRecord>();
+        public readonly Dictionary<string, int> OwnedCards = new Dictionary<string, int>();
+        public readonly Dictionary<string, DeckInfo> Decks = new Dictionary<string, DeckInfo>();
+        public readonly Dictionary<string, DeckRecipe> DeckDefinitions = new Dictionary<string, DeckRecipe>();
+        public readonly Dictionary<string, Outfit> Outfits = new Dictionary<string, Outfit>();
+        public AvatarLookType CurrentLook = AvatarLookType.Male;
+        public readonly Dictionary<string, int> OwnedOutfitItems = new Dictionary<string, int>();
+        public readonly Dictionary<string, int> DeckCustomizations = new Dictionary<string, int>();
+        public readonly Dictionary<string, int> Boosters = new Dictionary<string, int>();
+        public readonly Dictionary<CurrencyType, long> Currencies = new Dictionary<CurrencyType, long>();
+        public readonly Dictionary<string, RainierShopOffering> ShopOfferings = new Dictionary<string, RainierShopOffering>();
+        public readonly PlayerProfileInfo Profile = new PlayerProfileInfo();
+        public readonly FriendStore Friends = new FriendStore();
+        public readonly List<InboxMessageInfo> InboxMessages = new List<InboxMessageInfo>();
+        public readonly List<BaseQuestData> Quests = new List<BaseQuestData>();
+        public readonly SeasonState Season = new SeasonState();
+        public readonly PrestigeQuery.PrestigeInfo Prestige = new PrestigeQuery.PrestigeInfo();
+        public readonly Dictionary<string, TrackedStats> Stats = new Dictionary<string, TrackedStats>();
+        public readonly ExpansionChallengeProfileData ExpansionProfile = new ExpansionChallengeProfileData();
+        public readonly List<string> ClaimedGifts = new List<string>();
+        public readonly HashSet<string> ReadNews = new HashSet<string>();
+        public readonly MatchStore Matches = new MatchStore();
+        public int PendingMatchSoftCurrency;
+
+        private readonly Queue<Action> pending = new Queue<Action>();
+        private ServerPump pump;
+
+        public LocalServer()
+        {
+            ConfigLoader = new LocalConfigLoader(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig"), false);
+            Currencies[CurrencyType.Soft] = 1000;
+            Currencies[CurrencyType.Hard] = 0;
+            Currencies[CurrencyType.Trader] = 0;
+            LoadCards();
+            var starter = new DeckInfo { id = "starter-deck", collectionID = "starter-deck", deckName = "Starter Deck", valid = true };
+            var energies = Cards.Values.Where(c => c.category == "Energy").ToList();
+            foreach (var card in Cards.Values.Where(c => c.category != "Energy"))
+            {
+                starter.cards[card.id] = 4;
+            }
+            for (int i = 0; energies.Count > 0 && starter.size < 60; i++)
+            {
+                var id = energies[i % energies.Count].id;
+                starter.cards.TryGetValue(id, out int count);
+                starter.cards[id] = count + 1;
+            }
+            foreach (var kvp in starter.cards)
+            {
+                OwnedCards[kvp.Key] = kvp.Value;
+                ShopOfferings[kvp.Key] = new RainierShopOffering
+                {
+                    shopOfferingId = kvp.Key,
+                    name = Cards[kvp.Key].name,
+                    PriceEntry = { [CurrencyType.Trader] = "100" },
+                    Entry = { items = { [kvp.Key] = 1 } }
+                };
+            }
+            if (starter.cards.Count > 0)
+            {
+                Decks[starter.id] = starter;
+                Profile.activeDeckIDs[MatchLogic.GameMode.Standard.ToString()] = starter.id;
+            }
+            foreach (AvatarLookType look in new[] { AvatarLookType.Male, AvatarLookType.Female })
+            {
+                string id = "outfit-" + look.ToString().ToLowerInvariant();
+                Outfits[id] = new Outfit { id = id, collectionID = id, look = look };
+            }
+        }
+
+        private void LoadCards()
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "CardDatabase", "cards.json");
+            if (!File.Exists(path))
+            {
+                return;
+            }
+            foreach (var card in JObject.Parse(File.ReadAllText(path))["cards"] ?? new JArray())
+            {
+                var record = new CardRecord
+                {
+                    id = (string)card["cardId"],
+                    name = (string)card["en Card Name"],
+                    category = (string)card["category"],
+                    typing = (string)card["cardTyping"],
+                    stage = (string)card["cardStage"]?.FirstOrDefault(),
+                    weaknessType = (string)card["weaknessType"],
+                    resistanceType = (string)card["resistanceType"],
+                    hp = (int?)card["hp"] ?? 0,
+                    retreatCost = (int?)card["retreatCost"] ?? 0,
+                    weaknessAmount = (int?)card["weaknessAmount"] ?? 0,
+                    resistanceAmount = (int?)card["resistanceAmount"] ?? 0
+                };
+                if (record.id != null)
+                {
+                    Cards[record.id] = record;
+                }
+            }
+        }
+
+        // Sign-in: any local player is accepted.
+        public void SignIn(string accessToken, string persistentDataPath)
+        {
+            AccessToken = accessToken;
+            InventoryService.Load();
+        }
+
+        // Runs an answer on a later frame, as a real server's reply would arrive.
+        public void Later(Action action)
+        {
+            pending.Enqueue(action);
+            if (pump == null)
+            {
+                var go = new GameObject("StandInServer");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                pump = go.AddComponent<ServerPump>();
+            }
+        }
+
+        // Sends every answer that is due (the pump calls this each frame; tests may call it directly).
+        public void RunPending()
+        {
+            int count = pending.Count;
+            for (int i = 0; i < count; i++)
+            {
+                pending.Dequeue()();
+            }
+        }
+
+        public string CardName(string cardId) => cardId != null && Cards.TryGetValue(cardId, out var card) ? card.name : cardId;
+
+        public void AddItem(string itemId, int quantity)
+        {
+            var store = Cards.ContainsKey(itemId) ? OwnedCards : OwnedOutfitItems;
+            store.TryGetValue(itemId, out int have);
+            store[itemId] = have + quantity;
+        }
+
+        // Dusting removes the items and pays one trader currency per copy.
+        public void Dust(List<string> itemIds)
+        {
+            foreach (var id in itemIds)
+            {
+                foreach (var store in new[] { OwnedCards, OwnedOutfitItems, DeckCustomizations })
+                {
+                    if (store.TryGetValue(id, out int count))
+                    {
+                        store.Remove(id);
+                        Currencies.TryGetValue(CurrencyType.Trader, out long have);
+                        Currencies[CurrencyType.Trader] = have + count;
+                    }
+                }
+            }
+        }
+
+        private static bool IsStoreOffering(RainierShopOffering offering)
+        {
+            return offering.PriceEntry.Count == 0 || offering.PriceEntry.ContainsKey(CurrencyType.Iap);
+        }
+
+        // Buys the offerings: priced in held currency they are paid from it; store (real-money) ones are only paid when StorePurchasesPaid.
+        public RainierPurchaseShopOfferingsResponse Purchase(Dictionary<string, int> purchases, out List<RainierShopOffering> bought)
+        {
+            bought = new List<RainierShopOffering>();
+            var response = new RainierPurchaseShopOfferingsResponse();
+            var cost = new Dictionary<CurrencyType, long>();
+            var offerings = new List<(RainierShopOffering offering, int count)>();
+            foreach (var kvp in purchases)
+            {
+                if (!ShopOfferings.TryGetValue(kvp.Key, out var offering))
+                {
+                    response.purchaseStatus = PurchaseStatus.DENIED.ToString();
+                    response.error = "unknown_offering";
+                    response.message = "No shop offering " + kvp.Key;
+                    return response;
+                }
+                if (IsStoreOffering(offering) && !StorePurchasesPaid)
+                {
+                    response.purchaseStatus = PurchaseStatus.DECLINED.ToString();
+                    response.error = "not_paid";
+                    response.message = "The store purchase was not paid";
+                    return response;
+                }
+                foreach (var price in offering.PriceEntry.Where(p => p.Key != CurrencyType.Iap))
+                {
+                    cost.TryGetValue(price.Key, out long sum);
+                    cost[price.Key] = sum + long.Parse(price.Value) * kvp.Value;
+                }
+                offerings.Add((offering, kvp.Value));
+            }
+            foreach (var price in cost)
+            {
+                Currencies.TryGetValue(price.Key, out long held);
+                if (held < price.Value)
+                {
+                    response.missingFunds[price.Key] = price.Value - held;
+                }
+            }
+            if (response.missingFunds.Count > 0)
+            {
+                response.purchaseStatus = PurchaseStatus.FAILED.ToString();
+                response.error = "insufficient_funds";
+                response.message = "Not enough currency";
+                return response;
+            }
+            foreach (var price in cost)
+            {
+                Currencies[price.Key] -= price.Value;
+            }
+            foreach (var (offering, count) in offerings)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Grant(offering.Entry);
+                    bought.Add(offering);
+                }
+            }
+            response.purchaseStatus = PurchaseStatus.SUCCESS.ToString();
+            return response;
+        }
+
+        private List<ItemData> Grant(RainierShopOffering.OfferingEntry entry)
+        {
+            var granted = new List<ItemData>();
+            foreach (var item in entry.items)
+            {
+                AddItem(item.Key, item.Value);
+                granted.Add(ItemDataFromId(item.Key, item.Value));
+            }
+            foreach (var currency in entry.currencies)
+            {
+                Currencies.TryGetValue(currency.Key, out long have);
+                Currencies[currency.Key] = have + currency.Value;
+                granted.Add(CurrencyItemData(currency.Key.ToString(), currency.Value));
+            }
+            return granted;
+        }
+
+        // Grants an item set the server knows (a shop offering's contents); an unknown set grants nothing.
+        public List<ItemData> GrantItemSet(string itemSetId)
+        {
+            return itemSetId != null && ShopOfferings.TryGetValue(itemSetId, out var offering) ? Grant(offering.Entry) : new List<ItemData>();
+        }
+
+        public ItemData ItemDataFromId(string itemId, int quantity)
+        {
+            if (itemId == null)
+            {
+                return null;
+            }
+            return new ItemData
+            {
+                itemType = Cards.ContainsKey(itemId) ? ItemData.ItemType.Card : ItemData.ItemType.Item,
+                clientId = itemId,
+                serviceId = itemId,
+                amount = quantity
+            };
+        }
+
+        public ItemData CurrencyItemData(string currencyName, long quantity)
+        {
+            Enum.TryParse(currencyName, true, out CurrencyType type);
+            var itemType = type == CurrencyType.Hard ? ItemData.ItemType.HardCurrency : type == CurrencyType.Trader ? ItemData.ItemType.TraderCurrency : ItemData.ItemType.SoftCurrency;
+            return new ItemData { itemType = itemType, clientId = currencyName, serviceId = currencyName, amount = (int)quantity };
+        }
+
+        public int ClaimPendingSoftCurrency()
+        {
+            int amount = PendingMatchSoftCurrency;
+            PendingMatchSoftCurrency = 0;
+            Currencies.TryGetValue(CurrencyType.Soft, out long have);
+            Currencies[CurrencyType.Soft] = have + amount;
+            return amount;
+        }
+    }
+
+    public class SeasonState
+    {
+        public uint seasonIndex = 1;
+        public uint exp;
+        public uint highestExp;
+        public uint previousMatchExpDelta;
+        public uint seasonMatches;
+        public readonly List<string> claimedPrizes = new List<string>();
+        public readonly List<APIs.source.DataTypes.PrizeInfo> previouslyClaimedPrizes = new List<APIs.source.DataTypes.PrizeInfo>();
+    }
+
+    public class ServerPump : MonoBehaviour
+    {
+        private void Update()
+        {
+            LocalServer.Instance.RunPending();
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Stand-in for the TextMesh Pro package: TMP_InputField, whose text setter raises onValueChanged, with focus and submit events.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_InputField : Selectable
+    {
+        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        private string m_Text = "";
+        private int m_CaretPosition;
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public OnValidateInput onValidateInput { get; set; }
+
+        public bool isFocused { get; private set; }
+
+        public string text
+        {
+            get => m_Text;
+            set => SetText(value, true);
+        }
+
+        public int caretPosition
+        {
+            get => m_CaretPosition;
+            set => m_CaretPosition = Math.Max(0, Math.Min(value, m_Text.Length));
+        }
+
+        public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+        public void ActivateInputField()
+        {
+            if (!IsActive() || !IsInteractable())
+                return;
+            Select();
+            isFocused = true;
+        }
+
+        public void ReleaseSelection()
+        {
+            isFocused = false;
+            var es = EventSystem.current;
+            if (es != null && es.currentSelectedGameObject == gameObject)
+                es.SetSelectedGameObject(null);
+        }
+
+        private void SetText(string value, bool sendCallback)
+        {
+            value ??= "";
+            if (value == m_Text)
+                return;
+            m_Text = value;
+            caretPosition = m_CaretPosition;
+            if (sendCallback)
+                onValueChanged.Invoke(value);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine: RectOffset, the padding of a layout group.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public class RectOffset
+    {
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+    }
+}

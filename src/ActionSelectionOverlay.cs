@@ -108,16 +108,16 @@ public class ActionSelectionOverlay : PlayerSelectionOverlay
 
                     Card3D cardToUseForOption = GetCardForOption(sourceCard, optionParent, actionSelection.energyFillDisplayMode);
                     setupDataList.Add(new AttackOption.AttackOptionSetupData(
-                        dbAction: dbAction,
-                        turnAction: cardAction,
-                        evolvedCard: cardToUseForOption,
-                        showOrb: true,
-                        clickEvent: (s, m) =>
+                        actionInfo: dbAction,
+                        action: cardAction,
+                        card: cardToUseForOption,
+                        canUse: true,
+                        onClick: (s, m) =>
                         {
                             clickCommand.Execute();
                         },
-                        color: actionColorRegistry.GetAssetForAttackEntry(cardAction, isRetreatAction, cardToUseForOption.cardInfo.cardTyping, !string.IsNullOrEmpty(dbAction.Text)), //Order matter
-                        showOrbAsEmpty: false,
+                        visualData: actionColorRegistry.GetAssetForAttackEntry(cardAction, isRetreatAction, cardToUseForOption.cardInfo.cardTyping, !string.IsNullOrEmpty(dbAction.Text)), //Order matter
+                        useDirectly: false,
                         showEnergy: ShouldShowEnergy(actionSelection.energyFillDisplayMode)
                     ));
                 }

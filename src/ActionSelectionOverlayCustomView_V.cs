@@ -30,7 +30,7 @@ public class ActionSelectionOverlayCustomView_V : PlayerSelectionOverlayCustomVi
 		{
 			cardName = "";
 		}
-		ModalDrawerSetupData setupData = new ModalDrawerSetupData(cardName, new BottomButtonSetup(headerButton: false, "global_close", buttonEnabled: true, null), GetBoardInspectionAuxSetup(overlay), ModalElementContainer.BlockerState.BLOCK, UIDrawer.ModalDrawerHeaderType.DEFAULT);
+		ModalDrawerSetupData setupData = new ModalDrawerSetupData(cardName, new BottomButtonSetup(show: false, "global_close", close: true, null), GetBoardInspectionAuxSetup(overlay), ModalElementContainer.BlockerState.BLOCK, UIDrawer.ModalDrawerHeaderType.DEFAULT);
 		List<ModalDrawerOption.ModalOptionSetupData> actionOptionSetupList = obj.GetActionOptionSetupList();
 		actionOptionSetupList.Insert(0, new SimpleMessageModalOption.SimpleMessageSetupData(PlayerSelectionOverlay.GetSelectionDescription(selection), SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.RawText));
 		drawerBuilder.SetupModalDrawer(setupData, actionOptionSetupList);

@@ -1,8 +1,6 @@
 using System.Collections;
-using LANNOLIX.AnywhereCoroutine;
 using _Rainier.Scripts.Decorators;
 using LANNOLIX.Coroutines;
-using LANNOLIX.Debug;
 using LANNOLIX.Extensions;
 using LANNOLIX.Localization;
 using UnityEngine;

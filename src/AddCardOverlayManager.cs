@@ -3,7 +3,6 @@ using System.Linq;
 using _Rainier.Scripts.Managers.Server;
 using CardDatabase.DataAccess;
 using Rainier.Deck.DeckValidation;
-using Rainier.Events;
 using SharedLogicUtils;
 using SharedLogicUtils.source.DataTypes;
 using TelemetryCore;

@@ -5,7 +5,7 @@ using TMPro;
 using _Rainier.Scripts.Decorators;
 using _Rainier.Scripts.Utils.ReferenceProvider;
 using LANNOLIX.PTCS;
-using LANNOLIX.PTCS.LoginWebView;
+using static LANNOLIX.PTCS.LoginWebView;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

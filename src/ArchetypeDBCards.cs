@@ -80,7 +80,7 @@ public struct ArchetypeDBCards
             }
         } 
     }
-    public ArchetypeDBCards(CardDataRow startingCard, DeckInfo deck)
+    public ArchetypeDBCards(CardDataRow startingCard, DeckInfo deck = null)
     {
         if (startingCard == null)
         {

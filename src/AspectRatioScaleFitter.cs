@@ -1,4 +1,3 @@
-using Tactile;
 using UnityEngine;
 
 [ExecuteInEditMode]

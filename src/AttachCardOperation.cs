@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LANNOLIX.PTCS;
 using UnityEngine;
-using static MatchLogic;
+using MatchLogic;
 
 public class AttachCardOperation : MatchOperation
 {
@@ -358,7 +358,7 @@ public class AttachCardOperation : MatchOperation
         {
             // The refresh runs only after all ownership changes, so each parent lays out its
             // complete attachment set.
-            cardController.RefreshAttachments(immediate:true);
+            cardController.RefreshAttachments(instant:true);
         }
     }
 

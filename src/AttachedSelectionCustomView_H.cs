@@ -39,7 +39,7 @@ public class AttachedSelectionCustomView_H : HandSelectionOverlayCustomView_H
 	public override void OnClose(BattleMenu NextMenu)
 	{
 		base.OnClose(NextMenu);
-		attachedCardSelectionMenu.TempHand.ReturnHeldCards(onlyHighlighted: true);
+		attachedCardSelectionMenu.TempHand.ReturnHeldCards(returnedCardsMustWaitForServer: true);
 	}
 
 	public override void OnLeave(BattleMenu NextMenu)
@@ -49,7 +49,7 @@ public class AttachedSelectionCustomView_H : HandSelectionOverlayCustomView_H
 		// the same saved parent and options.
 		if (NextMenu is BoardInspectionMenu)
 		{
-			attachedCardSelectionMenu.TempHand.ReturnHeldCards(onlyHighlighted: true);
+			attachedCardSelectionMenu.TempHand.ReturnHeldCards(returnedCardsMustWaitForServer: true);
 		}
 	}
 

@@ -36,7 +36,7 @@ public class AttachedSelectionCustomView_V : EntitySelectionOverlayCustomView_V
 		}
 		validOptions = EntitySelectionOverlay.CompileValidOptions(entitySelection.selectionGroups);
 		parentMenu.TempHand.SetParentCard(savedParent, validOptions);
-		ModalDrawerSetupData setupData = new ModalDrawerSetupData("", new BottomButtonSetup(headerButton: false, "global_close", buttonEnabled: true, null), GetBoardInspectionAuxSetup(overlay), ModalElementContainer.BlockerState.BLOCK, UIDrawer.ModalDrawerHeaderType.DEFAULT);
+		ModalDrawerSetupData setupData = new ModalDrawerSetupData("", new BottomButtonSetup(show: false, "global_close", close: true, null), GetBoardInspectionAuxSetup(overlay), ModalElementContainer.BlockerState.BLOCK, UIDrawer.ModalDrawerHeaderType.DEFAULT);
 		// The image option comes first; the hand option allows dragging downward only.
 		drawerBuilder.SetupModalDrawer(setupData, new List<ModalDrawerOption.ModalOptionSetupData>
 		{
@@ -67,7 +67,7 @@ public class AttachedSelectionCustomView_V : EntitySelectionOverlayCustomView_V
 		base.OnLeave(nextMenu);
 		if (nextMenu is BoardInspectionMenu)
 		{
-			parentMenu.TempHand.ReturnHeldCards(onlyHighlighted: true);
+			parentMenu.TempHand.ReturnHeldCards(returnedCardsMustWaitForServer: true);
 		}
 	}
 
@@ -83,7 +83,7 @@ public class AttachedSelectionCustomView_V : EntitySelectionOverlayCustomView_V
 	public override void OnClose(BattleMenu NextMenu)
 	{
 		base.OnClose(NextMenu);
-		parentMenu.TempHand.ReturnHeldCards(onlyHighlighted: true);
+		parentMenu.TempHand.ReturnHeldCards(returnedCardsMustWaitForServer: true);
 	}
 
 	public override void OnTimerExpired()

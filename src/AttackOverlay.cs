@@ -251,7 +251,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		currentCard = card;
 		weakResistRetreatInfoDisplay.SetupStrengthWeakDisplay(card);
 		overrideAttackMover = overrideCardMover;
-		AnywhereCoroutine.Instance.unmanaged.StartCoroutine(card.view.graphic.UseHighResIllustration(status: true));
+		AnywhereCoroutine.Instance.unmanaged.StartCoroutine(card.view.graphic.UseHighResIllustration(useHighRes: true));
 		// If populating fails, currentCard is cleared so that a later Show is not blocked by the
 		// guard above. The exception is still rethrown.
 		try
@@ -385,7 +385,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private static AttackOption.AttackOptionSetupData GetUiAttackSetup(Card3D targetCard, KeyValuePair<CardActionDataRow, MatchAction> attack, bool canUse, bool hasDescText, Action<Card3D, MatchAction> attackSelectedCallback, AttackEntryAssetRegistry attackAssetRegistry)
 	{
-		return new AttackOption.AttackOptionSetupData(attack.Key, attack.Value, targetCard, canUse, attackSelectedCallback, attackAssetRegistry.GetAssetForAttackEntry(attack.Value, canUse, targetCard.cardInfo.cardTyping, hasDescText), true, true);
+		return new AttackOption.AttackOptionSetupData(attack.Key, attack.Value as CardAction, targetCard, canUse, attackSelectedCallback, attackAssetRegistry.GetAssetForAttackEntry(attack.Value, canUse, targetCard.cardInfo.cardTyping, hasDescText), true, true);
 	}
 
 	private static AbilityOption.AbilityOptionSetupData GetUiAbilitySetup(Card3D targetCard, bool canUse, bool hasPassiveAspect, bool hasDescText, KeyValuePair<CardActionDataRow, MatchAction> ability, Action<Card3D, MatchAction> abilitySelectedCallback, AttackEntryAssetRegistry attackAssetRegistry)
@@ -590,7 +590,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			}
 
 			bool flag2 = !string.IsNullOrEmpty(abilities[i].Key.Text);
-			abilityOptions[i].Setup(card: new AbilityOption.AbilityOptionSetupData(card, canUseAbility, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAbilityEntry(abilities[i].Value, canUseAbility, flag, card.cardInfo.cardTyping, flag2), flag2, abilities[i].Key, abilities[i].Value, passiveAction, true), root: null);
+			abilityOptions[i].Setup(setupData: new AbilityOption.AbilityOptionSetupData(card, canUseAbility, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAbilityEntry(abilities[i].Value, canUseAbility, flag, card.cardInfo.cardTyping, flag2), flag2, abilities[i].Key, abilities[i].Value, passiveAction, true), parentDrawer: null);
 			abilityOptions[i].gameObject.SetActive(value: true);
 			abilityOptions[i].transform.SetSiblingIndex(num);
 			// A focused index (used with FTUEMatchManager) also points the focus marker at this
@@ -641,7 +641,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			MatchAction matchAction = attacks[i].Value;
 			bool canUseAttack = CanUseAttack(card, matchAction, i);
 			bool flag = !string.IsNullOrEmpty(attacks[i].Key.Text);
-			attackOptions[i].Setup(card: new AttackOption.AttackOptionSetupData(attacks[i].Key, attacks[i].Value, card, canUseAttack, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAttackEntry(matchAction, canUseAttack, card.cardInfo.cardTyping, flag), true, true), root: null);
+			attackOptions[i].Setup(setupData: new AttackOption.AttackOptionSetupData(attacks[i].Key, attacks[i].Value as CardAction, card, canUseAttack, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAttackEntry(matchAction, canUseAttack, card.cardInfo.cardTyping, flag), true, true), parentDrawer: null);
 			attackOptions[i].SetCanInteract((Func<bool>)IsMyTurn);
 			attackOptions[i].gameObject.SetActive(value: true);
 			attackOptions[i].transform.SetSiblingIndex(num);
@@ -840,7 +840,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 	{
 		if (isOpen && currentCard != null && !pauseClose)
 		{
-			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(currentCard.view.graphic.UseHighResIllustration(status: false));
+			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(currentCard.view.graphic.UseHighResIllustration(useHighRes: false));
 			Close();
 		} 
 	}
@@ -860,14 +860,14 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		currentCard.interactions.canInteract = false;
 		AnchorToCard(currentCard);
 		MatchManager.instance.MatchInfoSidebar.EndTurnButton.Block(blockingKey);
-		MatchManager.instance.MatchInfoSidebar.SetVisibility(status: false);
+		MatchManager.instance.MatchInfoSidebar.SetVisibility(isVisible: false);
 		base.OnOpen(PreviousMenu);
 	}
 
 	public override void OnReturn(BattleMenu PreviousMenu)
 	{
 		closeHitbox.SetActive(value: true);
-		MatchManager.instance.MatchInfoSidebar.SetVisibility(status: false);
+		MatchManager.instance.MatchInfoSidebar.SetVisibility(isVisible: false);
 		currentCard.interactions.canInteract = false;
 		currentCard.view.suppressSelectionHighlight = true;
 		attackHUD.SetupForCard(this, currentCard);
@@ -896,7 +896,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		currentCard.view.suppressSelectionHighlight = false;
 		if (!closedViaActionClick)
 		{
-			currentCard.positioner.GoToPreviousMover(force: false);
+			currentCard.positioner.GoToPreviousMover(isInstant: false);
 			currentCard.positioner.QueueAnimation(cachedReEvaluateEvent);
 		}
 
@@ -908,7 +908,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		overrideAttackMover = null;
 		MatchManager.instance.MatchInfoSidebar.EndTurnButton.Unblock(blockingKey);
 		OnCloseOverlay?.Invoke();
-		MatchManager.instance.MatchInfoSidebar.SetVisibility(status: true, closedViaActionClick);
+		MatchManager.instance.MatchInfoSidebar.SetVisibility(isVisible: true, closedViaActionClick);
 	}
 
 	public override void OnLeave(BattleMenu NextMenu)
@@ -917,7 +917,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		currentCard.view.suppressSelectionHighlight = false;
 		attackHUD.Hide();
 		attackScrollActiveSetter.Hide();
-		MatchManager.instance.MatchInfoSidebar.SetVisibility(status: true);
+		MatchManager.instance.MatchInfoSidebar.SetVisibility(isVisible: true);
 	}
 
 	public void ToggleBackgroundHitbox(bool enableHitbox)

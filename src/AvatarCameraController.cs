@@ -3,7 +3,6 @@
 using LANNOLIX.Coroutines;
 using UnityEngine;
 using System.Collections;
-using BGCore;
 
 /// <summary>
 /// Places the avatar-view camera on a gender-specific body or head anchor and moves it between

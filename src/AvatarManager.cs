@@ -19,7 +19,6 @@ using SharedLogicUtils.DataTypes;
 using SharedSDKUtils;
 using UnityEngine;
 using UnityEngine.UI;
-using _CoreUtils = _Rainier.Scripts.Utils.CoreUtils;
 using _Rainier._Core.Scripts.Managers;
 using _Rainier._Core.Scripts.Utils;
 using _Rainier.Scripts;

@@ -1,7 +1,5 @@
 using System.Collections;
-using DefaultNamespace.Misc;
 using DG.Tweening;
-using Game.Debug;
 using JetBrains.Annotations;
 using MatchLogic;
 using RainierClientSDK;

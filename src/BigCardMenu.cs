@@ -1,4 +1,3 @@
-using DefaultNamespace.BoardExtensions;
 using DG.Tweening;
 using MatchLogic;
 using RainierClientSDK;

@@ -123,7 +123,7 @@ public class BoardAttachedSelectionCustomView_H : PlayerSelectionOverlayCustomVi
 		// returns; ownership is then cleared.
 		foreach (Card3D cardsInSlot in childCardCarousel.GetCardsInSlots())
 		{
-			cardsInSlot.SetOwnership(selectedParent, sourceIsActiveCard: false);
+			cardsInSlot.SetOwnership(selectedParent, gainedFromDrop: false);
 		}
 		selectedParent.ReturnToOwner();
 		selectedParent.view.SetHighlight(HighlightView.HighlightState.SELECTABLE);
@@ -134,7 +134,7 @@ public class BoardAttachedSelectionCustomView_H : PlayerSelectionOverlayCustomVi
 
 	public void ReturnCardToSelectedParent(Card3D card)
 	{
-		card.SetOwnership(childCardCarousel, sourceIsActiveCard: true);
+		card.SetOwnership(childCardCarousel, gainedFromDrop: true);
 		childCardCarousel.DisableHoverHighlight();
 	}
 
@@ -205,7 +205,7 @@ public class BoardAttachedSelectionCustomView_H : PlayerSelectionOverlayCustomVi
 	{
 		// The error popup is always placed at anchored position zero with the common width, and
 		// clicking the blocker closes it.
-		ModalPopupSetupData setupData = new ModalPopupSetupData(errorTitleLocID, null, new List<BottomButtonSetup> { new BottomButtonSetup(headerButton: true, errorButtonTextLocID, buttonEnabled: true, errorAction) }, new AuxiliaryButtonSetup(enabled: false), ModalElementContainer.BlockerState.CLOSE, CommonPopupSettings.PopupWidth, Vector2.zero, ModalPopupSetupData.PositionMode.ANCHORED_POS);
+		ModalPopupSetupData setupData = new ModalPopupSetupData(errorTitleLocID, null, new List<BottomButtonSetup> { new BottomButtonSetup(show: true, errorButtonTextLocID, close: true, errorAction) }, new AuxiliaryButtonSetup(show: false), ModalElementContainer.BlockerState.CLOSE, CommonPopupSettings.PopupWidth, Vector2.zero, ModalPopupSetupData.PositionMode.ANCHORED_POS);
 		SimpleMessageModalOption.SimpleMessageSetupData item = new SimpleMessageModalOption.SimpleMessageSetupData(errorBodyLocID, SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.LocId);
 		ManagerSingleton<RainierManager>.instance.genericModalPopup.SetupModalDrawer(setupData, new List<ModalDrawerOption.ModalOptionSetupData> { item });
 	}
@@ -225,7 +225,7 @@ public class BoardAttachedSelectionCustomView_H : PlayerSelectionOverlayCustomVi
 
 	public void SendCardToSelectionDestination(Card3D card)
 	{
-		card.SetOwnership(selectionDestination, sourceIsActiveCard: true);
+		card.SetOwnership(selectionDestination, gainedFromDrop: true);
 	}
 
 	public void RefreshSourceValidity()

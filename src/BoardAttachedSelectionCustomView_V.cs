@@ -36,7 +36,7 @@ public class BoardAttachedSelectionCustomView_V : EntitySelectionOverlayCustomVi
 		SetupDrawer(drawerBuilder, GetBoardInspectionAuxSetup(bacsMenu), bacsMenu, entitySelection, tempHand);
 		AttachedSpawnedSelectionBridgeToMenu(drawerBuilder, bacsMenu);
 		PrepareDrawerHeader(bacsMenu, entitySelection);
-		handSelectionOption.SetSelectionMessageVisibility(visible: true);
+		handSelectionOption.SetSelectionMessageVisibility(isVisible: true);
 	}
 
 	private void AttachedSpawnedSelectionBridgeToMenu(ModalDrawerBuilder drawerBuilder, BoardAttachedCardSelectionMenu bacsMenu)
@@ -86,7 +86,7 @@ public class BoardAttachedSelectionCustomView_V : EntitySelectionOverlayCustomVi
 	{
 		// CLICKTHROUGH lets the board stay clickable while the drawer is open, so a parent card
 		// can be picked from it.
-		ModalDrawerSetupData setupData = new ModalDrawerSetupData("pick_tiny_board", null, new BottomButtonSetup(headerButton: false, "global_close", buttonEnabled: true, null), auxButtonSetup, ModalElementContainer.BlockerState.CLICKTHROUGH, UIDrawer.ModalDrawerHeaderType.LARGE_LIT);
+		ModalDrawerSetupData setupData = new ModalDrawerSetupData("pick_tiny_board", null, new BottomButtonSetup(show: false, "global_close", close: true, null), auxButtonSetup, ModalElementContainer.BlockerState.CLICKTHROUGH, UIDrawer.ModalDrawerHeaderType.LARGE_LIT);
 		drawerBuilder.SetupModalDrawer(setupData, new List<ModalDrawerOption.ModalOptionSetupData>
 		{
 			new SimpleImageModalOption.SimpleImageSetupData(),
@@ -117,7 +117,7 @@ public class BoardAttachedSelectionCustomView_V : EntitySelectionOverlayCustomVi
 		// Only entity IDs are passed on; the address positions are dropped.
 		IEnumerable<string> validOptions = validAddresses.Select((CardAddress x) => x.entityID);
 		tempHand.SetParentCard(parentCard, validOptions);
-		handSelectionOption.SetSelectionMessageVisibility(visible: false);
+		handSelectionOption.SetSelectionMessageVisibility(isVisible: false);
 		parentCard.view.ClearHighlights();
 	}
 
@@ -125,17 +125,17 @@ public class BoardAttachedSelectionCustomView_V : EntitySelectionOverlayCustomVi
 	{
 		// The parent is read before ReturnHeldCards in case that call clears tempHand.ParentCard.
 		Card3D parentCard = tempHand.ParentCard;
-		tempHand.ReturnHeldCards(onlyHighlighted: true);
+		tempHand.ReturnHeldCards(returnedCardsMustWaitForServer: true);
 		parentCard.ReturnToOwner();
 		parentCard.view.SetHighlight(HighlightView.HighlightState.SELECTABLE);
-		handSelectionOption.SetSelectionMessageVisibility(visible: true);
+		handSelectionOption.SetSelectionMessageVisibility(isVisible: true);
 	}
 
 	public void ReturnCardToSelectedParent(Card3D card)
 	{
 		SetSelectionRegionHighlight(isOn: false);
 		// Ownership is not given to the active card, unlike the landscape carousel.
-		card.SetOwnership(tempHand, sourceIsActiveCard: false);
+		card.SetOwnership(tempHand, gainedFromDrop: false);
 	}
 
 	public bool IsACardInSelectionMode()

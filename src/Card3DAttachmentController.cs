@@ -108,7 +108,7 @@ public abstract class Card3DAttachmentController : CardMover
     /// Queues the full move of an attached card into its icon slot. The steps run in queue order,
     /// so their order below is significant.
     /// </summary>
-    public virtual void ApplyAnimation(Card3DAttachmentObject cObject, Transform parent, Ease easing, bool isViewTransitionImmediate, float durationOverride = -1)
+    public virtual void ApplyAnimation(Card3DAttachmentObject cObject, Transform parent, Ease easing, bool isViewTransitionImmediate = false, float durationOverride = -1)
     {
         CardAnimTimed animTimed = new CardAnimTimed();
         // A negative override (default -1) means use the object's own duration. Zero is a valid

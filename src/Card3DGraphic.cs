@@ -161,7 +161,7 @@ public class Card3DGraphic : Card
 		return forcePH;
 	}
 
-	public IEnumerator UseHighResIllustration(bool useHighRes)
+	public IEnumerator UseHighResIllustration(bool useHighRes = true)
 	{
 		// Forced alternate art is never swapped for normal resolution art.
 		if (ShouldForceRenderAlternateIllustration())

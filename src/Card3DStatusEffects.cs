@@ -82,11 +82,11 @@ public class Card3DStatusEffects : MonoBehaviour
 	{
 		if (key == SpecialConditionEffect.EffectTag.POISONED)
 		{
-			view.badges.AddBadge(Card3DBadges.BadgeType.POISON, "10", instantlyShow: false);
+			view.badges.AddBadge(Card3DBadges.BadgeType.POISON, "10", delayTextApplication: false);
 		}
 		if (key == SpecialConditionEffect.EffectTag.BURNED)
 		{
-			view.badges.AddBadge(Card3DBadges.BadgeType.BURN, "20", instantlyShow: false);
+			view.badges.AddBadge(Card3DBadges.BadgeType.BURN, "20", delayTextApplication: false);
 		}
 		return (ManagerSingleton<FXManager>.instance.Spawn(ManagerSingleton<FXManager>.instance.GetStatusConditionIdleFX(key)), ManagerSingleton<FXManager>.instance.Spawn(ManagerSingleton<FXManager>.instance.GetStatusConditionIntroFX(key)));
 	}
@@ -124,11 +124,11 @@ public class Card3DStatusEffects : MonoBehaviour
 		currentEffects = fromEffects.currentEffects;
 		if (fromEffects.view.badges.BadgeIsActive(Card3DBadges.BadgeType.POISON))
 		{
-			view.badges.AddBadge(Card3DBadges.BadgeType.POISON, "10", instantlyShow: false);
+			view.badges.AddBadge(Card3DBadges.BadgeType.POISON, "10", delayTextApplication: false);
 		}
 		if (fromEffects.view.badges.BadgeIsActive(Card3DBadges.BadgeType.BURN))
 		{
-			view.badges.AddBadge(Card3DBadges.BadgeType.BURN, "20", instantlyShow: false);
+			view.badges.AddBadge(Card3DBadges.BadgeType.BURN, "20", delayTextApplication: false);
 		}
 		foreach (KeyValuePair<SpecialConditionEffect.EffectTag, Transform> currentEffect in currentEffects)
 		{

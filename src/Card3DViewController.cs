@@ -8,7 +8,6 @@ using DG.Tweening;
 using PathologicalGames;
 using MatchLogic;
 using RainierClientSDK;
-using CardShaders;
 using Object = UnityEngine.Object;
 
 
@@ -734,7 +733,7 @@ public class Card3DViewController : MonoBehaviour
     /// Resets every flag and transition field to the same values a fresh card has. The transition
     /// animator state itself is not reset here.
     /// </summary>
-    public void DeInitialize(bool cleanupCardback)
+    public void DeInitialize(bool cleanupCardback = true)
     {
         // Both branches clear the diffuse texture. Non-default FX materials also clear the white
         // plate mask.
@@ -871,7 +870,7 @@ public class Card3DViewController : MonoBehaviour
         return supportedShadowModes.Contains(mode);
     }
 
-    public void TransitionToBigCard(CardInfo cardInfo, bool immediate, bool autoComplete)
+    public void TransitionToBigCard(CardInfo cardInfo, bool immediate, bool autoComplete = true)
     {
         if (cardViewMode == CardViewMode.BIG)
         {
@@ -900,7 +899,7 @@ public class Card3DViewController : MonoBehaviour
         OnNewTransition();
     }
 
-    public void TransitionToSmallCard(CardInfo cardInfo, bool immediate, bool autoComplete)
+    public void TransitionToSmallCard(CardInfo cardInfo, bool immediate, bool autoComplete = true)
     {
         if (cardViewMode == CardViewMode.SMALL)
         {

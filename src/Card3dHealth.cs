@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using MatchLogic;
-using Massive;
 using LANNOLIX.Coroutines;
 using LANNOLIX.Localization;
 using UnityEngine.Rendering;
@@ -136,7 +135,7 @@ public class Card3DHealth : MonoBehaviour
 	}
 
 	//update damage, can use damageTotolCounter to set to a specific damage value OR use value to modify total damage where total remains >= 0;
-	public void SetDamageTotal(int finalTensDamageAmount, Action onDamageFXComplete)
+	public void SetDamageTotal(int finalTensDamageAmount, Action onDamageFXComplete = null)
 	{
 		int currentTensDamage = GetCurrentTensDamage();
 		// Turns an absolute target into a change, e.g. current 30 and target 50 gives +20.

@@ -32,7 +32,7 @@ public class CardActionOperation: MatchOperation
     /// <summary>
     ///  If !liftCard, does not lift card before completion (used for game loads where ongoing duels begin and the card is already under attack.)
     /// </summary>
-    public CardActionOperation(MatchOperationResult operation, bool liftCard, string cardID, BoardPos cardFromPos, int cardFromIndex, CardDatabase.DataAccess.CardActionDataRow action = null) : base(operation)
+    public CardActionOperation(MatchOperationResult operation, bool liftCard, string cardID, BoardPos cardFromPos = BoardPos.UNSPECIFIED, int cardFromIndex = -1, CardDatabase.DataAccess.CardActionDataRow action = null) : base(operation)
     {
         this.cardFromIndex = cardFromIndex;
         this.cardFromPos = cardFromPos;
@@ -132,14 +132,14 @@ public class CardActionOperation: MatchOperation
             // is cleared after the focus motion, and only then is motion marked complete.
             movingCard.positioner.QueueAnimation(
                 new CardAnimEventTrigger(
-                    new CardAnimEventTrigger.CardAnimEvent(clickSuppressor.SuppressOwnerTapBehavior), loop: true));
+                    new CardAnimEventTrigger.CardAnimEvent(clickSuppressor.SuppressOwnerTapBehavior), triggerOnCancel: true));
             movingCard.positioner.SetMover(mover);
             movingCard.positioner.QueueAnimation(
                 new CardAnimEventTrigger(
-                    new CardAnimEventTrigger.CardAnimEvent(clickSuppressor.ClearCardTapOverride), loop: true));
+                    new CardAnimEventTrigger.CardAnimEvent(clickSuppressor.ClearCardTapOverride), triggerOnCancel: true));
             movingCard.positioner.QueueAnimation(
                 new CardAnimEventTrigger(
-                    new CardAnimEventTrigger.CardAnimEvent(MarkCardMotionComplete), loop: true));
+                    new CardAnimEventTrigger.CardAnimEvent(MarkCardMotionComplete), triggerOnCancel: true));
 
             // Refreshing after the detach is queued lets the remaining attachments on the owner
             // lay out without the departing card.

@@ -48,6 +48,10 @@ public class CardAnimTimed : CardTransformAnimation
         this.targetTransform.scale = Vector3.one;
     }
 
+    public CardAnimTimed(float duration_s, Space animSpace, Vector3 pos, Quaternion rot) : this(duration_s, animSpace, pos, rot, Vector3.one)
+    {
+    }
+
     public CardAnimTimed(float duration_s, Space animSpace, Vector3 pos, Quaternion rot, Vector3 scale)
     {
         this.durationInSeconds = duration_s;

@@ -31,7 +31,7 @@ public class CardCountStackParts : MonoBehaviour
     //Instead of relying on the serialized field, like inspector card overlay
     private CardBasicGraphicLoader fullCardLoader;
 
-    public void Setup(CardDataRow card, string assetBundleName, bool isThumbnail)
+    public void Setup(CardDataRow card, string assetBundleName, bool isThumbnail = false)
     {
         StoredCard = card;
         // Loading text is hidden at the start and shown again only if the load reports an error.

@@ -26,7 +26,7 @@ public class CardDescriptionModalOption : ModalDrawerOption
 		public string optionType;
 		public bool hideModalContainerOnInspect;
 
-		public CardDescriptionSetupData(bool isPositive, string entityID, string cardID, string actionSourceID, string TitleText, string DescriptionText, string OptionType, bool HideContainerOnCardInspection)
+		public CardDescriptionSetupData(bool isPositive, string entityID, string cardID, string actionSourceID, string TitleText, string DescriptionText, string OptionType, bool HideContainerOnCardInspection = false)
 		{
 			this.isPositive = isPositive;
 			this.fromEntityID = entityID;

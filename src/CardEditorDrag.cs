@@ -3,7 +3,6 @@ using CardDatabase.DataAccess;
 using Rainier.Commerce;
 using SharedLogicUtils;
 using SharedLogicUtils.TelemetryData;
-using TcgProxy;
 using LANNOLIX.Coroutines;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
-using RainierPackage;
 using LANNOLIX.Bundles;
 using UnityEngine;
 

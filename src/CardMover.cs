@@ -290,7 +290,7 @@ public class CardMover : MonoBehaviour
             
             if (activeShadow)
             {
-                parent.ParentAndClear(activeShadow);
+                _CoreUtils.ParentAndClear(parent, activeShadow);
             }
 
             //So that it's not in the wrong layer for mask ops etc

@@ -75,7 +75,7 @@ public class CardPositioner : MonoBehaviour
     /// Stops and cancels animations before ending the mover, so queued animations are cancelled
     /// while the old mover is still recorded.
     /// </summary>
-    public void ReleasePositioner(bool clearLastMover)
+    public void ReleasePositioner(bool clearLastMover = true)
     {
         StopAllAnimations();
         ClearHistory();
@@ -262,7 +262,7 @@ public class CardPositioner : MonoBehaviour
     /// <summary>
     /// Queue the next animation to run if other animations are already running.
     /// </summary>
-    public void QueueAnimation(CardTransformAnimation nextAnim, CardMover providedMover)
+    public void QueueAnimation(CardTransformAnimation nextAnim, CardMover providedMover = null)
     {
         nextAnim.AssignDataProvidingMover(providedMover);
         anims.Enqueue(nextAnim);

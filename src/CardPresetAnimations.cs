@@ -221,7 +221,7 @@ public static class CardPresetAnimations
     /// </summary>
     public static void ReturnFromBigCard(CardPositioner positioner, CardMover mover, RectTransform parentTrans,
         Vector3 cardinitScale,
-        int endingLayer)
+        int endingLayer = -1)
     {
         positioner.StopAllAnimations();
 

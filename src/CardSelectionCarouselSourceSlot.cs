@@ -91,7 +91,7 @@ public class CarouselSourceSlotInfo : ICardSelectionSourceSlot {
 		return SlotArchetype.Equals(archetypeID);
 	}
 
-	public void UpdateSelectability(bool isSelectable, bool darkenUnselectable) {
+	public void UpdateSelectability(bool isSelectable, bool darkenUnselectable = true) {
 		IsSelectable = isSelectable;
 		if (darkenUnselectable) {
 			foreach (var card in CardsInSlot) {

@@ -131,7 +131,7 @@ public class CardSelectionOverlayCustomView_H : PlayerSelectionOverlayCustomView
 
     /// <inheritdoc />
     public override void ShowSubmissionError(string errorTitleLocID, string errorBodyLocID, string errorButtonTextLocID,
-        ButtonClickedEvent errorAction)
+        Button.ButtonClickedEvent errorAction)
     {
         List<BottomButtonSetup> confirmButton = new List<BottomButtonSetup> { new(true, errorButtonTextLocID, true, errorAction) };
 
@@ -153,14 +153,13 @@ public class CardSelectionOverlayCustomView_H : PlayerSelectionOverlayCustomView
 
     public void ReturnCardToSelectionSource(Card3D card)
     {
-        // Hands control of the card to the source as well as ownership.
-        card.SetOwnership(selectionSource, setController:true);
+        card.SetOwnership(selectionSource, gainedFromDrop: true);
     }
 
     public void SendCardToSelectionDestination(Card3D card)
     {
         // Goes to whichever destination is current, carousel or popup.
-        card.SetOwnership(selectionDestination.CurrentDestination, setController:true);
+        card.SetOwnership(selectionDestination.CurrentDestination, gainedFromDrop: true);
     }
 
     public void RefreshSourceValidity()

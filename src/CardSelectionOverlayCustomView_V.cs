@@ -32,7 +32,7 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         CardSelectionOverlay cardOverlay = (CardSelectionOverlay)overlay;
         EntitySelection cardSelection = (EntitySelection)selection.variableSelection;
                 
-        ButtonClickedEvent confirmButtonEvent = new ButtonClickedEvent();
+        Button.ButtonClickedEvent confirmButtonEvent = new Button.ButtonClickedEvent();
         confirmButtonEvent.AddListener(cardOverlay.SubmitClicked);
         
         string descriptionLocId;

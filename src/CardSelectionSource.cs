@@ -753,9 +753,7 @@ public class CardSelectionSource : SelectionCardOwner, ICardDropTarget, ISortedS
         if (!CanReceiveDrop(card))
             return false;
 
-        // Original-position registration is off, so a card dropped back does not record the panel
-        // as its new origin.
-        card.SetOwnership(this, allowOriginalPosRegistration: false);
+        card.SetOwnership(this, gainedFromDrop: false);
         return true;
     }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using LANNOLIX.AnywhereCoroutine;
 
 /// <summary>
 /// UI card with a clickable button; shows name and bundle text until the art bundle load starts.

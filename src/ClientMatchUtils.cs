@@ -1,6 +1,5 @@
 using MatchLogic;
 using CardDatabase.DataAccess;
-using CardKeywordCollections;
 
 public static class ClientMatchUtils
 {

@@ -1,5 +1,6 @@
 using System.Collections;
 using MatchLogic;
+using static Board;
 using LANNOLIX.Localization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -213,7 +214,7 @@ public class ClientUiTriggerOperation : MatchOperation
         card.positioner.SetMover(MatchManager.instance.KnockoutMover);
         card.positioner.QueueAnimation(
             new CardAnimEventTrigger(
-                new CardAnimEventTrigger.CardAnimEvent(MarkCardKOMotionComplete), loop: true));
+                new CardAnimEventTrigger.CardAnimEvent(MarkCardKOMotionComplete), triggerOnCancel: true));
         card.SetKoFlag(true);
 
         // play ko effects that need to loop

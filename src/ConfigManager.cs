@@ -24,7 +24,6 @@ using UnityEngine;
 using Rainier.Configurations;
 using RainierClientSDK;
 using AltUnityTesterNameSpace;
-using _Rainier.Dialogue.Source.Content;
 using RainierClientSDK.source.Inventory.Deck;
 using SharedSDKUtils;
 
@@ -317,6 +316,13 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
     public static async Task<ConfigDocument> GetDocumentAsync(string documentName, string version, Action<ErrorResponse> onError)
     {
         return await GetDocumentAsync(ConfigUtils.GetDocumentID(documentName, version), onError);
+    }
+
+    /// <summary>The named document of the given version from this manager's loader, or null when it fails.</summary>
+    public Task<ConfigDocument> RequestConfigAsync(string documentName, string version)
+    {
+        string id = ConfigUtils.GetDocumentID(documentName, version);
+        return GetConfigLoader(id).GetDocumentAsync(id, null);
     }
 
     /// <summary>

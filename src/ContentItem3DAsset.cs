@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CardDatabase.DataAccess;
 using RainierClientSDK;
-using Shared.Server;
 using LANNOLIX.Coroutines;
 using UnityEngine;
 

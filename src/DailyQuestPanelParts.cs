@@ -1,6 +1,7 @@
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.DataTypes.Quest;
 using SharedLogicUtils.source;
+using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.Quest.Responses;
 using System;
 using System.Collections;
@@ -484,14 +485,14 @@ public class DailyQuestPanelParts : MonoBehaviour, IOverlayBlurProvider
     {
         if (OverlayAnimationsProvider)
         {
-            OverlayAnimationsProvider.AnimateOverlayBlur(show: true);
+            OverlayAnimationsProvider.AnimateOverlayBlur(true);
         }
     }
     public void CloseBlur()
     {
         if (OverlayAnimationsProvider)
         {
-            OverlayAnimationsProvider.AnimateOverlayBlur(show: false);
+            OverlayAnimationsProvider.AnimateOverlayBlur(false);
         }
     }
 }

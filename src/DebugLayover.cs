@@ -141,7 +141,7 @@ public class DebugLayover : MonoSingleton<DebugLayover> {
     /// </summary>
     /// <param name="t">The parent class for the commands and variables being registered.</param>
     /// <param name="variablePath">The parent UI path for the variables, both for layover navigation and variable lookup.</param>
-    public void RegisterAllStaticEntriesForClass(Type t, [CanBeNull] string variablePath){
+    public void RegisterAllStaticEntriesForClass(Type t, [CanBeNull] string variablePath = null){
         RegisterStaticCommands(t);
         RegisterStaticProperties(variablePath, t);
     }
@@ -362,14 +362,14 @@ public class DebugLayover : MonoSingleton<DebugLayover> {
                 //  a debug UI element's onHideEnd callback, for example).
                 return navigation;
             }
-            navigation.Initialize(this, UIPool);
+            navigation.Initialize(this, UIPool, null);
         }
         return navigation;
     }
 
     public DebugCommandDefinition.ResultCode RunLegacyCommandAtPath(string path){
         if (legacyCommandRegistry.TryGetValue(path, out DebugLayoverButton.SetupParams buttonParams)) {
-            return buttonParams.RunDebugAction(printOutput: true);
+            return buttonParams.RunDebugAction(ignoreLegacyCommandRouting: true);
         }
         // An unknown path is logged and reported as a not-found result code rather than thrown.
         UnityEngine.Debug.LogError($"No legacy command registered at path: {path}");

@@ -30,7 +30,7 @@ public abstract class DebugLayoverDataEntryUiElement<TSetup, TOutput>: DebugLayo
         // The display shows the raw value before normalising.
         UpdateValueDisplay(newValue);
         newValue = NormalizeModifiedValue(newValue);
-        SetterInterface?.UpdateCachedValue(newValue: newValue);
+        SetterInterface?.UpdateCachedValue(newValue);
 
         if (SetterInterface?.ShouldInvokeValueChangedCallback ?? false)
         {
@@ -39,7 +39,7 @@ public abstract class DebugLayoverDataEntryUiElement<TSetup, TOutput>: DebugLayo
             if (GetVariableScope() == DataScope.Global && linkedGroup is IDebugCommandUser commandUser)
                 InjectSetVariableCommandHistory(commandUser);
 
-            SetterInterface?.InvokeValueChangedCallback(newValue: newValue);
+            SetterInterface?.InvokeValueChangedCallback(newValue);
         }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using RainierDebug.source.UI;
 using LANNOLIX.Letterboxing;
 using LANNOLIX.SimpleExtensions;
 using UnityEngine;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using LANNOLIX.Localization;
 using LANNOLIX.Coroutines;
 using LANNOLIX.UI;
-using CardFiltersData;
+using static CardFiltersData;
 using EnhancedUI.EnhancedScroller;
 
 [RequireComponent(typeof(EnhancedScroller))]

@@ -50,7 +50,7 @@ public class DeckImportDataManager: MonoSingleton<DeckImportDataManager> {
         return result;
     }
 
-    public IEnumerator RequestDeckImportData(Action onDataRefreshed) {
+    public IEnumerator RequestDeckImportData(Action onDataRefreshed = null) {
         if (deckImportDataRequest == null) {
             yield break;
         }

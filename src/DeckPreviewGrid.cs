@@ -12,7 +12,6 @@ using SharedLogicUtils.source.DataTypes;
 using RainierClientSDK.source.Needs;
 using AltUnityTesterInternal;
 using RainierClientSDK.source.Analytics;
-using ClientGTMCommands;
 using AltUnityTester.AltUnityDriver.Commands;
 
 public class DeckPreviewGrid : MonoBehaviour, IAdjacentArchetypeCardStackProvider

@@ -108,7 +108,7 @@ public static class EffectDescriptionGenerator
         }
 
         string localizedName = RichTextReplacementHelper.GetRichTextAttackName(cardFromDatabase.LocalizedCardName);
-        bool isDaldedor = cardFromDatabase.Category == CardCategory.Daldedor;
+        bool isDaldedor = cardFromDatabase.GetCardCategory() == CardCategory.Daldedor;
         return (true, localizedName, sourceCardID, isDaldedor);
     }
 

@@ -54,9 +54,9 @@ public abstract class EntitySelectionOverlayCustomView_V : PlayerSelectionOverla
     }
 
     public override void ShowSubmissionError(string errorTitleLocID, string errorBodyLocID, string errorButtonTextLocID,
-        ButtonClickedEvent errorAction)
+        Button.ButtonClickedEvent errorAction)
     {
-        ModalDrawerSetupData dataSetup = new ModalDrawerSetupData(errorTitleLocID, confirmButtonSetup:new BottomButtonSetup(false, "global_close", true, null), enableBlocker:ModalElementContainer.BlockerState.BLOCK);
+        ModalDrawerSetupData dataSetup = new ModalDrawerSetupData(errorTitleLocID, new BottomButtonSetup(false, "global_close", true, null), new AuxiliaryButtonSetup(), ModalElementContainer.BlockerState.BLOCK);
         List<ModalDrawerOption.ModalOptionSetupData> customSections = new List<ModalDrawerOption.ModalOptionSetupData>()
         {
             new SimpleMessageModalOption.SimpleMessageSetupData(errorBodyLocID),

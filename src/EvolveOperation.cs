@@ -114,14 +114,14 @@ public class EvolveOperation : MatchOperation
     private static void ProcessEvolutionSwap(Card3D originalCard, Card3D newCard)
     {
         newCard.OverrideOwnerTapBehavior(new CardInteractionBlock());
-        PlayerPos currentOwner = MatchLogic.Board.GetPlayerPos(originalCard.CurrentOwnerBoardPos);
+        PlayerPos currentOwner = Board.GetPlayerPos(originalCard.CurrentOwnerBoardPos);
         PlayerController controller = MonoSingleton<MatchManager>.instance.board.GetPlayer(originalCard.playerID);
         int bench_index = -1;
         // The view mode is saved before the swap so the effect matches how the original card
         // looked.
         CardViewMode prevolveViewMode = originalCard.view.cardViewMode;
 
-        if (currentOwner == MatchLogic.PlayerPos.BENCH)
+        if (currentOwner == PlayerPos.BENCH)
         {
             bench_index = controller.bench.GetSlotIndex(originalCard);
         }
@@ -130,7 +130,7 @@ public class EvolveOperation : MatchOperation
         originalCard.SetOwnership(newCard);
         newCard.positioner.StopAllAnimations();
 
-        if (currentOwner == MatchLogic.PlayerPos.BENCH)
+        if (currentOwner == PlayerPos.BENCH)
         {
             controller.bench.TakeOwnershipAtIndex(newCard, bench_index);
         }
@@ -182,10 +182,10 @@ public class EvolveOperation : MatchOperation
 
         PlayerController localPlayerController = MonoSingleton<MatchManager>.instance.board.GetPlayer(formerlyEvolvedCard.playerID);
 
-        PlayerPos originalCardCurrentOwnerPlayerPos = MatchLogic.Board.GetPlayerPos(newlyDevolvedCard.CurrentOwnerBoardPos);
+        PlayerPos originalCardCurrentOwnerPlayerPos = Board.GetPlayerPos(newlyDevolvedCard.CurrentOwnerBoardPos);
 
         int originalCardBenchSlotIndex = -1;
-        if (originalCardCurrentOwnerPlayerPos == MatchLogic.PlayerPos.BENCH)
+        if (originalCardCurrentOwnerPlayerPos == PlayerPos.BENCH)
         {
             // The slot is found from the evolved card while it still holds that slot, before the
             // devolved card takes it.
@@ -196,7 +196,7 @@ public class EvolveOperation : MatchOperation
         PlayerCardOwner tempOwner = MonoSingleton<MatchManager>.instance.TempOwner;
 
         //update ownership of the card being devolved to
-        if (originalCardCurrentOwnerPlayerPos == MatchLogic.PlayerPos.BENCH)
+        if (originalCardCurrentOwnerPlayerPos == PlayerPos.BENCH)
         {
             localPlayerController.bench.TakeOwnershipAtIndex(newlyDevolvedCard, originalCardBenchSlotIndex);
         }
@@ -226,7 +226,7 @@ public class EvolveOperation : MatchOperation
         formerlyEvolvedCard.health.ClearDamage();
 
         // Only the bench path moves the evolved card to the temp owner here.
-        if (originalCardCurrentOwnerPlayerPos == MatchLogic.PlayerPos.BENCH)
+        if (originalCardCurrentOwnerPlayerPos == PlayerPos.BENCH)
         {
             //Move the evolved card to the temp owner
             formerlyEvolvedCard.SetOwnership(tempOwner);
@@ -311,11 +311,11 @@ public class EvolveOperation : MatchOperation
     {
         Card3D prevolveCard = MonoSingleton<MatchManager>.instance.GetCard(delta.evolvedCardFromAddress.entityID, delta.evolvedCardFromAddress.pos);
         Card3D evolvedCard = MonoSingleton<MatchManager>.instance.GetCard(delta.evolvingCardAddress.entityID, BoardPos.NONE);
-        PlayerPos currentOwner = MatchLogic.Board.GetPlayerPos(evolvedCard.CurrentOwnerBoardPos);
+        PlayerPos currentOwner = Board.GetPlayerPos(evolvedCard.CurrentOwnerBoardPos);
         PlayerController controller = MonoSingleton<MatchManager>.instance.board.GetPlayer(evolvedCard.playerID);
         int bench_index = -1;
 
-        if (currentOwner == MatchLogic.PlayerPos.BENCH)
+        if (currentOwner == PlayerPos.BENCH)
         {
             bench_index = controller.bench.GetSlotIndex(evolvedCard);
         }
@@ -325,7 +325,7 @@ public class EvolveOperation : MatchOperation
         evolvedCard.positioner.StopAllAnimations();
         prevolveCard.positioner.StopAllAnimations();
 
-        if (currentOwner == MatchLogic.PlayerPos.BENCH)
+        if (currentOwner == PlayerPos.BENCH)
         {
             controller.bench.TakeOwnershipAtIndex(prevolveCard, bench_index);
         }

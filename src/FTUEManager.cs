@@ -503,7 +503,7 @@ public class FTUEManager : ManagerSingleton<FTUEManager>
         });
     }
 
-    public void IncrementCheckpoint(int stepID, string stepName, bool checkQuest, Action<bool> onComplete)
+    public void IncrementCheckpoint(int stepID, string stepName, bool checkQuest = false, Action<bool> onComplete = null)
     {
         List<Dictionary<string, object>> keysToAdd = new List<Dictionary<string, object>>();
         keysToAdd.Add(CreateFTUEAnalyticsEvent(stepID, stepName)); // Complete the  step

@@ -318,7 +318,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		{
 			ManagerSingleton<AvatarManager>.instance.ParentAvatars(_avatarViewParts.playerAvatarTransformHolder, _avatarViewParts.opponentAvatarTransformHolder);
 		}
-		ManagerSingleton<AvatarManager>.instance.LoadLighting(isMain: true, AvatarLighting.Profile);
+		ManagerSingleton<AvatarManager>.instance.LoadLighting(isPlayer: true, AvatarLighting.Profile);
 		AnywhereCoroutine.Instance.unmanaged.StartCoroutine(IE_InitializeProfile());
 		base.Initialize();
 	}
@@ -408,8 +408,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void OpenSortingPanel()
 	{
-		BottomButtonSetup bottomButtonSetup = new BottomButtonSetup(showButton: true, "global_close", centered: true);
-		AuxiliaryButtonSetup auxButtonSetup = new AuxiliaryButtonSetup(showButton: false);
+		BottomButtonSetup bottomButtonSetup = new BottomButtonSetup(show: true, "global_close", close: true);
+		AuxiliaryButtonSetup auxButtonSetup = new AuxiliaryButtonSetup(show: false);
 		ModalDrawerSetupData drawerSetupData = new ModalDrawerSetupData("global_sortby", null, bottomButtonSetup, auxButtonSetup, ModalElementContainer.BlockerState.CLOSE);
 		List<ModalDrawerOption.ModalOptionSetupData> optionDatas = new List<ModalDrawerOption.ModalOptionSetupData>
 		{
@@ -523,9 +523,9 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		if ((bool)_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.Activate();
-			_avatarViewParts.avatarCameraController.ResetCharacterOrientation(instantlyMove: true);
-			_avatarViewParts.avatarCameraController.MoveToFocalPoint(CameraFocalPoints.Overview, instantlyMove: true);
-			_avatarViewParts.SetDisplayItems(display: true);
+			_avatarViewParts.avatarCameraController.ResetCharacterOrientation(snap: true);
+			_avatarViewParts.avatarCameraController.MoveToFocalPoint(CameraFocalPoints.Overview, snap: true);
+			_avatarViewParts.SetDisplayItems(turnOn: true);
 		}
 		_playerInventory.InitializeCurrentOutfit();
 		SetState(-1);
@@ -547,7 +547,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		SaveCustomizations();
 		if ((bool)_avatarViewParts)
 		{
-			_avatarViewParts.SetDisplayItems(display: false);
+			_avatarViewParts.SetDisplayItems(turnOn: false);
 			_avatarViewParts.avatarCameraController.DeActivate();
 		}
 		SetCurrentAvatarStateAndItemsMenu(CurrentAvatarUIState.Closed);
@@ -888,7 +888,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			CustomizationItem customizationItem = list[i];
 			customizationItem.Setup(_currSortedItemData[i].ID, i);
 			customizationItem.SetOwned(IsOwned(_currSortedItemData[i]));
-			customizationItem.SetSelection(sel: false);
+			customizationItem.SetSelection(isSelected: false);
 		}
 		// Continues from where the previous loop stopped, hiding pooled items beyond the current
 		// data count.
@@ -902,7 +902,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		// Reads the slot at _selectedItem, which assumes the pool holds at least as many items as
 		// the sorted data.
 		CustomizationItem currentItemList = GetCurrentItemList()[_selectedItem];
-		currentItemList.SetSelection(sel: true);
+		currentItemList.SetSelection(isSelected: true);
 		if (flag)
 		{
 			_itemNameGO.SetActive(false);
@@ -973,8 +973,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		if (_purchaseAvailable)
 		{
 			_purchaseAvailable = false;
-			GetCurrentItemList()[_selectedItem].SetSelection(sel: false);
-			GetCurrentItemList()[_selectedItem].SetBuyIcon(onOff: false);
+			GetCurrentItemList()[_selectedItem].SetSelection(isSelected: false);
+			GetCurrentItemList()[_selectedItem].SetBuyIcon(setIcon: false);
 			SetSelectedItem(_lastSelectedOwnedItem, preview: true);
 		}
 		_openedCategory = -1;
@@ -992,8 +992,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		// A second tap on the same unowned item opens the purchase confirmation.
 		if (_selectedItem != idx)
 		{
-			GetCurrentItemList()[_selectedItem].SetSelection(sel: false);
-			GetCurrentItemList()[_selectedItem].SetBuyIcon(onOff: false);
+			GetCurrentItemList()[_selectedItem].SetSelection(isSelected: false);
+			GetCurrentItemList()[_selectedItem].SetBuyIcon(setIcon: false);
 			if (IsOwned(_currSortedItemData[idx]))
 			{
 				string text = _currSortedItemData[idx].ID;
@@ -1009,10 +1009,10 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			}
 			else
 			{
-				GetCurrentItemList()[_selectedItem].SetBuyIcon(onOff: false);
+				GetCurrentItemList()[_selectedItem].SetBuyIcon(setIcon: false);
 				_purchaseAvailable = true;
 				SetSelectedItem(idx, preview: true);
-				GetCurrentItemList()[idx].SetBuyIcon(onOff: true);
+				GetCurrentItemList()[idx].SetBuyIcon(setIcon: true);
 			}
 		}
 		else if (_selectedCategory == 10 || _selectedCategory == 12)
@@ -1059,10 +1059,10 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			{
 				List<BottomButtonSetup> buttonData = new List<BottomButtonSetup>
 				{
-					new BottomButtonSetup(showButton: true, "global_cancel", centered: true, _purchaseCancelEvt),
-					new BottomButtonSetup(showButton: true, "global_purchase", centered: true, _purchaseConfirmEvt)
+					new BottomButtonSetup(show: true, "global_cancel", close: true, _purchaseCancelEvt),
+					new BottomButtonSetup(show: true, "global_purchase", close: true, _purchaseConfirmEvt)
 				};
-				AuxiliaryButtonSetup auxButtonSetup = new AuxiliaryButtonSetup(showButton: false);
+				AuxiliaryButtonSetup auxButtonSetup = new AuxiliaryButtonSetup(show: false);
 				_landscapePopupData = new ModalPopupSetupData("global_confirm_purchase_question", null, buttonData, auxButtonSetup, ModalElementContainer.BlockerState.BLOCK, CommonPopupSettings.PopupWidth, Vector2.zero, ModalPopupSetupData.PositionMode.ANCHORED_POS);
 			}
 			ManagerSingleton<RainierManager>.instance.genericModalPopup.SetupModalDrawer(_landscapePopupData, new List<ModalDrawerOption.ModalOptionSetupData>
@@ -1073,8 +1073,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		}
 		if (_portraitDrawerData == null)
 		{
-			BottomButtonSetup bottomButtonSetup = new BottomButtonSetup(showButton: true, "global_cancel", centered: true, _purchaseCancelEvt);
-			AuxiliaryButtonSetup auxButtonSetup2 = new AuxiliaryButtonSetup(showButton: false);
+			BottomButtonSetup bottomButtonSetup = new BottomButtonSetup(show: true, "global_cancel", close: true, _purchaseCancelEvt);
+			AuxiliaryButtonSetup auxButtonSetup2 = new AuxiliaryButtonSetup(show: false);
 			_portraitDrawerData = new ModalDrawerSetupData("global_confirm_purchase", null, bottomButtonSetup, auxButtonSetup2, ModalElementContainer.BlockerState.BLOCK);
 		}
 		ManagerSingleton<RainierManager>.instance.genericModalDrawer.UpdateModalDrawer(_portraitDrawerData, new List<ModalDrawerOption.ModalOptionSetupData>
@@ -1229,7 +1229,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void SelectNextItem(int direction)
 	{
-		GetCurrentItemList()[_selectedItem].SetSelection(sel: false);
+		GetCurrentItemList()[_selectedItem].SetSelection(isSelected: false);
 		int num = _selectedItem + direction;
 		// When unowned items are hidden, wrapping is limited to the owned count. This matches the
 		// visible items only if owned items come first, which is the Owned sort. A count of zero
@@ -1266,7 +1266,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	private void SetSelectedItem(int itemIndex, bool preview = false)
 	{
 		_selectedItem = itemIndex;
-		GetCurrentItemList()[itemIndex].SetSelection(sel: true);
+		GetCurrentItemList()[itemIndex].SetSelection(isSelected: true);
 		if (IsPhraseCategory((SharedSDKUtils.AvatarCustomizationType)_selectedCategory))
 		{
 			_phraseDisplay.Show(_currSortedItemData[itemIndex].ID);
@@ -1286,8 +1286,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	private void SetSelectedItemIcons()
 	{
-		GetCurrentItemList()[_selectedItem].SetOwned(owned: true);
-		GetCurrentItemList()[_selectedItem].SetSelection(sel: true);
+		GetCurrentItemList()[_selectedItem].SetOwned(isOwned: true);
+		GetCurrentItemList()[_selectedItem].SetSelection(isSelected: true);
 	}
 
 	private List<CustomizationItem> GetCurrentItemList()
@@ -1334,8 +1334,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		{
 			yield return null;
 		}
-		GetCurrentItemList()[_selectedItem].SetSelection(sel: false);
-		GetCurrentItemList()[_selectedItem].SetBuyIcon(onOff: false);
+		GetCurrentItemList()[_selectedItem].SetSelection(isSelected: false);
+		GetCurrentItemList()[_selectedItem].SetBuyIcon(setIcon: false);
 		SetSelectedItem(_lastSelectedOwnedItem, preview: true);
 		PurchaseDrawerClosed();
 	}

@@ -141,7 +141,7 @@ using UnityEngine.UI;
 
         /// <inheritdoc />
         public override void ShowSubmissionError(string errorTitleLocID, string errorBodyLocID,
-            string errorButtonTextLocID, ButtonClickedEvent errorAction)
+            string errorButtonTextLocID, Button.ButtonClickedEvent errorAction)
         {
             List<BottomButtonSetup> confirmButton = new()
             {

@@ -34,8 +34,8 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         handOverlay.HandController.RequestSelection(validOptions);
 
         // Modal Drawer
-        var drawerSetupData = new ModalDrawerSetupData("", new BottomButtonSetup(replayModeActive: false, "global_close", showBottomButton: true),
-            overlayToggleSetup: GetBoardInspectionAuxSetup(handOverlay), blockState: ModalElementContainer.BlockerState.BLOCK,
+        var drawerSetupData = new ModalDrawerSetupData("", new BottomButtonSetup(false, "global_close", true),
+            GetBoardInspectionAuxSetup(handOverlay), ModalElementContainer.BlockerState.BLOCK,
             headerType: UIDrawer.ModalDrawerHeaderType.DEFAULT);
         List<ModalDrawerOption.ModalOptionSetupData> drawerOptions = new List<ModalDrawerOption.ModalOptionSetupData>()
         {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening.Plugins;
-using Massive;
 using LANNOLIX.AssetBundleSystem;
 using LANNOLIX.Collections.Reorderable;
 using LANNOLIX.Coroutines;

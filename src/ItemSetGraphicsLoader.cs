@@ -6,8 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using UIHelpers;
-using Serialization;
 using RainierClientSDK;
 using TMPro;
 using SharedLogicUtils.DataActions;

@@ -10,6 +10,7 @@ using LANNOLIX.Localization;
 using LANNOLIX.PTCS;
 using LANNOLIXExtensions;
 using UnityEngine;
+using LANNOLIX.Rainier.Client3rdParty.Core;
 using UnityEngine.Events;
 using _Rainier.Scripts.Network;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using _Rainier.Scripts.Decorators;
-using _Rainier.Scripts.Game.Cards.Entity.CardScripts;
 using LANNOLIX.Commands;
 using LANNOLIX.Coroutines;
 using UnityEngine;

@@ -5,10 +5,7 @@ using DG.Tweening;
 using LANNOLIX;
 using LANNOLIX.Audio.API;
 using LANNOLIX.Collections.Reorderable;
-using AssetBundleSystem;
 using UnityEngine;
-using static RainierCommand.BoardEvolveChange;
-using static RainierCommand.Command_InflictSpecialCondition;
 
 public class MatchAudioCollection : RainierAudioCollection
 {

@@ -6,7 +6,9 @@ public enum PlayerID
 {
     UNKNOWN = -1,
     LOCAL = 0,
-    OPPONENT = 1
+    OPPONENT = 1,
+    PLAYER = LOCAL, Local = LOCAL, Self = LOCAL, ME = LOCAL, Player1 = LOCAL, PLAYER_ZERO = LOCAL,
+    Opponent = OPPONENT, PLAYER_ONE = OPPONENT
 }
 
 /// <summary>
@@ -23,6 +25,7 @@ public enum PlayerPos
     ACTIVE,
     LOSTZONE,
     PRIZE,
-    PENDING
+    PENDING,
+    COUNT
 }
 #pragma warning restore 1591

@@ -332,7 +332,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
   [SerializeField]
   ModalDrawerBuilder inSceneOverlayContainer;
 
-  [Rainier.Scripts.Decorators.RequiredDecorator("Need a cleanup handler referenced to release cards.")]
+  [_Rainier.Scripts.Decorators.RequiredDecorator("Need a cleanup handler referenced to release cards.")]
   [SerializeField]
   private MatchCleanup cleanupHandler;
   public ClientOperationLock OpLock { get; private set; } = new ClientOperationLock();
@@ -369,7 +369,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
       }
       else
       {
-        GameObject letterBoxCamera = CoreUtils.FindChildByName(cam.gameObject, "LetterboxCamera");
+        GameObject letterBoxCamera = _Rainier.Scripts.Utils.CoreUtils.FindChildByName(cam.gameObject, "LetterboxCamera");
 
         if (letterBoxCamera)
           letterBoxCamera.SetActive(false);
@@ -557,7 +557,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
 
     matchInfoSidebar.SetupSidebarFromMatchSettings(NetworkMatchController.gameplayType, NetworkMatchController.gameMode);
 
-    ManagerSingleton<FXManager>.instance.ProcessBoardEffects(CustomBoardFXType.Setup);
+    ManagerSingleton<FXManager>.instance.ProcessBoardEffects(CustomBoardFXType.Setup, true);
 
     SetupPhaseAudio();
     SetState(MatchState.Setup);
@@ -1200,7 +1200,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
 				AnywhereCoroutine.Instance.unmanaged.StopCoroutine(timeoutControl);
 			}
 
-			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(MatchNetworkParser.ForceMatchLossAfterConcedeTimeout(trueTimeout: true));
+			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(MatchNetworkParser.ForceMatchLossAfterConcedeTimeout(skipTimer: true));
 		}
 	}
 
@@ -1210,7 +1210,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
     RefreshVisibleActionDisplays();
 
     ManagerSingleton<FXManager>.instance._board3dViewController.SetBoardTurnIndicator(whoseTurn);
-    ManagerSingleton<FXManager>.instance.ProcessBoardEffects(whoseTurn == MatchState.LocalTurn ? CustomBoardFXType.YourTurn : CustomBoardFXType.OpponentTurn);
+    ManagerSingleton<FXManager>.instance.ProcessBoardEffects(whoseTurn == MatchState.LocalTurn ? CustomBoardFXType.PlayerTurnStart : CustomBoardFXType.OpponentTurnStart, whoseTurn == MatchState.LocalTurn);
   }
 
   public void RefreshVisibleActionDisplays()
@@ -1349,7 +1349,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
     }
   }
 
-  public void ProcessCardPickupBoardHighlights(Card3D card, bool turnOn)
+  public void ProcessCardPickupBoardHighlights(Card3D card, bool turnOn = true)
   {
     if (card.cardInfo.placeableBoardPos.Count > 0)
     {
@@ -1369,7 +1369,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
     }
   }
 
-  public void SetupDroppableHighlightsForOwnersWithDropOverrides(bool turnOn)
+  public void SetupDroppableHighlightsForOwnersWithDropOverrides(bool turnOn = true)
   {
     foreach (var owner in board.GetPlayer(PlayerID.LOCAL).GetAllPlayerSlots())
     {

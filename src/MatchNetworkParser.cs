@@ -1,11 +1,8 @@
-using Client.Content.DataAccess;
 using CardDatabase.DataAccess;
 using MatchLogic;
-using NetworkHelpers;
 using Platform.Sdk;
 using RainierClientSDK;
 using RainierCompendium;
-using Report;
 using LANNOLIX.Coroutines;
 using LANNOLIX.NetworkSystem;
 using LANNOLIXEventDispatchAPI;
@@ -16,10 +13,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Telemetry;
-using UI_Effects;
 using UnityEngine;
 using UnityEngine.Events;
-using SharedSDKUtils = RainierClientSDK.SharedSDKUtils;
 using LANNOLIX.NewRelic;
 
 /// <summary>
@@ -762,8 +757,8 @@ public class MatchNetworkParser : MatchComponent
         foreach (var metaDataKey in SidebarConfigHelper.AllSingleUseMetaDataKeys)
         {
             player.ToggleSingleUseActionToken(
-                metaDataKey: SidebarConfigHelper.GetSingleUseStringKeyForMetaDataKey(metaDataKey),
-                enable: playerEntity.HasMetaData(metaDataKey));
+                singleUseActionKey: SidebarConfigHelper.GetSingleUseStringKeyForMetaDataKey(metaDataKey),
+                state: playerEntity.HasMetaData(metaDataKey));
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GameSettings;
 using MatchLogic;
 using NewRelicPost;
 using UnityEngine;
@@ -44,7 +43,7 @@ public abstract class MatchOperation
     /// <param name="mod">If not reacting to server-communicated modification, mod can be 
     ///                   provided as null
     ///                   </param>
-    protected MatchOperation( MatchOperationResult operation, ActionModification mod ) {
+    protected MatchOperation( MatchOperationResult operation, ActionModification mod = null ) {
         this.operation = operation;
         this.baseMod = mod;
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AvatarCustomization.ManagerUtility;
 using LANNOLIX.Coroutines;
 using Newtonsoft.Json;
 using RainierClientSDK.source.EndGameStats;
@@ -370,7 +369,7 @@ public class MatchResultsScreenOverlay : MonoBehaviour
     {
         MonoSingleton<MatchManager>.instance?.CloseEverythingForMatchEnd();
         ManagerSingleton<FXManager>.instance?.ProcessBoardEffects(
-            didWin ? CustomBoardFXType.money_time : CustomBoardFXType.money_time_fail, true);
+            didWin ? CustomBoardFXType.Victory : CustomBoardFXType.Loss, true);
 
         outroController.ShowMatchResultOverlay(didWin, gameEndReasonLocID);
         

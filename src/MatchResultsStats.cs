@@ -3,7 +3,7 @@ using SharedSDKUtils;
 using UnityEngine;
 using UnityEngine.Serialization;
 using LANNOLIX.Localization;
-using static MatchLogic;
+using MatchLogic;
 using static MatchLogic.EndGameModification;
 
 public class MatchResultsStats : MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections;
 using CardDatabase.DataAccess;
-using RainierExtensions_LANNOLIX;
 using SharedSDKUtils;
 using LANNOLIX.Localization;
 using UnityEngine;

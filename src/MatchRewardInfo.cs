@@ -1,5 +1,4 @@
 using _Rainier._Core.Scripts.Utils;
-using ExpansionChallenge;
 using RainierClientSDK.source.Commerce;
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.source.DataTypes;

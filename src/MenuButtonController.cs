@@ -27,7 +27,7 @@ public class MenuButtonController : MonoBehaviour
         public bool isOverlay;
         public bool isPopup;
 
-        public MenuElement(string tag, Selectable element)
+        public MenuElement(string tag, Selectable element = null)
         {
             this.tag = tag;
             this.element = element;

@@ -37,9 +37,9 @@ public class ModalPopup : ModalElementContainer
             controlledRect.SetSizeDeltaY(0.0f);
 
             // Position
-            if (modalPopupSetupData.PositionType == ModalPopupSetupData.PositionMode.RELATIVE)
+            if (modalPopupSetupData.PositionType == ModalPopupSetupData.PositionMode.ANCHORED_POS)
             {
-                // RELATIVE uses Position as the anchored position directly; SCREEN_SPACE converts
+                // ANCHORED_POS uses Position as the anchored position directly; SCREEN_SPACE converts
                 // it from screen coordinates. Any other mode leaves the position unchanged.
                 controlledRect.anchoredPosition = modalPopupSetupData.Position;
             }

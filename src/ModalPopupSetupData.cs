@@ -21,8 +21,13 @@ public class ModalPopupSetupData : ModalContainerSetupData
 		SCREEN_SPACE	// popup position is absolute screen space from bottom-left (e.g. 0, 0) to top-right (e.g. Screen.width, Screen.height)
 	}
 	
-	public ModalPopupSetupData(string title, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup, ModalElementContainer.BlockerState bgTapMode, float width, Vector2 position, PositionMode positionMode, UnityAction onClose = null, ModalPopup.FancyHeaderSetup fancyHeader = null, bool isCloseableViaAutomation = false)
-	: base(title, buttonSetup, auxSetup, bgTapMode, onClose, isCloseableViaAutomation)
+	public ModalPopupSetupData(string title, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup, ModalElementContainer.BlockerState bgTapMode = ModalElementContainer.BlockerState.CLOSE)
+	: this(title, buttonSetup, auxSetup, bgTapMode, CommonPopupSettings.PopupWidth)
+	{
+	}
+
+	public ModalPopupSetupData(string title, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup, ModalElementContainer.BlockerState bgTapMode, float width, Vector2 position = default, PositionMode positionMode = PositionMode.ANCHORED_POS, UnityAction onCloseAction = null, ModalPopup.FancyHeaderSetup fancyHeader = null, bool isCloseableViaAutomation = false)
+	: base(title, buttonSetup, auxSetup, bgTapMode, onCloseAction, isCloseableViaAutomation)
 	{
 		Width		 = width;
 		Position	 = position;
@@ -30,7 +35,12 @@ public class ModalPopupSetupData : ModalContainerSetupData
 		FancyHeaderSetup = fancyHeader;
 	}
 
-	public ModalPopupSetupData(string titleLocID, object[] titleArgs, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup, ModalElementContainer.BlockerState bgTapMode, float width, Vector2 position, PositionMode positionMode, UnityAction onClose = null, ModalPopup.FancyHeaderSetup fancyHeader = null, bool isCloseableViaAutomation = false)
+	public ModalPopupSetupData(string titleLocID, object[] titleArgs, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup = default, ModalElementContainer.BlockerState bgTapMode = ModalElementContainer.BlockerState.CLOSE)
+	: this(titleLocID, titleArgs, buttonSetup, auxSetup, bgTapMode, CommonPopupSettings.PopupWidth)
+	{
+	}
+
+	public ModalPopupSetupData(string titleLocID, object[] titleArgs, List<BottomButtonSetup> buttonSetup, AuxiliaryButtonSetup auxSetup, ModalElementContainer.BlockerState bgTapMode, float width, Vector2 position = default, PositionMode positionMode = PositionMode.ANCHORED_POS, UnityAction onClose = null, ModalPopup.FancyHeaderSetup fancyHeader = null, bool isCloseableViaAutomation = false)
 	: base(titleLocID, titleArgs, buttonSetup, auxSetup, bgTapMode, onClose, isCloseableViaAutomation)
 	{
 		Width		 = width;

@@ -3,7 +3,7 @@ using System.Linq;
 using CardDatabase.DataAccess;
 using RainierShared;
 using Rainier.Deck.DeckValidation;
-using SharedSDKUtils.DeckValidation.DeckValidationService;
+using static SharedSDKUtils.DeckValidation.DeckValidationService;
 using LANNOLIX.Commands;
 using LANNOLIX.Data;
 using LANNOLIX.Localization;

@@ -58,5 +58,7 @@ public enum MoverType
     Shuffle,
     DeckLift,
     Combination,
-    TinyBoard
+    TinyBoard,
+    Null = Default,
+    None = Default
 }

@@ -62,7 +62,7 @@ public class MulliganController
     /// <summary>
     /// Player IDs other than LOCAL or OPPONENT are ignored.
     /// </summary>
-    public void AddMulligan(MatchLogic.PlayerID player, List<string> entityIds)
+    public void AddMulligan(PlayerID player, List<string> entityIds)
     {
         if (player == PlayerID.LOCAL)
         {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using _Rainier.Scripts;
 using _Rainier.Scripts.Decorators;
-using static MatchLogic.MulliganController;
+using static MulliganController;
 
 public class MulliganDisplayOverlay : BattleMenu
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using LANNOLIX.Commands;
 using LANNOLIX.Localization;
 using UnityEngine;
-using static MatchLogic.MulliganController;
+using static MulliganController;
 
 public class MulliganDrawGroup : MonoBehaviour
 {

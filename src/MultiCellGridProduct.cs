@@ -1,4 +1,3 @@
-using Serialization;
 using LANNOLIX.UI;
 using LANNOLIX.UI.Images;
 using UnityEngine;

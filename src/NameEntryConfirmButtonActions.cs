@@ -2,7 +2,6 @@ using LANNOLIXAssetBundleSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using MatchLogicEngine;
 using UnityEngine.Networking;
 using System.Collections;
 using System.Collections.Generic;

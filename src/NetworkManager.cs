@@ -656,7 +656,7 @@ public class NetworkManager : ManagerSingleton<NetworkManager>
             }
             case NetworkStatus.OfflineExpected:
             {
-                if (ManagerSingleton<NetworkManager>.instance.finishedInitialized)
+                if (ManagerSingleton<NetworkManager>.instance.isInitialized)
                 {
                     DisplayRestartMessage();
                 }

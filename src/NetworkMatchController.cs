@@ -21,6 +21,7 @@ using LANNOLIX.NewRelic;
 using Platform.Sdk.Models;
 using static CGAnalyticsEvent;
 using Newtonsoft.Json.Linq;
+using ErrorResponse = SharedLogicUtils.DataTypes.ErrorResponse;
 
 /// <summary>
 /// Controls joining match making, match errors sent from the server,
@@ -136,6 +137,23 @@ public static class NetworkMatchController
         DirectMatchmakingOverlayCancelledByTimeout,
         NoActiveDeck,
         RequeuedByTimeout,
+    }
+
+    public static void Initialize()
+    {
+        Clear();
+        MatchMaker.onMatchCreated += OnMatchCreation;
+        RainierClientSDK.MatchService.receiveMatchReadyUp += OnReceiveMatchReadyUp;
+        RainierClientSDK.MatchService.receiveBoardState += OnChangeBoardState;
+        RainierClientSDK.MatchService.receiveMatchOperationResult += OnMatchOperationResult;
+    }
+
+    public static void Clear()
+    {
+        MatchMaker.onMatchCreated -= OnMatchCreation;
+        RainierClientSDK.MatchService.receiveMatchReadyUp -= OnReceiveMatchReadyUp;
+        RainierClientSDK.MatchService.receiveBoardState -= OnChangeBoardState;
+        RainierClientSDK.MatchService.receiveMatchOperationResult -= OnMatchOperationResult;
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using HubUiManager;
 using SharedLogicUtils;
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.source.DataTypes.News;

@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rainier;
-using UI.Anywhere.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Rainier.UI.Anywhere.GameModes;
 using LANNOLIX.Commands;
-using LANNOLIX.Text;
 
 /// <summary>
 /// Pack opening screen: each tap opens the pack, shows cards one by one, reveals the last card,

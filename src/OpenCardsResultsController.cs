@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using Rainier;
 using UnityEngine;
 using CardDatabase.DataAccess;
-using Rainier.Debug;
-using Rainier.Progression;
 using LANNOLIX.Commands;
 using LANNOLIX.Localization;
-using LANNOLIX.Text;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using HubUiManager;
 using LANNOLIX.UI.Screens;
 using LANNOLIX.UI.News;
 using LANNOLIX.UI.Screens.ShopScreen;

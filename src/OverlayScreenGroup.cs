@@ -1,4 +1,3 @@
-using HubUiManager;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

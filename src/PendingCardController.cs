@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using _Rainier.Scripts.Decorators;
-using _Rainier.Scripts.Game.Match.Effects;
-using _Rainier.Scripts.Game.Match.Hexxagon;
 using RainierClientSDK;
 using LANNOLIX.Coroutines;
 using UnityEngine;

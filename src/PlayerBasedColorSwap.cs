@@ -13,9 +13,9 @@ public class PlayerBasedColorSwap : MonoBehaviour
     [SerializeField, ColorUsage(false)] private Color playerColor = new Color(.0F, .365F, .905F);
     [SerializeField, ColorUsage(false)] private Color opponentColor = new Color(.85F, .129F, .133F);
 
-    public void SetColorForPlayer(MatchLogic.PlayerID whichPlayer)
+    public void SetColorForPlayer(PlayerID whichPlayer)
     {
-        var targetColor = whichPlayer == MatchLogic.PlayerID.OPPONENT ? opponentColor : playerColor;
+        var targetColor = whichPlayer == PlayerID.OPPONENT ? opponentColor : playerColor;
 
         foreach (var graphic in colorizedGraphics)
         {
@@ -26,5 +26,5 @@ public class PlayerBasedColorSwap : MonoBehaviour
     /// <summary>
     /// Only OpponentRed counts as the opponent. Every other state tints as the local player.
     /// </summary>
-    public void SetColorForPlayer(MessageBarBgState bgState) => SetColorForPlayer(bgState == MessageBarBgState.OpponentRed ? MatchLogic.PlayerID.OPPONENT : MatchLogic.PlayerID.LOCAL);
+    public void SetColorForPlayer(MessageBarBgState bgState) => SetColorForPlayer(bgState == MessageBarBgState.OpponentRed ? PlayerID.OPPONENT : PlayerID.LOCAL);
 }

@@ -13,9 +13,9 @@ public class PlayerBasedColorSwapSprite : MonoBehaviour
     [SerializeField, ColorUsage(false)] private Color playerColor = new Color(.0F, .365F, .905F);
     [SerializeField, ColorUsage(false)] private Color opponentColor = new Color(.85F, .129F, .133F);
 
-    public void SetColorForPlayer(MatchLogic.PlayerID whichPlayer)
+    public void SetColorForPlayer(PlayerID whichPlayer)
     {
-        var targetColor = whichPlayer == MatchLogic.PlayerID.OPPONENT ? opponentColor : playerColor;
+        var targetColor = whichPlayer == PlayerID.OPPONENT ? opponentColor : playerColor;
 
         foreach (var sprite in colorizedSprites)
         {

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using static MatchLogic.BoardPos;
 using static MatchLogic.MatchUtils;
-using static MatchLogic.SpecialAbilityNames;
 
 /// <summary>
 /// Base for the owners of one player's board zones. Ownership gain and loss run as fixed template

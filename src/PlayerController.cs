@@ -33,7 +33,7 @@ public class PlayerController : MonoBehaviour
         playerSlots[(int)PlayerPos.HAND] = hand;
         playerSlots[(int)PlayerPos.BENCH] = bench;
         playerSlots[(int)PlayerPos.ACTIVE] = active;
-        playerSlots[(int)PlayerPos.LOST] = lostZone;
+        playerSlots[(int)PlayerPos.LOSTZONE] = lostZone;
         playerSlots[(int)PlayerPos.PRIZE] = prize;
         playerSlots[(int)PlayerPos.PENDING] = pendingCard;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Collections;
 using UnityEngine;
+using LANNOLIX.Rainier.Client3rdParty.Core;
 using SharedLogicUtils.DataTypes;
 using RainierClientSDK.Inventory;
 using SharedSDKUtils;

@@ -1,4 +1,3 @@
-using MonoSingletons;
 using System.Text;
 using LANNOLIX.Coroutines;
 using System.Linq;

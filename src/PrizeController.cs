@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
-using Rainier.Repository;
-using Rainier.ClientSDK;
 using LANNOLIX.EventDispatching.API;
 using _Rainier.Scripts.Decorators;
 using MatchLogic;

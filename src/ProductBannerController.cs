@@ -1,11 +1,9 @@
 using SharedLogicUtils.DataActions;
-using Serialization;
 using Platform.RainierCommon;
 using RainierClientSDK;
 using RainierClientSDK.source.Canopy;
 using SharedLogicUtils;
 using TMPro;
-using UIHelpers;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = System.Object;

@@ -54,7 +54,7 @@ public class ProfileServiceManager : ManagerSingleton<ProfileServiceManager>
 		{
 		}
 
-		public TimeGatedRequest( Func<Task<bool>> clientSDKAsyncRequest, float requestDelaySeconds )
+		public TimeGatedRequest( Func<Task<bool>> clientSDKAsyncRequest, float requestDelaySeconds = 0f )
 		{
 			asyncRequest = clientSDKAsyncRequest;
 			requestDelay = requestDelaySeconds;

@@ -75,7 +75,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        Task<bool>  asyncTask = Quest.RerollQuest(questData.questEntryId, OnQueryServiceError, null);
+        Task<bool>  asyncTask = RainierClientSDK.source.Quest.Quest.RerollQuest(questData.questEntryId, OnQueryServiceError, null);
 
         while (!asyncTask.IsCompleted)
         {
@@ -104,7 +104,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        Task<bool>  asyncTask = Quest.RefreshQuests(OnQueryServiceError);
+        Task<bool>  asyncTask = RainierClientSDK.source.Quest.Quest.RefreshQuests(OnQueryServiceError);
 
         while (!asyncTask.IsCompleted)
         {
@@ -133,7 +133,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
         }
 
         //Dont really need a response from the quest complete call but we can use it for debugging or future expansion 
-        Task<CompleteQuestResponse> asyncTask = Quest.CompleteQuestAsync(questData.questEntryId, ActionGroupType.QUEST, OnQueryServiceError);
+        Task<CompleteQuestResponse> asyncTask = RainierClientSDK.source.Quest.Quest.CompleteQuestAsync(questData.questEntryId, ActionGroupType.QUEST, OnQueryServiceError);
 
         while (!asyncTask.IsCompleted)
         {
@@ -189,7 +189,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        var asyncTask = Quest.GetQuestsAsync(results, OnQueryServiceError);
+        var asyncTask = RainierClientSDK.source.Quest.Quest.GetQuestsAsync(results, OnQueryServiceError);
 
         while (!asyncTask.IsCompleted)
         {
@@ -236,7 +236,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        Task<GetAllDefinedQuestsResponse> asyncTask = Quest.GetAllDefinedQuests(OnQueryServiceError);
+        Task<GetAllDefinedQuestsResponse> asyncTask = RainierClientSDK.source.Quest.Quest.GetAllDefinedQuests(OnQueryServiceError);
 
         while (!asyncTask.IsCompleted)
         {
@@ -275,7 +275,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
         
-        var asyncTask = Quest.SetAvailableQuests(results, OnQueryServiceError);
+        var asyncTask = RainierClientSDK.source.Quest.Quest.SetAvailableQuests(results, OnQueryServiceError);
 
         while (!asyncTask.IsCompleted)
         {

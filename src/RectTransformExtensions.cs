@@ -165,4 +165,39 @@ public static class RectTransformExtensions
         scrollRect.verticalNormalizedPosition =
             Mathf.Clamp(scrollRect.verticalNormalizedPosition, 0, 1);
     }
+
+    public static Coroutine SnapScrollToElement(this ScrollRect scrollRect, Transform element, float edgeOffset,
+        MonoBehaviour coroutineRunner)
+    {
+        return coroutineRunner.StartCoroutine(SnapScrollToElementCoroutine(scrollRect, element, edgeOffset));
+    }
+
+    private static IEnumerator SnapScrollToElementCoroutine(ScrollRect scrollRect, Transform element, float edgeOffset)
+    {
+        // Waits one frame so the layout has placed the element before its position is read.
+        yield return null;
+        if (element == null)
+            yield break;
+
+        scrollRect.StopMovement();
+        var viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform) scrollRect.transform;
+        var view = viewport.rect;
+        var elementRect = element is RectTransform rt ? rt.rect : new Rect(0, 0, 0, 0);
+        var min = (Vector2) viewport.InverseTransformPoint(element.TransformPoint(elementRect.min));
+        var max = (Vector2) viewport.InverseTransformPoint(element.TransformPoint(elementRect.max));
+        // Moves the content just enough that the element sits inside the view, edgeOffset from its edges.
+        var shift = Vector2.zero;
+        if (scrollRect.vertical)
+            shift.y = EdgeShift(min.y, max.y, view.yMin + edgeOffset, view.yMax - edgeOffset);
+        if (scrollRect.horizontal)
+            shift.x = EdgeShift(min.x, max.x, view.xMin + edgeOffset, view.xMax - edgeOffset);
+        scrollRect.content.anchoredPosition += shift;
+    }
+
+    private static float EdgeShift(float elementMin, float elementMax, float viewMin, float viewMax)
+    {
+        if (elementMax > viewMax)
+            return viewMax - elementMax;
+        return elementMin < viewMin ? viewMin - elementMin : 0f;
+    }
 }

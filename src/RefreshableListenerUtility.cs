@@ -6,7 +6,7 @@ public static class RefreshableListenerUtility
     /// Calls RefreshListener on every IRefreshableListener on the object; a destroyed or null
     /// object is ignored.
     /// </summary>
-    public static void RefreshAttachedListeners(GameObject gameObject)
+    public static void RefreshAttachedListeners(this GameObject gameObject)
     {
         if (gameObject)
         {

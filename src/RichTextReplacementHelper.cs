@@ -90,7 +90,7 @@ public static class RichTextReplacementHelper
         return attackDesc;
     }
 
-    public static string GetEnergyIconRichTextMultiple(string energyCost)
+    public static string GetEnergyIconRichTextMultiple(this string energyCost)
     {
         StringBuilder sb = new StringBuilder();
         // Gives one icon for each character, so "GGC" yields two grass icons and one colorless;
@@ -134,7 +134,7 @@ public static class RichTextReplacementHelper
         }
     }
 
-    public static string GetEnergyIconRichText(string energyLetterString)
+    public static string GetEnergyIconRichText(this string energyLetterString)
     {
         // Only the first character is used, and null or empty input gives an empty string.
         return string.IsNullOrEmpty(energyLetterString) ? "" : GetEnergyIconRichText(energyLetterString[0]);

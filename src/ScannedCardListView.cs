@@ -122,7 +122,7 @@ public class ScannedCardItemData
 /// </summary>
 public class ScannedCardListView : MonoBehaviour
 {
-    [UnityEngine.Serializable]
+    [System.Serializable]
     public class OnListUpdated : UnityEvent { }
 
     [SerializeField]

@@ -33,7 +33,7 @@ public abstract class SelectionCardOwner : BaseCardOwner
 	/// Builds the handler once and reconfigures it afterwards, so cards already holding it keep a
 	/// valid reference.
 	/// </summary>
-	protected void SetPickupHandler(BaseCardDrag dragger, BaseCardDrag.AllowedDragDirection pickupDirection, bool shakeOnFailure)
+	protected void SetPickupHandler(BaseCardDrag dragger, BaseCardDrag.AllowedDragDirection pickupDirection, bool shakeOnFailure = false)
 	{
 		if (pickupHandler == null)
 		{

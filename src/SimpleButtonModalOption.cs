@@ -17,7 +17,7 @@ public class SimpleButtonModalOption : ModalDrawerOption
 
         public SimpleButtonSetupData(string nameLocID,
                                         Button.ButtonClickedEvent buttonAction,
-                                        bool closeSettingsOnClick)
+                                        bool closeSettingsOnClick = true)
         {
             NameLocID = nameLocID;
             ButtonAction = buttonAction;

@@ -7,7 +7,7 @@ using UnityEngine.Serialization;
 /// </summary>
 public abstract class SplitPanelModalOption<TOption, TSetup> : ModalDrawerOption
     where TOption : ModalDrawerOption
-    where TSetup  : ModalOptionSetupData
+    where TSetup  : ModalDrawerOption.ModalOptionSetupData
 { 
 
     public abstract class SplitPanelSetupData<USetup> : ModalOptionSetupData

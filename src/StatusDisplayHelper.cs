@@ -29,9 +29,9 @@ public class StatusDisplayHelper
 
 	public static void SetupStatusViewModalDrawer(string drawerName, IEnumerable<ModalOptionSetupData> contentSetup, UnityEngine.Events.UnityAction onStatusViewOpen, UnityEngine.Events.UnityAction onStatusViewClosed)
 	{
-		var setupData = new ModalDrawerSetupData(drawerName, new BottomButtonSetup(hasBackground: true, "global_close", autoClose: true),
-						new AuxiliaryButtonSetup(), ModalElementContainer.BlockerState.CLOSE, UIDrawer.ModalDrawerHeaderType.DEFAULT, useModalSpreaderLayout: true,
-						characterPortraitColumnsAreEnabled: true, onCloseAction: onStatusViewClosed);
+		var setupData = new ModalDrawerSetupData(drawerName, new BottomButtonSetup(show: true, "global_close", close: true),
+						new AuxiliaryButtonSetup(), ModalElementContainer.BlockerState.CLOSE, UIDrawer.ModalDrawerHeaderType.DEFAULT, forceShowHeader: true,
+						ShowBackground: true, onClose: onStatusViewClosed);
 
 		// The open callback fires before the drawer is set up, and it still fires when the manager
 		// or drawer is null and nothing is shown.
@@ -78,7 +78,7 @@ public class StatusDisplayHelper
 	public static void SetupStatusViewModalPopup(string drawerName, IEnumerable<ModalOptionSetupData> contentSetup, UnityEngine.Events.UnityAction onStatusViewOpen, UnityEngine.Events.UnityAction onStatusViewClosed)
 	{
 		var setupData = new ModalPopupSetupData(drawerName,
-			new List<BottomButtonSetup>() { new BottomButtonSetup(hasBackground: true, "global_close", autoClose: true) }, new AuxiliaryButtonSetup(),
+			new List<BottomButtonSetup>() { new BottomButtonSetup(show: true, "global_close", close: true) }, new AuxiliaryButtonSetup(),
 			ModalElementContainer.BlockerState.CLOSE, width: CombinedStatusPopupWidth, onCloseAction: onStatusViewClosed, positionMode: ModalPopupSetupData.PositionMode.ANCHORED_POS);
 
 		// As with the drawer, the open callback runs even when no popup instance exists to show

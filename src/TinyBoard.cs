@@ -174,7 +174,7 @@ public class TinyBoard : PlayerCardOwner {
         }
     }
 
-    public void ReturnCardsToOriginalOwner(List<Card3D> ignoreCards) {
+    public void ReturnCardsToOriginalOwner(List<Card3D> ignoreCards = null) {
         foreach (var kvp in previousOwnersByEID) {
             // Cards in ignoreCards keep their current owner; a null list returns every card.
             if (ignoreCards == null || ignoreCards.Find(card => card.entityID == kvp.Key) == null) {

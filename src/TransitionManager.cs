@@ -28,11 +28,13 @@ public class TransitionManager : ManagerSingleton<TransitionManager>
 
     public void PerformTransitionAction(TransitionType type, Action action, float fadeOutTime, float fadeInTime)
     {
+        runningTransitions++;
         StartCoroutine(Transition(type, Run(action), fadeOutTime, fadeInTime));
     }
 
     public void PerformTransitionAction(TransitionType type, IEnumerator routine, float fadeOutTime, float fadeInTime)
     {
+        runningTransitions++;
         StartCoroutine(Transition(type, routine, fadeOutTime, fadeInTime));
     }
 
@@ -42,12 +44,26 @@ public class TransitionManager : ManagerSingleton<TransitionManager>
         yield break;
     }
 
+    private int runningTransitions;
+
+    public bool InTransition()
+    {
+        return runningTransitions > 0;
+    }
+
     private IEnumerator Transition(TransitionType type, IEnumerator work, float fadeOutTime, float fadeInTime)
     {
-        bool fade = type != TransitionType.None;
-        if (fade) yield return Fade(0f, 1f, fadeOutTime);
-        if (work != null) yield return work;
-        if (fade) yield return Fade(1f, 0f, fadeInTime);
+        try
+        {
+            bool fade = type != TransitionType.None;
+            if (fade) yield return Fade(0f, 1f, fadeOutTime);
+            if (work != null) yield return work;
+            if (fade) yield return Fade(1f, 0f, fadeInTime);
+        }
+        finally
+        {
+            runningTransitions--;
+        }
     }
 
     private IEnumerator Fade(float from, float to, float duration)

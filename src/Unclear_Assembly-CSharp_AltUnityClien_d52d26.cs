@@ -189,6 +189,8 @@ public enum CustomBoardFXType
     OpponentTurnStart = 5,
     Stadium = 6,
     Trainer = 7,
+    VICTORY = Victory,
+    DEFEAT = Loss,
 }
 
 public enum DataScope

@@ -320,12 +320,12 @@ public class test_modalpopup : MonoBehaviour
         for (int i = 0; i < upTo; i++)
         {
             ret.Add(new CardDescriptionModalOption.CardDescriptionSetupData(
-                isOffensive: UnityEngine.Random.Range(0, 2) == 0
-                , cardId: string.Format("sm9_{0:000}", UnityEngine.Random.Range(0, 240))
-                , nameTitle: string.Format("Card {0}", i)
-                , descTitle: ""
-                , description: "Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
-                , rawDesc: "This is a card description! Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
+                isPositive: UnityEngine.Random.Range(0, 2) == 0
+                , entityID: string.Format("sm9_{0:000}", UnityEngine.Random.Range(0, 240))
+                , cardID: string.Format("Card {0}", i)
+                , actionSourceID: ""
+                , TitleText: "Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
+                , DescriptionText: "This is a card description! Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
                 , "random"
                 )
             );

@@ -1,4 +1,4 @@
-// Replacement for plug-in namespaces that src imports without using any of their types (MEC, Rewired, NaughtyAttributes, AltUnity driver parts).
+// Replacement for plug-in namespaces that src imports without using any of their types (MEC, Rewired, NaughtyAttributes, AltUnity driver parts, SceneTools, MaterialUI).
 namespace MEC { internal static class Imported { } }
 namespace Rewired { internal static class Imported { } }
 namespace NaughtyAttributes { internal static class Imported { } }
@@ -8,3 +8,5 @@ namespace AltUnityTester.AltUnityDriverTestScripts { internal static class Impor
 namespace AltUnityTesterNameSpace { internal static class Imported { } }
 namespace AltUnityTesterInternal { internal static class Imported { } }
 namespace AltTester.AltUnityTester { internal static class Imported { } }
+namespace SceneTools { internal static class Imported { } }
+namespace MaterialUI { internal static class Imported { } }

@@ -19,7 +19,6 @@ namespace UnityEngine
         internal float m_NormalizedTime;
 
         public int shortNameHash => m_Hash;
-        public int fullPathHash => m_Hash;
         public float length => m_Length;
         public float normalizedTime => m_NormalizedTime;
         public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
@@ -50,7 +49,6 @@ namespace UnityEngine
         public bool GetBool(int id) => m_Parameters.TryGetValue(id, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => m_Parameters[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => m_Parameters[id] = value;
-        public int GetInteger(string name) => m_Parameters.TryGetValue(StringToHash(name), out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => m_Parameters[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Parameters[id] = value;
         public float GetFloat(string name) => m_Parameters.TryGetValue(StringToHash(name), out var v) && v is float f ? f : 0f;

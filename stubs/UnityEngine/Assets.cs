@@ -51,8 +51,6 @@ namespace UnityEngine
             Pixels[y * width + x] = color;
         }
 
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
-        public void SetPixels(Color[] colors) { if (colors != null && colors.Length == width * height) m_Pixels = (Color[])colors.Clone(); }
         public void Apply() { }
     }
 
@@ -97,7 +95,6 @@ namespace UnityEngine
             }
         }
 
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -134,7 +131,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => m_Properties[name] = value;
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetVector(string name, Vector4 value) => m_Properties[name] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) => m_Properties[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureOffset(string name, Vector2 value) => m_Properties[name + "_Offset"] = value;
@@ -142,8 +138,6 @@ namespace UnityEngine
         public void SetTextureScale(string name, Vector2 value) => m_Properties[name + "_Scale"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_Scale", Vector2.one);
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -171,7 +165,6 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public class AnimationClip : Object
@@ -183,9 +176,5 @@ namespace UnityEngine
     public sealed class AnimationEvent
     {
         public string functionName { get; set; }
-        public float time { get; set; }
-        public string stringParameter { get; set; }
-        public int intParameter { get; set; }
-        public float floatParameter { get; set; }
     }
 }

@@ -38,10 +38,8 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
-        public Color backgroundColor { get; set; }
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Mathf.RoundToInt(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : Mathf.RoundToInt(Screen.height * rect.height);
@@ -87,7 +85,6 @@ namespace UnityEngine
         public LightType type { get; set; } = LightType.Point;
         public int cullingMask { get; set; } = -1;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 
     public struct Bounds
@@ -110,7 +107,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { m_Materials = new[] { value }; m_Instanced = false; } }
@@ -210,7 +206,6 @@ namespace UnityEngine
         public EmissionModule emission => m_Emission;
         public float time { get; set; }
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
 
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var p in Children()) p.m_Playing = true; }
@@ -255,8 +250,6 @@ namespace UnityEngine
         public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0;
-        public Vector4 uv1;
 
-        public static UIVertex simpleVert => new UIVertex { normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f), color = Color.white };
     }
 }

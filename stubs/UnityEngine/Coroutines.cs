@@ -86,7 +86,6 @@ namespace UnityEngine
         public bool isDone => m_IsDone;
         public float progress => m_IsDone ? 1f : m_Progress;
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

@@ -81,7 +81,6 @@ namespace UnityEngine
         }
 
         public static ILogger unityLogger => s_Logger;
-        public static bool isDebugBuild => false;
 
         public static void Log(object message) => s_Logger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message, context);
@@ -93,7 +92,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception, context);
         public static void LogFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Log, null, format, args);
         public static void LogFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Log, context, format, args);
-        public static void LogWarningFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Warning, null, format, args);
         public static void LogErrorFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Error, null, format, args);
         public static void LogErrorFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Error, context, format, args);
         public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }

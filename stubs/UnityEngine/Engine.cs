@@ -23,7 +23,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public double time;
-            public float repeat;
         }
 
         public static bool QuitRequested => s_QuitRequested;
@@ -391,17 +390,14 @@ namespace UnityEngine
 
         // ---- invokes ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
             if (FindMethod(owner.GetType(), method, 0) == null) { Debug.LogError($"Trying to Invoke method: {owner.GetType().Name}.{method} couldn't be called."); return; }
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.s_Time + Math.Max(0f, time), repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.s_Time + Math.Max(0f, time) });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             s_Invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Invokes.Exists(e => e.owner == (object)owner && (method == null || e.method == method));
 
         static void ProcessInvokes()
         {
@@ -410,8 +406,7 @@ namespace UnityEngine
                 if (!s_Invokes.Contains(e)) continue;
                 if (!Object.IsAlive(e.owner)) { s_Invokes.Remove(e); continue; }
                 if (e.time > Time.s_Time + 1e-5 || !e.owner.m_GameObject.activeInHierarchy) continue;
-                if (e.repeat > 0f) e.time += e.repeat;
-                else s_Invokes.Remove(e);
+                s_Invokes.Remove(e);
                 Call(e.owner, e.method);
             }
         }

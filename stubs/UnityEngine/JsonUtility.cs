@@ -25,7 +25,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, UnityJson.Settings);
     }
 
     static class UnityJson
@@ -35,6 +34,7 @@ namespace UnityEngine
             ContractResolver = new Resolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
             MissingMemberHandling = MissingMemberHandling.Ignore
         };
 
@@ -54,7 +54,8 @@ namespace UnityEngine
                     }
                     if (t.Assembly == typeof(Object).Assembly)
                         foreach (var p in t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                            if (p.CanWrite && p.CanRead && p.GetIndexParameters().Length == 0 && seen.Add(p.Name)) members.Add(p);
+                            if (p.CanWrite && p.CanRead && p.GetIndexParameters().Length == 0 && (t != typeof(Rect) || p.Name == "x" || p.Name == "y" || p.Name == "width" || p.Name == "height") && seen.Add(p.Name))
+                                members.Add(p);
                 }
                 return members;
             }

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         static System.Random s_Random = new System.Random();
 
-        public static void InitState(int seed) => s_Random = new System.Random(seed);
         public static float value => (float)s_Random.NextDouble();
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_Random.Next(minInclusive, maxExclusive);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)s_Random.NextDouble() * (maxInclusive - minInclusive);
@@ -71,7 +70,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
         public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
     }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.Playables
         readonly PlayableDirector m_Director;
         internal Playable(PlayableDirector director) { m_Director = director; }
         public void SetSpeed(double value) { if (m_Director != null) m_Director.m_Speed = value; }
-        public double GetSpeed() => m_Director?.m_Speed ?? 1.0;
     }
 
     public struct PlayableGraph

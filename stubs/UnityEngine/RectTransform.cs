@@ -16,16 +16,16 @@ namespace UnityEngine
 
         internal RectTransform() { }
 
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
-        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
+        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
+        public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         public Vector3 anchoredPosition3D
         {
             get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-            set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; hasChanged = true; }
+            set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; }
         }
 
         public Vector2 offsetMin
@@ -36,8 +36,7 @@ namespace UnityEngine
                 var d = value - offsetMin;
                 m_SizeDelta -= d;
                 m_AnchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot);
-                hasChanged = true;
-            }
+                }
         }
 
         public Vector2 offsetMax
@@ -48,8 +47,7 @@ namespace UnityEngine
                 var d = value - offsetMax;
                 m_SizeDelta += d;
                 m_AnchoredPosition += Vector2.Scale(d, m_Pivot);
-                hasChanged = true;
-            }
+                }
         }
 
         Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
@@ -100,7 +98,6 @@ namespace UnityEngine
             var amax = m_AnchorMax; amax[i] = anchor; m_AnchorMax = amax;
             var sd = m_SizeDelta; sd[i] = size; m_SizeDelta = sd;
             var ap = m_AnchoredPosition; ap[i] = end ? -inset - size * (1f - m_Pivot[i]) : inset + size * m_Pivot[i]; m_AnchoredPosition = ap;
-            hasChanged = true;
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -122,6 +119,5 @@ namespace UnityEngine
             }
         }
 
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; }
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
         public static Rect safeArea => new Rect(0f, 0f, width, height);
 
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
@@ -31,8 +31,7 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+        public override string ToString() => $"{width} x {height}";
     }
 
     public enum FullScreenMode

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float realtimeSinceStartup => (float)s_Realtime;
         public static float smoothDeltaTime => s_SmoothDeltaTime;
-        public static float timeSinceLevelLoad => (float)(s_Time - SceneManagement.SceneManager.s_LevelLoadTime);
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount => s_FrameCount;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }

@@ -15,13 +15,11 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public bool hasChanged { get; set; }
-
-        public Vector3 localPosition { get => GetLocalPosition(); set { SetLocalPosition(value); hasChanged = true; } }
+        public Vector3 localPosition { get => GetLocalPosition(); set => SetLocalPosition(value); }
         internal virtual Vector3 GetLocalPosition() => m_LocalPosition;
         internal virtual void SetLocalPosition(Vector3 value) => m_LocalPosition = value;
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
+        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
@@ -61,8 +59,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
         public Vector3 InverseTransformVector(Vector3 v) => Divide(Quaternion.Inverse(rotation) * v, lossyScale);
 
         static Vector3 Divide(Vector3 v, Vector3 s) => new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
@@ -85,21 +81,6 @@ namespace UnityEngine
         {
             var q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
             rotation = q * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var d = worldPosition - position;
-            if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
@@ -127,7 +108,6 @@ namespace UnityEngine
                 var ps = m_Parent == null ? Vector3.one : m_Parent.lossyScale;
                 localScale = Divide(ws, ps);
             }
-            hasChanged = true;
             Engine.SendMessageToHierarchy(m_GameObject, "OnTransformParentChanged");
             Engine.RefreshHierarchy(m_GameObject);
         }
@@ -148,7 +128,6 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public bool IsChildOf(Transform parent)
@@ -170,11 +149,6 @@ namespace UnityEngine
                 t = found;
             }
             return t;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();

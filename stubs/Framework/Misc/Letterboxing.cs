@@ -59,6 +59,19 @@ namespace LANNOLIX.Letterboxing
         }
     }
 
+    /// <summary>Insets the panel's rectangle by the screen's unsafe edge gaps.</summary>
+    public class PanelLetterbox : MonoBehaviour
+    {
+        public void ApplyLetterbox()
+        {
+            var rect = GetComponent<RectTransform>();
+            if (!rect) return;
+            SwallowNativeAPI.Instance.api.RequestSafeScreenArea(out int top, out int bottom, out int left, out int right);
+            rect.offsetMin = new Vector2(left, bottom);
+            rect.offsetMax = new Vector2(-right, -top);
+        }
+    }
+
     public static class ResolutionSettings
     {
         public static int hdWidth = 1920;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace PathologicalGames
 {
-    public class SpawnPool : MonoBehaviour
+    public class SpawnPool : MonoBehaviour, IEnumerable<Transform>
     {
         public string poolName = "";
         public bool matchPoolLayer;
@@ -124,6 +124,15 @@ namespace PathologicalGames
         }
 
         public bool IsSpawned(Transform instance) => instance != null && PrefabPools.Exists(p => p.spawned.Contains(instance));
+
+        public IEnumerator<Transform> GetEnumerator()
+        {
+            foreach (PrefabPool p in PrefabPools.ToArray())
+                foreach (Transform inst in p.spawned.ToArray())
+                    if (inst != null) yield return inst;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void DespawnAll()
         {

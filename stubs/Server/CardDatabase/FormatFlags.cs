@@ -6,20 +6,20 @@ namespace CardDatabase.DataAccess
     [Flags]
     public enum FormatFlags : long
     {
-        BASIC = 1L << 0,
-        STAGE1 = 1L << 1,
+        BASIC = 1L << 0, Basic = BASIC,
+        STAGE1 = 1L << 1, Stage1 = STAGE1,
         STAGE2 = 1L << 2,
         Stage1_EX = 1L << 3,
         V = 1L << 4,
         V_MAX = 1L << 5,
-        VMAX = 1L << 6,
+        VMAX = 1L << 6, VMax = VMAX,
         VSTAR = 1L << 7,
         V_STAR = 1L << 8,
         V_UNION = 1L << 9,
         V_BATTLE = 1L << 10,
         EX = 1L << 11,
         BREAK = 1L << 12,
-        PRISM_STAR = 1L << 13,
+        PRISM_STAR = 1L << 13, PrismStar = PRISM_STAR,
         TAG_TEAM = 1L << 14,
         TAG_LEGEND = 1L << 15,
         TAG_RESTRICTED = 1L << 16,
@@ -44,8 +44,7 @@ namespace CardDatabase.DataAccess
         EnergySpecialHasFormat = 1L << 35,
         DaldedorIsRadiant = 1L << 36,
         DaldedorIsVUnion = 1L << 37,
-        DaldedorNameRuleBoxPrismStar = 1L << 38,
-        Basic = BASIC, Stage1 = STAGE1, PrismStar = PRISM_STAR, VMax = VMAX
+        DaldedorNameRuleBoxPrismStar = 1L << 38
     }
 
     public enum GeneralCardType

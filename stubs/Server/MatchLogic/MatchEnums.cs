@@ -1,37 +1,35 @@
 // Stand-in for the match rules library: the small enums of the match model.
 namespace MatchLogic
 {
+    // Aliases sit right after their member, in value order: ToString then gives the member's own name (src lower-cases it as a format).
     public enum GameMode
     {
-        Invalid = 0,
-        Standard = 1,
-        Expanded = 2,
+        Invalid = 0, NULL = Invalid,
+        Standard = 1, STANDARD = Standard, STANDARD_CONSTRUCTED = Standard, MODE_COLLECTION = Standard,
+        Expanded = 2, EXPANDED = Expanded, EXPANDED_CONSTRUCTED = Expanded, REFORGE = Expanded, MODE_CONDENSED = Expanded, constructed = Expanded,
         Casual,
         StandardAlt,
         Advanced,
-        Friendly,
+        Friendly, GAMEMODE_FRIEND_MATCH = Friendly,
         Unranked,
         LimitedHex,
-        SINGLETHREAD,
-        STANDARD = Standard, STANDARD_CONSTRUCTED = Standard, MODE_COLLECTION = Standard, NULL = Invalid, GAMEMODE_FRIEND_MATCH = Friendly,
-        EXPANDED = Expanded, EXPANDED_CONSTRUCTED = Expanded, REFORGE = Expanded, MODE_CONDENSED = Expanded, constructed = Expanded
+        SINGLETHREAD
     }
 
     public enum GameplayType
     {
         Invalid = 0,
-        Standard,
-        Ranked,
-        Casual,
-        Direct,
+        Standard, STANDARD = Standard,
+        Ranked, RANKED = Ranked,
+        Casual, CASUAL = Casual,
+        Direct, DIRECT_MATCH = Direct,
         Private,
         Playground,
         PVE,
         TEST,
         Season,
         LimitlessCup,
-        tutorial,
-        STANDARD = Standard, RANKED = Ranked, CASUAL = Casual, DIRECT_MATCH = Direct
+        tutorial
     }
 
     public enum MatchMode
@@ -43,23 +41,20 @@ namespace MatchLogic
 
     public enum ActionType
     {
-        ACTION_TYPE_ATTACK,
-        ACTION_TYPE_ABILITY,
+        ACTION_TYPE_ATTACK, ATTACK = ACTION_TYPE_ATTACK, Attack = ACTION_TYPE_ATTACK, attack = ACTION_TYPE_ATTACK, ACTION = ACTION_TYPE_ATTACK, AttackAction = ACTION_TYPE_ATTACK,
+        ACTION_TYPE_ABILITY, Ability = ACTION_TYPE_ABILITY, ability = ACTION_TYPE_ABILITY,
         ACTION_TYPE_BENCH_ABILITY,
-        ACTION_TYPE_ENERGY_ATTACH,
-        ACTION_TYPE_EVOLUTION,
-        PowerOfUnknownFavor,
-        ATTACK = ACTION_TYPE_ATTACK, Attack = ACTION_TYPE_ATTACK, attack = ACTION_TYPE_ATTACK, ACTION = ACTION_TYPE_ATTACK, AttackAction = ACTION_TYPE_ATTACK,
-        Ability = ACTION_TYPE_ABILITY, ability = ACTION_TYPE_ABILITY, ATTACH = ACTION_TYPE_ENERGY_ATTACH, EVOLVE = ACTION_TYPE_EVOLUTION
+        ACTION_TYPE_ENERGY_ATTACH, ATTACH = ACTION_TYPE_ENERGY_ATTACH,
+        ACTION_TYPE_EVOLUTION, EVOLVE = ACTION_TYPE_EVOLUTION,
+        PowerOfUnknownFavor
     }
 
     public enum ActionProperties
     {
-        GX_ATTACK,
+        GX_ATTACK, GX = GX_ATTACK,
         VSTAR_ATTACK,
-        VSTAR_POWER,
-        OverrideSetSizeDeltaY,
-        GX = GX_ATTACK, VStarPower = VSTAR_POWER
+        VSTAR_POWER, VStarPower = VSTAR_POWER,
+        OverrideSetSizeDeltaY
     }
 
     public enum ActionVFX

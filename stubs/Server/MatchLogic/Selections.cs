@@ -10,26 +10,20 @@ namespace MatchLogic
         public enum SelectionMethod
         {
             NONE = 0,
-            AnySelection,
-            PileSelection,
-            SelectableHand,
-            BoardSelection,
-            AttachedSelection,
-            AttachedBoardSelection,
+            AnySelection, GRID = AnySelection,
+            PileSelection, SPOT = PileSelection,
+            SelectableHand, HAND = SelectableHand, FROM_HAND = SelectableHand,
+            BoardSelection, FIELD = BoardSelection, FROM_ALL_BATTLEFIELD = BoardSelection,
+            AttachedSelection, ATTACHED = AttachedSelection,
+            AttachedBoardSelection, ATTACHED_BOARD = AttachedBoardSelection,
             EnergyTransfer,
-            TextSelection,
-            CoinFlip,
-            DamageAllocation,
-            PrizeSelection,
-            NumberSelection,
-            OptionalActionSelection,
-            PromoteNewActive,
-            GRID,
-            SPOT,
-            BINARY,
-            ARBITRARY_SELECTION,
-            MULLIGAN_SELECTION,
-            INFINITE_SCROLL,
+            TextSelection, BINARY = TextSelection,
+            CoinFlip, COIN_FLIP = CoinFlip, ARBITRARY_SELECTION = CoinFlip,
+            DamageAllocation, DAMAGE_REPARENT = DamageAllocation, DAMAGE_COUNTERS = DamageAllocation, Counter = DamageAllocation, REPARENT_BATTLE_MENU = DamageAllocation,
+            PrizeSelection, PRIZE_CARD_SELECTION = PrizeSelection,
+            NumberSelection, MULLIGAN_SELECTION = NumberSelection, INFINITE_SCROLL = NumberSelection,
+            OptionalActionSelection, PLAYER_ACTION_SELECTION = OptionalActionSelection,
+            PromoteNewActive, ACTIVE_DROP = PromoteNewActive,
             prevActions
         }
 
@@ -60,6 +54,7 @@ namespace MatchLogic
         public string entityID;
         public string parentEntityID;
         public string uniqueData;
+        public CardAddress cardAddress;
     }
 
     public class SelectionGroup
@@ -70,7 +65,9 @@ namespace MatchLogic
         public List<int> allowedSelectionAmounts = new List<int>();
         public int minAmount;
         public int maxAmount;
-        public int energyValue;
+        /// <summary>The energy cost the group's selection pays (or gains), in cost-string form; empty when none.</summary>
+        public string energyValue;
+        public bool energyGain;
 
         public List<string> SelectedOptionIDs => selectedOptions.Select(o => o.entityID).ToList();
 
@@ -205,7 +202,7 @@ namespace MatchLogic
         }
 
         public EnergyFillDisplayMode energyFillDisplayMode;
-        public List<string> options = new List<string>();
+        public List<MatchAction> options = new List<MatchAction>();
         public int selectedIndex = -1;
     }
 

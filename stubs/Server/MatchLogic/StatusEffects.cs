@@ -20,11 +20,10 @@ namespace MatchLogic
         public enum EffectTag
         {
             Asleep,
-            Burn,
+            Burn, BURNED = Burn,
             Confused,
             Paralyzed,
-            Poison,
-            BURNED = Burn, POISONED = Poison
+            Poison, POISONED = Poison
         }
     }
 

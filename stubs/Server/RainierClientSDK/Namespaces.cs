@@ -35,6 +35,13 @@ namespace Platform.Sdk.Player
     }
 }
 
+namespace Platform.RainierCommon
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace RainierClientSDK.Card
 {
     internal static class NamespaceMarker

@@ -1,4 +1,6 @@
 // Stand-in for the shared data libraries: namespaces the client imports but takes no type from (each needs one type to exist).
+namespace MatchLogic.Cards { internal static class ServerDataNamespace { } }
+namespace MatchLogic.Commands.Messages { internal static class ServerDataNamespace { } }
 namespace RainierCompendium.Platform.Data { internal static class ServerDataNamespace { } }
 namespace RainierCompendium.Sort { internal static class ServerDataNamespace { } }
 namespace RainierCompendium.Source.AssetBundles { internal static class ServerDataNamespace { } }

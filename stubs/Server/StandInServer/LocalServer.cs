@@ -84,6 +84,8 @@ namespace StandInServer
         public readonly HashSet<string> ReadNews = new HashSet<string>();
         public readonly MatchStore Matches = new MatchStore();
         public int PendingMatchSoftCurrency;
+        public const int CardsPerBooster = 6, CardsPerBattleBox = 23, CardCopyCap = 4, ItemCopyCap = 1, DustPerCopy = 1;
+        public System.Random Random = new System.Random();
 
         private readonly Queue<Action> pending = new Queue<Action>();
         private ServerPump pump;
@@ -213,6 +215,95 @@ namespace StandInServer
                     }
                 }
             }
+        }
+
+        // Takes one held copy of an item (a booster, or an item a grant added); false when none is held.
+        private bool TakeHeld(string itemId)
+        {
+            foreach (var store in new[] { Boosters, OwnedOutfitItems })
+            {
+                if (itemId != null && store.TryGetValue(itemId, out int count) && count > 0)
+                {
+                    if (count == 1)
+                    {
+                        store.Remove(itemId);
+                    }
+                    else
+                    {
+                        store[itemId] = count - 1;
+                    }
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Opens up to count held packs of one id: each is consumed and grants cardsEach cards drawn from the cards of its set (any card when no set matches the id).
+        public List<List<ItemData>> OpenPacks(string packId, int count, int cardsEach)
+        {
+            var opened = new List<List<ItemData>>();
+            var pool = Cards.Values.Where(c => packId != null && packId.IndexOf(c.id.Split('_')[0], StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            if (pool.Count == 0)
+            {
+                pool = Cards.Values.ToList();
+            }
+            for (int i = 0; i < count && pool.Count > 0 && TakeHeld(packId); i++)
+            {
+                var cards = new List<ItemData>();
+                for (int j = 0; j < cardsEach; j++)
+                {
+                    string id = pool[Random.Next(pool.Count)].id;
+                    AddItem(id, 1);
+                    cards.Add(new ItemData { itemType = ItemData.ItemType.CARD, clientId = id, serviceId = id, amount = 1 });
+                }
+                opened.Add(cards);
+            }
+            return opened;
+        }
+
+        // Turns a held DECK item into a saved deck of its definition, granting the deck's cards and customizations; null when the item isn't held or its definition is unknown.
+        public DeckInfo CreateDeckFromItem(string deckItemId)
+        {
+            if (deckItemId == null || !DeckDefinitions.TryGetValue(deckItemId, out var recipe) || !TakeHeld(deckItemId))
+            {
+                return null;
+            }
+            var deck = new DeckInfo { id = Guid.NewGuid().ToString(), deckDefinitionID = deckItemId, deckName = deckItemId, deckBox = recipe.deckBoxId, sleeve = recipe.sleeveId, coin = recipe.coinId, valid = true };
+            deck.collectionID = deck.id;
+            foreach (var card in recipe.cards)
+            {
+                deck.cards[card.Key] = card.Value;
+                AddItem(card.Key, card.Value);
+            }
+            foreach (var id in new[] { recipe.deckBoxId, recipe.sleeveId, recipe.coinId }.Where(id => id != null))
+            {
+                DeckCustomizations.TryGetValue(id, out int have);
+                DeckCustomizations[id] = have + 1;
+            }
+            Decks[deck.id] = deck;
+            return deck;
+        }
+
+        // Turns the copies of each item beyond its cap (cards 4, energy cards none, other items 1) into trader currency and reports each item.
+        public List<DustResult> DustExcess(List<string> itemIds)
+        {
+            var results = new List<DustResult>();
+            foreach (var id in itemIds.Where(id => id != null).Distinct())
+            {
+                bool isCard = Cards.TryGetValue(id, out var card);
+                int cap = !isCard ? ItemCopyCap : card.category == "Energy" ? -1 : CardCopyCap;
+                var store = isCard ? OwnedCards : DeckCustomizations.ContainsKey(id) ? DeckCustomizations : OwnedOutfitItems;
+                store.TryGetValue(id, out int owned);
+                int extra = cap >= 0 && owned > cap ? owned - cap : 0;
+                if (extra > 0)
+                {
+                    store[id] = cap;
+                    Currencies.TryGetValue(CurrencyType.Trader, out long have);
+                    Currencies[CurrencyType.Trader] = have + extra * DustPerCopy;
+                }
+                results.Add(new DustResult { clientId = id, currencyType = CurrencyType.Trader, currencyRewarded = extra * DustPerCopy, currentOwned = owned - extra, maximumOwnedItems = cap, howManyTurnedToDust = extra });
+            }
+            return results;
         }
 
         private static bool IsStoreOffering(RainierShopOffering offering)

@@ -5,10 +5,7 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
-
-        internal EventSystem eventSystem { get; }
     }
 
     public class PointerEventData : BaseEventData
@@ -24,7 +21,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }

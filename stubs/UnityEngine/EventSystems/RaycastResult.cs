@@ -6,11 +6,8 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject;
         public BaseRaycaster module;
         public float distance;
-        public int index;
         public Vector3 worldPosition;
         public Vector2 screenPosition;
-
-        public bool isValid => module != null && gameObject != null;
 
         public void Clear()
         {

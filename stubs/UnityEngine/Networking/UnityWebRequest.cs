@@ -22,19 +22,6 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UploadHandler : IDisposable
-    {
-        internal byte[] m_Data;
-        public byte[] data => m_Data;
-        public string contentType { get; set; }
-        public void Dispose() { }
-    }
-
-    public class UploadHandlerRaw : UploadHandler
-    {
-        public UploadHandlerRaw(byte[] data) { m_Data = data; }
-    }
-
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
@@ -52,60 +39,27 @@ namespace UnityEngine.Networking
             DataProcessingError = 4
         }
 
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-
         static readonly HttpClient s_Client = new HttpClient();
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
-        Task<(long code, byte[] body, Dictionary<string, string> headers, string error, bool network)> m_Task;
-        Dictionary<string, string> m_ResponseHeaders;
+        Task<(long code, byte[] body, string error, bool network)> m_Task;
         UnityWebRequestAsyncOperation m_Operation;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
-        {
-            this.url = url;
-            this.method = method;
-            this.downloadHandler = downloadHandler;
-            this.uploadHandler = uploadHandler;
-        }
-
         public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
+        public string method { get; set; } = "GET";
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public UploadHandler uploadHandler { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var up = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? "")));
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
         public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
-        public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -116,42 +70,39 @@ namespace UnityEngine.Networking
             return m_Operation;
         }
 
-        async Task<(long, byte[], Dictionary<string, string>, string, bool)> Send()
+        async Task<(long, byte[], string, bool)> Send()
         {
             try
             {
+                // A file URL whose path isn't rooted (file://content/...) names a file under the streaming assets folder.
+                if (url.StartsWith("file://") && !url.StartsWith("file:///"))
+                {
+                    var local = Path.Combine(Application.streamingAssetsPath, url.Substring("file://".Length));
+                    if (!File.Exists(local)) return (0, null, "Cannot connect to destination host", true);
+                    return (200, File.ReadAllBytes(local), null, false);
+                }
                 var uri = new Uri(url);
                 if (uri.IsFile)
                 {
                     var path = uri.LocalPath;
-                    if (!File.Exists(path)) return (0, null, null, "Cannot connect to destination host", true);
-                    return (200, File.ReadAllBytes(path), new Dictionary<string, string>(), null, false);
+                    if (!File.Exists(path)) return (0, null, "Cannot connect to destination host", true);
+                    return (200, File.ReadAllBytes(path), null, false);
                 }
                 using var request = new HttpRequestMessage(new HttpMethod(method), uri);
-                if (uploadHandler?.data != null)
-                {
-                    request.Content = new ByteArrayContent(uploadHandler.data);
-                    if (uploadHandler.contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
-                }
-                foreach (var h in m_Headers)
-                    if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
-                        request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                foreach (var h in m_Headers) request.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
                 using var response = await s_Client.SendAsync(request, cts.Token).ConfigureAwait(false);
                 var body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                var headers = new Dictionary<string, string>();
-                foreach (var h in response.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                foreach (var h in response.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
                 int code = (int)response.StatusCode;
-                return (code, body, headers, code >= 400 ? $"HTTP/1.1 {code} {response.ReasonPhrase}" : null, false);
+                return (code, body, code >= 400 ? $"HTTP/1.1 {code} {response.ReasonPhrase}" : null, false);
             }
             catch (OperationCanceledException)
             {
-                return (0, null, null, "Request timeout", true);
+                return (0, null, "Request timeout", true);
             }
             catch (Exception e)
             {
-                return (0, null, null, e is HttpRequestException ? "Cannot connect to destination host" : e.Message, true);
+                return (0, null, e is HttpRequestException ? "Cannot connect to destination host" : e.Message, true);
             }
         }
 
@@ -163,7 +114,6 @@ namespace UnityEngine.Networking
             if (!m_Task.IsCompleted && !m_Task.Wait(TimeSpan.FromSeconds(timeout > 0 ? timeout + 1 : 60))) return false;
             var r = m_Task.Result;
             responseCode = r.code;
-            m_ResponseHeaders = r.headers;
             error = r.error;
             if (downloadHandler != null && r.body != null) { downloadHandler.m_Data = r.body; downloadHandler.isDone = true; }
             result = r.network ? Result.ConnectionError : r.code >= 400 ? Result.ProtocolError : Result.Success;
@@ -171,18 +121,9 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public void Abort()
-        {
-            if (isDone) return;
-            error = "Request aborted";
-            result = Result.ConnectionError;
-            isDone = true;
-        }
-
         public void Dispose()
         {
             downloadHandler?.Dispose();
-            uploadHandler?.Dispose();
         }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name;
         public int handle;
-        public int buildIndex;
         public bool isLoaded;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
@@ -27,13 +26,11 @@ namespace UnityEngine.SceneManagement
         internal SceneRecord record => m_Record;
 
         public string name => m_Record?.name;
-        public string path => m_Record == null ? "" : "Assets/Scenes/" + m_Record.name + ".unity";
-        public int buildIndex => m_Record?.buildIndex ?? -1;
+        public string path => m_Record == null ? "" : ScenePath(m_Record.name);
+        internal static string ScenePath(string name) => "Assets/Scenes/" + name + ".unity";
         public int handle => m_Record?.handle ?? 0;
         public bool isLoaded => m_Record != null && m_Record.isLoaded;
-        public int rootCount => m_Record == null ? 0 : m_Record.roots.FindAll(Object.IsAlive).Count;
         public bool IsValid() => m_Record != null;
-        public GameObject[] GetRootGameObjects() => m_Record == null ? new GameObject[0] : m_Record.roots.FindAll(Object.IsAlive).ToArray();
 
         public static bool operator ==(Scene a, Scene b) => a.m_Record == b.m_Record;
         public static bool operator !=(Scene a, Scene b) => a.m_Record != b.m_Record;
@@ -50,7 +47,6 @@ namespace UnityEngine.SceneManagement
         static SceneRecord s_Active;
         static SceneRecord s_DontDestroy;
         static int s_NextHandle;
-        internal static double s_LevelLoadTime;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -70,32 +66,23 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        internal static SceneRecord DontDestroyScene => s_DontDestroy ?? (s_DontDestroy = new SceneRecord { name = "DontDestroyOnLoad", handle = --s_NextHandle, buildIndex = -1, isLoaded = true });
+        internal static SceneRecord DontDestroyScene => s_DontDestroy ?? (s_DontDestroy = new SceneRecord { name = "DontDestroyOnLoad", handle = --s_NextHandle, isLoaded = true });
 
         static SceneRecord NewRecord(string name)
         {
-            int index = s_BuildScenes.IndexOf(name);
-            if (index < 0) { s_BuildScenes.Add(name); index = s_BuildScenes.Count - 1; }
-            var r = new SceneRecord { name = name, handle = ++s_NextHandle, buildIndex = index, isLoaded = true };
+            if (!s_BuildScenes.Contains(name)) s_BuildScenes.Add(name);
+            var r = new SceneRecord { name = name, handle = ++s_NextHandle, isLoaded = true };
             s_Loaded.Add(r);
             return r;
         }
 
         public static int sceneCount { get { _ = ActiveRecord; return s_Loaded.Count; } }
         public static int sceneCountInBuildSettings { get { _ = ActiveRecord; return s_BuildScenes.Count; } }
+        internal static string BuildSceneName(int index) { _ = ActiveRecord; return index >= 0 && index < s_BuildScenes.Count ? s_BuildScenes[index] : null; }
 
         public static Scene GetActiveScene() => new Scene(ActiveRecord);
         public static Scene GetSceneAt(int index) { _ = ActiveRecord; return new Scene(s_Loaded[index]); }
         public static Scene GetSceneByName(string name) { _ = ActiveRecord; return new Scene(s_Loaded.Find(r => r.name == name)); }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.record == null || !scene.record.isLoaded) return false;
-            var old = ActiveRecord;
-            s_Active = scene.record;
-            if (old != s_Active) Raise(() => activeSceneChanged?.Invoke(new Scene(old), scene));
-            return true;
-        }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
@@ -125,7 +112,6 @@ namespace UnityEngine.SceneManagement
             var pending = s_Pending.ToArray();
             foreach (var p in pending)
             {
-                if (!p.Key.allowSceneActivation) continue;
                 s_Pending.Remove(p);
                 p.Value();
                 p.Key.Complete();
@@ -141,7 +127,6 @@ namespace UnityEngine.SceneManagement
             Debug.Log($"Scene '{sceneName}' loaded ({mode})");
             if (mode == LoadSceneMode.Single || s_Active == null || !s_Active.isLoaded)
             {
-                s_LevelLoadTime = Time.s_Time;
                 s_Active = record;
                 if (old != record) Raise(() => activeSceneChanged?.Invoke(new Scene(old), new Scene(record)));
             }
@@ -181,7 +166,6 @@ namespace UnityEngine.SceneManagement
             s_Pending.Clear();
             s_Active = null;
             s_DontDestroy = null;
-            s_LevelLoadTime = 0;
             sceneLoaded = null;
             sceneUnloaded = null;
             activeSceneChanged = null;

@@ -61,7 +61,6 @@ namespace UnityEngine.UI
                     gameObject = g.gameObject,
                     module = this,
                     distance = cam == null ? 0f : Vector3.Distance(cam.transform.position, world),
-                    index = resultAppendList.Count,
                     worldPosition = world,
                     screenPosition = eventData.position
                 });

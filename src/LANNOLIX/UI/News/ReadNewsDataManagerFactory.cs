@@ -14,7 +14,7 @@ namespace LANNOLIX.UI.News
 	{
 		public static IReadNewsData Create(PlayerSaveDataMethod saveMethod)
 		{
-			if (saveMethod == PlayerSaveDataMethod.LocalSaveOnly)
+			if (saveMethod == PlayerSaveDataMethod.PlayerPrefs)
 			{
 				return new PlayerPrefsReadNewsManager();
 			}

@@ -76,7 +76,7 @@ namespace LANNOLIX.UI.Screens
             if (_friendTabNotificationDot && _friendNotificationMonitor)
             {
                 _friendTabNotificationDot.alpha = _friendNotificationMonitor.friendNotificationStatus !=
-                                                  FriendNotificationStatus.NONE 
+                                                  FriendNotificationMonitor.FriendNotificationStatus.None 
                     ? 1f : 0f;
             }
         }
@@ -109,7 +109,7 @@ namespace LANNOLIX.UI.Screens
             // arrive from the profile screen. That screen is left out so returning from it keeps
             // the page the player was on.
             if (_friendNotificationMonitor && socialPageTabManager &&
-                _friendNotificationMonitor.friendNotificationStatus != FriendNotificationStatus.NONE &&
+                _friendNotificationMonitor.friendNotificationStatus != FriendNotificationMonitor.FriendNotificationStatus.None &&
                 prevGroup != mainMenuController.profileController)
             {
                 // While the FTUE runs, the page is not forced, so the tutorial keeps control of

@@ -11,6 +11,7 @@ using RainierCompendium;
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.DataTypes.Analytics;
+using SharedLogicUtils.source.Services.Query.Responses;
 using SharedSDKUtils;
 using StandInServer;
 
@@ -146,6 +147,41 @@ namespace RainierClientSDK.Inventory
             var server = LocalServer.Instance;
             server.Dust(server.OwnedCards.Keys.Concat(server.OwnedOutfitItems.Keys).Concat(server.DeckCustomizations.Keys).ToList());
             return Task.FromResult(true);
+        }
+
+        public static Task<List<List<ItemData>>> OpenBoostersAsync(string boosterId, int count, ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        {
+            return Task.FromResult(OpenPacks(boosterId, count, LocalServer.CardsPerBooster, onError));
+        }
+
+        public static Task<List<List<ItemData>>> OpenBattleBoxesAsync(string battleBoxId, int count, ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        {
+            return Task.FromResult(OpenPacks(battleBoxId, count, LocalServer.CardsPerBattleBox, onError));
+        }
+
+        private static List<List<ItemData>> OpenPacks(string packId, int count, int cardsEach, Action<ErrorResponse> onError)
+        {
+            var opened = LocalServer.Instance.OpenPacks(packId, count, cardsEach);
+            if (opened.Count < count)
+            {
+                onError?.Invoke(new ErrorResponse(404, $"only {opened.Count} of {count} '{packId}' could be opened"));
+            }
+            return opened;
+        }
+
+        public static Task<DeckInfo> CreateDeckFromItemAsync(string deckItemId, Action<ErrorResponse> onError)
+        {
+            var deck = LocalServer.Instance.CreateDeckFromItem(deckItemId);
+            if (deck == null)
+            {
+                onError?.Invoke(new ErrorResponse(404, $"no held deck item '{deckItemId}' with a known definition"));
+            }
+            return Task.FromResult(deck);
+        }
+
+        public static Task<List<DustResult>> DustExcessItemsAsync(List<string> itemIds, ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        {
+            return Task.FromResult(LocalServer.Instance.DustExcess(itemIds));
         }
     }
 }

@@ -39,10 +39,10 @@ namespace RainierClientSDK.source.SeasonRank
         public static Task<bool> UpdateSeasonRankInfoAsync(Action<ErrorResponse> onError) => Task.FromResult(true);
 
         // The stand-in has no prize table of its own: there is nothing new to claim.
-        public static Task<bool> ClaimPrizesAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)
+        public static Task<ReadOnlyCollection<ItemData>> ClaimPrizesAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)
         {
             State.previouslyClaimedPrizes.Clear();
-            return Task.FromResult(true);
+            return Task.FromResult(new List<ItemData>().AsReadOnly());
         }
 
         // The stand-in's season does not end by itself, so no end rewards are granted.

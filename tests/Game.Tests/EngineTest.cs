@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Each test gets a fresh engine, a fresh in-process server and its own persistent-data folder
+    /// (PlayerPrefs and cached files), all cleared again when it ends.
+    /// </summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected readonly string DataFolder;
+
+        protected EngineTest()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", DataFolder);
+            Engine.Reset();
+            StandInServer.LocalServer.Reset();
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Reset();
+            StandInServer.LocalServer.Reset();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MatchLogic;
+using RainierClientSDK;
 using RainierClientSDK.MatchManagement.Boards.Tiles;
 using _Rainier.Scripts.Decorators;
 using UnityEngine;

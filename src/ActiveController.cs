@@ -64,7 +64,7 @@ public class ActiveController : BaseActiveController
 
     protected override void InitiatePlayerSpecificCardGainAudio(Card3D gainedCard)
     {
-        BaseCardOwner previousOwner = gainedCard.previousOwner;
+        ICardOwner previousOwner = gainedCard.previousOwner;
 
         // Promoting from the bench briefly switches the music to the fastest state. The first
         // active played from hand sets the normal battle state once.

@@ -66,6 +66,23 @@ public struct ArchetypeDBCards
                     if (g.OwnedQuantity == 0)
                         yield return g;
                 yield break;
+                // OWNED_RARITY_* put owned cards first (highest quantity first), then rarity.
+                case ArchetypeSortOrder.OWNED_RARITY_UNOWNED:
+                foreach (CardDataRow j in dbCardsByCardId.Values.OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
+                    yield return j;
+                yield break;
+                case ArchetypeSortOrder.OWNED_RARITY_OWNED_ONLY:
+                foreach (CardDataRow k in dbCardsByCardId.Values.Where(e => e.OwnedQuantity > 0).OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
+                    yield return k;
+                yield break;
+                case ArchetypeSortOrder.OWNED_RARITY_UNOWNED_ONLY:
+                foreach (CardDataRow l in dbCardsByCardId.Values.Where(e => e.OwnedQuantity == 0).OrderBy(e => e.RaritySortValue))
+                    yield return l;
+                yield break;
+                case ArchetypeSortOrder.RARITY_OWNED_UNOWNED:
+                foreach (CardDataRow m in dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue).ThenByDescending(e => e.OwnedQuantity > 0))
+                    yield return m;
+                yield break;
                 case ArchetypeSortOrder.CARD_NUMBER:
                 result = dbCardsByCardId.Values.OrderBy(e => e.CardNumber);
                 foreach (CardDataRow h in result)
@@ -421,7 +438,11 @@ public struct ArchetypeDBCards
         RARITY_REVERSED,
         RARITY_REVERSED_OWNED_ONLY,
         RARITY_REVERSED_UNOWNED_ONLY,
-        CARD_NUMBER
+        CARD_NUMBER,
+        OWNED_RARITY_UNOWNED,
+        RARITY_OWNED_UNOWNED,
+        OWNED_RARITY_OWNED_ONLY,
+        OWNED_RARITY_UNOWNED_ONLY
     }
 
 }

@@ -157,7 +157,7 @@ public class AssetBundleSetup : ManagerBase {
 	/// fallback path.
 	/// </summary>
 	async Task<string[]> GetDatedAssetManifests(Action<ErrorResponse> onError) {
-		ConfigDocument doc = await ConfigManager.GetDocumentAsync(documentId: "asset-bundle-manifest_0.0", onError: onError);
+		ConfigDocument doc = await ConfigManager.GetDocumentAsync(id: "asset-bundle-manifest_0.0", onError: onError);
 
 		// Open the "manifest" key
 		if (!doc.keys.TryGetValue("manifest", out ConfigData manifest)) {

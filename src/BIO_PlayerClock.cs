@@ -2,6 +2,7 @@ using RainierClientSDK;
 
 using System;
 using System.Collections.Generic;
+using JetBrains.Annotations;
 
 using LANNOLIX.Commands;
 using LANNOLIX.Coroutines;

@@ -144,7 +144,7 @@ public class BattleMenu : MonoBehaviour, IMatchManagerCallbackListener, IServerA
 
     private void SetHandLock(HandFanController hand)
     {
-        if (lockHand == HandFanController.HandLockModifier.LOCKED)
+        if (lockHand == HandFanController.HandLockModifier.LOCK)
         {
             hand.LockHand();
         }
@@ -157,7 +157,7 @@ public class BattleMenu : MonoBehaviour, IMatchManagerCallbackListener, IServerA
     private void UndoHandLockThenSetState(HandFanController hand)
     {
         // Unlocking has to happen before the hand can go back to its last unlocked state.
-        if (lockHand == HandFanController.HandLockModifier.LOCKED)
+        if (lockHand == HandFanController.HandLockModifier.LOCK)
         {
             hand.UnlockHand();
             hand.SetHandToLastUnlockedState();

@@ -23,7 +23,7 @@ public class BattleMenuNavigation : MonoBehaviour
     #endregion Variables
 
     #region Navigation Histroy
-    public enum MenuHistoryOperationType { Push, Pop }
+    public enum MenuHistoryOperationType { Push, Pop, Clear }
     public event System.Action<BattleMenu, MenuHistoryOperationType, BattleMenu> OnMenuHistoryChange;
 
     #region Stack Manipulation

@@ -17,7 +17,7 @@ public class BigCardUIMenu: BattleMenu
     private TransformData savedTransform;
     private System.Action onClose;
 
-    public void Show(CardUI card, Vector2 edgeOffsets, bool showBG, System.Action onClose = null)
+    public void Show(CardUI card, Vector2 edgeOffsets, bool showBG = true, System.Action onClose = null)
     {
         MatchAudioCollection.instance?.Play(MatchAudioCollection.instance?.cardFromHandAudio);
         // Saved in local space before reparenting; OnClose restores these local values.

@@ -316,7 +316,7 @@ public class Board3dViewController : MonoBehaviour
     /// </summary>
     public void SetHexColorScheme(FXBoardHexRenderType hType, EnergyType eType)
     {
-        if (hType == FXBoardHexRenderType.MainBoard)
+        if (hType == FXBoardHexRenderType.JumboTron)
         {
             _centerBoardRenderer.material.SetColor("_RedChannelColor", _energyColorDictionary[eType]);
         }
@@ -324,7 +324,7 @@ public class Board3dViewController : MonoBehaviour
 
     public void SetHexColorScheme(FXBoardHexRenderType hType, Color cValue)
     {
-        if (hType == FXBoardHexRenderType.MainBoard)
+        if (hType == FXBoardHexRenderType.JumboTron)
         {
             _centerBoardRenderer.material.SetColor("_RedChannelColor", cValue);
         }

@@ -1507,7 +1507,7 @@ public class Card3D : PlayerCardOwner, IComparable<Card3D>
         retreatFocused = -2;
     }
 
-    public void FocusAbility(int choice)
+    public void FocusAbility(int choice = 0)
     {
         abilityFocused = choice;
         attackFocused = -2;

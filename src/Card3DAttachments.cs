@@ -616,7 +616,7 @@ public class Card3DAttachments : MonoBehaviour
 
             // The synchronous energy path chooses the sound by owner. The coroutine variant plays
             // none.
-            if (_thisCard.playerID == MatchPlayerIdentifier.PLAYER)
+            if (_thisCard.playerID == PlayerID.LOCAL)
             {
                 MatchAudioCollection.instance?.Play(MatchAudioCollection.instance.cardAttachEnergy);
             }

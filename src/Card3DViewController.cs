@@ -737,7 +737,7 @@ public class Card3DViewController : MonoBehaviour
     {
         // Both branches clear the diffuse texture. Non-default FX materials also clear the white
         // plate mask.
-        if (_cardFXType == CardFXType.DEFAULT)
+        if (_cardFXType == CardFXType.STANDARD)
         {
             _mainCardMaterial.SetTexture("_CardColorDiffuse", null);
         }
@@ -1238,7 +1238,7 @@ public class Card3DViewController : MonoBehaviour
         }
         // The default FX material exposes the card art as _MainTex. Other FX types use
         // _CardColorDiffuse.
-        if (_cardFXType == CardFXType.DEFAULT)
+        if (_cardFXType == CardFXType.STANDARD)
         {
             return _mainCardMaterial.GetTexture("_MainTex");
         }

@@ -142,7 +142,7 @@ public class Card3DHealth : MonoBehaviour
 		this.ModifyDamageTotal(finalTensDamageAmount - currentTensDamage, true, onDamageFXComplete);
 	}
 
-	public void ModifyDamageTotal(int tensDamageChange, bool showDamageFX, Action onDamageFXComplete = null)
+	public void ModifyDamageTotal(int tensDamageChange, bool showDamageFX = true, Action onDamageFXComplete = null)
 	{
 		var prevTensDamage = this.currentTensDamage;
 		this.currentTensDamage += tensDamageChange;

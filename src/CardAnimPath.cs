@@ -100,9 +100,9 @@ public class CardAnimPath : CardTransformAnimation
 		this.scaleHelper = currentPath.GetComponent<PathScaleHelper>();
 		if(scaleHelper != null)
 		{
-			// MOVER_DIRECT leaves scale alone, so the helper is switched off rather than given a
+			// NODE_UNCHANGED leaves scale alone, so the helper is switched off rather than given a
 			// target.
-			if (this.endScaleMode == WaypointChangeMode.MOVER_DIRECT)
+			if (this.endScaleMode == WaypointChangeMode.NODE_UNCHANGED)
 			{
 				scaleHelper.enabled = false;
 			}
@@ -112,9 +112,9 @@ public class CardAnimPath : CardTransformAnimation
 				scaleHelper.Setup(positioner.lossyScale, GetEndScaleForWaypointMode(positioner, this.endScaleMode));
 			}
 		}
-		else if(this.endScaleMode != WaypointChangeMode.MOVER_DIRECT)
+		else if(this.endScaleMode != WaypointChangeMode.NODE_UNCHANGED)
 		{
-			// Scale modes other than MOVER_DIRECT need a PathScaleHelper; without one the path
+			// Scale modes other than NODE_UNCHANGED need a PathScaleHelper; without one the path
 			// still plays but scale is not animated.
 			Debug.LogError("You need to add the Path Scale Helper component to this path in order to set scale over time", currentPath);
 		}
@@ -132,9 +132,9 @@ public class CardAnimPath : CardTransformAnimation
             ModifyWaypointRotation(currentPath, 0, positioner.transform.rotation);
         }
 
-        if(this.endPositionMode != WaypointChangeMode.MOVER_DIRECT)
+        if(this.endPositionMode != WaypointChangeMode.NODE_UNCHANGED)
         {
-            // The last waypoint is replaced by the mode's end position; MOVER_DIRECT keeps the end
+            // The last waypoint is replaced by the mode's end position; NODE_UNCHANGED keeps the end
             // point drawn in the editor.
             ModifyWaypoint(currentPath, currentPath.waypoints.Length - 1, GetEndPositionForWaypointMode(positioner, this.endPositionMode));
         }
@@ -145,7 +145,7 @@ public class CardAnimPath : CardTransformAnimation
 	}
 
     /// <summary>
-    /// Returns the world scale the card should reach; MOVER_DIRECT and unknown modes give
+    /// Returns the world scale the card should reach; NODE_UNCHANGED and unknown modes give
     /// Vector3.one.
     /// </summary>
     private Vector3 GetEndScaleForWaypointMode(CardPositioner cardPos, WaypointChangeMode mode)
@@ -177,14 +177,14 @@ public class CardAnimPath : CardTransformAnimation
                 // axis.
                 result.Scale(optionalEndpointScaleOffset);
                 return result;
-            case WaypointChangeMode.MOVER_DIRECT:
+            case WaypointChangeMode.NODE_UNCHANGED:
             default:
                 return Vector3.one;
         }
     }
 
     /// <summary>
-    /// Returns the world position for the last waypoint; MOVER_DIRECT and unknown modes give
+    /// Returns the world position for the last waypoint; NODE_UNCHANGED and unknown modes give
     /// Vector3.zero.
     /// </summary>
     private Vector3 GetEndPositionForWaypointMode(CardPositioner cardPos, WaypointChangeMode mode)
@@ -256,7 +256,7 @@ public class CardAnimPath : CardTransformAnimation
                 }
                 result.Scale(optionalEndpointPosOffset);
                 return result;
-            case WaypointChangeMode.MOVER_DIRECT:
+            case WaypointChangeMode.NODE_UNCHANGED:
             default:
                 return Vector3.zero;
         }

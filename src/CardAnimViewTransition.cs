@@ -62,9 +62,9 @@ public class CardAnimViewTransition : CardTransformAnimation
             }
             else if (viewMode == CardViewMode.ICON)
             {
-                // Trainers get the player icon attachment and every other card gets the mat icon.
+                // Trainers become tool icons and every other card an energy icon.
                 // Complete is passed in so the queue waits for the icon transition.
-                positioner.card.view.TransitionToIcon(positioner.card.isTrainer ? Card3DAttachments.AttachmentType.PLAYER_ICON : Card3DAttachments.AttachmentType.MAT_ICON, Complete, immediate, autoComplete);
+                positioner.card.view.TransitionToIcon(positioner.card.isTrainer ? Card3DAttachments.AttachmentType.Tool : Card3DAttachments.AttachmentType.Energy, Complete, immediate, autoComplete);
             }
         }
     }

@@ -169,7 +169,7 @@ public static class CardDataRowExtensions
 	/// Keeps the first two underscore-separated parts, e.g. "A_B_C" becomes "A_B"; shorter ids are
 	/// returned unchanged.
 	/// </summary>
-	public static string GetSimplifiedClientId(string originalClientId)
+	public static string GetSimplifiedClientId(this string originalClientId)
 	{
 		string[] parts = originalClientId.Split('_');
 		if (parts.Length >= 2)

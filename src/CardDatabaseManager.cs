@@ -69,13 +69,13 @@ public class CardDatabaseManager : ManagerSingleton<CardDatabaseManager> {
     /// <param name="query"></param>
     /// <param name="cacheResults"></param>
     /// <returns></returns>
-    public IEnumerable<CardDataRow> Select(string query, bool cacheResults) {
+    public IEnumerable<CardDataRow> Select(string query, bool cacheResults = false) {
         if (cardDatabase == null) {
             throw new System.InvalidOperationException("cardDatabase is null. Has CardDatabaseManager been initialized?");
         }
         return cardDatabase.QueryCardData(query, cacheResults);
     }
-    public async Task<IEnumerable<CardDataRow>> SelectAsync(string query, bool cacheResults) {
+    public async Task<IEnumerable<CardDataRow>> SelectAsync(string query, bool cacheResults = false) {
         if (cardDatabase == null) {
             throw new System.InvalidOperationException("cardDatabase is null. Has CardDatabaseManager been initialized?");
         }

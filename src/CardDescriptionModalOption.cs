@@ -87,7 +87,7 @@ public class CardDescriptionModalOption : ModalDrawerOption
 				// Shifts the big card by the drawer width so it clears the drawer; a left-edge
 				// drawer shifts it the other way.
 				offset = new Vector2(drawer.SideDrawerWidth, 0);
-				if (drawer.CurrentEdge == BaseModalElementContainer.EdgeType.LEFT)
+				if (drawer.CurrentEdge == SideDrawer.AnchorEdge.LEFT)
 					offset.x *= -1;
 			}
 			else
@@ -107,7 +107,7 @@ public class CardDescriptionModalOption : ModalDrawerOption
 				};
 			}
 
-			MonoSingleton<MatchManager>.instance?.bigCardUIOverlay.Show(card, offset, onClosed: onClosed);
+			MonoSingleton<MatchManager>.instance?.bigCardUIOverlay.Show(card, offset, onClose: onClosed);
 		}
 	}
 

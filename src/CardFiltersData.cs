@@ -485,9 +485,9 @@ public class CardFiltersData
         return cardFiltersData.GetAllSingleGroups();
     }
 
-    public IEnumerable<CardFilterOption> GetAllOptions()
+    public List<CardFilterOption> GetAllOptions()
     {
-        return cardFiltersData.GetAllOptions();
+        return cardFiltersData.GetAllOptions().ToList();
     }
 
     //NOTE: Care should be taken at the card modal level.

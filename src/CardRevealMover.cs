@@ -79,6 +79,20 @@ public class CardRevealMover : MultiCardDelayMover, IEndpointPositionOffsetProvi
     }
     #region Grid Cell
     /// <summary>
+    /// Cards of a batch that fits the grid get their grid cell, in the order they were added;
+    /// otherwise every card sits at the rect offset.
+    /// </summary>
+    public Vector3 GetCardPositionOffset(CardPositioner positioner)
+    {
+        if (!ShouldUseGrid())
+        {
+            return rectCardOffset;
+        }
+        int cardIndex = Mathf.Max(0, orderedAddedCards.IndexOf(positioner));
+        return rectCardOffset + CardGridHelper.GetOffsetForCard(numProcessingCards, cardIndex, MonoSingleton<MatchManager>.instance.IsLandscapeMatch);
+    }
+
+    /// <summary>
     /// Scale depends on how many cards are processing, so every card in a batch gets the same grid
     /// scale.
     /// </summary>

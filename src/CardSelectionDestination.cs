@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LANNOLIX.Audio.API;
 using UnityEngine;
-using F = MatchLogic.SelectionGroup.FormatDescription;
 
 /// <summary>
 /// Drop target holding the cards a player picks, split into one slot range per selection group.
@@ -331,7 +330,7 @@ public abstract class CardSelectionDestination : SelectionCardOwner, ICardDropTa
 	/// </summary>
 	protected override void OnNonPickupDrag(Vector2 dragFrameDelta, Vector2 totalDragVector)
 	{
-		if (pickupHandler.CurrentPickupState == DraggableObject.PickupState.Dragging &&
+		if (pickupHandler.CurrentPickupState == CardPickupHandler.CardPickupState.PENDING &&
 			Mathf.Abs(totalDragVector.x) > Mathf.Abs(totalDragVector.y) &&
 			Mathf.Abs(totalDragVector.x) > 50)
 		{

@@ -109,7 +109,7 @@ public class CardSelectionOverlayCustomView_H : PlayerSelectionOverlayCustomView
         
         // Place destination
         selectionDestination.SetDestinationType(totalCount < carouselChangeoverSlotCount ? 
-            SelectionDestinationSwapper.SelectionDestinationType.FROM_CAROUSEL : SelectionDestinationSwapper.SelectionDestinationType.FROM_POPUP);
+            SelectionDestinationSwapper.SelectionDestinationType.Linear : SelectionDestinationSwapper.SelectionDestinationType.Carousel);
         selectionSource.Setup(cardOverlay, cardOverlay.DragController, EntitySelectionOverlay.CompileValidSelectionEntityAddresses(entitySelection.selectionGroups), entitySelection, entitySelection.allOptions, this);
         // The destination must be set up after SetDestinationType, since CurrentDestination
         // depends on the type chosen.

@@ -41,10 +41,10 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         {
             descriptionLocId = dynamicStringProvider.UpdateSelectionLocStrings(cardSelection.variableSelectionSettings.plLocID, cardSelection.locParams);
             drawerSetupData = new ModalDrawerSetupData(
-                title: descriptionLocId,
-                confirmButtonSetup: new BottomButtonSetup(true, "Global_Confirm", false, confirmButtonEvent),
-                auxiliaryButtonSetup: GetBoardInspectionAuxSetup(overlay),
-                enableBlocker: ModalElementContainer.BlockerState.BLOCK);   
+                headerName: descriptionLocId,
+                bottomButtonSetup: new BottomButtonSetup(true, "Global_Confirm", false, confirmButtonEvent),
+                auxButtonSetup: GetBoardInspectionAuxSetup(overlay),
+                blockerState: ModalElementContainer.BlockerState.BLOCK);   
         }
         else
         {
@@ -52,11 +52,11 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
             // view, which sums all groups.
             descriptionLocId = cardSelection.selectionGroups[0].maxAmount > 1 ? "take_cards" :  "take_card";
             drawerSetupData = new ModalDrawerSetupData(
-                title: descriptionLocId,
-                addressables: new object[] { cardSelection.selectionGroups[0].maxAmount },
-                confirmButtonSetup: new BottomButtonSetup(true, "Global_Confirm", false, confirmButtonEvent),
-                auxiliaryButtonSetup: GetBoardInspectionAuxSetup(overlay),
-                enableBlocker: ModalElementContainer.BlockerState.BLOCK);            
+                headerLocID: descriptionLocId,
+                headerArgs: new object[] { cardSelection.selectionGroups[0].maxAmount },
+                bottomButtonSetup: new BottomButtonSetup(true, "Global_Confirm", false, confirmButtonEvent),
+                auxButtonSetup: GetBoardInspectionAuxSetup(overlay),
+                blockerState: ModalElementContainer.BlockerState.BLOCK);            
         }
 
         // Cards in this drawer are dragged downward, the opposite of the horizontal view.

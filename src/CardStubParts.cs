@@ -29,7 +29,7 @@ public class CardStubParts : MonoBehaviour
     [SerializeField] private CardStubInvalidStateParts invalidState = null;
     [SerializeField] private CardEditorDrag dragHandler = null;
 
-    [SerializeField] protected ArchetypeDBCards dbCards = null;
+    [SerializeField] protected ArchetypeDBCards dbCards = default;
     [SerializeField] protected RawImage cardImage = null;
     [SerializeField] private string currentCardName = "";
 

@@ -77,7 +77,7 @@ public class CentralMessageBar : MonoBehaviour {
     public string CurrText { get { return messageText.text; } }
     public bool IsOpen { get; private set; }
 
-    public void Setup(string text, Button.ButtonClickedEvent doneButtonAction, float screenYpercent = 0.5f, bool closeBarOnButtonClick = true, bool tapToDismiss = false)
+    public void Setup(string text, Button.ButtonClickedEvent doneButtonAction = null, float screenYpercent = 0.5f, bool closeBarOnButtonClick = true, bool tapToDismiss = false)
     {
         // Text is passed in directly, not looked up as a localization ID.
         messageLocText.SetTextDirect(RichTextReplacementHelper.ReplaceEnergyBraces(text));

@@ -13,6 +13,6 @@ public class CustomFXEventsController : MonoBehaviour
 
 	public void TriggerBoardFX(string boardFXName)
 	{
-		ManagerSingleton<FXManager>.instance.ProcessBoardEffects(playMusic: true, boardFXName);
+		ManagerSingleton<FXManager>.instance.ProcessBoardEffects(localPlayer: true, boardFXName);
 	}
 }

@@ -137,7 +137,7 @@ public class CyclicStackMover : CardRectTransformMover
 
         // This could happen if this positioner got MoverStarted and MoverEnded in the same frame
         // which for example, happens when the device is rotated and card positioners go through a refresh.
-        List<Card3D> attachedCards = completedPositioner.card.GetOwnedCards();
+        List<Card3D> attachedCards = completedPositioner.card.GetOwnedCards().ToList();
         foreach (Card3D card in attachedCards)
         {
             card.positioner.SetMover(this);
@@ -162,7 +162,7 @@ public class CyclicStackMover : CardRectTransformMover
         // owner rather than staying snapped behind it.
         if (positioner == topCard && topCardIsInTransition)
         {
-            List<Card3D> attachedCards = topCard.card.GetOwnedCards();
+            List<Card3D> attachedCards = topCard.card.GetOwnedCards().ToList();
             foreach (Card3D card in attachedCards)
             {
                 card.ReturnToOwner();

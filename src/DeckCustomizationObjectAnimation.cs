@@ -412,6 +412,8 @@ public class DeckCustomizationObjectAnimation : MonoBehaviour
    {
       Open,
       Close,
-      Purchase
+      Purchase,
+      ZOOM_TO_FOCUSED = Open,
+      ZOOM_TO_OVERVIEW = Close
    }
 }

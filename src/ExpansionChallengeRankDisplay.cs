@@ -205,7 +205,7 @@ public class ExpansionChallengeRankDisplay : MonoBehaviour
             if (ManagerSingleton<QuestManager>.instance)
             {
                 List<BaseQuestData> questDatas = new List<BaseQuestData>();
-                Quest.GetCachedQuests(ref questDatas);
+                RainierClientSDK.source.Quest.Quest.GetCachedQuests(ref questDatas);
                 for (int q = 0; q < questDatas.Count; q++)
                 {
                     if(questDatas[q] != null && !questDatas[q].isClaimed && questDatas[q].GetIsQuestComplete())

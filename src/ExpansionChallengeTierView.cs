@@ -52,7 +52,7 @@ public class ExpansionChallengeTierView : EnhancedScrollerCellView
 
         // In horizontal view, the marker sits on the tier after the highest unlocked one.
         // Otherwise it sits on the highest unlocked tier itself.
-        bool isRecentTier = ((controller.tiers.viewMode == HUBExpansionChallengeScreenController.ViewMode.Horizontal ? controller.serverData.highestUnlockedRank + 1 : controller.serverData.highestUnlockedRank) == index);
+        bool isRecentTier = ((controller.tiers.viewMode == ExpansionChallengeTiersController.Mode.HORIZONTAL ? controller.serverData.highestUnlockedRank + 1 : controller.serverData.highestUnlockedRank) == index);
 
         tiersLockedPointHolder.SetActive(isRecentTier);
         bool unlocked = controller.serverData.highestUnlockedRank >= index;

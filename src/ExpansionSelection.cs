@@ -25,7 +25,7 @@ public class ExpansionSelection : MonoBehaviour {
     private int maxCollectionCount = 999;
     private System.Action<int> onSelectExpansion;
 
-    public void Initialize(int expansionIndex, ShopPageExpansionData expansionData, System.Action<int> onSelectExpansion) {
+    public void Initialize(int expansionIndex, ShopPageExpansionData expansionData, System.Action<int> onSelectExpansion = null) {
         this.onSelectExpansion = onSelectExpansion;
         expansionId = expansionData.expansionId;
         seriesId = expansionData.cardSeriesId;

@@ -4,7 +4,6 @@ using MatchLogic;
 using System.Collections;
 using System.Collections.Generic;
 using RainierClientSDK;
-using RainierExtensions;
 using SharedLogicUtils.DataAccessServices.CardServices;
 using TMPro;
 using LANNOLIX.Localization;

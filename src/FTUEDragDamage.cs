@@ -52,7 +52,7 @@ public class FTUEDragDamage : RainierMatchIndicator
             // Focus done button programmatically
             if (damageMenu)
             {
-                damageMenu.GetMessageBar().FocusDoneButton();
+                damageMenu.GetMessageBar().FocusDoneButton(true);
             }
 
             NextState();

@@ -63,7 +63,7 @@ using LANNOLIX.GameSettings;
 /// </summary>
 public class FTUEManager : ManagerSingleton<FTUEManager>
 {
-    private FTUEDataVerificationService ftueDataVerificationService;
+    private FTUEDataVerificationService ftueDataVerificationService = new FTUEDataVerificationService();
 
     public bool runFTUE { get; private set; }
     public string ftueVersion { get; private set; }

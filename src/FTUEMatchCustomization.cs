@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RainierExtensions;
 using MatchLogic;
 using RainierClientSDK;
 using RainierClientSDK.Inventory;

@@ -37,12 +37,12 @@ public class FTUEMatchSidebar : RainierMatchIndicator
             ? MonoSingleton<MatchManager>.instance.MatchInfoSidebar.Local.BoardStatusIndicator
             : MonoSingleton<MatchManager>.instance.MatchInfoSidebar.Oppo.BoardStatusIndicator;
 
-        // When canClick is true the menu is opened through code and the step advances once it is
-        // open; otherwise it never advances by itself.
+        // When canClick is true the button is enabled for the player and the step advances once the
+        // menu is open; otherwise it never advances by itself.
         if (canClick)
         {
             FTUEMatchManager.Instance.SetFocusPosOnUI(battleStatusButton.StatusButtonTransform);
-            battleStatusButton.ToggleButton();
+            battleStatusButton.ToggleButton(true);
             var statusEffectsMenu = MonoSingleton<MatchManager>.instance.StatusEffectsOverlay;
             while (!statusEffectsMenu.isOpen)
             {

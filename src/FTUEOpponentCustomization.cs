@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RainierExtensions;
 using MatchLogic;
 using RainierClientSDK;
 using RainierClientSDK.Inventory;

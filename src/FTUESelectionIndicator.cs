@@ -44,7 +44,7 @@ public class FTUESelectionIndicator : RainierMatchIndicator
             yield return null;
         }
 
-        drawer.ToggleAllButtons();
+        drawer.ToggleAllButtons(true);
         NextState();
     }
 }

@@ -46,10 +46,10 @@ public class FTUEStackOverlayIndicator : RainierMatchIndicator
 
         // Blocking is retried every tenth of a second until the manager reports the tutorial cards
         // set, because the first call can run before they exist.
-        FTUEMatchManager.Instance.BlockOtherCards(cardID, cardLocation, opponentCard: opponentCard);
+        FTUEMatchManager.Instance.BlockOtherCards(cardID, cardLocation, opponent: opponentCard);
         while (!FTUEMatchManager.Instance.ftueCardsSet)
         {
-            FTUEMatchManager.Instance.BlockOtherCards(cardID, cardLocation, opponentCard: opponentCard);
+            FTUEMatchManager.Instance.BlockOtherCards(cardID, cardLocation, opponent: opponentCard);
             yield return waitTenth;
         }
 
@@ -73,7 +73,7 @@ public class FTUEStackOverlayIndicator : RainierMatchIndicator
         {
             case CardElement.Close:
                 FTUEMatchManager.Instance.SetAllowMenuFocus(state: true); ;
-                FTUEMatchManager.Instance.SetPauseClose(state: false, setCycle: true);
+                FTUEMatchManager.Instance.SetPauseClose(state: false, focus: true);
                 overlay.FocusCloseButton();
                 // An index of -1 clears both arrows so only the close button is highlighted.
                 overlay.PointArrowAtHealth(-1);
@@ -87,7 +87,7 @@ public class FTUEStackOverlayIndicator : RainierMatchIndicator
                 // Close pausing and menu focus are restored only after indicators clear, so the
                 // next step starts without leftover pointers.
                 yield return FTUEMatchManager.Instance.WaitForClearIndicators();
-                FTUEMatchManager.Instance.SetPauseClose(state: false, setCycle: false);
+                FTUEMatchManager.Instance.SetPauseClose(state: false, focus: false);
                 overlay.SetEffectButtonStates(state: true);
                 FTUEMatchManager.Instance.SetAllowMenuFocus(state: false);
                 NextState();

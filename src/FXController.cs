@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using PathologicalGames;
-using Card3DCommands;
 using LANNOLIXCommandSequence;
 
 /// <summary>
@@ -18,7 +17,7 @@ public class FXController : MonoBehaviour {
     }
 
     public virtual void CreateFXEvent(Transform fxObject, float delay, float duration, float cuveHeight, FXCurveType curveType, FXBoardType boardType, 
-        Vector3 position, Vector3 spawnerPosition, FXEventMovementType movementType, Transform fxParent, Card3DAttackInfo attackInfo = null, Action onEventComplete = null) {
+        Vector3 position, Vector3 spawnerPosition, FXEventMovementType movementType, Transform fxParent = null, Card3DAttackInfo attackInfo = null, Action onEventComplete = null) {
 
         Transform parent = fxParent;
 

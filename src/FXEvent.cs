@@ -55,7 +55,7 @@ public class FXEvent : MonoBehaviour {
 
 	public void Awake() {
 		_thisTransform = transform;
-		_moveTransform = _thisTransform.gameObject.FindTransformChildByName("MoveTransform");
+		_moveTransform = _CoreUtils.FindTransformChildByName(_thisTransform.gameObject, "MoveTransform");
 	}
 
 	/// <summary>
@@ -65,7 +65,7 @@ public class FXEvent : MonoBehaviour {
 		_eventStartTime = Time.time;
 
 		if (_moveTransform) {
-			_thisTransform.ParentAndClear(_moveTransform);
+			_CoreUtils.ParentAndClear(_thisTransform, _moveTransform);
 		}
 		StartCoroutine(IE_DelayEvent(onEventComplete));
 	}
@@ -85,7 +85,7 @@ public class FXEvent : MonoBehaviour {
 		if (_spawnedObjectTransform) {
 			_fxEventObject._eventSystem = _spawnedObjectTransform;
 
-			_moveTransform.ParentAndClear(_spawnedObjectTransform);
+			_CoreUtils.ParentAndClear(_moveTransform, _spawnedObjectTransform);
 		}
 
 		ManagerSingleton<FXManager>.instance.StartCoroutine(IE_ProcessEventObject(onEventComplete));

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Core.DataLoader;
 using LANNOLIX.Commands;
 
 public class FXManager : ManagerSingleton<FXManager>

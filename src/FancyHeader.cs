@@ -12,7 +12,7 @@ public class FancyHeader : MonoBehaviour
 	[SerializeField]
 	private PlayerBasedAssetSwap bgAssetSwap;
 
-	public void Setup(PlayerID bgType, string titleText, string headerLocID, string subtitleText, string subtitleLocID, bool LZAdj = false)
+	public void Setup(PlayerID bgType, string titleText, string headerLocID = null, string subtitleText = null, string subtitleLocID = null, bool LZAdj = false)
 	{
 		// UNKNOWN leaves the background asset unchanged.
 		if (bgType != PlayerID.UNKNOWN)

@@ -255,7 +255,7 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
 
         // get current season first
         var currentSeasonData = await configLoader.GetValueAsync<SeasonCurrentData>(
-            docID: "season_current_0.0",
+            id: "season_current_0.0",
             key: "season",
             response => { });
 
@@ -852,9 +852,9 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
         {
             this.HandleMatchmakeError(new ErrorResponse
             {
-                errors = new List<ServiceError>()
+                errors = new List<ErrorResponse.Error>()
                 {
-                    new ServiceError()
+                    new ErrorResponse.Error()
                     {
                         // Code 42054 is matched in HandleMatchmakeError to offer a jump to deck
                         // selection. Both codes must stay in step.

@@ -3,7 +3,6 @@ using System.Collections;
 using LANNOLIX;
 using UnityEngine;
 using LANNOLIX.Audio.API;
-using AssetBundleSystem;
 
 public class GlobalAudioCollection : RainierAudioCollection
 {

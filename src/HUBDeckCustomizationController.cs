@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using _Rainier._Core.Scripts.Services;
-using _Rainier._Core.Scripts.UI.Cards;
-using _Rainier._Core.Scripts.UI.Controls;
-using _Rainier._Core.Scripts.UI.HUB.Player;
 using Newtonsoft.Json;
 using RainierClientSDK;
 using RainierClientSDK.source.Commerce;
@@ -52,9 +48,9 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
     /// These hold the item IDs currently previewed, which may be unowned. currentDeck only changes
     /// through AssignSelectionToDeck, and only for owned items.
     /// </summary>
-    private DeckCustomizationData currentDeckBox = new DeckCustomizationData() { Type = DeckCustomizationData.CustomizationType.DeckBox };
-    private DeckCustomizationData currentCoin = new DeckCustomizationData() { Type = DeckCustomizationData.CustomizationType.Coins };
-    private DeckCustomizationData currentSleeve = new DeckCustomizationData() { Type = DeckCustomizationData.CustomizationType.Sleeves };
+    private DeckCustomizationData currentDeckBox = new DeckCustomizationData() { Type = (int)DeckCustomizationType.Box };
+    private DeckCustomizationData currentCoin = new DeckCustomizationData() { Type = (int)DeckCustomizationType.Coin };
+    private DeckCustomizationData currentSleeve = new DeckCustomizationData() { Type = (int)DeckCustomizationType.Sleeve };
 
     [SerializeField]
     private TextAsset deckCustomizationShopContents;
@@ -342,11 +338,11 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
         // Slot order here is box 0, sleeve 1, coin 2. SetSelectedItem indexes this array by
         // SelectedCategory, so the slots must follow the category numbering.
         customizationLoaders[0]
-            .StartLoad(deck.deckBox, forceBundleRefresh: true);
+            .StartLoad(deck.deckBox, allowSkipLoad: false);
         customizationLoaders[2]
-            .StartLoad(deck.coin, forceBundleRefresh: true);
+            .StartLoad(deck.coin, allowSkipLoad: false);
         customizationLoaders[1]
-            .StartLoad(deck.sleeve, forceBundleRefresh: true);
+            .StartLoad(deck.sleeve, allowSkipLoad: false);
 
         currentDeck = deck;
         currentCoin.ID = currentDeck.coin;
@@ -896,7 +892,7 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
         var purchases = new Dictionary<string, int> { { CurrSortedItemData[SelectedItem].shopOfferingId, 1 } };
 
         ManagerSingleton<OverlayManager>.instance.OpenOverlay(ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay);
-        ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay.SetDisplayText("ui_purchasing", isFormattedString: false);
+        ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay.SetDisplayText("ui_purchasing", false);
         var entry = purchases.First().Key;
         // Analytics go through the main-thread dispatcher. If no dispatcher exists, the event is
         // skipped.
@@ -913,7 +909,7 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
         {
             case PurchaseStatus.SUCCESS:
 
-                ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay.SetDisplayText("purchase_success", isFormattedString: false);
+                ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay.SetDisplayText("purchase_success", false);
                 UnityMainThreadDispatcher.Instance()?.Enqueue(() => ShopPageUtils.SendPurchaseSuccessInsight(entry, "DeckCustomization"));
                 var timeBeforeSave = Time.realtimeSinceStartup;
                 // The inventory is refreshed before PurchaseComplete so that IsOwned counts the
@@ -1133,7 +1129,7 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
         }
 
         // This needs a category of 0 or more, since the same number picks the loader slot.
-        customizationLoaders[SelectedCategory].StartLoad(CurrSortedItemData[itemIndex].shopOfferingId, forceBundleRefresh: true);
+        customizationLoaders[SelectedCategory].StartLoad(CurrSortedItemData[itemIndex].shopOfferingId, allowSkipLoad: false);
         objectAnimations.SelectObj(SelectedCategory);
 
         SetSelectedItemDescription(CurrSortedItemData[itemIndex]);
@@ -1226,7 +1222,7 @@ public class HUBDeckCustomizationController : HUBScreenController, IElementSelec
 
         // The save is discarded, so deactivation doesn't wait for it. Deck edits made above are
         // included because they come first.
-        _ = AsyncWrapper.WrapperAsync<bool>(ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync(false), nameof(ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync), nameof(OnDeactivate));
+        AsyncWrapper.WrapperAsync<bool>(ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync(false), nameof(ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync), nameof(OnDeactivate));
     }
 
     public void ShowInfoScreen()

@@ -18,6 +18,7 @@ using TMPro;
 using LANNOLIX.Coroutines;
 using LANNOLIX.Localization;
 using LANNOLIX.Telemetry;
+using LANNOLIX.Rainier.Client3rdParty.Core;
 using LANNOLIX.UI;
 using LANNOLIX.UI.Screens.ShopScreen;
 using UnityEngine;

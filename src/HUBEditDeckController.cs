@@ -6,42 +6,17 @@ using SharedSDKUtils.DeckValidation;
 using LANNOLIX.Localization;
 using UnityEngine;
 using UnityEngine.Animations;
+using UnityEngine.Events;
 using Rainier;
 using UnityEngine.UI;
 using CardDatabase.DataAccess;
-using Rainier.Progression;
-using Rainier.UI;
-using Rainier.Wallet;
 using LANNOLIX.Commands;
 using LANNOLIX.Extensions;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using TMPro;
-using Rainier._Core.Scripts.Attractor;
-using Rainier._Core.Scripts.Match;
-using Rainier._Core.Scripts.MatchController.Core;
-using Rainier._Core.Scripts.ResourceManagement;
-using Rainier._Core.Scripts.LANNOLIX.Extensions;
-using Rainier._Core.Scripts.LANNOLIX.Localization;
-using Rainier._Core.Scripts.UI.Wallet.View;
 using _Rainier._Core.Scripts.Utils;
-using Rainier.Core.Scripts.Cards;
-using Rainier.Core.Scripts.UI;
 using Rainier.Deck.DeckValidation;
-using Rainier.DevUtility;
-using Rainier.DevUtility.Buttons;
-using Rainier.FTUE;
-using Rainier.Match;
-using Rainier.MatchController.View;
-using Rainier.Settings;
-using Rainier.UI;
-using Rainier.UI.EndOfMatchRewards;
-using Rainier.UI.Filter;
-using Rainier.UI.MainMenu.HomeScreen;
-using Rainier.UI.Settings;
-using Rainier.UI.Util;
-using Rainier.Utility.TaskExtensions;
-using Rainier.Wallet;
 
 
 /// <summary>
@@ -208,7 +183,7 @@ public class HUBEditDeckController : HUBScreenController
         // All edits go through this wrapper; the deck panel, collection drawer and add-card
         // overlay share the same instance.
         dataDeck = new DataRowDeck(deck);
-        categorySelector.ResetToDefault();
+        categorySelector.ResetToDefault(false);
         UpdateSelectedCardCategoryText(categorySelector.CurrentVal);
 
         deckPanel.SetupWithDeck(dataDeck, true, dragParent);
@@ -387,7 +362,7 @@ public class HUBEditDeckController : HUBScreenController
         ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToDisk();
         // The server save is started without waiting; failures are handled by the async wrapper,
         // not here.
-        ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync().WrapperAsync("SaveDecksToServiceAsync", "OnDeactivate");
+        AsyncWrapper.WrapperAsync(ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync(), "SaveDecksToServiceAsync", "OnDeactivate");
         collectionDrawer.ClearInternalCache();
         IsEditorActive = false;
     }

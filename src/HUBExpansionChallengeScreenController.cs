@@ -410,7 +410,7 @@ public class HUBExpansionChallengeScreenController : HUBScreenController
     
     public void UnlockTier(int rank)
     {
-        StartCoroutine(serverData.UnlockTier(rank));
+        StartCoroutine(serverData.UnlockTier(rank, ActionGroupType.ACQUISITION));
     }
 
     #endregion
@@ -451,7 +451,7 @@ public class HUBExpansionChallengeScreenController : HUBScreenController
 
     public IEnumerator PurchaseExpansionPass(bool purchasePlus)
     {
-        yield return serverData.PurchaseChallengePass(purchasePlus);
+        yield return serverData.PurchaseChallengePass(purchasePlus, ActionGroupType.ACQUISITION);
         // The purchase animation plays only if the pass is actually active after the purchase
         // call.
         if (serverData.challengePassActive)

@@ -1,7 +1,5 @@
 using CardDatabase.DataAccess;
 using Rainier;
-using Rainier.Progression;
-using Rainier.UI.Filter;
 using UnityEngine;
 
 /// <summary>

@@ -181,7 +181,7 @@ public class HUBLeagueTowerController : HUBScreenController
     {
         base.OnDeactivate(nextGroup);
 
-        ManagerSingleton<RainierManager>.instance._mainMenuController.overlays.rewardsOverlay.CloseScreen();
+        ManagerSingleton<RainierManager>.instance._mainMenuController.overlays.rewardsOverlay.CloseScreen(false);
     }
 
     private void StopPopulateTowerCoroutine()

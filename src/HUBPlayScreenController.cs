@@ -14,10 +14,7 @@ using LANNOLIX.Localization;
 using RainierClientSDK.source.Inbox;
 using SharedLogicUtils.source.DataTypes.Inbox;
 using LANNOLIX.Localization.Impl;
-using _Customize.Scripts.Extensions.Profile;
 using static AvatarViewParts;
-using _Rainier.Scripts.Warehouse;
-using _Rainier.Scripts.Profile.Controls.Inputs;
 #endregion
 
 public class HUBPlayScreenController : HUBScreenController 
@@ -117,7 +114,7 @@ public class HUBPlayScreenController : HUBScreenController
     private void Update()
     {
         if (_socialNotificationCanvasGroup && _friendNotificationMonitor)
-            _socialNotificationCanvasGroup.alpha = _friendNotificationMonitor.friendNotificationStatus == FriendNotificationMonitor.StatusFlags.None ? 0 : 1;
+            _socialNotificationCanvasGroup.alpha = _friendNotificationMonitor.friendNotificationStatus == FriendNotificationMonitor.FriendNotificationStatus.None ? 0 : 1;
     } 
     
     private IEnumerator GetLatestFromInbox()

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Tayr;
 using TMPro;
 using LANNOLIX.AssetBundleSystem;
 using LANNOLIX.Coroutines;

@@ -4,8 +4,6 @@ using UnityEngine.Events;
 using LANNOLIX.Localization;
 using _Rainier.Scripts.Utils.ReferenceProvider;
 using _Rainier.Scripts.Decorators;
-using _Customize.Scripts.Extensions.Profile;
-using _Rainier.Scripts.Profile.Controls.Inputs;
 
 public class HUBProfileScreenController : HUBScreenController
 {
@@ -113,7 +111,7 @@ public class HUBProfileScreenController : HUBScreenController
     private void Update()
     {
         if (_friendNotificationDot && _friendNotificationMonitor)
-            _friendNotificationDot.alpha = _friendNotificationMonitor.friendNotificationStatus == FriendNotificationMonitor.StatusFlags.None ? 0 : 1;
+            _friendNotificationDot.alpha = _friendNotificationMonitor.friendNotificationStatus == FriendNotificationMonitor.FriendNotificationStatus.None ? 0 : 1;
     }
     
     private void OnDestroy()
@@ -151,7 +149,7 @@ public class HUBProfileScreenController : HUBScreenController
         // the first-time tutorial is running.
         if (_friendNotificationMonitor && friendsButton)
         {
-            if (_friendNotificationMonitor.friendNotificationStatus != FriendNotificationMonitor.StatusFlags.None)
+            if (_friendNotificationMonitor.friendNotificationStatus != FriendNotificationMonitor.FriendNotificationStatus.None)
             {
                 if (!ftueManager || !ftueManager.runFTUE)
                 {

@@ -13,6 +13,7 @@ using LANNOLIX.Coroutines;
 using LANNOLIX.Events;
 using LANNOLIX.Localization;
 using LANNOLIX.Localization.Api;
+using LANNOLIX.Rainier.Client3rdParty.Core;
 using LANNOLIX.UI;
 using LANNOLIX.UI.InfoOverlay.Shared;
 using LANNOLIX.UI.ModalPopupInterfaces;
@@ -178,10 +179,10 @@ public class HUBRankedController : HUBScreenController, IDeckSelectListener
         }
 
         var avatarManager = AvatarManager.instance;
-        // The avatar camera is turned on and then off again before the battle intro lighting is
-        // loaded for both states.
-        avatarManager.SetAvatarCamera(true);
-        avatarManager.SetAvatarCamera(false);
+        // The player's and the opponent's avatar cameras are turned on before the battle intro
+        // lighting is loaded for both.
+        avatarManager.SetAvatarCamera(true, true);
+        avatarManager.SetAvatarCamera(false, true);
         avatarManager.SetProfileCamera(false);
         avatarManager.LoadLighting(false, AvatarLighting.BattleIntro);
         avatarManager.LoadLighting(true, AvatarLighting.BattleIntro);

@@ -20,6 +20,7 @@ public class HUBScreenController : HUBGroupController
 
     public enum ScreenToReopen
     {
+        None = -1,
         Play,
         Social,
         Shop,

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using _Rainier.Scripts.Decorators;
 using _Rainier.Scripts.FTUE;
-using _Rainier.Scripts.Services.Match;
 using TMPro;
 using UnityEngine;
 
@@ -222,7 +221,7 @@ public class HandFanController : HandController, IShuffleable
 		// leaves.
 		if (playerID == PlayerID.OPPONENT)
 		{
-			card.view.ToggleCollider(toggle: false);
+			card.view.ToggleCollider(state: false);
 		}
 	}
 
@@ -231,8 +230,8 @@ public class HandFanController : HandController, IShuffleable
 		base.ModifyRemovedCard3D(data);
 		if (playerID == PlayerID.OPPONENT)
 		{
-			data.card.view.ToggleCollider(toggle: true);
-			data.card.view.ToggleRenderer(toggle: true);
+			data.card.view.ToggleCollider(state: true);
+			data.card.view.ToggleRenderer(state: true);
 		}
 	}
 
@@ -269,7 +268,7 @@ public class HandFanController : HandController, IShuffleable
 	{
 		foreach (Card3D item in GetOwnedCards())
 		{
-			item.view.SetForcedDraggableHighlight(enabled: false);
+			item.view.SetForcedDraggableHighlight(forceHighlight: false);
 		}
 		SetHandState(HandState.EXPANDED);
 	}

@@ -41,7 +41,7 @@ public class HandFanExpandedInteractions : IHandFanInteraction, ICardInteraction
 		this.handController = handController;
 		this.enforceHorizontalDragThreshold = enforceHorizontalDragThreshold;
 		// The threshold passed here is the same 50-pixel value as dragThreshold.
-		pickupHandler = new CardPickupHandler(dragMover, BaseCardDrag.AllowedDragDirection.UP, 50f, CanDragCard, dropElsewhereToCancel: true, OnCardPickedUp, OnNonPickupDrag);
+		pickupHandler = new CardPickupHandler(dragMover, BaseCardDrag.AllowedDragDirection.UP, 50f, CanDragCard, shakeCardOnPickupFailure: true, OnCardPickedUp, OnNonPickupDrag);
 	}
 
 	public bool CanInteract(TouchInfo info)

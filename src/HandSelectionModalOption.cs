@@ -51,7 +51,7 @@ public class HandSelectionModalOption : BaseSelectionModalOption {
     public HandController hand;
     public HandDropRegion.CanAcceptDropCheck canAcceptDropCheck;
 
-    public HandSelectionOptionSetupData(EntitySelectionOverlay overlay, MatchLogic.EntitySelection selection, BaseCardDrag dragger, HandController hand,  HandDropRegion.CanAcceptDropCheck externalDropCheck, BaseCardDrag.AllowedDragDirection dragDir) : base(overlay, dragger, selection, dragDir) {
+    public HandSelectionOptionSetupData(EntitySelectionOverlay overlay, MatchLogic.EntitySelection selection, BaseCardDrag dragger, HandController hand,  HandDropRegion.CanAcceptDropCheck externalDropCheck = null, BaseCardDrag.AllowedDragDirection dragDir = BaseCardDrag.AllowedDragDirection.DOWN) : base(overlay, dragger, selection, dragDir) {
       this.hand = hand;
       canAcceptDropCheck = externalDropCheck;
     }

@@ -75,7 +75,7 @@ using UnityEngine.UI;
             // Totals below carouselChangeoverSlotCount use the carousel destination, otherwise the
             // popup, and that destination overrides the controller's own.
             handSelectionController.OverrideDestination(destinationSwapper.SetDestinationType(totalCount < carouselChangeoverSlotCount ? 
-                SelectionDestinationSwapper.SelectionDestinationType.FROM_CAROUSEL : SelectionDestinationSwapper.SelectionDestinationType.FROM_POPUP));
+                SelectionDestinationSwapper.SelectionDestinationType.Carousel : SelectionDestinationSwapper.SelectionDestinationType.Linear));
             HandSelectionModalOption.HandSelectionOptionSetupData optionSetupData = 
                 new HandSelectionModalOption.HandSelectionOptionSetupData(handOverlay, entitySelection, handOverlay.DragController, hand);
             handSelectionController.Setup(null, optionSetupData);
@@ -148,9 +148,8 @@ using UnityEngine.UI;
                 new(true, errorButtonTextLocID, true, errorAction)
             };
 
-            ModalPopupSetupData setupData = new(errorTitleLocID,
-                confirmButtonsList: confirmButton,
-                modalWidth: popupWidth);
+            ModalPopupSetupData setupData = new(errorTitleLocID, null, confirmButton, new AuxiliaryButtonSetup(),
+                ModalElementContainer.BlockerState.BLOCK, popupWidth);
 
             RainierManager.instance.genericModalPopup.SetupModalDrawer(setupData,
                 new List<ModalDrawerOption.ModalOptionSetupData>()

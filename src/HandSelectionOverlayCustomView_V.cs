@@ -41,7 +41,7 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         {
             new SimpleImageModalOption.SimpleImageSetupData(),
             new HandSelectionModalOption.HandSelectionOptionSetupData(handOverlay, entitySelection, handOverlay.DragController, handOverlay.HandController,
-                dragDirection: BaseCardDrag.AllowedDragDirection.DOWN)
+                dragDir: BaseCardDrag.AllowedDragDirection.DOWN)
         };
         drawerBuilder.SetupModalDrawer(drawerSetupData, drawerOptions);
 
@@ -55,7 +55,7 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         {
             // Message bar header
             int selectionAmount = entitySelection.selectionGroups.Sum((group) => group.maxAmount);
-            messageBarHeader.SetupColoredMessageBar(GetMessageBarStateForEntitySelection(entitySelection.AllOptionIDs), selectionAmount == 1 ? "match_pick_card_your_hand" : "match_pick_cards_your_hand", selectionAmount, submitAction);
+            messageBarHeader.SetupColoredMessageBar(GetMessageBarStateForEntitySelection(entitySelection.AllOptionIDs), selectionAmount == 1 ? "match_pick_card_your_hand" : "match_pick_cards_your_hand", new object[] { selectionAmount }, submitAction);
         }
         else
         {

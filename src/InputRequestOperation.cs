@@ -51,7 +51,7 @@ public class InputRequestOperation : MatchOperation
         if (prizeMenu != null && prizeMenu.IsAwaitingSelection)
         {
             isAwaitingPrizeClosure = true;
-            prizeMenu.AnimateSelection(GetPositionOfSelectedCard(), false, new CardAnimEventTrigger((_) => { isAwaitingPrizeClosure = false; }, closingAction: true));
+            prizeMenu.AnimateSelection(GetPositionOfSelectedCard(), false, new CardAnimEventTrigger((_) => { isAwaitingPrizeClosure = false; }, triggerOnCancel: true));
         }
         while (isAwaitingPrizeClosure)
             yield return null;

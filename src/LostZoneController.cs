@@ -48,7 +48,7 @@ public class LostZoneController : CardPileOwner {
         base.PlayCardGainedFX(data, gainedFromDrop);
         // The hex touch effect is placed at the board point that corresponds to the pile graphics.
         Vector3 pos = FXManager.instance._board3dViewController.GetBoardPositionFromKnownPosition(graphicsHolder.transform.position);
-        FXManager.instance.SpawnHexFXEvent(HexFXType.Touch, pos);
+        FXManager.instance.SpawnHexFXEvent(HexFXType.Touch, pos, null);
         // Any running gain effect is destroyed before a new one spawns, so repeated gains keep at
         // most one effect alive.
         DestroyEffect();
@@ -75,7 +75,7 @@ public class LostZoneController : CardPileOwner {
             return;
         }
 
-        if (CanShowDeepInspection(null)) {
+        if (CanShowDeepInspection(null, false)) {
             ShowDeepInspection(null);
         }
     }

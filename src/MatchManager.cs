@@ -789,8 +789,9 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
   /// </summary>
   /// <param name="id">Entity reference ID used internally or "PRIVATE" to recieve one from the privates stack</param>
   /// <returns></returns>
-  public Card3D GetCard(string id, BoardPos pos = BoardPos.UNSPECIFIED, int index = -1, bool initBig = true, bool forceRefresh = false)
+  public Card3D GetCard(string id, BoardPos pos = BoardPos.UNSPECIFIED, int positionIndex = -1, bool initBig = true, bool forceRefresh = false, bool reportErrorIfDoesNotExist = true)
   {
+    int index = positionIndex;
     if (string.IsNullOrEmpty(id))
       return null;
 
@@ -837,6 +838,10 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
       // The address records the pos and index passed in, which may be UNSPECIFIED and -1 even when
       // a position was resolved above.
       card.CardAddress = new CardAddress() { entityID = id, pos = pos, index = index };
+    }
+    else if (reportErrorIfDoesNotExist)
+    {
+      Debug.LogError($"GetCard: no card for entity {id} at {pos}@{index}");
     }
     return card;
   }

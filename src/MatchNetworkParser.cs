@@ -694,10 +694,10 @@ public class MatchNetworkParser : MatchComponent
         {
             moveLocalCard.AddMoveCard(boardState.stadium, BoardPos.STADIUM, BoardPos.PLAYER1_ACTIVE);
         }
-        processingOperations.Enqueue(new MoveCardOperation(null, moveLocalCard, ignoreAnimationSpeed: true, ignoreGlintoSettings: true));
+        processingOperations.Enqueue(new MoveCardOperation(null, moveLocalCard));
         if (attachLocalCard.attachCardDeltas.Count > 0)
         {
-            processingOperations.Enqueue(new AttachCardOperation(null, attachLocalCard, ignoreAnimationSpeed: true));
+            processingOperations.Enqueue(new AttachCardOperation(null, attachLocalCard));
         }
 
         if (match.board.GetPlayer(PlayerID.OPPONENT).active is OpponentActiveController opponentActiveController)
@@ -719,10 +719,10 @@ public class MatchNetworkParser : MatchComponent
         {
             moveOppoCard.AddMoveCard(boardState.stadium, BoardPos.STADIUM, BoardPos.PLAYER2_ACTIVE);
         }
-        processingOperations.Enqueue(new MoveCardOperation(null, moveOppoCard, ignoreAnimationSpeed: true, ignoreGlintoSettings: true));
+        processingOperations.Enqueue(new MoveCardOperation(null, moveOppoCard));
         if (attachOppoCard.attachCardDeltas.Count > 0)
         {
-            processingOperations.Enqueue(new AttachCardOperation(null, attachOppoCard, ignoreAnimationSpeed: true));
+            processingOperations.Enqueue(new AttachCardOperation(null, attachOppoCard));
         }
 
 
@@ -770,17 +770,17 @@ public class MatchNetworkParser : MatchComponent
         BoardPos finalPosTemp = oneCard.currentPos;
         MoveCardsModification setup = new MoveCardsModification();
         setup.AddMoveCard(oneCard, firstPos, finalPosTemp, null, 0, 0);
-        processingOperations.Enqueue(new MoveCardOperation(null, setup, ignoreGlintoSettings: true));
+        processingOperations.Enqueue(new MoveCardOperation(null, setup));
 
         MoveCardsModification move = new MoveCardsModification();
         move.AddMoveCard(oneCard, finalPos, firstPos, null, 0, 0);
-        processingOperations.Enqueue(new MoveCardOperation(null, move, ignoreGlintoSettings: true));
+        processingOperations.Enqueue(new MoveCardOperation(null, move));
 
         if (finalPos != BoardPos.DISCARD1 && finalPos != BoardPos.DISCARD2)
         {
             MoveCardsModification finish = new MoveCardsModification();
             finish.AddMoveCard(oneCard, finalPosTemp, finalPos, null, 0, 0);
-            processingOperations.Enqueue(new MoveCardOperation(null, finish, ignoreGlintoSettings: true));
+            processingOperations.Enqueue(new MoveCardOperation(null, finish));
         }
     }
 

@@ -534,8 +534,8 @@ public class MoveCardOperation : MatchOperation
         bool pendingKO = card.knockoutPending;
         bool revealToMe = ShouldRevealToMe();
         // The knockout events are queued around SetOwnership, so the start effect fires before the
-        // motion and the completion fires after it. overrideMotionStateCheckToForceStart forces
-        // them to start even when the motion state would block them.
+        // motion and the completion fires after it. triggerOnCancel makes
+        // them run even when the motion is cancelled.
         if ( pendingKO )
             QueueGuaranteedMotionEvent( card, OnKnockoutMotionStart );
         card.SetOwnership( owner, !onlyAnimate && placingCard, revealToMe, onlyAnimate, false, cardInsertionIndex );
@@ -545,7 +545,7 @@ public class MoveCardOperation : MatchOperation
     }
 
     private static void QueueGuaranteedMotionEvent( Card3D card, CardAnimEventTrigger.CardAnimEvent evt ) {
-        card.positioner.QueueAnimation( new CardAnimEventTrigger( evt, overrideMotionStateCheckToForceStart: true ) );
+        card.positioner.QueueAnimation( new CardAnimEventTrigger( evt, triggerOnCancel: true ) );
     }
 
     private static void OnKnockoutMotionStart( CardPositioner positioner ) {
@@ -555,7 +555,7 @@ public class MoveCardOperation : MatchOperation
 
     private static void OnKnockoutMotionComplete( CardPositioner positioner ) {
         positioner.card.RemoveCurrentKnockoutEffect();
-        positioner.card.SetKoFlag( enabled: false );
+        positioner.card.SetKoFlag( isKnockedOut: false );
     }
 
     private bool ShouldRevealToMe() {

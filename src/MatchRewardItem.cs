@@ -42,7 +42,7 @@ public class MatchRewardItem : MonoBehaviour
 
     public void BeginCurrencyStream(Transform target)
     {
-        RainierClientSDK.source.Commerce.Commerce.GetCurrencyAsync(err => { }).WrapperAsync();
+        _Rainier._Core.Scripts.Utils.AsyncWrapper.WrapperAsync(RainierClientSDK.source.Commerce.Commerce.GetCurrencyAsync(err => { }));
         StartCoroutine(StreamCurrency(target));
     }
     

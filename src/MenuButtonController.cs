@@ -382,7 +382,7 @@ public class DeckScreenButtonController : MenuButtonController
         // pointer. This way the pointer lands on the entry's final position.
         yield return ManagerSingleton<RainierManager>.instance._mainMenuController.deckSelectController.ScrollRect.SmoothSnapToTarget(deckSelect.GetComponent<RectTransform>(), autoScrollCurve, autoScrollDuration);
 
-        previousElement = new FocusedElement(deckSelect.GetComponentInChildren<Button>(), this);
+        previousElement = new FocusedElement(deckSelect.GetComponentInChildren<Button>(), this, false, false);
         ShowGuidanceImage(guidanceImage, previousElement);
     }
     public Button GetDrawer()

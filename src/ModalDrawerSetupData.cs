@@ -19,7 +19,7 @@ public class ModalDrawerSetupData : DrawerSetupData
     /// The two constructors differ only in header text: a plain name here, or a loc ID with format
     /// arguments below.
     /// </summary>
-    public ModalDrawerSetupData(string headerName, BottomButtonSetup bottomButtonSetup, AuxiliaryButtonSetup auxButtonSetup, ModalElementContainer.BlockerState blockerState = ModalElementContainer.BlockerState.CLOSE, UIDrawer.ModalDrawerHeaderType headerType = UIDrawer.ModalDrawerHeaderType.DEFAULT, bool forceShowHeader = true, bool ShowBackground = true, UnityAction onClose = null, PlayerID headerColorization = PlayerID.UNKNOWN, RectTransform customHeader = null, bool isClosableViaAutomation = false)
+    public ModalDrawerSetupData(string headerName, BottomButtonSetup bottomButtonSetup, AuxiliaryButtonSetup auxButtonSetup = default, ModalElementContainer.BlockerState blockerState = ModalElementContainer.BlockerState.CLOSE, UIDrawer.ModalDrawerHeaderType headerType = UIDrawer.ModalDrawerHeaderType.DEFAULT, bool forceShowHeader = true, bool ShowBackground = true, UnityAction onClose = null, PlayerID headerColorization = PlayerID.UNKNOWN, RectTransform customHeader = null, bool isClosableViaAutomation = false)
         : base(headerName, bottomButtonSetup, auxButtonSetup, blockerState, headerType, onClose, isClosableViaAutomation)
     {
         this.ShowBackground = ShowBackground;

@@ -172,7 +172,7 @@ public static class NetworkMatchController
         }
     }
 
-    public static void JoinMatchMaking(SharedSDKUtils.DeckInfo selectedDeck, MatchLogic.GameplayType joinGameplayType, MatchLogic.GameMode joinGameMode, string joinLobbyCode, OnMatchCreated _onMatchCreated, MatchmakeErrorContext errorContext, System.Action<MatchmakeErrorContext, ErrorResponse> _onJoinError)
+    public static void JoinMatchMaking(SharedSDKUtils.DeckInfo selectedDeck, MatchLogic.GameplayType joinGameplayType, MatchLogic.GameMode joinGameMode, string joinLobbyCode, OnMatchCreated _onMatchCreated, MatchmakeErrorContext errorContext = default, System.Action<MatchmakeErrorContext, ErrorResponse> _onJoinError = null)
     {
         InitializeMatchMakingStopWatch();
         gameplayType = joinGameplayType;

@@ -454,7 +454,7 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
     /// picked cards out through the reveal mover. A second lock is added here and
     /// CloseOnPrizeSelectionComplete removes it after one second.
     /// </summary>
-    public void AnimateSelection(IEnumerable<(string cardId, BoardPos pos, int index)> cardLocations, bool immediate = false, CardAnimEventTrigger onFinishEvent = null)
+    public void AnimateSelection(IEnumerable<(string cardId, BoardPos pos, int index)> cardLocations = null, bool immediate = false, CardAnimEventTrigger onFinishEvent = null)
     {
         var options = (EntitySelectionSettings)entitySelection.variableSelectionSettings;
 

@@ -17,6 +17,11 @@ public class ProductDisplaySerialization: JsonConverter<ProductDisplay>
         productObject.WriteTo(writer);
     }
 
+    public override ProductDisplay ReadJson(JsonReader reader, System.Type objectType, ProductDisplay existingValue, bool hasExistingValue, JsonSerializer serializer)
+    {
+        return ReadJson(reader.TokenType == JsonToken.Null ? null : JToken.Load(reader));
+    }
+
     //made this public so we can read them a hair differently
     public ProductDisplay ReadJson(JToken productJson)
     {

@@ -60,6 +60,11 @@ public class ProfileServiceManager : ManagerSingleton<ProfileServiceManager>
 			requestDelay = requestDelaySeconds;
 		}
 
+		private void LogFatal( string message )
+		{
+			RainierDebug.LogError( message, loggingType );
+		}
+
 		/// <summary>
 		/// Reading the result resets it, to REQUEST_IDLE when nothing is running or
 		/// REQUEST_BLOCKED_ALREADY_REQUESTING when a request is in flight. Each outcome can

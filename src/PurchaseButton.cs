@@ -12,9 +12,9 @@ public class PurchaseButton : MonoBehaviour
 	
 	/// <summary>
 	/// Shows either the owned mark or the buy button, never both. Price text and click handler are
-	/// only set when the item is not owned.
+	/// only set when the item is not owned; called without them, it shows an owned item.
 	/// </summary>
-	public void Setup(int cost, CurrencyType type, Button.ButtonClickedEvent buyEvent, bool owned)
+	public void Setup(int cost, CurrencyType type, Button.ButtonClickedEvent buyEvent = null, bool owned = true)
 	{
 		ownedIndicatorObj.SetActive(owned);
 		buttonObj.SetActive(!owned);

@@ -348,7 +348,7 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
 	//any sort of page drag when the above ones dont work
 	private IEnumerator WaitForPageDrag()
 	{
-		MagneticPageBuilder shopScreenController = ManagerSingleton<RainierManager>.instance._mainMenuController.shopScreenController.builder;
+		ShopBuilder shopScreenController = ManagerSingleton<RainierManager>.instance._mainMenuController.shopScreenController.builder;
 	
 		PageDragManager drag = shopScreenController.GetPageDragManager();
 

@@ -96,7 +96,7 @@ public class RarityDrawerParts : MonoBehaviour
             cardRarityInstance.gameObject.SetActive(true);
         }
 
-        cardRarityInstance.Setup(curCardInStack, curCardInStack.GetThumbnailAssetBundleName(), refreshAssetsNow: true);
+        cardRarityInstance.Setup(curCardInStack, curCardInStack.GetThumbnailAssetBundleName(), isThumbnail: true);
         cardRarityInstance.SetBottomQuantity(curCardInStack.OwnedQuantity);
         cardRarityInstance.SetTopQuantity(deckQuantity);
         // Deck quantity is compared with the total owned across every version sharing this CardID,

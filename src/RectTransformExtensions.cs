@@ -130,7 +130,7 @@ public static class RectTransformExtensions
     }
 
     public static IEnumerator SmoothSnapToTarget(this ScrollRect scrollRect, RectTransform target,
-        AnimationCurve scrollCurve, float scrollDuration)
+        AnimationCurve scrollCurve, float scrollDuration = 0.25f)
     {
         if (target == null)
         {

@@ -228,7 +228,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 			Card3D card = MonoSingleton<MatchManager>.instance.GetCard(entityID, MatchLogic.BoardPos.GRID);
 			if (card.owner is PlayerCardOwner playerCardOwner)
 			{
-				playerCardOwner.RegisterCardForSelection(this, card, displayTextPopup: true);
+				playerCardOwner.RegisterCardForSelection(this, card, showHighlight: true);
 				owners.Add(playerCardOwner);
 			}
 		}
@@ -451,7 +451,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		// In unlimited or repeatable mode, freeze all input until UnlimitedConfirm runs.
 		if (moveDamageMessage.isUnlimited || canInterrupt)
 		{
-			messageBar.SetButtonInteractability(interactability: false);
+			messageBar.SetButtonInteractability(canClick: false);
 			tempHand.SetCardDraggability(areCardsDraggable: false);
 			inspectBoardButton.Hide();
 			ClearCardsWaitingForSelection();
@@ -569,7 +569,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 	private static void AddDroppedDCToCard(Card3DHealth health, Card3D droppedDamageCard, int tensDamage)
 	{
 		health.SetNextDamageApplicationStartingPoint(droppedDamageCard.transform.position, droppedDamageCard.view.badges.GetBadge(Card3DBadges.BadgeType.DAMAGE).transform.lossyScale);
-		health.ModifyDamageTotal(tensDamage, isAdd: true);
+		health.ModifyDamageTotal(tensDamage);
 	}
 
 	/// <summary>

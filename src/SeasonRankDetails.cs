@@ -35,7 +35,7 @@ public class SeasonRankDetails : MonoBehaviour
 
         if (rankGroup)
         {
-            rankGroup.Setup(currentRank, leagueData);
+            rankGroup.Setup(currentRank, leagueData, null);
         }
 
         if (rankPointsText)

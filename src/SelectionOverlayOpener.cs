@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using static MatchLogic.VariableSelectionSettings;
-using CardDestination = MatchLogic.SelectionOption.CardDestination;
 
 /// <summary>
 /// Opens the menu that fits each player selection request and starts the action timer for it.

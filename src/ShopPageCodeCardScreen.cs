@@ -33,8 +33,6 @@ using UnityEngine.UI;
 using TMPro;
 using LANNOLIX.GameSettings;
 using Rainier;
-using Rainier.Login;
-using Rainier.Outfitting;
 
 // ReSharper disable once CheckNamespace
 /// <summary>
@@ -68,7 +66,7 @@ public class ShopPageCodeCardScreen : ShopPageSubScreen, IDragDetectionListener,
     private ScannedCardListView _scannedCardListView;
 
     [UnityEngine.SerializeField]
-    [_Rainier.Scripts.Decorators.Required("Input field used to collect card codes")]
+    [_Rainier.Scripts.Decorators.RequiredDecorator("Input field used to collect card codes")]
     private TMP_InputField _scanResultInputField;
 
     [FormerlySerializedAs("_invalidCodeWarning")]

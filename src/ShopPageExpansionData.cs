@@ -19,7 +19,10 @@ public class ShopPageExpansionData : ShopPageData
         /// <summary>
         /// All covers only the SWSH and SV series; the older series are not part of it.
         /// </summary>
-        All = SWSH | SV
+        All = SWSH | SV,
+
+        /// <summary>No series chosen: every bit is set, so every series passes a HasFlag filter.</summary>
+        SERIES_INVALID = -1
     }
 
     public string expansionId = "";

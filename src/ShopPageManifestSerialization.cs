@@ -38,4 +38,25 @@ public class ShopPageManifestSerialization : JsonConverter<ShopPagesManifestData
 
         return overviewData;
     }
+
+    /// <summary>
+    /// Writes the manifest in the form ReadJson reads: each live page's name and version.
+    /// </summary>
+    public override void WriteJson(JsonWriter writer, ShopPagesManifestData value, JsonSerializer serializer)
+    {
+        writer.WriteStartObject();
+        writer.WritePropertyName("pageIds");
+        writer.WriteStartArray();
+        foreach (ShopPagesManifestData.ShopPageConfig page in value.livePages)
+        {
+            writer.WriteStartObject();
+            writer.WritePropertyName("pageName");
+            writer.WriteValue(page.configName);
+            writer.WritePropertyName("pageVersion");
+            writer.WriteValue(page.configVersion);
+            writer.WriteEndObject();
+        }
+        writer.WriteEndArray();
+        writer.WriteEndObject();
+    }
 }

@@ -9,6 +9,16 @@ using UnityEngine;
 public class ShopPageSerialization<T> : JsonConverter<T> where T : ShopPageData
 {
     /// <summary>
+    /// Pages are only read from the server's json, never written back.
+    /// </summary>
+    public override bool CanWrite => false;
+
+    public override void WriteJson(JsonWriter writer, T value, JsonSerializer serializer)
+    {
+        throw new System.NotSupportedException("Shop pages are read-only json.");
+    }
+
+    /// <summary>
     /// Reads the entire server stored classification data for a shop page
     /// </summary>
     public override T ReadJson(JsonReader reader, System.Type objectType, T existingValue, bool hasExistingValue, JsonSerializer serializer)

@@ -1,6 +1,5 @@
 using DataTypes = SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils;
-using MainMenu.Screens.ShopScreen;
 using RainierClientSDK.source.Commerce;
 using CardDatabase.DataAccess;
 using LANNOLIX.UI.Parser;
@@ -489,7 +488,7 @@ public class ShopProductOverlay : OverlayScreenGroup
         if (isDeck)
         {
             // Decks are saved only when the set held a recipe, after the collection is updated.
-            await PlayerInventoryManager.instance.SaveDecksToServiceAsync(isIAPDeck: false);
+            await PlayerInventoryManager.instance.SaveDecksToServiceAsync(force: false);
         }
 
         // Update the card collection based on the masterpool in the player inventory manager since we need to check for sort.

@@ -368,7 +368,7 @@ public class SwapCardsOperation : MoveCardOperation
     {
         ICardOwner endSlot = player.GetSlot(toPos);
 
-        MoveCard(card, endSlot);
+        MoveCard(card, endSlot, false);
     }
 
     /// <summary>

@@ -1,23 +1,7 @@
 using System;
 using DG.Tweening;
-using Eternal;
-using EternalNarrativeFramework.Assets.Scripts.UI.Effects;
 using Platform.Sdk.Models.DTO;
-using Rainier.Client;
 using Rainier.Deck.DeckValidation;
-using Rainier.FTUE;
-using Rainier.LiveOps.Prodigi;
-using Rainier.MainMenu.NavMenu.NotificationBanner;
-using Rainier.Match;
-using Rainier.Progression;
-using Rainier.UI;
-using Rainier.UI.Filter;
-using Rainier.UI.Main;
-using Rainier.UI.UIElements.Toggle;
-using Rainier.UI.Util;
-using Rainier.UI.Wallet;
-using Rainier.Wallet;
-using Rainier.Wallet.View;
 using SharedSDKUtils;
 using SharedSDKUtils.DeckValidation;
 using LANNOLIX.Commands;
@@ -27,14 +11,10 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using Rainier.LiveOps.Paywall;
 using LANNOLIX.Collections;
 
-using Galadriel;
 
 using Rainier;
-using Rainier.AssetBundleSystem;
-using Rainier.Match.Backend;
 
 
 /// <summary>

@@ -492,7 +492,7 @@ public interface ICardProvider
     /// Default values are compiled into the callers. Changing index -1, initBig true or
     /// forceRefresh false needs those callers rebuilt.
     /// </summary>
-    Card3D GetCard(string id, MatchLogic.BoardPos pos = default(MatchLogic.BoardPos), int index = -1, bool initBig = true, bool forceRefresh = false);
+    Card3D GetCard(string id, MatchLogic.BoardPos pos = default(MatchLogic.BoardPos), int index = -1, bool initBig = true, bool forceRefresh = false, bool reportErrorIfDoesNotExist = true);
 }
 
 public interface ICardSelectionBridge

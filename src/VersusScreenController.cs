@@ -275,7 +275,7 @@ public class VersusScreenController : MonoBehaviour
                 hexWipe.Pause();
             }
 
-            NetworkMatchController.StartMatch();
+            NetworkMatchController.StartMatch(false);
         }
     }
 

@@ -89,3 +89,4 @@ namespace Telemetry { public static class NamespaceMarker { } }
 namespace TelemetryCore { public static class NamespaceMarker { } }
 namespace TelemetryCore.source.proto { public static class NamespaceMarker { } }
 namespace NewRelicPost { public static class NamespaceMarker { } }
+namespace TutorialSystem { public static class NamespaceMarker { } }

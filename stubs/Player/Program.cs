@@ -1,13 +1,23 @@
-// Stand-in for the engine's player: the host program that starts the game's first scene and runs its frames.
+// Stand-in for the engine's player: the host program that loads the first scene and runs the frames.
 using System;
+using UnityEngine;
 
 namespace Player
 {
     public static class Program
     {
+        /// <summary>Runs until the game quits, or for the number of frames given as the first argument.</summary>
         public static int Main(string[] args)
         {
-            Console.WriteLine("Player: start-up comes with GameManager.");
+            int maxFrames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+            SceneContent.StartGame();
+            int frames = 0;
+            while (!Engine.QuitRequested && frames < maxFrames)
+            {
+                Engine.Step();
+                frames++;
+            }
+            Console.WriteLine($"Player: stopped after {frames} frames{(Engine.QuitRequested ? " (quit)" : "")}.");
             return 0;
         }
     }

@@ -10,3 +10,4 @@ namespace AltUnityTesterInternal { internal static class Imported { } }
 namespace AltTester.AltUnityTester { internal static class Imported { } }
 namespace SceneTools { internal static class Imported { } }
 namespace MaterialUI { internal static class Imported { } }
+namespace Massive { internal static class Imported { } }

@@ -16,5 +16,18 @@ namespace LANNOLIX.Extensions
         {
             LayoutRebuilder.ForceRebuildLayoutImmediate(layoutGroup.GetComponent<RectTransform>());
         }
+
+        /// <summary>The transform's name after up to parentDepth of its parents' names, joined by '/', built in the given builder.</summary>
+        public static string GetHierarchyPath(this Transform transform, int parentDepth, System.Text.StringBuilder builder)
+        {
+            builder.Clear();
+            builder.Append(transform.name);
+            Transform parent = transform.parent;
+            for (int i = 0; i < parentDepth && parent != null; i++, parent = parent.parent)
+            {
+                builder.Insert(0, parent.name + "/");
+            }
+            return builder.ToString();
+        }
     }
 }

@@ -19,5 +19,15 @@ namespace MatchLogic
             this.index = index;
             this.parentEntityID = parentEntityID;
         }
+
+        public override bool Equals(object obj)
+        {
+            return obj is CardAddress other && entityID == other.entityID && pos == other.pos && index == other.index && parentEntityID == other.parentEntityID;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(entityID, pos, index, parentEntityID);
+        }
     }
 }

@@ -41,6 +41,8 @@ namespace MatchLogic
         public int index;
         public CardEntity parent;
         public readonly List<CardEntity> attachedCards = new List<CardEntity>();
+        // The printed card this entity is an instance of, read from the card data.
+        public RainierClientSDK.CardInfo cardSource => new RainierClientSDK.CardInfo { cardEntity = this };
 
         public List<CardEntity> AllAttachedCards()
         {

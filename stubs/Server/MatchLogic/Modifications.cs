@@ -25,6 +25,7 @@ namespace MatchLogic
         {
             public CardAddress fromCardAddress;
             public CardAddress toCardAddress;
+            public bool isRevealed;
         }
 
         public List<MoveCardDelta> moveCardDeltas = new List<MoveCardDelta>();
@@ -36,7 +37,8 @@ namespace MatchLogic
             moveCardDeltas.Add(new MoveCardDelta
             {
                 fromCardAddress = new CardAddress(card.entityID, fromPos, fromIndex, card.parent?.entityID),
-                toCardAddress = new CardAddress(card.entityID, toPos, toIndex, parentEntityID)
+                toCardAddress = new CardAddress(card.entityID, toPos, toIndex, parentEntityID),
+                isRevealed = revealToP1 || revealToP2
             });
         }
     }
@@ -93,7 +95,11 @@ namespace MatchLogic
         public class AppliedDamageDelta
         {
             public CardAddress cardAddress;
+            public int damageAmount;
             public int finalDamageAmount;
+            public bool applyEffects;
+            public bool hitWeakness;
+            public bool hitResistance;
             public ActionVFX specialVisualEffect;
         }
 

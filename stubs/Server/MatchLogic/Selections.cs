@@ -44,7 +44,7 @@ namespace MatchLogic
     {
         public VariableSelectionSettings variableSelectionSettings = new VariableSelectionSettings();
         public List<Tuple<string, string>> locParams = new List<Tuple<string, string>>();
-        public bool overrideCardFocus;
+        public List<string> overrideCardFocus = new List<string>();
 
         public VariableSelectionSettings.SelectionMethod selectionMethod => variableSelectionSettings.selectionMethod;
     }
@@ -60,22 +60,28 @@ namespace MatchLogic
     public class SelectionGroup
     {
         public List<EntityOption> validOptions = new List<EntityOption>();
-        public List<EntityOption> selectedOptions = new List<EntityOption>();
-        public List<EntityOption> blockedOptions = new List<EntityOption>();
+        public List<CardAddress> selectedOptions = new List<CardAddress>();
+        public List<CardAddress> blockedOptions = new List<CardAddress>();
         public List<int> allowedSelectionAmounts = new List<int>();
         public int minAmount;
         public int maxAmount;
         /// <summary>The energy cost the group's selection pays (or gains), in cost-string form; empty when none.</summary>
         public string energyValue;
         public bool energyGain;
+        /// <summary>The kind of card the group holds, used to label the group.</summary>
+        public CardFormat groupingFormat;
 
         public List<string> SelectedOptionIDs => selectedOptions.Select(o => o.entityID).ToList();
+        public bool allCardsAreP1 => AllCardsIn(BoardPos.P1Deck, BoardPos.P1Hand, BoardPos.P1FocusA, BoardPos.P1Bench, BoardPos.P1Discard, BoardPos.P1Prize, BoardPos.P1LostZone);
+        public bool allCardsAreP2 => AllCardsIn(BoardPos.P2Deck, BoardPos.P2Hand, BoardPos.P2FocusA, BoardPos.P2Bench, BoardPos.P2Discard, BoardPos.P2Prize, BoardPos.P2LostZone);
+
+        bool AllCardsIn(params BoardPos[] side) => validOptions.Count > 0 && validOptions.All(o => o.cardAddress != null && side.Contains(o.cardAddress.pos));
 
         public void AddToSelectedOptionsByEntityID(string entityID)
         {
             EntityOption option = validOptions.FirstOrDefault(o => o.entityID == entityID);
-            if (option != null && !selectedOptions.Contains(option))
-                selectedOptions.Add(option);
+            if (option != null && !selectedOptions.Any(a => a.entityID == entityID))
+                selectedOptions.Add(option.cardAddress ?? new CardAddress(option.entityID, BoardPos.None, 0, option.parentEntityID));
         }
     }
 
@@ -124,6 +130,7 @@ namespace MatchLogic
         public string entityID;
         public string parentEntityID;
         public string newParentEntityID;
+        public bool wasReparented;
     }
 
     public class ReparentSelection : VariableSelection

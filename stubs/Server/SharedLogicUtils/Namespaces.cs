@@ -69,3 +69,4 @@ namespace SharedSDKUtils.source.Services.Query.Responses { internal static class
 namespace SharedSDKUtils.source.Services.Utility { internal static class ServerDataNamespace { } }
 namespace SharedSDKUtils.source.Statistics.Inventory { internal static class ServerDataNamespace { } }
 namespace SharedSDKUtils.source.Statistics.Player { internal static class ServerDataNamespace { } }
+namespace SharedLogic.Math { internal static class ServerDataNamespace { } }

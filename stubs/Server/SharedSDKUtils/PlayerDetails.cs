@@ -7,7 +7,7 @@ namespace SharedSDKUtils
     {
         public string playerId;
         public string playerName;
-        public int playerExp;
+        public uint playerExp;
         public DeckInfo deckInfo;
         public Outfit outfit;
     }

@@ -3,7 +3,8 @@ namespace SharedSDKUtils
 {
     public enum MessageType
     {
-        SAVE_PLAYER_OPERATIONS
+        SAVE_PLAYER_OPERATIONS,
+        OrderedForwardMatchMessage
     }
 
     public class ServerMessage

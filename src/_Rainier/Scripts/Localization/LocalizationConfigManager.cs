@@ -64,7 +64,7 @@ namespace _Rainier.Scripts.Localization
             CancellationToken cancellationToken, IConfigLoader configLoader, HashSet<string> roles, UnityEngine.ILogger logger)
         {
             // A null platform means no override is applied when keys are built.
-            string platform = gameSettingsEndpointSettings.platformOverride == PlatformOverride.None
+            string platform = gameSettingsEndpointSettings.platformOverride == GameSettingsEndpointSettings.PlatformOverride.NONE
                 ? null
                 : gameSettingsEndpointSettings.platformOverride.ToString();
 

@@ -56,6 +56,13 @@ namespace RainierClientSDK
 
         public static void EndTurn(string message = "") => Send(nameof(EndTurn));
 
+        // True while the active match lets the player end the turn and no end is asked yet.
+        public static bool CanEndTurn(string message = "")
+        {
+            MatchInfo info = MatchService.GetMatchInfo(MatchService._gameID);
+            return info != null && info.canEndTurn && !info.endTurnRequested;
+        }
+
         public static void Concede(string message = "") => LocalServer.Instance.Matches.End(null);
 
         public static void SendForcedConcede(string matchID) => LocalServer.Instance.Matches.End(matchID);

@@ -30,7 +30,7 @@ namespace RainierClientSDK.source.SeasonRank
         public static uint seasonIndex => State.seasonIndex;
         public static uint exp => State.exp;
         public static uint highestExp => State.highestExp;
-        public static uint previousMatchExpDelta => State.previousMatchExpDelta;
+        public static int previousMatchExpDelta => (int)State.previousMatchExpDelta;
         public static uint seasonMatches => State.seasonMatches;
         public static ReadOnlyCollection<string> claimedPrizes_V_1_0 => State.claimedPrizes.AsReadOnly();
         public static ReadOnlyCollection<PrizeInfo> previouslyClaimedPrizes => State.previouslyClaimedPrizes.AsReadOnly();

@@ -25,7 +25,7 @@ namespace SharedSDKUtils.DeckValidation
         public struct DeckErrorEntry
         {
             public DeckValidState error;
-            public string cardId;
+            public string cardID;
         }
 
         public struct DeckValidPackage
@@ -45,7 +45,7 @@ namespace SharedSDKUtils.DeckValidation
             {
                 if (!ownedCards.TryGetValue(card.Key, out int owned) || owned < card.Value)
                 {
-                    errors.Add(new DeckErrorEntry { error = DeckValidState.CARD_NOT_OWNED, cardId = card.Key });
+                    errors.Add(new DeckErrorEntry { error = DeckValidState.CARD_NOT_OWNED, cardID = card.Key });
                 }
             }
             return new DeckValidPackage { entries = errors.ToArray() };
@@ -60,7 +60,7 @@ namespace SharedSDKUtils.DeckValidation
         private static List<DeckErrorEntry> Check(RulesFormat rules, DeckInfo deck, IQueryableCardDatabase cardDatabase)
         {
             var errors = new List<DeckErrorEntry>();
-            void Add(DeckValidState state, string cardId = null) => errors.Add(new DeckErrorEntry { error = state, cardId = cardId });
+            void Add(DeckValidState state, string cardId = null) => errors.Add(new DeckErrorEntry { error = state, cardID = cardId });
 
             if (rules == null || rules.deckRules == null || rules.deckRules.Count == 0)
             {

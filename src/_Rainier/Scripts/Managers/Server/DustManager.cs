@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using _Rainier.Scripts.External;
-using _Rainier.Scripts.Networking.Server;
 using CardDatabase.DataAccess;
 using Newtonsoft.Json.Utilities;
 using RainierClientSDK.Inventory;

@@ -1,5 +1,3 @@
-using _Rainier.Scripts.Communication.MessageBus;
-
 namespace _Rainier.Scripts.Managers.StartUp
 {
     /// <summary>

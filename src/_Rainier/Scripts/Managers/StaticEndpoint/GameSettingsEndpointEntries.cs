@@ -1,4 +1,3 @@
-using _Rainier.Scripts.Communication.Variables;
 using _Rainier.Scripts.Managers.StaticEndpoint;
 using Rainier.Configurations;
 using _Rainier.Scripts.Config;

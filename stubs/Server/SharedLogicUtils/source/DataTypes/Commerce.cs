@@ -40,6 +40,7 @@ namespace SharedLogicUtils.source.DataTypes
     public class PurchaseTierResponse
     {
         public bool success;
+        public int currentXP;
     }
 
     public class InAppPurchaseFulfillmentResponse

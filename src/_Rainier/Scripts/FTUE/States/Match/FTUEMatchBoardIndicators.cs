@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using _Rainier.Scripts.FTUE.MatchRestrictions;
 using UnityEngine;
 
 namespace _Rainier.Scripts.FTUE.States.Match

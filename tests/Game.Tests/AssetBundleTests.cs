@@ -1,0 +1,95 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using LANNOLIX.AssetBundleSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Job 62: bundle-backed graphics and the match preload, over the bundle manager (a bundle is a Resources folder).
+    public class AssetBundleTests : EngineTest
+    {
+        private readonly List<string> bundles = new List<string>();
+
+        // A bundle holding one texture asset of the bundle's own name.
+        private string Bundle(int width = 64, int height = 32)
+        {
+            string name = "test-bundle-" + Guid.NewGuid().ToString("N");
+            string folder = Path.Combine(AppContext.BaseDirectory, "Resources", name);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name + ".json"), $"{{\"width\":{width},\"height\":{height}}}");
+            bundles.Add(folder);
+            return name;
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            foreach (string folder in bundles) Directory.Delete(folder, true);
+        }
+
+        public AssetBundleTests()
+        {
+            new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
+        }
+
+        [Fact]
+        public void ImageLoaderShowsTheBundlesTextureAndReportsOnlyTheNewestRequest()
+        {
+            string first = Bundle(), second = Bundle(128, 16);
+            var loader = new GameObject("Thumbnail").AddComponent<ImageAssetBundleLoader>();
+            loader.image = loader.gameObject.AddComponent<Image>();
+            Engine.Step();
+            var reported = new List<string>();
+            IEnumerator Loaded(string bundle) { reported.Add("ok " + bundle); yield break; }
+
+            loader.StartLoad(first, Loaded, b => reported.Add("fail " + b));
+            loader.StartLoad(second, Loaded, b => reported.Add("fail " + b));
+            Engine.RunUntil(() => reported.Count > 0, 30);
+            Engine.RunFrames(5);
+
+            Assert.Equal(new[] { "ok " + second }, reported);
+            Assert.Equal(second, loader.image.sprite.texture.name);
+            Assert.Equal(new Rect(0, 0, 128, 16), loader.image.sprite.rect);
+            Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(first));
+        }
+
+        [Fact]
+        public void MissingOrEmptyBundleNamesReportFailure()
+        {
+            var loader = new GameObject("Thumbnail").AddComponent<ImageAssetBundleLoader>();
+            loader.image = loader.gameObject.AddComponent<Image>();
+            Engine.Step();
+            var failed = new List<string>();
+
+            loader.StartLoad("", null, b => failed.Add("empty"));
+            Assert.Equal(new[] { "empty" }, failed);
+            loader.StartLoad("no-such-bundle", null, failed.Add);
+            Engine.RunUntil(() => failed.Count > 1, 30);
+
+            Assert.Equal(new[] { "empty", "no-such-bundle" }, failed);
+            Assert.Null(loader.image.sprite);
+        }
+
+        [Fact]
+        public void MatchPreloadLoadsListedAndExtraBundlesAndUnloadsThem()
+        {
+            string listed = Bundle(), extra = Bundle();
+            var preloader = new GameObject("Preloader").AddComponent<BundlePreloader>();
+            typeof(BundlePreloader).GetField("preloadBundleList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(preloader, new List<string> { listed });
+
+            preloader.StartPreload(new List<string> { extra }, "match", 10);
+            Engine.RunFrames(3);
+            Assert.True(AssetBundleManager.instance.IsAssetBundleLoaded(listed));
+            Assert.True(AssetBundleManager.instance.IsAssetBundleLoaded(extra));
+
+            preloader.UnloadAll();
+            Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(listed));
+            Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(extra));
+        }
+    }
+}

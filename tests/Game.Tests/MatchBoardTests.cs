@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Reflection;
+using LANNOLIX.Localization;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Jobs 43-53: the match board. The operation classes and MatchManager are not in the build yet; these tests drive
+    // the board pieces they hand results to.
+    public class MatchBoardTests : EngineTest
+    {
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
+        [Fact]
+        public void DamageCounterShowsDamageWithImpactAndHealingWithout()
+        {
+            var go = new GameObject("DamageCounter");
+            go.SetActive(false);
+            var counter = go.AddComponent<DamageCounterController>();
+            var text = go.AddComponent<TextMeshPro>();
+            var particles = new GameObject("Impact");
+            Set(counter, "_damageText", text);
+            Set(counter, "damageColor", Color.red);
+            Set(counter, "healColor", Color.green);
+            Set(counter, "impactParticles", particles);
+            go.SetActive(true);
+
+            counter.Initialize(30);
+            Assert.Equal("+30", text.text);
+            Assert.Equal(Color.red, text.color);
+            Assert.True(particles.activeSelf);
+
+            counter.Initialize(-20);
+            Assert.Equal("-20", text.text);
+            Assert.Equal(Color.green, text.color);
+            Assert.False(particles.activeSelf);
+        }
+
+        // Job 47: retreat cost as RetreatOption hands it to the short display (RetreatOption is not in the build).
+        [Fact(Skip = "stand-in fault: EnergyType.COLORLESS is a value of its own in stubs/Server/RainierTypes/CardEnums.cs, so the Colorless cost RetreatOption passes counts 0")]
+        public void ShortRetreatCostShowsAttachedOverNeeded()
+        {
+            var go = new GameObject("Retreat");
+            var display = go.AddComponent<ShortRetreatCostDisplay>();
+            var text = go.AddComponent<TextMeshProUGUI>();
+            var empty = new GameObject("Empty").AddComponent<Image>();
+            var filled = new GameObject("Filled").AddComponent<Image>();
+            Set(display, "emptyEnergy", empty);
+            Set(display, "filledEnergy", filled);
+            Set(display, "locText", go.AddComponent<LocText>());
+
+            display.Setup(new List<KeyValuePair<EnergyType, int>> { new KeyValuePair<EnergyType, int>(EnergyType.Colorless, 3) }, "{R}{W|P}", false, false, Color.white);
+
+            Assert.Equal("2/<b>3</b>", text.text);
+            Assert.True(filled.gameObject.activeSelf);
+            Assert.False(empty.gameObject.activeSelf);
+        }
+
+        // Job 49: the turn clock's animator state.
+        [Fact]
+        public void MatchClockResetRunsTheClockAndOpponentTurnStopsIt()
+        {
+            var animator = new GameObject("Clock").AddComponent<Animator>();
+            var clock = animator.gameObject.AddComponent<MatchClockAnimationTrigger>();
+            Set(clock, "animationPlayer", animator);
+
+            clock.ClockActivityChanged(false);
+            Assert.True(animator.GetBool("IsOpponentTurn"));
+            clock.ResetClock();
+            Assert.False(animator.GetBool("IsOpponentTurn"));
+            Assert.True(animator.GetBool("Reset"));
+        }
+
+        // Job 52: the in-match hover setting is loaded from and saved to the player's preferences.
+        [Fact]
+        public void HoverSettingLoadsDefaultOnAndKeepsThePlayersChoice()
+        {
+            MatchToggleSettings Open()
+            {
+                var go = new GameObject("Settings");
+                go.SetActive(false);
+                var settings = go.AddComponent<MatchToggleSettings>();
+                settings.hoverToggle = new GameObject("Hover").AddComponent<Toggle>();
+                settings.hoverToggle.isOn = false;
+                go.SetActive(true);
+                return settings;
+            }
+
+            var first = Open();
+            Assert.True(first.hoverToggle.isOn);
+            first.hoverToggle.isOn = false;
+            first.ToggleHoverToggleButton();
+            Object.Destroy(first.gameObject);
+
+            Assert.False(Open().hoverToggle.isOn);
+        }
+
+        // Job 53: the prize counter on the battle HUD.
+        [Fact]
+        public void PrizeCounterShowsTheInitialAndUpdatedCount()
+        {
+            var go = new GameObject("Prizes");
+            var counter = go.AddComponent<BIO_PrizeCounter>();
+            var text = go.AddComponent<TextMeshProUGUI>();
+            Set(counter, "prizeCountDisplay", go.AddComponent<LocText>());
+            Set(counter, "prizeChangeanim", go.AddComponent<Animation>());
+            counter.Initialize();
+            Assert.Equal("0", text.text);
+            counter.UpdatePrizeCount(5);
+            Assert.Equal("5", text.text);
+        }
+    }
+}

@@ -14,16 +14,11 @@ namespace Player
     /// </summary>
     public static class SceneContent
     {
-        private static bool _hooked;
-
         /// <summary>Hooks scene loading and loads the first scene.</summary>
         public static void StartGame()
         {
-            if (!_hooked)
-            {
-                SceneManager.sceneLoaded += OnSceneLoaded;
-                _hooked = true;
-            }
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            SceneManager.sceneLoaded += OnSceneLoaded;
             SceneManager.LoadScene(GameManager.StartupSceneName);
         }
 

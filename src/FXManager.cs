@@ -301,7 +301,7 @@ public class FXManager : ManagerSingleton<FXManager>
 
     private void PopulateBoardAssetDefinitionDictionaries(bool landscape)
     {
-        foreach (EnergyType eType in Enum.GetValues(typeof(EnergyType)))
+        foreach (EnergyType eType in Enum.GetValues(typeof(EnergyType)).Cast<EnergyType>().Distinct())
         {
             switch (eType)
             {

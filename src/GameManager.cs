@@ -9,8 +9,8 @@ using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
-/// Runs the start-up: initializes the managers under it one at a time, each after the managers it
-/// depends on, shows the progress and any error on the startup screen, then loads the main menu.
+/// Runs the start-up: enables and initializes the managers under it one at a time, each after the
+/// managers it depends on (a manager waits disabled until its turn), shows the progress and any error on the startup screen, then loads the main menu.
 /// </summary>
 public class GameManager : ManagerSingleton<GameManager>
 {
@@ -53,33 +53,28 @@ public class GameManager : ManagerSingleton<GameManager>
     }
 
     /// <summary>
-    /// The managers under this object, each placed after every manager it depends on. A dependency
-    /// that isn't among them is not waited for.
+    /// The managers under this object, each placed after every manager it depends on; among the
+    /// managers that are ready, the one that comes first in the scene goes first. A dependency that
+    /// isn't among them is not waited for.
     /// </summary>
     public List<ManagerBase> GetManagersInLoadOrder()
     {
-        var managers = new List<ManagerBase>();
+        var pending = new List<ManagerBase>();
         foreach (var manager in GetComponentsInChildren<ManagerBase>(true))
         {
-            if (manager != this) managers.Add(manager);
+            if (manager != this) pending.Add(manager);
         }
 
         var ordered = new List<ManagerBase>();
-        var visiting = new HashSet<ManagerBase>();
-        void Visit(ManagerBase manager)
+        while (pending.Count > 0)
         {
-            if (ordered.Contains(manager)) return;
-            if (!visiting.Add(manager))
-                throw new InvalidOperationException("Manager dependency cycle at " + manager.GetType().Name);
-            foreach (var dependency in manager.Dependencies ?? new List<Type>())
-            {
-                var found = managers.Find(m => dependency.IsInstanceOfType(m));
-                if (found != null) Visit(found);
-            }
-            visiting.Remove(manager);
-            ordered.Add(manager);
+            var ready = pending.Find(manager => (manager.Dependencies ?? new List<Type>()).TrueForAll(dependency =>
+                !pending.Exists(other => other != manager && dependency.IsInstanceOfType(other))));
+            if (ready == null)
+                throw new InvalidOperationException("Manager dependency cycle among " + string.Join(", ", pending.ConvertAll(m => m.GetType().Name)));
+            pending.Remove(ready);
+            ordered.Add(ready);
         }
-        foreach (var manager in managers) Visit(manager);
         return ordered;
     }
 
@@ -96,6 +91,7 @@ public class GameManager : ManagerSingleton<GameManager>
             Debug.Log($"GameManager: initializing {manager.GetType().Name} ({step + 1}/{managers.Count})");
 
             bool done = false;
+            manager.enabled = true;
             StartCoroutine(RunInitialize(manager, () => done = true));
             float started = Time.unscaledTime;
             while (!done && errorCode == null)

@@ -503,7 +503,7 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
         //Active Colored Icons
 
         ////Active Colored Icons - Normal
-        foreach (EnergyType eType in Enum.GetValues(typeof(EnergyType)))
+        foreach (EnergyType eType in Enum.GetValues(typeof(EnergyType)).Cast<EnergyType>().Distinct())
         {
             // Empty has no icon. A type that GetEnergyIconID does not map gives the id "", so its
             // asset names are "", "_sm" and "_sm_empty".
@@ -529,7 +529,7 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
         }
 
         ////Active Colored Icons - Low Res
-        foreach (EnergyType etype in Enum.GetValues(typeof(EnergyType)))
+        foreach (EnergyType etype in Enum.GetValues(typeof(EnergyType)).Cast<EnergyType>().Distinct())
         {
             if (etype != EnergyType.Empty)
             {
@@ -555,7 +555,7 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
         }
 
         ////Inactive Gray Icons - Low Res
-        foreach (EnergyType etype in Enum.GetValues(typeof(EnergyType)))
+        foreach (EnergyType etype in Enum.GetValues(typeof(EnergyType)).Cast<EnergyType>().Distinct())
         {
             if (etype != EnergyType.Empty)
             {

@@ -11,10 +11,11 @@ namespace Player
         {
             int maxFrames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
             SceneContent.StartGame();
-            int frames = 0;
+            int frames = 0, languageStep = 0;
             while (!Engine.QuitRequested && frames < maxFrames)
             {
                 Engine.Step();
+                if (languageStep < 2 && SceneContent.AnswerLanguagePrompt(languageStep)) languageStep++;
                 frames++;
             }
             Console.WriteLine($"Player: stopped after {frames} frames{(Engine.QuitRequested ? " (quit)" : "")}.");

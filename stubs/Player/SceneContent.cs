@@ -14,6 +14,8 @@ namespace Player
     /// </summary>
     public static class SceneContent
     {
+        public const string LanguageButtonName = "Language_en";
+
         /// <summary>Hooks scene loading and loads the first scene.</summary>
         public static void StartGame()
         {
@@ -46,17 +48,38 @@ namespace Player
             {
                 var child = new GameObject(type.Name);
                 child.transform.SetParent(root.transform, false);
-                child.AddComponent(type);
+                // A manager stays disabled in the scene until the GameManager starts it.
+                ((Behaviour)child.AddComponent(type)).enabled = false;
+                if (Companions.TryGetValue(type, out var companions))
+                    foreach (var companion in companions) child.AddComponent(companion);
             }
+            // The telemetry service's object sits beside the managers in the scene.
+            new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
+            var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
+            var login = root.GetComponentInChildren<LoginManager>(true);
+            var languagePanel = (Component)typeof(LoginManager).GetField("_languageAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
+            var english = new GameObject(LanguageButtonName).AddComponent<UnityEngine.UI.Button>();
+            english.transform.SetParent(languagePanel.transform, false);
+            english.onClick.AddListener(() => login.SelectLanguage("en"));
             root.SetActive(true);
             return gameManager;
         }
+
+        /// <summary>The components a manager's scene object holds beside it, which the manager gets with GetComponent.</summary>
+        private static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
+        {
+            { typeof(LocalizationBootstrapper), new[] { typeof(LANNOLIX.Localization.LocalizationManager) } },
+            { typeof(ConfigManager), new[] { typeof(LocalConfigManager) } },
+            { typeof(FTUEManager), new[] { typeof(Animator) } },
+            { typeof(OverlayManager), new[] { typeof(InvisibleUIRaycastTarget), typeof(OverlayAnimations) } },
+        };
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
         public static IEnumerable<Type> StartupManagerTypes()
         {
             return typeof(GameManager).Assembly.GetTypes()
-                .Where(t => typeof(ManagerBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t != typeof(GameManager))
+                .Where(t => typeof(ManagerBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t != typeof(GameManager) && t != typeof(ManagerBase))
                 .OrderBy(t => t.Name, StringComparer.Ordinal);
         }
 
@@ -66,9 +89,93 @@ namespace Player
             SetField(restart, "RestartToScene", GameManager.StartupSceneName);
         }
 
+        /// <summary>
+        /// What a scene file holds for a component's serialized fields that the code leaves unset: a string is
+        /// empty, a list or array empty, a serializable class a new instance; a reference to another scene object
+        /// of the field's type points at it; a settings asset is the Resources data file of its type (else a blank
+        /// asset); any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named
+        /// as the field, with the field's component type.
+        /// </summary>
+        public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects)
+        {
+            FillValues(target, 0);
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                var type = field.FieldType;
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                UnityEngine.Object value;
+                if (typeof(ScriptableObject).IsAssignableFrom(type))
+                    value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
+                else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
+                    value = existing;
+                else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                    value = Placeholder(field.Name, type, target.transform);
+                else if (type.GetConstructor(Type.EmptyTypes) != null)
+                    value = (UnityEngine.Object)Activator.CreateInstance(type);
+                else continue;
+                if (string.IsNullOrEmpty(value.name)) value.name = field.Name;
+                field.SetValue(target, value);
+            }
+        }
+
+        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
+        {
+            var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
+            if (component) FillValues(component, 0);
+            return component ? component : go;
+        }
+
+        private static void FillValues(object target, int depth)
+        {
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                var type = field.FieldType;
+                if (field.GetValue(target) != null || typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
+                object value = null;
+                if (type == typeof(string)) value = "";
+                else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                else if (type.IsClass && type.IsSerializable && !type.IsAbstract && depth < 7 && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type);
+                    FillValues(value, depth + 1);
+                }
+                if (value != null) field.SetValue(target, value);
+            }
+        }
+
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (; type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        yield return f;
+        }
+
         private static void SetField(object target, string field, object value)
         {
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>The console's user on the first-run language prompt: taps English (step 0), then confirms it (step 1).</summary>
+        public static bool AnswerLanguagePrompt(int step)
+        {
+            if (step == 0)
+            {
+                var button = GameObject.Find(SceneContent.LanguageButtonName);
+                if (button == null) return false;
+                Console.WriteLine("Player: the user picks English");
+                button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                return true;
+            }
+            var message = UnityEngine.Object.FindObjectsOfType<SimpleMessage>().FirstOrDefault(m => m.IsOpen);
+            if (message == null) return false;
+            Console.WriteLine("Player: the user confirms the language");
+            message.Confirm();
+            return true;
         }
     }
 }

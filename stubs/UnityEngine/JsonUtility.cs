@@ -20,7 +20,8 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(ScriptableObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            var obj = Activator.CreateInstance(type, true);
+            var obj = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             JsonConvert.PopulateObject(json, obj, UnityJson.Settings);
             return obj;
         }

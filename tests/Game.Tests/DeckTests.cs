@@ -1,12 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using LANNOLIX.Localization;
+using Newtonsoft.Json.Linq;
 using RainierClientSDK.Inventory;
 using SharedSDKUtils;
 using StandInServer;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using Import = DeckImportData.ImportedDeckInfo.DeckImportState;
+using CardState = DeckImportData.CardImportState;
 
 namespace Game.Tests
 {
@@ -58,6 +62,69 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "New Deck" }, saved);
             Assert.Equal("New Deck", field.text);
+        }
+
+        // The import rules as DeckImportDataManager reads them from the "deck_import_data" document, and the card database.
+        private static DeckImportData ImportRules()
+        {
+            var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
+            new GameObject("Config").AddComponent<ConfigManager>();
+            db.StartCoroutine(db.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized; }, 3000));
+            return JObject.Parse(@"{
+                numCardsLimit: 60,
+                cardLinePattern: '^\\S+ .+$',
+                nonBasicEnergyCapturePattern: '^(?<quantity>\\S+) .+ (?<setId>[A-Z][A-Z0-9]+) (?<cardNumber>\\d+)(?<phFlag> PH)?$',
+                energyCapturePattern: '^(?<quantity>\\S+) .+ Energy (?<energyIndex>\\d+)$',
+                setIdMappings: { ST1: 'ST1' },
+                energyNameMappings: { '4': 'st1_5' },
+                internalCardIDCapture: '^(?<setId>[^_]+)_(?<cardNum>\\d+)'
+            }").ToObject<DeckImportData>();
+        }
+
+        // Job 33, at DeckImportData (the export button and the clipboard import need OverlayManager and the config
+        // service of a scene): a deck is written as text by category and the text imports back as the same deck.
+        [Fact(Skip = "needs deck rules cached for the default format: with none, DeckValidationUtils.GetMaxNamedCardCount returns -1 and DeckImportData marks every named card INVALID_CARD_QUANTITY")]
+        public void ExportedDeckTextImportsBackAsTheSameDeck()
+        {
+            var rules = ImportRules();
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
+            {
+                ["ui_deck_export_daldedor"] = "Daldedor: {0}", ["ui_deck_export_trainer"] = "Trainer: {0}",
+                ["ui_deck_export_energy"] = "Energy: {0}", ["ui_deck_export_total_cards"] = "Total Cards: {0}"
+            });
+            var deck = new DeckInfo { cards = { ["st1_1"] = 4, ["st1_9"] = 2, ["st1_5"] = 10, ["st9_1"] = 1 } };
+
+            string text = rules.ExportDeckToText(deck);
+            Assert.Equal("Daldedor: 1\n4 Sparkfox ST1 1\n\nTrainer: 1\n2 Field Kit ST1 9\n\nEnergy: 1\n10 Basic Lightning Energy ST1 5\n\nTotal Cards: 16\n", text);
+
+            var imported = rules.TryImportDeck(text, () => new DeckInfo { id = "new" });
+            Assert.Equal(Import.VALID_IMPORTED, imported.deckImportState);
+            Assert.Equal("new", imported.deckInfo.id);
+            Assert.Equal(new Dictionary<string, int> { ["st1_1"] = 4, ["st1_9"] = 2, ["st1_5"] = 10 }, imported.deckInfo.cards);
+        }
+
+        [Fact]
+        public void ImportReportsNoCardsBadLinesOrTooManyCardsAndSumsRepeatedLines()
+        {
+            var rules = ImportRules();
+            bool created = false;
+            System.Func<DeckInfo> create = () => { created = true; return new DeckInfo(); };
+
+            Assert.Equal(Import.NO_CARDS, rules.TryImportDeck("Daldedor: 0\n\n", create).deckImportState);
+
+            var bad = rules.TryImportDeck("4 Sparkfox XX9 1\n2 Odd Energy Energy 7\nx Basic Lightning Energy Energy 4\n3 Basic Lightning Energy Energy 4", create);
+            Assert.Equal(Import.INVALID_CARDS, bad.deckImportState);
+            Assert.Equal(new[] { CardState.INVALID_SET_ID, CardState.INVALID_ENERGY_INDEX, CardState.INVALID_CARD_QUANTITY },
+                bad.invalidCards.Select(c => c.GetCardImportState()));
+            Assert.Equal("4 Sparkfox XX9 1", bad.invalidCards[0].ImportLine);
+
+            Assert.Equal(Import.TOO_MANY_CARDS, rules.TryImportDeck("40 Basic Lightning Energy Energy 4\n21 Basic Lightning Energy Energy 4", create).deckImportState);
+            Assert.False(created);
+
+            var ok = rules.TryImportDeck("40 Basic Lightning Energy Energy 4\r\n20 Basic Lightning Energy Energy 4", create);
+            Assert.Equal(Import.VALID_IMPORTED, ok.deckImportState);
+            Assert.Equal(new Dictionary<string, int> { ["st1_5"] = 60 }, ok.deckInfo.cards);
         }
     }
 }

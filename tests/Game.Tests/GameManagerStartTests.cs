@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -8,10 +8,11 @@ namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // The start stops before the main menu here: a manager that needs its scene's prefabs throws, and the
-        // load error path (RainierLogHandler -> GameManager.HasLoadError) is the deepest point it reaches.
+        // The start runs through the real managers: the language prompt, sign-in and the connection to the
+        // server stand-in; it then stops on the startup screen's error popup (see README, "The start"),
+        // the deepest point it reaches, whose retry restarts from the start-up scene.
         [Fact]
-        public void StartInitializesManagersAfterTheirDependenciesAndRetryRestartsFromTheStartupScene()
+        public void StartSignsInAndConnectsInDependencyOrderAndRetryRestartsFromTheStartupScene()
         {
             SceneContent.StartGame();
             Engine.Step();
@@ -20,17 +21,24 @@ namespace Game.Tests
 
             var order = first.GetManagersInLoadOrder();
             foreach (var manager in order)
-                foreach (var dependency in manager.Dependencies ?? new System.Collections.Generic.List<Type>())
+                foreach (var dependency in manager.Dependencies ?? new List<Type>())
                 {
                     int at = order.FindIndex(m => dependency.IsInstanceOfType(m));
                     Assert.True(at < order.IndexOf(manager), $"{manager.GetType().Name} before its dependency {dependency.Name}");
                 }
 
-            Assert.True(Engine.RunUntil(() => first.errorCode != null, 600));
-            Assert.Equal("10099", first.errorCode);
+            int step = 0;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (step < 2 && SceneContent.AnswerLanguagePrompt(step)) step++;
+                return first.errorCode != null;
+            }, 3000));
+            Assert.Equal(2, step);
+            Assert.True(LoginManager.instance.loggedIn);
+            Assert.NotNull(RainierClientSDK.ClientHandler.instance);
             Assert.False(first.finishedLoading);
-            var popup = UnityEngine.Object.FindObjectOfType<SimpleMessage>();
-            Assert.True(popup.gameObject.activeSelf);
+            var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
+            Assert.NotNull(popup);
 
             popup.Confirm();
             Assert.True(Engine.RunUntil(() => GameManager.instance != null && GameManager.instance != first, 120));

@@ -42,7 +42,7 @@ namespace Game.Tests
         }
 
         // Job 47: retreat cost as RetreatOption hands it to the short display (RetreatOption is not in the build).
-        [Fact(Skip = "stand-in fault: EnergyType.COLORLESS is a value of its own in stubs/Server/RainierTypes/CardEnums.cs, so the Colorless cost RetreatOption passes counts 0")]
+        [Fact]
         public void ShortRetreatCostShowsAttachedOverNeeded()
         {
             var go = new GameObject("Retreat");
@@ -113,6 +113,29 @@ namespace Game.Tests
             Assert.Equal("0", text.text);
             counter.UpdatePrizeCount(5);
             Assert.Equal("5", text.text);
+        }
+
+        // Job 47 rules: the attack overlay's split of a card's actions (ActionListUtils): abilities, bench abilities,
+        // attach and evolve go with the abilities, attacks apart, each action once, other types dropped.
+        [Fact]
+        public void ActionsSplitIntoAbilitiesAndAttacksEachOnce()
+        {
+            KeyValuePair<CardDatabase.DataAccess.CardActionDataRow, MatchLogic.MatchAction> A(string guid, MatchLogic.ActionType type) =>
+                new KeyValuePair<CardDatabase.DataAccess.CardActionDataRow, MatchLogic.MatchAction>(null, new MatchLogic.MatchAction { actionGuid = guid, actionType = type });
+            var all = new[]
+            {
+                A("a1", MatchLogic.ActionType.ACTION_TYPE_ATTACK), A("b1", MatchLogic.ActionType.ACTION_TYPE_ABILITY), A("a1", MatchLogic.ActionType.ACTION_TYPE_ATTACK),
+                A("b2", MatchLogic.ActionType.ACTION_TYPE_BENCH_ABILITY), A("e1", MatchLogic.ActionType.ACTION_TYPE_ENERGY_ATTACH), A("v1", MatchLogic.ActionType.ACTION_TYPE_EVOLUTION),
+                A("x1", MatchLogic.ActionType.PowerOfUnknownFavor), A("a2", MatchLogic.ActionType.ACTION_TYPE_ATTACK)
+            };
+            var abilities = new List<KeyValuePair<CardDatabase.DataAccess.CardActionDataRow, MatchLogic.MatchAction>>();
+            var attacks = new List<KeyValuePair<CardDatabase.DataAccess.CardActionDataRow, MatchLogic.MatchAction>>();
+
+            ActionListUtils.ExtractAttacksAndAbilities(all, abilities, out int abilityCount, attacks, out int attackCount);
+
+            Assert.Equal(new[] { "b1", "b2", "e1", "v1" }, abilities.ConvertAll(a => a.Value.actionGuid));
+            Assert.Equal(new[] { "a1", "a2" }, attacks.ConvertAll(a => a.Value.actionGuid));
+            Assert.Equal((4, 2), (abilityCount, attackCount));
         }
     }
 }

@@ -1,12 +1,15 @@
 using System.Linq;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 39: private-lobby matchmaking. The lobby field (DebugMatchToggleSettings, HUBRankedController) is not in the
-    // build yet; this is its input filter, LobbyCodeValidator, the deepest point in the build.
-    public class MatchmakingTests
+    // Jobs 39-42: matchmaking and the legacy lobby front end.
+    public class MatchmakingTests : EngineTest
     {
+        // Job 39: private-lobby matchmaking, at the lobby field's input filter LobbyCodeValidator (HUBRankedController.Play
+        // needs the hub scene's AvatarManager, OverlayManager and audio collection).
         [Fact]
         public void LobbyCodeInputKeepsLettersAndDigitsUpperCasedAndRejectsTheRest()
         {
@@ -15,6 +18,44 @@ namespace Game.Tests
             {
                 Assert.Equal('\0', LobbyCodeValidator.Validate("AB", 2, c));
             }
+        }
+
+        // Job 42: the legacy name entry restores the saved name and server addresses, shows the address fields only for
+        // the custom server choice, and Confirm starts the connecting animation.
+        [Fact]
+        public void NameEntryRestoresSavedAddressesAndConfirmStartsConnecting()
+        {
+            PlayerPrefs.SetString("playerName", "Ash");
+            PlayerPrefs.SetInt("restDropdown", 1);
+            PlayerPrefs.SetString("restAddr", "http://localhost:8080");
+            PlayerPrefs.SetString("wsAddr", "ws://localhost:8081");
+            new GameObject("FrontEnd").AddComponent<Animator>().gameObject.AddComponent<FrontEndMenuManager>();
+            var loading = new GameObject("Loading").AddComponent<Animator>();
+            loading.gameObject.AddComponent<FrontEndLoadingAnimManager>();
+            var go = new GameObject("NameEntry");
+            go.SetActive(false);
+            var animator = go.AddComponent<Animator>();
+            var entry = go.AddComponent<NameEntryConfirmButtonActions>();
+            entry.inputText = new GameObject("Name").AddComponent<TMP_InputField>();
+            entry.restDropdown = new GameObject("Rest").AddComponent<TMP_Dropdown>();
+            entry.restDropdown.AddOptions(new System.Collections.Generic.List<string> { "Local", "Custom" });
+            entry.restAddressText = new GameObject("RestAddr").AddComponent<TMP_InputField>();
+            entry.wsAddressText = new GameObject("WsAddr").AddComponent<TMP_InputField>();
+            go.SetActive(true);
+            Engine.Step();
+
+            Assert.Equal(("Ash", 1, "http://localhost:8080", "ws://localhost:8081"),
+                (entry.inputText.text, entry.restDropdown.value, entry.restAddressText.text, entry.wsAddressText.text));
+            entry.OnDropDownChange();
+            Assert.True(entry.restAddressText.gameObject.activeSelf && entry.wsAddressText.gameObject.activeSelf);
+            entry.restDropdown.value = 0;
+            entry.OnDropDownChange();
+            Assert.False(entry.restAddressText.gameObject.activeSelf || entry.wsAddressText.gameObject.activeSelf);
+
+            entry.Confirm();
+            Engine.RunFrames(2);
+            Assert.True(animator.GetBool("Disabled"));
+            Assert.True(loading.GetBool("LoadStart"));
         }
     }
 }

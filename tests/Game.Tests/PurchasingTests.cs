@@ -45,14 +45,14 @@ namespace Game.Tests
             {
                 Assert.True(store.InitiatePurchase("gems_100"));
                 Engine.RunFrames(5);
-                Assert.Equal(new[] { "bought gems_100" }, events);
+                Assert.Equal(new[] { "bought gems_100", "not fulfilled gems_100" }, events);
                 Assert.True(store.IsPendingFulfillment("gems_100"));
                 Assert.Equal(0, server.Currencies[CurrencyType.Hard]);
 
                 server.StorePurchasesPaid = true;
                 store.InitiatePurchase("gems_100");
                 Engine.RunFrames(5);
-                Assert.Equal(new[] { "bought gems_100", "bought gems_100", "fulfilled gems_100" }, events);
+                Assert.Equal(new[] { "bought gems_100", "not fulfilled gems_100", "bought gems_100", "fulfilled gems_100" }, events);
                 Assert.False(store.IsPendingFulfillment("gems_100"));
                 Assert.Equal(100, server.Currencies[CurrencyType.Hard]);
             }

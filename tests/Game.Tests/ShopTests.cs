@@ -6,6 +6,8 @@ using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.DataTypes.Analytics;
 using SharedLogicUtils.source.Services.Query.Responses;
 using StandInServer;
+using UnityEngine;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Game.Tests
@@ -70,6 +72,51 @@ namespace Game.Tests
             Assert.True(new CardCodeValidator().Validate(text, out var result, out string pretty));
             Assert.Equal(CardCodeValidator.ValidationResult.Valid, result);
             Assert.Equal(text, pretty);
+        }
+
+        [Fact]
+        public void OnlyOfferingsPricedInPremiumCurrencyGoThroughTheStore()
+        {
+            var server = LocalServer.Instance;
+            server.ShopOfferings["gems"] = new RainierShopOffering { shopOfferingId = "gems", PriceEntry = { [CurrencyType.premium] = "0.99" } };
+            server.ShopOfferings["pack"] = new RainierShopOffering { shopOfferingId = "pack", PriceEntry = { [CurrencyType.Soft] = "100" } };
+            var commerce = new GameObject("Commerce").AddComponent<CommerceManager>();
+
+            Assert.True(commerce.RequiresInAppPurchase("gems"));
+            Assert.True(commerce.GetInAppPurchaseProductId("gems", out string product));
+            Assert.Equal("gems", product);
+            Assert.True(commerce.GetShopOfferingIdFromInAppPurchaseProductId(product, out string offering));
+            Assert.Equal("gems", offering);
+
+            Assert.False(commerce.RequiresInAppPurchase("pack"));
+            Assert.False(commerce.GetInAppPurchaseProductId("pack", out product));
+            Assert.Equal("", product);
+            Assert.False(commerce.RequiresInAppPurchase("unknown"));
+            Assert.False(commerce.GetInAppPurchaseProductId("unknown", out product));
+        }
+
+        [Fact]
+        public void FeaturedPageJsonFillsCollectionsByPositionAndSkipsMissingOnes()
+        {
+            const string json = @"{
+                pageData: { titleLocId: 'shop_featured', color: 'FF000080', collections: [
+                    { keyName: 'pass', friendlyName: 'Pass', titleLocId: 'pass_title', descLocId: 'pass_desc' },
+                    { keyName: 'featured', titleLocId: 'featured_title' },
+                    { keyName: 'specials' } ] },
+                pass: { products: [ { itemSetId: 'pass_1', gridCellWidth: 2 } ] },
+                featured: { products: [ { itemSetId: 'bundle_1', gridCellWidth: 0 }, { } ] }
+            }";
+
+            var page = JsonConvert.DeserializeObject<ShopPageFeaturedData>(json, new ShopPageSerialization_Featured());
+
+            Assert.Equal("shop_featured", page.titleLocID);
+            Assert.Equal(new Color(1f, 0f, 0f, 128f / 255f), page.color);
+            Assert.Equal(("Pass", "pass_title", "pass_desc"), (page.challengePass.friendlyName, page.challengePass.titleLocID, page.challengePass.descriptionLocID));
+            Assert.Equal(("pass_1", 2), (page.challengePass.productDisplays[0].itemSet.itemSetId, page.challengePass.productDisplays[0].gridCellWidth));
+            Assert.Equal(2, page.featuredCollection.productDisplays.Length);
+            Assert.Equal(("bundle_1", 1), (page.featuredCollection.productDisplays[0].itemSet.itemSetId, page.featuredCollection.productDisplays[0].gridCellWidth));
+            Assert.Null(page.featuredCollection.productDisplays[1].itemSet.itemSetId);
+            Assert.Null(page.specialsCollection);
         }
     }
 }

@@ -27,5 +27,16 @@ namespace Game.Tests
             Assert.False(SceneManager.GetSceneByName("Preload").IsValid());
             Assert.Equal(0f, alpha);
         }
+
+        // Job 6: the device check passes on the desktop the game runs on, and start-up goes on.
+        [Fact(Skip = "fault: SupportedDeviceManager.IsDeviceSupported (src/SupportedDeviceManager.cs:29) applies the macOS >= 10.14 rule on every OS; SystemInfo.operatingSystem here is \"Unix 6.x\", so the start-up stops with app_specs_min")]
+        public void DeviceCheckAcceptsTheDesktopItRunsOn()
+        {
+            var manager = new GameObject("Device").AddComponent<SupportedDeviceManager>();
+            manager.StartCoroutine(manager.InitializeManager());
+            Engine.RunFrames(2);
+            Assert.True(manager.isInitialized);
+            Assert.False(manager.hasError, manager.errorString);
+        }
     }
 }

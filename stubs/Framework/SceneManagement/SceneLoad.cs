@@ -16,14 +16,23 @@ namespace LANNOLIX.SceneManagement
         private readonly List<Action<Scene, Scene>> onActiveSceneChanged = new List<Action<Scene, Scene>>();
         private readonly List<Action<string>> onRequestedSceneLoad = new List<Action<string>>();
 
-        public static SceneLoad Instance => instance ?? (instance = new SceneLoad());
+        // (Re)subscribes on every use, so the callbacks survive the engine clearing SceneManager's events.
+        public static SceneLoad Instance => (instance ?? (instance = new SceneLoad())).Subscribed();
 
-        private SceneLoad()
+        private SceneLoad Subscribed()
         {
-            SceneManager.sceneLoaded += (scene, mode) => Raise(onSceneLoad, a => a(scene, mode));
-            SceneManager.sceneUnloaded += scene => Raise(onSceneUnload, a => a(scene));
-            SceneManager.activeSceneChanged += (from, to) => Raise(onActiveSceneChanged, a => a(from, to));
+            SceneManager.sceneLoaded -= OnLoaded;
+            SceneManager.sceneLoaded += OnLoaded;
+            SceneManager.sceneUnloaded -= OnUnloaded;
+            SceneManager.sceneUnloaded += OnUnloaded;
+            SceneManager.activeSceneChanged -= OnActiveChanged;
+            SceneManager.activeSceneChanged += OnActiveChanged;
+            return this;
         }
+
+        private void OnLoaded(Scene scene, LoadSceneMode mode) => Raise(onSceneLoad, a => a(scene, mode));
+        private void OnUnloaded(Scene scene) => Raise(onSceneUnload, a => a(scene));
+        private void OnActiveChanged(Scene from, Scene to) => Raise(onActiveSceneChanged, a => a(from, to));
 
         public void AddOnSceneLoad(Action<Scene, LoadSceneMode> callback) => Add(onSceneLoad, callback);
         public void RemoveOnSceneLoad(Action<Scene, LoadSceneMode> callback) => onSceneLoad.Remove(callback);

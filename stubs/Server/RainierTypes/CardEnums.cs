@@ -2,7 +2,8 @@
 
 /// <summary>
 /// None is the default; the eleven energy types follow (1..11) so icon tables indexed by value hold 12 entries.
-/// The other spellings the client uses are distinct values.
+/// The client's other spellings of a type (COLORLESS, Dark, DARK, EMPTY...) are aliases of the same value, so
+/// Enum.GetValues lists such a value once per name and ToString may give any of its spellings.
 /// </summary>
 public enum EnergyType
 {
@@ -24,23 +25,23 @@ public enum EnergyType
     Energy,
     Prism,
     Stadium,
-    Dark,
     Darkpsychic,
     INVALID,
     RAINIER,
-    GRASS,
-    FIRE,
-    WATER,
-    LIGHTNING,
-    FIGHTING,
-    PSYCHIC,
-    DARK,
-    METAL,
-    DRAGON,
-    FAIRY,
-    COLORLESS,
-    EMPTY,
-    UNKNOWN,
+    Dark = Darkness,
+    GRASS = Grass,
+    FIRE = Fire,
+    WATER = Water,
+    LIGHTNING = Lightning,
+    FIGHTING = Fighting,
+    PSYCHIC = Psychic,
+    DARK = Darkness,
+    METAL = Metal,
+    DRAGON = Dragon,
+    FAIRY = Fairy,
+    COLORLESS = Colorless,
+    EMPTY = Empty,
+    UNKNOWN = Unknown,
 }
 
 public enum CardFormat

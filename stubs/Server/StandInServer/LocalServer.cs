@@ -71,6 +71,8 @@ namespace StandInServer
         public readonly Dictionary<string, int> DeckCustomizations = new Dictionary<string, int>();
         public readonly Dictionary<string, int> Boosters = new Dictionary<string, int>();
         public readonly Dictionary<CurrencyType, long> Currencies = new Dictionary<CurrencyType, long>();
+        /// <summary>Hard-currency price of the expansion pass (key: with plus); a pass with no price here can't be bought.</summary>
+        public readonly Dictionary<bool, long> ExpansionPassHardCost = new Dictionary<bool, long>();
         public readonly Dictionary<string, RainierShopOffering> ShopOfferings = new Dictionary<string, RainierShopOffering>();
         public readonly PlayerProfileInfo Profile = new PlayerProfileInfo();
         public readonly FriendStore Friends = new FriendStore();
@@ -322,14 +324,14 @@ namespace StandInServer
             {
                 if (!ShopOfferings.TryGetValue(kvp.Key, out var offering))
                 {
-                    response.purchaseStatus = PurchaseStatus.DENIED.ToString();
+                    response.purchaseStatus = nameof(PurchaseStatus.DENIED);
                     response.error = "unknown_offering";
                     response.message = "No shop offering " + kvp.Key;
                     return response;
                 }
                 if (IsStoreOffering(offering) && !StorePurchasesPaid)
                 {
-                    response.purchaseStatus = PurchaseStatus.DECLINED.ToString();
+                    response.purchaseStatus = nameof(PurchaseStatus.DECLINED);
                     response.error = "not_paid";
                     response.message = "The store purchase was not paid";
                     return response;
@@ -351,7 +353,7 @@ namespace StandInServer
             }
             if (response.missingFunds.Count > 0)
             {
-                response.purchaseStatus = PurchaseStatus.FAILED.ToString();
+                response.purchaseStatus = nameof(com.daldedor.studio.contracts.client_commerce.PurchaseStatus.INSUFFICIENT_FUNDS);
                 response.error = "insufficient_funds";
                 response.message = "Not enough currency";
                 return response;
@@ -368,7 +370,7 @@ namespace StandInServer
                     bought.Add(offering);
                 }
             }
-            response.purchaseStatus = PurchaseStatus.SUCCESS.ToString();
+            response.purchaseStatus = nameof(PurchaseStatus.SUCCESS);
             return response;
         }
 

@@ -76,9 +76,10 @@ namespace _Rainier.Scripts.Localization
                         }
                     }
                 }
-                catch (AggregateException e)
+                // A directory whose file is missing or unreadable is logged and skipped; the others still load.
+                catch (Exception e)
                 {
-                    logger.LogError(nameof(GZipLocalizationTableProvider), $"failed to load localization at '{localizationFilePath}'\n" + e);
+                    logger?.LogError(nameof(GZipLocalizationTableProvider), $"failed to load localization at '{localizationFilePath}'\n" + e);
                 }
             }
 

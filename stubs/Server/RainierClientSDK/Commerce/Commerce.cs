@@ -45,6 +45,8 @@ namespace RainierClientSDK.source.Commerce
                 OnPurchaseSuccess?.Invoke(new ReadOnlyCollection<RainierShopOffering>(bought));
                 OnCurrencyUpdated?.Invoke(GetCachedCurrency());
             }
+            else if (response.error != null)
+                onError?.Invoke(new ErrorResponse(400, response.error + ": " + response.message));
             return Task.FromResult(response);
         }
     }

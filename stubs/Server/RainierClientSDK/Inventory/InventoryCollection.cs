@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using SharedLogicUtils.DataTypes;
 using SharedSDKUtils;
 using StandInServer;
@@ -19,6 +20,9 @@ namespace RainierClientSDK.source.Inventory
 
         protected abstract string KeyOf(T item);
 
+        // The cache and the server hold their own copies, so local edits reach the server only when saved.
+        private static T Copy(T item) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(item));
+
         internal void LoadFromServer()
         {
             cache.Clear();
@@ -26,7 +30,7 @@ namespace RainierClientSDK.source.Inventory
             deleted.Clear();
             foreach (var kvp in ServerStore)
             {
-                cache[kvp.Key] = kvp.Value;
+                cache[kvp.Key] = Copy(kvp.Value);
             }
         }
 
@@ -55,7 +59,7 @@ namespace RainierClientSDK.source.Inventory
             {
                 foreach (var kvp in ServerStore.Where(kvp => !deleted.Contains(kvp.Key) && !changed.Contains(kvp.Key)))
                 {
-                    cache[kvp.Key] = kvp.Value;
+                    cache[kvp.Key] = Copy(kvp.Value);
                 }
             }
             collections = collections ?? new Dictionary<string, T>();
@@ -87,7 +91,7 @@ namespace RainierClientSDK.source.Inventory
             }
             foreach (var key in changed)
             {
-                ServerStore[key] = cache[key];
+                ServerStore[key] = Copy(cache[key]);
             }
             deleted.Clear();
             changed.Clear();

@@ -176,7 +176,7 @@ namespace RainierClientSDK.Inventory
             {
                 onError?.Invoke(new ErrorResponse(404, $"no held deck item '{deckItemId}' with a known definition"));
             }
-            return Task.FromResult(deck);
+            return Task.FromResult(deck == null ? null : DeckInfo.Copy(deck));
         }
 
         public static Task<List<DustResult>> DustExcessItemsAsync(List<string> itemIds, ActionGroupType actionGroup, Action<ErrorResponse> onError)

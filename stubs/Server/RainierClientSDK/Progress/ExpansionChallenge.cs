@@ -79,8 +79,19 @@ namespace RainierClientSDK.source.ExpansionChallenge
         }
 
         // The pass price lives in the game's item-set config, which the client checks before calling.
+        /// <summary>The pass is paid in hard currency at the price the server holds for it; with no price, or short funds, it is refused.</summary>
         public static Task<PurchaseProExpansionResult> PurchaseProExpansionPass(Action<ErrorResponse> onError, bool withPlus, ActionGroupType actionGroup)
         {
+            var server = LocalServer.Instance;
+            if (!server.ExpansionPassHardCost.TryGetValue(withPlus, out long cost))
+            {
+                onError?.Invoke(new ErrorResponse());
+                return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.ServerError });
+            }
+            server.Currencies.TryGetValue(CurrencyType.Hard, out long balance);
+            if (balance < cost)
+                return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.InsufficientFunds });
+            server.Currencies[CurrencyType.Hard] = balance - cost;
             Profile.hasChallengePass = true;
             return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.Success });
         }

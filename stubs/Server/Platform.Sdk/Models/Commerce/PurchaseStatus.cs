@@ -3,18 +3,19 @@ using RainierClientSDK.source.Outfitting;
 
 namespace Platform.Sdk.Models.Commerce
 {
+    // The callers' spellings of one outcome are aliases of one value, so a purchase answer reads the same in each of them.
     public enum PurchaseStatus
     {
         Unknown,
         SUCCESS,
-        COMPLETE,
-        Completed,
-        Ok,
+        COMPLETE = SUCCESS,
+        Completed = SUCCESS,
+        Ok = SUCCESS,
         FAILED,
         DECLINED,
-        Declined,
-        DENIED,
-        RequestDenied,
+        Declined = DECLINED,
+        DENIED = DECLINED,
+        RequestDenied = DECLINED,
         INTERRUPTED,
         PENDING_PURCHASER_ACTION,
         PENDING_RDC,

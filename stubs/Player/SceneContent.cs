@@ -19,6 +19,8 @@ namespace Player
         /// <summary>Hooks scene loading and loads the first scene.</summary>
         public static void StartGame()
         {
+            // The player runs in its own folder, so relative paths in the settings reach its data.
+            System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             SceneManager.sceneLoaded -= OnSceneLoaded;
             SceneManager.sceneLoaded += OnSceneLoaded;
             SceneManager.LoadScene(GameManager.StartupSceneName);

@@ -137,5 +137,33 @@ namespace Game.Tests
             Assert.Equal(new[] { "a1", "a2" }, attacks.ConvertAll(a => a.Value.actionGuid));
             Assert.Equal((4, 2), (abilityCount, attackCount));
         }
+
+        // Job 51, at AvatarManager.SendEmote (PlayEmote needs the match scene's MatchManager and avatar controller):
+        // an emote reaches the server's match at most once per 3.5 s cooldown.
+        [Fact]
+        public void EmoteIsSentToTheMatchAtMostOncePerCooldown()
+        {
+            StandInServer.LocalServer.Instance.Matches.Create("starter-deck", MatchLogic.GameplayType.PVE.ToString(), MatchLogic.GameMode.Standard.ToString());
+            var sent = new List<string>();
+            System.Action<string, MatchLogic.MatchOperationResult, List<MatchLogic.ActionModification>> onResult = (id, r, m) => sent.Add(r.playerOperation.operationType);
+            RainierClientSDK.MatchService.receiveMatchOperationResult += onResult;
+            var avatars = new GameObject("AvatarManager").AddComponent<AvatarManager>();
+            var send = typeof(AvatarManager).GetMethod("SendEmote", BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                send.Invoke(avatars, new object[] { "wave" });
+                send.Invoke(avatars, new object[] { "cheer" });
+                Engine.RunFrames(3, 1f);
+                send.Invoke(avatars, new object[] { "cheer" });
+                Engine.RunFrames(1, 1f);
+                send.Invoke(avatars, new object[] { "thumbs" });
+                Engine.RunFrames(2);
+            }
+            finally
+            {
+                RainierClientSDK.MatchService.receiveMatchOperationResult -= onResult;
+            }
+            Assert.Equal(new[] { "SendEmote:wave", "SendEmote:thumbs" }, sent);
+        }
     }
 }

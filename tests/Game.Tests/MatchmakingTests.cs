@@ -57,5 +57,48 @@ namespace Game.Tests
             Assert.True(animator.GetBool("Disabled"));
             Assert.True(loading.GetBool("LoadStart"));
         }
+
+        // Job 41, up to the versus animation's idle state (the additive scene's Animator controller reaches it; the intro
+        // poses then wait for the avatar controllers): names and catchphrase shown, and the versus screen opened once the
+        // opponent avatar load reports back.
+        [Fact]
+        public void VersusScreenShowsBothPlayersAndOpensWhenTheOpponentAvatarIsLoaded()
+        {
+            LANNOLIX.Localization.LocalizationManager.Instance.SetLocalizationTable(new System.Collections.Generic.Dictionary<string, string> { ["catch_hi"] = "Hi there!" });
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("Inventory").AddComponent<PlayerInventoryManager>();
+            new GameObject("Avatars").AddComponent<AvatarManager>();
+            var me = new SharedSDKUtils.PlayerDetails { playerName = "Ash{#1234}", outfit = new SharedLogicUtils.DataTypes.Outfit() };
+            var them = new SharedSDKUtils.PlayerDetails { playerName = "Bot", outfit = new SharedLogicUtils.DataTypes.Outfit() };
+            them.outfit.customizations[SharedSDKUtils.AvatarCustomizationType.Catchphrase] = "catch_hi";
+            them.outfit.customizations[SharedSDKUtils.AvatarCustomizationType.IntroAnimation] = "pose_wave";
+            NetworkMatchController.playerDetails = NetworkMatchController.isPlayer1 ? new[] { me, them } : new[] { them, me };
+            Engine.Step();
+
+            var go = new GameObject("VersusScreenGroup");
+            go.SetActive(false);
+            var versus = go.AddComponent<VersusScreenController>();
+            var screen = new GameObject("Versus");
+            var texts = new TextMeshProUGUI[3];
+            string[] fields = { "playerName", "opponentName", "opponentCatchphrase" };
+            for (int i = 0; i < 3; i++)
+            {
+                var text = new GameObject(fields[i]);
+                texts[i] = text.AddComponent<TextMeshProUGUI>();
+                Set(versus, fields[i], text.AddComponent<LANNOLIX.Localization.LocText>());
+            }
+            Set(versus, "playerCatchphrase", new GameObject("playerCatchphrase").AddComponent<LANNOLIX.Localization.LocText>());
+            Set(versus, "versusScreen", screen);
+            Set(versus, "animation", go.AddComponent<Animator>());
+            go.SetActive(true);
+            Engine.Step();
+
+            Assert.Equal(("Ash", "Bot", "Hi there!"), (texts[0].text, texts[1].text, texts[2].text));
+            Assert.True(Engine.RunUntil(() => screen.activeSelf, 10));
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -82,8 +82,8 @@ namespace LANNOLIX.AssetBundleSystem
 
         private static string ResourcesRoot => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        /// <summary>Reads a manifest (JSON with an "assetList" of {assetName, hash}) from a file path or file:// address (a relative one under the
-        /// streaming assets folder), with or without ".json"; anything else is a manifest error.</summary>
+        /// <summary>Reads a manifest (JSON with an "assetList" of {assetName, hash}) from a file path or file:// address (a relative one from the
+        /// current, the player's, folder), with or without ".json"; anything else is a manifest error.</summary>
         public IEnumerator LoadAssetManifest(string path)
         {
             remoteManifestError = true;
@@ -92,8 +92,7 @@ namespace LANNOLIX.AssetBundleSystem
             if (file.StartsWith("file://"))
             {
                 file = file.Substring("file://".Length);
-                if (!Path.IsPathRooted(file))
-                    file = Path.Combine(Application.streamingAssetsPath, file);
+                file = Path.GetFullPath(file);
             }
             if (!File.Exists(file) && File.Exists(file + ".json"))
                 file += ".json";

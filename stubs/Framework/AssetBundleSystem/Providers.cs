@@ -31,14 +31,15 @@ namespace LANNOLIX.AssetBundleSystem
         Task<Dictionary<string, string>> GetLocalizationsAsync(CancellationToken cancellationToken);
     }
 
-    /// <summary>Values of a JSON object by key; a missing key gives null.</summary>
+    /// <summary>Values of a settings document by key (under its "data" object where it has one); a missing key gives null.</summary>
     public class JsonValueProvider : IValueProvider
     {
         private readonly JObject values;
 
         public JsonValueProvider(string json)
         {
-            values = string.IsNullOrWhiteSpace(json) ? new JObject() : JObject.Parse(json);
+            var document = string.IsNullOrWhiteSpace(json) ? new JObject() : JObject.Parse(json);
+            values = document["data"] as JObject ?? document;
         }
 
         public string GetValue(string key)

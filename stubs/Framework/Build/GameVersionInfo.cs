@@ -52,7 +52,7 @@ namespace LANNOLIX.Build
         /// <summary>The environment in use: an override set from the game settings, else the chosen one.</summary>
         public ServerEnv activeServerEnv => overrideEnv ?? GetBaseServerEnv();
 
-        /// <summary>The chosen environment (saved choice, else the default, else the first listed). A relative file:// content path is taken from the streaming assets folder.</summary>
+        /// <summary>The chosen environment (saved choice, else the default, else the first listed). A relative file:// content path is taken from the current (the player's) folder.</summary>
         public ServerEnv GetBaseServerEnv()
         {
             string name = PlayerPrefs.GetString(ActiveEnvPrefKey, defaultServerEnv);
@@ -63,8 +63,8 @@ namespace LANNOLIX.Build
             const string file = "file://";
             if (env.contentPath != null && env.contentPath.StartsWith(file) && !Path.IsPathRooted(env.contentPath.Substring(file.Length)))
             {
-                string root = Application.streamingAssetsPath.Replace('\\', '/').TrimEnd('/') + "/";
-                env.contentPath = file + root + env.contentPath.Substring(file.Length);
+                env.contentPath = file + Path.GetFullPath(env.contentPath.Substring(file.Length)).Replace('\\', '/');
+                if (!env.contentPath.EndsWith("/")) env.contentPath += "/";
             }
             return env;
         }

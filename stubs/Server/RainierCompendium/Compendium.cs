@@ -5,6 +5,7 @@ namespace RainierCompendium
 {
     public class Compendium
     {
+        [Newtonsoft.Json.JsonProperty]
         private readonly Dictionary<string, string> clientToService = new Dictionary<string, string>();
 
         public void SetPair(string clientId, string serviceId)

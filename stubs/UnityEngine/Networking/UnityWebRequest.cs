@@ -74,10 +74,10 @@ namespace UnityEngine.Networking
         {
             try
             {
-                // A file URL whose path isn't rooted (file://content/...) names a file under the streaming assets folder.
+                // A file URL whose path isn't rooted (file://StreamingAssets/...) is relative to the current directory, as file paths are.
                 if (url.StartsWith("file://") && !url.StartsWith("file:///"))
                 {
-                    var local = Path.Combine(Application.streamingAssetsPath, url.Substring("file://".Length));
+                    var local = Path.GetFullPath(url.Substring("file://".Length));
                     if (!File.Exists(local)) return (0, null, "Cannot connect to destination host", true);
                     return (200, File.ReadAllBytes(local), null, false);
                 }

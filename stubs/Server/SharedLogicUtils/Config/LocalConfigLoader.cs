@@ -73,8 +73,12 @@ namespace SharedLogicUtils.Config
             return default;
         }
 
-        public Task<ConfigDocument> GetDocumentAsync(string id, Action<ErrorResponse> onError) =>
-            Task.FromResult(Load(id, onError));
+        // A server answers later, never within the call: each answer comes after a yield (on the frame loop where there is one).
+        public async Task<ConfigDocument> GetDocumentAsync(string id, Action<ErrorResponse> onError)
+        {
+            await Task.Yield();
+            return Load(id, onError);
+        }
 
         public Task<ConfigDocument> GetDocumentAsync(string documentName, string version, Action<ErrorResponse> onError) =>
             GetDocumentAsync(ConfigUtils.GetDocumentID(documentName, version), onError);
@@ -91,8 +95,11 @@ namespace SharedLogicUtils.Config
         public ConfigDocument GetCachedDocument(string documentName, string version, Action<ErrorResponse> onError) =>
             Cached(ConfigUtils.GetDocumentID(documentName, version), onError);
 
-        public Task<T> GetValueAsync<T>(string id, string key, Action<ErrorResponse> onError = null) =>
-            Task.FromResult(GetCachedValue<T>(id, key, onError));
+        public async Task<T> GetValueAsync<T>(string id, string key, Action<ErrorResponse> onError = null)
+        {
+            await Task.Yield();
+            return GetCachedValue<T>(id, key, onError);
+        }
 
         public Task<T> GetValueAsync<T>(string documentName, string version, string key, Action<ErrorResponse> onError) =>
             GetValueAsync<T>(ConfigUtils.GetDocumentID(documentName, version), key, onError);

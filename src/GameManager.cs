@@ -10,7 +10,8 @@ using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Runs the start-up: enables and initializes the managers under it one at a time, each after the
-/// managers it depends on (a manager waits disabled until its turn), shows the progress and any error on the startup screen, then loads the main menu.
+/// managers it depends on (a manager waits disabled until its turn), shows the progress and any
+/// error on the startup screen, then loads the main menu.
 /// </summary>
 public class GameManager : ManagerSingleton<GameManager>
 {

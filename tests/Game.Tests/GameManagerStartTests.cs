@@ -35,7 +35,7 @@ namespace Game.Tests
             }, 3000));
             Assert.Equal(2, step);
             Assert.True(LoginManager.instance.loggedIn);
-            Assert.NotNull(RainierClientSDK.ClientHandler.instance);
+            Assert.Equal(RainierClientSDK.ClientHandler.ClientStatus.Ready, RainierClientSDK.ClientHandler.instance.status);
             Assert.False(first.finishedLoading);
             var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
             Assert.NotNull(popup);

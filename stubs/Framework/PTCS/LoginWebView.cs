@@ -94,6 +94,7 @@ namespace LANNOLIX.PTCS
             data.TokenData.id_token = token;
             data.TokenData.refresh_token = token;
             userData = data.UserData;
+            Debug.Log($"Sign-in stand-in: signed in local player '{data.UserData.screen_name}'");
             return data;
         }
 

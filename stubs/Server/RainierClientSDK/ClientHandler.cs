@@ -68,6 +68,7 @@ namespace RainierClientSDK
             status = ClientStatus.Loading;
             InventoryService.status = InventoryStatus.Ready;
             status = ClientStatus.Ready;
+            UnityEngine.Debug.Log($"Server stand-in: connected account {server.AccountId} (in-process; stage {server.ServerAddress ?? "none"} recorded, nothing opened)");
             onConnect?.Invoke(true, null);
             onNetworkChange?.Invoke(NetworkStatus.Online);
             return Task.CompletedTask;

@@ -56,6 +56,7 @@ namespace LANNOLIX.AssetBundleSystem
             public readonly HashSet<string> keys = new HashSet<string>();
             public bool keepAlive;
             public readonly List<IParamCommand<string>> onUnload = new List<IParamCommand<string>>();
+            public AssetBundle bundle;
         }
 
         public static AssetBundleManager instance { get; private set; }
@@ -167,12 +168,16 @@ namespace LANNOLIX.AssetBundleSystem
         /// <summary>The streaming-assets folder named is not used: bundles are looked for as in LoadAssetBundle.</summary>
         public IEnumerator Testing_LoadStreamingAssetBundle(LoadParams loadParams, string streamingAssetsFolder = "") => LoadAssetBundle(loadParams);
 
-        /// <summary>There are no bundle objects here: the result is null; onUnload runs when a loaded bundle of that name is unloaded.</summary>
+        /// <summary>A loaded bundle as an engine AssetBundle reading its Resources/&lt;bundle&gt; folder, else null; onUnload runs when it is unloaded.</summary>
         public AssetBundle GetLoadedAssetBundle(string bundleName, IParamCommand<string> onUnload = null)
         {
-            if (onUnload != null && bundleName != null && loaded.TryGetValue(bundleName, out LoadedBundle bundle))
+            if (bundleName == null || !loaded.TryGetValue(bundleName, out LoadedBundle bundle))
+                return null;
+            if (onUnload != null)
                 bundle.onUnload.Add(onUnload);
-            return null;
+            if (!bundle.bundle)
+                bundle.bundle = AssetBundle.LoadFromFile(Path.Combine(ResourcesRoot, bundleName));
+            return bundle.bundle;
         }
 
         public void UnloadAssetBundle(string bundleName, string bundleKey = null, bool clearKeepAlive = false, bool forceUnload = false, bool removeInstances = true)
@@ -185,6 +190,8 @@ namespace LANNOLIX.AssetBundleSystem
             if (!forceUnload && (bundle.keys.Count > 0 || bundle.keepAlive))
                 return;
             loaded.Remove(bundleName);
+            if (bundle.bundle)
+                bundle.bundle.Unload(removeInstances);
             foreach (IParamCommand<string> command in bundle.onUnload)
                 command.Execute(bundleName);
         }

@@ -33,13 +33,31 @@ namespace LANNOLIX.CardShaders
 
         public static MaterialManager Instance => instance ?? (instance = new MaterialManager());
 
-        /// <summary>Card materials come from the card's bundle; with no bundle (none exist here) the request ends with an error and the renderer keeps its material.</summary>
+        /// <summary>The renderer gets a material with the colour texture named by the card bundle's material manifest; without bundle, manifest or texture the request ends with an error and the renderer keeps its material.</summary>
         public IEnumerator UpdateMaterialCo(MaterialUpdateRequest request)
         {
             yield return null;
             if (request == null)
                 yield break;
-            request.error = request.cardBundle && request.meshRenderer ? 0 : 1;
+            request.error = 1;
+            if (!request.cardBundle || !request.meshRenderer)
+                yield break;
+            var manifest = request.cardBundle.LoadAsset<LANNOLIXCardMaterialManifest>(string.IsNullOrEmpty(request.optManifestName) ? "MaterialManifest" : request.optManifestName);
+            Texture texture = manifest && !string.IsNullOrEmpty(manifest.ColorTexture) ? request.cardBundle.LoadAsset<Texture>(manifest.ColorTexture) : null;
+            if (!texture)
+                yield break;
+            Shader shader = null;
+            if (!string.IsNullOrEmpty(manifest.ShaderName) && !ShaderManager.Instance.TryGetShader(manifest.ShaderName, out shader))
+                shader = Shader.Find(manifest.ShaderName);
+            UnityEngine.Material current = request.meshRenderer.sharedMaterial;
+            request.meshRenderer.sharedMaterial = new UnityEngine.Material(shader ? shader : current ? current.shader : null) { name = manifest.name, mainTexture = texture };
+            if (request.setMaterialProperties != null)
+            {
+                var block = new MaterialPropertyBlock();
+                request.setMaterialProperties(ref block);
+                request.meshRenderer.SetPropertyBlock(block);
+            }
+            request.error = 0;
         }
 
         public IEnumerator ModifyColorTexture(MaterialUpdateRequest request, ModifyMaterialSettings settings)
@@ -65,6 +83,9 @@ namespace LANNOLIX.CardShaders
         public bool Initialize(AssetBundle shaderBundle, out int shaderCount)
         {
             shaders.Clear();
+            if (shaderBundle)
+                foreach (Shader shader in shaderBundle.LoadAllAssets<Shader>())
+                    shaders[shader.name] = shader;
             shaderCount = shaders.Count;
             return shaderBundle;
         }

@@ -16,9 +16,9 @@ namespace Game.Tests
         private readonly List<string> bundles = new List<string>();
 
         // A bundle holding one texture asset of the bundle's own name.
-        private string Bundle(int width = 64, int height = 32)
+        private string Bundle(int width = 64, int height = 32, string name = null)
         {
-            string name = "test-bundle-" + Guid.NewGuid().ToString("N");
+            name ??= "test-bundle-" + Guid.NewGuid().ToString("N");
             string folder = Path.Combine(AppContext.BaseDirectory, "Resources", name);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, name + ".json"), $"{{\"width\":{width},\"height\":{height}}}");
@@ -90,6 +90,35 @@ namespace Game.Tests
             preloader.UnloadAll();
             Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(listed));
             Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(extra));
+        }
+
+        // Job 63: the card graphic preview tool loads its card bundle on start. With the card's thumbnail bundle already in
+        // memory the card front shows the default material with the thumbnail; the full material (from the bundle's
+        // manifest) leaves it there when it can't be applied.
+        [Fact]
+        public void CardGraphicPreviewLoadsItsCardBundleAndShowsTheThumbnail()
+        {
+            string card = Bundle(), thumb = Bundle(16, 16, card + "_t");
+            var manager = AssetBundleManager.instance;
+            manager.StartCoroutine(manager.LoadAssetBundle(new AssetBundleManager.LoadParams { bundleName = thumb, keepAlive = true }));
+            Assert.True(Engine.RunUntil(() => manager.IsAssetBundleLoaded(thumb), 10));
+            var go = new GameObject("CardPreview");
+            go.SetActive(false);
+            var loader = go.AddComponent<CardBasicGraphicLoader>();
+            loader.cardFrontMesh = go.AddComponent<MeshRenderer>();
+            var defaultMaterial = new Material(Shader.Find("Standard"));
+            var loadingMaterial = new Material(Shader.Find("Standard"));
+            typeof(CardBasicGraphicLoader).GetField("defaultMaterial", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, defaultMaterial);
+            typeof(CardBasicGraphicLoader).GetField("loadingMaterial", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, loadingMaterial);
+            var tool = go.AddComponent<CardGraphicLoadTest>();
+            typeof(CardGraphicLoadTest).GetField("bundleName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tool, card);
+            typeof(CardGraphicLoadTest).GetField("loader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tool, loader);
+            go.SetActive(true);
+
+            Assert.True(Engine.RunUntil(() => manager.IsAssetBundleLoaded(card), 30));
+            Engine.RunFrames(5);
+            Assert.Same(defaultMaterial, loader.cardFrontMesh.sharedMaterial);
+            Assert.Equal(thumb, defaultMaterial.GetTexture("_MainTex").name);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using SharedSDKUtils;
 using StandInServer;
@@ -34,6 +35,39 @@ namespace Game.Tests
             Assert.Equal("hair_m_015-001", server.Outfits[outfitId].customizations[AvatarCustomizationType.Hair]);
             Assert.False(server.Outfits[outfitId].customizations.ContainsKey(AvatarCustomizationType.Upper));
             Assert.True(outfits.HasBeenInitialized());
+        }
+
+        // Job 59, at AvatarManager.LoadLighting after the manager has placed its avatar groups (InstantiateNecessaryObjects,
+        // with the prefabs its Initialize loads from Resources handed in): the match lighting rig is spawned from the lighting
+        // pool under the player's lighting holder, and the holder goes back under the player avatar's model.
+        [Fact]
+        public void MatchLightingIsSpawnedUnderThePlayersLightingHolder()
+        {
+            Transform Group(string name)
+            {
+                var root = new GameObject(name);
+                root.AddComponent<AvatarBaseController>();
+                new GameObject("Model").transform.SetParent(root.transform, false);
+                new GameObject("LightingHolder").transform.SetParent(root.transform, false);
+                return root.transform;
+            }
+            var avatars = new GameObject("AvatarManager").AddComponent<AvatarManager>();
+            var fields = new[] { ("_playerAvatarGroup", Group("PlayerGroup")), ("_opponentAvatarGroup", Group("OpponentGroup")),
+                ("_globalPlayerAvatarDirectionalLighting", new GameObject("PlayerLight").transform), ("_globalOpponentAvatarDirectionalLighting", new GameObject("OpponentLight").transform) };
+            foreach (var (field, value) in fields)
+                typeof(AvatarManager).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(avatars, value);
+            typeof(AvatarManager).GetMethod("InstantiateNecessaryObjects", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(avatars, null);
+            var resources = new GameObject("ResourceManager").AddComponent<ResourceManager>();
+            resources._matchLighting = new GameObject("MatchLighting").transform;
+            PathologicalGames.PoolManager.Pools.Create("AvatarLighting");
+
+            avatars.LoadLighting(true, AvatarLighting.Match);
+
+            var player = avatars.transform.GetComponentsInChildren<AvatarBaseController>()[0].transform;
+            var holder = player.Find("Model/LightingHolder");
+            Assert.NotNull(holder);
+            Assert.NotNull(holder.Find("PlayerLight(Clone)"));
+            Assert.Contains(holder.Cast<Transform>(), t => t.name.StartsWith("MatchLighting"));
         }
     }
 }

@@ -109,5 +109,63 @@ namespace Game.Tests
             Assert.Empty(Run(QueryBuilder.GetQueryBySet("ST9")));
             Assert.Equal("", QueryBuilder.GetQueryBySet(""));
         }
+            // Job 37: at start-up the dust manager reads the shipped dust tables and has the server dust only the cards held
+        // beyond their table's cap (energy's cap is 60); the cap is then known per card.
+        [Fact]
+        public void StartUpDustsOnlyCardsHeldBeyondTheirCap()
+        {
+            var server = LocalServer.Instance;
+            server.OwnedCards["st1_1"] = 6;
+            server.OwnedCards["st1_5"] = 30;
+            server.SignIn("token", null);
+            new RainierClientSDK.ClientHandler();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            var managers = new ManagerBase[]
+            {
+                config.AddComponent<ConfigManager>(), new GameObject("CardDatabase").AddComponent<CardDatabaseManager>(),
+                new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>(),
+                new GameObject("Dust").AddComponent<_Rainier.Scripts.Managers.Server.DustManager>()
+            };
+            new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
+            foreach (var manager in managers)
+            {
+                manager.StartCoroutine(manager.InitializeManager());
+                Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000));
+            }
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return !server.OwnedCards.TryGetValue("st1_1", out int n) || n != 6; }, 300));
+
+            Assert.Equal(4, server.OwnedCards["st1_1"]);
+            Assert.Equal(2, server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Trader]);
+            Assert.Equal(30, server.OwnedCards["st1_5"]);
+            Assert.Equal(4, server.OwnedCards["st1_2"]);
+            Assert.Equal(4, _Rainier.Scripts.Managers.Server.DustManager.GetMaxCountForCard("st1_1"));
+            Assert.Equal(60, _Rainier.Scripts.Managers.Server.DustManager.GetMaxCountForCard("st1_5"));
+        }
+
+        // Rules: granted items are listed cards in database order (known before unknown), then other types by fixed rank
+        // with the mystery item first; a missing grant goes last (ContentItemGrantingOverlay sorts with this).
+        [Fact]
+        public void GrantedItemsSortMysteryFirstCurrencyBeforeCosmeticsAndCardsByDatabaseOrder()
+        {
+            var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
+            new GameObject("Config").AddComponent<ConfigManager>();
+            db.StartCoroutine(db.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized; }, 3000));
+            GrantedItem Item(SharedLogicUtils.source.DataTypes.ItemData.ItemType type, string id = null) =>
+                new GrantedItem { itemData = new SharedLogicUtils.source.DataTypes.ItemData { itemType = type, clientId = id } };
+            var card = SharedLogicUtils.source.DataTypes.ItemData.ItemType.CharacterCard;
+            var items = new System.Collections.Generic.List<GrantedItem>
+            {
+                Item(card, "no_such_card"), null, Item(card, "st1_2"), Item(SharedLogicUtils.source.DataTypes.ItemData.ItemType.Board),
+                Item(SharedLogicUtils.source.DataTypes.ItemData.ItemType.Gem), Item(card, "st1_1"), Item(SharedLogicUtils.source.DataTypes.ItemData.ItemType.Mystery)
+            };
+
+            items.Sort(ContentItemSorting.Compare);
+
+            Assert.Equal(new[] { "Mystery", "Gem", "Board", "CharacterCard:st1_1", "CharacterCard:st1_2", "CharacterCard:no_such_card", "null" },
+                items.Select(i => i == null ? "null" : i.itemData.itemType + (i.itemData.clientId == null ? "" : ":" + i.itemData.clientId)));
+        }
     }
 }

@@ -11,6 +11,7 @@ using UnityEngine;
 using Xunit;
 using Import = DeckImportData.ImportedDeckInfo.DeckImportState;
 using CardState = DeckImportData.CardImportState;
+using Rainier.Deck.DeckValidation;
 
 namespace Game.Tests
 {
@@ -62,6 +63,58 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "New Deck" }, saved);
             Assert.Equal("New Deck", field.text);
+        }
+
+        public override void Dispose()
+        {
+            DeckValidationUtils.ClearCache();
+            base.Dispose();
+        }
+
+        private static void Start(ManagerBase manager)
+        {
+            manager.StartCoroutine(manager.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+        }
+
+        // Job 32, at DataRowDeck (HUBEditDeckController.SetupForDeck wraps the deck in one and its Add/RemoveCard call it;
+        // the editor's panels are scene objects): edits are revalidated against the shipped standard rules, a fifth copy
+        // is refused, and the inventory's delayed save puts the edited deck on the server.
+        [Fact]
+        public void EditedDeckIsRevalidatedAndAutosavedToTheServer()
+        {
+            var server = LocalServer.Instance;
+            server.SignIn("token", null);
+            new RainierClientSDK.ClientHandler();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            Start(config.AddComponent<ConfigManager>());
+            Start(new GameObject("CardDatabase").AddComponent<CardDatabaseManager>());
+            new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
+            Start(new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>());
+            var validation = new GameObject("DeckValidation").AddComponent<DeckValidationManager>();
+            Start(validation);
+
+            var decks = new Dictionary<string, DeckInfo>();
+            InventoryService.deck.GetCachedCollections(ref decks);
+            var deck = new DataRowDeck(decks["starter-deck"]);
+            string format = validation.CurrentFormat;
+            var sparkfox = CardDatabaseManager.instance.TryGetCardFromDatabase("st1_1");
+            Assert.True(deck.IsValid(format));
+            Assert.False(deck.CanAddCard(sparkfox, format));
+
+            deck.RemoveCard(sparkfox);
+            deck.UpdateWorkingDeckValidity();
+            Assert.False(deck.IsValid(format));
+            Assert.True(deck.CanAddCard(sparkfox, format));
+            Engine.RunFrames(29, 1f);
+            Assert.Equal(4, server.Decks["starter-deck"].cards["st1_1"]);
+            Engine.RunFrames(2, 1f);
+            Assert.Equal(3, server.Decks["starter-deck"].cards["st1_1"]);
+
+            deck.AddCard(sparkfox);
+            Assert.True(deck.IsValid(format));
         }
 
         // The import rules as DeckImportDataManager reads them from the "deck_import_data" document, and the card database.

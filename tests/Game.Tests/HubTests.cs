@@ -1,12 +1,19 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
+using LANNOLIX.Localization;
 using LANNOLIX.PTCS;
+using MatchLogic;
 using RainierClientSDK.source.Commerce;
 using SharedLogicUtils.source.DataTypes;
+using SharedLogicUtils.source.DataTypes.PlayerStats;
+using SharedLogicUtils.source.DataTypes.Analytics;
+using RainierClientSDK.Inventory;
 using SharedLogicUtils.DataTypes.Quest;
 using SharedLogicUtils.source.Quest.Responses;
 using StandInServer;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -125,6 +132,144 @@ namespace Game.Tests
             Assert.True(done.isClaimed);
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
+        }
+            // Job 17, at ContentItemGrantingServerUtils (ContentItemGrantingOverlay.ActivateAsync calls it for the boosters
+        // MainMenuLoadOpenBoosters finds; the reveal needs the overlay's scene templates): each held booster is opened on
+        // the server, its granted entry gets the pack's cards, and copies beyond a card's cap come back as dust.
+        [Fact]
+        public void HeldBoostersAreOpenedOnTheServerAndCopiesBeyondTheCapAreDusted()
+        {
+            var server = LocalServer.Instance;
+            server.Boosters["st1_booster"] = 2;
+            server.Random = new System.Random(7);
+            var held = InventoryService.GetBoostersAsync(new Dictionary<string, int>(), null).Result;
+            var granted = Enumerable.Range(0, 2).Select(i => new GrantedItem
+            {
+                itemData = new ItemData { itemType = ItemData.ItemType.BOOSTER, clientId = "st1_booster", amount = 1 }
+            }).ToList();
+            var grantedRef = new _CoreUtils.Ref<List<GrantedItem>>(granted);
+            var total = new _CoreUtils.Ref<int>(0);
+
+            ContentItemGrantingServerUtils.GetBoosterItemsAsync(held, grantedRef, total, ActionGroupType.AUTO_CLAIM_UNOPENED_BOOSTER).Wait();
+            ContentItemGrantingServerUtils.DustAllItems(grantedRef, ActionGroupType.AUTO_CLAIM_UNOPENED_BOOSTER).Wait();
+
+            Assert.Equal(2, total.Value);
+            Assert.Empty(server.Boosters);
+            var cards = granted.SelectMany(g => g.additionalItems).ToList();
+            Assert.Equal(new[] { 6, 6 }, granted.Select(g => g.additionalItems.Count));
+            // The starter deck already holds 4 of every card but energy, so each such copy is dusted; energy has no cap.
+            foreach (var card in cards)
+            {
+                bool energy = server.Cards[card.clientId].category == "Energy";
+                Assert.Equal(energy ? 0 : 1, card.dustResult.howManyTurnedToDust);
+                Assert.Equal(energy ? -1 : 4, card.dustResult.maximumOwnedItems);
+            }
+            Assert.Equal(cards.Sum(c => c.dustResult.currencyRewarded), server.Currencies[CurrencyType.Trader]);
+            Assert.True(server.Currencies[CurrencyType.Trader] > 0);
+            Assert.All(granted, g => Assert.Equal(CurrencyType.NONE, g.dustResult.currencyType));
+        }
+
+        // Job 18, up to the last card's reveal (the results screen's Activate needs the hub's MainMenuController): the pack
+        // opens on the first tap, taps within the pause are ignored, each later tap sends one card away, and the last one is
+        // turned over.
+        [Fact]
+        public void PackOpensThenSendsOneCardPerTapAndRevealsTheLast()
+        {
+            var card = new GameObject("CardBasic");
+            card.AddComponent<CardBasicGraphicLoader>();
+            card.AddComponent<CardBasic>().graphicLoader = card.GetComponent<CardBasicGraphicLoader>();
+            new GameObject("Resources").AddComponent<ResourceManager>()._cardBasicPrefab = card.transform;
+            PathologicalGames.PoolManager.Pools.Create("CardBasic");
+            new GameObject("Rainier").AddComponent<RainierManager>().cardSpawner = new GameObject("Spawner").AddComponent<CardSpawner>();
+
+            var go = new GameObject("OpenCards");
+            var view = go.AddComponent<OpenCardsView>();
+            view.packAnim = new GameObject("Pack").AddComponent<Animator>();
+            view.bottomAnim = new GameObject("Bottom").AddComponent<Animator>();
+            view.rareCardAnim = new GameObject("Rare").AddComponent<Animator>();
+            view.cardsHolder = new GameObject("Cards").transform;
+            view.rareCardHolder = new GameObject("RareCard").transform;
+            view.packEffects = new ParticleSystem[0];
+            var screen = go.AddComponent<OpenCardsController>();
+            screen.view = view;
+            screen.allPacksToggle = new GameObject("AllPacks").AddComponent<UnityEngine.UI.Toggle>();
+            screen.packCountTxt = new GameObject("Count").AddComponent<TMPro.TextMeshProUGUI>();
+            var pack = new OpenCardsController.PackData();
+            foreach (var id in new[] { "st1_1", "st1_2", "st1_3" }) pack.cards.Enqueue(id);
+
+            screen.Open(pack);
+            Assert.Equal("(1/1)", screen.packCountTxt.text);
+            Assert.Equal((2, 1), (view.cardsHolder.childCount, view.rareCardHolder.childCount));
+            Assert.True(view.bottomAnim.GetBool("Showing"));
+
+            screen.OpenNextCard();
+            Assert.True(view.packAnim.GetBool("Open"));
+            Assert.False(view.bottomAnim.GetBool("Showing"));
+            screen.OpenNextCard();
+            Engine.RunFrames(60);
+            Assert.Equal(2, view.cardsHolder.childCount);
+
+            Engine.RunFrames(70);
+            screen.OpenNextCard();
+            screen.OpenNextCard();
+            Engine.RunFrames(60);
+            Assert.Equal(1, view.cardsHolder.childCount);
+            screen.OpenNextCard();
+            Engine.RunFrames(60);
+            Assert.Equal(0, view.cardsHolder.childCount);
+            Assert.False(view.rareCardAnim.GetBool("Turn"));
+            screen.OpenNextCard();
+            Assert.True(view.rareCardAnim.GetBool("Turn"));
+            Assert.Equal(1, view.rareCardHolder.childCount);
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private static LocText Label(string locId, GameObject parent)
+        {
+            var go = new GameObject(locId);
+            go.transform.SetParent(parent.transform);
+            go.AddComponent<TextMeshProUGUI>();
+            var label = go.AddComponent<LocText>();
+            label.startResourceId = locId;
+            return label;
+        }
+
+        // Job 20: the profile's stats view shows the server's stats for its gameplay type and mode (a stat the server
+        // lacks as 0) and redraws when the stats are refreshed. (The stand-in's TrackedStatType names no stat, so the
+        // view's stat strings are numbers, which its enum parse accepts.)
+        [Fact]
+        public void ProfileStatsViewShowsServerStatsAndRedrawsOnRefresh()
+        {
+            var server = LocalServer.Instance;
+            string key = TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard);
+            server.Stats[key] = new TrackedStats { stats = { [(TrackedStatType)1] = 12 } };
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["stat_wins"] = "{0} wins", ["stat_losses"] = "{0} losses" });
+            var manager = new GameObject("PlayerStats").AddComponent<PlayerStatsManager>();
+            manager.StartCoroutine(manager.InitializeManager());
+            Engine.RunFrames(2);
+
+            var go = new GameObject("StatsView");
+            go.SetActive(false);
+            var view = go.AddComponent<PlayerStatsGameplayStatsView>();
+            var wins = Label("stat_wins", go);
+            var losses = Label("stat_losses", go);
+            Set(view, "gameplayTypeString", "Ranked");
+            Set(view, "gameModeString", "Standard");
+            Set(view, "statList", new List<PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair>
+            {
+                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "1", ValueDisplayer = wins },
+                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "2", ValueDisplayer = losses }
+            });
+            go.SetActive(true);
+            Engine.Step();
+            Assert.Equal(("12 wins", "0 losses"), (wins.GetComponent<TMP_Text>().text, losses.GetComponent<TMP_Text>().text));
+
+            server.Stats[key].stats[(TrackedStatType)1] = 13;
+            manager.UpdateStats(GameplayType.Ranked, GameMode.Standard);
+            Engine.RunFrames(2);
+            Assert.Equal("13 wins", wins.GetComponent<TMP_Text>().text);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Reflection;
 using LANNOLIX.Localization;
+using MatchLogic;
+using RainierClientSDK.source.Matchmaking;
+using SharedLogicUtils.source.Services.Query.Contexts;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,12 +11,132 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 43-53: the match board. The operation classes and MatchManager are not in the build yet; these tests drive
-    // the board pieces they hand results to.
+    // Jobs 43-53: the match board, driven through the board pieces and operations the server's results reach.
     public class MatchBoardTests : EngineTest
     {
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        public override void Dispose()
+        {
+            NetworkMatchController.Clear();
+            base.Dispose();
+        }
+
+        // An AnimatedSetActive as the prefabs hold it (with its Animator and EnabledAnimation); Visible reads its show bool.
+        private static AnimatedSetActive Shown(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<EnabledAnimation>();
+            return go.AddComponent<AnimatedSetActive>();
+        }
+
+        private static bool Visible(Component part) => part.GetComponent<Animator>().GetBool("Visible");
+
+        private static CentralMessageBar MessageBar(out TextMeshProUGUI text)
+        {
+            var go = new GameObject("MessageBar", typeof(RectTransform));
+            var bar = go.AddComponent<CentralMessageBar>();
+            text = go.AddComponent<TextMeshProUGUI>();
+            Set(bar, "messageText", text);
+            Set(bar, "messageLocText", go.AddComponent<LocText>());
+            Set(bar, "doneButton", new GameObject("Done").AddComponent<Button>());
+            Set(bar, "activeSetter", Shown("Active"));
+            return bar;
+        }
+
+        // Job 43: the rock-paper-scissors result the match start shows: both choices, then the local player's outcome.
+        [Fact]
+        public void RpsResultShowsBothChoicesAndTheLocalPlayersOutcome()
+        {
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["battle_you_win"] = "You win!" });
+            var display = new GameObject("Rps").AddComponent<RpsResultDisplay>();
+            var parts = new Dictionary<string, AnimatedSetActive>();
+            foreach (string f in new[] { "visibilityController", "playerChoiceVisibilityController", "opponentChoiceVisibilityController" })
+                Set(display, f, parts[f] = Shown(f));
+            var animator = display.gameObject.AddComponent<Animator>();
+            Set(display, "resultsAnimator", animator);
+            Set(display, "messageBarBg", MessageBar(out var text));
+            var icons = new Texture[4];
+            for (int i = 0; i < 4; i++) icons[i] = new Texture2D(1, 1);
+            Set(display, "rpsIcons", icons);
+            var mine = new GameObject("Mine").AddComponent<RawImage>();
+            var theirs = new GameObject("Theirs").AddComponent<RawImage>();
+            Set(display, "playerChoiceIcon", mine);
+            Set(display, "opponentChoiceIcon", theirs);
+
+            display.SetupWithUnknownOpponentSelection("option_rock");
+            Assert.Same(icons[3], theirs.texture);
+            display.SetupWithBothKnownSelections("option_rock", "option_scissors", NetworkMatchController.isPlayer1 ? RPSPlayerResult.PLAYER1_WON : RPSPlayerResult.PLAYER2_WON);
+            Assert.Equal((icons[0], icons[2]), (mine.texture, theirs.texture));
+            Assert.True(animator.GetBool("ResultReady"));
+            display.UpdateResultText();
+
+            Assert.Equal("You win!", text.text);
+            Assert.False(Visible(parts["opponentChoiceVisibilityController"]));
+            Assert.True(Visible(parts["playerChoiceVisibilityController"]));
+        }
+
+        // Job 43: a coin flip result, run by the network parser as it queues it: lead-in message, each coin shown once its
+        // animation reports complete, counters, then overlay and message closed. (The match comes from the server stand-in's
+        // matchmaking; the MatchManager is built as the match scene holds it.)
+        [Fact]
+        public void CoinFlipOperationShowsEachFlipAndCountsHeadsAndTails()
+        {
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["battle_coinflip_x_coins"] = "Flipping {0} coins", ["coin_heads"] = "Heads", ["coin_tails"] = "Tails" });
+            var overlays = new GameObject("OverlayManager").AddComponent<OverlayManager>();
+            overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
+            Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
+            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
+            StandInServer.LocalServer.Instance.Decks["starter-deck"].coin = "coin_plastic";
+            NetworkMatchController.Initialize();
+            MatchMaker.EnterMatchmaking(new MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
+            Assert.True(Engine.RunUntil(() => NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
+
+            var matchGo = new GameObject("MatchManager");
+            matchGo.SetActive(false);
+            var match = matchGo.AddComponent<MatchManager>();
+            Set(match, "networkRef", matchGo.AddComponent<MatchNetworkParser>());
+            Set(match, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
+            Set(match, "messageBarScreenSpace", MessageBar(out var message));
+            var go = new GameObject("CoinFlip");
+            go.SetActive(false);
+            var overlayAnim = go.AddComponent<Animator>();
+            var overlay = go.AddComponent<CoinFlipOverlay>();
+            var coin = new GameObject("Coin").AddComponent<Animator>();
+            Set(overlay, "coinAnim", coin);
+            Set(overlay, "landingRing", new GameObject("Ring").AddComponent<Animator>());
+            foreach (string f in new[] { "textAnim", "tailsCountAnim", "headsCountAnim" })
+                Set(overlay, f, Shown(f).GetComponent<Animator>());
+            var texts = new Dictionary<string, TextMeshProUGUI>();
+            foreach (string f in new[] { "resultText", "tailsCountTxt", "headsCountTxt" })
+            {
+                var t = new GameObject(f);
+                texts[f] = t.AddComponent<TextMeshProUGUI>();
+                Set(overlay, f, t.AddComponent<LocText>());
+            }
+            Set(overlay, "headsLocTextID", "coin_heads");
+            Set(overlay, "tailsLocTextID", "coin_tails");
+            Set(overlay, "flipCoinLoader", new GameObject("CoinLoader").AddComponent<CoinAssetBundleLoader>());
+            match.coinFlip = overlay;
+            matchGo.SetActive(true);
+
+            var op = new CoinFlipOperation(new MatchOperationResult(), new CoinFlipModification { flipResults = "10" });
+            MatchNetworkParser.QueueOperation(op);
+            Assert.True(Engine.RunUntil(() => message.text == "Flipping 2 coins", 3, 0.1f));
+            Engine.RunFrames(20, 0.1f);
+            Assert.True(overlayAnim.GetBool("IsOpen"));
+            Assert.Equal("", texts["resultText"].text);
+            coin.SetBool("isComplete", true);
+            Assert.True(Engine.RunUntil(() => texts["resultText"].text != "", 5));
+            Assert.Equal(("Heads", "1", "0"), (texts["resultText"].text, texts["headsCountTxt"].text, texts["tailsCountTxt"].text));
+            Assert.True(Engine.RunUntil(() => { coin.SetBool("isComplete", true); return !op.IsRunning; }, 100, 0.1f));
+
+            Assert.Equal(("Tails", "1", "1"), (texts["resultText"].text, texts["headsCountTxt"].text, texts["tailsCountTxt"].text));
+            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, overlay.currentState);
+            Assert.False(overlayAnim.GetBool("IsOpen"));
+            Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
+        }
 
         // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
         [Fact]

@@ -202,23 +202,6 @@ namespace StandInServer
             store[itemId] = have + quantity;
         }
 
-        // Dusting removes the items and pays one trader currency per copy.
-        public void Dust(List<string> itemIds)
-        {
-            foreach (var id in itemIds)
-            {
-                foreach (var store in new[] { OwnedCards, OwnedOutfitItems, DeckCustomizations })
-                {
-                    if (store.TryGetValue(id, out int count))
-                    {
-                        store.Remove(id);
-                        Currencies.TryGetValue(CurrencyType.Trader, out long have);
-                        Currencies[CurrencyType.Trader] = have + count;
-                    }
-                }
-            }
-        }
-
         // Takes one held copy of an item (a booster, or an item a grant added); false when none is held.
         private bool TakeHeld(string itemId)
         {

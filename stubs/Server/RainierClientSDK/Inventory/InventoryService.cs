@@ -138,14 +138,14 @@ namespace RainierClientSDK.Inventory
 
         public static Task<bool> DustItemsAsync(List<string> itemIds, ActionGroupType actionGroup, Action<ErrorResponse> onError)
         {
-            LocalServer.Instance.Dust(itemIds);
+            LocalServer.Instance.DustExcess(itemIds);
             return Task.FromResult(true);
         }
 
         public static Task<bool> DustAllItemsAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)
         {
             var server = LocalServer.Instance;
-            server.Dust(server.OwnedCards.Keys.Concat(server.OwnedOutfitItems.Keys).Concat(server.DeckCustomizations.Keys).ToList());
+            server.DustExcess(server.OwnedCards.Keys.Concat(server.OwnedOutfitItems.Keys).Concat(server.DeckCustomizations.Keys).ToList());
             return Task.FromResult(true);
         }
 

@@ -25,7 +25,7 @@ namespace RainierClientSDK.source.ExpansionChallenge
     {
     }
 
-    public class PurchaseProExpansionResult
+    public struct PurchaseProExpansionResult
     {
         public enum Status
         {
@@ -38,7 +38,7 @@ namespace RainierClientSDK.source.ExpansionChallenge
         public bool success => status == Status.Success;
         public Status status;
         public string message;
-        public Dictionary<CurrencyType, long> missingFunds = new Dictionary<CurrencyType, long>();
+        public Dictionary<CurrencyType, long> missingFunds;
     }
 
     public class RedeemExpansionResult : ExpansionChallengeProfileDataResult
@@ -90,7 +90,11 @@ namespace RainierClientSDK.source.ExpansionChallenge
             }
             server.Currencies.TryGetValue(CurrencyType.Hard, out long balance);
             if (balance < cost)
-                return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.InsufficientFunds });
+                return Task.FromResult(new PurchaseProExpansionResult
+                {
+                    status = PurchaseProExpansionResult.Status.InsufficientFunds,
+                    missingFunds = new Dictionary<CurrencyType, long> { [CurrencyType.Hard] = cost - balance }
+                });
             server.Currencies[CurrencyType.Hard] = balance - cost;
             Profile.hasChallengePass = true;
             return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.Success });

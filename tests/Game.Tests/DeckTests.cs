@@ -137,9 +137,18 @@ namespace Game.Tests
 
         // Job 33, at DeckImportData (the export button and the clipboard import need OverlayManager and the config
         // service of a scene): a deck is written as text by category and the text imports back as the same deck.
-        [Fact(Skip = "needs deck rules cached for the default format: with none, DeckValidationUtils.GetMaxNamedCardCount returns -1 and DeckImportData marks every named card INVALID_CARD_QUANTITY")]
+        [Fact]
         public void ExportedDeckTextImportsBackAsTheSameDeck()
         {
+            // The named-card limit comes from the shipped standard deck rules, read as DeckValidationManager reads them.
+            LocalServer.Instance.SignIn("token", null);
+            new RainierClientSDK.ClientHandler();
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            Start(config.AddComponent<ConfigManager>());
+            var rulesTask = DeckValidationUtils.GetRulesAsync(DeckFormat.Standard,
+                new SharedLogicUtils.source.DeckValidation.RulesManifestIdProvider(ManagerSingleton<ConfigManager>.instance.GetServicesConfigLoader(), null));
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return rulesTask.IsCompleted; }, 3000));
             var rules = ImportRules();
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
             {

@@ -5,6 +5,9 @@ using System.Reflection;
 using LANNOLIX.Localization;
 using LANNOLIX.PTCS;
 using MatchLogic;
+using Newtonsoft.Json;
+using Platform.Sdk.Models.Inbox;
+using SharedLogicUtils.source.DataTypes.Inbox;
 using RainierClientSDK.source.Commerce;
 using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.DataTypes.PlayerStats;
@@ -270,6 +273,47 @@ namespace Game.Tests
             manager.UpdateStats(GameplayType.Ranked, GameMode.Standard);
             Engine.RunFrames(2);
             Assert.Equal("13 wins", wins.GetComponent<TMP_Text>().text);
+        }
+
+        // Job 14: the inbox screen shows each unseen message from the server (newest first) and marks it received there;
+        // a message already seen stays hidden.
+        [Fact]
+        public void InboxScreenShowsUnseenMessagesAndMarksThemReceived()
+        {
+            var server = LocalServer.Instance;
+            string Payload(string header) => JsonConvert.SerializeObject(new InboxDataPayload { headerTextId = header, bodyTextId = header + "_body" });
+            server.InboxMessages.Add(new InboxMessageInfo { messageId = "old", createdOn = 1, data = { ["payload"] = Payload("inbox_old") } });
+            server.InboxMessages.Add(new InboxMessageInfo { messageId = "seen", createdOn = 3, seenOn = 4, data = { ["payload"] = Payload("inbox_seen") } });
+            server.InboxMessages.Add(new InboxMessageInfo { messageId = "new", createdOn = 2, data = { ["payload"] = Payload("inbox_new") } });
+            var inbox = new GameObject("Inbox").AddComponent<InboxManager>();
+            inbox.StartCoroutine(inbox.InitializeManager());
+
+            var prefab = new GameObject("InboxItem");
+            prefab.SetActive(false);
+            var view = prefab.AddComponent<InboxMessageView>();
+            foreach (string part in new[] { "_header", "_body" })
+            {
+                var text = new GameObject(part).AddComponent<TextMeshProUGUI>();
+                text.transform.SetParent(prefab.transform);
+                Set(view, part, text);
+            }
+            var go = new GameObject("InboxScreen");
+            go.SetActive(false);
+            var screen = go.AddComponent<HUBOverflowInboxController>();
+            var content = new GameObject("Content").transform;
+            var empty = new GameObject("Empty");
+            Set(screen, "_inboxItemPrefab", prefab);
+            Set(screen, "_inboxMessageScrollViewContent", content);
+            Set(screen, "emptyInboxMessage", empty);
+            go.SetActive(true);
+
+            Assert.True(Engine.RunUntil(() => server.InboxMessages.All(m => m.receivedOn != 0 || m.seenOn != 0), 60));
+            Engine.RunFrames(2);
+            var shown = content.GetComponentsInChildren<InboxMessageView>();
+            Assert.Equal(new[] { "new", "old" }, shown.Select(v => v.myInfo.messageId));
+            Assert.Equal(new[] { "inbox_new", "inbox_new_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => v.GetComponentsInChildren<TMP_Text>()).Select(t => t.text));
+            Assert.Equal(0, server.InboxMessages.Single(m => m.messageId == "seen").receivedOn);
+            Assert.False(empty.activeSelf);
         }
     }
 }

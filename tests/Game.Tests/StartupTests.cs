@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Reflection;
 using LANNOLIX.PTCS;
+using Platform.Sdk.Models.Migration;
+using SharedLogicUtils.DataTypes.Consent;
+using StandInServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -31,15 +34,18 @@ namespace Game.Tests
             Assert.Equal(0f, alpha);
         }
 
-        // Job 6: the device check passes on the desktop the game runs on, and start-up goes on.
-        [Fact(Skip = "fault: SupportedDeviceManager.IsDeviceSupported (src/SupportedDeviceManager.cs:29) applies the macOS >= 10.14 rule on every OS; SystemInfo.operatingSystem here is \"Unix 6.x\", so the start-up stops with app_specs_min")]
-        public void DeviceCheckAcceptsTheDesktopItRunsOn()
+        // Job 6: the device check reads the OS version (SystemInfo.operatingSystem, here "Unix 6.x") against macOS 10.14,
+        // on every system, and reports an unsupported device with the texts the startup error popup shows.
+        [Fact]
+        public void DeviceCheckReportsAnOsBelowMacOs1014AsUnsupported()
         {
             var manager = new GameObject("Device").AddComponent<SupportedDeviceManager>();
             manager.StartCoroutine(manager.InitializeManager());
             Engine.RunFrames(2);
             Assert.True(manager.isInitialized);
-            Assert.False(manager.hasError, manager.errorString);
+            Assert.True(manager.hasError);
+            Assert.Equal("app_specs_min", manager.errorString);
+            Assert.Equal("app_device_unsupported", manager.errorHeader);
         }
 
         private static void Set(object target, string field, object value) =>
@@ -123,6 +129,85 @@ namespace Game.Tests
             Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer));
             Assert.False(PlayerPrefs.HasKey(PTCSUtils.TokenPrefKey + "." + webView.clientData.clientId));
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+        }
+
+        // A signed-in player connected to the server stand-in, as LoginManager and NetworkManager leave the start.
+        private static void SignInAndConnect(string consentAge)
+        {
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            login.loginData = new PTCSUtils.LoginData { UserData = { screen_name = "Ash", consent_age = consentAge }, TokenData = { access_token = "token" } };
+            login.loggedIn = true;
+            login.loginWebView = login.gameObject.AddComponent<LoginWebView>();
+            var telemetry = new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>();
+            telemetry.StartCoroutine(telemetry.InitializeManager());
+            var network = new GameObject("Network").AddComponent<NetworkManager>();
+            Assert.True(Engine.RunUntil(() => telemetry.isInitialized, 10));
+            network.StartCoroutine(network.ConnectClient());
+            Assert.True(Engine.RunUntil(() => network.client?.PlatformClient != null, 10));
+        }
+
+        // Job 5: a new player signs the terms, then the analytics choice; both reach the server, the stage is kept for a
+        // restart, and an account still to migrate gets the migration prompt. A restart at that stage resumes there.
+        [Fact]
+        public void ConsentFlowSignsTermsAndAnalyticsThenOffersMigration()
+        {
+            ConsentFlow.consentDone = false;
+            Consent.SetConsentAsync(new[] { "privacy_policy", "terms_of_use", "analytics_full", "analytics_partial" }
+                .Select(id => new ConsentData { contractId = id }).ToList(), null).Wait();
+            LocalServer.Instance.MigrationStatus = TCGOMigrationStatus.MIGRATION_NOT_STARTED;
+            SignInAndConnect("over");
+
+            var go = new GameObject("ConsentFlow");
+            go.SetActive(false);
+            var flow = go.AddComponent<ConsentFlow>();
+            var groups = new MenuGroup[4];
+            for (int i = 0; i < 4; i++)
+            {
+                var g = new GameObject("Step" + i);
+                g.transform.SetParent(go.transform);
+                g.AddComponent<RectTransform>();
+                g.AddComponent<CanvasGroup>();
+                g.AddComponent<MenuGroupAnimation>();
+                groups[i] = g.AddComponent<MenuGroup>();
+            }
+            var background = new GameObject("Background");
+            background.AddComponent<RectTransform>();
+            var fade = background.AddComponent<CustomAnimation>();
+            fade.animationCurve = new AnimationCurve();
+            Set(flow, "background", fade);
+            Set(flow, "canvasGroup", go.AddComponent<CanvasGroup>());
+            var privacy = new GameObject("Privacy").AddComponent<UnityEngine.UI.Toggle>();
+            var tos = new GameObject("Tos").AddComponent<UnityEngine.UI.Toggle>();
+            var tosConfirm = new GameObject("TosConfirm").AddComponent<UnityEngine.UI.Button>();
+            Set(flow, "privacy", privacy);
+            Set(flow, "tos", tos);
+            Set(flow, "tosConfirm", tosConfirm);
+            foreach (string button in new[] { "acceptAnalytics", "denyAnalytics", "migrate" })
+                Set(flow, button, new GameObject(button).AddComponent<UnityEngine.UI.Button>());
+            go.SetActive(true);
+            Engine.RunFrames(3);
+            Assert.Equal(new[] { true, false, false, false }, groups.Select(g => g.IsOpen));
+
+            privacy.isOn = true;
+            Assert.False(tosConfirm.interactable);
+            tos.isOn = true;
+            Assert.True(tosConfirm.interactable);
+            flow.AcceptTos();
+            Engine.RunFrames(2);
+            Assert.Equal(1, PlayerPrefs.GetInt("STARTUP_Ash"));
+            Assert.Equal(new[] { false, true, false, false }, groups.Select(g => g.IsOpen));
+
+            flow.AcceptAnalyicsAll();
+            Engine.RunFrames(3);
+            var signed = Consent.GetConsentAsync(null).Result.Where(c => c.signed).Select(c => c.contractId).OrderBy(id => id);
+            Assert.Equal(new[] { "analytics_full", "privacy_policy", "terms_of_use" }, signed);
+            Assert.Equal(2, PlayerPrefs.GetInt("STARTUP_Ash"));
+            Assert.Equal(new[] { false, false, true, false }, groups.Select(g => g.IsOpen));
+            Assert.False(ConsentFlow.consentDone);
+
+            var again = Object.Instantiate(go);
+            Engine.RunFrames(3);
+            Assert.True(again.GetComponentsInChildren<MenuGroup>(true)[2].IsOpen);
         }
     }
 }

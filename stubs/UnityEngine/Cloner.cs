@@ -100,6 +100,30 @@ namespace UnityEngine
             return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t);
         }
 
+        /// <summary>
+        /// A new script object's serialized fields as the serializer leaves them: no null string, array, list or
+        /// serializable class (references to engine objects stay null), to the serializer's depth.
+        /// </summary>
+        internal static void FillSerializedDefaults(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(obj.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.DeclaringType.Assembly == s_Engine || f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+                object value;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsAbstract || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+                else
+                {
+                    value = Activator.CreateInstance(t, true);
+                    if (!(value is IList) && t.Assembly != s_Engine) FillSerializedDefaults(value, depth + 1);
+                }
+                f.SetValue(obj, value);
+            }
+        }
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)
         {
             (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();

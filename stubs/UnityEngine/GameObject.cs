@@ -85,6 +85,7 @@ namespace UnityEngine
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is MonoBehaviour) Cloner.FillSerializedDefaults(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             Engine.OnComponentAdded(c);

@@ -83,6 +83,7 @@ namespace StandInServer
         public readonly Dictionary<string, TrackedStats> Stats = new Dictionary<string, TrackedStats>();
         public readonly ExpansionChallengeProfileData ExpansionProfile = new ExpansionChallengeProfileData();
         public readonly List<string> ClaimedGifts = new List<string>();
+        public readonly List<SharedLogicUtils.DataTypes.Consent.ConsentData> Consents = new List<SharedLogicUtils.DataTypes.Consent.ConsentData>();
         public readonly HashSet<string> ReadNews = new HashSet<string>();
         public readonly MatchStore Matches = new MatchStore();
         public int PendingMatchSoftCurrency;

@@ -1,10 +1,13 @@
 // Stand-in for the game server's client SDK: the player's inbox kept by the StandInServer.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Platform.Sdk.Models;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Platform.Sdk.Models.Inbox;
+using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.DataTypes.Inbox;
 using SharedLogicUtils.source.Services.Query.Responses;
 using StandInServer;
@@ -44,20 +47,31 @@ namespace RainierClientSDK.source.Inbox
             return Task.FromResult(page);
         }
 
-        // Claiming grants the item set of the message's "awardItem" payload action and removes the message.
+        // Claiming removes the message and grants its payload: the items a SINGLE_ITEM message lists, or the item set an
+        // ITEMSET or awardItem message names; the granted items come back in redeemedItemData.
         public static Task<InboxServiceResponse> ClaimInboxRewards(InboxMessageInfo message, Action<ErrorResponse> onError)
         {
             var server = LocalServer.Instance;
-            bool found = server.InboxMessages.RemoveAll(m => m.messageId == message.messageId) > 0;
-            if (found && message.data != null && message.data.TryGetValue("payload", out var json))
+            var response = new InboxServiceResponse { success = server.InboxMessages.RemoveAll(m => m.messageId == message.messageId) > 0 };
+            if (response.success && message.data != null && message.data.TryGetValue("payload", out var json))
             {
                 var action = JsonConvert.DeserializeObject<InboxDataPayload>(json)?.action;
-                if (action != null && action.action == InboxDataPayloadAction.Action.awardItem)
+                var granted = new List<ItemData>();
+                if (action?.action == InboxDataPayloadAction.Action.SINGLE_ITEM)
                 {
-                    server.GrantItemSet(action.metadata);
+                    foreach (var item in JObject.Parse(action.metadata)["itemSet"]?.ToObject<List<ItemData>>() ?? new List<ItemData>())
+                    {
+                        server.AddItem(item.clientId, item.amount);
+                        granted.Add(item);
+                    }
                 }
+                else if (action != null)
+                {
+                    granted = server.GrantItemSet(action.metadata);
+                }
+                response.redeemedItemData.Add(new InboxServiceResponse.ClaimResponseData { grantedItemData = granted });
             }
-            return Task.FromResult(new InboxServiceResponse { success = found });
+            return Task.FromResult(response);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace SharedLogicUtils.DataTypes.Consent
 
     public static class Consent
     {
-        private static readonly List<ConsentData> stored = new List<ConsentData>();
+        private static List<ConsentData> stored => StandInServer.LocalServer.Instance.Consents;
 
         public static Task<List<ConsentData>> GetConsentAsync(Action<ErrorResponse> onError)
         {

@@ -92,15 +92,14 @@ namespace Player
         }
 
         /// <summary>
-        /// What a scene file holds for a component's serialized fields that the code leaves unset: a string is
-        /// empty, a list or array empty, a serializable class a new instance; a reference to another scene object
-        /// of the field's type points at it; a settings asset is the Resources data file of its type (else a blank
-        /// asset); any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named
-        /// as the field, with the field's component type.
+        /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
+        /// serializable classes the engine already fills): a reference to another scene object of the field's type
+        /// points at it; a settings asset is the Resources data file of its type (else a blank asset); any other
+        /// object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the field,
+        /// with the field's component type.
         /// </summary>
         public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects)
         {
-            FillValues(target, 0);
             foreach (var field in SerializedFields(target.GetType()))
             {
                 var type = field.FieldType;
@@ -126,27 +125,7 @@ namespace Player
             go.SetActive(false);
             go.transform.SetParent(parent, false);
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
-            if (component) FillValues(component, 0);
             return component ? component : go;
-        }
-
-        private static void FillValues(object target, int depth)
-        {
-            foreach (var field in SerializedFields(target.GetType()))
-            {
-                var type = field.FieldType;
-                if (field.GetValue(target) != null || typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
-                object value = null;
-                if (type == typeof(string)) value = "";
-                else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
-                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
-                else if (type.IsClass && type.IsSerializable && !type.IsAbstract && depth < 7 && type.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    value = Activator.CreateInstance(type);
-                    FillValues(value, depth + 1);
-                }
-                if (value != null) field.SetValue(target, value);
-            }
         }
 
         private static IEnumerable<FieldInfo> SerializedFields(Type type)

@@ -74,6 +74,8 @@ namespace UnityEngine
             Engine.RefreshHierarchy(this);
         }
 
+        readonly List<Type> m_Adding = new List<Type>();
+
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type componentType)
@@ -81,9 +83,12 @@ namespace UnityEngine
             if (m_Destroyed) return null;
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType == typeof(RectTransform) ? m_Transform.ToRectTransform() : m_Transform;
+            // Required components come first; one already being added (two that require each other) isn't added again.
+            m_Adding.Add(componentType);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                    if (t != null && GetComponent(t) == null && !m_Adding.Exists(t.IsAssignableFrom)) AddComponent(t);
+            m_Adding.Remove(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);
             if (c is MonoBehaviour) Cloner.FillSerializedDefaults(c);
             c.m_GameObject = this;

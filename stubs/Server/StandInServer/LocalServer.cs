@@ -35,6 +35,7 @@ namespace StandInServer
         public int retreatCost;
         public int weaknessAmount;
         public int resistanceAmount;
+        public List<string> formats = new List<string>();
     }
 
     public class LocalServer
@@ -156,7 +157,8 @@ namespace StandInServer
                     hp = (int?)card["hp"] ?? 0,
                     retreatCost = (int?)card["retreatCost"] ?? 0,
                     weaknessAmount = (int?)card["weaknessAmount"] ?? 0,
-                    resistanceAmount = (int?)card["resistanceAmount"] ?? 0
+                    resistanceAmount = (int?)card["resistanceAmount"] ?? 0,
+                    formats = card["cardFormat"]?.ToObject<List<string>>() ?? new List<string>()
                 };
                 if (record.id != null)
                 {

@@ -62,7 +62,8 @@ namespace StandInServer
             {
                 for (int i = 0; i < kvp.Value; i++)
                 {
-                    var card = new CardEntity { entityID = Guid.NewGuid().ToString(), cardSourceID = kvp.Key, isPlayer1 = player1 };
+                    var energyIcon = LocalServer.Instance.Cards.TryGetValue(kvp.Key, out var record) && record.category == "Energy" ? record.typing : "";
+                    var card = new CardEntity { entityID = Guid.NewGuid().ToString(), cardSourceID = kvp.Key, isPlayer1 = player1, cardEnergyIcon = energyIcon };
                     board.Place(card, player1 ? BoardPos.P1Deck : BoardPos.P2Deck);
                 }
             }

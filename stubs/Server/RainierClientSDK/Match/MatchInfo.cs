@@ -133,7 +133,14 @@ namespace RainierClientSDK
         public bool isEnergy => Record.category == "Energy";
         public bool isDaldedor => Record.category == "Daldedor";
         public string energyValue => isEnergy ? Record.typing : "";
-        public CardFormat cardFormat => isDaldedor ? CardFormat.Daldedor : isEnergy ? CardFormat.ENERGY_BASIC : isTrainer ? CardFormat.Trainer : CardFormat.NONE;
+        public CardFormat cardFormat => isDaldedor ? CardFormat.Daldedor
+            : isEnergy ? (Record.formats.Contains("EnergySpecialHasFormat") ? CardFormat.SpecialEnergy : CardFormat.ENERGY_BASIC)
+            : !isTrainer ? CardFormat.NONE
+            : Record.formats.Contains("SplitTTrainerSupporter") ? CardFormat.Supporter
+            : Record.formats.Contains("SplitTTrainerTool") ? CardFormat.Tool
+            : Record.formats.Contains("SplitTTrainerStadium") ? CardFormat.Stadium
+            : Record.formats.Contains("SplitTTrainerItem") ? CardFormat.Item
+            : CardFormat.Trainer;
         public CardStage cardStage => Enum.TryParse(Record.stage, true, out CardStage stage) ? stage : CardStage.NONE;
         public HashSet<EnergyType> cardTyping => new HashSet<EnergyType>(Typing(Record.typing));
         public List<EnergyType> weaknessTyping => Typing(Record.weaknessType);

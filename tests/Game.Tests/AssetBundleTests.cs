@@ -120,5 +120,25 @@ namespace Game.Tests
             Assert.Same(defaultMaterial, loader.cardFrontMesh.sharedMaterial);
             Assert.Equal(thumb, defaultMaterial.GetTexture("_MainTex").name);
         }
+        // Job 63: the streaming-bundle test tool loads its "meowth" bundle on start and shows the bundle's "image" texture.
+        [Fact]
+        public void StreamingBundleToolShowsTheBundlesImage()
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "meowth");
+            Assert.False(Directory.Exists(folder));
+            Directory.CreateDirectory(folder);
+            bundles.Add(folder);
+            File.WriteAllText(Path.Combine(folder, "image.json"), "{\"width\":32,\"height\":16}");
+            var go = new GameObject("StreamingBundleTest");
+            go.SetActive(false);
+            var tool = go.AddComponent<LoadStreamingBundleTest>();
+            var image = new GameObject("Image").AddComponent<RawImage>();
+            typeof(LoadStreamingBundleTest).GetField("testImage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tool, image);
+            go.SetActive(true);
+
+            Assert.True(Engine.RunUntil(() => image.texture != null, 30));
+            Assert.Equal(("image", 32, 16), (image.texture.name, image.texture.width, image.texture.height));
+            Assert.True(AssetBundleManager.instance.IsAssetBundleLoaded("meowth"));
+        }
     }
 }

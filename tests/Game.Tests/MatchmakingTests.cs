@@ -1,4 +1,5 @@
 using System.Linq;
+using LANNOLIX.PTCS;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -96,6 +97,91 @@ namespace Game.Tests
 
             Assert.Equal(("Ash", "Bot", "Hi there!"), (texts[0].text, texts[1].text, texts[2].text));
             Assert.True(Engine.RunUntil(() => screen.activeSelf, 10));
+        }
+
+        // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory
+        // and deck rules loaded.
+        private static void StartHub()
+        {
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            login.loginData = new PTCSUtils.LoginData { UserData = { screen_name = "Ash", consent_age = "over" }, TokenData = { access_token = "token" } };
+            login.loggedIn = true;
+            login.loginWebView = login.gameObject.AddComponent<LoginWebView>();
+            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            void Start(ManagerBase manager)
+            {
+                manager.StartCoroutine(manager.InitializeManager());
+                Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+            }
+            Start(new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>());
+            var network = new GameObject("Network").AddComponent<NetworkManager>();
+            network.StartCoroutine(network.ConnectClient());
+            Assert.True(Engine.RunUntil(() => network.client?.PlatformClient != null, 10));
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            Start(config.AddComponent<ConfigManager>());
+            Start(new GameObject("CardDatabase").AddComponent<CardDatabaseManager>());
+            new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
+            Start(new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>());
+            Start(new GameObject("DeckValidation").AddComponent<DeckValidationManager>());
+        }
+
+        public override void Dispose()
+        {
+            Rainier.Deck.DeckValidation.DeckValidationUtils.ClearCache();
+            NetworkMatchController.Clear();
+            base.Dispose();
+        }
+
+        // Job 38, up to NetworkMatchController.StartOfflineMatch (its LoadOfflineMatchScene needs the hub's avatar
+        // controllers): the deck panel's test button checks the selected deck, shows the loading blocker, sets the player
+        // up for the offline AI with that deck, switches offline and joins a TEST match; OnMatchCreated loads the opponent
+        // avatar, then the blocker is hidden.
+        [Fact]
+        public void TestDeckButtonStartsAnOfflineTestMatchWithTheSelectedDeck()
+        {
+            StartHub();
+            NetworkMatchController.playerDetails = null;
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("Avatars").AddComponent<AvatarManager>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
+            Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
+            var blocker = new GameObject("ClickBlocker").AddComponent<ClickBlocker>();
+            Set(blocker, "_backgroundImage", new GameObject("Background"));
+            blocker.gameObject.SetActive(false);
+            new GameObject("Rainier").AddComponent<RainierManager>().popupBlocker = blocker;
+
+            var decks = new System.Collections.Generic.Dictionary<string, SharedSDKUtils.DeckInfo>();
+            RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
+            var deck = decks["starter-deck"];
+            var screen = new GameObject("DeckSelect").AddComponent<HUBDeckSelectController>();
+            var panelObject = new GameObject("DeckPanel");
+            panelObject.SetActive(false);
+            var panel = panelObject.AddComponent<DeckPanel_L>();
+            panel.deckSelectController = screen;
+            panel.testDeckButton = new GameObject("TestDeck").AddComponent<UnityEngine.UI.Button>();
+            panelObject.SetActive(true);
+            Set(screen, "deckPanel", panel);
+            panel.UpdatePanelWithDeckInfo(deck);
+            Engine.Step();
+
+            panel.testDeckButton.onClick.Invoke();
+            Engine.Step();
+            Assert.True(blocker.gameObject.activeSelf);
+            Assert.Equal(ClickBlocker.Style.PROGRESS_INDETERMINANT, blocker.style);
+            var player = StandInServer.LocalServer.Instance.Matches.OfflineSetup.player;
+            Assert.Equal((MatchLogic.GameplayType.TEST, "starter-deck", true, false), (player.gameplayType, player.deckInfo.id, player.useAutoSelect, player.useMatchTimer));
+
+            Assert.True(Engine.RunUntil(() => NetworkMatchController.playerDetails != null, 30));
+            Assert.True(NetworkManager.instance.offline);
+            Assert.True(NetworkManager.instance.client.useOffline);
+            var match = StandInServer.LocalServer.Instance.Matches.Lookup[NetworkMatchController.currentMatchID];
+            Assert.Equal(("TEST", "starter-deck"), (match.matchDetails.gameplayType, NetworkMatchController.playerDetails[0].deckInfo.id));
+            Assert.True(Engine.RunUntil(() => !blocker.gameObject.activeSelf, 30));
         }
 
         private static void Set(object target, string field, object value) =>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using LANNOLIX.UI.ServerData.Products;
@@ -310,6 +311,154 @@ namespace Game.Tests
             Assert.Equal(("bundle_1", 1), (page.featuredCollection.productDisplays[0].itemSet.itemSetId, page.featuredCollection.productDisplays[0].gridCellWidth));
             Assert.Null(page.featuredCollection.productDisplays[1].itemSet.itemSetId);
             Assert.Null(page.specialsCollection);
+        }
+
+        private static T Field<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        private static LocText Text(string name, Transform parent)
+        {
+            var text = Make<TMPro.TextMeshProUGUI>(name, parent);
+            return text.gameObject.AddComponent<LocText>();
+        }
+
+        // The scene's generic modal drawer (a ModalDrawer with its message and button option prefabs) and the overlay
+        // manager's pending and error overlays; returns the currency shop with one item per offer of its JSON file.
+        private (CurrencyShop shop, CurrencyPurchaseItem gems, CurrencyPurchaseItem coins, OverlayManager overlays) CurrencyShopScene()
+        {
+            var canvas = Make<Canvas>("Canvas");
+            var root = new GameObject("ModalDrawer", typeof(RectTransform));
+            root.SetActive(false);
+            root.transform.SetParent(canvas.transform, false);
+            var drawer = root.AddComponent<ModalDrawer>();
+            var scroller = Make<UnityEngine.UI.ScrollRect>("Scroll", root.transform);
+            scroller.content = Make<RectTransform>("Content", scroller.transform);
+            var cancel = Make<UnityEngine.UI.Button>("Cancel", root.transform);
+            var aux = Make<AuxiliaryButton>("Aux", root.transform);
+            var boundary = Make<RectTransform>("Boundary", canvas.transform);
+            boundary.sizeDelta = new Vector2(800, 1200);
+            Set(aux, "activeSetter", aux.gameObject.AddComponent<AnimatedSetActive>());
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("layoutGroup", scroller.content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>()), ("controlledRect", Make<RectTransform>("Window", root.transform)),
+                ("scroller", scroller), ("backgroundBlocker", Make<UnityEngine.UI.Image>("Blocker", root.transform)),
+                ("backgroundBlockerButton", Make<UnityEngine.UI.Button>("BlockerButton", root.transform)), ("bottomButtonContainer", Make<RectTransform>("Bottom", root.transform)),
+                ("bottomButtons", new List<UnityEngine.UI.Button> { cancel }), ("bottomButtonLabels", new List<LocText> { Text("CancelLabel", cancel.transform) }),
+                ("PortraitButtonContainer", new GameObject("Portrait")), ("portraitButton", Make<UnityEngine.UI.Button>("PortraitButton", root.transform)),
+                ("auxButton", aux), ("header", Make<RectTransform>("Header", root.transform)), ("titleText", Text("Title", root.transform)),
+                ("boundary", boundary), ("windowMask", Make<UnityEngine.UI.Mask>("Mask", root.transform)),
+                ("playerHeaderColorGroup", new GameObject("PlayerHeader")), ("opponentHeaderColorGroup", new GameObject("OpponentHeader")),
+                ("providedCustomHeaderBG", new GameObject("CustomHeaderBG")), ("headerTextForColorization", Make<TMPro.TextMeshProUGUI>("HeaderText", root.transform)),
+                ("hideableGraphics", Make<AnimatedSetActive>("Graphics", root.transform))
+            }) Set(drawer, field, value);
+            root.SetActive(true);
+
+            var message = Make<SimpleMessageModalOption>("MessageOption");
+            Set(message, "messageDisplay", Text("Message", message.transform));
+            var button = Make<SimpleButtonModalOption>("ButtonOption");
+            Set(button, "SettingButton", button.gameObject.AddComponent<UnityEngine.UI.Button>());
+            Set(button, "SettingsName", Text("Label", button.transform));
+            var prefabs = new ModalDrawerOption[37];
+            prefabs[(int)ModalDrawerEntryType.StandardMessage] = message;
+            prefabs[(int)ModalDrawerEntryType.BasicButton] = button;
+            var builder = Make<ModalDrawerBuilder>("ModalBuilder", canvas.transform);
+            Set(builder, "optionPrefabs", prefabs);
+            Set(builder, "temporaryParent", Make<RectTransform>("Pool", canvas.transform));
+            Set(builder, "drawer", drawer);
+            new GameObject("Rainier").AddComponent<RainierManager>().genericModalDrawer = builder;
+
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending", canvas.transform);
+            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
+            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
+            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
+            overlays.errorOverlay = Make<ErrorOverlay>("Error", canvas.transform);
+            Set(overlays.errorOverlay, "errorLocText", Text("ErrorText", overlays.errorOverlay.transform));
+            Engine.Step();
+
+            var shop = Make<CurrencyShop>("CurrencyShop", canvas.transform);
+            Set(shop, "currencyShopContentsFile", new TextAsset(@"{
+                CoinPurchaseOptions: [ { currencyType: 1, currencyAmount: 500, purchaseName: 'coins_500', costType: 5, costAmount: 499 } ],
+                GemPurchaseOptions: [ { currencyType: 2, currencyAmount: 10, purchaseName: 'gems_10', costType: 1, costAmount: 1000 } ] }"));
+            shop.Initialize();
+            var contents = Field<CurrencyShopContents>(shop, "shopContents");
+            CurrencyPurchaseItem Item(CurrencyShopEntry entry)
+            {
+                var item = Make<CurrencyPurchaseItem>(entry.purchaseName, shop.transform);
+                Set(item, "rewardAmountText", Make<TMPro.TextMeshProUGUI>("Reward", item.transform));
+                Set(item, "costAmountText", Make<TMPro.TextMeshProUGUI>("Cost", item.transform));
+                item.Setup(shop, entry);
+                return item;
+            }
+            return (shop, Item(Assert.Single(contents.GemPurchaseOptions)), Item(Assert.Single(contents.CoinPurchaseOptions)), overlays);
+        }
+
+        // Clicks the item, waits for the confirm drawer to open and presses its confirm (or cancel) button.
+        private static void Buy(CurrencyPurchaseItem item, bool confirm = true)
+        {
+            var drawer = RainierManager.instance.genericModalDrawer.Drawer;
+            item.AttemptPurchase();
+            Assert.True(Engine.RunUntil(() => drawer.IsOpen, 600));
+            var button = confirm ? Field<UnityEngine.UI.Button>(drawer.GetFirstDrawerOptionOfType<SimpleButtonModalOption>(), "SettingButton") : drawer.BottomButtons[0];
+            button.onClick.Invoke();
+            Engine.RunFrames(2);
+        }
+
+        // Job 26: each offer of the shop's JSON file shows its reward and price; a confirmed offer paid in coins is bought
+        // on the server behind the pending overlay, and a cash offer is refused as unpaid (granted only once paid).
+        [Fact]
+        public void CurrencyShopBuysConfirmedCoinOfferAndRefusesUnpaidCashOffer()
+        {
+            var server = LocalServer.Instance;
+            server.Currencies[CurrencyType.Soft] = 1500;
+            server.ShopOfferings[((CurrencyType)2).ToString()] = new RainierShopOffering
+                { PriceEntry = { [CurrencyType.Soft] = "100" }, Entry = { currencies = { [CurrencyType.Hard] = 1 } } };
+            var (_, gems, coins, overlays) = CurrencyShopScene();
+            int pendingShown = 0;
+            overlays.pendingPopupOverlay.OnActivateListeners.Add(_ => pendingShown++);
+
+            Assert.Equal(("x10", "1000"), (Field<TMPro.TextMeshProUGUI>(gems, "rewardAmountText").text, Field<TMPro.TextMeshProUGUI>(gems, "costAmountText").text));
+            Assert.Equal(("x500", "$4.99"), (Field<TMPro.TextMeshProUGUI>(coins, "rewardAmountText").text, Field<TMPro.TextMeshProUGUI>(coins, "costAmountText").text));
+
+            Buy(gems);
+            Assert.Equal((500L, 10L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
+            Assert.Equal(1, pendingShown);
+            Assert.False(overlays.hasOverlayOpen);
+            Assert.Equal(new object[] { "PurchaseStart", "PurchaseSuccess" },
+                LANNOLIX.NewRelic.NewRelicManager.instance.api.Posted.Select(e => e.attributes["name"]).ToArray());
+
+            server.ShopOfferings[((CurrencyType)1).ToString()] = new RainierShopOffering
+                { PriceEntry = { [CurrencyType.CASH] = "499" }, Entry = { currencies = { [CurrencyType.Soft] = 1 } } };
+            Buy(coins);
+            Assert.Equal(500L, server.Currencies[CurrencyType.Soft]);
+            Assert.Equal(2, pendingShown);
+            Assert.False(overlays.hasOverlayOpen);
+
+            server.StorePurchasesPaid = true;
+            Buy(coins);
+            Assert.Equal(1000L, server.Currencies[CurrencyType.Soft]);
+        }
+
+        [Fact]
+        public void CurrencyShopShowsTheErrorOverlayWhenShortAndSpendsNothingOnCancel()
+        {
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["shop_insufficient_funds"] = "Missing: {0}" });
+            var server = LocalServer.Instance;
+            server.Currencies[CurrencyType.Soft] = 300;
+            server.ShopOfferings[((CurrencyType)2).ToString()] = new RainierShopOffering
+                { PriceEntry = { [CurrencyType.Soft] = "100" }, Entry = { currencies = { [CurrencyType.Hard] = 1 } } };
+            var (_, gems, _, overlays) = CurrencyShopScene();
+
+            Buy(gems, false);
+            Assert.False(RainierManager.instance.genericModalDrawer.Drawer.IsOpen);
+            Assert.False(overlays.hasOverlayOpen);
+            Assert.Equal(300L, server.Currencies[CurrencyType.Soft]);
+
+            Buy(gems);
+            Assert.True(overlays.IsCurrentOverlay(overlays.errorOverlay));
+            Assert.StartsWith("Missing: ", overlays.errorOverlay.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(300L, server.Currencies[CurrencyType.Soft]);
+            Assert.Equal(0L, server.Currencies.GetValueOrDefault(CurrencyType.Hard));
         }
     }
 }

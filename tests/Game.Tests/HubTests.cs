@@ -1,11 +1,16 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using LANNOLIX.Localization;
 using LANNOLIX.PTCS;
+using LANNOLIX.UI.Screens.ShopScreen;
 using MatchLogic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SharedLogicUtils.Config;
 using Platform.Sdk.Models.Inbox;
 using SharedLogicUtils.source.DataTypes.Inbox;
 using RainierClientSDK.source.Commerce;
@@ -226,8 +231,22 @@ namespace Game.Tests
             Assert.Equal(1, view.rareCardHolder.childCount);
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        private static void Set(object target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null) { info.SetValue(target, value); return; }
+            }
+            throw new System.MissingFieldException(field);
+        }
+
+        private static T Make<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent) go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
 
         private static LocText Label(string locId, GameObject parent)
         {
@@ -314,6 +333,244 @@ namespace Game.Tests
             Assert.Equal(new[] { "inbox_new", "inbox_new_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => v.GetComponentsInChildren<TMP_Text>()).Select(t => t.text));
             Assert.Equal(0, server.InboxMessages.Single(m => m.messageId == "seen").receivedOn);
             Assert.False(empty.activeSelf);
+        }
+
+        // The hub's generic modal drawer as its prefab has it: a ModalDrawer with a close button, and the builder with the
+        // long text, message and banner option prefabs.
+        private static ModalDrawerBuilder ModalDrawerScene()
+        {
+            var canvas = Make<Canvas>("Canvas");
+            var root = new GameObject("ModalDrawer", typeof(RectTransform));
+            root.SetActive(false);
+            root.transform.SetParent(canvas.transform, false);
+            var drawer = root.AddComponent<ModalDrawer>();
+            var scroller = Make<UnityEngine.UI.ScrollRect>("Scroll", root.transform);
+            scroller.content = Make<RectTransform>("Content", scroller.transform);
+            var close = Make<UnityEngine.UI.Button>("Close", root.transform);
+            var aux = Make<AuxiliaryButton>("Aux", root.transform);
+            Set(aux, "activeSetter", aux.gameObject.AddComponent<AnimatedSetActive>());
+            var boundary = Make<RectTransform>("Boundary", canvas.transform);
+            boundary.sizeDelta = new Vector2(800, 1200);
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("layoutGroup", scroller.content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>()), ("controlledRect", Make<RectTransform>("Window", root.transform)),
+                ("scroller", scroller), ("backgroundBlocker", Make<UnityEngine.UI.Image>("Blocker", root.transform)),
+                ("backgroundBlockerButton", Make<UnityEngine.UI.Button>("BlockerButton", root.transform)), ("bottomButtonContainer", Make<RectTransform>("Bottom", root.transform)),
+                ("bottomButtons", new List<UnityEngine.UI.Button> { close }), ("bottomButtonLabels", new List<LocText> { Label("CloseLabel", close.gameObject) }),
+                ("PortraitButtonContainer", new GameObject("Portrait")), ("portraitButton", Make<UnityEngine.UI.Button>("PortraitButton", root.transform)),
+                ("auxButton", aux), ("header", Make<RectTransform>("Header", root.transform)), ("titleText", Label("Title", root)),
+                ("boundary", boundary), ("windowMask", Make<UnityEngine.UI.Mask>("Mask", root.transform)),
+                ("playerHeaderColorGroup", new GameObject("PlayerHeader")), ("opponentHeaderColorGroup", new GameObject("OpponentHeader")),
+                ("providedCustomHeaderBG", new GameObject("CustomHeaderBG")), ("headerTextForColorization", Make<TextMeshProUGUI>("HeaderText", root.transform)),
+                ("hideableGraphics", Make<AnimatedSetActive>("Graphics", root.transform))
+            }) Set(drawer, field, value);
+            root.SetActive(true);
+
+            var prefabs = new ModalDrawerOption[37];
+            var longText = Make<LongTextModalOption>("LongTextOption");
+            Set(longText, "TextDisplay", longText.gameObject.AddComponent<TextMeshProUGUI>());
+            prefabs[(int)ModalDrawerEntryType.LongMessage] = longText;
+            var message = Make<SimpleMessageModalOption>("MessageOption");
+            Set(message, "messageDisplay", Label("Message", message.gameObject));
+            prefabs[(int)ModalDrawerEntryType.StandardMessage] = message;
+            var banner = Make<BannerImageModalOption>("BannerOption");
+            var loader = banner.gameObject.AddComponent<RawImageGraphicLoader>();
+            Set(loader, "cardImage", Make<UnityEngine.UI.RawImage>("Image", banner.transform));
+            Set(banner, "rawImageLoader", loader);
+            prefabs[(int)ModalDrawerEntryType.BannerImage] = banner;
+            var builder = Make<ModalDrawerBuilder>("ModalBuilder", canvas.transform);
+            Set(builder, "optionPrefabs", prefabs);
+            Set(builder, "temporaryParent", Make<RectTransform>("Pool", canvas.transform));
+            Set(builder, "drawer", drawer);
+            return builder;
+        }
+
+        // Job 19: messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,
+        // one at a time: the title and each entry by its type (an entry of no known type adds nothing); the next waits
+        // until the drawer has closed, then reuses the pooled options.
+        [Fact]
+        public void ServerModalMessagesAreShownOneAtATimeInTheModalDrawer()
+        {
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
+                { ["msg_title"] = "Maintenance", ["msg_short"] = "Back soon", ["msg_title2"] = "Thanks", ["msg_short2"] = "All done", ["global_close"] = "Close" });
+            var builder = ModalDrawerScene();
+            var drawer = builder.Drawer;
+            var content = drawer.GetComponentInChildren<UnityEngine.UI.ScrollRect>().content;
+            var go = new GameObject("Rainier");
+            go.SetActive(false);
+            go.AddComponent<RainierManager>().genericModalDrawer = builder;
+            var queue = RainierManager.ServerMessageQueue;
+            queue.Clear();
+            try
+            {
+                queue.Enqueue(new ServerModalMessage("msg_title", new List<ServerModalEntry>
+                {
+                    new ServerModalEntry(ServerModalEntryType.LONG_TEXT, "line 1\nline 2"),
+                    new ServerModalEntry(ServerModalEntryType.NONE, "ignored"),
+                    new ServerModalEntry(ServerModalEntryType.SHORT_TEXT, "msg_short"),
+                    new ServerModalEntry(ServerModalEntryType.BANNER_IMAGE, "banner_art")
+                }));
+                queue.Enqueue(new ServerModalMessage("msg_title2", new List<ServerModalEntry> { new ServerModalEntry(ServerModalEntryType.SHORT_TEXT, "msg_short2") }));
+                go.SetActive(true);
+                Engine.RunFrames(30, 0.1f);
+
+                Assert.True(drawer.IsOpen);
+                Assert.Single(queue);
+                Assert.Equal("Maintenance", drawer.GetComponentsInChildren<TMP_Text>().First(t => t.name == "Title").text);
+                Assert.Equal("Close", drawer.BottomButtons[0].GetComponentInChildren<TMP_Text>().text);
+                var options = drawer.CurrentOptions.ToList();
+                Assert.Equal(new[] { typeof(LongTextModalOption), typeof(SimpleMessageModalOption), typeof(BannerImageModalOption) }, options.Select(o => o.GetType()));
+                Assert.Equal(options.Select(o => o.transform), Enumerable.Range(0, 3).Select(content.GetChild));
+                Assert.Equal(new[] { "line 1\nline 2", "Back soon" }, options.Take(2).Select(o => o.GetComponentInChildren<TMP_Text>().text));
+                Assert.Equal("banner_art", options[2].GetComponent<RawImageGraphicLoader>().LoadedBundleName);
+
+                var shortText = options[1];
+                drawer.BottomButtons[0].onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => drawer.IsClosed, 200, 0.1f));
+                Assert.Single(queue);
+                Engine.RunFrames(12, 0.1f);
+                Assert.Empty(queue);
+                Assert.Equal("Thanks", drawer.GetComponentsInChildren<TMP_Text>().First(t => t.name == "Title").text);
+                Assert.Same(shortText, Assert.Single(drawer.CurrentOptions));
+                Assert.Equal("All done", shortText.GetComponentInChildren<TMP_Text>().text);
+            }
+            finally
+            {
+                queue.Clear();
+            }
+        }
+
+        // The hub as its scene has it for gifts: RainierManager's main menu controller (its navigation with the screen
+        // holder it asks, the top bar and the currency effect; its Start, which lays out the hub screens, is left out)
+        // and the overlay manager with the pending popup, the reward-granting overlay and the gifts overlay. (The gifts'
+        // reward slot prefab is left out, see below; so is PlayerInventoryManager, whose owned-card refresh the granting
+        // overlay queues.)
+        private static (GiftsOverlay gifts, OverlayManager overlays, MainMenuController menu, MainMenuNavigationScreenHolder holder) GiftsScene()
+        {
+            new GameObject("Rainier").AddComponent<RainierManager>();
+            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
+            menu.enabled = false;
+            var holder = Make<MainMenuNavigationScreenHolder>("HolderB");
+            menu.navigation = Make<MainMenuNavigation_P>("Navigation");
+            Set(menu.navigation, "screenHolderB", holder);
+            menu.topController = Make<HUBTopController_L>("TopBar");
+            menu.globalObjects = Make<MainMenuGlobalController>("Global");
+            menu.globalObjects.currencyEffect = Make<CurrencyRewardVFX>("CurrencyEffect");
+            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+
+            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
+            Set(overlays.pendingPopupOverlay, "text", Label("PendingText", overlays.pendingPopupOverlay.gameObject));
+            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
+
+            var granting = new GameObject("Granting", typeof(RectTransform));
+            granting.SetActive(false);
+            overlays.contentItemGrantingOverlay = granting.AddComponent<ContentItemGrantingOverlay>();
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("rewardHolder", Make<RectTransform>("Rewards", granting.transform)), ("_vfxStationaryHolder", Make<RectTransform>("Vfx", granting.transform)),
+                ("rewardFlowGraphics", Make<RectTransform>("Flow", granting.transform)), ("<collectAllButton>k__BackingField", Make<UnityEngine.UI.Button>("CollectAll", granting.transform)),
+                ("resultsDisplay", Make<ContentItemResultsDisplay>("Results", granting.transform)), ("effects", Make<ContentItemGrantingEffects>("Effects", granting.transform)),
+                ("renderRigTemplate", Make<ContentItemRenderRig>("RenderRig"))
+            }) Set(overlays.contentItemGrantingOverlay, field, value);
+            granting.SetActive(true);
+
+            var gifts = overlays.giftsOverlay = Make<GiftsOverlay>("Gifts");
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("claimButton", Make<UnityEngine.UI.Button>("Claim", gifts.transform)),
+                ("marketingArtImageLoader", Make<ThumbnailAssetBundleLoader>("Splash", gifts.transform)), ("landscapeBackgroundImageLoader", Make<ThumbnailAssetBundleLoader>("Background", gifts.transform)),
+                ("superTitleLoc", Label("SuperTitle", gifts.gameObject)), ("titleLoc", Label("Title", gifts.gameObject)), ("bodyLoc", Label("Body", gifts.gameObject)),
+                ("buttonLoc", Label("Button", gifts.gameObject)), ("giftNameLoc", Label("GiftName", gifts.gameObject)), ("giftGroup", Make<RectTransform>("GiftGroup", gifts.transform).gameObject)
+            }) Set(gifts, field, value);
+            return (gifts, overlays, menu, holder);
+        }
+
+        private static string Shown(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == name).text;
+
+        // Job 16, from CheckForUnclaimedGifts (SeasonEndRewardsSetter calls it once the season check is done): the configured
+        // gift sets the server hasn't given yet (an unknown item set is dropped) are shown one at a time; claiming one has the
+        // server grant it behind the pending popup and hands it to the reward-granting overlay; closing that overlay's summary
+        // lets the next gift show, once navigation is idle and no other overlay is open. (The client's item sets list no
+        // items here: the slot made for a listed item stops in ProductItemSummarySlot.Initialize, which needs ItemData and
+        // DeckRecipe to be value types; reported.)
+        [Fact]
+        public void GiftsOverlayShowsUnclaimedGiftsInTurnAndClaimsThemOnTheServer()
+        {
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            void Doc(string id, string key, string content) => File.WriteAllText(Path.Combine(folder, id + ".json"),
+                new JObject { ["id"] = id, ["values"] = new JArray(new JObject { ["keyName"] = key, ["content"] = JToken.Parse(content) }) }.ToString());
+            Doc("gifts_1.0", "gifts", @"{ giftSetConfigData: { gifts: [
+                { itemSetName: 'old_gift', titleLocTag: 'gift_old' }, { itemSetName: 'missing_gift', titleLocTag: 'gift_missing' },
+                { itemSetName: 'welcome_gift', superTitleLocTag: 'gift_super', titleLocTag: 'gift_title', bodyLocTag: '', buttonLocTag: 'gift_claim', splashImageLandscape: 'welcome_splash', backgroundLandscape: '' },
+                { itemSetName: 'bonus_gift', titleLocTag: 'gift_title2' } ] } }");
+            Doc("item-set-database_0.0", "itemsets", @"{ old_gift: { itemSetId: 'old_gift' }, welcome_gift: { itemSetId: 'welcome_gift' }, bonus_gift: { itemSetId: 'bonus_gift' } }");
+            var server = LocalServer.Instance;
+            server.ConfigLoader = new LocalConfigLoader(folder, false);
+            server.ClaimedGifts.Add("old_gift");
+            server.ShopOfferings["welcome_gift"] = new RainierShopOffering { Entry = { items = { ["welcome_badge"] = 1 } } };
+            server.ShopOfferings["bonus_gift"] = new RainierShopOffering { Entry = { items = { ["bonus_badge"] = 1 } } };
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
+            {
+                ["gift_super"] = "Welcome!", ["gift_title"] = "A gift for you", ["gift_claim"] = "Claim", ["welcome_gift"] = "Welcome Pack",
+                ["gift_title2"] = "Bonus", ["ec_receiving_rewards"] = "Receiving rewards"
+            });
+
+            new RainierClientSDK.ClientHandler(); // as NetworkManager sets it up
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            var configManager = config.AddComponent<ConfigManager>();
+            configManager.StartCoroutine(configManager.InitializeManager());
+            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            itemSets.StartCoroutine(itemSets.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return itemSets.isInitialized; }, 3000));
+
+            var (gifts, overlays, menu, holder) = GiftsScene();
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); gifts.CheckForUnclaimedGifts(); return overlays.currentOverlay == gifts; }, 3000));
+            Assert.Equal(("Welcome!", "A gift for you", "Claim", "Welcome Pack"), (Shown(gifts, "SuperTitle"), Shown(gifts, "Title"), Shown(gifts, "Button"), Shown(gifts, "GiftName")));
+            Assert.False(gifts.GetComponentsInChildren<LocText>(true).Single(l => l.name == "Body").gameObject.activeSelf);
+            Assert.False(gifts.transform.Find("GiftGroup").gameObject.activeSelf);
+            var art = gifts.GetComponentsInChildren<ThumbnailAssetBundleLoader>(true);
+            Assert.Equal("welcome_splash-t", art.Single(a => a.name == "Splash").LoadedBundleName);
+            Assert.False(art.Single(a => a.name == "Background").gameObject.activeSelf);
+            Assert.False(menu.topController.gameObject.activeSelf);
+            Assert.Equal(new[] { "old_gift" }, server.ClaimedGifts);
+
+            int pendingShown = 0;
+            overlays.pendingPopupOverlay.OnActivateListeners.Add(_ => pendingShown++);
+            var claim = gifts.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "Claim");
+            claim.onClick.Invoke();
+            var granting = overlays.contentItemGrantingOverlay;
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == granting, 60));
+            Engine.Step();
+            Assert.Equal(new[] { "old_gift", "welcome_gift" }, server.ClaimedGifts);
+            Assert.Equal(1, server.OwnedOutfitItems["welcome_badge"]);
+            Assert.Equal(2, pendingShown);
+            Assert.Equal("Receiving rewards", Shown(overlays.pendingPopupOverlay, "PendingText"));
+            Assert.False(claim.enabled);
+            var results = granting.GetComponentInChildren<ContentItemResultsDisplay>();
+            var shownItems = (List<GrantedItem>)typeof(ContentItemResultsDisplay).GetField("shownItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(results);
+            Assert.Equal(("welcome_badge", 1), (Assert.Single(shownItems).itemData.clientId, shownItems[0].itemData.amount));
+
+            // The summary is tapped away while a screen change runs and another overlay is open: the next gift waits for both.
+            granting.OnFinalDisplayClick();
+            Assert.True(menu.topController.gameObject.activeSelf);
+            Assert.False(overlays.hasOverlayOpen);
+            holder.inTransition = true;
+            var other = Make<OverlayScreenGroup>("News");
+            overlays.OpenOverlay(other);
+            Engine.RunFrames(5);
+            holder.inTransition = false;
+            Engine.RunFrames(5);
+            Assert.Same(other, overlays.currentOverlay);
+            overlays.CloseOverlay();
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == gifts, 10));
+            Assert.Equal("Bonus", Shown(gifts, "Title"));
+            Assert.Equal(new[] { "old_gift", "welcome_gift" }, server.ClaimedGifts);
         }
     }
 }

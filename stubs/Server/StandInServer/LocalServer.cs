@@ -385,10 +385,6 @@ namespace StandInServer
 
         public ItemData ItemDataFromId(string itemId, int quantity)
         {
-            if (itemId == null)
-            {
-                return null;
-            }
             return new ItemData
             {
                 itemType = Cards.ContainsKey(itemId) ? ItemData.ItemType.Card : ItemData.ItemType.Item,

@@ -53,8 +53,9 @@ namespace RainierClientSDK.source.CodeCardRedemption
 
         public static ItemInfo TryGetItemDataFromGuid(string guid, int quantity, Action<SharedLogicUtils.DataTypes.ErrorResponse> onError)
         {
-            var itemData = LocalServer.Instance.ItemDataFromId(guid, quantity);
-            return new ItemInfo { status = itemData != null ? ItemInfo.Status.DONE : ItemInfo.Status.NOT_FOUND, itemData = itemData };
+            return guid == null
+                ? new ItemInfo { status = ItemInfo.Status.NOT_FOUND }
+                : new ItemInfo { status = ItemInfo.Status.DONE, itemData = LocalServer.Instance.ItemDataFromId(guid, quantity) };
         }
 
         public static ItemInfo TryGetItemDataFromHiLo(long hi, long lo, int quantity, Action<SharedLogicUtils.DataTypes.ErrorResponse> onError)

@@ -4,20 +4,20 @@ using System;
 namespace SharedLogicUtils.source.DataTypes
 {
     [Serializable]
-    public class ItemData
+    public struct ItemData
     {
         public enum ItemType
         {
             Item,
-            Card, CARD, CharacterCard, VanguardCard,
-            Booster, BOOSTER, BB_NB_BOOSTER, FULL_RANDOM_MULTI_BOOSTER, Pack, Mystery,
-            Deck, DECK, Recipe, BattleRecipe,
-            DeckBox, DECKBOX, Coin, DECKCOIN, Sleeve, SLEEVE, CardSleeve, CardBack,
+            Card, CARD = Card, CharacterCard, VanguardCard,
+            Booster, BOOSTER = Booster, BB_NB_BOOSTER, FULL_RANDOM_MULTI_BOOSTER, Pack, Mystery,
+            Deck, DECK = Deck, Recipe, BattleRecipe,
+            DeckBox, DECKBOX = DeckBox, Coin, DECKCOIN, Sleeve, SLEEVE = Sleeve, CardSleeve, CardBack,
             DeckCosmeticBoxArt, DeckCosmeticBoxTrim, DeckCosmeticEmblem, DeckCosmeticSymbol, EMBLEM,
             DECK_CUSTOMIZATION_BOX, DECK_CUSTOMIZATION_COIN, DECK_CUSTOMIZATION_SLEEVE,
             Avatar, AVATAR_ITEM, ProfilePortrait, Board, PlayMat, Playmat, PlaymatItem,
-            Currency, SoftCurrency, SOFT_CURRENCY, COINS, HardCurrency, HARD_CURRENCY, Gem,
-            TraderCurrency, TradeCurrency, LPR_CURRENCY, Credit, StandardCurrency, BattleCurrency, AetherAsh, REportCredits,
+            Currency, SoftCurrency, SOFT_CURRENCY = SoftCurrency, COINS, HardCurrency, HARD_CURRENCY = HardCurrency, Gem,
+            TraderCurrency, TradeCurrency = TraderCurrency, LPR_CURRENCY, Credit, StandardCurrency, BattleCurrency, AetherAsh, REportCredits,
             XP, Key, DailyPuzzleCharge, DigitalItem, PatchEX, Cutscene
         }
 
@@ -27,10 +27,6 @@ namespace SharedLogicUtils.source.DataTypes
         public string assetId;
         public string contentLocId;
         public int amount;
-
-        public ItemData()
-        {
-        }
 
         public ItemData(ItemData other)
         {

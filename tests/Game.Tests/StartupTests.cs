@@ -13,6 +13,29 @@ namespace Game.Tests
 {
     public class StartupTests : EngineTest
     {
+        // Job 10: the player started with debug arguments; CommandLineOptionsProvider reads them during the start-up and
+        // keeps the timer switches in PlayerPrefs for the match code.
+        [Fact]
+        public void DebugStartArgumentsAreReadAtStartUpAndTurnTheMatchTimersOff()
+        {
+            var player = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(System.AppContext.BaseDirectory, "Player.dll")}\" 120 TurnOffTimers")
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            player.Environment["GAME_PERSISTENT_DATA"] = DataFolder;
+            using (var process = System.Diagnostics.Process.Start(player))
+            {
+                string log = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Contains("initializing CommandLineOptionsProvider", log);
+            }
+
+            Assert.Equal(0, PlayerPrefs.GetInt("prefsActionTimer", 5));
+            Assert.Equal(1, PlayerPrefs.GetInt("prefsAutoSelect", 5));
+            Assert.Equal(-1, PlayerPrefs.GetInt("prefsMatchTimer", 5));
+        }
+
         // Job 1: the splash object loads the target scene, drops "Preload", fades its image out and removes itself.
         [Fact]
         public void EndPreloadLoadsTheTargetSceneUnloadsPreloadAndFadesOut()

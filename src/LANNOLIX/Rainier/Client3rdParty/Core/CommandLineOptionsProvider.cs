@@ -38,6 +38,7 @@ namespace LANNOLIX.Rainier.Client3rdParty.Core
         protected override IEnumerator Initialize()
         {
             managerId = "CommandLineOptionsProvider";
+            ReadCommandLineArguments();
             yield return null;
         }
 

@@ -6,10 +6,13 @@ namespace Player
 {
     public static class Program
     {
-        /// <summary>Runs until the game quits, or for the number of frames given as the first argument.</summary>
+        /// <summary>
+        /// Runs until the game quits, or for the number of frames given as the first argument; the game reads its
+        /// own launch arguments (e.g. TurnOffTimers, CleDebugLogin) from the command line.
+        /// </summary>
         public static int Main(string[] args)
         {
-            int maxFrames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+            int maxFrames = args.Length > 0 && int.TryParse(args[0], out int frames0) ? frames0 : int.MaxValue;
             SceneContent.StartGame();
             int frames = 0, languageStep = 0;
             while (!Engine.QuitRequested && frames < maxFrames)

@@ -8,9 +8,9 @@ namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // The start runs through the real managers: the language prompt, sign-in and the connection to the
-        // server stand-in; it then stops on the startup screen's error popup (see README, "The start"),
-        // the deepest point it reaches, whose retry restarts from the start-up scene.
+        // Jobs 2, 3, 4 and 8: the start runs through the real managers: the language prompt, sign-in and the
+        // connection to the server stand-in; it then stops on the startup screen's error popup (see README,
+        // "The start"), the deepest point it reaches, whose retry restarts from the start-up scene.
         [Fact]
         public void StartSignsInAndConnectsInDependencyOrderAndRetryRestartsFromTheStartupScene()
         {

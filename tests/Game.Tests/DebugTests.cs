@@ -2,14 +2,85 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 67: the debug console's command-set files and the command stub generator. DebugLayover and the command
-    // registry are not in the build yet. (ENABLE_DEBUG as in the game's debug build: the save call is conditional.)
+    // Job 67: the debug layover and its console; then the command-set files, the stub generator and the runner's rules.
+    // (ENABLE_DEBUG as in the game's debug build: the save and toggle calls are conditional.)
     public class DebugTests : EngineTest
     {
+        private static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        private static T Make<T>(string name, Component parent) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        // Job 67: the layover as its prefab holds it (canvas, navigation with the easy-debug and console screens, panel and
+        // persistent navigations) starts hidden; its toggle button opens it, and a command typed in the console and
+        // submitted is run and answered in the console text.
+        [Fact]
+        public void LayoverOpensAndTheConsoleRunsATypedCommand()
+        {
+            var go = new GameObject("DebugLayover");
+            go.SetActive(false);
+            var layover = go.AddComponent<DebugLayover>();
+            Set(layover, "debugLayoverCanvas", go.AddComponent<Canvas>());
+            Set(layover, "debugLayoverCanvasGroup", go.AddComponent<CanvasGroup>());
+            Set(layover, "unusedUiElementParent", Make<Transform>("Unused", layover));
+            var nav = Make<DebugLayoverNavigation>("Navigation", layover);
+            var screens = Make<DebugScreenNavigation>("Screens", nav);
+            Set(screens, "headerText", Make<TMPro.TextMeshProUGUI>("Header", screens));
+            var easy = Make<EasyDebugScreen>("EasyDebug", screens);
+            Set(easy, "screenCanvas", Make<Canvas>("Canvas", easy));
+            var console = Make<DebugConsoleScreen>("Console", screens);
+            Set(console, "screenCanvas", Make<Canvas>("Canvas", console));
+            console.consoleCanvas = Make<Canvas>("ConsoleCanvas", console);
+            console.consoleTMP = Make<TMPro.TextMeshProUGUI>("ConsoleText", console);
+            console.consoleScrollRect = Make<UnityEngine.UI.ScrollRect>("Scroll", console);
+            var input = Make<TMPro.TMP_InputField>("Input", console);
+            Set(console, "consoleInput", input);
+            Set(screens, "groups", new List<DebugLayoverScreen> { easy, console });
+            var panels = Make<DebugPanelNavigation>("Panels", nav);
+            Set(panels, "groups", new List<DebugLayoverPanel>());
+            Set(panels, "timedMessage", Make<TMPro.TextMeshProUGUI>("TimedMessage", panels));
+            var persistent = Make<DebugPersistentUiNavigation>("Persistent", nav);
+            Set(persistent, "groups", new List<DebugLayoverUiGroup>());
+            Set(nav, "screenNavigation", screens);
+            Set(nav, "panelNavigation", panels);
+            Set(nav, "persistentUiNavigation", persistent);
+            Set(layover, "navigation", nav);
+            go.SetActive(true);
+            Engine.Step();
+            Assert.False(layover.IsOpen);
+
+            layover.Toggle();
+            Assert.True(layover.IsOpen && easy.IsVisible);
+            input.text = "ListCommands ShowParamInfo=false";
+            console.SubmitConsoleInput();
+            input.text = "Nope";
+            console.SubmitConsoleInput();
+
+            var lines = console.consoleTMP.text.Split('\n').Select(l => l.Replace("<color=white>LOG: </color>", "")).ToList();
+            Assert.Equal(new[] { "Running: ListCommands ShowParamInfo=false", "ListCommands", "ListVars", "Set", "RunLegacyCommand", "Clear" }, lines.Take(6));
+            Assert.Contains("Command completed with result: SUCCESS", lines);
+            Assert.Contains("<color=red>ERROR: </color>Command completed with result: FAILURE_COMMAND_NOT_FOUND", lines);
+            Assert.Equal("", input.text);
+            Assert.Equal(new[] { "ListCommands ShowParamInfo=false" }, layover.CommandRunner.CommandHistory);
+        }
+
         [Fact]
         public void CommandSetIsSavedListedAndLoadedBackNewestFirst()
         {

@@ -4,8 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 35: deck cosmetics. HUBDeckCustomizationController is not in the build yet; this drives the preview's
-    // drag-to-rotate of the selected deck box.
+    // Job 35, at the preview's drag-to-rotate of the selected deck box. Not yet moved up to
+    // HUBDeckCustomizationController.SelectItemByID/ShowPurchaseUI: its Initialize and SetupForDeck dereference some
+    // 25 scene references (scroller and row prefab, the three item loaders, object-animation rig, purchase drawer and
+    // cost display, category toggles) that a test has yet to build.
     public class DeckCosmeticsTests : EngineTest
     {
         [Fact]

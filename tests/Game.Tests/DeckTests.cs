@@ -17,28 +17,62 @@ namespace Game.Tests
 {
     public class DeckTests : EngineTest
     {
-        // Job 31, at the deck-name repair HUBDeckSelectController.CurrDeckList runs when it reads the deck list
-        // (the controller is not in the build): a deck saved with an unlocalized name gets its definition's name and is saved.
+        // Job 31: the deck manager screen, on activation, lists the player's decks from the inventory: a deck saved with an
+        // unlocalized name gets its definition's name (saved to the server), an invalid deck shows its marker, the active
+        // deck is selected into the deck panel, and a search narrows the list once typing pauses.
         [Fact]
-        public void DeckListRepairsUnlocalizedDeckNamesAndSavesThem()
+        public void DeckManagerListsRepairedDecksSelectsOneAndFiltersBySearch()
         {
             var server = LocalServer.Instance;
-            server.Decks["d1"] = new DeckInfo { id = "d1", deckName = "(MISSING) deck_fire", deckDefinitionID = "deck_fire" };
-            server.Decks["d2"] = new DeckInfo { id = "d2", deckName = "(missing) mine" };
-            server.SignIn("token", null);
+            server.Decks["d1"] = new DeckInfo { id = "d1", deckName = "(MISSING) deck_fire", deckDefinitionID = "deck_fire", cards = { ["st1_1"] = 1 } };
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["deck_fire"] = "Fire Deck" });
+            StartDeckManagers();
 
-            var cached = new Dictionary<string, DeckInfo>();
-            InventoryService.deck.GetCachedCollections(ref cached);
-            var localizer = new DeckNameLocalizer(cached.Values.ToArray());
-            Assert.False(localizer.CorrectCachedDeckCollectionNamesLocalization(null, InventoryService.deck));
-            Assert.True(localizer.CorrectCachedDeckCollectionNamesLocalization(LocalizationManager.Instance, InventoryService.deck));
-            InventoryService.deck.SaveCollectionsAsync(e => { }).Wait();
+            var go = new GameObject("DeckSelect", typeof(RectTransform));
+            go.SetActive(false);
+            var screen = go.AddComponent<HUBDeckSelectController>();
+            var list = go.AddComponent<DeckSelectList>();
+            var prefab = new GameObject("Entry", typeof(RectTransform));
+            var entry = prefab.AddComponent<DeckSelectEntry>();
+            var display = prefab.AddComponent<DeckInfoDisplay>();
+            var name = new GameObject("Name").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<LocText>();
+            name.transform.SetParent(prefab.transform);
+            Set(display, "deckName", name);
+            Set(entry, "deckInfoDisplay", display);
+            Set(entry, "selectionMarker", prefab.AddComponent<CanvasGroup>());
+            Set(entry, "activeDeckIcon", prefab.AddComponent<UnityEngine.UI.Image>());
+            var invalid = new GameObject("Invalid").AddComponent<UnityEngine.UI.Image>();
+            invalid.transform.SetParent(prefab.transform);
+            Set(entry, "invalidDeckIcon", invalid);
+            var content = new GameObject("Content").transform;
+            content.SetParent(go.transform);
+            Set(list, "deckOptionParent", content);
+            Set(list, "deckEntryPrefab", entry);
+            var panel = new GameObject("DeckPanel").AddComponent<DeckPanel_L>();
+            panel.deckSelectController = screen;
+            Set(screen, "deckList", list);
+            Set(screen, "settingsDrawer", go.AddComponent<DeckSelectSettings>());
+            Set(screen, "deckPanel", panel);
+            go.SetActive(true);
+            screen.Initialize();
+            screen.OnActivate(null);
 
-            Assert.Equal("Fire Deck", server.Decks["d1"].deckName);
-            Assert.Equal("(missing) mine", server.Decks["d2"].deckName);
-            Assert.False(localizer.CorrectCachedDeckCollectionNamesLocalization(LocalizationManager.Instance, InventoryService.deck));
+            var shown = list.ActiveDeckEntries.ToList();
+            Assert.Equal(new[] { "Fire Deck", server.Decks["starter-deck"].deckName }, shown.Select(e => e.GetComponentInChildren<TMP_Text>().text));
+            Assert.Equal(new[] { true, false }, shown.Select(e => e.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single(i => i.name == "Invalid").gameObject.activeSelf));
+            Assert.Same(shown[1].storedDeck, panel.GetCurrentSelection());
+            Assert.Equal(new[] { 0f, 1f }, shown.Select(e => e.GetComponent<CanvasGroup>().alpha));
+            Assert.True(Engine.RunUntil(() => server.Decks["d1"].deckName == "Fire Deck", 30));
+
+            screen.OnSearchTextUpdated("STARTER");
+            Engine.RunFrames(10);
+            Assert.Equal(2, list.ActiveDeckEntries.Count());
+            Engine.RunFrames(20);
+            Assert.Equal("starter-deck", Assert.Single(list.ActiveDeckEntries).storedDeck.id);
         }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 
         // Job 34: the deck title bar hands a new name to the save callback; a blank name puts the old one back.
         [Fact]
@@ -77,14 +111,10 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
         }
 
-        // Job 32, at DataRowDeck (HUBEditDeckController.SetupForDeck wraps the deck in one and its Add/RemoveCard call it;
-        // the editor's panels are scene objects): edits are revalidated against the shipped standard rules, a fifth copy
-        // is refused, and the inventory's delayed save puts the edited deck on the server.
-        [Fact]
-        public void EditedDeckIsRevalidatedAndAutosavedToTheServer()
+        // The managers the hub's deck screens rest on, started as the start-up does for a signed-in player.
+        private static DeckValidationManager StartDeckManagers()
         {
-            var server = LocalServer.Instance;
-            server.SignIn("token", null);
+            LocalServer.Instance.SignIn("token", null);
             new RainierClientSDK.ClientHandler();
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
             var config = new GameObject("Config");
@@ -95,6 +125,17 @@ namespace Game.Tests
             Start(new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>());
             var validation = new GameObject("DeckValidation").AddComponent<DeckValidationManager>();
             Start(validation);
+            return validation;
+        }
+
+        // Job 32, at DataRowDeck (HUBEditDeckController.SetupForDeck wraps the deck in one and its Add/RemoveCard call it;
+        // the editor's panels are scene objects): edits are revalidated against the shipped standard rules, a fifth copy
+        // is refused, and the inventory's delayed save puts the edited deck on the server.
+        [Fact]
+        public void EditedDeckIsRevalidatedAndAutosavedToTheServer()
+        {
+            var server = LocalServer.Instance;
+            var validation = StartDeckManagers();
 
             var decks = new Dictionary<string, DeckInfo>();
             InventoryService.deck.GetCachedCollections(ref decks);

@@ -10,8 +10,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 40: friends. The friends screen controller is not in the build yet; this drives the online-count view the
-    // friends tab shows, fed by the server's friend service through a reference provider.
+    // Job 40, at the online-count view the friends tab shows, fed by the server's friend service through a reference
+    // provider. Not yet moved up to FriendsHUBScreenController: its Awake dereferences its scene wiring (scroller with
+    // row and button-cell prefabs, confirm and send-match overlays, reference providers holding the modal drawer and
+    // services, loading tween) that a test has yet to build.
     public class FriendsTests : EngineTest
     {
         private static void Set(object target, string field, object value) =>

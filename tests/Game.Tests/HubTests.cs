@@ -29,22 +29,69 @@ namespace Game.Tests
 {
     public class HubTests : EngineTest
     {
-        // Job 11, at MainMenuOperationLock (MainMenuController's navLock; the controller is not in the build):
-        // navigation stays blocked while a screen holds its lock, and a lock left behind is force-cleared after 10 s.
+        // Job 11: the hub's MainMenuController lays out its screens through the portrait navigation on Start; a screen's
+        // Activate (its nav button) is dropped while a transition runs or a screen holds the busy lock (released by
+        // SetHubBusyState, or force-cleared by the watchdog after 10 s); the nav bar shows once a screen is pushed, its back
+        // arrow from two deep, and going home empties the history.
         [Fact]
-        public void MenuLockBlocksUntilReleasedAndAStaleLockIsClearedByTheWatchdog()
+        public void HubNavigatesBetweenScreensOnlyWhileNotBusy()
         {
-            var navLock = new MainMenuOperationLock();
-            navLock.AddMenuLock("shop");
-            Assert.True(navLock.IsLocked());
-            navLock.RemoveMenuLock("shop");
-            Assert.False(navLock.IsLocked());
+            new GameObject("Rainier").AddComponent<RainierManager>();
+            var root = new GameObject("MainMenu", typeof(RectTransform));
+            root.SetActive(false);
+            var menu = root.AddComponent<MainMenuController>();
+            var nav = menu.navigation = Make<MainMenuNavigation_P>("Navigation");
+            var curve = AnimationCurve.Linear(0, 0, 1, 1);
+            nav.inAlpha = nav.inScale = nav.outAlpha = nav.outScale = curve;
+            Set(nav, "inactiveCanvas", Make<Canvas>("Inactive"));
+            var holderA = Make<MainMenuNavigationScreenHolder>("HolderA");
+            Set(nav, "screenHolderA", holderA);
+            Set(nav, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB"));
+            menu.globalObjects = Make<MainMenuGlobalController>("Global");
+            var bar = menu.globalObjects.navBar = Make<MainMenuNavBar>("NavBar");
+            var barCanvas = bar.gameObject.AddComponent<Canvas>();
+            bar.Awake();
+            barCanvas.enabled = false;
+            bar.backBtnHolder = new GameObject("Back");
+            var home = Make<HUBScreenController>("Home", root.transform);
+            var decks = Make<HUBScreenController>("Decks", root.transform);
+            var shop = Make<HUBScreenController>("Shop", root.transform);
+            root.SetActive(true);
+            Engine.Step();
 
-            navLock.AddMenuLock("decks");
+            Assert.Same(home, nav.currentScreen);
+            Assert.Same(holderA.transform, home.transform.parent);
+            Assert.True(menu.navBusy);
+            decks.Activate();
+            Assert.Same(home, nav.currentScreen);
+            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
+
+            decks.Activate();
+            Assert.Same(decks, nav.currentScreen);
+            Assert.True(barCanvas.enabled);
+            Assert.False(bar.backBtnHolder.activeSelf);
+            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
+            Assert.Same(root.transform, home.transform.parent);
+
+            menu.SetBusy(true, "SetHubBusyState");
+            shop.Activate();
+            Assert.Same(decks, nav.currentScreen);
+            new GameObject("Animation").AddComponent<SetHubBusyState>().SetHubNotBusy();
+            shop.Activate();
+            Assert.Same(shop, nav.currentScreen);
+            Assert.True(bar.backBtnHolder.activeSelf);
+            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
+
+            menu.SetBusy(true, "shop");
             Engine.RunFrames(9, 1f);
-            Assert.True(navLock.IsLocked());
+            Assert.True(menu.navBusy);
             Engine.RunFrames(2, 1f);
-            Assert.False(navLock.IsLocked());
+            Assert.False(menu.navBusy);
+
+            nav.GoToHomeScreen();
+            Assert.Same(home, nav.currentScreen);
+            Assert.Equal(0, nav.screenCount);
+            Assert.False(barCanvas.enabled);
         }
 
         // Job 21: on start the invoker claims the pending match currency from the server and refreshes the balances.

@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using LANNOLIX.Localization;
 using MatchLogic;
 using RainierClientSDK.source.Matchmaking;
 using SharedLogicUtils.source.Services.Query.Contexts;
+using RainierClientSDK;
+using StandInServer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,6 +48,27 @@ namespace Game.Tests
             return bar;
         }
 
+        // A match made by the server stand-in's matchmaking (starter deck against the bot) and the MatchManager as the match
+        // scene holds it (with its network parser and menu navigation); activated unless the caller adds more first.
+        private static MatchManager MatchScene(System.Action<GameObject> build = null, bool activate = true)
+        {
+            var overlays = new GameObject("OverlayManager").AddComponent<OverlayManager>();
+            overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
+            Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
+            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
+            NetworkMatchController.Initialize();
+            MatchMaker.EnterMatchmaking(new MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
+            Assert.True(Engine.RunUntil(() => NetworkMatchController.currentMatchID == LocalServer.Instance.Matches.ActiveMatchId, 10));
+            var go = new GameObject("MatchManager");
+            go.SetActive(false);
+            var manager = go.AddComponent<MatchManager>();
+            Set(manager, "networkRef", go.AddComponent<MatchNetworkParser>());
+            Set(manager, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
+            build?.Invoke(go);
+            go.SetActive(activate);
+            return manager;
+        }
+
         // Job 43: the rock-paper-scissors result the match start shows: both choices, then the local player's outcome.
         [Fact]
         public void RpsResultShowsBothChoicesAndTheLocalPlayersOutcome()
@@ -83,22 +107,11 @@ namespace Game.Tests
         [Fact]
         public void CoinFlipOperationShowsEachFlipAndCountsHeadsAndTails()
         {
+            TextMeshProUGUI message = null;
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["battle_coinflip_x_coins"] = "Flipping {0} coins", ["coin_heads"] = "Heads", ["coin_tails"] = "Tails" });
-            var overlays = new GameObject("OverlayManager").AddComponent<OverlayManager>();
-            overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
-            Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
-            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
             StandInServer.LocalServer.Instance.Decks["starter-deck"].coin = "coin_plastic";
-            NetworkMatchController.Initialize();
-            MatchMaker.EnterMatchmaking(new MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
-            Assert.True(Engine.RunUntil(() => NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
-
-            var matchGo = new GameObject("MatchManager");
-            matchGo.SetActive(false);
-            var match = matchGo.AddComponent<MatchManager>();
-            Set(match, "networkRef", matchGo.AddComponent<MatchNetworkParser>());
-            Set(match, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
-            Set(match, "messageBarScreenSpace", MessageBar(out var message));
+            var match = MatchScene(matchGo => Set(matchGo.GetComponent<MatchManager>(), "messageBarScreenSpace", MessageBar(out message)), false);
+            var matchGo = match.gameObject;
             var go = new GameObject("CoinFlip");
             go.SetActive(false);
             var overlayAnim = go.AddComponent<Animator>();
@@ -164,24 +177,56 @@ namespace Game.Tests
             Assert.False(particles.activeSelf);
         }
 
-        // Job 47: retreat cost as RetreatOption hands it to the short display (RetreatOption is not in the build).
+        // Job 47, at WeakResistRetreatBar.SetupRetreatEntry (the stack overlay's attack list calls it; the overlay itself
+        // needs its card carousel prefab, and a card on the board needs its full view, see MatchCardTests): a bar that
+        // disables rather than hides shows a creature whose retreat cost is above the entry's icon limit with the short
+        // display, attached over needed, its button off while the creature is not the active one; a hiding bar hides it.
         [Fact]
-        public void ShortRetreatCostShowsAttachedOverNeeded()
+        public void RetreatEntryShowsTheShortCostDisplayAboveTheIconLimit()
         {
-            var go = new GameObject("Retreat");
-            var display = go.AddComponent<ShortRetreatCostDisplay>();
-            var text = go.AddComponent<TextMeshProUGUI>();
+            LocalServer.Instance.Cards["st1_2"].retreatCost = 5;
+            MatchScene();
+            var entity = NetworkMatchController.currentMatchInfo.GetMatchEntities(BoardPos.P1Deck).OfType<CardEntity>().First(c => c.cardSourceID == "st1_2");
+            var cardGo = new GameObject("Card3D");
+            cardGo.SetActive(false);
+            var card = cardGo.AddComponent<Card3D>();
+            cardGo.SetActive(true);
+            // (The card's data as Card3D.SetData stores it; its view, which SetData also sets up, is not part of this.)
+            typeof(Card3D).GetProperty(nameof(Card3D.cardInfo)).SetValue(card, CardInfo.Get(entity.entityID));
+
+            var bar = new GameObject("WeakResistRetreat");
+            bar.SetActive(false);
+            var retreat = new GameObject("Retreat", typeof(RectTransform)).AddComponent<RetreatOption>();
+            var icons = new GameObject("Icons").AddComponent<EnergyCostDisplay>();
+            var shortGo = new GameObject("Short");
+            var shortDisplay = shortGo.AddComponent<ShortRetreatCostDisplay>();
+            var text = shortGo.AddComponent<TextMeshProUGUI>();
             var empty = new GameObject("Empty").AddComponent<Image>();
-            var filled = new GameObject("Filled").AddComponent<Image>();
-            Set(display, "emptyEnergy", empty);
-            Set(display, "filledEnergy", filled);
-            Set(display, "locText", go.AddComponent<LocText>());
+            Set(shortDisplay, "emptyEnergy", empty);
+            Set(shortDisplay, "filledEnergy", new GameObject("Filled").AddComponent<Image>());
+            Set(shortDisplay, "locText", shortGo.AddComponent<LocText>());
+            Set(retreat, "retreatCostDisplay", icons);
+            Set(retreat, "shortRetreatCostDisplay", shortDisplay);
+            Set(retreat, "customBtnSetup", retreat.gameObject.AddComponent<DynamicButtonAnimStates>());
+            var button = new GameObject("Button").AddComponent<Button>();
+            Set(retreat, "btnMain", button);
+            Set(retreat, "energyFilledFX_NoText", new GameObject("FilledFX").AddComponent<ModelUiRenderer>());
+            var entry = bar.AddComponent<WeakResistRetreatBar>();
+            Set(entry, "retreatOption", retreat);
+            Set(entry, "cantRetreatMode", WeakResistRetreatBar.CantRetreatMode.DISABLE_INTERACTION);
+            bar.SetActive(true);
+            var assets = new GameObject("AttackAssets").AddComponent<AttackEntryAssetRegistry>();
 
-            display.Setup(new List<KeyValuePair<EnergyType, int>> { new KeyValuePair<EnergyType, int>(EnergyType.Colorless, 3) }, "{R}{W|P}", false, false, Color.white);
+            entry.SetupRetreatEntry(card, null, assets);
+            Assert.True(retreat.gameObject.activeSelf && shortGo.activeSelf);
+            Assert.False(icons.gameObject.activeSelf);
+            Assert.Equal("0/<b>5</b>", text.text);
+            Assert.True(empty.gameObject.activeSelf);
+            Assert.False(button.interactable);
 
-            Assert.Equal("2/<b>3</b>", text.text);
-            Assert.True(filled.gameObject.activeSelf);
-            Assert.False(empty.gameObject.activeSelf);
+            Set(entry, "cantRetreatMode", WeakResistRetreatBar.CantRetreatMode.HIDE_BUTTON);
+            entry.SetupRetreatEntry(card, null, assets);
+            Assert.False(retreat.gameObject.activeSelf);
         }
 
         // Job 49: the turn clock's animator state.

@@ -3,15 +3,46 @@ using System.Collections.Generic;
 using LANNOLIX.Localization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 54-55: match end and league. The results overlay and league tower controller are not in the build yet;
-    // these drive the reward icon and the season countdown they use.
+    // Jobs 54-55: match end and league.
     public class MatchEndTests : EngineTest
     {
-        // Job 54: a reward icon handed to its counter flies to the counter and shrinks along its curve.
+        // Job 54: the results overlay's return button (wired to Continue as in its prefab) fades out through the
+        // transition manager and loads the main menu once; later presses are ignored.
+        [Fact]
+        public void ResultsContinueReturnsToTheMainMenuOnce()
+        {
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var transitions = new GameObject("TransitionManager").AddComponent<TransitionManager>();
+            var overlay = new GameObject("MatchResults").AddComponent<MatchResultsScreenOverlay>();
+            var button = new GameObject("ReturnToMainMenu").AddComponent<Button>();
+            typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(overlay, button);
+            button.onClick.AddListener(overlay.Continue);
+            int loads = 0;
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => loads++;
+            SceneManager.sceneLoaded += onLoaded;
+            try
+            {
+                button.onClick.Invoke();
+                Assert.False(button.interactable);
+                Assert.True(transitions.InTransition());
+                overlay.Continue();
+                Assert.True(Engine.RunUntil(() => !transitions.InTransition(), 100, 0.02f));
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= onLoaded;
+            }
+            Assert.Equal(GameManager.instance.GetMainMenuSceneName(), SceneManager.GetActiveScene().name);
+            Assert.Equal(1, loads);
+        }
+
+        // Job 54 rule: a reward icon handed to its counter flies to the counter and shrinks along its curve.
         [Fact]
         public void RewardIconFliesToItsNewParentOnce()
         {
@@ -32,7 +63,9 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55: the season timer counts down in the largest units left.
+        // Job 55, at TimeLeftDisplay, the season timer HUBLeagueTowerController.SetSeasonTimer sets once CheckSeasonEnded has
+        // the season config (static, time-gated config requests; the tower needs its league and rank part prefabs): the
+        // timer counts down in the largest units left.
         [Fact]
         public void SeasonCountdownShowsTheLargestUnitsLeft()
         {

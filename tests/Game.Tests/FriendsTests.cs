@@ -1,57 +1,114 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using _Rainier.Scripts.Utils.ReferenceProvider;
+using _Rainier.Scripts.Utils.Tweening;
+using EnhancedUI.EnhancedScroller;
 using LANNOLIX.Localization;
+using LANNOLIX.UI.PlaySubGroups;
 using LANNOLIX.UI.Screens.FriendsScreen;
 using RainierClientSDK.source.Friend;
+using SharedLogicUtils.Config;
 using StandInServer;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Job 40, at the online-count view the friends tab shows, fed by the server's friend service through a reference
-    // provider. Not yet moved up to FriendsHUBScreenController: its Awake dereferences its scene wiring (scroller with
-    // row and button-cell prefabs, confirm and send-match overlays, reference providers holding the modal drawer and
-    // services, loading tween) that a test has yet to build.
     public class FriendsTests : EngineTest
     {
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
+        private static T Make<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+
+        private static LocText Text(string name, Transform parent) => Make<TextMeshProUGUI>(name, parent).gameObject.AddComponent<LocText>();
+
+        // The friends tab as the scene holds it (landscape options overlay); returns the controller and its scroller.
+        private static (FriendsHUBScreenController, EnhancedScroller) FriendsScreen(ComponentReferenceProvider services)
+        {
+            var prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            var button = Make<FriendButtonEnhancedCellView>("FriendButton", prefabs);
+            button.CanvasGroup = button.gameObject.AddComponent<CanvasGroup>();
+            foreach (var field in new[] { "friendNameLoc", "subtext", "rankNumberLocText", "offlineText" }) Set(button, field, Text(field, button.transform));
+            foreach (var field in new[] { "leagueBorderImage", "rankIconImage" }) Set(button, field, Make<RawImage>(field, button.transform));
+            foreach (var field in new[] { "onlineImages", "offlineImages", "battleImages", "requestImages" }) Set(button, field, new[] { Make<Image>(field, button.transform) });
+            Set(button, "friendRequestOverlay", new GameObject("RequestOverlay"));
+            var row = Make<FriendButtonRowCellView>("Row", prefabs);
+            Set(row, "entries", 1);
+            Set(row, "buttonPrefab", button.gameObject);
+
+            var go = new GameObject("Friends", typeof(RectTransform));
+            go.SetActive(false);
+            var screen = go.AddComponent<FriendsHUBScreenController>();
+            var scroller = Make<EnhancedScroller>("Scroller", go.transform);
+            Set(screen, "_scroller", scroller);
+            Set(screen, "friendButtonPrefab", row);
+            Set(screen, "loadingTween", Make<TweenComponent>("Loading", go.transform));
+            Set(screen, "confirmOverlay", Make<ConfirmOverlay>("Confirm", go.transform));
+            Set(screen, "sendJoinMatchOverlay", Make<SendJoinMatchOverlayScreenGroup>("SendMatch", go.transform));
+            Set(screen, "friendOptionsOverlay", Make<FriendOptionsOverlayScreenGroup>("Options", go.transform));
+            Set(screen, "noFriendsMessage", new GameObject("NoFriends"));
+            Set(screen, "componentReferenceProvider", Make<ComponentReferenceProvider>("Components", go.transform));
+            Set(screen, "serviceReferenceProvider", services);
+            Set(screen, "usePopupOptions", true);
+            go.SetActive(true);
+            return (screen, scroller);
+        }
+
+        // Job 40: the friends tab lists the server's friends (incoming requests, then online, then offline, by name), and
+        // adding a player by name sends the request to the server; an existing friend's name is refused.
         [Fact]
-        public void OnlineCountViewShowsHowManyFriendsAreOnlineAndHidesAtZero()
+        public void FriendsTabListsServerFriendsAndAddingByNameSendsARequest()
         {
             var friends = LocalServer.Instance.Friends;
-            friends.ReceiveRequest("misty", "Misty");
+            foreach (var (id, name) in new[] { ("misty", "Misty"), ("gary", "Gary") })
+            {
+                friends.ReceiveRequest(id, name);
+                Assert.True(Friend.helper.AcceptFriendRequestAsync(id, null).Result);
+            }
+            var gary = friends.Friends["gary"];
+            gary.online = true;
+            friends.Friends["gary"] = gary;
             friends.ReceiveRequest("brock", "Brock");
-            Assert.True(Friend.helper.AcceptFriendRequestAsync("misty", null).Result);
-            Assert.True(Friend.helper.AcceptFriendRequestAsync("brock", null).Result);
+            var services = new GameObject("Services").AddComponent<ComponentReferenceProvider>();
+            services.RegisterReference<IFriendService>(Friend.helper);
+            services.RegisterReference<IConfigLoader>(LocalServer.Instance.ConfigLoader);
 
-            var provider = new GameObject("Services").AddComponent<ComponentReferenceProvider>();
-            provider.RegisterReference<IFriendService>(Friend.helper);
-            var go = new GameObject("FriendCount");
-            go.SetActive(false);
-            var text = go.AddComponent<TextMeshProUGUI>();
-            var group = go.AddComponent<CanvasGroup>();
-            var view = go.AddComponent<FriendOnlineCountView>();
-            Set(view, "serviceReferenceProvider", provider);
-            Set(view, "friendCountText", go.AddComponent<LocText>());
-            Set(view, "friendViewGroup", group);
-            go.SetActive(true);
+            var (screen, scroller) = FriendsScreen(services);
+            screen.Initialize();
+            Engine.RunFrames(5);
+
+            var names = Enumerable.Range(0, scroller.ActiveCellViews.Count)
+                .Select(i => scroller.ActiveCellViews[i].GetComponentInChildren<FriendButtonEnhancedCellView>())
+                .Select(b => b.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "friendNameLoc").text);
+            Assert.Equal(new[] { "Brock", "Gary", "Misty" }, names.ToArray());
+
+            var overlay = Make<AddFriendOverlayScreenGroup>("AddFriend", null);
+            var input = Make<TMP_InputField>("Name", overlay.transform);
+            Set(overlay, "_inputField", input);
+            Set(overlay, "sendRequestButton", Make<Button>("Send", overlay.transform));
+            Set(overlay, "serviceReferenceProvider", services);
+            var results = new List<string>();
+            overlay.OnAddFriendSuccess.AddListener(results.Add);
+            overlay.OnAddFriendFail.AddListener(results.Add);
             Engine.Step();
-            Assert.Equal("0", text.text);
-            Assert.Equal(0f, group.alpha);
 
-            friends.Friends["misty"].online = true;
-            friends.Friends["brock"].online = true;
-            Engine.RunFrames(70);
-            Assert.Equal("2", text.text);
-            Assert.Equal(1f, group.alpha);
-
-            friends.Friends["brock"].online = false;
-            Engine.RunFrames(70);
-            Assert.Equal("1", text.text);
+            input.text = "Erika";
+            overlay.AddFriend();
+            input.text = "misty";
+            overlay.AddFriend();
+            Assert.Equal(new[] { "friend_add_friend_success", "friend_add_friend_already_friends" }, results);
+            Assert.Equal(FriendRequestType.OUTBOUND, Assert.Single(friends.Requests.Values, r => r.screenName == "Erika").requestType);
+            Assert.Equal(2, friends.Requests.Count);
         }
     }
 }

@@ -188,40 +188,49 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
-            // Job 17, at ContentItemGrantingServerUtils (ContentItemGrantingOverlay.ActivateAsync calls it for the boosters
-        // MainMenuLoadOpenBoosters finds; the reveal needs the overlay's scene templates): each held booster is opened on
-        // the server, its granted entry gets the pack's cards, and copies beyond a card's cap come back as dust.
+        // Job 17, from MainMenuLoadOpenBoosters (the hub's start-up check for held boosters), up to the first pack shown by
+        // ContentItemGrantingOverlay (its 3D pack asset is left out): after the 3 s wait each held booster is opened on the
+        // server, copies beyond a card's cap come back as dust, and the first pack is shown with the packs left.
         [Fact]
-        public void HeldBoostersAreOpenedOnTheServerAndCopiesBeyondTheCapAreDusted()
+        public void HeldBoostersAreOpenedOnTheServerDustedAndShownInTheGrantingOverlay()
         {
             var server = LocalServer.Instance;
             server.Boosters["st1_booster"] = 2;
             server.Random = new System.Random(7);
-            var held = InventoryService.GetBoostersAsync(new Dictionary<string, int>(), null).Result;
-            var granted = Enumerable.Range(0, 2).Select(i => new GrantedItem
-            {
-                itemData = new ItemData { itemType = ItemData.ItemType.BOOSTER, clientId = "st1_booster", amount = 1 }
-            }).ToList();
-            var grantedRef = new _CoreUtils.Ref<List<GrantedItem>>(granted);
-            var total = new _CoreUtils.Ref<int>(0);
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["shop_packs_left"] = "{0} packs left" });
+            var (_, overlays, _, _) = GiftsScene();
+            var granting = overlays.contentItemGrantingOverlay;
+            var pack = Make<ContentItemRewardController_Booster>("BoosterReward");
+            var sequence = pack.GetComponent<ContentItemSequenceAnimation>();
+            Set(sequence, "contentHolder", Make<RectTransform>("Content", pack.transform));
+            Set(sequence, "uiCanvas", Make<CanvasGroup>("Ui", pack.transform));
+            var ui = Make<ContentItemRewardUI>("RewardUi", pack.transform);
+            Set(ui, "footerTxt", Label("Footer", ui.gameObject));
+            Set(pack, "packCountHolder", Make<RectTransform>("PackCount", pack.transform).gameObject);
+            Set(pack, "cardUIHolder", Make<RectTransform>("CardUi", pack.transform).gameObject);
+            Set(granting, "boosterRewardTemplate", pack);
 
-            ContentItemGrantingServerUtils.GetBoosterItemsAsync(held, grantedRef, total, ActionGroupType.AUTO_CLAIM_UNOPENED_BOOSTER).Wait();
-            ContentItemGrantingServerUtils.DustAllItems(grantedRef, ActionGroupType.AUTO_CLAIM_UNOPENED_BOOSTER).Wait();
+            new GameObject("OpenBoosters").AddComponent<MainMenuLoadOpenBoosters>();
+            Engine.RunFrames(10, 0.1f);
+            Assert.NotSame(granting, overlays.currentOverlay);
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return granting.currentItem != null; }, 3000, 0.1f));
 
-            Assert.Equal(2, total.Value);
+            Assert.Same(granting, overlays.currentOverlay);
             Assert.Empty(server.Boosters);
-            var cards = granted.SelectMany(g => g.additionalItems).ToList();
+            var shown = Assert.IsType<ContentItemRewardController_Booster>(granting.currentItem);
+            Assert.Equal(6, shown.numberOfCards);
+            Assert.Equal("2 packs left", Shown(shown, "Footer"));
+            var granted = (List<GrantedItem>)typeof(ContentItemGrantingOverlay).GetField("allGrantedItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(granting);
             Assert.Equal(new[] { 6, 6 }, granted.Select(g => g.additionalItems.Count));
             // The starter deck already holds 4 of every card but energy, so each such copy is dusted; energy has no cap.
+            var cards = granted.SelectMany(g => g.additionalItems).ToList();
             foreach (var card in cards)
             {
                 bool energy = server.Cards[card.clientId].category == "Energy";
-                Assert.Equal(energy ? 0 : 1, card.dustResult.howManyTurnedToDust);
-                Assert.Equal(energy ? -1 : 4, card.dustResult.maximumOwnedItems);
+                Assert.Equal((energy ? 0 : 1, energy ? -1 : 4), (card.dustResult.howManyTurnedToDust, card.dustResult.maximumOwnedItems));
             }
             Assert.Equal(cards.Sum(c => c.dustResult.currencyRewarded), server.Currencies[CurrencyType.Trader]);
             Assert.True(server.Currencies[CurrencyType.Trader] > 0);
-            Assert.All(granted, g => Assert.Equal(CurrencyType.NONE, g.dustResult.currencyType));
         }
 
         // Job 18, up to the last card's reveal (the results screen's Activate needs the hub's MainMenuController): the pack

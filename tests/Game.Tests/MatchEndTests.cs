@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 using LANNOLIX.Localization;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -63,9 +66,56 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55, at TimeLeftDisplay, the season timer HUBLeagueTowerController.SetSeasonTimer sets once CheckSeasonEnded has
-        // the season config (static, time-gated config requests; the tower needs its league and rank part prefabs): the
-        // timer counts down in the largest units left.
+        // Job 55, from HUBLeagueTowerController.Initialize to SetSeasonTimer (the tower's rank parts are left out, so the tower
+        // isn't populated): the static, time-gated request loads the current season's config, and the season timers count
+        // down to its end; the small play-menu timer shows because fewer than 7 days are left. CheckSeasonEnded, which calls
+        // SetSeasonTimer, never gets past its wait: the rank request's TimeGatedRequest hangs when the stand-in's
+        // SeasonRank.UpdateSeasonRankInfoAsync completes synchronously (reported), so SetSeasonTimer is called here.
+        [Fact]
+        public void LeagueTowerLoadsTheSeasonAndItsTimersCountDownToItsEnd()
+        {
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var season = JObject.Parse(File.ReadAllText(Path.Combine(folder, "season_1_1.0.json")));
+            season["values"][0]["content"]["endDate"] = DateTime.UtcNow.Date.AddDays(4).ToString("yyyy-MM-dd");
+            File.WriteAllText(Path.Combine(folder, "season_1_1.0.json"), season.ToString());
+            StandInServer.LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["global_countdown_timer_dh"] = "{0}d {1}h" });
+
+            new RainierClientSDK.ClientHandler();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            var configManager = config.AddComponent<ConfigManager>();
+            configManager.StartCoroutine(configManager.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+
+            TimeLeftDisplay Timer(string name)
+            {
+                var go = new GameObject(name);
+                go.AddComponent<TextMeshProUGUI>();
+                var timer = go.AddComponent<TimeLeftDisplay>();
+                timer.timeLeftText = go.AddComponent<LocText>();
+                return timer;
+            }
+            var tower = new GameObject("LeagueTower", typeof(RectTransform)).AddComponent<HUBLeagueTowerController>();
+            tower.rankDetails = new List<SeasonRankDetails>();
+            tower.seasonImageLoaders = new ThumbnailAssetBundleLoader[0];
+            tower.seasonTimer = Timer("SeasonTimer");
+            tower.playMenuTimer = Timer("PlayMenuTimer");
+            HUBLeagueTowerController.seasonConfigContent = null;
+            tower.Initialize();
+            Assert.False(tower.playMenuTimer.gameObject.activeSelf);
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return HUBLeagueTowerController.seasonConfigContent != null; }, 3000));
+            tower.SetSeasonTimer();
+            Assert.Matches(@"^3d \d+h$", tower.seasonTimer.GetComponent<TextMeshProUGUI>().text);
+            Assert.True(tower.playMenuTimer.gameObject.activeSelf);
+            Assert.Equal(tower.seasonTimer.GetComponent<TextMeshProUGUI>().text, tower.playMenuTimer.GetComponent<TextMeshProUGUI>().text);
+        }
+
+        // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, and nothing below zero.
         [Fact]
         public void SeasonCountdownShowsTheLargestUnitsLeft()
         {

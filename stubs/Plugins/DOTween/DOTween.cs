@@ -56,6 +56,8 @@ namespace DG.Tweening
         {
             if (runner == null)
             {
+                // A new runner means the old one went with its scene objects (an engine reset): its tweens go too.
+                tweens.Clear();
                 var go = new GameObject("[DOTween]");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<DOTweenRunner>();

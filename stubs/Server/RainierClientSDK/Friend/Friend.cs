@@ -20,7 +20,7 @@ namespace RainierClientSDK.source.Friend
         OUTBOUND
     }
 
-    public class FriendInfo
+    public struct FriendInfo
     {
         public string id;
         public string screenName;
@@ -28,7 +28,7 @@ namespace RainierClientSDK.source.Friend
         public FriendRequestType requestType;
         public SignedAccountId signedAccountId;
         public DirectMatchInvitation challengeRequest;
-        public Dictionary<string, string> profileInfo = new Dictionary<string, string>();
+        public Dictionary<string, string> profileInfo;
     }
 
     public interface IFriendService

@@ -36,7 +36,12 @@ namespace RainierClientSDK.source.SeasonRank
         public static ReadOnlyCollection<PrizeInfo> previouslyClaimedPrizes => State.previouslyClaimedPrizes.AsReadOnly();
         public static SeasonRewardsResponse_V_1_0 claimedSeasonEndRewards { get; private set; } = new SeasonRewardsResponse_V_1_0();
 
-        public static Task<bool> UpdateSeasonRankInfoAsync(Action<ErrorResponse> onError) => Task.FromResult(true);
+        // Answered after a yield, as a server answers later, never within the call.
+        public static async Task<bool> UpdateSeasonRankInfoAsync(Action<ErrorResponse> onError)
+        {
+            await Task.Yield();
+            return true;
+        }
 
         // The stand-in has no prize table of its own: there is nothing new to claim.
         public static Task<ReadOnlyCollection<ItemData>> ClaimPrizesAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)

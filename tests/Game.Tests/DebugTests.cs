@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -11,15 +12,6 @@ namespace Game.Tests
     // (ENABLE_DEBUG as in the game's debug build: the save and toggle calls are conditional.)
     public class DebugTests : EngineTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
 
         private static T Make<T>(string name, Component parent) where T : Component
         {

@@ -14,29 +14,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class DeckCosmeticsTests : EngineTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) { info.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(field);
-        }
-
-        private static T Make<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        private static LocText Text(string name, Transform parent) => Make<TextMeshProUGUI>(name, parent).gameObject.AddComponent<LocText>();
 
         // Three deck boxes in the config's compendium and item sets; the managers, overlays and hub navigation of the scene.
         private void StartServices()

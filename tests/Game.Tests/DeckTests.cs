@@ -12,6 +12,7 @@ using Xunit;
 using Import = DeckImportData.ImportedDeckInfo.DeckImportState;
 using CardState = DeckImportData.CardImportState;
 using Rainier.Deck.DeckValidation;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -70,9 +71,6 @@ namespace Game.Tests
             Engine.RunFrames(20);
             Assert.Equal("starter-deck", Assert.Single(list.ActiveDeckEntries).storedDeck.id);
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 
         // Job 34: the deck title bar hands a new name to the save callback; a blank name puts the old one back.
         [Fact]

@@ -5,14 +5,13 @@ using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     // Job 68: dev utility forms.
     public class DevUtilityTests : EngineTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         private static TextOrDropdownController Field(string text, params string[] options) => Field(text, out _, options);
 

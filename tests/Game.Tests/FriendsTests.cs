@@ -14,22 +14,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class FriendsTests : EngineTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
-        private static T Make<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        private static LocText Text(string name, Transform parent) => Make<TextMeshProUGUI>(name, parent).gameObject.AddComponent<LocText>();
 
         // The friends tab as the scene holds it (landscape options overlay); returns the controller and its scroller.
         private static (FriendsHUBScreenController, EnhancedScroller) FriendsScreen(ComponentReferenceProvider services)

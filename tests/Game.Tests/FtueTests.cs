@@ -8,6 +8,7 @@ using LANNOLIX.AssetBundleSystem;
 using StandInServer;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -22,9 +23,6 @@ namespace Game.Tests
             base.Dispose();
             Directory.Delete(bundle, true);
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void CheckpointStateSavesProgressOnTheServerAndAdvancesTheTutorial()

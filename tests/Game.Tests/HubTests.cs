@@ -24,6 +24,7 @@ using StandInServer;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -285,23 +286,6 @@ namespace Game.Tests
             screen.OpenNextCard();
             Assert.True(view.rareCardAnim.GetBool("Turn"));
             Assert.Equal(1, view.rareCardHolder.childCount);
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) { info.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(field);
-        }
-
-        private static T Make<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
         }
 
         private static LocText Label(string locId, GameObject parent)

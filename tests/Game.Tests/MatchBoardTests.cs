@@ -11,14 +11,13 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     // Jobs 43-53: the match board, driven through the board pieces and operations the server's results reach.
     public class MatchBoardTests : EngineTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         public override void Dispose()
         {

@@ -6,6 +6,7 @@ using MatchLogic;
 using RainierClientSDK;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -31,16 +32,6 @@ namespace Game.Tests
 
         private void OnResult(string id, MatchOperationResult r, List<ActionModification> m) =>
             sent.Add(r.playerOperation.operationType + "@" + r.playerOperation.originEntityID + (r.playerOperation.actionGuid is string g ? "#" + g : ""));
-
-        private static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
 
         private static T Child<T>(Component parent, string name) where T : Component
         {

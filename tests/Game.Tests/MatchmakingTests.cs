@@ -3,6 +3,7 @@ using LANNOLIX.PTCS;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -184,7 +185,5 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => !blocker.gameObject.activeSelf, 30));
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -22,9 +23,6 @@ namespace Game.Tests
         }
 
         private static LocText Label(string name, Component parent) => Part<TextMeshProUGUI>(name, parent).gameObject.AddComponent<LocText>();
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         // Job 22: NewsDataManager loads the news document and asks the user service whether it was read; the hub's news
         // overlay opens once navigation is idle with the page's header, entries and banner (close only on the last page),

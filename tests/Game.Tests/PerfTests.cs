@@ -8,14 +8,13 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     // Jobs 65-66: the perf scene runner and cross-scene load-time metrics.
     public class PerfTests : EngineTest
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void PerfLoaderInitializesManagersThenRunsEachSceneInTurn()

@@ -6,21 +6,13 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     // Jobs 60-61: display, audio and language settings, from the settings screens the hub and match menus hold.
     public class SettingsTests : EngineTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
 
         private static T Make<T>(string name, Component parent = null) where T : Component
         {

@@ -17,20 +17,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RainierClientSDK.source.ExpansionChallenge;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class ShopTests : EngineTest
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) { info.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(field);
-        }
 
         // Managers as the start-up runs them, in dependency order, each through its own InitializeManager.
         private static void Start(params ManagerBase[] managers)
@@ -43,13 +35,6 @@ namespace Game.Tests
                 manager.StartCoroutine(manager.InitializeManager());
                 Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
             }
-        }
-
-        private static T Make<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
         }
 
         // Job 23: the shop reads the shipped page manifest and its bundles page, then ShopBuilder builds one page and one
@@ -315,12 +300,6 @@ namespace Game.Tests
 
         private static T Field<T>(object target, string field) =>
             (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
-        private static LocText Text(string name, Transform parent)
-        {
-            var text = Make<TMPro.TextMeshProUGUI>(name, parent);
-            return text.gameObject.AddComponent<LocText>();
-        }
 
         // The scene's generic modal drawer (a ModalDrawer with its message and button option prefabs) and the overlay
         // manager's pending and error overlays; returns the currency shop with one item per offer of its JSON file.

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -70,9 +71,6 @@ namespace Game.Tests
             Assert.Equal("app_specs_min", manager.errorString);
             Assert.Equal("app_device_unsupported", manager.errorHeader);
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
         // out once the start-up scene is left. A deck-import event is dropped under the default verbosity bar.

@@ -12,7 +12,7 @@ namespace Player
     /// No scene files are written: when a scene the start-up needs is loaded, this creates its objects and
     /// fills their serialized fields, the way the engine deserializes a scene.
     /// </summary>
-    public static class SceneContent
+    public static partial class SceneContent
     {
         public const string LanguageButtonName = "Language_en";
 

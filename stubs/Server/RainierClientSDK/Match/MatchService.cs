@@ -23,6 +23,14 @@ namespace RainierClientSDK
         // (gameID, matchID) when a created match waits for the player to ready up.
         public static event Action<string, string> receiveMatchReadyUp;
         public static event Action<string, MatchOperationResult, List<ActionModification>> receiveMatchOperationResult;
+        // (matchID, cards left in each player's deck) when the deck counts change.
+        public static event Action<string, int[]> receiveUpdateCardCount;
+        // (matchID, selection) when the server asks this player to choose.
+        public static event Action<string, PlayerSelection> receivePlayerSelection;
+        // (matchID, what the opponent is choosing) while the opponent chooses.
+        public static event Action<string, OpponentSelectionInfo> receiveOpponentSelection;
+        // (emote name) when the opponent sends an emote.
+        public static event Action<string> receiveEmote;
 
         public static MatchInfo GetMatchInfo(string matchID)
         {

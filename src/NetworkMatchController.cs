@@ -146,6 +146,10 @@ public static class NetworkMatchController
         RainierClientSDK.MatchService.receiveMatchReadyUp += OnReceiveMatchReadyUp;
         RainierClientSDK.MatchService.receiveBoardState += OnChangeBoardState;
         RainierClientSDK.MatchService.receiveMatchOperationResult += OnMatchOperationResult;
+        RainierClientSDK.MatchService.receiveUpdateCardCount += OnUpdateCardCount;
+        RainierClientSDK.MatchService.receivePlayerSelection += OnPlayerSelection;
+        RainierClientSDK.MatchService.receiveOpponentSelection += OnOpponentSelection;
+        RainierClientSDK.MatchService.receiveEmote += OnReceiveEmote;
     }
 
     public static void Clear()
@@ -154,6 +158,10 @@ public static class NetworkMatchController
         RainierClientSDK.MatchService.receiveMatchReadyUp -= OnReceiveMatchReadyUp;
         RainierClientSDK.MatchService.receiveBoardState -= OnChangeBoardState;
         RainierClientSDK.MatchService.receiveMatchOperationResult -= OnMatchOperationResult;
+        RainierClientSDK.MatchService.receiveUpdateCardCount -= OnUpdateCardCount;
+        RainierClientSDK.MatchService.receivePlayerSelection -= OnPlayerSelection;
+        RainierClientSDK.MatchService.receiveOpponentSelection -= OnOpponentSelection;
+        RainierClientSDK.MatchService.receiveEmote -= OnReceiveEmote;
     }
 
     /// <summary>

@@ -31,6 +31,8 @@ namespace Player
             Debug.Log($"Player: scene '{scene.name}' loaded");
             if (scene.name == GameManager.StartupSceneName) BuildStartupScene();
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
+            else if (IsMatchScene(scene.name)) BuildMatchScene();
+            else if (IsMatchResultsScene(scene.name)) BuildMatchResultsScene();
         }
 
         /// <summary>The start-up scene: the startup screen, and the GameManager with every start-up manager under it.</summary>

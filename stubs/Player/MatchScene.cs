@@ -69,15 +69,8 @@ namespace Player
             }
             SetField(board, "players", players);
 
-            // Each player's parts are found in its own side of the board first, then in the rest of the scene.
-            var all = root.GetComponentsInChildren<MonoBehaviour>(true).ToList();
-            foreach (var player in players)
-            {
-                var own = player.GetComponentsInChildren<MonoBehaviour>(true);
-                var sceneObjects = own.Concat(all).ToList();
-                foreach (var component in own) FillSerializedFields(component, sceneObjects);
-            }
-            foreach (var component in all.Where(c => !c.GetComponentInParent<PlayerController>(true))) FillSerializedFields(component, all);
+            var named = root.GetComponentsInChildren<MonoBehaviour>(true).ToList();
+            foreach (var component in named) FillPart(component, named, players, PartDepth);
             root.SetActive(true);
             return manager;
         }
@@ -91,16 +84,47 @@ namespace Player
             var button = Part<UnityEngine.UI.Button>(root.transform, "returnToMainMenuButton");
             button.onClick.AddListener(overlay.Continue);
             SetField(overlay, "returnToMainMenuButton", button);
-            FillSerializedFields(overlay, root.GetComponentsInChildren<MonoBehaviour>(true).ToList());
+            FillPart(overlay, root.GetComponentsInChildren<MonoBehaviour>(true).ToList(), null, PartDepth);
             root.SetActive(true);
             return overlay;
         }
 
-        private static T Part<T>(Transform parent, string name) where T : Component
+        /// <summary>How many levels of a scene part's own parts are built.</summary>
+        private const int PartDepth = 3;
+
+        /// <summary>
+        /// Fills a match scene part as the scene file holds it: a script field of a named part's type points at it (on the
+        /// part's own side of the board, or the opponent's where the field names the opponent); any other script is a part
+        /// of its own under this one, filled the same way; prefabs, templates and the rest are filled as
+        /// <see cref="FillSerializedFields"/> fills a scene's.
+        /// </summary>
+        private static void FillPart(Component target, List<MonoBehaviour> named, PlayerController[] players, int depth)
         {
-            var go = new GameObject(name, typeof(T) == typeof(UnityEngine.UI.Button) || typeof(RectTransform).IsAssignableFrom(typeof(T)) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
+            var side = target.GetComponentInParent<PlayerController>(true);
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                var type = field.FieldType;
+                if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
+                var existing = (prefer ? prefer.GetComponentsInChildren(type, true).FirstOrDefault() : null) ?? named.FirstOrDefault(type.IsInstanceOfType);
+                if (existing) { field.SetValue(target, existing); continue; }
+                if (depth == 0 || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0) continue;
+                var part = Part(type, target.transform, field.Name);
+                field.SetValue(target, part);
+                FillPart(part, named, players, depth - 1);
+            }
+            FillSerializedFields(target, named);
         }
+
+        private static T Part<T>(Transform parent, string name) where T : Component => (T)Part(typeof(T), parent, name);
+
+        private static Component Part(Type type, Transform parent, string name)
+        {
+            // The scene's parts stand on its canvases, with rect transforms.
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent(type) ?? go.AddComponent(type);
+        }
+
     }
 }

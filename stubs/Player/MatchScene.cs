@@ -28,7 +28,8 @@ namespace Player
 
         /// <summary>
         /// The match scene: the MatchManager with its network parser, and the parts the match code looks up: the board
-        /// (both players' zones, the local hand's UI), the camera rig, the menu navigation and the action timer.
+        /// (both players' zones, the local hand's UI), the camera rig, the menu navigation, the action timer, the selection
+        /// overlay opener, the match audio and the board's FX view.
         /// Every other serialized field is filled as <see cref="FillSerializedFields"/> fills a scene's.
         /// </summary>
         public static MatchManager BuildMatchScene()
@@ -41,6 +42,9 @@ namespace Player
             rig.mainCamera = Part<Camera>(rig.transform, "MainCamera");
             Part<BattleMenuNavigation>(root.transform, "BattleMenuNavigation");
             Part<ActionTimer>(root.transform, "ActionTimer");
+            Part<SelectionOverlayOpener>(root.transform, "SelectionOverlayOpener");
+            Part<MatchAudioCollection>(root.transform, "MatchAudio");
+            Part<Board3dViewController>(root.transform, "Board3dView");
 
             var board = Part<BoardController>(root.transform, "Board");
             var players = new PlayerController[2];
@@ -123,6 +127,11 @@ namespace Player
             // The scene's parts stand on its canvases, with rect transforms.
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent, false);
+            // A part that requires an abstract component holds one of its kinds: the one named most like the part.
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (req.m_Type0 is Type required && required.IsAbstract && !go.GetComponent(required))
+                    go.AddComponent(required.Assembly.GetTypes().Where(t => required.IsAssignableFrom(t) && !t.IsAbstract)
+                        .OrderByDescending(t => t.Name.Zip(type.Name, (a, b) => a == b).TakeWhile(same => same).Count()).First());
             return go.GetComponent(type) ?? go.AddComponent(type);
         }
 

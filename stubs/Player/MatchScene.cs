@@ -29,7 +29,7 @@ namespace Player
         /// <summary>
         /// The match scene: the MatchManager with its network parser, and the parts the match code looks up: the board
         /// (both players' zones, the local hand's UI), the camera rig, the menu navigation, the action timer, the selection
-        /// overlay opener, the match audio and the board's FX view.
+        /// overlay opener, the match audio, the board's FX view and the tutorial's match manager.
         /// Every other serialized field is filled as <see cref="FillSerializedFields"/> fills a scene's.
         /// </summary>
         public static MatchManager BuildMatchScene()
@@ -45,6 +45,7 @@ namespace Player
             Part<SelectionOverlayOpener>(root.transform, "SelectionOverlayOpener");
             Part<MatchAudioCollection>(root.transform, "MatchAudio");
             Part<Board3dViewController>(root.transform, "Board3dView");
+            Part<FTUEMatchManager>(root.transform, "FTUEMatchManager");
 
             var board = Part<BoardController>(root.transform, "Board");
             var players = new PlayerController[2];
@@ -74,7 +75,7 @@ namespace Player
             SetField(board, "players", players);
 
             var named = root.GetComponentsInChildren<MonoBehaviour>(true).ToList();
-            foreach (var component in named) FillPart(component, named, players, PartDepth);
+            foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
             root.SetActive(true);
             return manager;
         }
@@ -97,27 +98,34 @@ namespace Player
         private const int PartDepth = 3;
 
         /// <summary>
-        /// Fills a match scene part as the scene file holds it: a script field of a named part's type points at it (on the
-        /// part's own side of the board, or the opponent's where the field names the opponent); any other script is a part
-        /// of its own under this one, filled the same way; prefabs, templates and the rest are filled as
-        /// <see cref="FillSerializedFields"/> fills a scene's.
+        /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
+        /// already holds (on the part's own side of the board, or the opponent's where the field names the opponent, else
+        /// anywhere), unless this part already points at that one; else the field's part is an object of its own under
+        /// this one, filled the same way, and the scene holds it from then on (a prefab or template stays inactive and
+        /// apart, as the original of its copies). The rest is filled as <see cref="FillSerializedFields"/> fills a scene's.
         /// </summary>
-        private static void FillPart(Component target, List<MonoBehaviour> named, PlayerController[] players, int depth)
+        private static void FillPart(Component target, List<MonoBehaviour> scene, PlayerController[] players, int depth)
         {
             var side = target.GetComponentInParent<PlayerController>(true);
-            foreach (var field in SerializedFields(target.GetType()))
+            var fields = SerializedFields(target.GetType()).ToList();
+            foreach (var field in fields)
             {
                 var type = field.FieldType;
                 if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
                 var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
-                var existing = (prefer ? prefer.GetComponentsInChildren(type, true).FirstOrDefault() : null) ?? named.FirstOrDefault(type.IsInstanceOfType);
+                var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
+                    .Where(c => type.IsInstanceOfType(c) && scene.Contains(c));
+                var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
                 if (existing) { field.SetValue(target, existing); continue; }
-                if (depth == 0 || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0) continue;
-                var part = Part(type, target.transform, field.Name);
+                if (depth == 0) continue;
+                var part = (MonoBehaviour)Part(type, target.transform, field.Name);
                 field.SetValue(target, part);
-                FillPart(part, named, players, depth - 1);
+                bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
+                if (!original) scene.Add(part);
+                FillPart(part, scene, players, depth - 1);
+                if (original) part.gameObject.SetActive(false);
             }
-            FillSerializedFields(target, named);
+            FillSerializedFields(target, scene);
         }
 
         private static T Part<T>(Transform parent, string name) where T : Component => (T)Part(typeof(T), parent, name);

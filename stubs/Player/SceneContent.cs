@@ -21,9 +21,15 @@ namespace Player
         {
             // The player runs in its own folder, so relative paths in the settings reach its data.
             System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            BuildScenesOnLoad();
+            SceneManager.LoadScene(GameManager.StartupSceneName);
+        }
+
+        /// <summary>From now on, a scene that is loaded gets its content.</summary>
+        public static void BuildScenesOnLoad()
+        {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             SceneManager.sceneLoaded += OnSceneLoaded;
-            SceneManager.LoadScene(GameManager.StartupSceneName);
         }
 
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)

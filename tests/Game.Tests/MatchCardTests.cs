@@ -11,7 +11,7 @@ using static Game.Tests.SceneBuilding;
 namespace Game.Tests
 {
     // Jobs 45, 46, 48, 50 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
-    // by the server stand-in's matchmaking, with a MatchManager, board and menus as the match scene holds them.
+    // by the server stand-in's matchmaking, in the Match scene as the player builds it (MatchManager, board and menus).
     public class MatchCardTests : EngineTest
     {
         private readonly List<string> sent = new List<string>();
@@ -41,7 +41,7 @@ namespace Game.Tests
         }
 
         // The match: the server stand-in's (the local player's starter deck against the bot), the card database, and
-        // the MatchManager with its network parser and menu navigation. (The ResourceManager only runs the cards' view
+        // the Match scene as the player builds it when the scene loads. (The ResourceManager only runs the cards' view
         // coroutines; disabled, its Start does not pool prefabs that have no art here.)
         private void Match()
         {
@@ -60,12 +60,9 @@ namespace Game.Tests
             RainierClientSDK.source.Matchmaking.MatchMaker.EnterMatchmaking(new SharedLogicUtils.source.Services.Query.Contexts.MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
             Assert.True(Engine.RunUntil(() => telemetry.isInitialized && NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
             match = NetworkMatchController.currentMatchInfo;
-            var go = new GameObject("MatchManager");
-            go.SetActive(false);
-            var manager = go.AddComponent<MatchManager>();
-            Set(manager, "networkRef", go.AddComponent<MatchNetworkParser>());
-            Set(manager, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
-            go.SetActive(true);
+            Player.SceneContent.BuildScenesOnLoad();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Match");
+            Engine.Step();
         }
 
         // A card of the server's match (the n-th of a card id in player 1's deck) as a Card3D prefab makes it: positioner,
@@ -130,67 +127,13 @@ namespace Game.Tests
 
         private string Op(string type, Card3D card) => type + "@" + card.entityID;
 
-        // The match board as the match scene holds it: a BoardController with both players' PlayerControllers, each with its
-        // fanned hand (layout controller, layout assets, slot template; the local one with its count and filter UI) and
-        // pending-card spot, plus the camera rig the hand layout reads, the FX manager and the match audio.
+        // The match board as the match scene holds it, with the start-up's FX and interaction managers.
         private BoardController Board()
         {
             new GameObject("FXManager").AddComponent<FXManager>();
-            new GameObject("MatchAudio").AddComponent<MatchAudioCollection>();
             new GameObject("Interaction").AddComponent<InteractionManager>();
-            var rigGo = new GameObject("CameraRig");
-            rigGo.SetActive(false);
-            var rig = rigGo.AddComponent<CameraRig>();
-            rig.mainCamera = Child<Camera>(rig, "MainCamera");
-            rigGo.SetActive(true);
-            Set(MatchManager.instance, "camrigRef", rig);
-            var go = new GameObject("Board");
-            go.SetActive(false);
-            var board = go.AddComponent<BoardController>();
-            var players = new PlayerController[2];
-            foreach (var id in new[] { PlayerID.LOCAL, PlayerID.OPPONENT })
-            {
-                var player = players[(int)id] = Child<PlayerController>(board, id.ToString());
-                player.playerID = id;
-                Set(player, "cardBackLoader", player.gameObject.AddComponent<DeckStackCardBackLoader>());
-                var layout = Child<PlayerHandLayoutController>(player, "Hand");
-                var assets = (HandState2HandLayoutAssetMap)typeof(PlayerHandLayoutController).GetField("layoutAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layout);
-                foreach (var state in new[] { HandFanController.HandState.EXPANDED, HandFanController.HandState.SELECTION, HandFanController.HandState.HIDDEN })
-                    assets[state] = ScriptableObject.CreateInstance<HandFanExpandedLayoutAsset>();
-                player.hand = layout.gameObject.AddComponent<HandFanController>();
-                Set(player.hand, "_layoutController", layout);
-                Set(player.hand, "_playerPos", PlayerPos.HAND);
-                layout.handController = player.hand;
-                layout.slotParent = layout.transform;
-                var slot = Child<HandCardSlot>(player, "SlotTemplate");
-                Set(slot, "countGO", Child<Animator>(slot, "Count").gameObject);
-                Set(slot, "countTxt", Child<TMPro.TextMeshPro>(slot, "CountText"));
-                Set(slot, "cardsHolder", Child<Transform>(slot, "Cards"));
-                Set(layout, "slotTemplate", slot);
-                if (id == PlayerID.LOCAL)
-                {
-                    var ui = Child<HandUILocal>(player, "HandUI");
-                    Set(ui, "handCountHolder", Child<Animator>(ui, "Count").gameObject);
-                    Set(ui, "handCountTxt", Child<LANNOLIX.Localization.LocText>(ui, "CountText"));
-                    Set(ui, "handAnim", ui.gameObject.AddComponent<Animator>());
-                    Set(ui, "filtersAnim", Child<Animator>(ui, "Filters"));
-                    foreach (string f in new[] { "daldedorBtn", "trainerBtn", "energyBtn" })
-                    {
-                        var button = Child<HandFilterBtn>(ui, f);
-                        button.gameObject.AddComponent<UnityEngine.UI.Button>();
-                        Set(button, "icon", Child<UnityEngine.UI.Image>(button, "Icon"));
-                        Set(ui, f, button);
-                    }
-                    player.hand.ui = ui;
-                }
-                player.pendingCard = Child<PendingCardController>(player, "Pending");
-                Set(player.pendingCard, "_playerPos", PlayerPos.PENDING);
-            }
-            Set(board, "players", players);
-            go.SetActive(true);
-            Set(MatchManager.instance, "boardRef", board);
             Engine.Step();
-            return board;
+            return MatchManager.instance.board;
         }
 
         // A drop target over a zone, as the board prefab holds one.
@@ -252,52 +195,9 @@ namespace Game.Tests
             Assert.Empty(sent);
         }
 
-        private static AnimatedSetActive Shown(string name)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<EnabledAnimation>();
-            return go.AddComponent<AnimatedSetActive>();
-        }
-
-        // The match's menu navigation with its overlay, back button and label, and the tutorial manager card taps consult.
-        private static BattleMenuNavigation Navigation()
-        {
-            new GameObject("FTUEMatchManager").AddComponent<FTUEMatchManager>();
-            var nav = MatchManager.instance.MenuNavigation;
-            Set(nav, "navigationOverlayEnabler", Shown("NavigationOverlay"));
-            Set(nav, "backBtnTransform", Child<RectTransform>(nav, "Back"));
-            Set(nav, "backBtnGradient", new GameObject("BackGradient"));
-            Set(nav, "backBtnLabelEnabler", Shown("BackLabel"));
-            return nav;
-        }
-
-        // The match scene's selection overlay opener with its grid overlay and board selection menu (message bar, local
-        // hand and inspect-board button) and the match's action timer.
-        private BoardSelectionMenu SelectionMenus(BoardController board)
-        {
-            MatchManager.instance.actionTimer = new GameObject("ActionTimer").AddComponent<ActionTimer>();
-            var go = new GameObject("SelectionOverlayOpener");
-            go.SetActive(false);
-            var opener = go.AddComponent<SelectionOverlayOpener>();
-            var nav = Navigation();
-            var grid = Child<CardSelectionOverlay>(opener, "CardSelection");
-            var menu = Child<BoardSelectionMenu>(opener, "BoardSelection");
-            grid.navigator = menu.navigator = nav;
-            var bar = Child<CentralMessageBar>(menu, "MessageBar");
-            Set(bar, "messageText", bar.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
-            Set(bar, "messageLocText", bar.gameObject.AddComponent<LANNOLIX.Localization.LocText>());
-            Set(bar, "doneButton", Child<UnityEngine.UI.Button>(bar, "Done"));
-            Set(bar, "activeSetter", Shown("MessageBarActive"));
-            Set(menu, "messageBar", bar);
-            Set(menu, "hand", board.GetPlayer(PlayerID.LOCAL).hand);
-            var inspect = Child<BoardInspectionButton>(menu, "InspectBoard");
-            Set(inspect, "activeSetter", Shown("InspectActive"));
-            Set(menu, "inspectButton", inspect);
-            Set(opener, "overlay", grid);
-            Set(opener, "boardSelectionMenu", menu);
-            go.SetActive(true);
-            return menu;
-        }
+        // The match scene's board selection menu, under its selection overlay opener.
+        private static BoardSelectionMenu SelectionMenu() =>
+            (BoardSelectionMenu)typeof(SelectionOverlayOpener).GetField("boardSelectionMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectionOverlayOpener.instance);
 
         // Job 48: the server asks the player to pick one of two creatures on the board; the board selection menu opens with
         // the hand locked, the player taps one, and the answer naming it goes to the server and ends the request.
@@ -306,7 +206,7 @@ namespace Game.Tests
         {
             Match();
             var board = Board();
-            var menu = SelectionMenus(board);
+            var menu = SelectionMenu();
             var bench = Zone(PlayerPos.BENCH);
             var first = Card("st1_1");
             var second = Card("st1_3");
@@ -346,25 +246,13 @@ namespace Game.Tests
         {
             Match();
             Board();
-            var nav = Navigation();
-            var go = new GameObject("DiscardDisplay");
-            go.SetActive(false);
-            var overlay = go.AddComponent<DiscardDisplayOverlay>();
-            var attack = Child<AttackOverlay>(overlay, "AttackOverlay");
-            var inspection = Child<CardInspectionMenu>(overlay, "CardInspection");
-            overlay.navigator = attack.navigator = inspection.navigator = nav;
-            var large = Child<BasicMover>(inspection, "LargeCard");
-            Set(inspection, "activeSetter", Shown("InspectionActive"));
-            Set(inspection, "largeCardMover", large);
-            Set(inspection, "mCanvasGroup", inspection.gameObject.AddComponent<CanvasGroup>());
-            Set(overlay, "attackOverlay", attack);
-            Set(overlay, "cardInspectionMenu", inspection);
-            go.SetActive(true);
-            var discard = Child<DiscardController>(overlay, "Discard");
-            var pileMover = Child<BasicMover>(discard, "Pile");
-            foreach (var (field, value) in new (string, object)[] { ("_playerPos", PlayerPos.DISCARD), ("baseSlotMover", pileMover),
-                ("cardInspectionMenu", inspection), ("displayCardGridInspectionOverlay", overlay) })
-                Set(discard, field, value);
+            var discard = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).discard;
+            T Part<T>(object holder, string field) => (T)holder.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(holder);
+            var overlay = Part<DiscardDisplayOverlay>(discard, "displayCardGridInspectionOverlay");
+            var inspection = Part<CardInspectionMenu>(overlay, "cardInspectionMenu");
+            var attack = Part<AttackOverlay>(overlay, "attackOverlay");
+            var large = Part<CardMover>(inspection, "largeCardMover");
+            var pileMover = Part<CardMover>(discard, "baseSlotMover");
             var first = Card("st1_9");
             var second = Card("st1_5");
             first.SetOwnership(discard);

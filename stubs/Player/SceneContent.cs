@@ -77,6 +77,17 @@ namespace Player
             { typeof(OverlayManager), new[] { typeof(InvisibleUIRaycastTarget), typeof(OverlayAnimations) } },
         };
 
+        /// <summary>The prefabs a scene's fields hold that ship as prefab data files under src/Resources (field, file).</summary>
+        private static readonly Dictionary<string, string> ScenePrefabs = new Dictionary<string, string>
+        {
+            { "ResourceManager._cardPrefab", "Prefabs/Card3D" },
+            { "ResourceManager._innerCardPrefab", "Prefabs/InnerCard" },
+            { "ResourceManager._energyPrefab", "Prefabs/Energy" },
+            { "ResourceManager._toolPrefab", "Prefabs/Tool" },
+            { "ResourceManager._cardBasicPrefab", "Prefabs/CardBasic" },
+            { "ResourceManager._cardUIPrefab", "Prefabs/CardUI" },
+        };
+
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
         public static IEnumerable<Type> StartupManagerTypes()
         {
@@ -94,8 +105,8 @@ namespace Player
         /// <summary>
         /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
         /// serializable classes the engine already fills): a reference to another scene object of the field's type
-        /// points at it; a settings asset is the Resources data file of its type (else a blank asset); any other
-        /// object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the field,
+        /// points at it; a settings asset is the Resources data file of its type (else a blank asset); a prefab that
+        /// ships as a data file (ScenePrefabs) is that prefab; any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the field,
         /// with the field's component type.
         /// </summary>
         public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects)
@@ -109,6 +120,8 @@ namespace Player
                     value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
                     value = existing;
+                else if (ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
+                    value = shipped;
                 else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                     value = Placeholder(field.Name, type, target.transform);
                 else if (type.GetConstructor(Type.EmptyTypes) != null)

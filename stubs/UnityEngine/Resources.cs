@@ -2,7 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -64,6 +67,12 @@ namespace UnityEngine
             {
                 string text = File.ReadAllText(json);
                 Object asset;
+                if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && JToken.Parse(text) is JObject node && (node["components"] != null || node["children"] != null))
+                {
+                    var prefab = BuildPrefab(node, Path.GetFileName(path), null);
+                    LinkParts(prefab);
+                    return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
+                }
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var go = new GameObject(Path.GetFileName(path), type == typeof(RectTransform), false) { m_IsAsset = true };
@@ -93,6 +102,53 @@ namespace UnityEngine
                 Debug.LogError($"Resources.Load(\"{path}\", {type.Name}) failed: {e.Message}");
                 return null;
             }
+        }
+        // A prefab's data file: {"name": "...", "components": {"TypeName": {serialized fields}}, "children": [nodes]},
+        // each child a node of the same form. "name" defaults to the file's name, a component's type is named by its
+        // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
+        // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
+        // the prefab's own references would. Only what the code looks up is written: no art.
+        static GameObject BuildPrefab(JObject node, string name, Transform parent)
+        {
+            var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
+            if (node["active"] != null) go.m_ActiveSelf = (bool)node["active"];
+            if (parent != null) { go.m_Transform.m_Parent = parent; parent.m_Children.Add(go.m_Transform); }
+            if (node["components"] is JObject components)
+                foreach (var pair in components)
+                {
+                    var componentType = FindType(pair.Key) ?? throw new InvalidDataException($"no component type '{pair.Key}'");
+                    var component = go.GetComponent(componentType) ?? go.AddComponent(componentType);
+                    if (pair.Value is JObject fields && fields.Count > 0) JsonConvert.PopulateObject(fields.ToString(), component, UnityJson.Settings);
+                }
+            if (node["children"] is JArray children)
+                foreach (JObject child in children) BuildPrefab(child, "GameObject", go.m_Transform);
+            return go;
+        }
+
+        static void LinkParts(GameObject root)
+        {
+            var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
+            foreach (var part in parts)
+                for (var t = part.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && !Object.IsAlive(f.GetValue(part) as Object)
+                            && parts.FirstOrDefault(f.FieldType.IsInstanceOfType) is MonoBehaviour linked)
+                            f.SetValue(part, linked);
+        }
+
+        static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+
+        static Type FindType(string name)
+        {
+            if (s_Types.TryGetValue(name, out var found)) return found;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                found = types.FirstOrDefault(t => (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t));
+                if (found != null) break;
+            }
+            return s_Types[name] = found;
         }
     }
 

@@ -494,6 +494,11 @@ namespace AtlasManager
         ///////////////////////////////////////////////////////////////////////////////
         public StoredAtlasSprite SpriteInitialize(string sName)
         {
+            // A name already stored answers its stored sprite, before any slot is claimed.
+            if (atlasSpriteReferences.TryGetValue(sName, out int storedLocation))
+            {
+                return storedAtlasSprites[storedLocation];
+            }
             // Returns null when no slot is free; callers treat null as full.
             int storageLocation = FindOpenStorageSlot();
             if (storageLocation == -1)
@@ -501,8 +506,6 @@ namespace AtlasManager
                 return null;
             }
             StoredAtlasSprite newData = storedAtlasSprites[storageLocation];
-            // Throws on a duplicate sprite name after the slot is already marked used, leaving
-            // that slot lost.
             atlasSpriteReferences.Add(sName, storageLocation);
             newData.spriteRefName = sName;
             // Position comes from currentElements, not the claimed slot index, so pixels and slot

@@ -39,7 +39,8 @@ namespace Player
             var screen = new GameObject("StartupScreen").AddComponent<StartupScreenText>();
             SetField(screen, "versionText", new GameObject("VersionText").AddComponent<TMPro.TextMeshProUGUI>());
             SetField(screen, "loadingText", new GameObject("LoadingText").AddComponent<TMPro.TextMeshProUGUI>());
-            SetField(screen, "_simpleMessage", new GameObject("SimpleMessage").AddComponent<SimpleMessage>());
+            var message = new GameObject("SimpleMessage").AddComponent<SimpleMessage>();
+            SetField(screen, "_simpleMessage", message);
             screen._startupLoc = new GameObject("StartupLocalization").AddComponent<LANNOLIX.Localization.StartupLocalization>();
 
             var root = new GameObject("GameManager");
@@ -57,7 +58,7 @@ namespace Player
             }
             // The telemetry service's object sits beside the managers in the scene.
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
-            var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).Append(message).ToList();
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);
             var languagePanel = (Component)typeof(LoginManager).GetField("_languageAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
@@ -106,24 +107,47 @@ namespace Player
         /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
         /// serializable classes the engine already fills): a reference to another scene object of the field's type
         /// points at it; a settings asset is the Resources data file of its type (else a blank asset); a prefab that
-        /// ships as a data file (ScenePrefabs) is that prefab; any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the field,
-        /// with the field's component type.
+        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other;
+        /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
+        /// field, with the field's component type. A placeholder's own fields, and the object fields of a serializable
+        /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
+        /// "key" field is keyed by its field's name, as each is named in a scene file.
         /// </summary>
-        public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects)
+        public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects) => Fill(target, target.transform, sceneObjects, 0);
+
+        private const int FillDepth = 3;
+
+        private static void Fill(object target, Transform owner, IList<MonoBehaviour> sceneObjects, int depth)
         {
             foreach (var field in SerializedFields(target.GetType()))
             {
                 var type = field.FieldType;
-                if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    var part = field.GetValue(target);
+                    if (part == null || depth >= FillDepth || type.IsValueType || type == typeof(string) || part is System.Collections.IEnumerable || type.Assembly == typeof(UnityEngine.Object).Assembly) continue;
+                    if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
+                    Fill(part, owner, sceneObjects, depth + 1);
+                    continue;
+                }
+                if (type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
                 UnityEngine.Object value;
                 if (typeof(ScriptableObject).IsAssignableFrom(type))
                     value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
                     value = existing;
                 else if (ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
+                {
                     value = shipped;
+                    var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+                    var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
+                    foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
+                }
                 else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                    value = Placeholder(field.Name, type, target.transform);
+                {
+                    value = Placeholder(field.Name, type, owner);
+                    if (value is MonoBehaviour placeholder && depth < FillDepth) Fill(placeholder, placeholder.transform, sceneObjects, depth + 1);
+                }
                 else if (type.GetConstructor(Type.EmptyTypes) != null)
                     value = (UnityEngine.Object)Activator.CreateInstance(type);
                 else continue;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -66,11 +67,12 @@ namespace Player
                 var layout = player.hand.GetComponent<PlayerHandLayoutController>();
                 layout.handController = player.hand;
                 layout.slotParent = layout.transform;
-                var assets = (HandState2HandLayoutAssetMap)typeof(PlayerHandLayoutController).GetField("layoutAssets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(layout);
+                var assets = (HandState2HandLayoutAssetMap)typeof(PlayerHandLayoutController).GetField("layoutAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layout);
                 foreach (var state in new[] { HandFanController.HandState.EXPANDED, HandFanController.HandState.SELECTION, HandFanController.HandState.HIDDEN })
                     assets[state] = ScriptableObject.CreateInstance<HandFanExpandedLayoutAsset>();
-                typeof(HandController).GetField("_layoutController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(player.hand, layout);
+                typeof(HandController).GetField("_layoutController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(player.hand, layout);
                 if (id == PlayerID.LOCAL) player.hand.ui = Part<HandUILocal>(player.hand.transform, "HandUI");
+                SetBenchLayouts(player.bench);
             }
             SetField(board, "players", players);
 
@@ -94,15 +96,30 @@ namespace Player
             return overlay;
         }
 
+        /// <summary>The bench layouts the scene holds, in their plainest form: for the bench limit of 5, one row of up to five cards.</summary>
+        private static void SetBenchLayouts(BenchController bench)
+        {
+            var layouts = (System.Collections.IDictionary)typeof(BenchController).GetField("benchParametersPerCap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bench);
+            var type = typeof(BenchController).GetNestedType("BenchParameters", BindingFlags.NonPublic);
+            var layout = Activator.CreateInstance(type, true);
+            type.GetField("countRange", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(layout, new Vector2Int(0, 5));
+            type.GetField("numRows").SetValue(layout, 1);
+            type.GetField("numColumns").SetValue(layout, 5);
+            var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            list.Add(layout);
+            layouts[5] = list;
+        }
+
         /// <summary>How many levels of a scene part's own parts are built.</summary>
         private const int PartDepth = 3;
 
         /// <summary>
         /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
         /// already holds (on the part's own side of the board, or the opponent's where the field names the opponent, else
-        /// anywhere), unless this part already points at that one; else the field's part is an object of its own under
-        /// this one, filled the same way, and the scene holds it from then on (a prefab or template stays inactive and
-        /// apart, as the original of its copies). The rest is filled as <see cref="FillSerializedFields"/> fills a scene's.
+        /// anywhere), unless this part already points at that one; else the field's object (a script, another component or
+        /// a plain object) is one of its own under this part, a script filled the same way and held by the scene from
+        /// then on; a prefab or template is kept apart, as the original of its copies. The rest is filled as
+        /// <see cref="FillSerializedFields"/> fills a scene's.
         /// </summary>
         private static void FillPart(Component target, List<MonoBehaviour> scene, PlayerController[] players, int depth)
         {
@@ -111,30 +128,52 @@ namespace Player
             foreach (var field in fields)
             {
                 var type = field.FieldType;
-                if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
-                var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
-                var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
-                    .Where(c => type.IsInstanceOfType(c) && scene.Contains(c));
-                var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
-                if (existing) { field.SetValue(target, existing); continue; }
-                if (depth == 0) continue;
-                var part = (MonoBehaviour)Part(type, target.transform, field.Name);
-                field.SetValue(target, part);
+                if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
                 bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
-                if (!original) scene.Add(part);
-                FillPart(part, scene, players, depth - 1);
-                if (original) part.gameObject.SetActive(false);
+                if (script && !original)
+                {
+                    var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
+                    var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
+                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c));
+                    var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
+                    if (existing) { field.SetValue(target, existing); continue; }
+                }
+                if (depth == 0) continue;
+                var part = Part(type, original ? Originals(target) : target.transform, field.Name);
+                field.SetValue(target, part);
+                if (!script) continue;
+                if (!original) scene.Add((MonoBehaviour)part);
+                FillPart((Component)part, scene, players, depth - 1);
             }
             FillSerializedFields(target, scene);
         }
 
+        /// <summary>
+        /// Where a scene's prefabs and templates are kept: an inactive object under its root, so that each original is
+        /// itself active (as are the copies made of it) but does not run.
+        /// </summary>
+        private static Transform Originals(Component sceneObject)
+        {
+            var root = sceneObject.transform.root;
+            var holder = root.Find(OriginalsName);
+            if (holder) return holder;
+            holder = new GameObject(OriginalsName).transform;
+            holder.gameObject.SetActive(false);
+            holder.SetParent(root, false);
+            return holder;
+        }
+
+        private const string OriginalsName = "Originals";
+
         private static T Part<T>(Transform parent, string name) where T : Component => (T)Part(typeof(T), parent, name);
 
-        private static Component Part(Type type, Transform parent, string name)
+        private static UnityEngine.Object Part(Type type, Transform parent, string name)
         {
             // The scene's parts stand on its canvases, with rect transforms.
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent, false);
+            if (type == typeof(GameObject)) return go;
             // A part that requires an abstract component holds one of its kinds: the one named most like the part.
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (req.m_Type0 is Type required && required.IsAbstract && !go.GetComponent(required))

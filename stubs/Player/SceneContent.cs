@@ -95,6 +95,10 @@ namespace Player
             { "ResourceManager._toolPrefab", "Prefabs/Tool" },
             { "ResourceManager._cardBasicPrefab", "Prefabs/CardBasic" },
             { "ResourceManager._cardUIPrefab", "Prefabs/CardUI" },
+            { "FXManager._standardFXEventPrefab", "Prefabs/FXEvent" },
+            // Indexed by badge type: damage, poison, burn, buff, debuff.
+            { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
+            { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
         };
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
@@ -115,7 +119,8 @@ namespace Player
         /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
         /// serializable classes the engine already fills): a reference to another scene object of the field's type
         /// points at it; a settings asset is the Resources data file of its type (else a blank asset); a prefab that
-        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other;
+        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other (an
+        /// array of prefabs lists its files, separated by ';');
         /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
         /// field, with the field's component type. A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
@@ -130,6 +135,14 @@ namespace Player
             foreach (var field in SerializedFields(target.GetType()))
             {
                 var type = field.FieldType;
+                if (type.IsArray && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var files) && ((Array)field.GetValue(target)).Length == 0)
+                {
+                    var prefabs = files.Split(';').Select(file => LoadPrefab(file, type.GetElementType(), depth)).ToArray();
+                    var array = Array.CreateInstance(type.GetElementType(), prefabs.Length);
+                    Array.Copy(prefabs, array, prefabs.Length);
+                    field.SetValue(target, array);
+                    continue;
+                }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
                 {
                     var part = field.GetValue(target);
@@ -144,13 +157,8 @@ namespace Player
                     value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
                     value = existing;
-                else if (ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
-                {
+                else if (ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var prefab) && LoadPrefab(prefab, type, depth) is UnityEngine.Object shipped)
                     value = shipped;
-                    var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
-                    var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
-                    foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
-                }
                 else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     value = Placeholder(field.Name, type, owner);
@@ -162,6 +170,17 @@ namespace Player
                 if (string.IsNullOrEmpty(value.name)) value.name = field.Name;
                 field.SetValue(target, value);
             }
+        }
+
+        /// <summary>A prefab shipped as a data file, its parts filled in turn and pointing at each other.</summary>
+        private static UnityEngine.Object LoadPrefab(string file, Type type, int depth)
+        {
+            var shipped = Resources.Load(file, type);
+            if (!shipped) return null;
+            var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+            var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
+            foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
+            return shipped;
         }
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)

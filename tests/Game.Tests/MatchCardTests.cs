@@ -329,5 +329,45 @@ namespace Game.Tests
 
             Assert.Equal(new[] { first, later, trainer, energy, null }, hand);
         }
+
+        // Job 44: an attack's damage result from the server, as NetworkMatchController hands it on, hits both creatures: each
+        // FX event lands, shows its damage on the card and reports back, so the operation completes (well within its 6 s
+        // time-out) and the queue settles. (The start-up's FX manager, with the board's FX view of the Match scene, the
+        // blank attack effects and its event prefab; the resource manager pools the cards' badges.)
+        [Fact]
+        public void AttackDamageResultShowsOnEachCreatureHitAndTheQueueMovesOn()
+        {
+            Match();
+            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
+            new GameObject("RainierAudio").AddComponent<RainierAudio>().enabled = false;
+            var resources = ManagerSingleton<ResourceManager>.instance;
+            Player.SceneContent.FillSerializedFields(resources, new List<MonoBehaviour>());
+            resources.enabled = true;
+            var fx = new GameObject("FXManager").AddComponent<FXManager>();
+            Player.SceneContent.FillSerializedFields(fx, new List<MonoBehaviour>());
+            fx.StartCoroutine(fx.InitializeManager());
+            Assert.True(Engine.RunUntil(() => fx._isDoneLoading && fx._board3dViewController, 3000));
+            var local = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL);
+            var opponent = MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT);
+            var attacker = Card("st1_1");
+            var active = Card("st1_1", 1, PlayerID.OPPONENT);
+            var benched = Card("st1_1", 2, PlayerID.OPPONENT);
+            attacker.SetOwnership(local.active);
+            active.SetOwnership(opponent.active);
+            benched.SetOwnership(opponent.bench);
+            Engine.RunFrames(5);
+            var damage = new ApplyDamageModification { isFinal = true, actionType = ActionType.ATTACK, actionOriginEntityID = attacker.entityID };
+            foreach (var (card, tens) in new[] { (active, 3), (benched, 1) })
+                damage.appliedDamageDeltas.Add(new ApplyDamageModification.AppliedDamageDelta { cardAddress = new CardAddress { entityID = card.entityID }, damageAmount = tens * 10, finalDamageAmount = tens });
+            var result = new MatchOperationResult { operationStatus = OperationStatus.OPERATION_SUCCESS, playerOperation = new PlayerOperation() };
+            result.actionModifications.Add(damage);
+
+            MatchNetworkParser.QueueNetworkOperation(result, result.actionModifications);
+            Assert.True(MatchNetworkParser.PerformingAnimations());
+            Assert.True(Engine.RunUntil(() => !MatchNetworkParser.PerformingAnimations(), 150, 1f / 30));
+
+            Assert.Equal(3, active.health.GetCurrentTensDamage());
+            Assert.Equal(1, benched.health.GetCurrentTensDamage());
+        }
     }
 }

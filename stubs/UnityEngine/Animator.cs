@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator and Animation keep parameters and the state last played (no animation is evaluated).
+// Stand-in for the Unity engine: the Animator runs its controller's states, transitions and StateMachineBehaviours (no animation is evaluated); Animation keeps its clips.
 using System;
 using System.Collections.Generic;
 
@@ -15,22 +15,59 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_Hash;
+        internal int m_FullHash;
         internal float m_Length;
         internal float m_NormalizedTime;
 
         public int shortNameHash => m_Hash;
+        public int fullPathHash => m_FullHash;
         public float length => m_Length;
         public float normalizedTime => m_NormalizedTime;
-        public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
+        public bool IsName(string name) => Animator.StringToHash(name) == m_Hash || Animator.StringToHash(name) == m_FullHash;
     }
 
     public class Animator : Behaviour
     {
+        static readonly List<Animator> s_Running = new List<Animator>();
+
         readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
         readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+        readonly Dictionary<string, StateMachineBehaviour[]> m_Behaviours = new Dictionary<string, StateMachineBehaviour[]>();
+        RuntimeAnimatorController m_Controller;
+        [NonSerialized] RuntimeAnimatorController m_Bound;
+        [NonSerialized] RuntimeAnimatorController.State m_Current;
+        [NonSerialized] RuntimeAnimatorController.State m_Pending;
+        [NonSerialized] float m_Time;
+        [NonSerialized] float m_PendingTime;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Animator() { s_Running.Add(this); }
+
         public float speed { get; set; } = 1f;
+
+        /// <summary>Assigning a controller makes this Animator's own behaviours from the states' data and resets the parameters
+        /// to the controller's; the default state is entered at the next animator update while the Animator is enabled.</summary>
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_Controller;
+            set
+            {
+                m_Controller = value;
+                Bind();
+            }
+        }
+
+        void Bind()
+        {
+            if (ReferenceEquals(m_Bound, m_Controller)) return;
+            m_Bound = m_Controller;
+            m_Current = m_Pending = null;
+            m_Behaviours.Clear();
+            if (m_Controller == null) return;
+            foreach (var p in m_Controller.parameters)
+                m_Parameters[StringToHash(p.Key)] = p.Value == AnimatorControllerParameterType.Float ? 0f : p.Value == AnimatorControllerParameterType.Int ? (object)0 : false;
+            foreach (var state in m_Controller.states)
+                m_Behaviours[state.name] = state.CreateBehaviours();
+        }
 
         public static int StringToHash(string name)
         {
@@ -49,23 +86,146 @@ namespace UnityEngine
         public bool GetBool(int id) => m_Parameters.TryGetValue(id, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => m_Parameters[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => m_Parameters[id] = value;
+        public int GetInteger(string name) => GetInteger(StringToHash(name));
+        public int GetInteger(int id) => m_Parameters.TryGetValue(id, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => m_Parameters[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Parameters[id] = value;
-        public float GetFloat(string name) => m_Parameters.TryGetValue(StringToHash(name), out var v) && v is float f ? f : 0f;
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => m_Parameters.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => m_Parameters[id] = true;
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => m_Parameters.Remove(id);
+        public void ResetTrigger(int id) => m_Parameters[id] = false;
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
         public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash) => Play(stateNameHash, -1, 0f);
         public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
-        public void Play(int stateNameHash, int layer, float normalizedTime) => m_States[Math.Max(0, layer)] = stateNameHash;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new AnimatorStateInfo { m_Hash = m_States.TryGetValue(layerIndex, out var h) ? h : 0, m_Length = 0f, m_NormalizedTime = 1f };
+        /// <summary>With a controller, the state of that name is entered at the next animator update (an unknown name is
+        /// refused with a warning); with none, the state is only recorded.</summary>
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            if (m_Controller == null)
+            {
+                m_States[Math.Max(0, layer)] = stateNameHash;
+                return;
+            }
+            var state = m_Controller.Find(stateNameHash);
+            if (state == null)
+            {
+                Debug.LogWarning($"Animator.GotoState: State could not be found ({name})");
+                return;
+            }
+            m_Pending = state;
+            m_PendingTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            if (m_Controller == null)
+                return new AnimatorStateInfo { m_Hash = m_States.TryGetValue(layerIndex, out var h) ? h : 0, m_Length = 0f, m_NormalizedTime = 1f };
+            if (m_Current == null) return default;
+            return new AnimatorStateInfo
+            {
+                m_Hash = StringToHash(m_Current.name),
+                m_FullHash = StringToHash("Base Layer." + m_Current.name),
+                m_Length = m_Current.length,
+                m_NormalizedTime = m_Current.length > 0f ? m_Time / m_Current.length : (m_Time > 0f ? 1f : 0f)
+            };
+        }
+
+        /// <summary>The engine's animation update, after Update and the coroutines, before LateUpdate.</summary>
+        internal static void UpdateAll(float deltaTime)
+        {
+            s_Running.RemoveAll(a => a.m_Destroyed);
+            foreach (var animator in s_Running.ToArray())
+                if (animator.m_Controller != null && animator.isActiveAndEnabled)
+                {
+                    animator.Bind();
+                    animator.Tick(deltaTime);
+                }
+        }
+
+        /// <summary>One update: enter the default state or the one played, else follow the first transition whose
+        /// conditions hold (any-state transitions first; the triggers it uses are consumed), else advance the state's time
+        /// and call its behaviours' OnStateUpdate.</summary>
+        void Tick(float deltaTime)
+        {
+            if (m_Current == null && m_Pending == null) m_Pending = m_Controller.Find(StringToHash(m_Controller.defaultState));
+            if (m_Current == null && m_Pending == null) return;
+            if (m_Pending != null)
+            {
+                var target = m_Pending;
+                float time = m_PendingTime * target.length;
+                m_Pending = null;
+                m_PendingTime = 0f;
+                Switch(target, time);
+                return;
+            }
+            foreach (var t in m_Controller.transitions)
+            {
+                if (t.from != "Any State" && t.from != m_Current.name) continue;
+                if (t.atEnd && GetCurrentAnimatorStateInfo(0).normalizedTime < 1f) continue;
+                if (!t.atEnd && t.conditions.Count == 0) continue;
+                if (!t.conditions.TrueForAll(Holds)) continue;
+                foreach (var c in t.conditions)
+                    if (m_Controller.parameters.TryGetValue(c.parameter, out var type) && type == AnimatorControllerParameterType.Trigger)
+                        ResetTrigger(c.parameter);
+                var target = m_Controller.Find(StringToHash(t.to));
+                if (target == null) throw new InvalidOperationException($"Animator controller {m_Controller.name}: no state {t.to}");
+                Switch(target, 0f);
+                return;
+            }
+            m_Time += deltaTime * speed;
+            var info = GetCurrentAnimatorStateInfo(0);
+            foreach (var b in m_Behaviours[m_Current.name]) b.OnStateUpdate(this, info, 0);
+        }
+
+        void Switch(RuntimeAnimatorController.State target, float time)
+        {
+            if (m_Current != null)
+            {
+                var exitInfo = GetCurrentAnimatorStateInfo(0);
+                foreach (var b in m_Behaviours[m_Current.name]) b.OnStateExit(this, exitInfo, 0);
+            }
+            m_Current = target;
+            m_Time = time;
+            var info = GetCurrentAnimatorStateInfo(0);
+            foreach (var b in m_Behaviours[target.name])
+            {
+                if (m_Current != target || m_Controller == null) return;
+                b.OnStateEnter(this, info, 0);
+            }
+        }
+
+        bool Holds(RuntimeAnimatorController.Condition c)
+        {
+            int id = StringToHash(c.parameter);
+            m_Parameters.TryGetValue(id, out var v);
+            float value = v is float f ? f : v is int i ? i : v is bool b && b ? 1f : 0f;
+            switch (c.mode)
+            {
+                case AnimatorConditionMode.If: return value != 0f;
+                case AnimatorConditionMode.IfNot: return value == 0f;
+                case AnimatorConditionMode.Greater: return value > c.threshold;
+                case AnimatorConditionMode.Less: return value < c.threshold;
+                case AnimatorConditionMode.Equals: return value == c.threshold;
+                case AnimatorConditionMode.NotEqual: return value != c.threshold;
+            }
+            return false;
+        }
+    }
+
+    public enum AnimatorConditionMode
+    {
+        If = 1,
+        IfNot = 2,
+        Greater = 3,
+        Less = 4,
+        Equals = 6,
+        NotEqual = 7
     }
 
     public class Animation : Behaviour

@@ -163,8 +163,53 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>An Animator controller as its plain data file describes it: parameters by name and type, the default state,
+    /// states (name, length in seconds, behaviours by type name with their serialized fields) and transitions (from a state
+    /// or "Any State", on conditions over the parameters or on reaching the state's end).</summary>
     public class RuntimeAnimatorController : Object
     {
+        [SerializeField] internal Dictionary<string, AnimatorControllerParameterType> parameters = new Dictionary<string, AnimatorControllerParameterType>();
+        [SerializeField] internal string defaultState;
+        [SerializeField] internal List<State> states = new List<State>();
+        [SerializeField] internal List<Transition> transitions = new List<Transition>();
+
+        internal State Find(int hash) => states.Find(s => Animator.StringToHash(s.name) == hash || Animator.StringToHash("Base Layer." + s.name) == hash);
+
+        internal sealed class State
+        {
+            public string name;
+            public float length;
+            public List<Newtonsoft.Json.Linq.JObject> behaviours = new List<Newtonsoft.Json.Linq.JObject>();
+
+            /// <summary>Each Animator gets its own behaviours: the type named by "type", with the other fields filled.</summary>
+            internal StateMachineBehaviour[] CreateBehaviours() => behaviours.ConvertAll(data =>
+            {
+                string typeName = (string)data["type"];
+                Type type = null;
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    if ((type = assembly.GetType(typeName)) != null) break;
+                if (type == null || !typeof(StateMachineBehaviour).IsAssignableFrom(type))
+                    throw new InvalidOperationException($"State {name}: no StateMachineBehaviour {typeName}");
+                var behaviour = (StateMachineBehaviour)ScriptableObject.CreateInstance(type);
+                Newtonsoft.Json.JsonConvert.PopulateObject(data.ToString(), behaviour, UnityJson.Settings);
+                return behaviour;
+            }).ToArray();
+        }
+
+        internal sealed class Transition
+        {
+            public string from;
+            public string to;
+            public bool atEnd;
+            public List<Condition> conditions = new List<Condition>();
+        }
+
+        internal sealed class Condition
+        {
+            public string parameter;
+            public AnimatorConditionMode mode;
+            public float threshold;
+        }
     }
 
     public class AnimationClip : Object

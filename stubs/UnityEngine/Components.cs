@@ -109,12 +109,23 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { m_Materials = new[] { value }; m_Instanced = false; } }
+        static Material s_Default;
+
+        /// <summary>A renderer with no material answers the engine's default one, made on first read.</summary>
+        public Material sharedMaterial
+        {
+            get
+            {
+                if (m_Materials.Length == 0) m_Materials = new[] { s_Default ?? (s_Default = new Material { name = "Default-Material" }) };
+                return m_Materials[0];
+            }
+            set { m_Materials = new[] { value }; m_Instanced = false; }
+        }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = value ?? new Material[0]; m_Instanced = false; } }
 
         public Material material
         {
-            get { Instance(); return sharedMaterial; }
+            get { _ = sharedMaterial; Instance(); return sharedMaterial; }
             set => sharedMaterial = value;
         }
 

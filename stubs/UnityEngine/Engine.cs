@@ -51,6 +51,7 @@ namespace UnityEngine
             MainThreadContext.Instance.Execute();
             ProcessCoroutines(false);
             ProcessOperations();
+            Animator.UpdateAll(deltaTime);
             foreach (var mb in s_Behaviours.ToArray())
                 if (!mb.m_Destroyed && mb.m_Live && mb.m_Started) Call(mb, "LateUpdate");
             ProcessCoroutines(true);

@@ -60,9 +60,9 @@ namespace Game.Tests
             Assert.True(loading.GetBool("LoadStart"));
         }
 
-        // Job 41, up to the versus animation's idle state (the additive scene's Animator controller reaches it; the intro
-        // poses then wait for the avatar controllers): names and catchphrase shown, and the versus screen opened once the
-        // opponent avatar load reports back.
+        // Job 41, up to the versus animation's idle state (the intro poses then wait for the avatar controllers): names and
+        // catchphrase shown, the versus screen opened once the opponent avatar load reports back, and the group's Animator,
+        // running its controller, playing the intro into the idle state the screen waits for.
         [Fact]
         public void VersusScreenShowsBothPlayersAndOpensWhenTheOpponentAvatarIsLoaded()
         {
@@ -92,12 +92,18 @@ namespace Game.Tests
             }
             Set(versus, "playerCatchphrase", new GameObject("playerCatchphrase").AddComponent<LANNOLIX.Localization.LocText>());
             Set(versus, "versusScreen", screen);
-            Set(versus, "animation", go.AddComponent<Animator>());
+            var animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/VersusScreenGroup");
+            Set(versus, "animation", animator);
             go.SetActive(true);
             Engine.Step();
 
             Assert.Equal(("Ash", "Bot", "Hi there!"), (texts[0].text, texts[1].text, texts[2].text));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
             Assert.True(Engine.RunUntil(() => screen.activeSelf, 10));
+            Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.5f, 60));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
+            Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn_Idle"), 60));
         }
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory

@@ -182,7 +182,7 @@ public class FTUEManager : ManagerSingleton<FTUEManager>
         }
     }
 
-    public Checkpoint2DeckInfo requiredDecks {get; private set; }
+    public Checkpoint2DeckInfo requiredDecks {get; private set; } = new Checkpoint2DeckInfo();
 
     public override List<Type> Dependencies
     {
@@ -215,7 +215,7 @@ public class FTUEManager : ManagerSingleton<FTUEManager>
     [SerializeField] private string headerLocID;
 
     private List<string> battleDetailLocIDs;
-    private Dictionary<string, int> battleCheckpoints;
+    private Dictionary<string, int> battleCheckpoints = new Dictionary<string, int>();
     private int firstBattleCheckpoint;
     private int numBattles;
     private int questCheckpoint;

@@ -180,7 +180,7 @@ namespace UnityEngine
             }
             m_Time += deltaTime * speed;
             var info = GetCurrentAnimatorStateInfo(0);
-            foreach (var b in m_Behaviours[m_Current.name]) b.OnStateUpdate(this, info, 0);
+            foreach (var b in m_Behaviours[m_Current.name]) Send(() => b.OnStateUpdate(this, info, 0), b);
         }
 
         void Switch(RuntimeAnimatorController.State target, float time)
@@ -188,7 +188,7 @@ namespace UnityEngine
             if (m_Current != null)
             {
                 var exitInfo = GetCurrentAnimatorStateInfo(0);
-                foreach (var b in m_Behaviours[m_Current.name]) b.OnStateExit(this, exitInfo, 0);
+                foreach (var b in m_Behaviours[m_Current.name]) Send(() => b.OnStateExit(this, exitInfo, 0), b);
             }
             m_Current = target;
             m_Time = time;
@@ -196,8 +196,15 @@ namespace UnityEngine
             foreach (var b in m_Behaviours[target.name])
             {
                 if (m_Current != target || m_Controller == null) return;
-                b.OnStateEnter(this, info, 0);
+                Send(() => b.OnStateEnter(this, info, 0), b);
             }
+        }
+
+        /// <summary>A behaviour's exception is logged, as the engine does, and the update goes on.</summary>
+        static void Send(Action message, StateMachineBehaviour behaviour)
+        {
+            try { message(); }
+            catch (Exception e) { Debug.LogException(e, behaviour); }
         }
 
         bool Holds(RuntimeAnimatorController.Condition c)

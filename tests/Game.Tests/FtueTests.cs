@@ -12,59 +12,168 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 56-57: the tutorial state machine and its scripted match. The real FTUE controller graph is a bundle asset; the
-    // test's bundle holds an empty controller, and the states are entered by hand as the graph would enter them.
+    // Jobs 56-57: the tutorial state machine and its scripted match. FTUEManager's Animator runs the shipped controller
+    // of the server's tutorial version (src/Resources/ftuecontrollers/FTUEController_1.json) with the game's FTUE states.
     public class FtueTests : EngineTest
     {
-        private readonly string bundle = Path.Combine(AppContext.BaseDirectory, "Resources", "ftuecontrollers");
-
-        public override void Dispose()
+        // The main menu scene as the tutorial finds it (portrait), after the start-up (MatchmakingTests.StartHub): RainierManager's main menu controller with its
+        // navigation, blockers and the shop screen's drag detection; the overlay manager with its input blocker and
+        // overflow menu; the dialogue manager with its parts (the floating chatbox the controller's lines use); the
+        // inventory and avatar managers; and the FTUE manager with its Animator (off until the main menu is up) and its
+        // battle window. Its final checkpoint is set as the controller's setup state gives it, since FTUEManager reads it
+        // before loading the controller.
+        private static (FTUEManager ftue, Animator fsm, FTUEManagerParts battle, DialogueManager dialogue, OverlayManager overlays) MainMenu(int checkpoint)
         {
-            base.Dispose();
-            Directory.Delete(bundle, true);
-        }
-
-        [Fact]
-        public void CheckpointStateSavesProgressOnTheServerAndAdvancesTheTutorial()
-        {
-            Directory.CreateDirectory(bundle);
-            File.WriteAllText(Path.Combine(bundle, "FTUEController_v2.json"), "{}");
-            LocalServer.Instance.Profile.ftueVersion = "v2";
-            LocalServer.Instance.Profile.ftueCheckpoint = 3;
+            Screen.width = 1080;
+            Screen.height = 1920;
+            LocalServer.Instance.Profile.ftueCheckpoint = checkpoint;
+            T Hidden<T>(string name) where T : Component
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                return go.AddComponent<T>();
+            }
+            MatchmakingTests.StartHub();
             new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
+            new GameObject("Avatars").AddComponent<AvatarManager>();
+            var rainier = new GameObject("Rainier").AddComponent<RainierManager>();
+            rainier.popupBlocker = Hidden<ClickBlocker>("PopupBlocker");
+            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
+            menu.enabled = false;
+            menu.navigation = Make<MainMenuNavigation_P>("Navigation");
+            Set(menu.navigation, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB"));
+            menu.blocker = Hidden<ClickBlocker>("Blocker");
+            menu.overlayBlocker = Hidden<ClickBlocker>("OverlayBlocker");
+            menu.shopScreenButtonController = Hidden<ShopScreenButtonController>("ShopButtons");
+            menu.shopScreenButtonController.DragDetection = Hidden<DragDetection>("Drag");
+            menu.leagueTowerController = Hidden<HUBLeagueTowerController>("LeagueTower");
+            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.gameObject.AddComponent<InvisibleUIRaycastTarget>();
+            overlays.overflowMenu = Hidden<HUBOverflowMenuController>("Overflow");
+            Set(overlays.overflowMenu, "_myOverlayScreenGroup", Hidden<OverlayScreenGroup>("OverflowGroup"));
+
+            var dialogue = new GameObject("Dialogue").AddComponent<DialogueManager>();
+            dialogue.enabled = false;
+            foreach (string field in new[] { "portraitParts", "landscapeParts" })
+            {
+                var parts = Hidden<DialogueManagerParts>(field);
+                foreach (string box in new[] { "canvas", "floatingChatbox", "floatingArrow", "avatarUpBox", "avatarUpArrow", "avatarDownBox", "avatarDownArrow", "overflowButton" })
+                    Set(parts, box, new GameObject(box, typeof(RectTransform)));
+                parts.floatingText = Text("floatingText", parts.transform);
+                parts.professor = Make<BIO_AvatarView>("Professor");
+                Set(parts.professor, "frameAnimator", parts.professor.gameObject.AddComponent<Animator>());
+                parts.invisibleTarget = Make<InvisibleUIRaycastTarget>("TapTarget");
+                Set(dialogue, field, parts);
+            }
+            dialogue.StartCoroutine(dialogue.InitializeManager());
 
             var go = new GameObject("FTUE");
             go.SetActive(false);
             var fsm = go.AddComponent<Animator>();
+            fsm.enabled = false;
             var ftue = go.AddComponent<FTUEManager>();
-            foreach (string parts in new[] { "portraitParts", "landscapeParts" })
+            FTUEManagerParts battle = null;
+            foreach (string field in new[] { "portraitParts", "landscapeParts" })
             {
-                var p = new GameObject(parts).AddComponent<FTUEManagerParts>();
+                var p = new GameObject(field).AddComponent<FTUEManagerParts>();
                 p.battleCanvas = new GameObject("BattleCanvas");
-                Set(ftue, parts, p);
+                p.battleOverlay = Make<OverlayScreenGroup>("BattleOverlay");
+                p.battleOverlay.blurOnOpen = false;
+                p.battleOverlay.gameObject.AddComponent<EnabledAnimation>();
+                p.battleOverlay.gameObject.AddComponent<AnimatedSetActive>();
+                p.battleText = Text("BattleText", p.transform);
+                p.battleCountText = Text("BattleCount", p.transform);
+                p.playButton = Make<UnityEngine.UI.Button>("Play", p.transform);
+                p.skipThisButton = Make<UnityEngine.UI.Button>("SkipThis", p.transform);
+                p.skipAllButton = Make<UnityEngine.UI.Button>("SkipAll", p.transform);
+                Set(ftue, field, p);
+                battle = battle ?? p;
             }
+            Set(ftue, "headerLocID", "ftue_battle_header");
             go.SetActive(true);
-            ftue.SetupCheckpoints(4, 5, 6, 7, 10);
+            ftue.SetupCheckpoints(1, 2, 2, 2, 3);
             ftue.StartCoroutine(ftue.InitializeManager());
-            Assert.True(Engine.RunUntil(() => ftue.isInitialized, 30));
-            Assert.Equal(3, ftue.checkpoint);
-            Assert.NotNull(fsm.runtimeAnimatorController);
+            Assert.True(Engine.RunUntil(() => ftue.isInitialized && dialogue.isInitialized, 30));
+            return (ftue, fsm, battle, dialogue, overlays);
+        }
 
-            var step = ScriptableObject.CreateInstance<FTUECheckpoint>();
-            Set(step, "checkpoint", 5);
-            step.OnStateEnter(fsm, default, 0);
-            Engine.RunFrames(2);
+        private static bool In(Animator fsm, string state) => fsm.GetCurrentAnimatorStateInfo(0).IsName(state);
 
-            Assert.Equal(5, LocalServer.Instance.Profile.ftueCheckpoint);
-            Assert.Equal(5, ftue.checkpoint);
-            Assert.True(fsm.GetBool("NextCheckpoint"));
+        // Job 56: a new player (checkpoint 0) gets the tutorial; once the main menu is up its Animator runs the setup (the
+        // tutorial deck saved), the opening dialogue (tapped through), the forced play screen and checkpoint 1 (saved on
+        // the server before the graph moves on), then the first battle's window, whose Play button starts the forced PVE
+        // match with input blocked. (Stops there: the server stand-in's matchmaking refuses a request without a deck, which
+        // FTUEForceMatch sends; the match itself is played by the match scene, see job 57.)
+        [Fact]
+        public void NewPlayerRunsTheTutorialFromItsOpeningToTheForcedMatch()
+        {
+            var (ftue, fsm, battle, dialogue, overlays) = MainMenu(0);
+            Assert.True(ftue.runFTUE);
+            Assert.Equal("FTUEController_1", fsm.runtimeAnimatorController.name);
+            Engine.RunFrames(5);
+            Assert.Equal(0, fsm.GetCurrentAnimatorStateInfo(0).shortNameHash);
+
+            fsm.enabled = true; // as FTUEManager.WaitToEnable does once the main menu's transition is over
+            Assert.True(Engine.RunUntil(() => In(fsm, "Welcome"), 10));
+            var decks = new Dictionary<string, SharedSDKUtils.DeckInfo>();
+            RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
+            Assert.Contains(decks.Values, d => d.deckDefinitionID == "ftue_deck" && d.size == 20 && d.cards["st1_5"] == 12);
+
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
+            for (int tap = 0; tap < 4 && In(fsm, "Welcome"); tap++)
+            {
+                dialogue.NextSpeaker();
+                Engine.RunFrames(3);
+            }
+            Assert.True(Engine.RunUntil(() => In(fsm, "BattleWindow"), 30));
+            Assert.Equal(1, LocalServer.Instance.Profile.ftueCheckpoint);
+            Assert.Equal(1, ftue.checkpoint);
+            Assert.True(battle.battleCanvas.activeSelf);
+            Assert.True(overlays.IsCurrentOverlay(battle.battleOverlay));
+
+            ftue.PlayBattle();
+            Assert.False(battle.battleCanvas.activeSelf);
+            Assert.True(Engine.RunUntil(() => In(fsm, "ForceMatch"), 5));
+            Assert.True(overlays.GetComponent<InvisibleUIRaycastTarget>().raycastTarget);
+        }
+
+        public override void Dispose()
+        {
+            Rainier.Deck.DeckValidation.DeckValidationUtils.ClearCache();
+            NetworkMatchController.Clear();
+            base.Dispose();
+        }
+
+        // Job 56: a player who saved checkpoint 2 (the first battle over) resumes at the closing dialogue and completes
+        // the tutorial, which saves the final checkpoint and stops the Animator; a player at the final checkpoint then
+        // gets no tutorial.
+        [Fact]
+        public void TutorialResumesAtTheSavedCheckpointCompletesAndIsSkippedOnceDone()
+        {
+            var (ftue, fsm, _, dialogue, _) = MainMenu(2);
+            fsm.enabled = true;
+            Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 10));
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
+            for (int tap = 0; tap < 3 && In(fsm, "Farewell"); tap++)
+            {
+                dialogue.NextSpeaker();
+                Engine.RunFrames(3);
+            }
+            Assert.True(Engine.RunUntil(() => !fsm.enabled, 10));
+            Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
+            Assert.False(ftue.runFTUE);
+            Assert.Null(fsm.runtimeAnimatorController);
+
+            Engine.Reset();
+            var (again, againFsm, _, _, _) = MainMenu(3);
+            Assert.False(again.runFTUE);
+            Assert.Null(againFsm.runtimeAnimatorController);
         }
 
         // Job 57: a scripted tutorial step moves the bot's card in the server's match, then fires the tutorial's NextState.
         [Fact]
         public void TutorialBotStepPlacesItsCardThenAdvancesTheTutorial()
         {
-            Directory.CreateDirectory(bundle);
             LocalServer.Instance.Matches.Create("starter-deck", GameplayType.PVE.ToString(), GameMode.Standard.ToString());
             var results = new List<PlayerOperation>();
             Action<string, MatchOperationResult, List<ActionModification>> onResult = (id, r, m) => results.Add(r.playerOperation);

@@ -108,7 +108,7 @@ namespace Game.Tests
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory
         // and deck rules loaded.
-        private static void StartHub()
+        internal static void StartHub()
         {
             var login = new GameObject("Login").AddComponent<LoginManager>();
             login.loginData = new PTCSUtils.LoginData { UserData = { screen_name = "Ash", consent_age = "over" }, TokenData = { access_token = "token" } };

@@ -16,6 +16,10 @@ namespace LANNOLIX.Collections.Reorderable
             public TValue Value;
         }
 
+        /// <summary>Read from data, the dictionary holds the entries listed there only (not those its constructor seeds).</summary>
+        [System.Runtime.Serialization.OnDeserializing]
+        private void OnDeserializing(System.Runtime.Serialization.StreamingContext context) => Clear();
+
         /// <summary>The key that replaces a key already present when an entry is added in the editor.</summary>
         public virtual TKey GetUniqueKey(TKey duplicateKey)
         {

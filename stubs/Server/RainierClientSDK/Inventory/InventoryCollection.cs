@@ -137,6 +137,7 @@ namespace RainierClientSDK.source.Inventory.Deck
     {
         protected override Dictionary<string, DeckInfo> ServerStore => LocalServer.Instance.Decks;
 
-        protected override string KeyOf(DeckInfo item) => item.id;
+        /// <summary>A new deck (the tutorial's required deck) gets its id from the collection store when first updated.</summary>
+        protected override string KeyOf(DeckInfo item) => item.id ?? (item.id = item.collectionID = Guid.NewGuid().ToString());
     }
 }

@@ -64,6 +64,7 @@ namespace Player
             var english = new GameObject(LanguageButtonName).AddComponent<UnityEngine.UI.Button>();
             english.transform.SetParent(languagePanel.transform, false);
             english.onClick.AddListener(() => login.SelectLanguage("en"));
+            SetUpAnimators(root);
             root.SetActive(true);
             return gameManager;
         }

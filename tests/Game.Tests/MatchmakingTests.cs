@@ -62,7 +62,8 @@ namespace Game.Tests
 
         // Job 41, up to the versus animation's idle state (the intro poses then wait for the avatar controllers): names and
         // catchphrase shown, the versus screen opened once the opponent avatar load reports back, and the group's Animator,
-        // running its controller, playing the intro into the idle state the screen waits for.
+        // running its controller, playing the intro into the idle state the screen waits for before it closes the
+        // matchmaking overlay (which its own show/hide controller then plays out and turns off).
         [Fact]
         public void VersusScreenShowsBothPlayersAndOpensWhenTheOpponentAvatarIsLoaded()
         {
@@ -95,6 +96,13 @@ namespace Game.Tests
             var animator = go.AddComponent<Animator>();
             animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/VersusScreenGroup");
             Set(versus, "animation", animator);
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.gameObject.AddComponent<InvisibleUIRaycastTarget>();
+            var matchmaking = new GameObject("Matchmaking").AddComponent<EnabledAnimation>().gameObject.AddComponent<OverlayScreenGroup>();
+            matchmaking.gameObject.AddComponent<AnimatedSetActive>();
+            matchmaking.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+            matchmaking.blurOnOpen = false;
+            overlays.OpenOverlay(matchmaking);
             go.SetActive(true);
             Engine.Step();
 
@@ -103,7 +111,11 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => screen.activeSelf, 10));
             Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.5f, 60));
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
+            Assert.True(overlays.IsCurrentOverlay(matchmaking));
             Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn_Idle"), 60));
+            Engine.Step();
+            Assert.False(overlays.hasOverlayOpen);
+            Assert.True(Engine.RunUntil(() => !matchmaking.gameObject.activeSelf, 30));
         }
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory

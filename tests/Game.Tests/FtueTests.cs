@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using MatchLogic;
 using RainierClientSDK;
-using System.IO;
-using System.Reflection;
 using LANNOLIX.AssetBundleSystem;
 using StandInServer;
 using UnityEngine;
@@ -16,11 +14,11 @@ namespace Game.Tests
     // of the server's tutorial version (src/Resources/ftuecontrollers/FTUEController_1.json) with the game's FTUE states.
     public class FtueTests : EngineTest
     {
-        // The main menu scene as the tutorial finds it (portrait), after the start-up (MatchmakingTests.StartHub): RainierManager's main menu controller with its
-        // navigation, blockers and the shop screen's drag detection; the overlay manager with its input blocker and
-        // overflow menu; the dialogue manager with its parts (the floating chatbox the controller's lines use); the
-        // inventory and avatar managers; and the FTUE manager with its Animator (off until the main menu is up) and its
-        // battle window. Its final checkpoint is set as the controller's setup state gives it, since FTUEManager reads it
+        // The main menu scene as the tutorial finds it (portrait), after the start-up (MatchmakingTests.StartHub):
+        // RainierManager's main menu controller with its navigation, blockers and the shop screen's drag detection; the
+        // overlay manager with its input blocker and overflow menu; the dialogue manager with its parts (the floating
+        // chatbox the controller's lines use); the avatar manager; and the FTUE manager with its Animator (off until the
+        // main menu is up) and its battle window. Its final checkpoint is set as the controller's setup state gives it, since FTUEManager reads it
         // before loading the controller.
         private static (FTUEManager ftue, Animator fsm, FTUEManagerParts battle, DialogueManager dialogue, OverlayManager overlays) MainMenu(int checkpoint)
         {

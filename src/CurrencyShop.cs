@@ -31,9 +31,25 @@ public class CurrencyShop : MonoBehaviour
     
     private CurrencyShopContents shopContents;
     
+    private void Start()
+    {
+        Initialize();
+    }
+
+    /// <summary>
+    /// Creates one purchase item per coin and gem offer of the contents file, under its parent.
+    /// </summary>
     public void Initialize()
     {
         shopContents = JsonConvert.DeserializeObject<CurrencyShopContents>(currencyShopContentsFile.text);
+        foreach (CurrencyShopEntry entry in shopContents.CoinPurchaseOptions)
+        {
+            Instantiate(coinItemPrefab, coinItemParent).Setup(this, entry);
+        }
+        foreach (CurrencyShopEntry entry in shopContents.GemPurchaseOptions)
+        {
+            Instantiate(gemItemPrefab, gemItemParent).Setup(this, entry);
+        }
     }
 
     /// <summary>

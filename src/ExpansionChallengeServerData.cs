@@ -299,6 +299,7 @@ public class ExpansionChallengeServerData : MonoBehaviour
         switch (result.data.status)
         {
             case PurchaseProExpansionResult.Status.InsufficientFunds:
+            case PurchaseProExpansionResult.Status.MissingFunds:
                 System.Text.StringBuilder stringBuilderAmount = new System.Text.StringBuilder();
                 System.Text.StringBuilder stringBuilderMessage = new System.Text.StringBuilder();
                 // Builds one amount line and one advice line for each missing currency.

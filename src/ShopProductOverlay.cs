@@ -422,6 +422,15 @@ public class ShopProductOverlay : OverlayScreenGroup
                 break;
             default:
                 OverlayManager.instance.CloseAllOverlays();
+                // A purchase short of coins or crystals opens the currency page with the amounts missing.
+                response.missingFunds.TryGetValue(CurrencyType.Coins, out long coinsNeeded);
+                response.missingFunds.TryGetValue(CurrencyType.Crystals, out long crystalsNeeded);
+                if (coinsNeeded + crystalsNeeded > 0)
+                {
+                    OverlayManager.instance.OpenOverlay(OverlayManager.instance.shopOverlay);
+                    OverlayManager.instance.shopOverlay.Open((int)coinsNeeded, (int)crystalsNeeded);
+                    break;
+                }
                 string locText;
                 string msg;
                 string actionloc;

@@ -91,34 +91,47 @@ namespace Game.Tests
             Assert.Equal(1000f, overlay.GetCellViewSize(null, 1));
         }
 
-        // Job 25: the not-enough-currency overlay says what is missing and opens the currency page from the cached shop
-        // layout, creating it once and reusing it on later opens.
+        // Job 25: a shop purchase the server answers as short of coins and crystals opens the currency page from the shipped
+        // shop layout, saying what is missing; the page is created once and reused on later opens.
         [Fact]
-        public void NotEnoughCurrencyOverlaySaysWhatIsMissingAndShowsTheCurrencyPage()
+        public void PurchaseShortOfFundsOpensTheCurrencyPageWithTheAmountsMissing()
         {
-            string folder = Path.Combine(DataFolder, "ServerConfig");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "shoplayoutPages_0.0.json"), @"{ values: [ { keyName: 'Currency', content: {
-                titleLocID: 'shop_currency', SoftCurrencyItems: { titleLocID: 'shop_coins' }, HardCurrencyItems: { titleLocID: 'shop_crystals' } } } ] }");
-            LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+            var server = LocalServer.Instance;
+            server.Currencies[CurrencyType.Soft] = 100;
+            server.ShopOfferings["bundle"] = new RainierShopOffering
+                { shopOfferingId = "bundle", PriceEntry = { [CurrencyType.Soft] = "150", [CurrencyType.Hard] = "3" } };
             Start(new GameObject("Config").AddComponent<ConfigManager>());
+            new GameObject("Commerce").AddComponent<CommerceManager>();
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
+            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
+            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
             var template = Make<ShopPageCurrencyScreen>("CurrencyPage");
             Set(template, "softCurrencyCollection", Make<ShopProductCollection>("Coins", template.transform));
             Set(template, "hardCurrencyCollection", Make<ShopProductCollection>("Crystals", template.transform));
-            var overlay = Make<ShopPageOverlay>("ShopOverlay");
-            var text = Make<TMPro.TextMeshProUGUI>("Needed", overlay.transform);
-            var parent = Make<RectTransform>("Page", overlay.transform);
-            Set(overlay, "shopPage", template);
-            Set(overlay, "pageParent", parent);
-            Set(overlay, "currencyNeededText", text);
+            overlays.shopOverlay = Make<ShopPageOverlay>("ShopOverlay");
+            var text = Make<TMPro.TextMeshProUGUI>("Needed", overlays.shopOverlay.transform);
+            var parent = Make<RectTransform>("Page", overlays.shopOverlay.transform);
+            Set(overlays.shopOverlay, "shopPage", template);
+            Set(overlays.shopOverlay, "pageParent", parent);
+            Set(overlays.shopOverlay, "currencyNeededText", text);
+            var product = Make<ShopProductOverlay>("Product");
+            Set(product, "productDisplay", new ProductDisplay { itemSet = new ItemSetReference { itemSetId = "bundle" } });
+            Engine.Step();
 
-            overlay.Open(50, 3);
+            product.OnClickPurchase();
+            Engine.RunFrames(2);
+            Assert.True(overlays.IsCurrentOverlay(overlays.shopOverlay));
             Assert.Equal("You need 50 more coins and 3 more crystals.", text.text);
             Assert.Equal("shop_currency", Assert.Single(parent.GetComponentsInChildren<ShopPageCurrencyScreen>()).data.titleLocID);
-            overlay.Open(0, 7);
-            Assert.Equal("You need 7 more crystals.", text.text);
-            overlay.Open();
-            Assert.Equal("", text.text);
+            Assert.Equal(100, server.Currencies[CurrencyType.Soft]);
+
+            overlays.CloseAllOverlays();
+            server.Currencies[CurrencyType.Hard] = 5;
+            product.OnClickPurchase();
+            Engine.RunFrames(2);
+            Assert.True(overlays.IsCurrentOverlay(overlays.shopOverlay));
+            Assert.Equal("You need 50 more coins.", text.text);
             Assert.Single(parent.GetComponentsInChildren<ShopPageCurrencyScreen>());
         }
 
@@ -180,16 +193,33 @@ namespace Game.Tests
             Assert.Equal(300, server.Currencies[CurrencyType.Hard]);
         }
 
+        // The client's own funds check refuses the pass before the server is asked, and the challenge screen's purchase
+        // shows the insufficient-funds text with the amount missing.
         [Fact]
         public void ChallengePassShortOfFundsIsRefusedBeforeTheServerIsAsked()
         {
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
+            {
+                ["shop_insufficient_funds"] = "Missing: {0}", ["currency_crystals"] = "Crystals", ["currency_value_separator"] = "{1} {0}",
+                ["buy_more_crystals"] = "Buy crystals"
+            });
             WriteChallengeConfig(500, 0);
             LocalServer.Instance.Currencies[CurrencyType.Hard] = 200;
             LocalServer.Instance.ExpansionPassHardCost[false] = 0;
-            var result = BuyPass(StartChallenge(), false);
+            StartChallenge();
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
+            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
+            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
+            overlays.errorOverlay = Make<ErrorOverlay>("Error");
+            Set(overlays.errorOverlay, "errorLocText", Text("ErrorText", overlays.errorOverlay.transform));
+            var serverData = new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>();
+            Engine.Step();
 
-            Assert.Equal(PurchaseProExpansionResult.Status.MissingFunds, result.status);
-            Assert.Equal(300, result.missingFunds[CurrencyType.HardCurrency]);
+            serverData.StartCoroutine(serverData.PurchaseChallengePass(false, ActionGroupType.ACQUISITION));
+            Assert.True(Engine.RunUntil(() => overlays.IsCurrentOverlay(overlays.errorOverlay), 20));
+            Assert.Equal("Missing: 300 Crystals", overlays.errorOverlay.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim());
+            Assert.False(ExpansionChallengeManager.instance.ProfileData.hasChallengePass);
             Assert.Equal(200, LocalServer.Instance.Currencies[CurrencyType.Hard]);
         }
 
@@ -302,7 +332,7 @@ namespace Game.Tests
             (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         // The scene's generic modal drawer (a ModalDrawer with its message and button option prefabs) and the overlay
-        // manager's pending and error overlays; returns the currency shop with one item per offer of its JSON file.
+        // manager's pending and error overlays; the currency shop, when it starts, creates one item per offer of its JSON file.
         private (CurrencyShop shop, CurrencyPurchaseItem gems, CurrencyPurchaseItem coins, OverlayManager overlays) CurrencyShopScene()
         {
             var canvas = Make<Canvas>("Canvas");
@@ -357,19 +387,26 @@ namespace Game.Tests
 
             var shop = Make<CurrencyShop>("CurrencyShop", canvas.transform);
             Set(shop, "currencyShopContentsFile", new TextAsset(@"{
-                CoinPurchaseOptions: [ { currencyType: 1, currencyAmount: 500, purchaseName: 'coins_500', costType: 5, costAmount: 499 } ],
+                CoinPurchaseOptions: [ { currencyType: 1, currencyAmount: 500, purchaseName: 'coins_500', costType: 5, costAmount: 499 },
+                                       { currencyType: 1, currencyAmount: 1200, purchaseName: 'coins_1200', costType: 5, costAmount: 999 } ],
                 GemPurchaseOptions: [ { currencyType: 2, currencyAmount: 10, purchaseName: 'gems_10', costType: 1, costAmount: 1000 } ] }"));
-            shop.Initialize();
-            var contents = Field<CurrencyShopContents>(shop, "shopContents");
-            CurrencyPurchaseItem Item(CurrencyShopEntry entry)
+            CurrencyPurchaseItem Prefab(string name)
             {
-                var item = Make<CurrencyPurchaseItem>(entry.purchaseName, shop.transform);
+                var item = Make<CurrencyPurchaseItem>(name);
                 Set(item, "rewardAmountText", Make<TMPro.TextMeshProUGUI>("Reward", item.transform));
                 Set(item, "costAmountText", Make<TMPro.TextMeshProUGUI>("Cost", item.transform));
-                item.Setup(shop, entry);
                 return item;
             }
-            return (shop, Item(Assert.Single(contents.GemPurchaseOptions)), Item(Assert.Single(contents.CoinPurchaseOptions)), overlays);
+            var coinParent = Make<RectTransform>("Coins", shop.transform);
+            var gemParent = Make<RectTransform>("Gems", shop.transform);
+            Set(shop, "coinItemPrefab", Prefab("CoinItem"));
+            Set(shop, "gemItemPrefab", Prefab("GemItem"));
+            Set(shop, "coinItemParent", coinParent);
+            Set(shop, "gemItemParent", gemParent);
+            Engine.Step();
+            var coins = coinParent.GetComponentsInChildren<CurrencyPurchaseItem>();
+            Assert.Equal(new[] { 500, 1200 }, coins.Select(c => c.RewardAmount));
+            return (shop, Assert.Single(gemParent.GetComponentsInChildren<CurrencyPurchaseItem>()), coins[0], overlays);
         }
 
         // Clicks the item, waits for the confirm drawer to open and presses its confirm (or cancel) button.
@@ -383,7 +420,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
         }
 
-        // Job 26: each offer of the shop's JSON file shows its reward and price; a confirmed offer paid in coins is bought
+        // Job 26: the shop lists one item per offer of its JSON file, each showing its reward and price; a confirmed offer paid in coins is bought
         // on the server behind the pending overlay, and a cash offer is refused as unpaid (granted only once paid).
         [Fact]
         public void CurrencyShopBuysConfirmedCoinOfferAndRefusesUnpaidCashOffer()

@@ -321,10 +321,10 @@ public class test_modalpopup : MonoBehaviour
         {
             ret.Add(new CardDescriptionModalOption.CardDescriptionSetupData(
                 isPositive: UnityEngine.Random.Range(0, 2) == 0
-                , entityID: string.Format("sm9_{0:000}", UnityEngine.Random.Range(0, 240))
-                , cardID: string.Format("Card {0}", i)
+                , entityID: ""
+                , cardID: string.Format("sm9_{0:000}", UnityEngine.Random.Range(0, 240))
                 , actionSourceID: ""
-                , TitleText: "Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
+                , TitleText: string.Format("Card {0}", i)
                 , DescriptionText: "This is a card description! Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod temport..."
                 , "random"
                 )

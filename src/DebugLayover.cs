@@ -132,8 +132,11 @@ public class DebugLayover : MonoSingleton<DebugLayover> {
     /// Registers a debug command so that it can be accessed by the console and options like favorites.
     /// </summary>
     public void RegisterCommandDefinition(DebugCommandDefinition commandDefinition, bool addLinkedUiElements) {
-        // addLinkedUiElements is not read here. Only the registry entry is added.
+        // With addLinkedUiElements the command also gets its button (and argument inputs) at its layover path.
         commandRegistry.RegisterCommand(commandDefinition);
+        if (addLinkedUiElements) {
+            EasyDebug.AddUiElementsForCommandDefinition(commandDefinition);
+        }
     }
 
     /// <summary>

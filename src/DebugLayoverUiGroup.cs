@@ -37,6 +37,7 @@ public abstract class DebugLayoverUiGroup : MonoBehaviour
         
         this.uiPool = uiPool;
         this.parentLayover = parentLayover;
+        Initialize_Custom(parentLayover, uiPool, parentGroup);
         
         IsInitializing = false;
         IsInitialized = true;
@@ -52,11 +53,13 @@ public abstract class DebugLayoverUiGroup : MonoBehaviour
         if (IsVisible) return;
         
         SetVisibility(true);
+        Show_Custom();
     }
 
     public void Hide()
     {
         SetVisibility(false);
+        Hide_Custom();
 
         // The elements are returned to the pool whenever the group is hidden, so Show has to spawn
         // them again.

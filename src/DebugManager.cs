@@ -26,6 +26,11 @@ public class DebugManager : ManagerSingleton<DebugManager> {
 	protected override IEnumerator Initialize() {
 		// Forwards console messages into UnityEngine.Debug.Log
 		UnitySystemConsoleRedirector.Redirect();
+#if DEVELOPMENT_BUILD || UNITY_EDITOR
+		// Development builds carry the debug layover and its commands.
+		Instantiate(debugLayoverPrefab, transform);
+		RegisterRainierDebugCommands();
+#endif
 		yield break;
 	}
 	
@@ -71,12 +76,27 @@ public class DebugManager : ManagerSingleton<DebugManager> {
 	
 	private static void AddSceneUtilsCommands()
 	{
+		AddCommand("SceneUtils/{0}", "ReloadScene", () => instance.ReloadScene());
 	}
 	
 	private static void AddSettingsDebugCommands()
-	{ }
+	{
+		AddCommand("Settings/{0}", "PrintResolution", () => UnityEngine.Debug.Log(instance.PrintResolution()));
+	}
 	
 	private void AddPerformanceTrackingCommands() {
+		AddCommand("Performance/{0}", "PrintSpecs", () => UnityEngine.Debug.Log(PrintSpecs()));
+		AddCommand("Performance/{0}", "PrintMetrics", () => UnityEngine.Debug.Log(PrintMetrics()));
+	}
+
+	/// <summary>
+	/// Registers a command that runs the action and succeeds, with a button at its layover path.
+	/// </summary>
+	private static void AddCommand(string pathFormat, string name, Action action) {
+		MonoSingleton<DebugLayover>.instance.RegisterCommandDefinition(new DelegatedDebugCommand(pathFormat, name, () => {
+			action();
+			return DebugCommandDefinition.ResultCode.SUCCESS;
+		}), true);
 	}
 
 	private static void AddForcedExceptionCommands() {
@@ -95,8 +115,15 @@ public class DebugManager : ManagerSingleton<DebugManager> {
 		Time.timeScale = PlayerPrefs.GetFloat("TimeScale", 1f);
 	}
 	
+	/// <summary>
+	/// One command per environment the version info knows, e.g. "SwitchEnv_LOCAL".
+	/// </summary>
 	private void AddModernEnvironmentSelectionCommands()
-	{ }
+	{
+		foreach (ServerEnv serverEnv in GameVersionInfo.instance.serverEnvs) {
+			AddCommand("Environment/{0}", "SwitchEnv_" + serverEnv.envName, () => SwitchServerEnvironment(serverEnv));
+		}
+	}
 	
 	private static void AddLegacyDeviceFarmEnvironmentSelectionButtons() {
 	}

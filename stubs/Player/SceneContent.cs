@@ -57,6 +57,7 @@ namespace Player
             }
             // The telemetry service's object sits beside the managers in the scene.
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
+            GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));
             var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);

@@ -61,10 +61,13 @@ namespace UnityEngine
 
         public void LogException(Exception exception, Object context) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 
+        // The player's log goes to the process's standard output, not through System.Console, which the game may redirect into this log.
+        static readonly System.IO.TextWriter s_Out = new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
+
         static void Write(LogType type, string message, string stackTrace)
         {
             string prefix = type == LogType.Log ? "" : "[" + type + "] ";
-            Console.WriteLine(prefix + message + (type == LogType.Exception && stackTrace.Length > 0 ? "\n" + stackTrace : ""));
+            s_Out.WriteLine(prefix + message + (type == LogType.Exception && stackTrace.Length > 0 ? "\n" + stackTrace : ""));
             Application.RaiseLogMessage(message, stackTrace, type);
         }
     }

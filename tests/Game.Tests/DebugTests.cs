@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.SceneBuilding;
+using Player;
 
 namespace Game.Tests
 {
@@ -13,64 +13,54 @@ namespace Game.Tests
     public class DebugTests : EngineTest
     {
 
-        private static T Make<T>(string name, Component parent) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
-        // Job 67: the layover as its prefab holds it (canvas, navigation with the easy-debug and console screens, panel and
-        // persistent navigations) starts hidden; its toggle button opens it, and a command typed in the console and
-        // submitted is run and answered in the console text.
+        // Job 67 (and job 4's environment switch): in the development build the DebugManager creates its layover from
+        // the prefab and registers its commands as the start initializes it. The layover starts hidden and opens; its
+        // console answers typed commands (the built-in ones, the manager's, an unknown one), and an environment command
+        // switches the server environment and restarts the game.
         [Fact]
-        public void LayoverOpensAndTheConsoleRunsATypedCommand()
+        public void StartCreatesTheLayoverWhoseConsoleRunsCommandsAndSwitchesTheEnvironment()
         {
-            var go = new GameObject("DebugLayover");
-            go.SetActive(false);
-            var layover = go.AddComponent<DebugLayover>();
-            Set(layover, "debugLayoverCanvas", go.AddComponent<Canvas>());
-            Set(layover, "debugLayoverCanvasGroup", go.AddComponent<CanvasGroup>());
-            Set(layover, "unusedUiElementParent", Make<Transform>("Unused", layover));
-            var nav = Make<DebugLayoverNavigation>("Navigation", layover);
-            var screens = Make<DebugScreenNavigation>("Screens", nav);
-            Set(screens, "headerText", Make<TMPro.TextMeshProUGUI>("Header", screens));
-            var easy = Make<EasyDebugScreen>("EasyDebug", screens);
-            Set(easy, "screenCanvas", Make<Canvas>("Canvas", easy));
-            var console = Make<DebugConsoleScreen>("Console", screens);
-            Set(console, "screenCanvas", Make<Canvas>("Canvas", console));
-            console.consoleCanvas = Make<Canvas>("ConsoleCanvas", console);
-            console.consoleTMP = Make<TMPro.TextMeshProUGUI>("ConsoleText", console);
-            console.consoleScrollRect = Make<UnityEngine.UI.ScrollRect>("Scroll", console);
-            var input = Make<TMPro.TMP_InputField>("Input", console);
-            Set(console, "consoleInput", input);
-            Set(screens, "groups", new List<DebugLayoverScreen> { easy, console });
-            var panels = Make<DebugPanelNavigation>("Panels", nav);
-            Set(panels, "groups", new List<DebugLayoverPanel>());
-            Set(panels, "timedMessage", Make<TMPro.TextMeshProUGUI>("TimedMessage", panels));
-            var persistent = Make<DebugPersistentUiNavigation>("Persistent", nav);
-            Set(persistent, "groups", new List<DebugLayoverUiGroup>());
-            Set(nav, "screenNavigation", screens);
-            Set(nav, "panelNavigation", panels);
-            Set(nav, "persistentUiNavigation", persistent);
-            Set(layover, "navigation", nav);
-            go.SetActive(true);
-            Engine.Step();
-            Assert.False(layover.IsOpen);
+            var versions = LANNOLIX.Build.GameVersionInfo.instance;
+            versions.serverEnvs.Add(new LANNOLIX.Build.ServerEnv { envName = "STAGE", apiPath = "http://localhost:8081/" });
+            try
+            {
+                SceneContent.StartGame();
+                Assert.True(Engine.RunUntil(() => DebugManager.instance && DebugManager.instance.isInitialized, 600));
+                Engine.Step();
+                var first = GameManager.instance;
+                var layover = DebugLayover.instance;
+                Assert.NotNull(layover);
+                Assert.False(layover.IsOpen);
 
-            layover.Toggle();
-            Assert.True(layover.IsOpen && easy.IsVisible);
-            input.text = "ListCommands ShowParamInfo=false";
-            console.SubmitConsoleInput();
-            input.text = "Nope";
-            console.SubmitConsoleInput();
+                layover.Toggle();
+                Assert.True(layover.IsOpen && layover.EasyDebug.IsVisible);
+                var console = layover.DebugConsole;
+                var input = console.GetComponentInChildren<TMPro.TMP_InputField>(true);
+                foreach (var command in new[] { "ListCommands ShowParamInfo=false", "PrintHierarchy PrintCommands=false", "Nope" })
+                {
+                    input.text = command;
+                    console.SubmitConsoleInput();
+                }
+                var lines = console.consoleTMP.text.Split('\n').Select(l => l.Replace("<color=white>LOG: </color>", "")).ToList();
+                int listed = lines.IndexOf("Running: ListCommands ShowParamInfo=false");
+                Assert.Equal(new[] { "ListCommands", "ListVars", "Set", "RunLegacyCommand", "Clear", "PrintHierarchy", "SetVar",
+                    "PrintResolution", "SwitchEnv_LOCAL", "SwitchEnv_STAGE", "PrintSpecs", "PrintMetrics", "ReloadScene" }, lines.Skip(listed + 1).Take(13));
+                int hierarchy = lines.IndexOf("Running: PrintHierarchy PrintCommands=false");
+                Assert.Equal(new[] { "Root", "    Settings", "    Environment", "    Performance", "    SceneUtils" }, lines.Skip(hierarchy + 1).Take(5));
+                Assert.Equal(2, lines.Count(l => l == "Command completed with result: SUCCESS"));
+                Assert.Contains("<color=red>ERROR: </color>Command completed with result: FAILURE_COMMAND_NOT_FOUND", lines);
+                Assert.Equal("", input.text);
 
-            var lines = console.consoleTMP.text.Split('\n').Select(l => l.Replace("<color=white>LOG: </color>", "")).ToList();
-            Assert.Equal(new[] { "Running: ListCommands ShowParamInfo=false", "ListCommands", "ListVars", "Set", "RunLegacyCommand", "Clear" }, lines.Take(6));
-            Assert.Contains("Command completed with result: SUCCESS", lines);
-            Assert.Contains("<color=red>ERROR: </color>Command completed with result: FAILURE_COMMAND_NOT_FOUND", lines);
-            Assert.Equal("", input.text);
-            Assert.Equal(new[] { "ListCommands ShowParamInfo=false" }, layover.CommandRunner.CommandHistory);
+                input.text = "SwitchEnv_STAGE";
+                console.SubmitConsoleInput();
+                Assert.Equal("STAGE", versions.activeServerEnv.envName);
+                Assert.True(Engine.RunUntil(() => GameManager.instance && GameManager.instance != first, 120));
+                Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                versions.serverEnvs.RemoveAll(e => e.envName == "STAGE");
+            }
         }
 
         [Fact]

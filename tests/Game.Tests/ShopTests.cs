@@ -102,13 +102,20 @@ namespace Game.Tests
                 { shopOfferingId = "bundle", PriceEntry = { [CurrencyType.Soft] = "150", [CurrencyType.Hard] = "3" } };
             Start(new GameObject("Config").AddComponent<ConfigManager>());
             new GameObject("Commerce").AddComponent<CommerceManager>();
+            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
             var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
             overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
             Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
             Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
             var template = Make<ShopPageCurrencyScreen>("CurrencyPage");
-            Set(template, "softCurrencyCollection", Make<ShopProductCollection>("Coins", template.transform));
-            Set(template, "hardCurrencyCollection", Make<ShopProductCollection>("Crystals", template.transform));
+            template.gameObject.SetActive(false);
+            foreach (var (field, name) in new[] { ("softCurrencyCollection", "Coins"), ("hardCurrencyCollection", "Crystals") })
+            {
+                var collection = Make<ShopProductCollection>(name, template.transform);
+                Set(collection, "productHolder", Make<RectTransform>("Products", collection.transform));
+                Set(template, field, collection);
+            }
+            template.gameObject.SetActive(true);
             overlays.shopOverlay = Make<ShopPageOverlay>("ShopOverlay");
             var text = Make<TMPro.TextMeshProUGUI>("Needed", overlays.shopOverlay.transform);
             var parent = Make<RectTransform>("Page", overlays.shopOverlay.transform);

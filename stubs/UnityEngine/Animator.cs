@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the Animator runs its controller's states, transitions and StateMachineBehaviours (no animation is evaluated); Animation keeps its clips.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -164,9 +165,8 @@ namespace UnityEngine
                 Switch(target, time);
                 return;
             }
-            foreach (var t in m_Controller.transitions)
+            foreach (var t in m_Controller.transitions.FindAll(t => t.from == "Any State").Concat(m_Controller.transitions.FindAll(t => t.from == m_Current.name)))
             {
-                if (t.from != "Any State" && t.from != m_Current.name) continue;
                 if (t.atEnd && GetCurrentAnimatorStateInfo(0).normalizedTime < 1f) continue;
                 if (!t.atEnd && t.conditions.Count == 0) continue;
                 if (!t.conditions.TrueForAll(Holds)) continue;
@@ -185,17 +185,19 @@ namespace UnityEngine
 
         void Switch(RuntimeAnimatorController.State target, float time)
         {
+            var controller = m_Controller;
             if (m_Current != null)
             {
                 var exitInfo = GetCurrentAnimatorStateInfo(0);
                 foreach (var b in m_Behaviours[m_Current.name]) Send(() => b.OnStateExit(this, exitInfo, 0), b);
+                if (!ReferenceEquals(m_Bound, controller)) return;
             }
             m_Current = target;
             m_Time = time;
             var info = GetCurrentAnimatorStateInfo(0);
             foreach (var b in m_Behaviours[target.name])
             {
-                if (m_Current != target || m_Controller == null) return;
+                if (m_Current != target || !ReferenceEquals(m_Bound, controller)) return;
                 Send(() => b.OnStateEnter(this, info, 0), b);
             }
         }

@@ -66,6 +66,7 @@ namespace Player
             }
             // The telemetry service's object sits beside the managers in the scene.
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
+            GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));
             var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).Append(message).ToList();
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);
@@ -73,6 +74,7 @@ namespace Player
             var english = new GameObject(LanguageButtonName).AddComponent<UnityEngine.UI.Button>();
             english.transform.SetParent(languagePanel.transform, false);
             english.onClick.AddListener(() => login.SelectLanguage("en"));
+            SetUpAnimators(root);
             root.SetActive(true);
             return gameManager;
         }

@@ -28,7 +28,7 @@ public class SupportedDeviceManager : ManagerSingleton<SupportedDeviceManager>
 
     public bool IsDeviceSupported()
     {
-        return IsMacOSVersionSupported();
+        return Application.platform == RuntimePlatform.WindowsPlayer ? IsWindowsVersionSupported() : IsMacOSVersionSupported();
     }
 
     private bool IsWindowsVersionSupported()

@@ -42,8 +42,8 @@ namespace UnityEngine
         public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+        // The game builds for the Windows and macOS desktop players only; this player plays the Windows one.
+        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
 
         public static bool isEditor => false;
         public static bool isPlaying => true;

@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using Player;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // Jobs 2, 3, 4 and 8: the start runs through the real managers: the language prompt, sign-in and the
-        // connection to the server stand-in; it then stops on the startup screen's error popup (see README,
-        // "The start"), the deepest point it reaches, whose retry restarts from the start-up scene.
+        // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt,
+        // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene.
         [Fact]
-        public void StartSignsInAndConnectsInDependencyOrderAndRetryRestartsFromTheStartupScene()
+        public void StartSignsInAndConnectsInDependencyOrderAndLoadsTheMainMenu()
         {
             SceneContent.StartGame();
             Engine.Step();
@@ -31,18 +31,15 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() =>
             {
                 if (step < 2 && SceneContent.AnswerLanguagePrompt(step)) step++;
-                return first.errorCode != null;
-            }, 3000));
+                return first.finishedLoading || first.errorCode != null;
+            }, 5000));
+            Assert.Null(first.errorCode);
             Assert.Equal(2, step);
             Assert.True(LoginManager.instance.loggedIn);
             Assert.Equal(RainierClientSDK.ClientHandler.ClientStatus.Ready, RainierClientSDK.ClientHandler.instance.status);
-            Assert.False(first.finishedLoading);
-            var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
-            Assert.NotNull(popup);
-
-            popup.Confirm();
-            Assert.True(Engine.RunUntil(() => GameManager.instance != null && GameManager.instance != first, 120));
-            Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.All(order, m => Assert.True(m.isInitialized, m.GetType().Name));
+            Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
         }
     }
 }

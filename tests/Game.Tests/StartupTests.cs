@@ -58,18 +58,19 @@ namespace Game.Tests
             Assert.Equal(0f, alpha);
         }
 
-        // Job 6: the device check reads the OS version (SystemInfo.operatingSystem, here "Unix 6.x") against macOS 10.14,
-        // on every system, and reports an unsupported device with the texts the startup error popup shows.
+        // Job 6: the device check takes the check of the player it runs on: the Windows player (as this player
+        // plays it) is supported, whatever OS version the machine reports ("Unix 6.x" here would fail the macOS
+        // check), so the start goes on with no error header raised.
         [Fact]
-        public void DeviceCheckReportsAnOsBelowMacOs1014AsUnsupported()
+        public void DeviceCheckOnTheWindowsPlayerTakesTheWindowsCheck()
         {
+            Assert.Equal(RuntimePlatform.WindowsPlayer, Application.platform);
             var manager = new GameObject("Device").AddComponent<SupportedDeviceManager>();
+            Assert.True(manager.IsDeviceSupported());
             manager.StartCoroutine(manager.InitializeManager());
             Engine.RunFrames(2);
             Assert.True(manager.isInitialized);
-            Assert.True(manager.hasError);
-            Assert.Equal("app_specs_min", manager.errorString);
-            Assert.Equal("app_device_unsupported", manager.errorHeader);
+            Assert.False(manager.hasError);
         }
 
         // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes

@@ -19,6 +19,7 @@ namespace Player
             {
                 Engine.Step();
                 if (languageStep < 2 && SceneContent.AnswerLanguagePrompt(languageStep)) languageStep++;
+                SceneContent.ReportHubScreen();
                 frames++;
             }
             Console.WriteLine($"Player: stopped after {frames} frames{(Engine.QuitRequested ? " (quit)" : "")}.");

@@ -31,6 +31,7 @@ namespace Player
             Debug.Log($"Player: scene '{scene.name}' loaded");
             if (scene.name == GameManager.StartupSceneName) BuildStartupScene();
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
+            else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
         }
 
         /// <summary>The start-up scene: the startup screen, and the GameManager with every start-up manager under it.</summary>
@@ -111,7 +112,8 @@ namespace Player
         /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
         /// field, with the field's component type. A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
-        /// "key" field is keyed by its field's name, as each is named in a scene file.
+        /// "key" field is keyed by its field's name, as each is named in a scene file, and an empty map from an enum
+        /// to objects holds an entry for each of the enum's values.
         /// </summary>
         public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects) => Fill(target, target.transform, sceneObjects, 0);
 
@@ -125,35 +127,48 @@ namespace Player
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
                 {
                     var part = field.GetValue(target);
-                    if (part == null || depth >= FillDepth || type.IsValueType || type == typeof(string) || part is System.Collections.IEnumerable || type.Assembly == typeof(UnityEngine.Object).Assembly) continue;
+                    if (part == null || depth >= FillDepth || type.IsValueType || type == typeof(string) || type.Assembly == typeof(UnityEngine.Object).Assembly) continue;
+                    if (part is System.Collections.IDictionary map && map.Count == 0 && type.BaseType is Type { IsGenericType: true } mapType
+                        && mapType.GetGenericArguments() is var kv && kv.Length >= 2 && kv[0].IsEnum && typeof(UnityEngine.Object).IsAssignableFrom(kv[1]))
+                        // A map from a kind to its object holds one entry for every kind.
+                        foreach (var kind in Enum.GetValues(kv[0]))
+                            map[kind] = Value(field.Name + "_" + kind, kv[1], null, owner, sceneObjects, depth);
+                    if (part is System.Collections.IEnumerable) continue;
                     if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
                 }
                 if (type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
-                UnityEngine.Object value;
-                if (typeof(ScriptableObject).IsAssignableFrom(type))
-                    value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
-                else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
-                    value = existing;
-                else if (ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
-                {
-                    value = shipped;
-                    var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
-                    var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
-                    foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
-                }
-                else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                {
-                    value = Placeholder(field.Name, type, owner);
-                    if (value is MonoBehaviour placeholder && depth < FillDepth) Fill(placeholder, placeholder.transform, sceneObjects, depth + 1);
-                }
-                else if (type.GetConstructor(Type.EmptyTypes) != null)
-                    value = (UnityEngine.Object)Activator.CreateInstance(type);
-                else continue;
-                if (string.IsNullOrEmpty(value.name)) value.name = field.Name;
-                field.SetValue(target, value);
+                var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
+                if (value) field.SetValue(target, value);
             }
+        }
+
+        private static UnityEngine.Object Value(string name, Type type, string prefabKey, Transform owner, IList<MonoBehaviour> sceneObjects, int depth)
+        {
+            UnityEngine.Object value;
+            if (type.IsAbstract) return null;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
+            else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
+                value = existing;
+            else if (prefabKey != null && ScenePrefabs.TryGetValue(prefabKey, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
+            {
+                value = shipped;
+                var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+                var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
+                foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
+            }
+            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                value = Placeholder(name, type, owner);
+                if (value is MonoBehaviour placeholder && depth < FillDepth) Fill(placeholder, placeholder.transform, sceneObjects, depth + 1);
+            }
+            else if (type.GetConstructor(Type.EmptyTypes) != null)
+                value = (UnityEngine.Object)Activator.CreateInstance(type);
+            else return null;
+            if (string.IsNullOrEmpty(value.name)) value.name = name;
+            return value;
         }
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
@@ -175,7 +190,9 @@ namespace Player
 
         private static void SetField(object target, string field, object value)
         {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null) type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         /// <summary>The console's user on the first-run language prompt: taps English (step 0), then confirms it (step 1).</summary>

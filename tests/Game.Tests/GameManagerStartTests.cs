@@ -10,9 +10,10 @@ namespace Game.Tests
     public class GameManagerStartTests : EngineTest
     {
         // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt,
-        // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene.
+        // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene,
+        // whose hub shows its first screen.
         [Fact]
-        public void StartSignsInAndConnectsInDependencyOrderAndLoadsTheMainMenu()
+        public void StartSignsInAndConnectsInDependencyOrderAndReachesTheHub()
         {
             SceneContent.StartGame();
             Engine.Step();
@@ -40,6 +41,33 @@ namespace Game.Tests
             Assert.All(order, m => Assert.True(m.isInitialized, m.GetType().Name));
             Engine.Step();
             Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
+
+            // The hub comes up at its first screen, the play screen, and the start-up managers are kept.
+            Assert.True(Engine.RunUntil(() => RainierManager.instance._mainMenuController is MainMenuController hub && hub.isInitialized, 60));
+            var menu = RainierManager.instance._mainMenuController;
+            Assert.IsType<MainMenuNavigation_L>(menu.navigation);
+            Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
+            Assert.Same(first, GameManager.instance);
+        }
+
+        // An exception logged while loading (RainierLogHandler's 10099) stops the start at the startup screen's error
+        // popup, and its retry restarts from the start-up scene.
+        [Fact]
+        public void AnExceptionWhileLoadingStopsTheStartAndRetryRestartsFromTheStartupScene()
+        {
+            SceneContent.StartGame();
+            Engine.Step();
+            var first = GameManager.instance;
+            Debug.LogException(new InvalidOperationException("broken asset"));
+            Assert.Equal("10099", first.errorCode);
+            var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
+            Assert.NotNull(popup);
+            Engine.RunFrames(200);
+            Assert.False(first.finishedLoading);
+
+            popup.Confirm();
+            Assert.True(Engine.RunUntil(() => GameManager.instance != null && GameManager.instance != first, 120));
+            Assert.Equal(GameManager.StartupSceneName, SceneManager.GetActiveScene().name);
         }
     }
 }

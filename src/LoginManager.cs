@@ -100,11 +100,12 @@ public class LoginManager : ManagerSingleton<LoginManager>
         }
 
         // Waits for SelectedLanguage to fill this field from the confirmation dialog; skip aborts
-        // the whole startup flow.
+        // the whole startup flow, signing in the stored player without the login page.
         while (string.IsNullOrEmpty(selectedLanguage))
         {
             if(skip)
             {
+                loginWebView.LoginEvent(selectedLanguage);
                 _background.Close();
                 _languageAnimation.Close();
                 ManagerSingleton<GameManager>.instance.loginTime.Stop();

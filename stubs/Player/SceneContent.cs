@@ -201,7 +201,7 @@ namespace Player
             if (step == 0)
             {
                 var button = GameObject.Find(SceneContent.LanguageButtonName);
-                if (button == null) return false;
+                if (button == null || !button.transform.parent.GetComponent<MenuGroupAnimation>().isOpen) return false;
                 Console.WriteLine("Player: the user picks English");
                 button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 return true;

@@ -50,6 +50,23 @@ namespace Game.Tests
             Assert.Same(first, GameManager.instance);
         }
 
+        // Job 3, debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without
+        // the language prompt, and the start reaches the main menu.
+        [Fact]
+        public void SkippedDebugLoginSignsInWithoutThePromptAndReachesTheMainMenu()
+        {
+            SceneContent.StartGame();
+            Engine.Step();
+            var first = GameManager.instance;
+            first.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            Assert.True(Engine.RunUntil(() => first.finishedLoading || first.errorCode != null, 5000));
+            Assert.Null(first.errorCode);
+            Assert.Equal("LocalPlayer", LoginManager.instance.loginData.UserData.screen_name);
+            Assert.False(SceneContent.AnswerLanguagePrompt(0));
+            Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
+        }
+
         // An exception logged while loading (RainierLogHandler's 10099) stops the start at the startup screen's error
         // popup, and its retry restarts from the start-up scene.
         [Fact]

@@ -114,9 +114,10 @@ namespace LANNOLIX.PTCS
             UnityEngine.Object.Destroy(gameObject);
         }
 
-        /// <summary>The local account has nothing remote to delete: the stored token goes and the callback runs.</summary>
+        /// <summary>The account is deleted on the server with all it holds, the stored token goes and the callback runs.</summary>
         public void DeletePTCSAccount(Action onDeleted)
         {
+            StandInServer.LocalServer.Instance.DeleteAccount();
             Logout();
             onDeleted?.Invoke();
         }

@@ -43,6 +43,7 @@ namespace RainierClientSDK
 
         private Action<bool, string> onConnect;
         private Action<NetworkStatus> onNetworkChange;
+        private ClientMessageHandler globalMessageHandler;
 
         public ClientHandler()
         {
@@ -59,8 +60,13 @@ namespace RainierClientSDK
         {
             this.onConnect = onConnect;
             this.onNetworkChange = onNetworkChange;
+            this.globalMessageHandler = globalMessageHandler;
             status = ClientStatus.Connecting;
             var server = LocalServer.Instance;
+            server.GlobalMessageSent -= OnGlobalMessage;
+            server.ConnectionDropped -= OnConnectionDropped;
+            server.GlobalMessageSent += OnGlobalMessage;
+            server.ConnectionDropped += OnConnectionDropped;
             server.ServerAddress = stage?.Name;
             server.SignIn(accessToken, persistentDataPath);
             PlatformClient = new Client();
@@ -86,8 +92,29 @@ namespace RainierClientSDK
             LocalServer.Instance.AccessToken = accessToken;
         }
 
+        private void OnGlobalMessage(GlobalMessage message)
+        {
+            if (PlatformClient != null && PlatformClient.IsConnected)
+            {
+                globalMessageHandler?.Invoke(PlatformClient, message);
+            }
+        }
+
+        // The server dropped the connection: the client is offline without having asked to be.
+        private void OnConnectionDropped()
+        {
+            if (PlatformClient != null && PlatformClient.IsConnected)
+            {
+                PlatformClient.Disconnect();
+                onNetworkChange?.Invoke(NetworkStatus.OfflineUnexpected);
+            }
+        }
+
         public void Disconnect()
         {
+            var server = LocalServer.Instance;
+            server.GlobalMessageSent -= OnGlobalMessage;
+            server.ConnectionDropped -= OnConnectionDropped;
             PlatformClient?.Disconnect();
             status = ClientStatus.Initial;
             onNetworkChange?.Invoke(NetworkStatus.OfflineExpected);

@@ -38,7 +38,7 @@ namespace StandInServer
         public List<string> formats = new List<string>();
     }
 
-    public class LocalServer
+    public partial class LocalServer
     {
         private static LocalServer instance;
 

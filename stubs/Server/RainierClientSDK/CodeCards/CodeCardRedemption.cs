@@ -1,4 +1,4 @@
-// Stand-in for the game server's client SDK: code-card (coupon) checking and redemption; the StandInServer knows no valid codes.
+// Stand-in for the game server's client SDK: code-card (coupon) checking and redemption against the StandInServer's code table.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,26 +28,54 @@ namespace RainierClientSDK.source.CodeCardRedemption
 
         private static Dictionary<CurrencyType, long> currencyBeforeRedemption = new Dictionary<CurrencyType, long>();
 
+        // Each code is valid (no error, with its name), unknown, or already redeemed.
         public static Task<VerifyResponse> VerifyCodeCards(VerifyCouponsRequest request)
         {
+            var server = LocalServer.Instance;
             var response = new VerifyResponse { status = Status.DONE, successResponse = new VerifyCouponsResult() };
-            response.successResponse.couponResults.AddRange(request.couponCodes.Select(code => new CouponStatusData
+            response.successResponse.couponResults.AddRange(request.couponCodes.Select(code =>
             {
-                couponCode = code,
-                localizedError = "code not recognised"
+                string error = server.CodeCardError(code);
+                server.CodeCards.TryGetValue(LocalServer.NormalizeCode(code), out var card);
+                return new CouponStatusData
+                {
+                    couponCode = code,
+                    codeGroupName = error == null ? card.name : null,
+                    localizedName = error == null ? card.name : null,
+                    localizedError = error,
+                    redemptionLimit = 1,
+                    totalAfterRedemption = error == null ? 1 : 0
+                };
             }));
             return Task.FromResult(response);
         }
 
+        // Each redeemable code grants its contents once and answers with the invoice; the others answer their error.
         public static Task<RedeemResponse> RedeemCodeCards(RedeemCouponsRequest request, Action<ErrorResponse> onError)
         {
-            currencyBeforeRedemption = new Dictionary<CurrencyType, long>(LocalServer.Instance.Currencies);
+            var server = LocalServer.Instance;
+            currencyBeforeRedemption = new Dictionary<CurrencyType, long>(server.Currencies);
             var response = new RedeemResponse { status = Status.DONE, successResponse = new RedeemCouponsResult() };
-            response.successResponse.redeemCouponResults.AddRange(request.couponCodes.Select(code => new CouponRedeemData
+            foreach (string code in request.couponCodes)
             {
-                couponCode = code,
-                localizedError = "code not recognised"
-            }));
+                string error = server.CodeCardError(code);
+                var card = server.RedeemCodeCard(code);
+                var data = new CouponRedeemData { couponCode = code, localizedError = error };
+                if (card != null)
+                {
+                    data.invoice = new ItemGrantInvoiceInfo();
+                    foreach (var item in card.items)
+                    {
+                        byte[] bytes = server.ItemGuid(item.Key).ToByteArray();
+                        data.invoice.details.grantInventoryItems.Add(new ItemGrantInvoiceItem { hi = BitConverter.ToInt64(bytes, 0), lo = BitConverter.ToInt64(bytes, 8), quantity = item.Value });
+                    }
+                    foreach (var currency in card.currencies)
+                    {
+                        data.invoice.details.grantCurrency.Add(new ItemGrantInvoiceCurrency { name = currency.Key.ToString(), quantity = currency.Value });
+                    }
+                }
+                response.successResponse.redeemCouponResults.Add(data);
+            }
             return Task.FromResult(response);
         }
 
@@ -55,7 +83,7 @@ namespace RainierClientSDK.source.CodeCardRedemption
         {
             return guid == null
                 ? new ItemInfo { status = ItemInfo.Status.NOT_FOUND }
-                : new ItemInfo { status = ItemInfo.Status.DONE, itemData = LocalServer.Instance.ItemDataFromId(guid, quantity) };
+                : new ItemInfo { status = ItemInfo.Status.DONE, itemData = LocalServer.Instance.ItemDataFromId(LocalServer.Instance.ItemIdOfGuid(guid), quantity) };
         }
 
         public static ItemInfo TryGetItemDataFromHiLo(long hi, long lo, int quantity, Action<SharedLogicUtils.DataTypes.ErrorResponse> onError)

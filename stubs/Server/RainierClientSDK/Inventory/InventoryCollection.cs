@@ -20,6 +20,9 @@ namespace RainierClientSDK.source.Inventory
 
         protected abstract string KeyOf(T item);
 
+        // A new item (no id yet) is given one by the server, which the caller's object keeps.
+        protected abstract void SetKey(T item, string key);
+
         // The cache and the server hold their own copies, so local edits reach the server only when saved.
         private static T Copy(T item) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(item));
 
@@ -69,6 +72,10 @@ namespace RainierClientSDK.source.Inventory
 
         public void UpdateCollection(T item, Action<ErrorResponse> onError)
         {
+            if (KeyOf(item) == null)
+            {
+                SetKey(item, LocalServer.Instance.NewCollectionId());
+            }
             string key = KeyOf(item);
             cache[key] = item;
             deleted.Remove(key);
@@ -121,6 +128,12 @@ namespace RainierClientSDK.source.Inventory
 
         protected override string KeyOf(Outfit item) => item.id;
 
+        protected override void SetKey(Outfit item, string key)
+        {
+            item.id = key;
+            item.collectionID ??= key;
+        }
+
         public bool TryGetOutfitOfLook(AvatarLookType look, out Outfit outfit)
         {
             var all = new Dictionary<string, Outfit>();
@@ -138,5 +151,11 @@ namespace RainierClientSDK.source.Inventory.Deck
         protected override Dictionary<string, DeckInfo> ServerStore => LocalServer.Instance.Decks;
 
         protected override string KeyOf(DeckInfo item) => item.id;
+
+        protected override void SetKey(DeckInfo item, string key)
+        {
+            item.id = key;
+            item.collectionID ??= key;
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game server's client SDK: the expansion challenge (pass, tiers, XP) profile kept by the StandInServer.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.source.DataTypes;
@@ -100,14 +101,57 @@ namespace RainierClientSDK.source.ExpansionChallenge
             return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.Success });
         }
 
+        /// <summary>Unlocks the tiers up to tierLevel, each paid at the tier price the server holds; refused (with what is missing) when funds are short.</summary>
         public static Task<PurchaseTierResponse> PurchaseTier(int tierLevel, ActionGroupType actionGroup, Action<ErrorResponse> onError)
         {
-            return Task.FromResult(new PurchaseTierResponse { success = false });
+            var server = LocalServer.Instance;
+            var progress = Profile.GetCurrentRewardsProgress();
+            int tiers = progress == null ? 0 : tierLevel - progress.currentUnlockedTier;
+            if (tiers <= 0 || server.TierPrice.Count == 0)
+            {
+                onError?.Invoke(new ErrorResponse(404, tiers <= 0 ? $"tier {tierLevel} is already unlocked" : "tiers have no price"));
+                return Task.FromResult(new PurchaseTierResponse { success = false, currentXP = Profile.expansionChallengeTotalXP });
+            }
+            if (!server.Charge(server.TierPrice.ToDictionary(p => p.Key, p => p.Value * tiers), out var missing))
+            {
+                onError?.Invoke(new ErrorResponse(402, "insufficient funds: " + string.Join(", ", missing.Select(m => $"{m.Value} {m.Key}"))));
+                return Task.FromResult(new PurchaseTierResponse { success = false, currentXP = Profile.expansionChallengeTotalXP });
+            }
+            progress.currentUnlockedTier = tierLevel;
+            Profile.currentLevel = Math.Max(Profile.currentLevel, tierLevel);
+            Profile.expansionChallengeTotalXP = Math.Max(Profile.expansionChallengeTotalXP, tierLevel * Profile.xpPerLevel);
+            return Task.FromResult(new PurchaseTierResponse { success = true, currentXP = Profile.expansionChallengeTotalXP });
         }
 
+        /// <summary>
+        /// Grants the rewards of the unlocked tiers up to tierLevel not yet claimed, of the kinds asked for (paid ones with the pass),
+        /// from the challenge's config document; a tier not yet unlocked is refused.
+        /// </summary>
         public static Task<RedeemExpansionResult> RedeemTierRewardsForExpansionChallenge(string challengeId, int tierLevel, TierRewardType rewardType, Action<ErrorResponse> onError, bool grant)
         {
-            return Task.FromResult(Result<RedeemExpansionResult>());
+            var server = LocalServer.Instance;
+            var progress = Profile.GetRewardsProgressById(challengeId);
+            var challenge = challengeId == null ? null : server.ConfigLoader.GetCachedValue<ExpansionChallengeData>(challengeId, "data", null);
+            if (progress == null || challenge == null || tierLevel > progress.currentUnlockedTier)
+            {
+                onError?.Invoke(new ErrorResponse(404, $"tier {tierLevel} of '{challengeId}' is not unlocked"));
+                return Task.FromResult(new RedeemExpansionResult { success = false, profileData = Profile });
+            }
+            var result = Result<RedeemExpansionResult>();
+            int last = Math.Min(tierLevel, challenge.expansionTiers.Count - 1);
+            if (rewardType.HasFlag(TierRewardType.Free))
+            {
+                for (int tier = progress.claimedFreeTier + 1; tier <= last; tier++)
+                    result.redeemedItemData.AddRange(challenge.expansionTiers[tier].freeTierRewardIds.Where(id => id != "-").SelectMany(server.GrantItemSet));
+                progress.claimedFreeTier = Math.Max(progress.claimedFreeTier, last);
+            }
+            if (rewardType.HasFlag(TierRewardType.Paid) && (Profile.hasChallengePass || progress.hasProExpansion))
+            {
+                for (int tier = progress.claimedPaidTier + 1; tier <= last; tier++)
+                    result.redeemedItemData.AddRange(challenge.expansionTiers[tier].paidTierRewardIds.Where(id => id != "-").SelectMany(server.GrantItemSet));
+                progress.claimedPaidTier = Math.Max(progress.claimedPaidTier, last);
+            }
+            return Task.FromResult(result);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace RainierClientSDK.source.Quest
         {
             quests = quests ?? new List<BaseQuestData>();
             quests.Clear();
-            quests.AddRange(Quests);
+            quests.AddRange(Quests.Select(LocalServer.CopyQuest));
         }
 
         public static Task<List<BaseQuestData>> GetQuestsAsync(List<BaseQuestData> results, Action<ErrorResponse> onError)
@@ -40,15 +40,21 @@ namespace RainierClientSDK.source.Quest
 
         public static Task<bool> RefreshQuests(Action<ErrorResponse> onError) => Task.FromResult(true);
 
+        // With no replacement given, the server draws one for that slot from its quest pool.
         public static Task<bool> RerollQuest(string questEntryId, Action<ErrorResponse> onError, BaseQuestData replacement)
         {
             int index = Quests.FindIndex(q => q.questEntryId == questEntryId);
-            if (index < 0 || replacement == null)
+            if (index >= 0 && replacement != null)
             {
-                return Task.FromResult(index >= 0);
+                Quests[index] = LocalServer.CopyQuest(replacement);
+                return Task.FromResult(true);
             }
-            Quests[index] = replacement;
-            return Task.FromResult(true);
+            bool rerolled = LocalServer.Instance.RerollQuest(questEntryId);
+            if (!rerolled)
+            {
+                onError?.Invoke(new ErrorResponse(404, $"quest '{questEntryId}' can't be rerolled"));
+            }
+            return Task.FromResult(rerolled);
         }
 
         public static Task<CompleteQuestResponse> CompleteQuestAsync(string questEntryId, ActionGroupType actionGroup, Action<ErrorResponse> onError)
@@ -64,18 +70,19 @@ namespace RainierClientSDK.source.Quest
             quest.isClaimed = true;
             LocalServer.Instance.GrantItemSet(quest.questRewardItemSetId);
             response.status = CompleteQuestResponse.Status.OK;
+            response.updatedQuests = Quests.Select(LocalServer.CopyQuest).ToList();
             return Task.FromResult(response);
         }
 
         public static Task<GetAllDefinedQuestsResponse> GetAllDefinedQuests(Action<ErrorResponse> onError)
         {
-            return Task.FromResult(new GetAllDefinedQuestsResponse { success = true, results = new List<BaseQuestData>(Quests) });
+            return Task.FromResult(new GetAllDefinedQuestsResponse { success = true, results = Quests.Select(LocalServer.CopyQuest).ToList() });
         }
 
         public static Task<SetAvailableQuestsResponse> SetAvailableQuests(List<BaseQuestData> quests, Action<ErrorResponse> onError)
         {
             Quests.Clear();
-            Quests.AddRange(quests.Where(q => q != null));
+            Quests.AddRange(quests.Where(q => q != null).Select(LocalServer.CopyQuest));
             return Task.FromResult(new SetAvailableQuestsResponse { success = quests.Count >= 2, resultList = new List<BaseQuestData>(quests) });
         }
     }

@@ -19,14 +19,15 @@ namespace SharedLogicUtils.source.DataTypes
         public OfferingEntry Entry = new OfferingEntry();
     }
 
-    public class DeckRecipe
+    // A value, as the game treats it (a default recipe has no cards).
+    public struct DeckRecipe
     {
         public string id;
         public string featuredCardId;
         public string deckBoxId;
         public string sleeveId;
         public string coinId;
-        public Dictionary<string, int> cards = new Dictionary<string, int>();
+        public Dictionary<string, int> cards;
     }
 
     [Flags]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using LANNOLIX.Localization;
+using LANNOLIX.UI.Screens.ShopScreen;
 using Newtonsoft.Json.Linq;
 using RainierClientSDK.Inventory;
 using SharedSDKUtils;
@@ -29,6 +30,75 @@ namespace Game.Tests
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["deck_fire"] = "Fire Deck" });
             StartDeckManagers();
 
+            var (screen, list, panel) = DeckSelectScreen();
+            screen.OnActivate(null);
+
+            var shown = list.ActiveDeckEntries.ToList();
+            Assert.Equal(new[] { "Fire Deck", server.Decks["starter-deck"].deckName }, shown.Select(e => e.GetComponentInChildren<TMP_Text>().text));
+            Assert.Equal(new[] { true, false }, shown.Select(e => e.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single(i => i.name == "Invalid").gameObject.activeSelf));
+            Assert.Same(shown[1].storedDeck, panel.GetCurrentSelection());
+            Assert.Equal(new[] { 0f, 1f }, shown.Select(e => e.GetComponent<CanvasGroup>().alpha));
+            Assert.True(Engine.RunUntil(() => server.Decks["d1"].deckName == "Fire Deck", 30));
+
+            screen.OnSearchTextUpdated("STARTER");
+            Engine.RunFrames(10);
+            Assert.Equal(2, list.ActiveDeckEntries.Count());
+            Engine.RunFrames(20);
+            Assert.Equal("starter-deck", Assert.Single(list.ActiveDeckEntries).storedDeck.id);
+        }
+
+        // Jobs 31 and 33: a deck created from the deck list's button and one imported from the clipboard enter the inventory
+        // without an id; the server gives each one, which the listed deck keeps, and once saved both are listed again from
+        // the server under those ids. A clipboard text with no cards imports nothing (the reasons drawer it then opens needs
+        // the hub's modal builder, left out here).
+        [Fact]
+        public void CreatedAndImportedDecksGetServerIdsAndAreListedAgain()
+        {
+            var server = LocalServer.Instance;
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["deck_manager_new_deck"] = "New Deck" });
+            StartDeckManagers();
+            Start(new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>());
+            new GameObject("DeckImport").AddComponent<DeckImportDataManager>();
+            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
+            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
+            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
+            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
+            var (screen, list, panel) = DeckSelectScreen();
+            screen.OnActivate(null);
+
+            screen.CreateEmptyStandardDeck();
+            var created = panel.GetCurrentSelection();
+            Assert.Equal("New Deck", created.deckName);
+            Assert.NotNull(created.id);
+
+            GUIUtility.systemCopyBuffer = "Daldedor: 1\n4 Sparkfox ST1 1\n\nEnergy: 1\n10 Basic Lightning Energy Energy 1\n";
+            screen.BeginImportDeckFromClipboard();
+            Assert.True(Engine.RunUntil(() => panel.GetCurrentSelection() != created, 200, 0.1f));
+            var imported = panel.GetCurrentSelection();
+            Assert.Equal(new Dictionary<string, int> { ["st1_1"] = 4, ["st1_5"] = 10 }, imported.cards);
+            Assert.Equal("New Deck 2", imported.deckName);
+            Assert.NotNull(imported.id);
+            Assert.NotEqual(created.id, imported.id);
+            Assert.Equal(new[] { "starter-deck" }, server.Decks.Keys);
+
+            GUIUtility.systemCopyBuffer = "Daldedor: 0\n";
+            screen.BeginImportDeckFromClipboard();
+            Assert.True(Engine.RunUntil(() => overlays.pendingPopupOverlay.GetComponentInChildren<TMP_Text>(true).text == "ui_deck_import_failed", 200, 0.1f));
+            Engine.RunFrames(20, 0.1f);
+            Assert.Same(imported, panel.GetCurrentSelection());
+            Assert.Equal(3, list.ActiveDeckEntries.Count());
+
+            PlayerInventoryManager.instance.SaveDecksToServiceAsync(true).Wait();
+            Assert.Equal(new[] { "New Deck", "New Deck 2" }, new[] { created.id, imported.id }.Select(id => server.Decks[id].deckName));
+            InventoryService.deck.ClearCache();
+            var listed = InventoryService.deck.GetCollectionsAsync(null, null, true).Result;
+            Assert.Equal(new[] { "starter-deck", created.id, imported.id }.OrderBy(id => id), listed.Keys.OrderBy(id => id));
+            Assert.Equal(10, listed[imported.id].cards["st1_5"]);
+        }
+
+        // The deck list screen as its scene holds it: the list with its entry prefab, the settings drawer and the deck panel.
+        private static (HUBDeckSelectController, DeckSelectList, DeckPanel_L) DeckSelectScreen()
+        {
             var go = new GameObject("DeckSelect", typeof(RectTransform));
             go.SetActive(false);
             var screen = go.AddComponent<HUBDeckSelectController>();
@@ -56,20 +126,8 @@ namespace Game.Tests
             Set(screen, "deckPanel", panel);
             go.SetActive(true);
             screen.Initialize();
-            screen.OnActivate(null);
 
-            var shown = list.ActiveDeckEntries.ToList();
-            Assert.Equal(new[] { "Fire Deck", server.Decks["starter-deck"].deckName }, shown.Select(e => e.GetComponentInChildren<TMP_Text>().text));
-            Assert.Equal(new[] { true, false }, shown.Select(e => e.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single(i => i.name == "Invalid").gameObject.activeSelf));
-            Assert.Same(shown[1].storedDeck, panel.GetCurrentSelection());
-            Assert.Equal(new[] { 0f, 1f }, shown.Select(e => e.GetComponent<CanvasGroup>().alpha));
-            Assert.True(Engine.RunUntil(() => server.Decks["d1"].deckName == "Fire Deck", 30));
-
-            screen.OnSearchTextUpdated("STARTER");
-            Engine.RunFrames(10);
-            Assert.Equal(2, list.ActiveDeckEntries.Count());
-            Engine.RunFrames(20);
-            Assert.Equal("starter-deck", Assert.Single(list.ActiveDeckEntries).storedDeck.id);
+            return (screen, list, panel);
         }
 
         // Job 34: the deck title bar hands a new name to the save callback; a blank name puts the old one back.

@@ -487,33 +487,7 @@ namespace Game.Tests
         // overlay queues.)
         private static (GiftsOverlay gifts, OverlayManager overlays, MainMenuController menu, MainMenuNavigationScreenHolder holder) GiftsScene()
         {
-            new GameObject("Rainier").AddComponent<RainierManager>();
-            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
-            menu.enabled = false;
-            var holder = Make<MainMenuNavigationScreenHolder>("HolderB");
-            menu.navigation = Make<MainMenuNavigation_P>("Navigation");
-            Set(menu.navigation, "screenHolderB", holder);
-            menu.topController = Make<HUBTopController_L>("TopBar");
-            menu.globalObjects = Make<MainMenuGlobalController>("Global");
-            menu.globalObjects.currencyEffect = Make<CurrencyRewardVFX>("CurrencyEffect");
-            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
-            Set(overlays.pendingPopupOverlay, "text", Label("PendingText", overlays.pendingPopupOverlay.gameObject));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
-
-            var granting = new GameObject("Granting", typeof(RectTransform));
-            granting.SetActive(false);
-            overlays.contentItemGrantingOverlay = granting.AddComponent<ContentItemGrantingOverlay>();
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("rewardHolder", Make<RectTransform>("Rewards", granting.transform)), ("_vfxStationaryHolder", Make<RectTransform>("Vfx", granting.transform)),
-                ("rewardFlowGraphics", Make<RectTransform>("Flow", granting.transform)), ("<collectAllButton>k__BackingField", Make<UnityEngine.UI.Button>("CollectAll", granting.transform)),
-                ("resultsDisplay", Make<ContentItemResultsDisplay>("Results", granting.transform)), ("effects", Make<ContentItemGrantingEffects>("Effects", granting.transform)),
-                ("renderRigTemplate", Make<ContentItemRenderRig>("RenderRig"))
-            }) Set(overlays.contentItemGrantingOverlay, field, value);
-            granting.SetActive(true);
-
+            var (overlays, menu, holder) = HubOverlays();
             var gifts = overlays.giftsOverlay = Make<GiftsOverlay>("Gifts");
             foreach (var (field, value) in new (string, object)[]
             {

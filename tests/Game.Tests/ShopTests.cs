@@ -235,7 +235,62 @@ namespace Game.Tests
             Assert.Equal("Win more coins\n", action.Replace("\r", ""));
         }
 
-        // Job 27, at CardCodeValidator (ShopPageCodeCardScreen is not in the build): typed characters are filtered
+        // Job 27, from the code-card screen: typed codes are checked with the server, which knows the codes of its table
+        // (the shipped ones and one the test adds); valid ones join the list with their names, an unknown one is refused with
+        // the server's reason. Collecting redeems the list: each code's contents are granted once and shown in the granting
+        // overlay; the same code typed again is refused as already redeemed.
+        [Fact]
+        public void CodeCardsAreVerifiedRedeemedOnceAndUnknownOnesRefused()
+        {
+            var server = LocalServer.Instance;
+            server.AddCodeCard(new CodeCard { code = "TEST-BADGE-9", name = "Badge", items = { ["code_badge"] = 1 }, currencies = { [CurrencyType.Hard] = 30 } });
+            long soft = server.Currencies[CurrencyType.Soft];
+            int sparkfox = server.OwnedCards["st1_1"];
+            var (overlays, _, _) = HubOverlays();
+            RainierManager.instance.popupBlocker = Make<ClickBlocker>("Blocker");
+            Set(RainierManager.instance.popupBlocker, "_backgroundImage", new GameObject("Background"));
+            var screen = Make<ShopPageCodeCardScreen>("CodeCards");
+            Set(screen, "_emptyListMessage", new GameObject("Empty"));
+            var input = Make<TMPro.TMP_InputField>("Input", screen.transform);
+            var status = Text("Status", screen.transform);
+            var list = Make<ScannedCardListView>("List", screen.transform);
+            var rows = new List<ScannedCardListViewItem>();
+            for (int i = 0; i < 3; i++)
+            {
+                var row = Make<ScannedCardListViewItem>("Row" + i, list.transform);
+                foreach (var field in new[] { "_rewardHeaderTextView", "_rewardCountTextView", "_scannedItemCountTextView", "_rewardHeaderSourceTextView", "_cardCodeTextView" })
+                    Set(row, field, Text(field, row.transform));
+                rows.Add(row);
+            }
+            Set(list, "_scannedCardListViewItems", rows);
+            Set(screen, "_scanResultInputField", input);
+            Set(screen, "_codeStatusMessage", status);
+            Set(screen, "_scannedCardListView", list);
+            string Submit(string code)
+            {
+                input.text = code;
+                screen.OnClickSubmitButton();
+                Engine.RunFrames(15, 0.1f);
+                return status.GetComponent<TMPro.TMP_Text>().text;
+            }
+
+            Assert.Equal("coderedemption_status_scanned", Submit("welcome-coins-01"));
+            Assert.Equal("coderedemption_status_scanned", Submit("TEST-BADGE-9"));
+            Assert.Equal("code not recognised", Submit("NOPE-1234"));
+            Assert.Equal(new[] { "WELCOMECOINS01", "TESTBADGE9" }, list.GetItemDataCopy().Select(d => d.decodedQRString));
+            Assert.Equal("Welcome Coins", list.GetItemDataCopy()[0].couponStatusData.localizedName);
+
+            screen.OnClickCollectAllButton();
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.contentItemGrantingOverlay, 60));
+            Assert.Equal(0, list.count);
+            Assert.Equal((soft + 500, 30L, sparkfox), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard], server.OwnedCards["st1_1"]));
+            Assert.Equal(1, server.OwnedOutfitItems["code_badge"]);
+
+            Assert.Equal("code already redeemed", Submit("WELCOME-COINS-01"));
+            Assert.Equal(soft + 500, server.Currencies[CurrencyType.Soft]);
+        }
+
+        // Job 27, at CardCodeValidator: typed characters are filtered
         // as the code field does, then the code is validated before it is redeemed.
         [Fact]
         public void TypedCodeIsFilteredThenValidated()

@@ -123,7 +123,7 @@ namespace Game.Tests
         }
 
         // Copies the shipped config documents and adds an expansion challenge whose passes are item sets.
-        private void WriteChallengeConfig(long passCost, long plusCost)
+        private void WriteChallengeConfig(long passCost, long plusCost, JArray tiers = null)
         {
             string folder = Path.Combine(DataFolder, "ServerConfig");
             Directory.CreateDirectory(folder);
@@ -136,7 +136,7 @@ namespace Game.Tests
                 ["pass_plus"] = new JObject { ["itemSetId"] = "pass_plus", ["costs"] = new JObject { ["hard"] = plusCost } }
             }).ToString());
             File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"),
-                Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass", ["expansionPassPlusItemId"] = "pass_plus" }).ToString());
+                Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass", ["expansionPassPlusItemId"] = "pass_plus", ["expansionTiers"] = tiers ?? new JArray() }).ToString());
             LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
             LocalServer.Instance.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
         }
@@ -178,6 +178,53 @@ namespace Game.Tests
             Assert.True(challenges.ProfileData.hasChallengePass);
             Assert.Equal(1, updates);
             Assert.Equal(300, server.Currencies[CurrencyType.Hard]);
+        }
+
+        // Job 30: tiers are bought at the tier price the server holds, in its currency, and unlocked (the profile follows);
+        // a tier the player can't pay for is refused with nothing charged. Redeeming the unlocked tiers grants their free
+        // rewards once (paid ones only with the pass); a tier not yet unlocked is refused.
+        [Fact]
+        public void TiersAreBoughtUnlockedAndTheirRewardsGrantedOnce()
+        {
+            JObject Tier(string free, string paid) => new JObject { ["freeTierRewardIds"] = new JArray(free), ["paidTierRewardIds"] = new JArray(paid) };
+            WriteChallengeConfig(500, 0, new JArray(Tier("-", "-"), Tier("tier1_coins", "tier1_paid"), Tier("tier2_badge", "-"), Tier("tier3_coins", "-")));
+            var server = LocalServer.Instance;
+            server.ShopOfferings["tier1_coins"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 40 } } };
+            server.ShopOfferings["tier1_paid"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 1000 } } };
+            server.ShopOfferings["tier2_badge"] = new RainierShopOffering { Entry = { items = { ["tier_badge"] = 1 } } };
+            server.TierPrice[CurrencyType.Hard] = 100;
+            server.Currencies[CurrencyType.Hard] = 250;
+            server.ExpansionProfile.xpPerLevel = 10;
+            long soft = server.Currencies[CurrencyType.Soft];
+            var challenges = StartChallenge();
+            PurchaseTierResponse Buy(int tier)
+            {
+                var result = new ExpansionChallengeManager.PurchaseTierResult();
+                challenges.StartCoroutine(challenges.PurchaseTier(tier, ActionGroupType.ACQUISITION, result));
+                Engine.RunFrames(5);
+                return result.data;
+            }
+            RedeemExpansionResult Redeem(int tier)
+            {
+                var result = new ExpansionChallengeManager.RedeemTierRewardResult();
+                challenges.StartCoroutine(challenges.RedeemTierRewards(tier, TierRewardType.Free | TierRewardType.Paid, result));
+                Engine.RunFrames(5);
+                return result.data;
+            }
+
+            Assert.True(Buy(2).success);
+            Assert.Equal((50L, 20, 2), (server.Currencies[CurrencyType.Hard], challenges.ProfileData.expansionChallengeTotalXP, challenges.ProfileData.currentLevel));
+            Assert.False(Buy(3).success);
+            Assert.Equal(50, server.Currencies[CurrencyType.Hard]);
+
+            Assert.False(Redeem(3).success);
+            var redeemed = Redeem(2);
+            Assert.True(redeemed.success);
+            Assert.Equal(new[] { (ItemData.ItemType.SoftCurrency, 40), (ItemData.ItemType.Item, 1) }, redeemed.redeemedItemData.Select(i => (i.itemType, i.amount)));
+            Assert.Equal((soft + 40, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["tier_badge"]));
+            Assert.Empty(Redeem(2).redeemedItemData);
+            Assert.Equal(soft + 40, server.Currencies[CurrencyType.Soft]);
+            Assert.Equal(2, challenges.ProfileData.GetCurrentRewardsProgress().claimedFreeTier);
         }
 
         [Fact]

@@ -189,6 +189,65 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
+        // Job 15, from the daily quests panels: the two quests are shown from the server's copies; a reroll asked for one (as
+        // its confirm button does) has the server draw a quest the player doesn't hold from its pool into that slot, and the
+        // panels show it; the drawn quest can't be rerolled again. Collecting a finished quest from its panel claims it and the
+        // panels refresh from the quests the server sends back.
+        [Fact]
+        public void DailyQuestRerollDrawsFromThePoolAndCollectingRefreshesFromTheReply()
+        {
+            var server = LocalServer.Instance;
+            BaseQuestData Quest(string name, int tracked) => new BaseQuestData
+            {
+                questEntryId = name + "-1", questName = name, questDescription = "quest_" + name, questFrequency = LANNOLIXTypes.Models.Quest.QuestFrequency.CHALLENGE,
+                questRewardItemSetId = "quest_reward", updateTime = System.DateTime.UtcNow.AddHours(5), questGoalConditions = { new QuestGoalCondition { goalAmount = 3, trackedAmountTotal = tracked } }
+            };
+            server.Quests.AddRange(new[] { Quest("win", 3), Quest("play", 1) });
+            server.QuestPool.AddRange(new[] { Quest("win", 0), Quest("play", 0), Quest("attack", 0) });
+            server.ShopOfferings["quest_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 50 } } };
+            long soft = server.Currencies[CurrencyType.Soft];
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["quest_win"] = "Win {0}", ["quest_play"] = "Play {0}", ["quest_attack"] = "Attack {0}" });
+            new GameObject("Quests").AddComponent<QuestManager>();
+            Set(new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>(), "_itemSets", new Dictionary<string, ItemSet>());
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
+            var controller = new GameObject("DailyQuests").AddComponent<DailyQuestsController>();
+            DailyQuestPanelParts Panel(string name)
+            {
+                var panel = Make<DailyQuestPanelParts>(name, controller.transform);
+                foreach (var field in new[] { "questDescriptionText", "questProgressText", "xpRewardAmountText" })
+                    Set(panel, field, Text(field, panel.transform));
+                Set(panel, "questFill", Make<RectTransform>("Fill", panel.transform));
+                Set(panel, "readyToCollectHolder", new GameObject("Collect"));
+                Set(panel, "comeBackLaterHolder", Make<RectTransform>("ComeBackLater", panel.transform).gameObject);
+                return panel;
+            }
+            controller.questPanelA = Panel("A");
+            controller.questPanelB = Panel("B");
+            string Shown(DailyQuestPanelParts panel) => panel.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "questDescriptionText").text;
+            BaseQuestData Held(DailyQuestPanelParts panel) => (BaseQuestData)typeof(DailyQuestPanelParts).GetField("questData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+
+            controller.Initialize(new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>());
+            Engine.RunFrames(5);
+            Assert.Equal(("Win 3", "Play 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
+            Held(controller.questPanelB).isClaimed = true;
+            Assert.False(server.Quests[1].isClaimed);
+
+            controller.RerollQuest(Held(controller.questPanelB));
+            Engine.RunFrames(5);
+            Assert.Equal(("Win 3", "Attack 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
+            Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
+            controller.RerollQuest(Held(controller.questPanelB));
+            Engine.RunFrames(5);
+            Assert.Equal("attack", server.Quests[1].questName);
+
+            controller.questPanelA.OnQuestPartsClicked();
+            Assert.True(Engine.RunUntil(() => Held(controller.questPanelA).isClaimed, 30));
+            Assert.True(controller.questPanelA.transform.Find("ComeBackLater").gameObject.activeSelf);
+            Assert.Equal(soft + 50, server.Currencies[CurrencyType.Soft]);
+        }
+
         // Job 17, from MainMenuLoadOpenBoosters (the hub's start-up check for held boosters), up to the first pack shown by
         // ContentItemGrantingOverlay (its 3D pack asset is left out): after the 3 s wait each held booster is opened on the
         // server, copies beyond a card's cap come back as dust, and the first pack is shown with the packs left.

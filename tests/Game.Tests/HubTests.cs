@@ -120,6 +120,76 @@ namespace Game.Tests
             Assert.Equal(before + 150, refreshed);
         }
 
+        // Job 21, from the hub's experience invoker: the match experience the server holds is worked through the shipped
+        // level table ("prestige-level-data", 100 per level from level 1): 250 on a fresh player reaches level 3 with 50 over,
+        // the level-up overlay is handed level 3 and its reward, and the finalized claim has the server apply the level and
+        // grant the reward. Experience short of the next boundary fills the bar only: no level, no reward.
+        [Fact]
+        public void MatchExperiencePastALevelBoundaryRaisesTheLevelAndGrantsItsReward()
+        {
+            var server = LocalServer.Instance;
+            server.Prestige.PendingMatchExperience = 250;
+            server.LevelRewardItemSets[3] = new List<string> { "level_3_reward" };
+            server.ShopOfferings["level_3_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 75 } } };
+            long soft = server.Currencies[CurrencyType.Soft];
+            new RainierClientSDK.ClientHandler();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            var configManager = config.AddComponent<ConfigManager>();
+            configManager.StartCoroutine(configManager.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            HubOverlays();
+            new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
+            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
+            LevelHex Hex(string name, Transform parent)
+            {
+                var hex = Make<LevelHex>(name, parent);
+                Set(hex, "levelDisplayText", Text("Level", hex.transform));
+                Set(hex, "prestigeHexBorder", Make<UnityEngine.UI.RawImage>("Border", hex.transform));
+                return hex;
+            }
+            PlayerExperienceGrantInvoker Invoker()
+            {
+                var hub = new GameObject("Hub", typeof(RectTransform));
+                hub.SetActive(false);
+                var invoker = hub.AddComponent<PlayerExperienceGrantInvoker>();
+                var levelUp = Make<LevelUpTransitionOverlay>("LevelUp", hub.transform);
+                Set(levelUp, "popupLevelHex", Hex("PopupHex", levelUp.transform));
+                Set(levelUp, "levelUpMessage", Text("Message", levelUp.transform));
+                Set(levelUp, "levelUpMessageVisibilityController", Make<AnimatedSetActive>("MessageShow", levelUp.transform));
+                foreach (var (field, value) in new (string, object)[]
+                {
+                    ("xpFillBar", Make<RectTransform>("Fill", hub.transform)), ("profileXpFillBar", Make<RectTransform>("ProfileFill", hub.transform)),
+                    ("tierHex", Hex("Hex", hub.transform)), ("profileTierHex", Hex("ProfileHex", hub.transform)), ("profileXpText", Text("Xp", hub.transform)),
+                    ("levelFillCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("levelFillFX", new List<ParticleSystem>()), ("levelUpMenu", levelUp),
+                    ("serverData", Make<ExpansionChallengeServerData>("ServerData", hub.transform))
+                }) Set(invoker, field, value);
+                hub.SetActive(true);
+                return invoker;
+            }
+
+            var first = Invoker();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            var message = first.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == "Message");
+            Assert.Equal("level_x_achieved", message.GetComponent<LocText>().resourceId);
+            var handed = (SortedDictionary<int, List<SharedLogicUtils.source.DataTypes.Prestige.LevelRewards>>)typeof(LevelUpTransitionOverlay)
+                .GetField("storedLevelRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(first.GetComponentInChildren<LevelUpTransitionOverlay>(true));
+            Assert.Equal("level_3_reward", Assert.Single(handed[3]).ItemSetId);
+            Assert.Equal((3, 50), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
+
+            server.Prestige.PendingMatchExperience = 30;
+            var second = Invoker();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            Assert.Equal((3, 80), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
+            Assert.Null(second.GetComponentsInChildren<LocText>(true).Single(t => t.name == "Message").resourceId);
+        }
+
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).
         private static HashSet<string> OpenedUrls()
         {

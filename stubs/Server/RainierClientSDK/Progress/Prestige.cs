@@ -68,7 +68,7 @@ namespace RainierClientSDK.source.Prestige
             p.PendingPrestigeTier = tier;
             p.PendingLevelExperience = xp;
             server.PendingLevelRewards = rewards;
-            return Task.FromResult(rewards);
+            return Task.FromResult(new SortedDictionary<int, List<LevelRewards>>(rewards));
         }
 
         // The table entry for a prestige tier: the last whose base level the tier has reached.
@@ -91,7 +91,7 @@ namespace RainierClientSDK.source.Prestige
             {
                 server.GrantItemSet(itemSet.ItemSetId);
             }
-            server.PendingLevelRewards.Clear();
+            server.PendingLevelRewards = new SortedDictionary<int, List<LevelRewards>>();
             return Task.FromResult(true);
         }
     }

@@ -152,6 +152,41 @@ namespace Game.Tests
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
         }
 
+        // Job 4, from the start (as GameManagerStartTests runs it, up to the startup screen's error popup): with the main menu
+        // scene loaded, a global message pushed by the server reaches NetworkManager through the client handler; a
+        // "ReconnectRequest" is published on the game manager's message bus and the main menu's restart prompt opens with
+        // the localized texts (another message type is ignored); confirming it restarts.
+        [Fact]
+        public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
+        {
+            Player.SceneContent.StartGame();
+            Engine.Step();
+            int step = 0;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (step < 2 && Player.SceneContent.AnswerLanguagePrompt(step)) step++;
+                return GameManager.instance.errorCode != null;
+            }, 3000));
+            SceneManager.LoadScene(GameManager.GetFallbackMainMenuSceneName());
+            Engine.Step();
+            var prompt = new GameObject("RestartPrompt").AddComponent<SimpleMessage>();
+            Set(prompt, "messageText", Make<TMPro.TextMeshProUGUI>("Message", prompt.transform));
+            Set(prompt.gameObject.AddComponent<_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber>(), "simpleMessage", prompt);
+            Engine.Step();
+
+            LocalServer.Instance.SendGlobalMessage("MaintenanceNotice");
+            Engine.RunFrames(2);
+            Assert.False(prompt.IsOpen);
+            LocalServer.Instance.SendGlobalMessage("ReconnectRequest");
+            Engine.RunFrames(2);
+            Assert.True(prompt.IsOpen);
+            Assert.Equal(LANNOLIX.Localization.LocalizationManager.Instance.GetString("global_reset_required"), prompt.GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            prompt.Confirm();
+            Engine.Step();
+            Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+        }
+
         // A signed-in player connected to the server stand-in, as LoginManager and NetworkManager leave the start.
         private static void SignInAndConnect(string consentAge)
         {

@@ -113,6 +113,7 @@ namespace Game.Tests
         [Fact]
         public void LogOutButtonConfirmsThenForgetsThePlayerAndRestarts()
         {
+            LocalServer.Instance.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
             new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
             var go = new GameObject("Login");
@@ -150,6 +151,46 @@ namespace Game.Tests
             Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer));
             Assert.False(PlayerPrefs.HasKey(PTCSUtils.TokenPrefKey + "." + webView.clientData.clientId));
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+            Assert.Equal(("local-player", true), (LocalServer.Instance.AccountId, LocalServer.Instance.Decks.ContainsKey("d1")));
+        }
+
+        // Job 9: confirming the account deletion (the delete popup's confirm button calls LoginManager.ConfirmDeleteAccount)
+        // deletes the account on the server with all it holds, then logs out; the next sign-in starts a new account.
+        [Fact]
+        public void DeletedAccountIsGoneOnTheServerAtTheNextSignIn()
+        {
+            var server = LocalServer.Instance;
+            server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
+            server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            var message = new GameObject("Message").AddComponent<SimpleMessage>();
+            Set(login, "_simpleMessage", message);
+            login.gameObject.AddComponent<RectTransform>();
+            Set(login, "_background", login.gameObject.AddComponent<CustomAnimation>());
+            login.opCoreClient = new LANNOLIXExtensions.OPCoreClient();
+            login.OnLoggedIn = new UnityEngine.Events.UnityEvent();
+            var webView = login.loginWebView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
+            webView.OnLoggedIn.AddListener(login.LoggedIn);
+            webView.LoginEvent("en");
+            string token = webView.accessToken;
+
+            login.ConfirmDeleteAccount();
+            Assert.True(message.IsOpen);
+            message.Confirm();
+            Engine.Step();
+            Assert.False(login.loggedIn);
+            Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+
+            webView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
+            webView.LoginEvent("en");
+            var handler = new RainierClientSDK.ClientHandler();
+            handler.Setup(false, null, webView.accessToken, null, null, null, null, null, null, null, null, null, null, null, 0, null, null, null, null, null, null, null, null, null).Wait();
+            Assert.NotEqual(token, webView.accessToken);
+            Assert.NotEqual("local-player", handler.accountID);
+            Assert.False(LocalServer.Instance.Decks.ContainsKey("d1"));
+            Assert.Equal(1000, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]);
         }
 
         // Job 4, from the start (as GameManagerStartTests runs it, up to the startup screen's error popup): with the main menu

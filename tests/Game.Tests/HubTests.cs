@@ -120,6 +120,76 @@ namespace Game.Tests
             Assert.Equal(before + 150, refreshed);
         }
 
+        // Job 21, from the hub's experience invoker: the match experience the server holds is worked through the shipped
+        // level table ("prestige-level-data", 100 per level from level 1): 250 on a fresh player reaches level 3 with 50 over,
+        // the level-up overlay is handed level 3 and its reward, and the finalized claim has the server apply the level and
+        // grant the reward. Experience short of the next boundary fills the bar only: no level, no reward.
+        [Fact]
+        public void MatchExperiencePastALevelBoundaryRaisesTheLevelAndGrantsItsReward()
+        {
+            var server = LocalServer.Instance;
+            server.Prestige.PendingMatchExperience = 250;
+            server.LevelRewardItemSets[3] = new List<string> { "level_3_reward" };
+            server.ShopOfferings["level_3_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 75 } } };
+            long soft = server.Currencies[CurrencyType.Soft];
+            new RainierClientSDK.ClientHandler();
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            var config = new GameObject("Config");
+            config.AddComponent<LocalConfigManager>();
+            var configManager = config.AddComponent<ConfigManager>();
+            configManager.StartCoroutine(configManager.InitializeManager());
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            HubOverlays();
+            new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
+            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
+            LevelHex Hex(string name, Transform parent)
+            {
+                var hex = Make<LevelHex>(name, parent);
+                Set(hex, "levelDisplayText", Text("Level", hex.transform));
+                Set(hex, "prestigeHexBorder", Make<UnityEngine.UI.RawImage>("Border", hex.transform));
+                return hex;
+            }
+            PlayerExperienceGrantInvoker Invoker()
+            {
+                var hub = new GameObject("Hub", typeof(RectTransform));
+                hub.SetActive(false);
+                var invoker = hub.AddComponent<PlayerExperienceGrantInvoker>();
+                var levelUp = Make<LevelUpTransitionOverlay>("LevelUp", hub.transform);
+                Set(levelUp, "popupLevelHex", Hex("PopupHex", levelUp.transform));
+                Set(levelUp, "levelUpMessage", Text("Message", levelUp.transform));
+                Set(levelUp, "levelUpMessageVisibilityController", Make<AnimatedSetActive>("MessageShow", levelUp.transform));
+                foreach (var (field, value) in new (string, object)[]
+                {
+                    ("xpFillBar", Make<RectTransform>("Fill", hub.transform)), ("profileXpFillBar", Make<RectTransform>("ProfileFill", hub.transform)),
+                    ("tierHex", Hex("Hex", hub.transform)), ("profileTierHex", Hex("ProfileHex", hub.transform)), ("profileXpText", Text("Xp", hub.transform)),
+                    ("levelFillCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("levelFillFX", new List<ParticleSystem>()), ("levelUpMenu", levelUp),
+                    ("serverData", Make<ExpansionChallengeServerData>("ServerData", hub.transform))
+                }) Set(invoker, field, value);
+                hub.SetActive(true);
+                return invoker;
+            }
+
+            var first = Invoker();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            var message = first.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == "Message");
+            Assert.Equal("level_x_achieved", message.GetComponent<LocText>().resourceId);
+            var handed = (SortedDictionary<int, List<SharedLogicUtils.source.DataTypes.Prestige.LevelRewards>>)typeof(LevelUpTransitionOverlay)
+                .GetField("storedLevelRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(first.GetComponentInChildren<LevelUpTransitionOverlay>(true));
+            Assert.Equal("level_3_reward", Assert.Single(handed[3]).ItemSetId);
+            Assert.Equal((3, 50), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
+
+            server.Prestige.PendingMatchExperience = 30;
+            var second = Invoker();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            Assert.Equal((3, 80), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
+            Assert.Null(second.GetComponentsInChildren<LocText>(true).Single(t => t.name == "Message").resourceId);
+        }
+
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).
         private static HashSet<string> OpenedUrls()
         {
@@ -189,6 +259,65 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
+        // Job 15, from the daily quests panels: the two quests are shown from the server's copies; a reroll asked for one (as
+        // its confirm button does) has the server draw a quest the player doesn't hold from its pool into that slot, and the
+        // panels show it; the drawn quest can't be rerolled again. Collecting a finished quest from its panel claims it and the
+        // panels refresh from the quests the server sends back.
+        [Fact]
+        public void DailyQuestRerollDrawsFromThePoolAndCollectingRefreshesFromTheReply()
+        {
+            var server = LocalServer.Instance;
+            BaseQuestData Quest(string name, int tracked) => new BaseQuestData
+            {
+                questEntryId = name + "-1", questName = name, questDescription = "quest_" + name, questFrequency = LANNOLIXTypes.Models.Quest.QuestFrequency.CHALLENGE,
+                questRewardItemSetId = "quest_reward", updateTime = System.DateTime.UtcNow.AddHours(5), questGoalConditions = { new QuestGoalCondition { goalAmount = 3, trackedAmountTotal = tracked } }
+            };
+            server.Quests.AddRange(new[] { Quest("win", 3), Quest("play", 1) });
+            server.QuestPool.AddRange(new[] { Quest("win", 0), Quest("play", 0), Quest("attack", 0) });
+            server.ShopOfferings["quest_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 50 } } };
+            long soft = server.Currencies[CurrencyType.Soft];
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["quest_win"] = "Win {0}", ["quest_play"] = "Play {0}", ["quest_attack"] = "Attack {0}" });
+            new GameObject("Quests").AddComponent<QuestManager>();
+            Set(new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>(), "_itemSets", new Dictionary<string, ItemSet>());
+            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
+            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
+            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
+            var controller = new GameObject("DailyQuests").AddComponent<DailyQuestsController>();
+            DailyQuestPanelParts Panel(string name)
+            {
+                var panel = Make<DailyQuestPanelParts>(name, controller.transform);
+                foreach (var field in new[] { "questDescriptionText", "questProgressText", "xpRewardAmountText" })
+                    Set(panel, field, Text(field, panel.transform));
+                Set(panel, "questFill", Make<RectTransform>("Fill", panel.transform));
+                Set(panel, "readyToCollectHolder", new GameObject("Collect"));
+                Set(panel, "comeBackLaterHolder", Make<RectTransform>("ComeBackLater", panel.transform).gameObject);
+                return panel;
+            }
+            controller.questPanelA = Panel("A");
+            controller.questPanelB = Panel("B");
+            string Shown(DailyQuestPanelParts panel) => panel.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "questDescriptionText").text;
+            BaseQuestData Held(DailyQuestPanelParts panel) => (BaseQuestData)typeof(DailyQuestPanelParts).GetField("questData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+
+            controller.Initialize(new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>());
+            Engine.RunFrames(5);
+            Assert.Equal(("Win 3", "Play 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
+            Held(controller.questPanelB).isClaimed = true;
+            Assert.False(server.Quests[1].isClaimed);
+
+            controller.RerollQuest(Held(controller.questPanelB));
+            Engine.RunFrames(5);
+            Assert.Equal(("Win 3", "Attack 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
+            Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
+            controller.RerollQuest(Held(controller.questPanelB));
+            Engine.RunFrames(5);
+            Assert.Equal("attack", server.Quests[1].questName);
+
+            controller.questPanelA.OnQuestPartsClicked();
+            Assert.True(Engine.RunUntil(() => Held(controller.questPanelA).isClaimed, 30));
+            Assert.True(controller.questPanelA.transform.Find("ComeBackLater").gameObject.activeSelf);
+            Assert.Equal(soft + 50, server.Currencies[CurrencyType.Soft]);
+        }
+
         // Job 17, from MainMenuLoadOpenBoosters (the hub's start-up check for held boosters), up to the first pack shown by
         // ContentItemGrantingOverlay (its 3D pack asset is left out): after the 3 s wait each held booster is opened on the
         // server, copies beyond a card's cap come back as dust, and the first pack is shown with the packs left.
@@ -487,33 +616,7 @@ namespace Game.Tests
         // overlay queues.)
         private static (GiftsOverlay gifts, OverlayManager overlays, MainMenuController menu, MainMenuNavigationScreenHolder holder) GiftsScene()
         {
-            new GameObject("Rainier").AddComponent<RainierManager>();
-            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
-            menu.enabled = false;
-            var holder = Make<MainMenuNavigationScreenHolder>("HolderB");
-            menu.navigation = Make<MainMenuNavigation_P>("Navigation");
-            Set(menu.navigation, "screenHolderB", holder);
-            menu.topController = Make<HUBTopController_L>("TopBar");
-            menu.globalObjects = Make<MainMenuGlobalController>("Global");
-            menu.globalObjects.currencyEffect = Make<CurrencyRewardVFX>("CurrencyEffect");
-            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
-            Set(overlays.pendingPopupOverlay, "text", Label("PendingText", overlays.pendingPopupOverlay.gameObject));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
-
-            var granting = new GameObject("Granting", typeof(RectTransform));
-            granting.SetActive(false);
-            overlays.contentItemGrantingOverlay = granting.AddComponent<ContentItemGrantingOverlay>();
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("rewardHolder", Make<RectTransform>("Rewards", granting.transform)), ("_vfxStationaryHolder", Make<RectTransform>("Vfx", granting.transform)),
-                ("rewardFlowGraphics", Make<RectTransform>("Flow", granting.transform)), ("<collectAllButton>k__BackingField", Make<UnityEngine.UI.Button>("CollectAll", granting.transform)),
-                ("resultsDisplay", Make<ContentItemResultsDisplay>("Results", granting.transform)), ("effects", Make<ContentItemGrantingEffects>("Effects", granting.transform)),
-                ("renderRigTemplate", Make<ContentItemRenderRig>("RenderRig"))
-            }) Set(overlays.contentItemGrantingOverlay, field, value);
-            granting.SetActive(true);
-
+            var (overlays, menu, holder) = HubOverlays();
             var gifts = overlays.giftsOverlay = Make<GiftsOverlay>("Gifts");
             foreach (var (field, value) in new (string, object)[]
             {

@@ -143,7 +143,7 @@ namespace Game.Tests
         }
 
         // Copies the shipped config documents and adds an expansion challenge whose passes are item sets.
-        private void WriteChallengeConfig(long passCost, long plusCost)
+        private void WriteChallengeConfig(long passCost, long plusCost, JArray tiers = null)
         {
             string folder = Path.Combine(DataFolder, "ServerConfig");
             Directory.CreateDirectory(folder);
@@ -156,7 +156,7 @@ namespace Game.Tests
                 ["pass_plus"] = new JObject { ["itemSetId"] = "pass_plus", ["costs"] = new JObject { ["hard"] = plusCost } }
             }).ToString());
             File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"),
-                Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass", ["expansionPassPlusItemId"] = "pass_plus" }).ToString());
+                Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass", ["expansionPassPlusItemId"] = "pass_plus", ["expansionTiers"] = tiers ?? new JArray() }).ToString());
             LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
             LocalServer.Instance.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
         }
@@ -198,6 +198,53 @@ namespace Game.Tests
             Assert.True(challenges.ProfileData.hasChallengePass);
             Assert.Equal(1, updates);
             Assert.Equal(300, server.Currencies[CurrencyType.Hard]);
+        }
+
+        // Job 30: tiers are bought at the tier price the server holds, in its currency, and unlocked (the profile follows);
+        // a tier the player can't pay for is refused with nothing charged. Redeeming the unlocked tiers grants their free
+        // rewards once (paid ones only with the pass); a tier not yet unlocked is refused.
+        [Fact]
+        public void TiersAreBoughtUnlockedAndTheirRewardsGrantedOnce()
+        {
+            JObject Tier(string free, string paid) => new JObject { ["freeTierRewardIds"] = new JArray(free), ["paidTierRewardIds"] = new JArray(paid) };
+            WriteChallengeConfig(500, 0, new JArray(Tier("-", "-"), Tier("tier1_coins", "tier1_paid"), Tier("tier2_badge", "-"), Tier("tier3_coins", "-")));
+            var server = LocalServer.Instance;
+            server.ShopOfferings["tier1_coins"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 40 } } };
+            server.ShopOfferings["tier1_paid"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 1000 } } };
+            server.ShopOfferings["tier2_badge"] = new RainierShopOffering { Entry = { items = { ["tier_badge"] = 1 } } };
+            server.TierPrice[CurrencyType.Hard] = 100;
+            server.Currencies[CurrencyType.Hard] = 250;
+            server.ExpansionProfile.xpPerLevel = 10;
+            long soft = server.Currencies[CurrencyType.Soft];
+            var challenges = StartChallenge();
+            PurchaseTierResponse Buy(int tier)
+            {
+                var result = new ExpansionChallengeManager.PurchaseTierResult();
+                challenges.StartCoroutine(challenges.PurchaseTier(tier, ActionGroupType.ACQUISITION, result));
+                Engine.RunFrames(5);
+                return result.data;
+            }
+            RedeemExpansionResult Redeem(int tier)
+            {
+                var result = new ExpansionChallengeManager.RedeemTierRewardResult();
+                challenges.StartCoroutine(challenges.RedeemTierRewards(tier, TierRewardType.Free | TierRewardType.Paid, result));
+                Engine.RunFrames(5);
+                return result.data;
+            }
+
+            Assert.True(Buy(2).success);
+            Assert.Equal((50L, 20, 2), (server.Currencies[CurrencyType.Hard], challenges.ProfileData.expansionChallengeTotalXP, challenges.ProfileData.currentLevel));
+            Assert.False(Buy(3).success);
+            Assert.Equal(50, server.Currencies[CurrencyType.Hard]);
+
+            Assert.False(Redeem(3).success);
+            var redeemed = Redeem(2);
+            Assert.True(redeemed.success);
+            Assert.Equal(new[] { (ItemData.ItemType.SoftCurrency, 40), (ItemData.ItemType.Item, 1) }, redeemed.redeemedItemData.Select(i => (i.itemType, i.amount)));
+            Assert.Equal((soft + 40, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["tier_badge"]));
+            Assert.Empty(Redeem(2).redeemedItemData);
+            Assert.Equal(soft + 40, server.Currencies[CurrencyType.Soft]);
+            Assert.Equal(2, challenges.ProfileData.GetCurrentRewardsProgress().claimedFreeTier);
         }
 
         // The client's own funds check refuses the pass before the server is asked, and the challenge screen's purchase
@@ -272,7 +319,62 @@ namespace Game.Tests
             Assert.Equal("Win more coins\n", action.Replace("\r", ""));
         }
 
-        // Job 27, at CardCodeValidator (ShopPageCodeCardScreen is not in the build): typed characters are filtered
+        // Job 27, from the code-card screen: typed codes are checked with the server, which knows the codes of its table
+        // (the shipped ones and one the test adds); valid ones join the list with their names, an unknown one is refused with
+        // the server's reason. Collecting redeems the list: each code's contents are granted once and shown in the granting
+        // overlay; the same code typed again is refused as already redeemed.
+        [Fact]
+        public void CodeCardsAreVerifiedRedeemedOnceAndUnknownOnesRefused()
+        {
+            var server = LocalServer.Instance;
+            server.AddCodeCard(new CodeCard { code = "TEST-BADGE-9", name = "Badge", items = { ["code_badge"] = 1 }, currencies = { [CurrencyType.Hard] = 30 } });
+            long soft = server.Currencies[CurrencyType.Soft];
+            int sparkfox = server.OwnedCards["st1_1"];
+            var (overlays, _, _) = HubOverlays();
+            RainierManager.instance.popupBlocker = Make<ClickBlocker>("Blocker");
+            Set(RainierManager.instance.popupBlocker, "_backgroundImage", new GameObject("Background"));
+            var screen = Make<ShopPageCodeCardScreen>("CodeCards");
+            Set(screen, "_emptyListMessage", new GameObject("Empty"));
+            var input = Make<TMPro.TMP_InputField>("Input", screen.transform);
+            var status = Text("Status", screen.transform);
+            var list = Make<ScannedCardListView>("List", screen.transform);
+            var rows = new List<ScannedCardListViewItem>();
+            for (int i = 0; i < 3; i++)
+            {
+                var row = Make<ScannedCardListViewItem>("Row" + i, list.transform);
+                foreach (var field in new[] { "_rewardHeaderTextView", "_rewardCountTextView", "_scannedItemCountTextView", "_rewardHeaderSourceTextView", "_cardCodeTextView" })
+                    Set(row, field, Text(field, row.transform));
+                rows.Add(row);
+            }
+            Set(list, "_scannedCardListViewItems", rows);
+            Set(screen, "_scanResultInputField", input);
+            Set(screen, "_codeStatusMessage", status);
+            Set(screen, "_scannedCardListView", list);
+            string Submit(string code)
+            {
+                input.text = code;
+                screen.OnClickSubmitButton();
+                Engine.RunFrames(15, 0.1f);
+                return status.GetComponent<TMPro.TMP_Text>().text;
+            }
+
+            Assert.Equal("coderedemption_status_scanned", Submit("welcome-coins-01"));
+            Assert.Equal("coderedemption_status_scanned", Submit("TEST-BADGE-9"));
+            Assert.Equal("code not recognised", Submit("NOPE-1234"));
+            Assert.Equal(new[] { "WELCOMECOINS01", "TESTBADGE9" }, list.GetItemDataCopy().Select(d => d.decodedQRString));
+            Assert.Equal("Welcome Coins", list.GetItemDataCopy()[0].couponStatusData.localizedName);
+
+            screen.OnClickCollectAllButton();
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.contentItemGrantingOverlay, 60));
+            Assert.Equal(0, list.count);
+            Assert.Equal((soft + 500, 30L, sparkfox), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard], server.OwnedCards["st1_1"]));
+            Assert.Equal(1, server.OwnedOutfitItems["code_badge"]);
+
+            Assert.Equal("code already redeemed", Submit("WELCOME-COINS-01"));
+            Assert.Equal(soft + 500, server.Currencies[CurrencyType.Soft]);
+        }
+
+        // Job 27, at CardCodeValidator: typed characters are filtered
         // as the code field does, then the code is validated before it is redeemed.
         [Fact]
         public void TypedCodeIsFilteredThenValidated()

@@ -60,8 +60,8 @@ public static class Board
             case BoardPos.P1Deck: case BoardPos.P2Deck: return PlayerPos.DECK;
             case BoardPos.P1Discard: case BoardPos.P2Discard: return PlayerPos.DISCARD;
             case BoardPos.P1Hand: case BoardPos.P2Hand: return PlayerPos.HAND;
-            case BoardPos.P1Bench: case BoardPos.P2Bench: case BoardPos.BENCH: return PlayerPos.BENCH;
-            case BoardPos.P1FocusA: case BoardPos.P2FocusA: case BoardPos.ACTIVE: return PlayerPos.ACTIVE;
+            case BoardPos.P1Bench: case BoardPos.P2Bench: return PlayerPos.BENCH;
+            case BoardPos.P1FocusA: case BoardPos.P2FocusA: return PlayerPos.ACTIVE;
             case BoardPos.P1LostZone: case BoardPos.P2LostZone: return PlayerPos.LOSTZONE;
             case BoardPos.P1Prize: case BoardPos.P2Prize: case BoardPos.PRIZE: case BoardPos.PRIZES: return PlayerPos.PRIZE;
             case BoardPos.PENDING_LOCAL: case BoardPos.PENDING_OPPONENT: return PlayerPos.PENDING;

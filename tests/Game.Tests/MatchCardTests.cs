@@ -66,13 +66,15 @@ namespace Game.Tests
             Set(manager, "networkRef", go.AddComponent<MatchNetworkParser>());
             Set(manager, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
             go.SetActive(true);
+            // The server has dealt and flipped the coin for the setup turn.
+            Assert.True(Engine.RunUntil(() => sent.Remove("CoinFlip@"), 10));
         }
 
-        // A card of the server's match (the n-th of a card id in player 1's deck) as a Card3D prefab makes it: positioner,
+        // A card of the server's match (the n-th of a card id among player 1's cards) as a Card3D prefab makes it: positioner,
         // interactions, health, and a view with its card parts, attachments, badges and graphic (blank art).
         private Card3D Card(string cardId, int n = 0, PlayerID player = PlayerID.LOCAL)
         {
-            var entity = match.GetMatchEntities(BoardPos.P1Deck).OfType<CardEntity>().Where(c => c.cardSourceID == cardId).ElementAt(n);
+            var entity = match.GetBoardState().GetAllPlayer1Cards().Where(c => c.cardSourceID == cardId).ElementAt(n);
             var go = new GameObject("Card3D");
             go.SetActive(false);
             var card = go.AddComponent<Card3D>();

@@ -36,6 +36,17 @@ namespace StandInServer
         public int weaknessAmount;
         public int resistanceAmount;
         public List<string> formats = new List<string>();
+        public string baseEvolution;
+        public List<CardActionRecord> actions = new List<CardActionRecord>();
+    }
+
+    // An attack or effect printed on a card: its cost in the card data's letters ("LC") and its base damage.
+    public class CardActionRecord
+    {
+        public string id;
+        public string name;
+        public string cost;
+        public int damage;
     }
 
     public class LocalServer
@@ -143,7 +154,8 @@ namespace StandInServer
             {
                 return;
             }
-            foreach (var card in JObject.Parse(File.ReadAllText(path))["cards"] ?? new JArray())
+            var root = JObject.Parse(File.ReadAllText(path));
+            foreach (var card in root["cards"] ?? new JArray())
             {
                 var record = new CardRecord
                 {
@@ -158,11 +170,20 @@ namespace StandInServer
                     retreatCost = (int?)card["retreatCost"] ?? 0,
                     weaknessAmount = (int?)card["weaknessAmount"] ?? 0,
                     resistanceAmount = (int?)card["resistanceAmount"] ?? 0,
-                    formats = card["cardFormat"]?.ToObject<List<string>>() ?? new List<string>()
+                    formats = card["cardFormat"]?.ToObject<List<string>>() ?? new List<string>(),
+                    baseEvolution = (string)card["baseEvolution"]
                 };
                 if (record.id != null)
                 {
                     Cards[record.id] = record;
+                }
+            }
+            foreach (var action in root["actions"] ?? new JArray())
+            {
+                if (Cards.TryGetValue((string)action["cardId"] ?? "", out var owner))
+                {
+                    string damage = new string(((string)action["damage"] ?? "").TakeWhile(char.IsDigit).ToArray());
+                    owner.actions.Add(new CardActionRecord { id = (string)action["actionId"], name = (string)action["name"], cost = (string)action["cost"] ?? "", damage = damage.Length > 0 ? int.Parse(damage) : 0 });
                 }
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the game server: the matches of the local player against a bot; the rules engine only sets up, starts and acknowledges.
+// Stand-in for the game server: the matches of the local player against a bot, with a plain rules engine that deals, offers the plain moves, applies them to its board and answers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,31 +23,62 @@ namespace StandInServer
         public readonly OfflineGameState gameState = new OfflineGameState();
     }
 
+    // The rules engine offers and applies only these moves: a basic creature from the hand to an empty active spot or a
+    // bench with room; an energy or tool from the hand onto one's creature in play; an evolution onto the creature it
+    // evolves from; an attack of the active creature whose cost its energy pays (its damage to the opposing active
+    // creature, a knock-out at its HP, the match won when the other side has no creature left); a retreat to the bench;
+    // the end of a turn (the next player draws). A move the rules do not allow changes nothing and is answered empty.
     public class MatchStore
     {
         public readonly Dictionary<string, MatchInfo> Lookup = new Dictionary<string, MatchInfo>();
         public readonly OfflineSetup OfflineSetup = new OfflineSetup();
         public string ActiveMatchId;
         private int operationNumber;
+        private readonly Random random = new Random();
+        private const int HandSize = 7;
+        private const string Creature = "Daldedor";
 
         public bool Exists(string matchId) => matchId != null && Lookup.ContainsKey(matchId);
 
         private MatchInfo Current(string matchId) => Lookup.TryGetValue(matchId ?? ActiveMatchId ?? "", out var match) ? match : null;
 
-        // Sets up a match of the player's deck against the bot (a copy of the same deck); the decks are the board it starts with.
+        private static LocalServer Server => LocalServer.Instance;
+
+        private static CardRecord Record(CardEntity card) => card != null && Server.Cards.TryGetValue(card.cardSourceID ?? "", out var r) ? r : new CardRecord();
+
+        public static CardActionRecord ActionRecord(MatchAction action) => action == null ? null : Server.Cards.Values.SelectMany(c => c.actions).FirstOrDefault(a => a.id == action.actionSourceID);
+
+        // Offline matches (tutorial, test, PVE) take each side from the offline setup where it is set.
+        private bool IsOffline(string gameplayType)
+        {
+            return ClientHandler.instance?.useOffline == true || gameplayType == nameof(GameplayType.PVE) || gameplayType == nameof(GameplayType.TEST);
+        }
+
+        public bool CanCreate(string deckId, string gameplayType)
+        {
+            return deckId != null && Server.Decks.ContainsKey(deckId) || IsOffline(gameplayType) && OfflineSetup.player?.deckInfo != null;
+        }
+
+        // Sets up a match of the player's deck against the bot (a copy of the same deck, or the offline setup's decks); the
+        // decks are the board it starts with.
         public MatchCreated Create(string deckId, string gameplayType, string gameMode)
         {
-            var server = LocalServer.Instance;
-            var deck = server.Decks[deckId];
+            bool offline = IsOffline(gameplayType);
+            var mySettings = offline ? OfflineSetup.player : null;
+            var botSettings = offline ? OfflineSetup.opponent : null;
+            var deck = mySettings?.deckInfo ?? Server.Decks[deckId];
+            var botDeck = botSettings?.deckInfo ?? deck;
             var match = new MatchInfo { matchID = Guid.NewGuid().ToString() };
             match.matchDetails.gameplayType = gameplayType;
             match.matchDetails.gameMode = gameMode;
+            match.scripted = gameplayType == nameof(GameplayType.PVE) && OfflineSetup.tutorial;
+            match.botAutoplay = !match.scripted;
             var board = new MatchBoard();
-            AddDeck(board, deck, true);
-            AddDeck(board, deck, false);
             match.UpdateMatchBoard(board);
-            var me = new PlayerDetails { playerId = server.AccountId, playerName = server.PlayerName, deckInfo = deck, outfit = RainierClientSDK.Inventory.InventoryService.currentOutfit };
-            var bot = new PlayerDetails { playerId = "bot", playerName = "Bot", deckInfo = deck, outfit = me.outfit };
+            AddDeck(match, deck, true);
+            AddDeck(match, botDeck, false);
+            var me = new PlayerDetails { playerId = Server.AccountId, playerName = mySettings?.name ?? Server.PlayerName, deckInfo = deck, outfit = mySettings?.outfit ?? RainierClientSDK.Inventory.InventoryService.currentOutfit };
+            var bot = new PlayerDetails { playerId = "bot", playerName = botSettings?.name ?? "Bot", deckInfo = botDeck, outfit = botSettings?.outfit ?? me.outfit };
             match.myPlayerInfo = new PlayerInfo { details = me, isPlayer1 = true, matchRemainingTime = MatchService.matchTime };
             match.opPlayerInfo = new PlayerInfo { details = bot, isPlayer1 = false, matchRemainingTime = MatchService.matchTime };
             Lookup[match.matchID] = match;
@@ -56,20 +87,35 @@ namespace StandInServer
             return new MatchCreated { matchId = match.matchID, players = new[] { me, bot } };
         }
 
-        private static void AddDeck(MatchBoard board, DeckInfo deck, bool player1)
+        // Each card of the deck becomes an entity in its side's deck, with the actions printed on it.
+        private static void AddDeck(MatchInfo match, DeckInfo deck, bool player1)
         {
             foreach (var kvp in deck.cards)
             {
                 for (int i = 0; i < kvp.Value; i++)
                 {
-                    var energyIcon = LocalServer.Instance.Cards.TryGetValue(kvp.Key, out var record) && record.category == "Energy" ? record.typing : "";
-                    var card = new CardEntity { entityID = Guid.NewGuid().ToString(), cardSourceID = kvp.Key, isPlayer1 = player1, cardEnergyIcon = energyIcon };
-                    board.Place(card, player1 ? BoardPos.P1Deck : BoardPos.P2Deck);
+                    var record = Server.Cards.TryGetValue(kvp.Key, out var r) ? r : new CardRecord();
+                    var card = new CardEntity { entityID = Guid.NewGuid().ToString(), cardSourceID = kvp.Key, isPlayer1 = player1, cardEnergyIcon = record.category == "Energy" ? record.typing : "" };
+                    match.GetBoardState().Place(card, player1 ? BoardPos.P1Deck : BoardPos.P2Deck);
+                    match.cardActions[card.entityID] = record.actions.Select(a => new CardAction
+                    {
+                        actionGuid = Guid.NewGuid().ToString(),
+                        actionName = a.name,
+                        actionSourceID = a.id,
+                        parentEntityID = card.entityID,
+                        actionType = record.category == Creature && (a.cost != "" || a.damage > 0) ? ActionType.ACTION_TYPE_ATTACK : ActionType.ACTION_TYPE_ABILITY
+                    }).ToList();
+                    foreach (var action in match.cardActions[card.entityID])
+                    {
+                        match.actions[action.actionGuid] = action;
+                    }
                 }
             }
         }
 
-        // Both seats are ready once the player readies up: the match starts and the board it was set up with is sent.
+        // Both seats are ready once the player readies up: each side's deck is shuffled (a scripted tutorial keeps its
+        // order), each draws its hand and sets its prizes, the board is sent, then the coin decides who goes first and
+        // the setup turn begins.
         public void ReadyUp(string matchId)
         {
             var match = Current(matchId);
@@ -81,36 +127,585 @@ namespace StandInServer
             match.matchState = MatchInfo.MatchState.Active;
             match.canEndTurn = true;
             match.myPlayerInfo.timeActive = MatchService.useMatchTimer;
-            LocalServer.Instance.Later(() => MatchService.RaiseBoardState(match.matchID, match.GetBoardState()));
+            var board = match.GetBoardState();
+            foreach (bool player1 in new[] { true, false })
+            {
+                var deck = player1 ? board.p1Deck : board.p2Deck;
+                if (!match.scripted)
+                {
+                    deck = deck.OrderBy(_ => random.Next()).ToList();
+                }
+                for (int i = 0; i < deck.Count; i++)
+                {
+                    deck[i].index = i;
+                }
+                foreach (var card in deck.Take(HandSize))
+                {
+                    board.Place(card, player1 ? BoardPos.P1Hand : BoardPos.P2Hand);
+                }
+                foreach (var card in deck.Skip(HandSize).Take(OfflineSetup.prizeCount))
+                {
+                    board.Place(card, player1 ? BoardPos.P1Prize : BoardPos.P2Prize);
+                }
+                Reindex(player1 ? board.p1Deck : board.p2Deck);
+            }
+            SetTurn(board, 0);
+            Recompute(match);
+            Server.Later(() => MatchService.RaiseBoardState(match.matchID, board));
+            RaiseCardCount(match);
+
+            bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : random.Next(2) == 0;
+            match.firstPlayer = heads ? 1 : 2;
+            var result = Result(match, "CoinFlip", null, null);
+            result.actionModifications.Add(new CoinFlipModification { flipResults = heads ? "1" : "0", headsCount = heads ? 1 : 0, useP1Coin = true });
+            result.actionModifications.Add(TurnModification(0));
+            Send(match, result);
         }
 
-        // Each operation is acknowledged as a success; its effect on the board is not computed.
+        // --- The moves: each is answered on a later frame, as a real server's reply would arrive. ---
+
+        public void Place(string matchId, bool player1, string entityID, BoardPos pos, string label) => Later(matchId, match => DoPlace(match, player1, entityID, pos, label));
+
+        public void Attach(string matchId, bool player1, string entityID, string targetID, string label) => Later(matchId, match => DoAttach(match, player1, entityID, targetID, label));
+
+        public void Evolve(string matchId, bool player1, string entityID, string targetID, string label) => Later(matchId, match => DoEvolve(match, player1, entityID, targetID, label));
+
+        public void UseCard(string matchId, bool player1, string entityID, string actionGuid, string label) => Later(matchId, match => DoUseCard(match, player1, entityID, actionGuid, label));
+
+        public void Retreat(string matchId, bool player1, string label) => Later(matchId, match => DoRetreat(match, player1, label));
+
+        // The turn ends once per request: the request stays taken until the turn changes (or the end is refused).
+        public void EndTurn(string matchId, bool player1, string label) => Later(matchId, match => DoEndTurn(match, player1, label));
+
+        public void SelectInput(string matchId, PlayerSelection selection, string label) => Later(matchId, match => DoSelect(match, selection, label));
+
+        // The side that concedes loses: the end-game result names the winner, then the match ends.
+        public void Concede(string matchId, bool player1, string label)
+        {
+            Later(matchId, match =>
+            {
+                var result = Result(match, label, null, null);
+                result.actionModifications.Add(EndGame(match, player1 ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID, "concede"));
+                Send(match, result);
+            });
+        }
+
+        // The bot answers an emote with the same emote.
+        public void Emote(string matchId, string emoteName, string label)
+        {
+            Acknowledge(matchId, label, null, null);
+            Server.Later(() => MatchService.RaiseEmote(emoteName));
+        }
+
+        // A message the rules do not act on is answered with an empty result.
         public void Acknowledge(string matchId, string operationType, string originEntityID, string actionGuid)
         {
+            Later(matchId, match => Send(match, Result(match, operationType, originEntityID, actionGuid)));
+        }
+
+        private void Later(string matchId, Action<MatchInfo> move)
+        {
             var match = Current(matchId);
-            if (match == null)
+            if (match != null)
             {
+                Server.Later(() => move(match));
+            }
+        }
+
+        private bool CanMove(MatchInfo match, bool player1, bool inSetup = false)
+        {
+            return match.matchState == MatchInfo.MatchState.Active && match.pendingSelection == null
+                && (match.turnPlayer == (player1 ? 1 : 2) || inSetup && match.turnPlayer == 0);
+        }
+
+        private static List<CardEntity> Bench(MatchBoard board, bool player1) => board.GetMatchEntities(player1 ? BoardPos.P1Bench : BoardPos.P2Bench).OfType<CardEntity>().ToList();
+
+        private static CardEntity Active(MatchBoard board, bool player1) => player1 ? board.p1Active : board.p2Active;
+
+        private static List<CardEntity> InPlay(MatchBoard board, bool player1) => new[] { Active(board, player1) }.Where(c => c != null).Concat(Bench(board, player1)).ToList();
+
+        private static CardEntity Card(MatchInfo match, bool player1, string entityID, BoardPos pos)
+        {
+            return match.GetBoardState().GetEntityByID(entityID) is CardEntity card && card.isPlayer1 == player1 && card.parent == null && card.currentPos == pos ? card : null;
+        }
+
+        private static BoardPos HandOf(bool player1) => player1 ? BoardPos.P1Hand : BoardPos.P2Hand;
+
+        private bool CanPlace(MatchInfo match, bool player1, CardEntity card, BoardPos pos)
+        {
+            var board = match.GetBoardState();
+            var record = Record(card);
+            if (card == null || record.category != Creature || !string.Equals(record.stage, "BASIC", StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            var limit = (player1 ? match.myPlayerInfo : match.opPlayerInfo).benchLimit;
+            return pos == (player1 ? BoardPos.P1FocusA : BoardPos.P2FocusA) && Active(board, player1) == null
+                || pos == (player1 ? BoardPos.P1Bench : BoardPos.P2Bench) && Bench(board, player1).Count < limit;
+        }
+
+        private void DoPlace(MatchInfo match, bool player1, string entityID, BoardPos pos, string label)
+        {
+            var card = Card(match, player1, entityID, HandOf(player1));
+            var result = Result(match, label, entityID, null);
+            if (CanMove(match, player1, true) && CanPlace(match, player1, card, pos))
+            {
+                var move = new MoveCardsModification { revealToP1 = true, revealToP2 = true, actionOriginEntityID = card.entityID, actionOriginBoardPos = card.currentPos };
+                MoveTo(match, move, card, pos);
+                result.actionModifications.Add(move);
+            }
+            Send(match, result);
+        }
+
+        // Energy and tools attach to one's creatures in play; an evolution onto the creature one stage below it of its line.
+        private static List<CardEntity> AttachTargets(MatchInfo match, bool player1, CardEntity card)
+        {
+            var record = Record(card);
+            var inPlay = InPlay(match.GetBoardState(), player1);
+            if (record.category == "Energy" || record.formats.Contains("SplitTTrainerTool"))
+            {
+                return inPlay;
+            }
+            int stage = StageNumber(record.stage);
+            if (record.category == Creature && stage > 0)
+            {
+                return inPlay.Where(c => StageNumber(Record(c).stage) == stage - 1 && Record(c).baseEvolution == record.baseEvolution).ToList();
+            }
+            return new List<CardEntity>();
+        }
+
+        private static int StageNumber(string stage)
+        {
+            switch ((stage ?? "").ToUpperInvariant())
+            {
+                case "BASIC": return 0;
+                case "STAGE1": return 1;
+                case "STAGE2": return 2;
+                default: return -1;
+            }
+        }
+
+        private void DoAttach(MatchInfo match, bool player1, string entityID, string targetID, string label)
+        {
+            var card = Card(match, player1, entityID, HandOf(player1));
+            var result = Result(match, label, entityID, null);
+            var target = card == null ? null : AttachTargets(match, player1, card).FirstOrDefault(c => c.entityID == targetID);
+            if (CanMove(match, player1) && target != null && Record(card).category != Creature)
+            {
+                var attach = new AttachCardsModification { actionOriginEntityID = card.entityID, actionOriginBoardPos = card.currentPos };
+                attach.AddAttachedCard(card, target, target.currentPos);
+                match.GetBoardState().Place(card, target.currentPos, target);
+                result.actionModifications.Add(attach);
+            }
+            Send(match, result);
+        }
+
+        // The evolution takes the creature's spot; the creature, its cards and its damage go with it.
+        private void DoEvolve(MatchInfo match, bool player1, string entityID, string targetID, string label)
+        {
+            var card = Card(match, player1, entityID, HandOf(player1));
+            var result = Result(match, label, entityID, null);
+            var target = card == null ? null : AttachTargets(match, player1, card).FirstOrDefault(c => c.entityID == targetID);
+            if (CanMove(match, player1) && target != null && Record(card).category == Creature)
+            {
+                var board = match.GetBoardState();
+                var evolve = new EvolveModification { actionOriginEntityID = card.entityID, actionOriginBoardPos = card.currentPos };
+                evolve.EvolveCardDeltas.Add(new EvolveModification.EvolveCardDelta
+                {
+                    evolvingCardAddress = new CardAddress(card.entityID, card.currentPos, card.index),
+                    evolvedCardFromAddress = new CardAddress(target.entityID, target.currentPos, target.index)
+                });
+                var pos = target.currentPos;
+                int index = target.index;
+                var carried = target.attachedCards.ToList();
+                board.Place(card, pos);
+                card.index = index;
+                board.Place(target, pos, card);
+                foreach (var attached in carried)
+                {
+                    board.Place(attached, pos, card);
+                }
+                if (match.damage.TryGetValue(target.entityID, out int taken))
+                {
+                    match.damage.Remove(target.entityID);
+                    match.damage[card.entityID] = taken;
+                }
+                result.actionModifications.Add(evolve);
+            }
+            Send(match, result);
+        }
+
+        // The energy attached to a card pays a cost: each typed letter takes energy of its type, each C any energy left.
+        private static bool Pays(string cost, CardEntity card)
+        {
+            var pool = card.AllAttachedCards().Select(Record).Where(r => r.category == "Energy").Select(r => r.typing ?? "").ToList();
+            foreach (char letter in (cost ?? "").Where(c => c != 'C'))
+            {
+                int i = pool.FindIndex(t => t.Length == 1 && t[0] == letter);
+                if (i < 0)
+                {
+                    return false;
+                }
+                pool.RemoveAt(i);
+            }
+            return pool.Count >= (cost ?? "").Count(c => c == 'C');
+        }
+
+        private static IEnumerable<CardAction> PaidAttacks(MatchInfo match, CardEntity active)
+        {
+            return match.cardActions.TryGetValue(active.entityID, out var printed)
+                ? printed.Where(a => a.actionType == ActionType.ACTION_TYPE_ATTACK && Pays(ActionRecord(a)?.cost, active))
+                : Enumerable.Empty<CardAction>();
+        }
+
+        private void DoUseCard(MatchInfo match, bool player1, string entityID, string actionGuid, string label)
+        {
+            var board = match.GetBoardState();
+            var attacker = Active(board, player1);
+            var result = Result(match, label, entityID, actionGuid);
+            var attack = attacker != null && attacker.entityID == entityID ? PaidAttacks(match, attacker).FirstOrDefault(a => a.actionGuid == actionGuid) : null;
+            var defender = Active(board, !player1);
+            if (CanMove(match, player1) && attack != null && defender != null)
+            {
+                match.damage.TryGetValue(defender.entityID, out int taken);
+                int dealt = ActionRecord(attack).damage;
+                match.damage[defender.entityID] = taken + dealt;
+                var damage = new ApplyDamageModification { actionType = ActionType.ACTION_TYPE_ATTACK, isFinal = true, actionGUID = attack.actionGuid, actionOriginEntityID = attacker.entityID, actionOriginBoardPos = attacker.currentPos };
+                damage.appliedDamageDeltas.Add(new ApplyDamageModification.AppliedDamageDelta { cardAddress = new CardAddress(defender.entityID, defender.currentPos, defender.index), damageAmount = dealt, finalDamageAmount = taken + dealt, applyEffects = true });
+                result.actionModifications.Add(damage);
+                if (taken + dealt >= Record(defender).hp)
+                {
+                    KnockOut(match, result, attacker, defender);
+                }
+            }
+            Send(match, result);
+        }
+
+        // A knocked-out creature goes to its owner's discard with its cards. With no creature left its owner loses; with a
+        // bench, its owner chooses the new active creature.
+        private void KnockOut(MatchInfo match, MatchOperationResult result, CardEntity attacker, CardEntity defender)
+        {
+            var board = match.GetBoardState();
+            bool owner = defender.isPlayer1;
+            var ko = new KnockOutModification { actionOriginEntityID = attacker.entityID, actionOriginBoardPos = attacker.currentPos };
+            ko.knockOutDeltas.Add(new KnockOutModification.KnockOutDelta { cardAddress = new CardAddress(defender.entityID, defender.currentPos, defender.index) });
+            result.actionModifications.Add(ko);
+            var discard = new MoveCardsModification { revealToP1 = true, revealToP2 = true, actionOriginEntityID = attacker.entityID };
+            foreach (var card in new[] { defender }.Concat(defender.AllAttachedCards()).ToList())
+            {
+                match.damage.Remove(card.entityID);
+                MoveTo(match, discard, card, owner ? BoardPos.P1Discard : BoardPos.P2Discard);
+            }
+            result.actionModifications.Add(discard);
+            var bench = Bench(board, owner);
+            if (bench.Count == 0)
+            {
+                result.actionModifications.Add(EndGame(match, owner ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID, "knockout"));
+            }
+            else
+            {
+                AskPromotion(match, owner, "promote");
+            }
+        }
+
+        // Retreat swaps the active creature with the bench creature; with several on the bench the player chooses which.
+        private void DoRetreat(MatchInfo match, bool player1, string label)
+        {
+            var board = match.GetBoardState();
+            var result = Result(match, label, Active(board, player1)?.entityID, null);
+            var bench = Bench(board, player1);
+            if (CanMove(match, player1) && Active(board, player1) != null && bench.Count > 0)
+            {
+                if (bench.Count == 1)
+                {
+                    result.actionModifications.Add(Swap(match, player1, bench[0]));
+                }
+                else
+                {
+                    AskPromotion(match, player1, "retreat");
+                }
+            }
+            Send(match, result);
+        }
+
+        private SwapCardsModification Swap(MatchInfo match, bool player1, CardEntity benched)
+        {
+            var board = match.GetBoardState();
+            var active = Active(board, player1);
+            var swap = new SwapCardsModification { swapAttachments = true, actionOriginEntityID = benched.entityID, actionOriginBoardPos = benched.currentPos };
+            swap.swapCardDeltas.Add(new SwapCardsModification.SwapCardDelta { fromCardAddress = new CardAddress(benched.entityID, benched.currentPos, benched.index), toCardAddress = new CardAddress(benched.entityID, active?.currentPos ?? (player1 ? BoardPos.P1FocusA : BoardPos.P2FocusA), 0) });
+            if (active != null)
+            {
+                swap.swapCardDeltas.Add(new SwapCardsModification.SwapCardDelta { fromCardAddress = new CardAddress(active.entityID, active.currentPos, active.index), toCardAddress = new CardAddress(active.entityID, benched.currentPos, benched.index) });
+                MoveTo(match, null, active, benched.currentPos);
+            }
+            MoveTo(match, null, benched, player1 ? BoardPos.P1FocusA : BoardPos.P2FocusA);
+            Reindex(Bench(board, player1));
+            return swap;
+        }
+
+        // The player is asked, with a selection request, which bench creature becomes active; the bot is seen choosing
+        // and takes its first bench creature.
+        private void AskPromotion(MatchInfo match, bool player1, string reason)
+        {
+            var bench = Bench(match.GetBoardState(), player1);
+            var request = new EntitySelection { totalMinAmount = 1, totalMaxAmount = 1 };
+            request.variableSelectionSettings.selectionMethod = VariableSelectionSettings.SelectionMethod.PromoteNewActive;
+            var group = new SelectionGroup { minAmount = 1, maxAmount = 1 };
+            foreach (var card in bench)
+            {
+                var address = new CardAddress(card.entityID, card.currentPos, card.index);
+                group.validOptions.Add(new EntityOption { entityID = card.entityID, cardAddress = address });
+                request.allOptions.Add(address);
+            }
+            request.selectionGroups.Add(group);
+            var selection = new PlayerSelection { selectionID = reason + ":" + Guid.NewGuid(), variableSelection = request, originCardBoardPos = player1 ? BoardPos.P1Bench : BoardPos.P2Bench };
+            if (player1)
+            {
+                match.pendingSelection = selection;
+                Server.Later(() => MatchService.RaisePlayerSelection(match.matchID, selection));
                 return;
             }
-            if (operationType == nameof(MatchUserOperations.EndTurn))
+            var info = new OpponentSelectionInfo { selectionMethod = request.selectionMethod, variableSelectionSettings = request.variableSelectionSettings, allValidBoardPos = { BoardPos.P2Bench } };
+            Server.Later(() => MatchService.RaiseOpponentSelection(match.matchID, info));
+            Server.Later(() =>
+            {
+                var result = Result(match, "BotSelectInput", null, null);
+                result.actionModifications.Add(Swap(match, false, bench[0]));
+                Send(match, result);
+            });
+        }
+
+        // The answer is recorded; when it answers the open request, the chosen bench creature becomes active.
+        private void DoSelect(MatchInfo match, PlayerSelection selection, string label)
+        {
+            var result = Result(match, label, null, null);
+            if (selection != null)
+            {
+                match.answeredSelections.Add(selection);
+            }
+            var pending = match.pendingSelection;
+            if (pending != null && selection?.selectionID == pending.selectionID)
+            {
+                var chosen = (selection.variableSelection as EntitySelection)?.selectionGroups.SelectMany(g => g.SelectedOptionIDs).FirstOrDefault();
+                var benched = Bench(match.GetBoardState(), true).FirstOrDefault(c => c.entityID == chosen);
+                if (benched != null)
+                {
+                    match.pendingSelection = null;
+                    result.completedSelections.Add(pending.selectionID);
+                    result.actionModifications.Add(Swap(match, true, benched));
+                }
+            }
+            Send(match, result);
+        }
+
+        // Ends the turn of the side whose turn it is. The setup turn ends when the player has an active creature: the bot
+        // sets up, and the side the coin chose goes first.
+        private void DoEndTurn(MatchInfo match, bool player1, string label)
+        {
+            var board = match.GetBoardState();
+            var result = Result(match, label, null, null);
+            if (CanMove(match, player1, player1) && (match.turnPlayer != 0 || Active(board, true) != null))
+            {
+                if (match.turnPlayer == 0)
+                {
+                    Send(match, result);
+                    BotSetup(match);
+                    StartTurn(match, match.firstPlayer);
+                    return;
+                }
+                Send(match, result);
+                StartTurn(match, player1 ? 2 : 1);
+                return;
+            }
+            if (player1)
             {
                 match.endTurnRequested = false;
             }
-            var result = new MatchOperationResult
+            Send(match, result);
+        }
+
+        // A turn starts: the turn passes and its player draws a card.
+        private void StartTurn(MatchInfo match, int side)
+        {
+            var board = match.GetBoardState();
+            bool player1 = side == 1;
+            SetTurn(board, side);
+            match.canEndTurn = player1;
+            match.endTurnRequested = false;
+            var result = Result(match, "StartTurn", null, null);
+            result.actionModifications.Add(TurnModification(side));
+            var top = (player1 ? board.p1Deck : board.p2Deck).FirstOrDefault();
+            if (top != null)
+            {
+                var draw = new MoveCardsModification { revealToP1 = player1, revealToP2 = !player1, actionOriginEntityID = top.entityID };
+                MoveTo(match, draw, top, HandOf(player1));
+                Reindex(player1 ? board.p1Deck : board.p2Deck);
+                result.actionModifications.Add(draw);
+                RaiseCardCount(match);
+            }
+            Send(match, result);
+            if (!player1 && match.botAutoplay)
+            {
+                Server.Later(() => BotTurn(match));
+            }
+        }
+
+        // The bot's setup: its first basic creature to the active spot and the next to the bench.
+        private void BotSetup(MatchInfo match)
+        {
+            var board = match.GetBoardState();
+            foreach (var pos in new[] { BoardPos.P2FocusA, BoardPos.P2Bench })
+            {
+                var basic = board.p2Hand.FirstOrDefault(c => CanPlace(match, false, c, pos));
+                if (basic != null)
+                {
+                    DoPlace(match, false, basic.entityID, pos, "BotPlaceCard:" + pos);
+                }
+            }
+        }
+
+        // The bot's turn when it plays by itself: a basic creature to the active spot or the bench, an energy onto its
+        // active creature, its first paid attack, then the end of its turn.
+        internal void BotTurn(MatchInfo match)
+        {
+            var board = match.GetBoardState();
+            if (match.turnPlayer != 2 || match.matchState != MatchInfo.MatchState.Active)
+            {
+                return;
+            }
+            var pos = board.p2Active == null ? BoardPos.P2FocusA : BoardPos.P2Bench;
+            var basic = board.p2Hand.FirstOrDefault(c => CanPlace(match, false, c, pos));
+            if (basic != null)
+            {
+                DoPlace(match, false, basic.entityID, pos, "BotPlaceCard:" + pos);
+            }
+            var active = board.p2Active;
+            var energy = board.p2Hand.FirstOrDefault(c => Record(c).category == "Energy");
+            if (active != null && energy != null)
+            {
+                DoAttach(match, false, energy.entityID, active.entityID, "BotAttachCard:" + active.entityID);
+            }
+            var attack = active == null ? null : PaidAttacks(match, active).FirstOrDefault();
+            if (attack != null)
+            {
+                DoUseCard(match, false, active.entityID, attack.actionGuid, "BotUseCard");
+            }
+            if (match.turnPlayer == 2 && match.pendingSelection == null && match.matchState == MatchInfo.MatchState.Active)
+            {
+                DoEndTurn(match, false, "BotEndTurn");
+            }
+        }
+
+        // The bot's scripted moves (the tutorial's steps) find their cards by card id at a position.
+        internal CardEntity Find(BoardPos pos, string cardID)
+        {
+            var match = Current(null);
+            return match?.GetBoardState().GetMatchEntities(pos).OfType<CardEntity>().FirstOrDefault(c => string.Equals(c.cardSourceID, cardID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        internal MatchInfo Active() => Current(null);
+
+        // --- What the client may do, computed after each change: the player's moves on its turn (placing only during setup). ---
+        private void Recompute(MatchInfo match)
+        {
+            var board = match.GetBoardState();
+            match.offers.Clear();
+            match.canRetreat = false;
+            bool setup = match.turnPlayer == 0;
+            if (match.matchState != MatchInfo.MatchState.Active || match.pendingSelection != null || !setup && match.turnPlayer != 1)
+            {
+                return;
+            }
+            foreach (var card in board.p1Hand)
+            {
+                var offers = match.OffersFor(card.entityID);
+                offers.placeable.AddRange(new[] { BoardPos.P1FocusA, BoardPos.P1Bench }.Where(pos => CanPlace(match, true, card, pos)));
+                if (!setup)
+                {
+                    offers.attachable.AddRange(AttachTargets(match, true, card).Select(c => c.entityID));
+                }
+            }
+            var active = board.p1Active;
+            if (!setup && active != null)
+            {
+                match.OffersFor(active.entityID).usable.AddRange(PaidAttacks(match, active));
+                match.canRetreat = Bench(board, true).Count > 0;
+            }
+        }
+
+        private static void MoveTo(MatchInfo match, MoveCardsModification move, CardEntity card, BoardPos pos)
+        {
+            var from = card.currentPos;
+            int fromIndex = card.index;
+            var board = match.GetBoardState();
+            move?.AddMoveCard(card, from, pos, null, fromIndex, board.GetMatchEntities(pos).Count);
+            board.Place(card, pos);
+            foreach (var attached in card.AllAttachedCards())
+            {
+                attached.currentPos = pos;
+            }
+        }
+
+        private static void Reindex(List<CardEntity> pile)
+        {
+            for (int i = 0; i < pile.Count; i++)
+            {
+                pile[i].index = i;
+            }
+        }
+
+        private static void SetTurn(MatchBoard board, int side)
+        {
+            board.boardEntity.SetMetaData(MetaDataKey.TurnPlayer, side);
+            board.boardEntity.SetMetaData(MetaDataKey.currentTurnPlayerIndex, side);
+            board.boardEntity.SetMetaData(MetaDataKey.TurnPhase, side == 0 ? 0 : 1);
+        }
+
+        private static SetMetaDataModification TurnModification(int side)
+        {
+            var mod = new SetMetaDataModification();
+            mod.setMetaDataDeltas.Add(new SetMetaDataModification.SetMetaDataDelta { metaDataKey = MetaDataKey.currentTurnPlayerIndex, value = (long)side });
+            return mod;
+        }
+
+        private EndGameModification EndGame(MatchInfo match, int winner, string reason)
+        {
+            End(match.matchID);
+            match.pendingSelection = null;
+            return new EndGameModification { winner = winner, gameEndReason = reason, player1Stats = new EndGameModification.PlayerEndGameStats(), player2Stats = new EndGameModification.PlayerEndGameStats() };
+        }
+
+        private MatchOperationResult Result(MatchInfo match, string operationType, string originEntityID, string actionGuid)
+        {
+            return new MatchOperationResult
             {
                 operationID = Guid.NewGuid().ToString(),
                 operationNumber = ++operationNumber,
                 operationStatus = OperationStatus.OPERATION_SUCCESS,
                 playerOperation =
                 {
-                    accountID = LocalServer.Instance.AccountId,
+                    accountID = Server.AccountId,
                     matchID = match.matchID,
                     actionGuid = actionGuid,
                     originEntityID = originEntityID,
                     operationType = operationType
                 }
             };
-            LocalServer.Instance.Later(() => MatchService.RaiseOperationResult(match.matchID, result));
+        }
+
+        // The result goes out with the board as it now stands (the match info the client reads holds it).
+        private void Send(MatchInfo match, MatchOperationResult result)
+        {
+            Recompute(match);
+            Server.Later(() => MatchService.RaiseOperationResult(match.matchID, result));
+        }
+
+        private void RaiseCardCount(MatchInfo match)
+        {
+            var board = match.GetBoardState();
+            var counts = new[] { board.p1Deck.Count, board.p2Deck.Count };
+            Server.Later(() => MatchService.RaiseUpdateCardCount(match.matchID, counts));
         }
 
         public void End(string matchId)
@@ -144,6 +739,7 @@ namespace StandInServer
             if (match != null && board != null)
             {
                 match.UpdateMatchBoard(board);
+                Recompute(match);
                 LocalServer.Instance.Later(() => MatchService.RaiseBoardState(match.matchID, board));
             }
         }

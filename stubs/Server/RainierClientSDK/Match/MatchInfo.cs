@@ -52,6 +52,30 @@ namespace RainierClientSDK
         public bool endTurnRequested;
         private MatchBoard board = new MatchBoard();
 
+        // The rules stand-in's state of the match: whose turn it is (0 while both set up, then 1 or 2), the damage each
+        // card has taken, the actions printed on each card, what each card may do now, the open selection request and the
+        // answers the server has taken.
+        internal int turnPlayer;
+        internal int firstPlayer = 1;
+        // A scripted (tutorial) match keeps its deck order and its bot moves only as the tutorial's steps say, until
+        // the bot is started; otherwise the bot plays its turns by itself.
+        internal bool scripted;
+        internal bool botAutoplay;
+        internal readonly Dictionary<string, int> damage = new Dictionary<string, int>();
+        internal readonly Dictionary<string, List<CardAction>> cardActions = new Dictionary<string, List<CardAction>>();
+        internal readonly Dictionary<string, CardOffers> offers = new Dictionary<string, CardOffers>();
+        internal PlayerSelection pendingSelection;
+        public readonly List<PlayerSelection> answeredSelections = new List<PlayerSelection>();
+
+        internal CardOffers OffersFor(string entityID)
+        {
+            if (!offers.TryGetValue(entityID ?? "", out var found))
+            {
+                offers[entityID ?? ""] = found = new CardOffers();
+            }
+            return found;
+        }
+
         public MatchBoard GetBoardState() => board;
 
         public void UpdateMatchBoard(MatchBoard newBoard)
@@ -78,6 +102,14 @@ namespace RainierClientSDK
             endTurnRequested = true;
             return true;
         }
+    }
+
+    // What the rules stand-in offers one card until the board next changes.
+    internal class CardOffers
+    {
+        public readonly List<CardAction> usable = new List<CardAction>();
+        public readonly List<BoardPos> placeable = new List<BoardPos>();
+        public readonly List<string> attachable = new List<string>();
     }
 
     public class DamageOutcome
@@ -146,23 +178,25 @@ namespace RainierClientSDK
         public List<EnergyType> weaknessTyping => Typing(Record.weaknessType);
         public List<EnergyType> resistanceTyping => Typing(Record.resistanceType);
         public List<CardProperty> cardProperties { get; } = new List<CardProperty>();
-        // The energy attached to the card, as a cost string ("LLF").
-        public string totalEnergy => string.Concat(cardEntity.AllAttachedCards().Select(c => LocalServer.Instance.Cards.TryGetValue(c.cardSourceID ?? "", out var r) && r.category == "Energy" ? r.typing : ""));
+        // The energy attached to the card, one braced symbol each ("{Y}{Y}" for two Lightning).
+        public string totalEnergy => EnergySymbols(string.Concat(cardEntity.AllAttachedCards().Select(c => LocalServer.Instance.Cards.TryGetValue(c.cardSourceID ?? "", out var r) && r.category == "Energy" ? r.typing : "")));
         public bool hasAbility => allPassives.Count > 0;
         public bool hideRetreat => !isDaldedor;
         public int totalHP => Record.hp;
-        // The stand-in's rules engine deals no damage.
-        public int damageCounters => 0;
+        // The damage the card has taken, in counters of 10.
+        public int damageCounters => match != null && match.damage.TryGetValue(entityID, out int taken) ? taken / 10 : 0;
         public int retreatCost => Record.retreatCost;
         public int weaknessAmount => Record.weaknessAmount;
         public int resistanceAmount => Record.resistanceAmount;
-        // What the rules engine would offer for the card; the stand-in's engine offers nothing.
-        public List<CardAction> activeUsableActions { get; } = new List<CardAction>();
-        public List<CardAction> allPossibleUsable { get; } = new List<CardAction>();
+        // What the rules engine offers the card now (computed by the StandInServer after each change), and every action
+        // printed on it.
+        private CardOffers Offers => match?.OffersFor(entityID) ?? new CardOffers();
+        public List<CardAction> activeUsableActions => Offers.usable;
+        public List<CardAction> allPossibleUsable => match != null && match.cardActions.TryGetValue(entityID, out var printed) ? printed : new List<CardAction>();
         public List<PassiveAction> allPassives { get; } = new List<PassiveAction>();
         public List<TriggeredAction> allTriggered { get; } = new List<TriggeredAction>();
-        public List<BoardPos> placeableBoardPos { get; } = new List<BoardPos>();
-        public List<string> attachableEntities { get; } = new List<string>();
+        public List<BoardPos> placeableBoardPos => Offers.placeable;
+        public List<string> attachableEntities => Offers.attachable;
         public Dictionary<string, List<ActionOutcome>> actionOutcomes { get; } = new Dictionary<string, List<ActionOutcome>>();
         public List<AppliedStatusEffect> posStatusEffects { get; } = new List<AppliedStatusEffect>();
         public List<AppliedStatusEffect> negsStatusEffects { get; } = new List<AppliedStatusEffect>();
@@ -170,8 +204,14 @@ namespace RainierClientSDK
 
         public MatchAction GetActionByGUID(string actionGuid) => match.GetAction(actionGuid);
 
-        // The cost the rules engine would set for the action; the stand-in's engine sets none.
-        public string GetAttackEnergyCost(CardAction action) => "";
+        // The action's printed cost, one braced symbol each ("{Y}{C}").
+        public string GetAttackEnergyCost(CardAction action) => EnergySymbols(MatchStore.ActionRecord(action)?.cost);
+
+        // Card data letters as the client's energy helper reads them: its letters for Lightning and Fairy are swapped.
+        internal static string EnergySymbols(string letters)
+        {
+            return string.Concat((letters ?? "").Select(c => "{" + (c == 'L' ? 'Y' : c == 'Y' ? 'L' : c) + "}"));
+        }
 
         private static readonly Dictionary<char, EnergyType> TypingLetters = new Dictionary<char, EnergyType>
         {

@@ -38,7 +38,8 @@ namespace RainierClientSDK.source.Matchmaking
         public static void EnterMatchmaking(MatchmakingContext context, Action<string> onJoined, Action<ErrorResponse> onError)
         {
             var server = LocalServer.Instance;
-            if (context?.deckID == null || !server.Decks.ContainsKey(context.deckID))
+            // An offline match (tutorial, test) may come without a server deck: its sides are the offline setup's.
+            if (context == null || !server.Matches.CanCreate(context.deckID, context.gameplayType.ToString()))
             {
                 onError?.Invoke(new ErrorResponse(42060, "no active deck"));
                 return;
@@ -53,8 +54,8 @@ namespace RainierClientSDK.source.Matchmaking
                 }
                 InMatchmaking = false;
                 var created = server.Matches.Create(context.deckID, context.gameplayType.ToString(), context.gameMode.ToString());
-                onMatchCreated?.Invoke(created.matchId, created);
                 server.Later(() => MatchService.RaiseReadyUp(created.matchId));
+                onMatchCreated?.Invoke(created.matchId, created);
             });
         }
 

@@ -46,23 +46,30 @@ namespace RainierClientSDK
 
         internal static void RaiseReadyUp(string matchID) => receiveMatchReadyUp?.Invoke(matchID, matchID);
 
+        internal static void RaiseUpdateCardCount(string matchID, int[] deckCounts) => receiveUpdateCardCount?.Invoke(matchID, deckCounts);
+
+        internal static void RaisePlayerSelection(string matchID, PlayerSelection selection) => receivePlayerSelection?.Invoke(matchID, selection);
+
+        internal static void RaiseOpponentSelection(string matchID, OpponentSelectionInfo info) => receiveOpponentSelection?.Invoke(matchID, info);
+
+        internal static void RaiseEmote(string emoteName) => receiveEmote?.Invoke(emoteName);
+
         internal static void RaiseOperationResult(string matchID, MatchOperationResult result)
         {
             receiveMatchOperationResult?.Invoke(matchID, result, result.actionModifications);
         }
     }
 
-    // The player's moves in a match; the stand-in's rules engine acknowledges each one.
+    // The player's moves in a match, sent to the StandInServer's rules engine, which answers with an operation result.
     public static class MatchUserOperations
     {
-        private static void Send(string type, string originEntityID = null, string actionGuid = null, string matchID = null)
-        {
-            LocalServer.Instance.Matches.Acknowledge(matchID, type, originEntityID, actionGuid);
-        }
+        private static MatchStore Matches => LocalServer.Instance.Matches;
 
-        public static void MatchReadyUp(string matchID) => LocalServer.Instance.Matches.ReadyUp(matchID);
+        private static bool IsPlayer1 => MatchService.GetMatchInfo(MatchService._gameID)?.isPlayer1 ?? true;
 
-        public static void EndTurn(string message = "") => Send(nameof(EndTurn));
+        public static void MatchReadyUp(string matchID) => Matches.ReadyUp(matchID);
+
+        public static void EndTurn(string message = "") => Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
 
         // True while the active match lets the player end the turn and no end is asked yet.
         public static bool CanEndTurn(string message = "")
@@ -71,27 +78,27 @@ namespace RainierClientSDK
             return info != null && info.canEndTurn && !info.endTurnRequested;
         }
 
-        public static void Concede(string message = "") => LocalServer.Instance.Matches.End(null);
+        public static void Concede(string message = "") => Matches.Concede(null, IsPlayer1, nameof(Concede));
 
-        public static void SendForcedConcede(string matchID) => LocalServer.Instance.Matches.End(matchID);
+        public static void SendForcedConcede(string matchID) => Matches.Concede(matchID, IsPlayer1, nameof(SendForcedConcede));
 
-        public static void Retreat(string message = "") => Send(nameof(Retreat));
+        public static void Retreat(string message = "") => Matches.Retreat(null, IsPlayer1, nameof(Retreat));
 
-        public static void PlaceCard(string entityID, BoardPos pos, string message = "") => Send(nameof(PlaceCard) + ":" + pos, entityID);
+        public static void PlaceCard(string entityID, BoardPos pos, string message = "") => Matches.Place(null, IsPlayer1, entityID, pos, nameof(PlaceCard) + ":" + pos);
 
-        public static void AttachCard(string entityID, string targetEntityID) => Send(nameof(AttachCard) + ":" + targetEntityID, entityID);
+        public static void AttachCard(string entityID, string targetEntityID) => Matches.Attach(null, IsPlayer1, entityID, targetEntityID, nameof(AttachCard) + ":" + targetEntityID);
 
-        public static void EvolveCard(string entityID, string targetEntityID) => Send(nameof(EvolveCard) + ":" + targetEntityID, entityID);
+        public static void EvolveCard(string entityID, string targetEntityID) => Matches.Evolve(null, IsPlayer1, entityID, targetEntityID, nameof(EvolveCard) + ":" + targetEntityID);
 
-        public static void UseCard(string entityID, string actionGuid, string message = "") => Send(nameof(UseCard), entityID, actionGuid);
+        public static void UseCard(string entityID, string actionGuid, string message = "") => Matches.UseCard(null, IsPlayer1, entityID, actionGuid, nameof(UseCard));
 
-        public static void SelectInput(PlayerSelection selection, string message = "") => Send(nameof(SelectInput));
+        public static void SelectInput(PlayerSelection selection, string message = "") => Matches.SelectInput(null, selection, nameof(SelectInput));
 
-        public static void SendInputUpdate(PlayerSelection selection, string message = "") => Send(nameof(SendInputUpdate));
+        public static void SendInputUpdate(PlayerSelection selection, string message = "") => Matches.Acknowledge(null, nameof(SendInputUpdate), null, null);
 
-        public static void SendEmote(string emoteName, string message) => Send(nameof(SendEmote) + ":" + emoteName);
+        public static void SendEmote(string emoteName, string message) => Matches.Emote(null, emoteName, nameof(SendEmote) + ":" + emoteName);
 
-        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Send(nameof(SendGameMessage) + ":" + serverMessage.messageType, null, null, matchID);
+        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Matches.Acknowledge(matchID, nameof(SendGameMessage) + ":" + serverMessage.messageType, null, null);
     }
 
     public static class ConsoleProDebug

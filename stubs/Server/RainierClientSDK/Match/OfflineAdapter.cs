@@ -1,28 +1,64 @@
-// Stand-in for the game server's client SDK: the offline (tutorial) match adapter, its scripted bot and the offline game state.
+// Stand-in for the game server's client SDK: the offline (tutorial) match adapter, its bot and the offline game state.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MatchLogic;
 using StandInServer;
 using UnityEngine;
 
 namespace RainierClientSDK
 {
-    // The offline opponent: each move is acknowledged like a player's.
+    // The offline opponent (player 2): the tutorial's steps move it by card id, and its moves go through the same rules
+    // as the player's; once started it plays its turns by itself.
     public class OfflineBot
     {
-        private static void Move(string type, string entityID = null) => LocalServer.Instance.Matches.Acknowledge(null, "Bot" + type, entityID, null);
+        private static MatchStore Matches => LocalServer.Instance.Matches;
 
-        public void StartAI() => Move(nameof(StartAI));
-        public void EndTurn() => Move(nameof(EndTurn));
-        public void Concede() => LocalServer.Instance.Matches.End(null);
-        public void Retreat() => Move(nameof(Retreat));
-        public void ActiveAttack(string actionName) => Move(nameof(ActiveAttack) + ":" + actionName);
-        public void SelectInput(int[] choices) => Move(nameof(SelectInput) + ":" + string.Join(",", choices));
-        public void PlaceCardBySearch(BoardPos fromPos, string cardID, BoardPos toPos) => Move(nameof(PlaceCardBySearch) + ":" + toPos, cardID);
-        public void AttachCardBySearch(string cardID, BoardPos toPos, string targetCardID) => Move(nameof(AttachCardBySearch) + ":" + targetCardID, cardID);
-        public void EvolveCardBySearch(string cardID, string targetCardID) => Move(nameof(EvolveCardBySearch) + ":" + targetCardID, cardID);
-        public void UseCardBySearch(BoardPos fromPos, string cardID, string actionName) => Move(nameof(UseCardBySearch) + ":" + actionName, cardID);
+        private static string Found(BoardPos pos, string cardID) => Matches.Find(pos, cardID)?.entityID ?? cardID;
+
+        public void StartAI()
+        {
+            var match = Matches.Active();
+            if (match != null)
+            {
+                match.botAutoplay = true;
+                LocalServer.Instance.Later(() => Matches.BotTurn(match));
+            }
+        }
+
+        public void EndTurn() => Matches.EndTurn(null, false, "Bot" + nameof(EndTurn));
+        public void Concede() => Matches.Concede(null, false, "Bot" + nameof(Concede));
+        public void Retreat() => Matches.Retreat(null, false, "Bot" + nameof(Retreat));
+
+        public void ActiveAttack(string actionName)
+        {
+            var match = Matches.Active();
+            var active = match?.GetBoardState().p2Active;
+            var action = active != null && match.cardActions.TryGetValue(active.entityID, out var printed) ? printed.FirstOrDefault(a => a.actionName == actionName) : null;
+            Matches.UseCard(null, false, active?.entityID, action?.actionGuid, "Bot" + nameof(ActiveAttack) + ":" + actionName);
+        }
+
+        // The bot answers its open choice by option index; the answer is recorded like the player's.
+        public void SelectInput(int[] choices) => Matches.SelectInput(null, new PlayerSelection { selectionID = string.Join(",", choices) }, "Bot" + nameof(SelectInput) + ":" + string.Join(",", choices));
+
+        public void PlaceCardBySearch(BoardPos fromPos, string cardID, BoardPos toPos) => Matches.Place(null, false, Found(fromPos, cardID), toPos, "Bot" + nameof(PlaceCardBySearch) + ":" + toPos);
+
+        public void AttachCardBySearch(string cardID, BoardPos toPos, string targetCardID) => Matches.Attach(null, false, Found(BoardPos.P2Hand, cardID), Found(toPos, targetCardID), "Bot" + nameof(AttachCardBySearch) + ":" + targetCardID);
+
+        public void EvolveCardBySearch(string cardID, string targetCardID)
+        {
+            string target = Matches.Find(BoardPos.P2FocusA, targetCardID)?.entityID ?? Found(BoardPos.P2Bench, targetCardID);
+            Matches.Evolve(null, false, Found(BoardPos.P2Hand, cardID), target, "Bot" + nameof(EvolveCardBySearch) + ":" + targetCardID);
+        }
+
+        public void UseCardBySearch(BoardPos fromPos, string cardID, string actionName)
+        {
+            var match = Matches.Active();
+            var card = Matches.Find(fromPos, cardID);
+            var action = card != null && match.cardActions.TryGetValue(card.entityID, out var printed) ? printed.FirstOrDefault(a => a.actionName == actionName) : null;
+            Matches.UseCard(null, false, card?.entityID ?? cardID, action?.actionGuid, "Bot" + nameof(UseCardBySearch) + ":" + actionName);
+        }
     }
 
     public static class OfflineAdapter

@@ -149,7 +149,7 @@ namespace StandInServer
                 }
                 Reindex(player1 ? board.p1Deck : board.p2Deck);
             }
-            SetTurn(board, 0);
+            SetTurn(match, 0);
             Recompute(match);
             Server.Later(() => MatchService.RaiseBoardState(match.matchID, board));
             RaiseCardCount(match);
@@ -193,8 +193,11 @@ namespace StandInServer
         // The bot answers an emote with the same emote.
         public void Emote(string matchId, string emoteName, string label)
         {
-            Acknowledge(matchId, label, null, null);
-            Server.Later(() => MatchService.RaiseEmote(emoteName));
+            Later(matchId, match =>
+            {
+                Send(match, Result(match, label, null, null));
+                Server.Later(() => MatchService.RaiseEmote(emoteName));
+            });
         }
 
         // A message the rules do not act on is answered with an empty result.
@@ -365,6 +368,7 @@ namespace StandInServer
             var result = Result(match, label, entityID, actionGuid);
             var attack = attacker != null && attacker.entityID == entityID ? PaidAttacks(match, attacker).FirstOrDefault(a => a.actionGuid == actionGuid) : null;
             var defender = Active(board, !player1);
+            bool promote = false;
             if (CanMove(match, player1) && attack != null && defender != null)
             {
                 match.damage.TryGetValue(defender.entityID, out int taken);
@@ -373,17 +377,18 @@ namespace StandInServer
                 var damage = new ApplyDamageModification { actionType = ActionType.ACTION_TYPE_ATTACK, isFinal = true, actionGUID = attack.actionGuid, actionOriginEntityID = attacker.entityID, actionOriginBoardPos = attacker.currentPos };
                 damage.appliedDamageDeltas.Add(new ApplyDamageModification.AppliedDamageDelta { cardAddress = new CardAddress(defender.entityID, defender.currentPos, defender.index), damageAmount = dealt, finalDamageAmount = taken + dealt, applyEffects = true });
                 result.actionModifications.Add(damage);
-                if (taken + dealt >= Record(defender).hp)
-                {
-                    KnockOut(match, result, attacker, defender);
-                }
+                promote = taken + dealt >= Record(defender).hp && KnockOut(match, result, attacker, defender);
             }
             Send(match, result);
+            if (promote)
+            {
+                AskPromotion(match, !player1, "promote");
+            }
         }
 
         // A knocked-out creature goes to its owner's discard with its cards. With no creature left its owner loses; with a
-        // bench, its owner chooses the new active creature.
-        private void KnockOut(MatchInfo match, MatchOperationResult result, CardEntity attacker, CardEntity defender)
+        // bench, its owner chooses the new active creature (true).
+        private bool KnockOut(MatchInfo match, MatchOperationResult result, CardEntity attacker, CardEntity defender)
         {
             var board = match.GetBoardState();
             bool owner = defender.isPlayer1;
@@ -397,15 +402,12 @@ namespace StandInServer
                 MoveTo(match, discard, card, owner ? BoardPos.P1Discard : BoardPos.P2Discard);
             }
             result.actionModifications.Add(discard);
-            var bench = Bench(board, owner);
-            if (bench.Count == 0)
+            if (Bench(board, owner).Count == 0)
             {
                 result.actionModifications.Add(EndGame(match, owner ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID, "knockout"));
+                return false;
             }
-            else
-            {
-                AskPromotion(match, owner, "promote");
-            }
+            return true;
         }
 
         // Retreat swaps the active creature with the bench creature; with several on the bench the player chooses which.
@@ -414,18 +416,16 @@ namespace StandInServer
             var board = match.GetBoardState();
             var result = Result(match, label, Active(board, player1)?.entityID, null);
             var bench = Bench(board, player1);
-            if (CanMove(match, player1) && Active(board, player1) != null && bench.Count > 0)
+            bool choose = CanMove(match, player1) && Active(board, player1) != null && bench.Count > 1;
+            if (CanMove(match, player1) && Active(board, player1) != null && bench.Count == 1)
             {
-                if (bench.Count == 1)
-                {
-                    result.actionModifications.Add(Swap(match, player1, bench[0]));
-                }
-                else
-                {
-                    AskPromotion(match, player1, "retreat");
-                }
+                result.actionModifications.Add(Swap(match, player1, bench[0]));
             }
             Send(match, result);
+            if (choose)
+            {
+                AskPromotion(match, player1, "retreat");
+            }
         }
 
         private SwapCardsModification Swap(MatchInfo match, bool player1, CardEntity benched)
@@ -497,6 +497,11 @@ namespace StandInServer
                 }
             }
             Send(match, result);
+            // A bot that knocked out the player's active creature ends its turn once the player has chosen the next.
+            if (match.pendingSelection == null && match.turnPlayer == 2 && match.botAutoplay)
+            {
+                DoEndTurn(match, false, "BotEndTurn");
+            }
         }
 
         // Ends the turn of the side whose turn it is. The setup turn ends when the player has an active creature: the bot
@@ -530,7 +535,7 @@ namespace StandInServer
         {
             var board = match.GetBoardState();
             bool player1 = side == 1;
-            SetTurn(board, side);
+            SetTurn(match, side);
             match.canEndTurn = player1;
             match.endTurnRequested = false;
             var result = Result(match, "StartTurn", null, null);
@@ -551,11 +556,12 @@ namespace StandInServer
             }
         }
 
-        // The bot's setup: its first basic creature to the active spot and the next to the bench.
+        // The bot's setup: its first basic creature to the active spot and, when it plays by itself, the next to the bench
+        // (a scripted bot's setup is the tutorial's).
         private void BotSetup(MatchInfo match)
         {
             var board = match.GetBoardState();
-            foreach (var pos in new[] { BoardPos.P2FocusA, BoardPos.P2Bench })
+            foreach (var pos in match.botAutoplay ? new[] { BoardPos.P2FocusA, BoardPos.P2Bench } : new[] { BoardPos.P2FocusA })
             {
                 var basic = board.p2Hand.FirstOrDefault(c => CanPlace(match, false, c, pos));
                 if (basic != null)
@@ -566,7 +572,7 @@ namespace StandInServer
         }
 
         // The bot's turn when it plays by itself: a basic creature to the active spot or the bench, an energy onto its
-        // active creature, its first paid attack, then the end of its turn.
+        // active creature (one its attacks ask for first), its first paid attack, then the end of its turn.
         internal void BotTurn(MatchInfo match)
         {
             var board = match.GetBoardState();
@@ -581,7 +587,8 @@ namespace StandInServer
                 DoPlace(match, false, basic.entityID, pos, "BotPlaceCard:" + pos);
             }
             var active = board.p2Active;
-            var energy = board.p2Hand.FirstOrDefault(c => Record(c).category == "Energy");
+            string wanted = active == null ? "" : string.Concat(match.cardActions[active.entityID].Select(a => ActionRecord(a)?.cost));
+            var energy = board.p2Hand.Where(c => Record(c).category == "Energy").OrderBy(c => wanted.Contains(Record(c).typing ?? "-") ? 0 : 1).FirstOrDefault();
             if (active != null && energy != null)
             {
                 DoAttach(match, false, energy.entityID, active.entityID, "BotAttachCard:" + active.entityID);
@@ -655,8 +662,10 @@ namespace StandInServer
             }
         }
 
-        private static void SetTurn(MatchBoard board, int side)
+        private static void SetTurn(MatchInfo match, int side)
         {
+            var board = match.GetBoardState();
+            match.turnPlayer = side;
             board.boardEntity.SetMetaData(MetaDataKey.TurnPlayer, side);
             board.boardEntity.SetMetaData(MetaDataKey.currentTurnPlayerIndex, side);
             board.boardEntity.SetMetaData(MetaDataKey.TurnPhase, side == 0 ? 0 : 1);

@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Rules: paying an energy cost string with attached energy (EnergyFulfillmentHelper) and the published energy order (EnergySorting).
+    // Rules: paying an energy cost string with attached energy (EnergyFulfillmentHelper), also as the server answers them, and the
+    // published energy order (EnergySorting).
     public class EnergyFulfillmentTests
     {
         // "yyn+0": one letter per cost pip (y paid, n unpaid), then the extra energy.
@@ -36,6 +37,23 @@ namespace Game.Tests
             // Energy that can be one of several types pays a typed cost only when single energy did not.
             Assert.Equal("yy+0", Pay("{W}{P}", "{W|P}{W}"));
             Assert.Equal("yy+0", Pay("{W}{C}", "{W}{W|P}"));
+        }
+
+        // The attack cost and attached energy as the server answers them for a card of its match (CardInfo): a Lightning
+        // attack is paid by Lightning energy, not by Fighting.
+        [Fact]
+        public void ServerCostAndAttachedEnergyPayALightningAttackOnlyWithLightning()
+        {
+            var server = StandInServer.LocalServer.Instance;
+            var board = server.Matches.Lookup[server.Matches.Create("starter-deck", "Casual", "Standard").matchId].GetBoardState();
+            var cards = board.GetAllPlayer1Cards();
+            var fox = cards.First(c => c.cardSourceID == "st1_1");
+            var info = RainierClientSDK.CardInfo.Get(fox.entityID);
+            var dash = info.allPossibleUsable.Single(a => a.actionName == "Spark Dash");
+            board.Place(cards.First(c => c.cardSourceID == "st1_7"), fox.currentPos, fox);
+            Assert.Equal("ny+0", Pay(info.GetAttackEnergyCost(dash), info.totalEnergy));
+            board.Place(cards.First(c => c.cardSourceID == "st1_5"), fox.currentPos, fox);
+            Assert.Equal("yy+0", Pay(info.GetAttackEnergyCost(dash), info.totalEnergy));
         }
 
         [Fact]

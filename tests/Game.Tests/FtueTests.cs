@@ -60,12 +60,15 @@ namespace Game.Tests
             Assert.True(fsm.GetBool("NextCheckpoint"));
         }
 
-        // Job 57: a scripted tutorial step moves the bot's card in the server's match, then fires the tutorial's NextState.
+        // Job 57: a scripted tutorial step moves the bot's card from its hand to its active spot in the server's match, then fires
+        // the tutorial's NextState.
         [Fact]
         public void TutorialBotStepPlacesItsCardThenAdvancesTheTutorial()
         {
             Directory.CreateDirectory(bundle);
-            LocalServer.Instance.Matches.Create("starter-deck", GameplayType.PVE.ToString(), GameMode.Standard.ToString());
+            var match = LocalServer.Instance.Matches.Create("starter-deck", GameplayType.PVE.ToString(), GameMode.Standard.ToString());
+            LocalServer.Instance.Matches.ReadyUp(match.matchId);
+            LocalServer.Instance.RunPending();
             var results = new List<PlayerOperation>();
             Action<string, MatchOperationResult, List<ActionModification>> onResult = (id, r, m) => results.Add(r.playerOperation);
             MatchService.receiveMatchOperationResult += onResult;
@@ -79,7 +82,8 @@ namespace Game.Tests
 
                 step.OnStateEnter(fsm, default, 0);
                 Assert.True(Engine.RunUntil(() => results.Count > 0, 10));
-                Assert.Equal(("BotPlaceCardBySearch:" + BoardPos.P2FocusA, "ST1_1"), (results[0].operationType, results[0].originEntityID));
+                var placed = LocalServer.Instance.Matches.Lookup[match.matchId].GetBoardState().p2Active;
+                Assert.Equal(("BotPlaceCardBySearch:" + BoardPos.P2FocusA, "st1_1", placed.entityID), (results[0].operationType, placed.cardSourceID, results[0].originEntityID));
                 Assert.False(fsm.GetBool("NextState"));
                 Assert.True(Engine.RunUntil(() => fsm.GetBool("NextState"), 90));
 

@@ -302,7 +302,7 @@ namespace Game.Tests
         }
 
         // Job 48: the server asks the player to pick one of two creatures on the board; the board selection menu opens with
-        // the hand locked, the player taps one, and the answer naming it goes to the server and ends the request.
+        // the hand locked, the player taps one, and the answer naming it goes to the server (which holds it) and ends the request.
         [Fact]
         public void BoardSelectionRequestSendsTheTappedCreature()
         {
@@ -336,6 +336,7 @@ namespace Game.Tests
             Assert.Equal(new[] { second.entityID }, group.SelectedOptionIDs);
             Assert.Same(selection, finished);
             Assert.Equal(new[] { "SelectInput@" }, sent);
+            Assert.Same(selection, match.answeredSelections.Single());
             Assert.False(menu.isOpen || bench.AwaitingSelection);
         }
 

@@ -505,7 +505,7 @@ namespace StandInServer
         }
 
         // Ends the turn of the side whose turn it is. The setup turn ends when the player has an active creature: the bot
-        // sets up, and the side the coin chose goes first.
+        // sets up, and the side the coin chose (or the tutorial's board) goes first.
         private void DoEndTurn(MatchInfo match, bool player1, string label)
         {
             var board = match.GetBoardState();
@@ -514,6 +514,8 @@ namespace StandInServer
             {
                 if (match.turnPlayer == 0)
                 {
+                    // A scripted tutorial goes first as its board says.
+                    match.firstPlayer = match.scripted ? (OfflineSetup.goFirst ? 1 : 2) : match.firstPlayer;
                     Send(match, result);
                     BotSetup(match);
                     StartTurn(match, match.firstPlayer);

@@ -179,13 +179,16 @@ namespace StandInServer
 
         public void SelectInput(string matchId, PlayerSelection selection, string label) => Later(matchId, match => DoSelect(match, selection, label));
 
-        // The side that concedes loses: the end-game result names the winner, then the match ends.
+        // The side that concedes a running match loses: the end-game result names the winner, then the match ends.
         public void Concede(string matchId, bool player1, string label)
         {
             Later(matchId, match =>
             {
                 var result = Result(match, label, null, null);
-                result.actionModifications.Add(EndGame(match, player1 ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID, "concede"));
+                if (match.matchState == MatchInfo.MatchState.Active)
+                {
+                    result.actionModifications.Add(EndGame(match, player1 ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID, "concede"));
+                }
                 Send(match, result);
             });
         }
@@ -463,6 +466,7 @@ namespace StandInServer
             if (player1)
             {
                 match.pendingSelection = selection;
+                Recompute(match);
                 Server.Later(() => MatchService.RaisePlayerSelection(match.matchID, selection));
                 return;
             }

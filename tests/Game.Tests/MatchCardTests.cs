@@ -66,13 +66,15 @@ namespace Game.Tests
             Set(manager, "networkRef", go.AddComponent<MatchNetworkParser>());
             Set(manager, "menuNavigator", new GameObject("Navigation").AddComponent<BattleMenuNavigation>());
             go.SetActive(true);
+            // The server has dealt and flipped the coin for the setup turn.
+            Assert.True(Engine.RunUntil(() => sent.Remove("CoinFlip@"), 10));
         }
 
-        // A card of the server's match (the n-th of a card id in player 1's deck) as a Card3D prefab makes it: positioner,
+        // A card of the server's match (the n-th of a card id among player 1's cards) as a Card3D prefab makes it: positioner,
         // interactions, health, and a view with its card parts, attachments, badges and graphic (blank art).
         private Card3D Card(string cardId, int n = 0, PlayerID player = PlayerID.LOCAL)
         {
-            var entity = match.GetMatchEntities(BoardPos.P1Deck).OfType<CardEntity>().Where(c => c.cardSourceID == cardId).ElementAt(n);
+            var entity = match.GetBoardState().GetAllPlayer1Cards().Where(c => c.cardSourceID == cardId).ElementAt(n);
             var go = new GameObject("Card3D");
             go.SetActive(false);
             var card = go.AddComponent<Card3D>();
@@ -300,7 +302,7 @@ namespace Game.Tests
         }
 
         // Job 48: the server asks the player to pick one of two creatures on the board; the board selection menu opens with
-        // the hand locked, the player taps one, and the answer naming it goes to the server and ends the request.
+        // the hand locked, the player taps one, and the answer naming it goes to the server (which holds it) and ends the request.
         [Fact]
         public void BoardSelectionRequestSendsTheTappedCreature()
         {
@@ -334,6 +336,7 @@ namespace Game.Tests
             Assert.Equal(new[] { second.entityID }, group.SelectedOptionIDs);
             Assert.Same(selection, finished);
             Assert.Equal(new[] { "SelectInput@" }, sent);
+            Assert.Same(selection, match.answeredSelections.Single());
             Assert.False(menu.isOpen || bench.AwaitingSelection);
         }
 

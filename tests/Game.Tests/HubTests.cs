@@ -634,8 +634,7 @@ namespace Game.Tests
         // gift sets the server hasn't given yet (an unknown item set is dropped) are shown one at a time; claiming one has the
         // server grant it behind the pending popup and hands it to the reward-granting overlay; closing that overlay's summary
         // lets the next gift show, once navigation is idle and no other overlay is open. (The client's item sets list no
-        // items here: the slot made for a listed item stops in ProductItemSummarySlot.Initialize, which needs ItemData and
-        // DeckRecipe to be value types; reported.)
+        // items here, and the gift's reward slot prefab is left out.)
         [Fact]
         public void GiftsOverlayShowsUnclaimedGiftsInTurnAndClaimsThemOnTheServer()
         {

@@ -240,7 +240,54 @@ namespace Game.Tests
             Assert.Equal(200, LocalServer.Instance.Currencies[CurrencyType.Hard]);
         }
 
-        // Job 24, at ShopPageUtils (ShopProductOverlay is not in the build): an unpaid store purchase is refused,
+        // Job 24, from the shop's product overlay: a product whose item set holds a deck recipe opens with a deck slot (the
+        // recipe's card count), its coin (default cosmetics left out) and the set's other items; a recipe the server has no
+        // definition of gets no slot.
+        [Fact]
+        public void ProductOverlayWithADeckOpensWithTheDeckSlot()
+        {
+            var server = LocalServer.Instance;
+            server.DeckDefinitions["deck_fire"] = new DeckRecipe { id = "deck_fire", featuredCardId = "st1_1", coinId = "coin_fire", sleeveId = "CS_default", deckBoxId = "DB_default", cards = new Dictionary<string, int> { ["st1_1"] = 4, ["st1_5"] = 16 } };
+            Start(new GameObject("Commerce").AddComponent<CommerceManager>());
+            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
+            ItemData Item(ItemData.ItemType type, string id, int amount = 1) => new ItemData { itemType = type, clientId = id, serviceId = id, amount = amount };
+            Set(itemSets, "_itemSets", new Dictionary<string, ItemSet>
+            {
+                ["fire_bundle"] = new ItemSet { itemSetId = "fire_bundle", itemSet = { Item(ItemData.ItemType.Recipe, "deck_fire"), Item(ItemData.ItemType.Booster, "st1_booster", 2) } },
+                ["odd_bundle"] = new ItemSet { itemSetId = "odd_bundle", itemSet = { Item(ItemData.ItemType.Recipe, "deck_unknown") } }
+            });
+            HubOverlays();
+            ProductItemSummarySlot Slot(string name)
+            {
+                var slot = Make<ProductItemSummarySlot>(name);
+                slot.graphicsLoader = slot.gameObject.AddComponent<ItemGraphicsLoader>();
+                slot.countText = Text("Count", slot.transform);
+                slot.boosterOddsImage = Make<UnityEngine.UI.Image>("Odds", slot.transform);
+                slot.gameObject.SetActive(false);
+                return slot;
+            }
+            var overlay = Make<ShopProductOverlay>("Product");
+            overlay.productItemTemplate = Slot("ItemSlot");
+            overlay.deckItemTemplate = Slot("DeckSlot");
+            overlay.productItemHolder = Make<RectTransform>("Items", overlay.transform);
+            overlay.productHeader = Make<ShopProductController>("Header", overlay.transform);
+            overlay.productHeader.productGraphicsMode = ShopProductController.ProductGraphicsMode.FirstIcon;
+            ProductDisplay Product(string id) => new ProductDisplay { itemSet = new ItemSetReference { itemSetId = id } };
+
+            overlay.Activate(Product("fire_bundle"));
+            Engine.Step();
+            var slots = overlay.productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>(true);
+            Assert.Equal(3, slots.Length);
+            Assert.Equal((ItemData.ItemType.VanguardCard, "st1_1", 20), (Field<ItemData>(slots[0], "currentItem").itemType, Field<ItemData>(slots[0], "currentItem").clientId, Field<ItemData>(slots[0], "currentItem").amount));
+            Assert.Equal(new[] { ("coin_fire", 0), ("st1_booster", 2) }, slots.Skip(1).Select(s => (Field<ItemData>(s, "currentItem").clientId, Field<ItemData>(s, "currentItem").amount)));
+
+            overlay.Deactivate();
+            overlay.Activate(Product("odd_bundle"));
+            Engine.Step();
+            Assert.Empty(overlay.productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>(true));
+        }
+
+        // Job 24, at ShopPageUtils: an unpaid store purchase is refused,
         // nothing is granted, and the refusal is shown as the purchase error.
         [Fact]
         public void UnpaidStorePurchaseIsRefusedAndShownAsPurchaseError()

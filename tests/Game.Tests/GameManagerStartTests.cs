@@ -2,17 +2,18 @@ using System;
 using System.Collections.Generic;
 using Player;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // Jobs 2, 3, 4 and 8: the start runs through the real managers: the language prompt, sign-in and the
-        // connection to the server stand-in; it then stops on the startup screen's error popup (see README,
-        // "The start"), the deepest point it reaches, whose retry restarts from the start-up scene.
+        // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt,
+        // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene,
+        // whose hub shows its first screen.
         [Fact]
-        public void StartSignsInAndConnectsInDependencyOrderAndRetryRestartsFromTheStartupScene()
+        public void StartSignsInAndConnectsInDependencyOrderAndReachesTheHub()
         {
             SceneContent.StartGame();
             Engine.Step();
@@ -31,18 +32,59 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() =>
             {
                 if (step < 2 && SceneContent.AnswerLanguagePrompt(step)) step++;
-                return first.errorCode != null;
-            }, 3000));
+                return first.finishedLoading || first.errorCode != null;
+            }, 5000));
+            Assert.Null(first.errorCode);
             Assert.Equal(2, step);
             Assert.True(LoginManager.instance.loggedIn);
             Assert.Equal(RainierClientSDK.ClientHandler.ClientStatus.Ready, RainierClientSDK.ClientHandler.instance.status);
-            Assert.False(first.finishedLoading);
+            Assert.All(order, m => Assert.True(m.isInitialized, m.GetType().Name));
+            Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
+
+            // The hub comes up at its first screen, the play screen, and the start-up managers are kept.
+            Assert.True(Engine.RunUntil(() => RainierManager.instance._mainMenuController is MainMenuController hub && hub.isInitialized, 60));
+            var menu = RainierManager.instance._mainMenuController;
+            Assert.IsType<MainMenuNavigation_L>(menu.navigation);
+            Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
+            Assert.Same(first, GameManager.instance);
+        }
+
+        // Job 3, debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without
+        // the language prompt, and the start reaches the main menu.
+        [Fact]
+        public void SkippedDebugLoginSignsInWithoutThePromptAndReachesTheMainMenu()
+        {
+            SceneContent.StartGame();
+            Engine.Step();
+            var first = GameManager.instance;
+            first.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            Assert.True(Engine.RunUntil(() => first.finishedLoading || first.errorCode != null, 5000));
+            Assert.Null(first.errorCode);
+            Assert.Equal("LocalPlayer", LoginManager.instance.loginData.UserData.screen_name);
+            Assert.False(SceneContent.AnswerLanguagePrompt(0));
+            Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
+        }
+
+        // An exception logged while loading (RainierLogHandler's 10099) stops the start at the startup screen's error
+        // popup, and its retry restarts from the start-up scene.
+        [Fact]
+        public void AnExceptionWhileLoadingStopsTheStartAndRetryRestartsFromTheStartupScene()
+        {
+            SceneContent.StartGame();
+            Engine.Step();
+            var first = GameManager.instance;
+            Debug.LogException(new InvalidOperationException("broken asset"));
+            Assert.Equal("10099", first.errorCode);
             var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
             Assert.NotNull(popup);
+            Engine.RunFrames(200);
+            Assert.False(first.finishedLoading);
 
             popup.Confirm();
             Assert.True(Engine.RunUntil(() => GameManager.instance != null && GameManager.instance != first, 120));
-            Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(GameManager.StartupSceneName, SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -58,18 +58,19 @@ namespace Game.Tests
             Assert.Equal(0f, alpha);
         }
 
-        // Job 6: the device check reads the OS version (SystemInfo.operatingSystem, here "Unix 6.x") against macOS 10.14,
-        // on every system, and reports an unsupported device with the texts the startup error popup shows.
+        // Job 6: the device check takes the check of the player it runs on: the Windows player (as this player
+        // plays it) is supported, whatever OS version the machine reports ("Unix 6.x" here would fail the macOS
+        // check), so the start goes on with no error header raised.
         [Fact]
-        public void DeviceCheckReportsAnOsBelowMacOs1014AsUnsupported()
+        public void DeviceCheckOnTheWindowsPlayerTakesTheWindowsCheck()
         {
+            Assert.Equal(RuntimePlatform.WindowsPlayer, Application.platform);
             var manager = new GameObject("Device").AddComponent<SupportedDeviceManager>();
+            Assert.True(manager.IsDeviceSupported());
             manager.StartCoroutine(manager.InitializeManager());
             Engine.RunFrames(2);
             Assert.True(manager.isInitialized);
-            Assert.True(manager.hasError);
-            Assert.Equal("app_specs_min", manager.errorString);
-            Assert.Equal("app_device_unsupported", manager.errorHeader);
+            Assert.False(manager.hasError);
         }
 
         // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
@@ -193,10 +194,10 @@ namespace Game.Tests
             Assert.Equal(1000, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]);
         }
 
-        // Job 4, from the start (as GameManagerStartTests runs it, up to the startup screen's error popup): with the main menu
-        // scene loaded, a global message pushed by the server reaches NetworkManager through the client handler; a
-        // "ReconnectRequest" is published on the game manager's message bus and the main menu's restart prompt opens with
-        // the localized texts (another message type is ignored); confirming it restarts.
+        // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
+        // the server reaches NetworkManager through the client handler; a "ReconnectRequest" is published on the game
+        // manager's message bus and the restart prompt (a SimpleMessage with its SimpleMessageEventSubscriber, built here)
+        // opens with the localized texts; another message type is ignored; confirming the prompt restarts.
         [Fact]
         public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
         {
@@ -206,10 +207,10 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() =>
             {
                 if (step < 2 && Player.SceneContent.AnswerLanguagePrompt(step)) step++;
-                return GameManager.instance.errorCode != null;
-            }, 3000));
-            SceneManager.LoadScene(GameManager.GetFallbackMainMenuSceneName());
+                return GameManager.instance.finishedLoading;
+            }, 5000));
             Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
             var prompt = new GameObject("RestartPrompt").AddComponent<SimpleMessage>();
             Set(prompt, "messageText", Make<TMPro.TextMeshProUGUI>("Message", prompt.transform));
             Set(prompt.gameObject.AddComponent<_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber>(), "simpleMessage", prompt);

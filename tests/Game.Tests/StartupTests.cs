@@ -194,9 +194,10 @@ namespace Game.Tests
             Assert.Equal(1000, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]);
         }
 
-        // Job 4, from the start to the main menu scene (as GameManagerStartTests runs it): a global message pushed by the server reaches NetworkManager through the client handler; a
-        // "ReconnectRequest" is published on the game manager's message bus and the main menu's restart prompt opens with
-        // the localized texts (another message type is ignored); confirming it restarts.
+        // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
+        // the server reaches NetworkManager through the client handler; a "ReconnectRequest" is published on the game
+        // manager's message bus and the restart prompt (a SimpleMessage with its SimpleMessageEventSubscriber, built here)
+        // opens with the localized texts; another message type is ignored; confirming the prompt restarts.
         [Fact]
         public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
         {

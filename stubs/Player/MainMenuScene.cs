@@ -54,7 +54,7 @@ namespace Player
         {
             if (!s_Hub || s_Hub == s_HubReported || !s_Hub.isInitialized || !s_Hub.navigation.currentScreen) return;
             s_HubReported = s_Hub;
-            Console.WriteLine($"Player: the hub shows its first screen, {s_Hub.navigation.currentScreen.GetType().Name} ('{s_Hub.navigation.currentScreen.name}')");
+            Console.WriteLine($"Player: the hub shows its first screen, {s_Hub.navigation.currentScreen.GetType().Name} ('{s_Hub.navigation.currentScreen.name}'), in language '{LANNOLIX.Localization.LocalizationManager.Instance.GetCurrentLanguage()}'");
         }
     }
 }

@@ -63,9 +63,13 @@ namespace Player
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);
             var languagePanel = (Component)typeof(LoginManager).GetField("_languageAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
-            var english = new GameObject(LanguageButtonName).AddComponent<UnityEngine.UI.Button>();
-            english.transform.SetParent(languagePanel.transform, false);
-            english.onClick.AddListener(() => login.SelectLanguage("en"));
+            // One button for each language whose data ships.
+            foreach (var language in new[] { "en", "fr" })
+            {
+                var button = new GameObject("Language_" + language).AddComponent<UnityEngine.UI.Button>();
+                button.transform.SetParent(languagePanel.transform, false);
+                button.onClick.AddListener(() => login.SelectLanguage(language));
+            }
             root.SetActive(true);
             return gameManager;
         }

@@ -11,7 +11,7 @@ namespace Game.Tests
     {
         // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt,
         // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene,
-        // whose hub shows its first screen.
+        // whose hub shows its first screen; a language change restarts into the hub in that language.
         [Fact]
         public void StartSignsInAndConnectsInDependencyOrderAndReachesTheHub()
         {
@@ -48,6 +48,16 @@ namespace Game.Tests
             Assert.IsType<MainMenuNavigation_L>(menu.navigation);
             Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
             Assert.Same(first, GameManager.instance);
+
+            // Job 61: a language change (as the settings' language list confirms it) restarts the start, which reaches
+            // the hub again in the new language, with its own asset manifest and tables.
+            LANNOLIX.Localization.LocalizationManager.Instance.localizationSettings.ChangeLanguage("fr");
+            first.RestartProject();
+            Assert.True(Engine.RunUntil(() => GameManager.instance is GameManager second && second != first && (second.finishedLoading || second.errorCode != null), 5000));
+            Assert.Null(GameManager.instance.errorCode);
+            Assert.True(Engine.RunUntil(() => RainierManager.instance._mainMenuController is MainMenuController hub && hub && hub.isInitialized && hub.navigation.currentScreen, 60));
+            Assert.Equal("Continuer", LANNOLIX.Localization.LocalizationManager.Instance.GetString("global_continue"));
+            Assert.Equal("Réessayer", GameManager.instance.startupScreenText._startupLoc.GetString("global_retry"));
         }
 
         // Job 3, debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without

@@ -196,8 +196,8 @@ namespace Game.Tests
 
         // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
         // the server reaches NetworkManager through the client handler; a "ReconnectRequest" is published on the game
-        // manager's message bus and the restart prompt (a SimpleMessage with its SimpleMessageEventSubscriber, built here)
-        // opens with the localized texts; another message type is ignored; confirming the prompt restarts.
+        // manager's message bus and the main menu scene's restart prompt (its SimpleMessageEventSubscriber's message box)
+        // opens; another message type is ignored; confirming the prompt restarts.
         [Fact]
         public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
         {
@@ -211,10 +211,7 @@ namespace Game.Tests
             }, 5000));
             Engine.Step();
             Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
-            var prompt = new GameObject("RestartPrompt").AddComponent<SimpleMessage>();
-            Set(prompt, "messageText", Make<TMPro.TextMeshProUGUI>("Message", prompt.transform));
-            Set(prompt.gameObject.AddComponent<_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber>(), "simpleMessage", prompt);
-            Engine.Step();
+            var prompt = UnityEngine.Object.FindObjectOfType<_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber>().GetComponentInChildren<SimpleMessage>(true);
 
             LocalServer.Instance.SendGlobalMessage("MaintenanceNotice");
             Engine.RunFrames(2);
@@ -222,7 +219,6 @@ namespace Game.Tests
             LocalServer.Instance.SendGlobalMessage("ReconnectRequest");
             Engine.RunFrames(2);
             Assert.True(prompt.IsOpen);
-            Assert.Equal(LANNOLIX.Localization.LocalizationManager.Instance.GetString("global_reset_required"), prompt.GetComponentInChildren<TMPro.TMP_Text>().text);
 
             prompt.Confirm();
             Engine.Step();

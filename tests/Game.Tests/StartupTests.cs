@@ -58,18 +58,19 @@ namespace Game.Tests
             Assert.Equal(0f, alpha);
         }
 
-        // Job 6: the device check reads the OS version (SystemInfo.operatingSystem, here "Unix 6.x") against macOS 10.14,
-        // on every system, and reports an unsupported device with the texts the startup error popup shows.
+        // Job 6: the device check takes the check of the player it runs on: the Windows player (as this player
+        // plays it) is supported, whatever OS version the machine reports ("Unix 6.x" here would fail the macOS
+        // check), so the start goes on with no error header raised.
         [Fact]
-        public void DeviceCheckReportsAnOsBelowMacOs1014AsUnsupported()
+        public void DeviceCheckOnTheWindowsPlayerTakesTheWindowsCheck()
         {
+            Assert.Equal(RuntimePlatform.WindowsPlayer, Application.platform);
             var manager = new GameObject("Device").AddComponent<SupportedDeviceManager>();
+            Assert.True(manager.IsDeviceSupported());
             manager.StartCoroutine(manager.InitializeManager());
             Engine.RunFrames(2);
             Assert.True(manager.isInitialized);
-            Assert.True(manager.hasError);
-            Assert.Equal("app_specs_min", manager.errorString);
-            Assert.Equal("app_device_unsupported", manager.errorHeader);
+            Assert.False(manager.hasError);
         }
 
         // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
@@ -113,6 +114,7 @@ namespace Game.Tests
         [Fact]
         public void LogOutButtonConfirmsThenForgetsThePlayerAndRestarts()
         {
+            LocalServer.Instance.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
             new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
             var go = new GameObject("Login");
@@ -149,6 +151,77 @@ namespace Game.Tests
             Assert.False(login.loggedIn);
             Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer));
             Assert.False(PlayerPrefs.HasKey(PTCSUtils.TokenPrefKey + "." + webView.clientData.clientId));
+            Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+            Assert.Equal(("local-player", true), (LocalServer.Instance.AccountId, LocalServer.Instance.Decks.ContainsKey("d1")));
+        }
+
+        // Job 9: confirming the account deletion (the delete popup's confirm button calls LoginManager.ConfirmDeleteAccount)
+        // deletes the account on the server with all it holds, then logs out; the next sign-in starts a new account.
+        [Fact]
+        public void DeletedAccountIsGoneOnTheServerAtTheNextSignIn()
+        {
+            var server = LocalServer.Instance;
+            server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
+            server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
+            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+            new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            var message = new GameObject("Message").AddComponent<SimpleMessage>();
+            Set(login, "_simpleMessage", message);
+            login.gameObject.AddComponent<RectTransform>();
+            Set(login, "_background", login.gameObject.AddComponent<CustomAnimation>());
+            login.opCoreClient = new LANNOLIXExtensions.OPCoreClient();
+            login.OnLoggedIn = new UnityEngine.Events.UnityEvent();
+            var webView = login.loginWebView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
+            webView.OnLoggedIn.AddListener(login.LoggedIn);
+            webView.LoginEvent("en");
+            string token = webView.accessToken;
+
+            login.ConfirmDeleteAccount();
+            Assert.True(message.IsOpen);
+            message.Confirm();
+            Engine.Step();
+            Assert.False(login.loggedIn);
+            Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
+
+            webView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
+            webView.LoginEvent("en");
+            var handler = new RainierClientSDK.ClientHandler();
+            handler.Setup(false, null, webView.accessToken, null, null, null, null, null, null, null, null, null, null, null, 0, null, null, null, null, null, null, null, null, null).Wait();
+            Assert.NotEqual(token, webView.accessToken);
+            Assert.NotEqual("local-player", handler.accountID);
+            Assert.False(LocalServer.Instance.Decks.ContainsKey("d1"));
+            Assert.Equal(1000, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]);
+        }
+
+        // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
+        // the server reaches NetworkManager through the client handler; a "ReconnectRequest" is published on the game
+        // manager's message bus and the main menu scene's restart prompt (its SimpleMessageEventSubscriber's message box)
+        // opens; another message type is ignored; confirming the prompt restarts.
+        [Fact]
+        public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
+        {
+            Player.SceneContent.StartGame();
+            Engine.Step();
+            int step = 0;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (step < 2 && Player.SceneContent.AnswerLanguagePrompt(step)) step++;
+                return GameManager.instance.finishedLoading;
+            }, 5000));
+            Engine.Step();
+            Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
+            var prompt = UnityEngine.Object.FindObjectOfType<_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber>().GetComponentInChildren<SimpleMessage>(true);
+
+            LocalServer.Instance.SendGlobalMessage("MaintenanceNotice");
+            Engine.RunFrames(2);
+            Assert.False(prompt.IsOpen);
+            LocalServer.Instance.SendGlobalMessage("ReconnectRequest");
+            Engine.RunFrames(2);
+            Assert.True(prompt.IsOpen);
+
+            prompt.Confirm();
+            Engine.Step();
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
         }
 

@@ -117,7 +117,7 @@ namespace Player
         /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
         /// already holds (on the part's own side of the board, or the opponent's where the field names the opponent, else
         /// anywhere), unless this part already points at that one; else the field's object (a script, another component or
-        /// a plain object) is one of its own under this part, a script filled the same way and held by the scene from
+        /// a plain object; for an abstract script or asset type, the kind named most like the field) is one of its own under this part, a script filled the same way and held by the scene from
         /// then on; a prefab or template is kept apart, as the original of its copies. The rest is filled as
         /// <see cref="FillSerializedFields"/> fills a scene's.
         /// </summary>
@@ -128,7 +128,9 @@ namespace Player
             foreach (var field in fields)
             {
                 var type = field.FieldType;
-                if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
+                if ((type = Kind(type, field.Name)) == null) continue;
+                if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
                 bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
                 if (script && !original)
@@ -144,7 +146,8 @@ namespace Player
                 field.SetValue(target, part);
                 if (!script) continue;
                 if (!original) scene.Add((MonoBehaviour)part);
-                FillPart((Component)part, scene, players, depth - 1);
+                // The part and the scripts its object holds with it.
+                foreach (var held in ((Component)part).GetComponents<MonoBehaviour>()) FillPart(held, scene, players, depth - 1);
             }
             FillSerializedFields(target, scene);
         }

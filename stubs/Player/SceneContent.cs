@@ -129,7 +129,7 @@ namespace Player
         /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other (an
         /// array of prefabs lists its files, separated by ';');
         /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
-        /// field, with the field's component type. A placeholder's own fields, and the object fields of a serializable
+        /// field, with the field's component type (for an abstract type, the kind named most like the field). A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
         /// "key" field is keyed by its field's name, as each is named in a scene file, and an empty map from an enum
         /// to objects holds an entry for each of the enum's values.
@@ -165,7 +165,7 @@ namespace Player
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
                 }
-                if (type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                if (field.GetValue(target) as UnityEngine.Object || (type = Kind(type, field.Name)) == null) continue;
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
                 if (value) field.SetValue(target, value);
             }
@@ -191,6 +191,19 @@ namespace Player
             else return null;
             if (string.IsNullOrEmpty(value.name)) value.name = name;
             return value;
+        }
+
+        /// <summary>
+        /// The kind of object a field of this type holds in a scene: the type itself, or for an abstract script or asset
+        /// type, its kind whose name has most of the field's words (none if it has no kind).
+        /// </summary>
+        private static Type Kind(Type type, string field)
+        {
+            if (!type.IsAbstract) return type;
+            if (!typeof(MonoBehaviour).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+            var words = System.Text.RegularExpressions.Regex.Matches(field, "[A-Za-z][a-z]+").Select(m => m.Value.ToLowerInvariant()).ToList();
+            return type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
         }
 
         /// <summary>A prefab shipped as a data file, its parts filled in turn and pointing at each other.</summary>

@@ -25,6 +25,10 @@ namespace Game.Tests
 
         public virtual void Dispose()
         {
+            // The match's operation queue and the main-thread dispatcher's queue are static: what one test left in them
+            // is not run in the next.
+            MatchNetworkParser.ResetCachedStaticElements();
+            ((System.Collections.Generic.Queue<Action>)typeof(UnityMainThreadDispatcher).GetField("_queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
             Engine.Reset();
             StandInServer.LocalServer.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }

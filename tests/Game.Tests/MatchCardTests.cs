@@ -60,11 +60,13 @@ namespace Game.Tests
             RainierClientSDK.source.Matchmaking.MatchMaker.EnterMatchmaking(new SharedLogicUtils.source.Services.Query.Contexts.MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
             Assert.True(Engine.RunUntil(() => telemetry.isInitialized && NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
             match = NetworkMatchController.currentMatchInfo;
+            // The server has dealt and flipped the coin for the setup turn; that opening is not played out on this board.
+            Assert.True(Engine.RunUntil(() => sent.Remove("CoinFlip@"), 10));
+            Engine.RunFrames(2);
+            MatchNetworkParser.ResetCachedStaticElements();
             Player.SceneContent.BuildScenesOnLoad();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Match");
             Engine.Step();
-            // The server has dealt and flipped the coin for the setup turn.
-            Assert.True(Engine.RunUntil(() => sent.Remove("CoinFlip@"), 10));
         }
 
         // A card of the server's match (the n-th of a card id among player 1's cards) as a Card3D prefab makes it: positioner,
@@ -372,5 +374,6 @@ namespace Game.Tests
             Assert.Equal(3, active.health.GetCurrentTensDamage());
             Assert.Equal(1, benched.health.GetCurrentTensDamage());
         }
+
     }
 }

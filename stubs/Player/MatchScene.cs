@@ -77,6 +77,11 @@ namespace Player
             SetField(board, "players", players);
 
             var named = root.GetComponentsInChildren<MonoBehaviour>(true).ToList();
+            // The scene's own parts (the named ones and the game's scripts the MatchManager holds) are one of a kind, shared
+            // by every field of their type; any other part (a text, a button, a show/hide controller) is each field's own.
+            Shared.Clear();
+            Shared.UnionWith(named.Select(c => c.GetType()));
+            Shared.UnionWith(SerializedFields(typeof(MatchManager)).Select(f => Kind(f.FieldType, f.Name)).Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MatchManager).Assembly));
             foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
             root.SetActive(true);
             return manager;
@@ -110,12 +115,28 @@ namespace Player
             layouts[5] = list;
         }
 
+        /// <summary>
+        /// What a match scene part's object holds beside it (by the part's type, or by the field that names it), which the
+        /// code gets with GetComponent: a localized text's text, the coin flip overlay's own animator, and the show/hide
+        /// controller of its counters.
+        /// </summary>
+        private static readonly Dictionary<string, Type[]> PartCompanions = new Dictionary<string, Type[]>
+        {
+            { nameof(LANNOLIX.Localization.LocText), new[] { typeof(TMPro.TextMeshProUGUI) } },
+            { nameof(CoinFlipOverlay), new[] { typeof(Animator) } },
+            { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
+            { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
+            { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
+        };
+
+        private static readonly HashSet<Type> Shared = new HashSet<Type>();
+
         /// <summary>How many levels of a scene part's own parts are built.</summary>
         private const int PartDepth = 3;
 
         /// <summary>
         /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
-        /// already holds (on the part's own side of the board, or the opponent's where the field names the opponent, else
+        /// already holds and shares (on the part's own side of the board, or the opponent's where the field names the opponent, else
         /// anywhere), unless this part already points at that one; else the field's object (a script, another component or
         /// a plain object; for an abstract script or asset type, the kind named most like the field) is one of its own under this part, a script filled the same way and held by the scene from
         /// then on; a prefab or template is kept apart, as the original of its copies. The rest is filled as
@@ -137,19 +158,21 @@ namespace Player
                 {
                     var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
                     var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
-                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c));
+                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c) && (players == null || Shared.Contains(c.GetType())));
                     var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
                     if (existing) { field.SetValue(target, existing); continue; }
                 }
                 if (depth == 0) continue;
                 var part = Part(type, original ? Originals(target) : target.transform, field.Name);
                 field.SetValue(target, part);
+                if (PartCompanions.TryGetValue(type.Name, out var companions) || PartCompanions.TryGetValue(target.GetType().Name + "." + field.Name, out companions))
+                    foreach (var companion in companions) (part is GameObject go ? go : ((Component)part).gameObject).AddComponent(companion);
                 if (!script) continue;
                 if (!original) scene.Add((MonoBehaviour)part);
                 // The part and the scripts its object holds with it.
                 foreach (var held in ((Component)part).GetComponents<MonoBehaviour>()) FillPart(held, scene, players, depth - 1);
             }
-            FillSerializedFields(target, scene);
+            FillSerializedFields(target, players == null ? scene : scene.Where(c => Shared.Contains(c.GetType())).ToList());
         }
 
         /// <summary>

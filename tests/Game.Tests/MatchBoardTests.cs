@@ -150,6 +150,29 @@ namespace Game.Tests
             Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
         }
 
+        // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it, the
+        // server's coin flip for the setup turn (as NetworkMatchController hands it on) opens the scene's coin flip overlay,
+        // flips the deck's coin and closes once the coin has landed; the match then enters its setup.
+        [Fact]
+        public void ServerCoinFlipOpensTheScenesOverlayAndTheMatchEntersSetup()
+        {
+            LocalServer.Instance.Decks["starter-deck"].coin = "coin_plastic";
+            var flip = MatchInScene();
+            MatchManager.instance.StartGame(NetworkMatchController.currentMatch);
+            var overlay = MatchManager.instance.coinFlip;
+            var coin = (Animator)typeof(CoinFlipOverlay).GetField("coinAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlay);
+
+            MatchNetworkParser.QueueNetworkOperation(flip, flip.actionModifications);
+            Assert.True(Engine.RunUntil(() => overlay.GetComponent<Animator>().GetBool("IsOpen"), 40, 0.1f));
+            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Opened, overlay.currentState);
+            Assert.Equal(MatchManager.MatchState.None, MatchManager.instance.currentState);
+            Assert.True(Engine.RunUntil(() => { coin.SetBool("isComplete", true); return !MatchNetworkParser.PerformingAnimations(); }, 100, 0.1f));
+
+            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, overlay.currentState);
+            Assert.False(overlay.GetComponent<Animator>().GetBool("IsOpen"));
+            Assert.Equal(MatchManager.MatchState.Setup, MatchManager.instance.currentState);
+        }
+
         // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
         [Fact]
         public void DamageCounterShowsDamageWithImpactAndHealingWithout()

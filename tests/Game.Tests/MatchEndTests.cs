@@ -15,30 +15,14 @@ namespace Game.Tests
     // Jobs 54-55: match end and league.
     public class MatchEndTests : EngineTest
     {
-        // Job 54: a match against the bot ends (its end-game result as NetworkMatchController hands it on, with the start-up's
-        // managers and the Match scene as the player builds them): the results scene loads and its overlay shows the result;
+        // Job 54: the player concedes a match against the bot (with the start-up's managers and the Match scene as the player
+        // builds them; the server answers with the end-game result): the results scene loads and its overlay shows the result;
         // past the stats page, the return button (wired to Continue as in its prefab) fades out through the transition
         // manager and loads the main menu once; later presses are ignored.
         [Fact]
         public void EndGameResultShowsTheResultsAndContinueReturnsToTheMainMenuOnce()
         {
-            Player.SceneContent.StartGame();
-            int step = 0;
-            Assert.True(Engine.RunUntil(() =>
-            {
-                if (step < 2 && Player.SceneContent.AnswerLanguagePrompt(step)) step++;
-                return GameManager.instance && (GameManager.instance.errorCode != null || GameManager.instance.finishedLoading);
-            }, 3000));
-            bool dealt = false;
-            RainierClientSDK.MatchService.receiveMatchOperationResult += (id, r, m) => dealt |= r.playerOperation.operationType.ToString() == "CoinFlip";
-            RainierClientSDK.source.Matchmaking.MatchMaker.EnterMatchmaking(new SharedLogicUtils.source.Services.Query.Contexts.MatchmakingContext { deckID = "starter-deck", gameplayType = MatchLogic.GameplayType.PVE, gameMode = MatchLogic.GameMode.Standard }, null, null);
-            Assert.True(Engine.RunUntil(() => NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
-            // The server has dealt and flipped the coin for the setup turn. That opening is not played out on this board: the
-            // board state it sends starts the client's rebuild of the board, which finds no cards to move (see README).
-            Assert.True(Engine.RunUntil(() => dealt, 10));
-            SceneManager.LoadScene("Match");
-            Engine.RunFrames(3);
-            MatchNetworkParser.CancelOperationAndResetCachedStaticElements();
+            SceneBuilding.MatchInScene();
             MatchManager.instance.ConcedeMatch();
             MatchResultsScreenOverlay overlay = null;
             AnimatedSetActive Part(string field) => (AnimatedSetActive)typeof(MatchResultsScreenOverlay).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);

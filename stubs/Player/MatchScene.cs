@@ -83,6 +83,19 @@ namespace Player
             Shared.UnionWith(named.Select(c => c.GetType()));
             Shared.UnionWith(SerializedFields(typeof(MatchManager)).Select(f => Kind(f.FieldType, f.Name)).Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MatchManager).Assembly));
             foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
+            // Each player's sidebar holds its optional elements, each under its key: the match clock and the single-use tokens.
+            foreach (var info in root.GetComponentsInChildren<BIO_Group_PlayerInfo>(true))
+            {
+                var optional = new List<BIO_OptionalSidebarElement>();
+                foreach (var (key, type) in new[] { (SidebarConfigHelper.MatchTimerKey, typeof(BIO_PlayerClock)), (SidebarConfigHelper.GXAttackTokenKey, typeof(BIO_SingleUseActionIndicator)), (SidebarConfigHelper.VStarPowerTokenKey, typeof(BIO_SingleUseActionIndicator)) })
+                {
+                    var element = (BIO_OptionalSidebarElement)Part(type, info.transform, key);
+                    SetField(element, "optionKey", key);
+                    FillPart(element, named, players, PartDepth - 1);
+                    optional.Add(element);
+                }
+                SetField(info, "optionalSidebarElements", optional);
+            }
             root.SetActive(true);
             return manager;
         }

@@ -121,7 +121,7 @@ namespace UnityEngine
             }
             set { m_Materials = new[] { value }; m_Instanced = false; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = value ?? new Material[0]; m_Instanced = false; } }
+        public Material[] sharedMaterials { get { _ = sharedMaterial; return (Material[])m_Materials.Clone(); } set { m_Materials = value ?? new Material[0]; m_Instanced = false; } }
 
         public Material material
         {

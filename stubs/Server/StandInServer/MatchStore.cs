@@ -114,8 +114,9 @@ namespace StandInServer
         }
 
         // Both seats are ready once the player readies up: each side's deck is shuffled (a scripted tutorial keeps its
-        // order), each draws its hand and sets its prizes, the board is sent, then the coin decides who goes first and
-        // the setup turn begins.
+        // order), the coin decides who goes first and the setup turn begins, then each side draws its hand and sets its
+        // prizes from its deck, as operation results the client plays out once its match scene has started. (A board
+        // state is a full rebuild of the client's board: only the tutorial, which starts from its board, is sent one.)
         public void ReadyUp(string matchId)
         {
             var match = Current(matchId);
@@ -128,6 +129,7 @@ namespace StandInServer
             match.canEndTurn = true;
             match.myPlayerInfo.timeActive = MatchService.useMatchTimer;
             var board = match.GetBoardState();
+            var deal = Result(match, "Deal", null, null);
             foreach (bool player1 in new[] { true, false })
             {
                 var deck = player1 ? board.p1Deck : board.p2Deck;
@@ -139,27 +141,38 @@ namespace StandInServer
                 {
                     deck[i].index = i;
                 }
+                var draw = new MoveCardsModification { revealToP1 = player1, revealToP2 = !player1 };
                 foreach (var card in deck.Take(HandSize))
                 {
-                    board.Place(card, player1 ? BoardPos.P1Hand : BoardPos.P2Hand);
-                }
-                foreach (var card in deck.Skip(HandSize).Take(OfflineSetup.prizeCount))
-                {
-                    board.Place(card, player1 ? BoardPos.P1Prize : BoardPos.P2Prize);
+                    MoveTo(match, draw, card, player1 ? BoardPos.P1Hand : BoardPos.P2Hand);
                 }
                 Reindex(player1 ? board.p1Deck : board.p2Deck);
+                var prizes = new MoveCardsModification();
+                foreach (var card in deck.Skip(HandSize).Take(OfflineSetup.prizeCount))
+                {
+                    MoveTo(match, prizes, card, player1 ? BoardPos.P1Prize : BoardPos.P2Prize);
+                }
+                Reindex(player1 ? board.p1Deck : board.p2Deck);
+                deal.actionModifications.Add(draw);
+                deal.actionModifications.Add(prizes);
             }
             SetTurn(match, 0);
             Recompute(match);
-            Server.Later(() => MatchService.RaiseBoardState(match.matchID, board));
-            RaiseCardCount(match);
 
             bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : random.Next(2) == 0;
             match.firstPlayer = heads ? 1 : 2;
             var result = Result(match, "CoinFlip", null, null);
             result.actionModifications.Add(new CoinFlipModification { flipResults = heads ? "1" : "0", headsCount = heads ? 1 : 0, useP1Coin = true });
             result.actionModifications.Add(TurnModification(0));
+            if (match.scripted)
+            {
+                Server.Later(() => MatchService.RaiseBoardState(match.matchID, board));
+                RaiseCardCount(match);
+                Send(match, result);
+                return;
+            }
             Send(match, result);
+            Send(match, deal);
         }
 
         // --- The moves: each is answered on a later frame, as a real server's reply would arrive. ---

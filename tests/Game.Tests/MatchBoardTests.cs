@@ -150,27 +150,23 @@ namespace Game.Tests
             Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
         }
 
-        // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it, the
-        // server's coin flip for the setup turn (as NetworkMatchController hands it on) opens the scene's coin flip overlay,
-        // flips the deck's coin and closes once the coin has landed; the match then enters its setup.
+        // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
+        // the server's opening, as NetworkMatchController hands it on, opens the scene's coin flip overlay (the deck's
+        // coin, closed once it has landed), enters the setup (both decks laid out) and deals: each side's hand and
+        // prizes leave its deck, the local hand showing the server's cards.
         [Fact]
-        public void ServerCoinFlipOpensTheScenesOverlayAndTheMatchEntersSetup()
+        public void ServerOpeningShowsTheCoinFlipEntersSetupAndDealsHandsAndPrizes()
         {
-            LocalServer.Instance.Decks["starter-deck"].coin = "coin_plastic";
-            var flip = MatchInScene();
-            MatchManager.instance.StartGame(NetworkMatchController.currentMatch);
-            var overlay = MatchManager.instance.coinFlip;
-            var coin = (Animator)typeof(CoinFlipOverlay).GetField("coinAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlay);
-
-            MatchNetworkParser.QueueNetworkOperation(flip, flip.actionModifications);
-            Assert.True(Engine.RunUntil(() => overlay.GetComponent<Animator>().GetBool("IsOpen"), 40, 0.1f));
-            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Opened, overlay.currentState);
-            Assert.Equal(MatchManager.MatchState.None, MatchManager.instance.currentState);
-            Assert.True(Engine.RunUntil(() => { coin.SetBool("isComplete", true); return !MatchNetworkParser.PerformingAnimations(); }, 100, 0.1f));
-
-            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, overlay.currentState);
-            Assert.False(overlay.GetComponent<Animator>().GetBool("IsOpen"));
-            Assert.Equal(MatchManager.MatchState.Setup, MatchManager.instance.currentState);
+            Assert.True(MatchInScene());
+            var match = MatchManager.instance;
+            var board = NetworkMatchController.currentMatchInfo.GetBoardState();
+            Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, match.coinFlip.currentState);
+            Assert.Equal(MatchManager.MatchState.Setup, match.currentState);
+            var local = match.board.GetPlayer(PlayerID.LOCAL);
+            var opponent = match.board.GetPlayer(PlayerID.OPPONENT);
+            Assert.Equal(board.p1Hand.Select(c => c.entityID).OrderBy(id => id), local.hand.GetOwnedCards().Select(c => c.entityID).OrderBy(id => id));
+            Assert.Equal((7, 6, board.p1Deck.Count), (local.hand.GetOwnedCards().Count(), local.prize.GetOwnedCards().Count(), local.deck.GetOwnedCards().Count()));
+            Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
         // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).

@@ -56,12 +56,15 @@ namespace Game.Tests
             overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
             Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
             new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
+            new GameObject("RainierAudio").AddComponent<RainierAudio>().enabled = false;
             NetworkMatchController.Initialize();
+            OfflineMessageHandler.DisableTutorial();
             RainierClientSDK.source.Matchmaking.MatchMaker.EnterMatchmaking(new SharedLogicUtils.source.Services.Query.Contexts.MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
             Assert.True(Engine.RunUntil(() => telemetry.isInitialized && NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
             match = NetworkMatchController.currentMatchInfo;
             // The server has dealt and flipped the coin for the setup turn; that opening is not played out on this board.
-            Assert.True(Engine.RunUntil(() => sent.Remove("CoinFlip@"), 10));
+            Assert.True(Engine.RunUntil(() => sent.Contains("CoinFlip@") && sent.Contains("Deal@"), 20));
+            sent.Clear();
             Engine.RunFrames(2);
             MatchNetworkParser.ResetCachedStaticElements();
             Player.SceneContent.BuildScenesOnLoad();
@@ -297,10 +300,10 @@ namespace Game.Tests
             Assert.Equal(new[] { Op("AttachCard:" + creature.entityID, energy) }, sent);
         }
 
-        // Job 46: a creature dropped from the hand onto another creature asks the server to evolve it; the card stays in
-        // the hand until the server's evolve operation moves it.
+        // Job 46: a creature dropped from the hand onto another creature asks the server to evolve it, and the client plays
+        // its own evolve swap at once: the evolution takes the creature's spot and holds the creature.
         [Fact]
-        public void CreatureDroppedOnACreatureSendsEvolveAndStaysInHand()
+        public void CreatureDroppedOnACreatureSendsEvolveAndTakesItsSpot()
         {
             Match();
             var hand = Zone(PlayerPos.HAND);
@@ -310,10 +313,10 @@ namespace Game.Tests
             stage1.SetOwnership(hand);
 
             stage1.SetOwnership(basic, gainedFromDrop: true);
-            Engine.RunFrames(3);
+            Engine.RunFrames(60, 0.05f);
 
-            Assert.Same(hand, stage1.owner);
-            Assert.Empty(basic.GetOwnedCards());
+            Assert.Same(MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).active, stage1.owner);
+            Assert.Same(stage1, basic.owner);
             Assert.Equal(new[] { Op("EvolveCard:" + basic.entityID, stage1) }, sent);
         }
 

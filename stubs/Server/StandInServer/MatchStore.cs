@@ -681,10 +681,14 @@ namespace StandInServer
             }
         }
 
+        // The time the player has for a move on its turn (and in the setup turn), when the match runs the operation timer.
+        private const float OperationTime = 90f;
+
         private static void SetTurn(MatchInfo match, int side)
         {
             var board = match.GetBoardState();
             match.turnPlayer = side;
+            match.myPlayerInfo.operationRemainingTime = MatchService.useOperationTimer && side != 2 ? OperationTime : 0f;
             board.boardEntity.SetMetaData(MetaDataKey.TurnPlayer, side);
             board.boardEntity.SetMetaData(MetaDataKey.currentTurnPlayerIndex, side);
             board.boardEntity.SetMetaData(MetaDataKey.TurnPhase, side == 0 ? 0 : 1);

@@ -67,6 +67,8 @@ namespace Player
             }
             // The telemetry service's object sits beside the managers in the scene.
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
+            // So does the game's global audio (the music state the menus, the match and its action timer set).
+            new GameObject("GlobalAudioCollection").AddComponent<GlobalAudioCollection>().transform.SetParent(root.transform, false);
             GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));
             var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).Append(message).ToList();
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);

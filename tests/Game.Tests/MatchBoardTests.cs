@@ -169,6 +169,42 @@ namespace Game.Tests
             Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
+        // Job 49, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
+        // end-turn button send one EndTurn; the setup ends, the bot sets up and plays its turn whenever it goes first, and
+        // the player's turn comes with its move time: the action timer shows 15 s before it runs out, and running out
+        // sends the EndTurn the server applies (the bot's turn follows).
+        [Fact]
+        public void EndTurnGoesOutOncePerPressAndTheActionTimerEndsTheTurn()
+        {
+            var deck = LocalServer.Instance.Decks["starter-deck"].cards;
+            deck.Clear();
+            deck["st1_1"] = 60;
+            MatchInScene();
+            var info = NetworkMatchController.currentMatchInfo;
+            int endTurns = 0;
+            MatchService.receiveMatchOperationResult += (id, r, m) => endTurns += r.playerOperation.operationType == "EndTurn" ? 1 : 0;
+            var starter = info.GetBoardState().p1Hand[0];
+            MatchNetworkParser.PlaceStarter(starter.entityID);
+            var active = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).active;
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.GetCard(starter.entityID).owner == active && !MatchNetworkParser.PerformingAnimations(), 400, 0.05f));
+            Assert.Same(starter, info.GetBoardState().p1Active);
+
+            var button = MatchManager.instance.MatchInfoSidebar.EndTurnButton;
+            button.OnClick();
+            button.OnClick();
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            Assert.Equal(1, endTurns);
+
+            var timer = MatchManager.instance.actionTimer;
+            var visibility = (Animator)typeof(ActionTimer).GetField("timerVisibilityController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(timer);
+            Assert.True(Engine.RunUntil(() => visibility.GetBool("Visible"), 4000, 0.05f));
+            float shown = Time.time;
+            Assert.Equal(1, endTurns);
+            Assert.True(Engine.RunUntil(() => endTurns == 2, 4000, 0.05f));
+            Assert.InRange(Time.time - shown, 15f, 17f);
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.OpponentTurn, 4000, 0.05f));
+        }
+
         // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
         [Fact]
         public void DamageCounterShowsDamageWithImpactAndHealingWithout()

@@ -329,10 +329,11 @@ namespace StandInServer
             {
                 var board = match.GetBoardState();
                 var evolve = new EvolveModification { actionOriginEntityID = card.entityID, actionOriginBoardPos = card.currentPos };
+                // The creature in play is the one evolving; the evolution comes from its address in the hand.
                 evolve.EvolveCardDeltas.Add(new EvolveModification.EvolveCardDelta
                 {
-                    evolvingCardAddress = new CardAddress(card.entityID, card.currentPos, card.index),
-                    evolvedCardFromAddress = new CardAddress(target.entityID, target.currentPos, target.index)
+                    evolvingCardAddress = new CardAddress(target.entityID, target.currentPos, target.index),
+                    evolvedCardFromAddress = new CardAddress(card.entityID, card.currentPos, card.index)
                 });
                 var pos = target.currentPos;
                 int index = target.index;

@@ -320,6 +320,70 @@ namespace Game.Tests
             Assert.Equal(new[] { Op("EvolveCard:" + basic.entityID, stage1) }, sent);
         }
 
+        // Jobs 45-47 on the board the Match scene's code builds, in a match against the bot from a deck that is the hand
+        // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
+        // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
+        // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
+        // the Lightning attack, whose damage shows on the opponent's active creature; an evolution dropped on the bench
+        // creature takes its spot and holds it; a retreat swaps the active creature with the bench one.
+        [Fact]
+        public void AMatchPlaysFromTheHandOnTheScenesBoard()
+        {
+            var deck = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
+            deck.Clear();
+            deck["st1_1"] = 3;
+            deck["st1_2"] = 1;
+            deck["st1_5"] = 3;
+            SceneBuilding.MatchInScene();
+            var info = NetworkMatchController.currentMatchInfo;
+            var board = info.GetBoardState();
+            var manager = MatchManager.instance;
+            var me = manager.board.GetPlayer(PlayerID.LOCAL);
+            Card3D C(CardEntity e) => manager.GetCard(e.entityID);
+            void Settle(System.Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").ToList();
+            var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
+            var stage1 = board.p1Hand.Single(c => c.cardSourceID == "st1_2");
+
+            Assert.False(me.bench.CanGainCard(C(energy)));
+            Assert.True(me.bench.CanGainCard(C(basics[1])));
+            MatchUserOperations.PlaceCard(energy.entityID, BoardPos.BENCH);
+            Settle(() => sent.Any(op => op.StartsWith("PlaceCard:") && op.EndsWith("@" + energy.entityID)));
+            Assert.Equal(BoardPos.P1Hand, energy.currentPos);
+            MatchNetworkParser.PlaceStarter(basics[0].entityID);
+            Settle(() => C(basics[0]).owner == me.active);
+            C(basics[1]).SetOwnership(me.bench, gainedFromDrop: true);
+            Settle(() => basics[1].currentPos == BoardPos.P1Bench && C(basics[1]).owner == me.bench);
+            Assert.Same(basics[0], board.p1Active);
+
+            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn);
+            var active = C(basics[0]);
+            var opponent = C(board.p2Active);
+            int taken = opponent.health.GetCurrentDamageCounters();
+            var nip = info.actions.Values.OfType<CardAction>().Single(a => a.parentEntityID == basics[0].entityID && a.actionName == "Static Nip");
+            Assert.Empty(active.cardInfo.activeUsableActions);
+            MatchUserOperations.UseCard(active.entityID, nip.actionGuid);
+            Settle(() => sent.Contains("UseCard@" + active.entityID + "#" + nip.actionGuid));
+            Assert.Equal(taken, CardInfo.Get(opponent.entityID).damageCounters);
+
+            C(energy).SetOwnership(active, gainedFromDrop: true);
+            Settle(() => energy.parent == basics[0] && C(energy).owner == active);
+            Assert.Equal("{Y}", active.cardInfo.totalEnergy);
+            Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
+            MatchUserOperations.UseCard(active.entityID, nip.actionGuid);
+            Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1);
+            Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
+
+            C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);
+            Settle(() => stage1.currentPos == BoardPos.P1Bench && C(basics[1]).owner == C(stage1));
+            Assert.Same(me.bench, C(stage1).owner);
+            MatchUserOperations.Retreat();
+            Settle(() => board.p1Active == stage1 && C(stage1).owner == me.active);
+            Assert.Same(me.bench, active.owner);
+            Assert.Same(active, C(energy).owner);
+        }
+
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order
         // they were drawn, unknown cards last.
         [Fact]

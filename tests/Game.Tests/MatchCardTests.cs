@@ -40,43 +40,24 @@ namespace Game.Tests
             return go.AddComponent<T>();
         }
 
-        // The match: the server stand-in's (the local player's starter deck against the bot), the card database, and
-        // the Match scene as the player builds it when the scene loads. (The ResourceManager only runs the cards' view
-        // coroutines; disabled, its Start does not pool prefabs that have no art here.)
+        // The match: the server stand-in's (the local player's starter deck against the bot) in the Match scene as the
+        // player builds it, after the start-up and with the server's opening played out (SceneBuilding.MatchInScene); the
+        // moves the tests look for are the ones sent after it.
         private void Match()
         {
-            var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
-            new GameObject("Config").AddComponent<ConfigManager>();
-            db.StartCoroutine(db.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized; }, 3000));
-            new GameObject("Resources").AddComponent<ResourceManager>().enabled = false;
-            var telemetry = new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>();
-            telemetry.StartCoroutine(telemetry.InitializeManager());
-            var overlays = new GameObject("OverlayManager").AddComponent<OverlayManager>();
-            overlays.matchmakingOverlay = new GameObject("Matchmaking").AddComponent<MatchmakingOverlay>();
-            Set(overlays.matchmakingOverlay, "cancelButton", new GameObject("Cancel"));
-            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
-            new GameObject("RainierAudio").AddComponent<RainierAudio>().enabled = false;
-            NetworkMatchController.Initialize();
-            OfflineMessageHandler.DisableTutorial();
-            RainierClientSDK.source.Matchmaking.MatchMaker.EnterMatchmaking(new SharedLogicUtils.source.Services.Query.Contexts.MatchmakingContext { deckID = "starter-deck", gameplayType = GameplayType.PVE, gameMode = GameMode.Standard }, null, null);
-            Assert.True(Engine.RunUntil(() => telemetry.isInitialized && NetworkMatchController.currentMatchID == StandInServer.LocalServer.Instance.Matches.ActiveMatchId, 10));
+            // Enough copies of the cards the tests take that some are always left in the deck after the deal.
+            foreach (var id in new[] { "st1_1", "st1_2", "st1_5", "st1_9", "st1_10" })
+                StandInServer.LocalServer.Instance.Decks["starter-deck"].cards[id] = 10;
+            MatchInScene();
             match = NetworkMatchController.currentMatchInfo;
-            // The server has dealt and flipped the coin for the setup turn; that opening is not played out on this board.
-            Assert.True(Engine.RunUntil(() => sent.Contains("CoinFlip@") && sent.Contains("Deal@"), 20));
             sent.Clear();
-            Engine.RunFrames(2);
-            MatchNetworkParser.ResetCachedStaticElements();
-            Player.SceneContent.BuildScenesOnLoad();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("Match");
-            Engine.Step();
         }
 
-        // A card of the server's match (the n-th of a card id among player 1's cards) as a Card3D prefab makes it: positioner,
+        // A card of the server's match (the n-th of a card id among the cards left in player 1's deck) as a Card3D prefab makes it: positioner,
         // interactions, health, and a view with its card parts, attachments, badges and graphic (blank art).
         private Card3D Card(string cardId, int n = 0, PlayerID player = PlayerID.LOCAL)
         {
-            var entity = match.GetBoardState().GetAllPlayer1Cards().Where(c => c.cardSourceID == cardId).ElementAt(n);
+            var entity = match.GetBoardState().GetAllPlayer1Cards().Where(c => c.cardSourceID == cardId && c.currentPos == BoardPos.P1Deck).ElementAt(n);
             var go = new GameObject("Card3D");
             go.SetActive(false);
             var card = go.AddComponent<Card3D>();
@@ -134,14 +115,8 @@ namespace Game.Tests
 
         private string Op(string type, Card3D card) => type + "@" + card.entityID;
 
-        // The match board as the match scene holds it, with the start-up's FX and interaction managers.
-        private BoardController Board()
-        {
-            new GameObject("FXManager").AddComponent<FXManager>();
-            new GameObject("Interaction").AddComponent<InteractionManager>();
-            Engine.Step();
-            return MatchManager.instance.board;
-        }
+        // The match board as the match scene holds it.
+        private BoardController Board() => MatchManager.instance.board;
 
         // A drop target over a zone, as the board prefab holds one.
         private static PlayerCardDropTarget DropTarget(PlayerCardOwner zone)
@@ -168,7 +143,7 @@ namespace Game.Tests
             Engine.RunFrames(3);
 
             Assert.Same(local.pendingCard, trainer.owner);
-            Assert.Empty(local.hand.GetOwnedCards());
+            Assert.DoesNotContain(trainer, local.hand.GetOwnedCards());
             Assert.Equal(new[] { Op("UseCard", trainer) + "#field-kit" }, sent);
         }
 
@@ -197,7 +172,7 @@ namespace Game.Tests
             Assert.False(local.hand.preventDragPickup);
             Engine.RunFrames(3);
 
-            Assert.Equal(new[] { noAction, creature }, local.hand.GetOwnedCards().OrderBy(c => c.cardSourceID == "st1_1"));
+            Assert.Equal(new[] { noAction, creature }, local.hand.GetOwnedCards().Where(c => c == noAction || c == creature).OrderBy(c => c.cardSourceID == "st1_1"));
             Assert.Same(local.pendingCard, played.owner);
             Assert.Empty(sent);
         }
@@ -300,26 +275,6 @@ namespace Game.Tests
             Assert.Equal(new[] { Op("AttachCard:" + creature.entityID, energy) }, sent);
         }
 
-        // Job 46: a creature dropped from the hand onto another creature asks the server to evolve it, and the client plays
-        // its own evolve swap at once: the evolution takes the creature's spot and holds the creature.
-        [Fact]
-        public void CreatureDroppedOnACreatureSendsEvolveAndTakesItsSpot()
-        {
-            Match();
-            var hand = Zone(PlayerPos.HAND);
-            var basic = Card("st1_1");
-            basic.SetOwnership(Zone(PlayerPos.ACTIVE));
-            var stage1 = Card("st1_2");
-            stage1.SetOwnership(hand);
-
-            stage1.SetOwnership(basic, gainedFromDrop: true);
-            Engine.RunFrames(60, 0.05f);
-
-            Assert.Same(MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).active, stage1.owner);
-            Assert.Same(stage1, basic.owner);
-            Assert.Equal(new[] { Op("EvolveCard:" + basic.entityID, stage1) }, sent);
-        }
-
         // Jobs 45-47 on the board the Match scene's code builds, in a match against the bot from a deck that is the hand
         // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
@@ -410,14 +365,7 @@ namespace Game.Tests
         public void AttackDamageResultShowsOnEachCreatureHitAndTheQueueMovesOn()
         {
             Match();
-            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
-            new GameObject("RainierAudio").AddComponent<RainierAudio>().enabled = false;
-            var resources = ManagerSingleton<ResourceManager>.instance;
-            Player.SceneContent.FillSerializedFields(resources, new List<MonoBehaviour>());
-            resources.enabled = true;
-            var fx = new GameObject("FXManager").AddComponent<FXManager>();
-            Player.SceneContent.FillSerializedFields(fx, new List<MonoBehaviour>());
-            fx.StartCoroutine(fx.InitializeManager());
+            var fx = ManagerSingleton<FXManager>.instance;
             Assert.True(Engine.RunUntil(() => fx._isDoneLoading && fx._board3dViewController, 3000));
             var local = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL);
             var opponent = MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT);

@@ -280,7 +280,8 @@ namespace Game.Tests
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
         // the Lightning attack, whose damage shows on the opponent's active creature; an evolution dropped on the bench
-        // creature takes its spot and holds it; a retreat swaps the active creature with the bench one.
+        // creature takes its spot and holds it; a retreat swaps the active creature with the bench one, or, with two on the
+        // bench, asks which one.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -337,6 +338,18 @@ namespace Game.Tests
             Settle(() => board.p1Active == stage1 && C(stage1).owner == me.active);
             Assert.Same(me.bench, active.owner);
             Assert.Same(active, C(energy).owner);
+
+            // With two creatures on the bench, a retreat is a selection request: the promotion menu answers it (here when
+            // the action timer runs out), and the server holds the choice and makes it the active creature.
+            C(basics[2]).SetOwnership(me.bench, gainedFromDrop: true);
+            Settle(() => basics[2].currentPos == BoardPos.P1Bench && C(basics[2]).owner == me.bench);
+            MatchUserOperations.Retreat();
+            Settle(() => info.answeredSelections.Count == 1 && board.p1Active != stage1);
+            var chosen = ((EntitySelection)info.answeredSelections[0].variableSelection).selectionGroups.SelectMany(g => g.SelectedOptionIDs).Single();
+            Assert.Contains(chosen, new[] { basics[0].entityID, basics[2].entityID });
+            Assert.Equal(chosen, board.p1Active.entityID);
+            Settle(() => manager.GetCard(chosen).owner == me.active);
+            Assert.Same(me.bench, C(stage1).owner);
         }
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order

@@ -846,8 +846,8 @@ public static class NetworkMatchController
         // The orientation is stored on the match before StartGame, which receives currentMatch.
         currentMatch.matchOrientation = landscape ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
 
-        // The instant path loads the match scene inside the fade; the other path only unloads the
-        // versus group inside the fade.
+        // The instant path loads the match scene inside the fade; the other path first unloads the
+        // versus group inside the fade, then loads the match scene.
         if (instant)
             ManagerSingleton<TransitionManager>.instance.PerformTransitionAction(
                 TransitionType.FadeInOut,
@@ -856,7 +856,7 @@ public static class NetworkMatchController
         {
             ManagerSingleton<TransitionManager>.instance.PerformTransitionAction(
                 TransitionType.FadeInOut,
-                SceneLoad.Instance.UnloadSceneAsync(landscape ? "VersusScreenGroup_L" : "VersusScreenGroup"), 0.1f, 0.1f);
+                UnloadVersusAndLoadMatchScene(landscape), 0.1f, 0.1f);
 
             Application.backgroundLoadingPriority = ThreadPriority.Normal;
         }
@@ -873,6 +873,12 @@ public static class NetworkMatchController
         {
             SendMatchStartSuccessInsight(gameplayType, currentMatchID);
         });
+    }
+
+    static IEnumerator UnloadVersusAndLoadMatchScene(bool isLandscape)
+    {
+        yield return SceneLoad.Instance.UnloadSceneAsync(isLandscape ? "VersusScreenGroup_L" : "VersusScreenGroup");
+        yield return LoadMatchSceneAndResumeAvatars(isLandscape);
     }
 
     static IEnumerator LoadMatchSceneAndResumeAvatars(bool isLandscape)

@@ -32,6 +32,7 @@ namespace Player
             if (scene.name == GameManager.StartupSceneName) BuildStartupScene();
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
             else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
+            else if (scene.name.StartsWith("VersusScreenGroup")) BuildVersusScene(scene);
         }
 
         /// <summary>The start-up scene: the startup screen, and the GameManager with every start-up manager under it.</summary>
@@ -79,6 +80,7 @@ namespace Player
             { typeof(ConfigManager), new[] { typeof(LocalConfigManager) } },
             { typeof(FTUEManager), new[] { typeof(Animator) } },
             { typeof(OverlayManager), new[] { typeof(InvisibleUIRaycastTarget), typeof(OverlayAnimations) } },
+            { typeof(RainierAudio), new[] { typeof(GlobalAudioCollection) } },
         };
 
         /// <summary>The prefabs a scene's fields hold that ship as prefab data files under src/Resources (field, file).</summary>

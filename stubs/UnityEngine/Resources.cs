@@ -69,7 +69,13 @@ namespace UnityEngine
                 Object asset;
                 if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && JToken.Parse(text) is JObject node && (node["components"] != null || node["children"] != null))
                 {
-                    var prefab = BuildPrefab(node, Path.GetFileName(path), null);
+                    var paths = new List<(Component, FieldInfo, string)>();
+                    var prefab = BuildPrefab(node, Path.GetFileName(path), null, paths);
+                    foreach (var (component, field, partPath) in paths)
+                    {
+                        var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
+                        field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part);
+                    }
                     LinkParts(prefab);
                     return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
                 }
@@ -107,8 +113,9 @@ namespace UnityEngine
         // each child a node of the same form. "name" defaults to the file's name, a component's type is named by its
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
-        // the prefab's own references would. Only what the code looks up is written: no art.
-        static GameObject BuildPrefab(JObject node, string name, Transform parent)
+        // the prefab's own references would; a Transform or GameObject field given as a string is the part at that path
+        // from the prefab's root. Only what the code looks up is written: no art.
+        static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(Component, FieldInfo, string)> paths)
         {
             var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
             if (node["active"] != null) go.m_ActiveSelf = (bool)node["active"];
@@ -118,11 +125,25 @@ namespace UnityEngine
                 {
                     var componentType = FindType(pair.Key) ?? throw new InvalidDataException($"no component type '{pair.Key}'");
                     var component = go.GetComponent(componentType) ?? go.AddComponent(componentType);
-                    if (pair.Value is JObject fields && fields.Count > 0) JsonConvert.PopulateObject(fields.ToString(), component, UnityJson.Settings);
+                    if (!(pair.Value is JObject fields) || fields.Count == 0) continue;
+                    foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String).ToList())
+                        if (FieldOf(componentType, field.Name) is FieldInfo f && (f.FieldType == typeof(Transform) || f.FieldType == typeof(GameObject)))
+                        {
+                            paths.Add((component, f, (string)field.Value));
+                            field.Remove();
+                        }
+                    JsonConvert.PopulateObject(fields.ToString(), component, UnityJson.Settings);
                 }
             if (node["children"] is JArray children)
-                foreach (JObject child in children) BuildPrefab(child, "GameObject", go.m_Transform);
+                foreach (JObject child in children) BuildPrefab(child, "GameObject", go.m_Transform, paths);
             return go;
+        }
+
+        static FieldInfo FieldOf(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+            return null;
         }
 
         static void LinkParts(GameObject root)

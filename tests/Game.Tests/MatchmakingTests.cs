@@ -60,62 +60,42 @@ namespace Game.Tests
             Assert.True(loading.GetBool("LoadStart"));
         }
 
-        // Job 41, up to the versus animation's idle state (the intro poses then wait for the avatar controllers): names and
-        // catchphrase shown, the versus screen opened once the opponent avatar load reports back, and the group's Animator,
-        // running its controller, playing the intro into the idle state the screen waits for before it closes the
-        // matchmaking overlay (which its own show/hide controller then plays out and turns off).
+        // Job 41: from the hub the start reaches, a casual match found as the hub's Play asks for it: the versus scene loads
+        // over the hub, shows both players' names once the opponent avatar is loaded, and its group's Animator, running
+        // its controller, plays the intro into the idle state the screen waits for before it closes the matchmaking
+        // overlay; once both avatars' intro poses are done the screen starts the match, which unloads the versus scene
+        // and loads the Match scene.
         [Fact]
-        public void VersusScreenShowsBothPlayersAndOpensWhenTheOpponentAvatarIsLoaded()
+        public void VersusScreenShowsBothPlayersThenStartsTheMatchInTheMatchScene()
         {
-            LANNOLIX.Localization.LocalizationManager.Instance.SetLocalizationTable(new System.Collections.Generic.Dictionary<string, string> { ["catch_hi"] = "Hi there!" });
-            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
-            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
-            new GameObject("Inventory").AddComponent<PlayerInventoryManager>();
-            new GameObject("Avatars").AddComponent<AvatarManager>();
-            var me = new SharedSDKUtils.PlayerDetails { playerName = "Ash{#1234}", outfit = new SharedLogicUtils.DataTypes.Outfit() };
-            var them = new SharedSDKUtils.PlayerDetails { playerName = "Bot", outfit = new SharedLogicUtils.DataTypes.Outfit() };
-            them.outfit.customizations[SharedSDKUtils.AvatarCustomizationType.Catchphrase] = "catch_hi";
-            them.outfit.customizations[SharedSDKUtils.AvatarCustomizationType.IntroAnimation] = "pose_wave";
-            NetworkMatchController.playerDetails = NetworkMatchController.isPlayer1 ? new[] { me, them } : new[] { them, me };
+            Player.SceneContent.StartGame();
             Engine.Step();
+            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
+            var decks = new System.Collections.Generic.Dictionary<string, SharedSDKUtils.DeckInfo>();
+            RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
+            var overlays = OverlayManager.instance;
+            overlays.matchmakingOverlay.gameObject.SetActive(true); // the overlay starts closed, as it does in a scene
+            Engine.Step();
+            overlays.matchmakingOverlay.OpenMatchmakingOverlay(new LANNOLIX.UI.PlaySubGroups.MatchmakingOverlayContext { gameplayType = MatchLogic.GameplayType.Casual, gameMode = MatchLogic.GameMode.Standard, deck = decks["starter-deck"] });
+            NetworkMatchController.JoinMatchMaking(decks["starter-deck"], MatchLogic.GameplayType.Casual, MatchLogic.GameMode.Standard, "", NetworkMatchController.StartVersusScene);
 
-            var go = new GameObject("VersusScreenGroup");
-            go.SetActive(false);
-            var versus = go.AddComponent<VersusScreenController>();
-            var screen = new GameObject("Versus");
-            var texts = new TextMeshProUGUI[3];
-            string[] fields = { "playerName", "opponentName", "opponentCatchphrase" };
-            for (int i = 0; i < 3; i++)
-            {
-                var text = new GameObject(fields[i]);
-                texts[i] = text.AddComponent<TextMeshProUGUI>();
-                Set(versus, fields[i], text.AddComponent<LANNOLIX.Localization.LocText>());
-            }
-            Set(versus, "playerCatchphrase", new GameObject("playerCatchphrase").AddComponent<LANNOLIX.Localization.LocText>());
-            Set(versus, "versusScreen", screen);
-            var animator = go.AddComponent<Animator>();
-            animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/VersusScreenGroup");
-            Set(versus, "animation", animator);
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.gameObject.AddComponent<InvisibleUIRaycastTarget>();
-            var matchmaking = new GameObject("Matchmaking").AddComponent<EnabledAnimation>().gameObject.AddComponent<OverlayScreenGroup>();
-            matchmaking.gameObject.AddComponent<AnimatedSetActive>();
-            matchmaking.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
-            matchmaking.blurOnOpen = false;
-            overlays.OpenOverlay(matchmaking);
-            go.SetActive(true);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() != null, 60));
+            var versus = Object.FindObjectOfType<VersusScreenController>();
+            Assert.Equal("VersusScreenGroup_L", versus.gameObject.scene.name);
+            var animator = versus.GetComponent<Animator>();
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
+            Assert.True(Engine.RunUntil(() => versus.transform.Find("VersusScreen").gameObject.activeSelf, 60));
+            var names = versus.GetComponentsInChildren<TextMeshProUGUI>();
+            Assert.Equal(("LocalPlayer", "Bot"), (names[0].text, names[1].text));
+            Assert.True(overlays.IsCurrentOverlay(overlays.matchmakingOverlay));
+            Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn_Idle"), 120));
             Engine.Step();
+            Assert.False(overlays.IsCurrentOverlay(overlays.matchmakingOverlay));
 
-            Assert.Equal(("Ash", "Bot", "Hi there!"), (texts[0].text, texts[1].text, texts[2].text));
-            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
-            Assert.True(Engine.RunUntil(() => screen.activeSelf, 10));
-            Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.5f, 60));
-            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn"));
-            Assert.True(overlays.IsCurrentOverlay(matchmaking));
-            Assert.True(Engine.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("CanvasGroupOn_Idle"), 60));
-            Engine.Step();
-            Assert.False(overlays.hasOverlayOpen);
-            Assert.True(Engine.RunUntil(() => !matchmaking.gameObject.activeSelf, 30));
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape", 120));
+            Assert.False(versus);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("VersusScreenGroup_L").isLoaded);
         }
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory

@@ -151,6 +151,8 @@ namespace UnityEngine.SceneManagement
             catch (Exception e) { Debug.LogException(e); }
         }
 
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) => MoveToScene(go, scene.record);
+
         internal static void MoveToScene(GameObject go, SceneRecord record)
         {
             if (go.m_Scene == record) return;

@@ -181,7 +181,8 @@ namespace Player
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {
-            var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            // A plain object a script points at is taken for a part of the UI, as most are.
+            var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(type) || type == typeof(GameObject) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(parent, false);
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);

@@ -97,22 +97,23 @@ namespace Game.Tests
 
         private static bool In(Animator fsm, string state) => fsm.GetCurrentAnimatorStateInfo(0).IsName(state);
 
-        // Job 56: a new player (checkpoint 0) gets the tutorial; once the main menu is up its Animator runs the setup (the
-        // tutorial deck saved), the opening dialogue (tapped through), the forced play screen and checkpoint 1 (saved on
-        // the server before the graph moves on), then the first battle's window, whose Play button starts the forced PVE
-        // match with input blocked. (Stops there: the server stand-in's matchmaking refuses a request without a deck, which
-        // FTUEForceMatch sends; the match itself is played by the match scene, see job 57.)
+        // Jobs 56-57: a new player (checkpoint 0) gets the tutorial from the program's start: once the main menu is up its
+        // Animator runs the setup (the tutorial deck saved), the opening dialogue (tapped through), the forced play screen and
+        // checkpoint 1 (saved on the server before the graph moves on), then the first battle's window, whose Play button
+        // sets the tutorial match's sides and starts the forced PVE match: the Match scene loads, the scripted opponent
+        // concedes (the server's match ends with the player the winner) and the tutorial waits for the game's end.
         [Fact]
-        public void NewPlayerRunsTheTutorialFromItsOpeningToTheForcedMatch()
+        public void NewPlayerRunsTheTutorialFromTheStartThroughTheForcedMatch()
         {
-            var (ftue, fsm, battle, dialogue, overlays) = MainMenu(0);
+            Player.SceneContent.StartGame();
+            Engine.Step();
+            var ftue = GameManager.instance.GetComponentInChildren<FTUEManager>(true);
+            ftue.SetupCheckpoints(1, 2, 2, 2, 3); // as the controller's setup state gives them (read before it loads)
+            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            var fsm = ftue.GetComponent<Animator>();
+            Assert.True(Engine.RunUntil(() => In(fsm, "Welcome"), 5000));
             Assert.True(ftue.runFTUE);
             Assert.Equal("FTUEController_1", fsm.runtimeAnimatorController.name);
-            Engine.RunFrames(5);
-            Assert.Equal(0, fsm.GetCurrentAnimatorStateInfo(0).shortNameHash);
-
-            fsm.enabled = true; // as FTUEManager.WaitToEnable does once the main menu's transition is over
-            Assert.True(Engine.RunUntil(() => In(fsm, "Welcome"), 10));
             var decks = new Dictionary<string, SharedSDKUtils.DeckInfo>();
             RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
             Assert.Contains(decks.Values, d => d.deckDefinitionID == "ftue_deck" && d.size == 20 && d.cards["st1_5"] == 12);
@@ -120,19 +121,26 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
             for (int tap = 0; tap < 4 && In(fsm, "Welcome"); tap++)
             {
-                dialogue.NextSpeaker();
+                DialogueManager.instance.NextSpeaker();
                 Engine.RunFrames(3);
             }
             Assert.True(Engine.RunUntil(() => In(fsm, "BattleWindow"), 30));
             Assert.Equal(1, LocalServer.Instance.Profile.ftueCheckpoint);
             Assert.Equal(1, ftue.checkpoint);
+            var battle = (FTUEManagerParts)typeof(FTUEManager).GetField("landscapeParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ftue);
             Assert.True(battle.battleCanvas.activeSelf);
-            Assert.True(overlays.IsCurrentOverlay(battle.battleOverlay));
+            Assert.True(OverlayManager.instance.IsCurrentOverlay(battle.battleOverlay));
 
             ftue.PlayBattle();
             Assert.False(battle.battleCanvas.activeSelf);
             Assert.True(Engine.RunUntil(() => In(fsm, "ForceMatch"), 5));
-            Assert.True(overlays.GetComponent<InvisibleUIRaycastTarget>().raycastTarget);
+            var player = LocalServer.Instance.Matches.OfflineSetup.player;
+            Assert.Equal(("ftue_deck", 20), (player.deckInfo.deckDefinitionID, player.deckInfo.size));
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape", 60));
+            var match = LocalServer.Instance.Matches.Lookup[NetworkMatchController.currentMatchID];
+            Assert.Equal("PVE", match.matchDetails.gameplayType);
+            Assert.True(Engine.RunUntil(() => In(fsm, "WaitForGameOver"), 120));
+            Assert.Equal(MatchInfo.MatchState.Ended, match.matchState);
         }
 
         public override void Dispose()

@@ -21,9 +21,15 @@ namespace Player
         {
             // The player runs in its own folder, so relative paths in the settings reach its data.
             System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            BuildScenesOnLoad();
+            SceneManager.LoadScene(GameManager.StartupSceneName);
+        }
+
+        /// <summary>From now on, a scene that is loaded gets its content.</summary>
+        public static void BuildScenesOnLoad()
+        {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             SceneManager.sceneLoaded += OnSceneLoaded;
-            SceneManager.LoadScene(GameManager.StartupSceneName);
         }
 
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -33,6 +39,8 @@ namespace Player
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
             else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
             else if (scene.name.StartsWith("VersusScreenGroup")) BuildVersusScene(scene);
+            else if (IsMatchScene(scene.name)) BuildMatchScene();
+            else if (IsMatchResultsScene(scene.name)) BuildMatchResultsScene();
         }
 
         /// <summary>The start-up scene: the startup screen, and the GameManager with every start-up manager under it.</summary>
@@ -96,6 +104,10 @@ namespace Player
             { "ResourceManager._toolPrefab", "Prefabs/Tool" },
             { "ResourceManager._cardBasicPrefab", "Prefabs/CardBasic" },
             { "ResourceManager._cardUIPrefab", "Prefabs/CardUI" },
+            { "FXManager._standardFXEventPrefab", "Prefabs/FXEvent" },
+            // Indexed by badge type: damage, poison, burn, buff, debuff.
+            { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
+            { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
         };
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
@@ -116,9 +128,10 @@ namespace Player
         /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
         /// serializable classes the engine already fills): a reference to another scene object of the field's type
         /// points at it; a settings asset is the Resources data file of its type (else a blank asset); a prefab that
-        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other;
+        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other (an
+        /// array of prefabs lists its files, separated by ';');
         /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
-        /// field, with the field's component type. A placeholder's own fields, and the object fields of a serializable
+        /// field, with the field's component type (for an abstract type, the kind named most like the field). A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
         /// "key" field is keyed by its field's name, as each is named in a scene file, and an empty map from an enum
         /// to objects holds an entry for each of the enum's values.
@@ -132,6 +145,14 @@ namespace Player
             foreach (var field in SerializedFields(target.GetType()))
             {
                 var type = field.FieldType;
+                if (type.IsArray && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var files) && ((Array)field.GetValue(target)).Length == 0)
+                {
+                    var prefabs = files.Split(';').Select(file => LoadPrefab(file, type.GetElementType(), depth)).ToArray();
+                    var array = Array.CreateInstance(type.GetElementType(), prefabs.Length);
+                    Array.Copy(prefabs, array, prefabs.Length);
+                    field.SetValue(target, array);
+                    continue;
+                }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
                 {
                     var part = field.GetValue(target);
@@ -146,7 +167,7 @@ namespace Player
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
                 }
-                if (type.IsAbstract || field.GetValue(target) as UnityEngine.Object) continue;
+                if (field.GetValue(target) as UnityEngine.Object || (type = Kind(type, field.Name)) == null) continue;
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
                 if (value) field.SetValue(target, value);
             }
@@ -160,13 +181,8 @@ namespace Player
                 value = Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
             else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
                 value = existing;
-            else if (prefabKey != null && ScenePrefabs.TryGetValue(prefabKey, out var prefab) && Resources.Load(prefab, type) is UnityEngine.Object shipped)
-            {
+            else if (prefabKey != null && ScenePrefabs.TryGetValue(prefabKey, out var prefab) && LoadPrefab(prefab, type, depth) is UnityEngine.Object shipped)
                 value = shipped;
-                var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
-                var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
-                foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
-            }
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 value = Placeholder(name, type, owner);
@@ -177,6 +193,30 @@ namespace Player
             else return null;
             if (string.IsNullOrEmpty(value.name)) value.name = name;
             return value;
+        }
+
+        /// <summary>
+        /// The kind of object a field of this type holds in a scene: the type itself, or for an abstract script or asset
+        /// type, its kind whose name has most of the field's words (none if it has no kind).
+        /// </summary>
+        private static Type Kind(Type type, string field)
+        {
+            if (!type.IsAbstract) return type;
+            if (!typeof(MonoBehaviour).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+            var words = System.Text.RegularExpressions.Regex.Matches(field, "[A-Za-z][a-z]+").Select(m => m.Value.ToLowerInvariant()).ToList();
+            return type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
+        }
+
+        /// <summary>A prefab shipped as a data file, its parts filled in turn and pointing at each other.</summary>
+        private static UnityEngine.Object LoadPrefab(string file, Type type, int depth)
+        {
+            var shipped = Resources.Load(file, type);
+            if (!shipped) return null;
+            var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+            var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
+            foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
+            return shipped;
         }
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)

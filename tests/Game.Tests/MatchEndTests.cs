@@ -15,32 +15,31 @@ namespace Game.Tests
     // Jobs 54-55: match end and league.
     public class MatchEndTests : EngineTest
     {
-        // Job 54: the results overlay's return button (wired to Continue as in its prefab) fades out through the
-        // transition manager and loads the main menu once; later presses are ignored.
+        // Job 54: the player concedes a match against the bot (with the start-up's managers and the Match scene as the player
+        // builds them; the server answers with the end-game result): the results scene loads and its overlay shows the result;
+        // past the stats page, the return button (wired to Continue as in its prefab) fades out through the transition
+        // manager and loads the main menu once; later presses are ignored.
         [Fact]
-        public void ResultsContinueReturnsToTheMainMenuOnce()
+        public void EndGameResultShowsTheResultsAndContinueReturnsToTheMainMenuOnce()
         {
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var transitions = new GameObject("TransitionManager").AddComponent<TransitionManager>();
-            var overlay = new GameObject("MatchResults").AddComponent<MatchResultsScreenOverlay>();
-            var button = new GameObject("ReturnToMainMenu").AddComponent<Button>();
-            typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(overlay, button);
-            button.onClick.AddListener(overlay.Continue);
+            SceneBuilding.MatchInScene();
+            MatchManager.instance.ConcedeMatch();
+            MatchResultsScreenOverlay overlay = null;
+            AnimatedSetActive Part(string field) => (AnimatedSetActive)typeof(MatchResultsScreenOverlay).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>()) && Part("screenAnim").GetComponent<Animator>().GetBool("Visible"), 400, 0.05f));
+            var button = (Button)typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            var transitions = TransitionManager.instance;
             int loads = 0;
             UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => loads++;
             SceneManager.sceneLoaded += onLoaded;
-            try
-            {
-                button.onClick.Invoke();
-                Assert.False(button.interactable);
-                Assert.True(transitions.InTransition());
-                overlay.Continue();
-                Assert.True(Engine.RunUntil(() => !transitions.InTransition(), 100, 0.02f));
-            }
-            finally
-            {
-                SceneManager.sceneLoaded -= onLoaded;
-            }
+            overlay.SetButtonTappedFlag();
+            Engine.RunFrames(40, 0.05f);
+
+            button.onClick.Invoke();
+            Assert.False(button.interactable);
+            Assert.True(transitions.InTransition());
+            overlay.Continue();
+            Assert.True(Engine.RunUntil(() => !transitions.InTransition(), 100, 0.02f));
             Assert.Equal(GameManager.instance.GetMainMenuSceneName(), SceneManager.GetActiveScene().name);
             Assert.Equal(1, loads);
         }

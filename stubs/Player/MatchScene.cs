@@ -1,0 +1,212 @@
+// Stand-in for the engine's player: builds the objects that the match scenes (Match, MatchResults) would hold, as the engine loads a scene file.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class SceneContent
+    {
+        public static bool IsMatchScene(string name) => name == "Match" || name == "Match_Landscape";
+
+        public static bool IsMatchResultsScene(string name) => name == "MatchResults" || name == "MatchResults_Landscape";
+
+        /// <summary>The zones of one player's side of the board, each at the board position it stands for.</summary>
+        private static readonly (string field, Type type, PlayerPos pos)[] Zones =
+        {
+            ("stadium", typeof(StadiumController), PlayerPos.STADIUM),
+            ("deck", typeof(DeckController), PlayerPos.DECK),
+            ("discard", typeof(DiscardController), PlayerPos.DISCARD),
+            ("hand", typeof(HandFanController), PlayerPos.HAND),
+            ("bench", typeof(BenchController), PlayerPos.BENCH),
+            ("active", typeof(PlayerCardOwner), PlayerPos.ACTIVE),
+            ("lostZone", typeof(LostZoneController), PlayerPos.LOSTZONE),
+            ("prize", typeof(PrizeController), PlayerPos.PRIZE),
+            ("pendingCard", typeof(PendingCardController), PlayerPos.PENDING),
+        };
+
+        /// <summary>
+        /// The match scene: the MatchManager with its network parser, and the parts the match code looks up: the board
+        /// (both players' zones, the local hand's UI), the camera rig, the menu navigation, the action timer, the selection
+        /// overlay opener, the match audio, the board's FX view and the tutorial's match manager.
+        /// Every other serialized field is filled as <see cref="FillSerializedFields"/> fills a scene's.
+        /// </summary>
+        public static MatchManager BuildMatchScene()
+        {
+            var root = new GameObject("MatchManager");
+            root.SetActive(false);
+            var manager = root.AddComponent<MatchManager>();
+            root.AddComponent<MatchNetworkParser>();
+            var rig = Part<CameraRig>(root.transform, "CameraRig");
+            rig.mainCamera = Part<Camera>(rig.transform, "MainCamera");
+            Part<BattleMenuNavigation>(root.transform, "BattleMenuNavigation");
+            Part<ActionTimer>(root.transform, "ActionTimer");
+            Part<SelectionOverlayOpener>(root.transform, "SelectionOverlayOpener");
+            Part<MatchAudioCollection>(root.transform, "MatchAudio");
+            Part<Board3dViewController>(root.transform, "Board3dView");
+            Part<FTUEMatchManager>(root.transform, "FTUEMatchManager");
+
+            var board = Part<BoardController>(root.transform, "Board");
+            var players = new PlayerController[2];
+            foreach (var id in new[] { PlayerID.LOCAL, PlayerID.OPPONENT })
+            {
+                var player = players[(int)id] = Part<PlayerController>(board.transform, id.ToString());
+                player.playerID = id;
+                foreach (var (field, type, pos) in Zones)
+                {
+                    var zoneGo = new GameObject(field);
+                    zoneGo.transform.SetParent(player.transform, false);
+                    // The hand's layout sits on the hand's object, which its controller requires.
+                    if (type == typeof(HandFanController)) zoneGo.AddComponent<PlayerHandLayoutController>();
+                    var zone = (PlayerCardOwner)zoneGo.AddComponent(type);
+                    SetField(zone, "_playerPos", pos);
+                    typeof(PlayerController).GetField(field).SetValue(player, zone);
+                }
+                var layout = player.hand.GetComponent<PlayerHandLayoutController>();
+                layout.handController = player.hand;
+                layout.slotParent = layout.transform;
+                var assets = (HandState2HandLayoutAssetMap)typeof(PlayerHandLayoutController).GetField("layoutAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layout);
+                foreach (var state in new[] { HandFanController.HandState.EXPANDED, HandFanController.HandState.SELECTION, HandFanController.HandState.HIDDEN })
+                    assets[state] = ScriptableObject.CreateInstance<HandFanExpandedLayoutAsset>();
+                typeof(HandController).GetField("_layoutController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(player.hand, layout);
+                if (id == PlayerID.LOCAL) player.hand.ui = Part<HandUILocal>(player.hand.transform, "HandUI");
+                SetBenchLayouts(player.bench);
+            }
+            SetField(board, "players", players);
+
+            var named = root.GetComponentsInChildren<MonoBehaviour>(true).ToList();
+            // The scene's own parts (the named ones and the game's scripts the MatchManager holds) are one of a kind, shared
+            // by every field of their type; any other part (a text, a button, a show/hide controller) is each field's own.
+            Shared.Clear();
+            Shared.UnionWith(named.Select(c => c.GetType()));
+            Shared.UnionWith(SerializedFields(typeof(MatchManager)).Select(f => Kind(f.FieldType, f.Name)).Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MatchManager).Assembly));
+            foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
+            root.SetActive(true);
+            return manager;
+        }
+
+        /// <summary>The results scene: the results overlay, its return button wired to Continue as the prefab holds it.</summary>
+        public static MatchResultsScreenOverlay BuildMatchResultsScene()
+        {
+            var root = new GameObject("MatchResults", typeof(RectTransform));
+            root.SetActive(false);
+            var overlay = root.AddComponent<MatchResultsScreenOverlay>();
+            var button = Part<UnityEngine.UI.Button>(root.transform, "returnToMainMenuButton");
+            button.onClick.AddListener(overlay.Continue);
+            SetField(overlay, "returnToMainMenuButton", button);
+            FillPart(overlay, root.GetComponentsInChildren<MonoBehaviour>(true).ToList(), null, PartDepth);
+            root.SetActive(true);
+            return overlay;
+        }
+
+        /// <summary>The bench layouts the scene holds, in their plainest form: for the bench limit of 5, one row of up to five cards.</summary>
+        private static void SetBenchLayouts(BenchController bench)
+        {
+            var layouts = (System.Collections.IDictionary)typeof(BenchController).GetField("benchParametersPerCap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bench);
+            var type = typeof(BenchController).GetNestedType("BenchParameters", BindingFlags.NonPublic);
+            var layout = Activator.CreateInstance(type, true);
+            type.GetField("countRange", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(layout, new Vector2Int(0, 5));
+            type.GetField("numRows").SetValue(layout, 1);
+            type.GetField("numColumns").SetValue(layout, 5);
+            var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            list.Add(layout);
+            layouts[5] = list;
+        }
+
+        /// <summary>
+        /// What a match scene part's object holds beside it (by the part's type, or by the field that names it), which the
+        /// code gets with GetComponent: a localized text's text, the coin flip overlay's own animator, and the show/hide
+        /// controller of its counters.
+        /// </summary>
+        private static readonly Dictionary<string, Type[]> PartCompanions = new Dictionary<string, Type[]>
+        {
+            { nameof(LANNOLIX.Localization.LocText), new[] { typeof(TMPro.TextMeshProUGUI) } },
+            { nameof(CoinFlipOverlay), new[] { typeof(Animator) } },
+            { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
+            { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
+            { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
+        };
+
+        private static readonly HashSet<Type> Shared = new HashSet<Type>();
+
+        /// <summary>How many levels of a scene part's own parts are built.</summary>
+        private const int PartDepth = 3;
+
+        /// <summary>
+        /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
+        /// already holds and shares (on the part's own side of the board, or the opponent's where the field names the opponent, else
+        /// anywhere), unless this part already points at that one; else the field's object (a script, another component or
+        /// a plain object; for an abstract script or asset type, the kind named most like the field) is one of its own under this part, a script filled the same way and held by the scene from
+        /// then on; a prefab or template is kept apart, as the original of its copies. The rest is filled as
+        /// <see cref="FillSerializedFields"/> fills a scene's.
+        /// </summary>
+        private static void FillPart(Component target, List<MonoBehaviour> scene, PlayerController[] players, int depth)
+        {
+            var side = target.GetComponentInParent<PlayerController>(true);
+            var fields = SerializedFields(target.GetType()).ToList();
+            foreach (var field in fields)
+            {
+                var type = field.FieldType;
+                if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
+                if ((type = Kind(type, field.Name)) == null) continue;
+                if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
+                bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
+                bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
+                if (script && !original)
+                {
+                    var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
+                    var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
+                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c) && (players == null || Shared.Contains(c.GetType())));
+                    var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
+                    if (existing) { field.SetValue(target, existing); continue; }
+                }
+                if (depth == 0) continue;
+                var part = Part(type, original ? Originals(target) : target.transform, field.Name);
+                field.SetValue(target, part);
+                if (PartCompanions.TryGetValue(type.Name, out var companions) || PartCompanions.TryGetValue(target.GetType().Name + "." + field.Name, out companions))
+                    foreach (var companion in companions) (part is GameObject go ? go : ((Component)part).gameObject).AddComponent(companion);
+                if (!script) continue;
+                if (!original) scene.Add((MonoBehaviour)part);
+                // The part and the scripts its object holds with it.
+                foreach (var held in ((Component)part).GetComponents<MonoBehaviour>()) FillPart(held, scene, players, depth - 1);
+            }
+            FillSerializedFields(target, players == null ? scene : scene.Where(c => Shared.Contains(c.GetType())).ToList());
+        }
+
+        /// <summary>
+        /// Where a scene's prefabs and templates are kept: an inactive object under its root, so that each original is
+        /// itself active (as are the copies made of it) but does not run.
+        /// </summary>
+        private static Transform Originals(Component sceneObject)
+        {
+            var root = sceneObject.transform.root;
+            var holder = root.Find(OriginalsName);
+            if (holder) return holder;
+            holder = new GameObject(OriginalsName).transform;
+            holder.gameObject.SetActive(false);
+            holder.SetParent(root, false);
+            return holder;
+        }
+
+        private const string OriginalsName = "Originals";
+
+        private static T Part<T>(Transform parent, string name) where T : Component => (T)Part(typeof(T), parent, name);
+
+        private static UnityEngine.Object Part(Type type, Transform parent, string name)
+        {
+            // The scene's parts stand on its canvases, with rect transforms.
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            if (type == typeof(GameObject)) return go;
+            // A part that requires an abstract component holds one of its kinds: the one named most like the part.
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (req.m_Type0 is Type required && required.IsAbstract && !go.GetComponent(required))
+                    go.AddComponent(required.Assembly.GetTypes().Where(t => required.IsAssignableFrom(t) && !t.IsAbstract)
+                        .OrderByDescending(t => t.Name.Zip(type.Name, (a, b) => a == b).TakeWhile(same => same).Count()).First());
+            return go.GetComponent(type) ?? go.AddComponent(type);
+        }
+
+    }
+}

@@ -108,6 +108,7 @@ namespace Player
             // Indexed by badge type: damage, poison, burn, buff, debuff.
             { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
             { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
+            { "NetworkManager.outroPrefab", "Prefabs/BattleOutro" },
         };
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
@@ -219,10 +220,18 @@ namespace Player
             return shipped;
         }
 
+        /// <summary>
+        /// A placeholder is a UI object (with a RectTransform) for a rect, a UI component, a plain object (most that
+        /// scripts point at are parts of the UI) or a script that holds UI parts.
+        /// </summary>
+        private static bool IsUi(Type type) => type == typeof(GameObject) || typeof(RectTransform).IsAssignableFrom(type) || IsUiType(type)
+            || typeof(MonoBehaviour).IsAssignableFrom(type) && SerializedFields(type).Any(f => f.FieldType == typeof(RectTransform) || IsUiType(f.FieldType));
+
+        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {
-            // A plain object a script points at is taken for a part of the UI, as most are.
-            var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(type) || type == typeof(GameObject) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(parent, false);
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);

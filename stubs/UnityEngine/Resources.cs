@@ -74,7 +74,7 @@ namespace UnityEngine
                     foreach (var (component, field, partPath) in paths)
                     {
                         var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
-                        field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part);
+                        field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(field.FieldType));
                     }
                     LinkParts(prefab);
                     return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
@@ -113,8 +113,8 @@ namespace UnityEngine
         // each child a node of the same form. "name" defaults to the file's name, a component's type is named by its
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
-        // the prefab's own references would; a Transform or GameObject field given as a string is the part at that path
-        // from the prefab's root. Only what the code looks up is written: no art.
+        // the prefab's own references would; a GameObject or component field given as a string is the part at that path
+        // from the prefab's root (its component of the field's type). Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(Component, FieldInfo, string)> paths)
         {
             var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
@@ -127,7 +127,7 @@ namespace UnityEngine
                     var component = go.GetComponent(componentType) ?? go.AddComponent(componentType);
                     if (!(pair.Value is JObject fields) || fields.Count == 0) continue;
                     foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String).ToList())
-                        if (FieldOf(componentType, field.Name) is FieldInfo f && (f.FieldType == typeof(Transform) || f.FieldType == typeof(GameObject)))
+                        if (FieldOf(componentType, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
                         {
                             paths.Add((component, f, (string)field.Value));
                             field.Remove();

@@ -29,6 +29,8 @@ namespace Game.Tests
             // is not run in the next.
             MatchNetworkParser.ResetCachedStaticElements();
             ((System.Collections.Generic.Queue<Action>)typeof(UnityMainThreadDispatcher).GetField("_queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+            // So is the matchmaking's match-created callback (a tutorial's or versus screen's would start the next test's match).
+            typeof(NetworkMatchController).GetField("onMatchCreated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Engine.Reset();
             StandInServer.LocalServer.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }

@@ -101,9 +101,10 @@ namespace Game.Tests
         // Animator runs the setup (the tutorial deck saved), the opening dialogue (tapped through), the forced play screen and
         // checkpoint 1 (saved on the server before the graph moves on), then the first battle's window, whose Play button
         // sets the tutorial match's sides and starts the forced PVE match: the Match scene loads, the scripted opponent
-        // concedes (the server's match ends with the player the winner) and the tutorial waits for the game's end.
+        // concedes (the server's match ends), the game's end returns to the main menu, checkpoint 2 is saved and the
+        // closing dialogue completes the tutorial (final checkpoint saved, the Animator stopped).
         [Fact]
-        public void NewPlayerRunsTheTutorialFromTheStartThroughTheForcedMatch()
+        public void NewPlayerRunsTheTutorialFromTheStartThroughTheForcedMatchToCompletion()
         {
             Player.SceneContent.StartGame();
             Engine.Step();
@@ -141,6 +142,20 @@ namespace Game.Tests
             Assert.Equal("PVE", match.matchDetails.gameplayType);
             Assert.True(Engine.RunUntil(() => In(fsm, "WaitForGameOver"), 120));
             Assert.Equal(MatchInfo.MatchState.Ended, match.matchState);
+
+            // The game's end (the offline outro) brings the main menu back, where the tutorial saves checkpoint 2 and closes.
+            Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 600));
+            Assert.Equal("MainMenu_3_Landscape", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(2, LocalServer.Instance.Profile.ftueCheckpoint);
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
+            for (int tap = 0; tap < 3 && In(fsm, "Farewell"); tap++)
+            {
+                DialogueManager.instance.NextSpeaker();
+                Engine.RunFrames(3);
+            }
+            Assert.True(Engine.RunUntil(() => !fsm.enabled, 10));
+            Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
+            Assert.False(ftue.runFTUE);
         }
 
         public override void Dispose()

@@ -63,8 +63,8 @@ namespace Game.Tests
         // Job 41: from the hub the start reaches, a casual match found as the hub's Play asks for it: the versus scene loads
         // over the hub, shows both players' names once the opponent avatar is loaded, and its group's Animator, running
         // its controller, plays the intro into the idle state the screen waits for before it closes the matchmaking
-        // overlay; once both avatars' intro poses are done the screen starts the match, which unloads the versus scene
-        // and loads the Match scene.
+        // overlay; once both avatars' intro poses are done the screen starts the match, which unloads the versus scene,
+        // loads the Match scene and starts the game in it.
         [Fact]
         public void VersusScreenShowsBothPlayersThenStartsTheMatchInTheMatchScene()
         {
@@ -96,6 +96,9 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape", 120));
             Assert.False(versus);
             Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("VersusScreenGroup_L").isLoaded);
+            // Once the fade is over the scene's MatchManager starts the game: its network parser is on, in the landscape match.
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.network.enabled, 60));
+            Assert.True(MatchManager.instance.IsLandscapeMatch);
         }
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory

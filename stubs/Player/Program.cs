@@ -20,6 +20,9 @@ namespace Player
                 Engine.Step();
                 if (languageStep < 2 && SceneContent.AnswerLanguagePrompt(languageStep)) languageStep++;
                 SceneContent.ReportHubScreen();
+                // A frame takes time on a real player: the game's background work (loading on other threads) gets
+                // its share before the next frame's time advances.
+                System.Threading.Thread.Sleep(1);
                 frames++;
             }
             Console.WriteLine($"Player: stopped after {frames} frames{(Engine.QuitRequested ? " (quit)" : "")}.");

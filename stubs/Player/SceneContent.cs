@@ -38,6 +38,7 @@ namespace Player
             if (scene.name == GameManager.StartupSceneName) BuildStartupScene();
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
             else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
+            else if (scene.name.StartsWith("VersusScreenGroup")) BuildVersusScene(scene);
             else if (IsMatchScene(scene.name)) BuildMatchScene();
             else if (IsMatchResultsScene(scene.name)) BuildMatchResultsScene();
         }
@@ -93,6 +94,7 @@ namespace Player
             { typeof(ConfigManager), new[] { typeof(LocalConfigManager) } },
             { typeof(FTUEManager), new[] { typeof(Animator) } },
             { typeof(OverlayManager), new[] { typeof(InvisibleUIRaycastTarget), typeof(OverlayAnimations) } },
+            { typeof(RainierAudio), new[] { typeof(GlobalAudioCollection) } },
         };
 
         /// <summary>The prefabs a scene's fields hold that ship as prefab data files under src/Resources (field, file).</summary>
@@ -108,6 +110,7 @@ namespace Player
             // Indexed by badge type: damage, poison, burn, buff, debuff.
             { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
             { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
+            { "NetworkManager.outroPrefab", "Prefabs/BattleOutro" },
         };
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
@@ -219,9 +222,18 @@ namespace Player
             return shipped;
         }
 
+        /// <summary>
+        /// A placeholder is a UI object (with a RectTransform) for a rect, a UI component, a plain object (most that
+        /// scripts point at are parts of the UI) or a script that holds UI parts.
+        /// </summary>
+        private static bool IsUi(Type type) => type == typeof(GameObject) || typeof(RectTransform).IsAssignableFrom(type) || IsUiType(type)
+            || typeof(MonoBehaviour).IsAssignableFrom(type) && SerializedFields(type).Any(f => f.FieldType == typeof(RectTransform) || IsUiType(f.FieldType));
+
+        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {
-            var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(parent, false);
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);

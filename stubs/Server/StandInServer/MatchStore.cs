@@ -116,7 +116,7 @@ namespace StandInServer
         // Both seats are ready once the player readies up: each side's deck is shuffled (a scripted tutorial keeps its
         // order), the coin decides who goes first and the setup turn begins, then each side draws its hand and sets its
         // prizes from its deck, as operation results the client plays out once its match scene has started. (A board
-        // state is a full rebuild of the client's board: only the tutorial, which starts from its board, is sent one.)
+        // state is a full rebuild of the client's board, sent when a saved board is loaded.)
         public void ReadyUp(string matchId)
         {
             var match = Current(matchId);
@@ -164,13 +164,6 @@ namespace StandInServer
             var result = Result(match, "CoinFlip", null, null);
             result.actionModifications.Add(new CoinFlipModification { flipResults = heads ? "1" : "0", headsCount = heads ? 1 : 0, useP1Coin = true });
             result.actionModifications.Add(TurnModification(0));
-            if (match.scripted)
-            {
-                Server.Later(() => MatchService.RaiseBoardState(match.matchID, board));
-                RaiseCardCount(match);
-                Send(match, result);
-                return;
-            }
             Send(match, result);
             Send(match, deal);
         }

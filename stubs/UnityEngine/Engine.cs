@@ -66,12 +66,17 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Step(deltaTime);
         }
 
+        /// <summary>
+        /// Runs frames until the condition holds, at most maxFrames. What it waits for may be work on other threads, so
+        /// each frame takes a millisecond at least, as a real frame takes time.
+        /// </summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames, float deltaTime = 1f / 60f)
         {
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
                 Step(deltaTime);
+                System.Threading.Thread.Sleep(1);
             }
             return condition();
         }

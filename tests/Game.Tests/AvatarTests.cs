@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using SharedSDKUtils;
 using StandInServer;
 using UnityEngine;
@@ -23,7 +22,7 @@ namespace Game.Tests
             new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
             var inventory = new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>();
             inventory.StartCoroutine(inventory.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return inventory.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => inventory.isInitialized, 3000));
             var outfits = inventory.AvatarCustomizations;
             outfits.InitializeCurrentOutfit();
             string outfitId = outfits._currentOutfit.id;

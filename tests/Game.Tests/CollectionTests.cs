@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using SharedLogicUtils.Config;
 using StandInServer;
@@ -43,7 +42,7 @@ namespace Game.Tests
             configManager.StartCoroutine(configManager.InitializeManager());
             var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
             db.StartCoroutine(db.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized && configManager.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => db.isInitialized && configManager.isInitialized, 3000));
             var filters = new GameObject("CardFilters").AddComponent<CardFiltersDataManager>();
             Assert.True(Engine.RunUntil(() => filters.CardFilters != null, 300));
             Engine.RunFrames(2);
@@ -132,9 +131,9 @@ namespace Game.Tests
             foreach (var manager in managers)
             {
                 manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000));
+                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000));
             }
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return !server.OwnedCards.TryGetValue("st1_1", out int n) || n != 6; }, 300));
+            Assert.True(Engine.RunUntil(() => !server.OwnedCards.TryGetValue("st1_1", out int n) || n != 6, 300));
 
             Assert.Equal(4, server.OwnedCards["st1_1"]);
             Assert.Equal(2, server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Trader]);
@@ -152,7 +151,7 @@ namespace Game.Tests
             var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
             new GameObject("Config").AddComponent<ConfigManager>();
             db.StartCoroutine(db.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => db.isInitialized, 3000));
             GrantedItem Item(SharedLogicUtils.source.DataTypes.ItemData.ItemType type, string id = null) =>
                 new GrantedItem { itemData = new SharedLogicUtils.source.DataTypes.ItemData { itemType = type, clientId = id } };
             var card = SharedLogicUtils.source.DataTypes.ItemData.ItemType.CharacterCard;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using EnhancedUI.EnhancedScroller;
 using LANNOLIX.AssetBundleSystem;
 using LANNOLIX.Localization;
@@ -47,7 +46,7 @@ namespace Game.Tests
             {
                 if (manager is ConfigManager) manager.gameObject.AddComponent<LocalConfigManager>();
                 manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
             }
             new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
             new GameObject("Resources").AddComponent<ResourceManager>();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using LANNOLIX.Localization;
 using LANNOLIX.UI.Screens.ShopScreen;
 using Newtonsoft.Json.Linq;
@@ -164,7 +163,7 @@ namespace Game.Tests
         private static void Start(ManagerBase manager)
         {
             manager.StartCoroutine(manager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+            Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
         }
 
         // The managers the hub's deck screens rest on, started as the start-up does for a signed-in player.
@@ -220,7 +219,7 @@ namespace Game.Tests
             var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
             new GameObject("Config").AddComponent<ConfigManager>();
             db.StartCoroutine(db.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return db.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => db.isInitialized, 3000));
             return JObject.Parse(@"{
                 numCardsLimit: 60,
                 cardLinePattern: '^\\S+ .+$',
@@ -245,7 +244,7 @@ namespace Game.Tests
             Start(config.AddComponent<ConfigManager>());
             var rulesTask = DeckValidationUtils.GetRulesAsync(DeckFormat.Standard,
                 new SharedLogicUtils.source.DeckValidation.RulesManifestIdProvider(ManagerSingleton<ConfigManager>.instance.GetServicesConfigLoader(), null));
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return rulesTask.IsCompleted; }, 3000));
+            Assert.True(Engine.RunUntil(() => rulesTask.IsCompleted, 3000));
             var rules = ImportRules();
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
@@ -138,7 +137,7 @@ namespace Game.Tests
             config.AddComponent<LocalConfigManager>();
             var configManager = config.AddComponent<ConfigManager>();
             configManager.StartCoroutine(configManager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
             HubOverlays();
             new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
             var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
@@ -343,7 +342,7 @@ namespace Game.Tests
             new GameObject("OpenBoosters").AddComponent<MainMenuLoadOpenBoosters>();
             Engine.RunFrames(10, 0.1f);
             Assert.NotSame(granting, overlays.currentOverlay);
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return granting.currentItem != null; }, 3000, 0.1f));
+            Assert.True(Engine.RunUntil(() => granting.currentItem != null, 3000, 0.1f));
 
             Assert.Same(granting, overlays.currentOverlay);
             Assert.Empty(server.Boosters);
@@ -667,12 +666,12 @@ namespace Game.Tests
             var configManager = config.AddComponent<ConfigManager>();
             configManager.StartCoroutine(configManager.InitializeManager());
             var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
             itemSets.StartCoroutine(itemSets.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return itemSets.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => itemSets.isInitialized, 3000));
 
             var (gifts, overlays, menu, holder) = GiftsScene();
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); gifts.CheckForUnclaimedGifts(); return overlays.currentOverlay == gifts; }, 3000));
+            Assert.True(Engine.RunUntil(() => { gifts.CheckForUnclaimedGifts(); return overlays.currentOverlay == gifts; }, 3000));
             Assert.Equal(("Welcome!", "A gift for you", "Claim", "Welcome Pack"), (Shown(gifts, "SuperTitle"), Shown(gifts, "Title"), Shown(gifts, "Button"), Shown(gifts, "GiftName")));
             Assert.False(gifts.GetComponentsInChildren<LocText>(true).Single(l => l.name == "Body").gameObject.activeSelf);
             Assert.False(gifts.transform.Find("GiftGroup").gameObject.activeSelf);

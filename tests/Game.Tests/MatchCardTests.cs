@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using MatchLogic;
 using RainierClientSDK;
 using UnityEngine;

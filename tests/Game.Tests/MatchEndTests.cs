@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using LANNOLIX.Localization;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -89,7 +88,7 @@ namespace Game.Tests
             config.AddComponent<LocalConfigManager>();
             var configManager = config.AddComponent<ConfigManager>();
             configManager.StartCoroutine(configManager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return configManager.isInitialized; }, 3000));
+            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
 
             TimeLeftDisplay Timer(string name)
             {
@@ -107,7 +106,7 @@ namespace Game.Tests
             HUBLeagueTowerController.seasonConfigContent = null;
             tower.Initialize();
             Assert.False(tower.playMenuTimer.gameObject.activeSelf);
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return HUBLeagueTowerController.seasonConfigContent != null; }, 3000));
+            Assert.True(Engine.RunUntil(() => HUBLeagueTowerController.seasonConfigContent != null, 3000));
             tower.SetSeasonTimer();
             Assert.Matches(@"^3d \d+h$", tower.seasonTimer.GetComponent<TextMeshProUGUI>().text);
             Assert.True(tower.playMenuTimer.gameObject.activeSelf);

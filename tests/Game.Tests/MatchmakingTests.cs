@@ -114,7 +114,7 @@ namespace Game.Tests
             void Start(ManagerBase manager)
             {
                 manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
             }
             Start(new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>());
             var network = new GameObject("Network").AddComponent<NetworkManager>();

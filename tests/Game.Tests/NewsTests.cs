@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using LANNOLIX.Localization;
 using LANNOLIX.UI.News;
 using StandInServer;
@@ -107,7 +106,7 @@ namespace Game.Tests
         private static void Start(ManagerBase manager)
         {
             manager.StartCoroutine(manager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+            Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
         }
 
         [Fact]

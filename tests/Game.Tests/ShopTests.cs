@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using LANNOLIX.UI.ServerData.Products;
 using LANNOLIX.Localization;
 using LANNOLIX.UI.Screens.ShopScreen;
@@ -33,7 +32,7 @@ namespace Game.Tests
             {
                 if (manager is ConfigManager) manager.gameObject.AddComponent<LocalConfigManager>();
                 manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return manager.isInitialized; }, 3000), manager.GetType().Name);
+                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Game.Tests
             config.AddComponent<LocalConfigManager>();
             var configManager = config.AddComponent<ConfigManager>();
             configManager.StartCoroutine(configManager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return configManager.isInitialized; }, 300));
+            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 300));
             Engine.RunFrames(2);
             Assert.Equal(new[] { "AppLaunch", "early" }, sent.Select(e => e.Name));
 

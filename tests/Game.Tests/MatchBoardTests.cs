@@ -108,7 +108,6 @@ namespace Game.Tests
         {
             TextMeshProUGUI message = null;
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["battle_coinflip_x_coins"] = "Flipping {0} coins", ["coin_heads"] = "Heads", ["coin_tails"] = "Tails" });
-            StandInServer.LocalServer.Instance.Decks["starter-deck"].coin = "coin_plastic";
             var match = MatchScene(matchGo => Set(matchGo.GetComponent<MatchManager>(), "messageBarScreenSpace", MessageBar(out message)), false);
             var matchGo = match.gameObject;
             var go = new GameObject("CoinFlip");

@@ -112,7 +112,7 @@ namespace StandInServer
             Currencies[CurrencyType.Hard] = 0;
             Currencies[CurrencyType.Trader] = 0;
             LoadCards();
-            var starter = new DeckInfo { id = "starter-deck", collectionID = "starter-deck", deckName = "Starter Deck", valid = true };
+            var starter = new DeckInfo { id = "starter-deck", collectionID = "starter-deck", deckName = "Starter Deck", coin = "coin_basic", valid = true };
             var energies = Cards.Values.Where(c => c.category == "Energy").ToList();
             foreach (var card in Cards.Values.Where(c => c.category != "Energy"))
             {

@@ -5,6 +5,7 @@ using SharedLogicUtils.Config;
 using StandInServer;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -36,10 +37,7 @@ namespace Game.Tests
             Application.logMessageReceived += (t, st, ty) => { if (ty != LogType.Log) logs.Add(t + st); };
             new RainierClientSDK.ClientHandler(); // as NetworkManager sets it up
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            var configManager = config.AddComponent<ConfigManager>();
-            configManager.StartCoroutine(configManager.InitializeManager());
+            var configManager = StartConfigManager();
             var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
             db.StartCoroutine(db.InitializeManager());
             Assert.True(Engine.RunUntil(() => db.isInitialized && configManager.isInitialized, 3000));

@@ -133,10 +133,7 @@ namespace Game.Tests
             long soft = server.Currencies[CurrencyType.Soft];
             new RainierClientSDK.ClientHandler();
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            var configManager = config.AddComponent<ConfigManager>();
-            configManager.StartCoroutine(configManager.InitializeManager());
+            var configManager = StartConfigManager();
             Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
             HubOverlays();
             new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
@@ -661,10 +658,7 @@ namespace Game.Tests
 
             new RainierClientSDK.ClientHandler(); // as NetworkManager sets it up
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            var configManager = config.AddComponent<ConfigManager>();
-            configManager.StartCoroutine(configManager.InitializeManager());
+            var configManager = StartConfigManager();
             var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
             Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
             itemSets.StartCoroutine(itemSets.InitializeManager());

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
@@ -84,10 +85,7 @@ namespace Game.Tests
 
             new RainierClientSDK.ClientHandler();
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            var configManager = config.AddComponent<ConfigManager>();
-            configManager.StartCoroutine(configManager.InitializeManager());
+            var configManager = StartConfigManager();
             Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
 
             TimeLeftDisplay Timer(string name)

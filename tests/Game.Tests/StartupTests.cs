@@ -89,10 +89,7 @@ namespace Game.Tests
             Assert.Single(sent);
 
             new RainierClientSDK.ClientHandler(); // as NetworkManager sets it up
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            var configManager = config.AddComponent<ConfigManager>();
-            configManager.StartCoroutine(configManager.InitializeManager());
+            var configManager = StartConfigManager();
             Assert.True(Engine.RunUntil(() => configManager.isInitialized, 300));
             Engine.RunFrames(2);
             Assert.Equal(new[] { "AppLaunch", "early" }, sent.Select(e => e.Name));

@@ -96,6 +96,9 @@ namespace Player
                 }
                 SetField(info, "optionalSidebarElements", optional);
             }
+            // The coin model's renderer has two material slots: its back and its front.
+            foreach (var coin in root.GetComponentsInChildren<CoinAssetBundleLoader>(true))
+                ((MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(coin)).sharedMaterials = new[] { new Material((Shader)null) { name = "Back" }, new Material((Shader)null) { name = "Front" } };
             root.SetActive(true);
             return manager;
         }

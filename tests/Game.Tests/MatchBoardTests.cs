@@ -160,6 +160,9 @@ namespace Game.Tests
             var match = MatchManager.instance;
             var board = NetworkMatchController.currentMatchInfo.GetBoardState();
             Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, match.coinFlip.currentState);
+            // The deck's coin has no art: the coin's front face is darkened.
+            var coin = (MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.GetComponentInChildren<CoinAssetBundleLoader>(true));
+            Assert.Equal((2, Color.black), (coin.sharedMaterials.Length, coin.sharedMaterials[1].color));
             Assert.Equal(MatchManager.MatchState.Setup, match.currentState);
             var local = match.board.GetPlayer(PlayerID.LOCAL);
             var opponent = match.board.GetPlayer(PlayerID.OPPONENT);

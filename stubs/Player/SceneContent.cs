@@ -111,7 +111,13 @@ namespace Player
             { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
             { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
             { "NetworkManager.outroPrefab", "Prefabs/BattleOutro" },
+            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
+            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
         };
+
+        /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
+        private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>
+            string.Join(";", Enumerable.Range(0, (int)ModalDrawerEntryType.Count).Select(i => files.FirstOrDefault(f => (int)f.slot == i).file));
 
         /// <summary>Every concrete manager of the game's own code, but the GameManager itself.</summary>
         public static IEnumerable<Type> StartupManagerTypes()
@@ -148,7 +154,7 @@ namespace Player
             foreach (var field in SerializedFields(target.GetType()))
             {
                 var type = field.FieldType;
-                if (type.IsArray && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var files) && ((Array)field.GetValue(target)).Length == 0)
+                if (type.IsArray && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var files) && !((Array)field.GetValue(target)).Cast<UnityEngine.Object>().Any(o => o))
                 {
                     var prefabs = files.Split(';').Select(file => LoadPrefab(file, type.GetElementType(), depth)).ToArray();
                     var array = Array.CreateInstance(type.GetElementType(), prefabs.Length);

@@ -280,7 +280,7 @@ namespace Game.Tests
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
         // the Lightning attack, whose damage shows on the opponent's active creature; an evolution dropped on the bench
         // creature takes its spot and holds it; a retreat swaps the active creature with the bench one, or, with two on the
-        // bench, asks which one.
+        // bench, asks which one; ending the turn with energy left asks first (job 49).
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -349,6 +349,16 @@ namespace Game.Tests
             Assert.Equal(chosen, board.p1Active.entityID);
             Settle(() => manager.GetCard(chosen).owner == me.active);
             Assert.Same(me.bench, C(stage1).owner);
+
+            // Ending the turn with energy left to attach asks first (the drawer's message, its don't-ask-again toggle and
+            // its yes button); yes sends the EndTurn.
+            int endTurns = sent.Count(op => op == "EndTurn@");
+            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Assert.Equal("attachable_energy_confirm_end_turn_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.NotNull(Object.FindObjectOfType<PlayerPrefToggleModalOption>());
+            Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
+            Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => sent.Count(op => op == "EndTurn@") == endTurns + 1, 20));
         }
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order

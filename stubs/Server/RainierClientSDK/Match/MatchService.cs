@@ -71,11 +71,11 @@ namespace RainierClientSDK
 
         public static void EndTurn(string message = "") => Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
 
-        // True while the active match lets the player end the turn and no end is asked yet.
+        // True while the active match lets the player end the turn (the client asks after its own request, UpdateEndTurn, was made).
         public static bool CanEndTurn(string message = "")
         {
             MatchInfo info = MatchService.GetMatchInfo(MatchService._gameID);
-            return info != null && info.canEndTurn && !info.endTurnRequested;
+            return info != null && info.canEndTurn;
         }
 
         public static void Concede(string message = "") => Matches.Concede(null, IsPlayer1, nameof(Concede));

@@ -21,7 +21,7 @@ namespace Player
             ("discard", typeof(DiscardController), PlayerPos.DISCARD),
             ("hand", typeof(HandFanController), PlayerPos.HAND),
             ("bench", typeof(BenchController), PlayerPos.BENCH),
-            ("active", typeof(PlayerCardOwner), PlayerPos.ACTIVE),
+            ("active", typeof(BaseActiveController), PlayerPos.ACTIVE),
             ("lostZone", typeof(LostZoneController), PlayerPos.LOSTZONE),
             ("prize", typeof(PrizeController), PlayerPos.PRIZE),
             ("pendingCard", typeof(PendingCardController), PlayerPos.PENDING),
@@ -60,7 +60,9 @@ namespace Player
                     zoneGo.transform.SetParent(player.transform, false);
                     // The hand's layout sits on the hand's object, which its controller requires.
                     if (type == typeof(HandFanController)) zoneGo.AddComponent<PlayerHandLayoutController>();
-                    var zone = (PlayerCardOwner)zoneGo.AddComponent(type);
+                    // Each side's active spot is its own kind, holding the mover that parents the active card to the spot.
+                    var zone = (PlayerCardOwner)zoneGo.AddComponent(type != typeof(BaseActiveController) ? type : id == PlayerID.LOCAL ? typeof(ActiveController) : typeof(OpponentActiveController));
+                    if (zone is BaseActiveController) SetField(zone, "baseSlotMover", Part<ActiveCardMover>(zoneGo.transform, "ActiveCardMover"));
                     SetField(zone, "_playerPos", pos);
                     typeof(PlayerController).GetField(field).SetValue(player, zone);
                 }
@@ -82,6 +84,8 @@ namespace Player
             Shared.Clear();
             Shared.UnionWith(named.Select(c => c.GetType()));
             Shared.UnionWith(SerializedFields(typeof(MatchManager)).Select(f => Kind(f.FieldType, f.Name)).Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MatchManager).Assembly));
+            // An active spot's mover is that spot's own.
+            Shared.Remove(typeof(ActiveCardMover));
             foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
             // Each player's sidebar holds its optional elements, each under its key: the match clock and the single-use tokens.
             foreach (var info in root.GetComponentsInChildren<BIO_Group_PlayerInfo>(true))

@@ -53,7 +53,8 @@ namespace Game.Tests
         }
 
         // A card of the server's match (the n-th of a card id among the cards left in player 1's deck) as a Card3D prefab makes it: positioner,
-        // interactions, health, and a view with its card parts, attachments, badges and graphic (blank art).
+        // interactions, health (with its view's template), and a view with its card parts, attachments, badges and graphic
+        // (blank art).
         private Card3D Card(string cardId, int n = 0, PlayerID player = PlayerID.LOCAL)
         {
             var entity = match.GetBoardState().GetAllPlayer1Cards().Where(c => c.cardSourceID == cardId && c.currentPos == BoardPos.P1Deck).ElementAt(n);
@@ -61,6 +62,9 @@ namespace Game.Tests
             go.SetActive(false);
             var card = go.AddComponent<Card3D>();
             var health = go.AddComponent<Card3DHealth>();
+            var healthView = Child<Card3DHealthView>(card, "HealthTemplate");
+            Player.SceneContent.FillSerializedFields(healthView, new List<MonoBehaviour>());
+            Set(health, "healthTemplate", healthView);
             Set(go.GetComponent<CardPositioner>(), "_card", card);
             Set(go.GetComponent<CardInteractions>(), "colliderSizeController", go.AddComponent<AdjustableBoxCollider>());
             Set(card, "_positioner", go.GetComponent<CardPositioner>());
@@ -278,9 +282,9 @@ namespace Game.Tests
         // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
-        // the Lightning attack, whose damage shows on the opponent's active creature; an evolution dropped on the bench
-        // creature takes its spot and holds it; a retreat swaps the active creature with the bench one, or, with two on the
-        // bench, asks which one; ending the turn with energy left asks first (job 49).
+        // the Lightning attack, taken from the card's own menu, whose damage shows on the opponent's active creature; an
+        // evolution dropped on the bench creature takes its spot and holds it; a retreat swaps the active creature with the
+        // bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first (job 49).
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -326,7 +330,9 @@ namespace Game.Tests
             Settle(() => energy.parent == basics[0] && C(energy).owner == active);
             Assert.Equal("{Y}", active.cardInfo.totalEnergy);
             Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
-            MatchUserOperations.UseCard(active.entityID, nip.actionGuid);
+            // From the card's own menu, the player having turned off the prompt for an attack with energy left in the hand.
+            PlayerPrefs.SetInt(MessageDismissalPreferences.confirm_Attack_CanPlaceEnergy, 1);
+            Assert.True(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
 
@@ -350,11 +356,11 @@ namespace Game.Tests
             Settle(() => manager.GetCard(chosen).owner == me.active);
             Assert.Same(me.bench, C(stage1).owner);
 
-            // Ending the turn with energy left to attach asks first (the drawer's message, its don't-ask-again toggle and
-            // its yes button); yes sends the EndTurn.
+            // Ending the turn with energy left to attach (and an attack left, where the active creature holds its energy)
+            // asks first (the drawer's message, its don't-ask-again toggle and its yes button); yes sends the EndTurn.
             int endTurns = sent.Count(op => op == "EndTurn@");
             manager.MatchInfoSidebar.EndTurnButton.OnClick();
-            Assert.Equal("attachable_energy_confirm_end_turn_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(chosen == basics[0].entityID ? "combined_confirm_end_turn_body" : "attachable_energy_confirm_end_turn_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             Assert.NotNull(Object.FindObjectOfType<PlayerPrefToggleModalOption>());
             Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();

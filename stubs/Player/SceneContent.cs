@@ -111,9 +111,15 @@ namespace Player
             { "ResourceManager._badgesPrefab", "Prefabs/DamageBadge;Prefabs/StatusBadge;Prefabs/StatusBadge;Prefabs/BuffBadge;Prefabs/BuffBadge" },
             { "ResourceManager._damageFXCounterPrefab", "Prefabs/DamageCounter" },
             { "NetworkManager.outroPrefab", "Prefabs/BattleOutro" },
+            // Parts of the start-up scene itself, built from their data file in place.
+            { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
+            { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
         };
+
+        /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup" };
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
         private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>
@@ -137,7 +143,7 @@ namespace Player
         /// What a scene file holds for a component's object fields that the code leaves unset (strings, lists and
         /// serializable classes the engine already fills): a reference to another scene object of the field's type
         /// points at it; a settings asset is the Resources data file of its type (else a blank asset); a prefab that
-        /// ships as a data file (ScenePrefabs) is that prefab, its parts filled in turn and pointing at each other (an
+        /// ships as a data file (ScenePrefabs) is that prefab (a part of the scene, its copy), its parts filled in turn and pointing at each other (an
         /// array of prefabs lists its files, separated by ';');
         /// any other object (a prefab, a part of the scene) is a blank placeholder: an inactive object named as the
         /// field, with the field's component type (for an abstract type, the kind named most like the field). A placeholder's own fields, and the object fields of a serializable
@@ -191,7 +197,7 @@ namespace Player
             else if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneObjects.FirstOrDefault(type.IsInstanceOfType) is UnityEngine.Object existing)
                 value = existing;
             else if (prefabKey != null && ScenePrefabs.TryGetValue(prefabKey, out var prefab) && LoadPrefab(prefab, type, depth) is UnityEngine.Object shipped)
-                value = shipped;
+                value = SceneParts.Contains(prefabKey) ? UnityEngine.Object.Instantiate(shipped, owner) : shipped;
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 value = Placeholder(name, type, owner);

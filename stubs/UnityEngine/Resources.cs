@@ -74,7 +74,13 @@ namespace UnityEngine
                     foreach (var (component, field, partPath) in paths)
                     {
                         var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
-                        field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(field.FieldType));
+                        if (ListOf(field.FieldType) is Type item)
+                        {
+                            var list = (System.Collections.IList)field.GetValue(component) ?? (System.Collections.IList)Activator.CreateInstance(field.FieldType);
+                            list.Add(part.GetComponent(item));
+                            field.SetValue(component, list);
+                        }
+                        else field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(field.FieldType));
                     }
                     LinkParts(prefab);
                     return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
@@ -110,15 +116,16 @@ namespace UnityEngine
             }
         }
         // A prefab's data file: {"name": "...", "components": {"TypeName": {serialized fields}}, "children": [nodes]},
-        // each child a node of the same form. "name" defaults to the file's name, a component's type is named by its
+        // each child a node of the same form ("size": [w, h] sizes a UI part's rect). "name" defaults to the file's name, a component's type is named by its
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
         // the prefab's own references would; a GameObject or component field given as a string is the part at that path
-        // from the prefab's root (its component of the field's type). Only what the code looks up is written: no art.
+        // from the prefab's root (its component of the field's type), a list of components given as strings those parts. Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(Component, FieldInfo, string)> paths)
         {
             var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
             if (node["active"] != null) go.m_ActiveSelf = (bool)node["active"];
+            if (node["size"] is JArray size && go.m_Transform is RectTransform rect) rect.m_SizeDelta = new Vector2((float)size[0], (float)size[1]);
             if (parent != null) { go.m_Transform.m_Parent = parent; parent.m_Children.Add(go.m_Transform); }
             if (node["components"] is JObject components)
                 foreach (var pair in components)
@@ -132,12 +139,21 @@ namespace UnityEngine
                             paths.Add((component, f, (string)field.Value));
                             field.Remove();
                         }
+                    foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.Array && p.Value.All(v => v.Type == JTokenType.String)).ToList())
+                        if (FieldOf(componentType, field.Name) is FieldInfo f && ListOf(f.FieldType) != null)
+                        {
+                            foreach (var item in field.Value) paths.Add((component, f, (string)item));
+                            field.Remove();
+                        }
                     JsonConvert.PopulateObject(fields.ToString(), component, UnityJson.Settings);
                 }
             if (node["children"] is JArray children)
                 foreach (JObject child in children) BuildPrefab(child, "GameObject", go.m_Transform, paths);
             return go;
         }
+
+        // The component type a list field of parts holds (none for any other field).
+        static Type ListOf(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
 
         static FieldInfo FieldOf(Type type, string name)
         {

@@ -282,9 +282,10 @@ namespace Game.Tests
         // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
-        // the Lightning attack, taken from the card's own menu, whose damage shows on the opponent's active creature; an
-        // evolution dropped on the bench creature takes its spot and holds it; a retreat swaps the active creature with the
-        // bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first (job 49).
+        // the Lightning attack, taken from the card's own menu once its prompt is answered, whose damage shows on the
+        // opponent's active creature; an evolution dropped on the bench creature takes its spot and holds it; a retreat
+        // swaps the active creature with the bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer
+        // the attack prompt closed (job 49).
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -330,10 +331,11 @@ namespace Game.Tests
             Settle(() => energy.parent == basics[0] && C(energy).owner == active);
             Assert.Equal("{Y}", active.cardInfo.totalEnergy);
             Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
-            // From the card's own menu, the player having turned off the prompt for an attack with energy left in the hand.
-            PlayerPrefs.SetInt(MessageDismissalPreferences.confirm_Attack_CanPlaceEnergy, 1);
-            Assert.True(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
-            Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1);
+            // From the card's own menu: with energy left in the hand it asks first, and yes takes the attack.
+            Assert.False(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
+            Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
 
             C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);

@@ -68,6 +68,8 @@ namespace Player
             }
             // The telemetry service's object sits beside the managers in the scene.
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
+            // So does the main-thread dispatcher that server callbacks are queued on (kept across scenes).
+            new GameObject("Dispatcher").AddComponent<UnityMainThreadDispatcher>();
             // So does the game's global audio (the music state the menus, the match and its action timer set).
             new GameObject("GlobalAudioCollection").AddComponent<GlobalAudioCollection>().transform.SetParent(root.transform, false);
             GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));

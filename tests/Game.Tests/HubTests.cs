@@ -504,50 +504,16 @@ namespace Game.Tests
         // long text, message and banner option prefabs.
         private static ModalDrawerBuilder ModalDrawerScene()
         {
-            var canvas = Make<Canvas>("Canvas");
-            var root = new GameObject("ModalDrawer", typeof(RectTransform));
-            root.SetActive(false);
-            root.transform.SetParent(canvas.transform, false);
-            var drawer = root.AddComponent<ModalDrawer>();
-            var scroller = Make<UnityEngine.UI.ScrollRect>("Scroll", root.transform);
-            scroller.content = Make<RectTransform>("Content", scroller.transform);
-            var close = Make<UnityEngine.UI.Button>("Close", root.transform);
-            var aux = Make<AuxiliaryButton>("Aux", root.transform);
-            Set(aux, "activeSetter", aux.gameObject.AddComponent<AnimatedSetActive>());
-            var boundary = Make<RectTransform>("Boundary", canvas.transform);
-            boundary.sizeDelta = new Vector2(800, 1200);
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("layoutGroup", scroller.content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>()), ("controlledRect", Make<RectTransform>("Window", root.transform)),
-                ("scroller", scroller), ("backgroundBlocker", Make<UnityEngine.UI.Image>("Blocker", root.transform)),
-                ("backgroundBlockerButton", Make<UnityEngine.UI.Button>("BlockerButton", root.transform)), ("bottomButtonContainer", Make<RectTransform>("Bottom", root.transform)),
-                ("bottomButtons", new List<UnityEngine.UI.Button> { close }), ("bottomButtonLabels", new List<LocText> { Label("CloseLabel", close.gameObject) }),
-                ("PortraitButtonContainer", new GameObject("Portrait")), ("portraitButton", Make<UnityEngine.UI.Button>("PortraitButton", root.transform)),
-                ("auxButton", aux), ("header", Make<RectTransform>("Header", root.transform)), ("titleText", Label("Title", root)),
-                ("boundary", boundary), ("windowMask", Make<UnityEngine.UI.Mask>("Mask", root.transform)),
-                ("playerHeaderColorGroup", new GameObject("PlayerHeader")), ("opponentHeaderColorGroup", new GameObject("OpponentHeader")),
-                ("providedCustomHeaderBG", new GameObject("CustomHeaderBG")), ("headerTextForColorization", Make<TextMeshProUGUI>("HeaderText", root.transform)),
-                ("hideableGraphics", Make<AnimatedSetActive>("Graphics", root.transform))
-            }) Set(drawer, field, value);
-            root.SetActive(true);
-
-            var prefabs = new ModalDrawerOption[37];
             var longText = Make<LongTextModalOption>("LongTextOption");
             Set(longText, "TextDisplay", longText.gameObject.AddComponent<TextMeshProUGUI>());
-            prefabs[(int)ModalDrawerEntryType.LongMessage] = longText;
             var message = Make<SimpleMessageModalOption>("MessageOption");
             Set(message, "messageDisplay", Label("Message", message.gameObject));
-            prefabs[(int)ModalDrawerEntryType.StandardMessage] = message;
             var banner = Make<BannerImageModalOption>("BannerOption");
             var loader = banner.gameObject.AddComponent<RawImageGraphicLoader>();
             Set(loader, "cardImage", Make<UnityEngine.UI.RawImage>("Image", banner.transform));
             Set(banner, "rawImageLoader", loader);
-            prefabs[(int)ModalDrawerEntryType.BannerImage] = banner;
-            var builder = Make<ModalDrawerBuilder>("ModalBuilder", canvas.transform);
-            Set(builder, "optionPrefabs", prefabs);
-            Set(builder, "temporaryParent", Make<RectTransform>("Pool", canvas.transform));
-            Set(builder, "drawer", drawer);
-            return builder;
+            return SceneBuilding.ModalDrawerScene(Make<Canvas>("Canvas"), (ModalDrawerEntryType.LongMessage, longText),
+                (ModalDrawerEntryType.StandardMessage, message), (ModalDrawerEntryType.BannerImage, banner));
         }
 
         // Job 19: messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,

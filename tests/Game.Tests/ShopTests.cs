@@ -491,44 +491,12 @@ namespace Game.Tests
         private (CurrencyShop shop, CurrencyPurchaseItem gems, CurrencyPurchaseItem coins, OverlayManager overlays) CurrencyShopScene()
         {
             var canvas = Make<Canvas>("Canvas");
-            var root = new GameObject("ModalDrawer", typeof(RectTransform));
-            root.SetActive(false);
-            root.transform.SetParent(canvas.transform, false);
-            var drawer = root.AddComponent<ModalDrawer>();
-            var scroller = Make<UnityEngine.UI.ScrollRect>("Scroll", root.transform);
-            scroller.content = Make<RectTransform>("Content", scroller.transform);
-            var cancel = Make<UnityEngine.UI.Button>("Cancel", root.transform);
-            var aux = Make<AuxiliaryButton>("Aux", root.transform);
-            var boundary = Make<RectTransform>("Boundary", canvas.transform);
-            boundary.sizeDelta = new Vector2(800, 1200);
-            Set(aux, "activeSetter", aux.gameObject.AddComponent<AnimatedSetActive>());
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("layoutGroup", scroller.content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>()), ("controlledRect", Make<RectTransform>("Window", root.transform)),
-                ("scroller", scroller), ("backgroundBlocker", Make<UnityEngine.UI.Image>("Blocker", root.transform)),
-                ("backgroundBlockerButton", Make<UnityEngine.UI.Button>("BlockerButton", root.transform)), ("bottomButtonContainer", Make<RectTransform>("Bottom", root.transform)),
-                ("bottomButtons", new List<UnityEngine.UI.Button> { cancel }), ("bottomButtonLabels", new List<LocText> { Text("CancelLabel", cancel.transform) }),
-                ("PortraitButtonContainer", new GameObject("Portrait")), ("portraitButton", Make<UnityEngine.UI.Button>("PortraitButton", root.transform)),
-                ("auxButton", aux), ("header", Make<RectTransform>("Header", root.transform)), ("titleText", Text("Title", root.transform)),
-                ("boundary", boundary), ("windowMask", Make<UnityEngine.UI.Mask>("Mask", root.transform)),
-                ("playerHeaderColorGroup", new GameObject("PlayerHeader")), ("opponentHeaderColorGroup", new GameObject("OpponentHeader")),
-                ("providedCustomHeaderBG", new GameObject("CustomHeaderBG")), ("headerTextForColorization", Make<TMPro.TextMeshProUGUI>("HeaderText", root.transform)),
-                ("hideableGraphics", Make<AnimatedSetActive>("Graphics", root.transform))
-            }) Set(drawer, field, value);
-            root.SetActive(true);
-
             var message = Make<SimpleMessageModalOption>("MessageOption");
             Set(message, "messageDisplay", Text("Message", message.transform));
             var button = Make<SimpleButtonModalOption>("ButtonOption");
             Set(button, "SettingButton", button.gameObject.AddComponent<UnityEngine.UI.Button>());
             Set(button, "SettingsName", Text("Label", button.transform));
-            var prefabs = new ModalDrawerOption[37];
-            prefabs[(int)ModalDrawerEntryType.StandardMessage] = message;
-            prefabs[(int)ModalDrawerEntryType.BasicButton] = button;
-            var builder = Make<ModalDrawerBuilder>("ModalBuilder", canvas.transform);
-            Set(builder, "optionPrefabs", prefabs);
-            Set(builder, "temporaryParent", Make<RectTransform>("Pool", canvas.transform));
-            Set(builder, "drawer", drawer);
+            var builder = ModalDrawerScene(canvas, (ModalDrawerEntryType.StandardMessage, message), (ModalDrawerEntryType.BasicButton, button));
             new GameObject("Rainier").AddComponent<RainierManager>().genericModalDrawer = builder;
 
             var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();

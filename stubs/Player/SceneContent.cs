@@ -70,8 +70,6 @@ namespace Player
             new GameObject("NewRelicManager").AddComponent<LANNOLIX.NewRelic.NewRelicManager>().transform.SetParent(root.transform, false);
             // So does the main-thread dispatcher that server callbacks are queued on (kept across scenes).
             new GameObject("Dispatcher").AddComponent<UnityMainThreadDispatcher>();
-            // So does the game's global audio (the music state the menus, the match and its action timer set).
-            new GameObject("GlobalAudioCollection").AddComponent<GlobalAudioCollection>().transform.SetParent(root.transform, false);
             GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));
             var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).Append(message).ToList();
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);

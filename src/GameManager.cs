@@ -130,7 +130,7 @@ public class GameManager : ManagerSingleton<GameManager>
     {
         errorCode = code;
         Debug.LogWarning($"GameManager: start-up stopped, error {code} {message}");
-        startupScreenText.ShowErrorPopup(code, message, behaviorOnError, "", headerLocId);
+        startupScreenText.ShowErrorPopup(code, message, behaviorOnError, LANNOLIX.Localization.LocalizationManager.Instance.GetCurrentLanguage(), headerLocId);
     }
 
     /// <summary>An exception logged while loading stops the start-up with a retry prompt.</summary>

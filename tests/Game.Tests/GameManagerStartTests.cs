@@ -78,15 +78,18 @@ namespace Game.Tests
         }
 
         // An exception logged while loading (RainierLogHandler's 10099) stops the start at the startup screen's error
-        // popup, and its retry restarts from the start-up scene.
+        // popup, whose retry button reads "Retry" and restarts from the start-up scene.
         [Fact]
         public void AnExceptionWhileLoadingStopsTheStartAndRetryRestartsFromTheStartupScene()
         {
             SceneContent.StartGame();
             Engine.Step();
             var first = GameManager.instance;
+            var shown = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (text, stack, type) => shown.Add(text);
             Debug.LogException(new InvalidOperationException("broken asset"));
             Assert.Equal("10099", first.errorCode);
+            Assert.Contains(shown, text => text.StartsWith("SimpleMessage: ") && text.EndsWith("[Retry]"));
             var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
             Assert.NotNull(popup);
             Engine.RunFrames(200);

@@ -151,7 +151,7 @@ namespace StandInServer
             ConnectionDropped?.Invoke();
         }
 
-        // Deletes the signed-in account with all it holds: the next sign-in starts a new account from the starting state.
+        // Deletes the signed-in account with all it holds: a new account (a new id, the starting state) replaces it at once.
         public void DeleteAccount()
         {
             if (instance == this)

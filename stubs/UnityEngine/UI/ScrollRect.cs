@@ -21,8 +21,9 @@ namespace UnityEngine.UI
         }
 
         private Vector2 m_NormalizedPosition;
+        [SerializeField] private RectTransform m_Content;
 
-        public RectTransform content { get; set; }
+        public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
         public bool horizontal { get; set; } = true;

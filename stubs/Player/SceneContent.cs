@@ -114,12 +114,13 @@ namespace Player
             // Parts of the start-up scene itself, built from their data file in place.
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
+            { "OverlayManager.matchmakingOverlay", "Prefabs/MatchmakingOverlay" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup" };
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "OverlayManager.matchmakingOverlay" };
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
         private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>

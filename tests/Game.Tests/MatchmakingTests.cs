@@ -80,7 +80,7 @@ namespace Game.Tests
             overlays.matchmakingOverlay.OpenMatchmakingOverlay(new LANNOLIX.UI.PlaySubGroups.MatchmakingOverlayContext { gameplayType = MatchLogic.GameplayType.Casual, gameMode = MatchLogic.GameMode.Standard, deck = decks["starter-deck"] });
             NetworkMatchController.JoinMatchMaking(decks["starter-deck"], MatchLogic.GameplayType.Casual, MatchLogic.GameMode.Standard, "", NetworkMatchController.StartVersusScene);
 
-            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() != null, 60));
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() != null, 300));
             var versus = Object.FindObjectOfType<VersusScreenController>();
             Assert.Equal("VersusScreenGroup_L", versus.gameObject.scene.name);
             var animator = versus.GetComponent<Animator>();
@@ -99,6 +99,57 @@ namespace Game.Tests
             // Once the fade is over the scene's MatchManager starts the game: its network parser is on, in the landscape match.
             Assert.True(Engine.RunUntil(() => MatchManager.instance.network.enabled, 60));
             Assert.True(MatchManager.instance.IsLandscapeMatch);
+        }
+
+        // Job 39, from the hub's Play (as its button calls it): the matchmaking overlay opens and shows a tip while the
+        // player waits in the queue for an opponent; its cancel leaves the queue and the server's answer closes it.
+        [Fact]
+        public void PlayQueuesWithATipShownAndACancelLeavesTheQueue()
+        {
+            var hub = StartToHub();
+            var overlay = OverlayManager.instance.matchmakingOverlay;
+            overlay.gameObject.SetActive(true); // the overlay starts closed, as it does in a scene
+            Engine.Step();
+            hub.rankedController.Play();
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(overlay) && NetworkMatchController.inMatchQueue, 30));
+            Assert.Equal("matchmaking_tip_", overlay.transform.Find("Tip").GetComponent<TMP_Text>().text[..^1]);
+            Engine.RunFrames(60);
+            Assert.True(NetworkMatchController.inMatchQueue);
+            Assert.True(overlay.transform.Find("Cancel").gameObject.activeSelf);
+
+            overlay.CancelMatchmaking();
+            Assert.True(Engine.RunUntil(() => !OverlayManager.instance.IsCurrentOverlay(overlay), 10));
+            Assert.False(NetworkMatchController.inMatchQueue);
+            Engine.RunFrames(300);
+            Assert.Null(NetworkMatchController.currentMatchInfo);
+        }
+
+        // Job 39, refused: the active deck lacks a card (59 of 60), so Play asks with the popup's two buttons: cancel
+        // closes it and nothing is queued; so does "go to decks" (which asks the hub for its deck list).
+        [Fact]
+        public void PlayWithAnInvalidDeckOffersCancelOrTheDecks()
+        {
+            var cards = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
+            cards[cards.Keys.First()]--;
+            var hub = StartToHub();
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
+            hub.rankedController.Play();
+            Engine.RunFrames(20);
+            Assert.True(popup.IsOpen);
+            Assert.Equal(new[] { "global_cancel", "go_to_decks" }, popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
+            Assert.Equal("home_deck_nolongervalid_standard", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
+            popup.BottomButtons[0].onClick.Invoke();
+            Engine.RunFrames(20);
+            Assert.True(popup.IsClosed);
+            Assert.False(NetworkMatchController.inMatchQueue);
+
+            hub.rankedController.Play();
+            Engine.RunFrames(20);
+            Assert.True(popup.IsOpen);
+            popup.BottomButtons[1].onClick.Invoke();
+            Engine.RunFrames(20);
+            Assert.True(popup.IsClosed);
+            Assert.False(NetworkMatchController.inMatchQueue);
         }
 
         // The hub as the start-up leaves it: the player signed in and connected, the configs, card database, inventory

@@ -34,7 +34,14 @@ namespace RainierClientSDK.source.Matchmaking
         // (matchID, match) once matchmaking has created the player's match.
         public static event Action<string, MatchCreated> onMatchCreated;
 
-        // Enters the queue; the StandInServer pairs the player with a bot on the next frame.
+        // How long a queued player waits for an opponent; a bot match (PVE, TEST, tutorial) is paired at once.
+        public const float OpponentWaitSeconds = 3f;
+        // The queue entry waiting (each entry is numbered, so a cancelled one is never paired) and its error answer.
+        private static int entry;
+        private static Action<ErrorResponse> onQueuedError;
+
+        // Enters the queue; the StandInServer pairs the player with a bot once the wait is over and answers onJoined
+        // as the game is joined, or onError when the entry is cancelled.
         public static void EnterMatchmaking(MatchmakingContext context, Action<string> onJoined, Action<ErrorResponse> onError)
         {
             var server = LocalServer.Instance;
@@ -45,23 +52,42 @@ namespace RainierClientSDK.source.Matchmaking
                 return;
             }
             InMatchmaking = true;
-            onJoined?.Invoke("joined");
-            server.Later(() =>
+            onQueuedError = onError;
+            int queued = ++entry;
+            bool bot = context.gameplayType == MatchLogic.GameplayType.PVE || context.gameplayType == MatchLogic.GameplayType.TEST || context.gameplayType == MatchLogic.GameplayType.tutorial;
+            float due = UnityEngine.Time.unscaledTime + (bot ? 0f : OpponentWaitSeconds);
+            void Pair()
             {
-                if (!InMatchmaking)
+                if (!InMatchmaking || queued != entry)
                 {
                     return;
                 }
+                if (UnityEngine.Time.unscaledTime < due)
+                {
+                    server.Later(Pair);
+                    return;
+                }
                 InMatchmaking = false;
+                onQueuedError = null;
+                onJoined?.Invoke("joined");
                 var created = server.Matches.Create(context.deckID, context.gameplayType.ToString(), context.gameMode.ToString());
                 server.Later(() => MatchService.RaiseReadyUp(created.matchId));
                 onMatchCreated?.Invoke(created.matchId, created);
-            });
+            }
+            server.Later(Pair);
         }
 
+        // Leaves the queue: the waiting entry is answered with a cancellation error.
         public static void RequestCancelMatchmaking()
         {
+            if (!InMatchmaking)
+            {
+                return;
+            }
             InMatchmaking = false;
+            var onError = onQueuedError;
+            onQueuedError = null;
+            LocalServer.Instance.Later(() => onError?.Invoke(new ErrorResponse(42063, "matchmaking cancelled")));
         }
 
         // No other player is online on this machine: the invitation is never answered.

@@ -21,13 +21,8 @@ namespace Game.Tests
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
-        private static void Initialize(ManagerBase manager)
-        {
-            manager.StartCoroutine(manager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => manager.isInitialized, 10));
-        }
-
-        // The overflow settings screen as its prefab holds it: volume sliders, resolution dropdown, windowed toggle.
+        // The overflow settings screen as its prefab holds it: volume sliders, resolution dropdown (its choice handled by the
+        // screen), windowed toggle.
         private static HUBOverflowSettingsController OverflowSettings()
         {
             var go = new GameObject("OverflowSettings");
@@ -39,34 +34,43 @@ namespace Game.Tests
             dropdown.captionText = Make<TextMeshProUGUI>("Caption", dropdown);
             dropdown.captionText.gameObject.AddComponent<LocText>();
             Set(settings, "_resolutionsSelector", dropdown);
+            dropdown.onValueChanged.AddListener(settings.OnResolutionDropdownChanged);
             Set(settings, "_fullScreenToggle", Make<Toggle>("Windowed", settings));
             go.SetActive(true);
             return settings;
         }
 
-        // Job 60: the resolution manager and audio manager initialize; the settings screen lists the resolutions with the
-        // stored one shown, a chosen one is stored, the music volume set on its slider is kept for the next screen, and the
-        // music toggle mutes the music (kept in the preferences).
+        // Job 60, with the managers the start initializes: the settings screen lists the resolutions with the stored one
+        // shown; a chosen one asks with the popup's cancel and confirm: cancel goes back to the old one, confirm keeps it
+        // for the next screen; the music volume set on its slider is kept too, and the music toggle mutes the music (kept
+        // in the preferences).
         [Fact]
         public void SettingsScreenChangesResolutionVolumeAndMusicMute()
         {
-            var resolution = new GameObject("ResolutionManager").AddComponent<ResolutionManager>();
-            var audioGo = new GameObject("RainierAudio");
-            audioGo.SetActive(false);
-            var audio = audioGo.AddComponent<RainierAudio>();
-            audio.knownBanks = new string[0];
-            audioGo.SetActive(true);
-            Initialize(resolution);
-            Initialize(audio);
+            StartToHub();
+            var resolution = ResolutionManager.instance;
+            var audio = RainierAudio.instance;
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
 
             var settings = OverflowSettings();
             var dropdown = settings.GetComponentInChildren<TMP_Dropdown>();
             Assert.Equal(new[] { "2560 x 1440", "1920 x 1080", "1600 x 900", "1366 x 768", "1280 x 720" }, dropdown.options.ConvertAll(o => o.text));
-            Assert.Equal(resolution.selectedResolution, dropdown.value);
-            Assert.Equal(resolution.supportedResolutions[resolution.selectedResolution].ToString(), dropdown.captionText.text);
+            int stored = resolution.selectedResolution;
+            Assert.Equal(stored, dropdown.value);
+            Assert.Equal(resolution.supportedResolutions[stored].ToString(), dropdown.captionText.text);
 
-            settings.OnResolutionDropdownChanged(3);
-            Assert.Equal(3, resolution.selectedResolution);
+            foreach (int answer in new[] { 0, 1 })
+            {
+                dropdown.value = 3;
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                Assert.Equal(new[] { "global_cancel", "Global_Confirm" }, popup.BottomButtons.ConvertAll(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
+                popup.BottomButtons[answer].onClick.Invoke();
+                Engine.RunFrames(20);
+                Assert.True(popup.IsClosed);
+                Assert.Equal(answer == 0 ? stored : 3, resolution.selectedResolution);
+                Assert.Equal(resolution.selectedResolution, dropdown.value);
+            }
             settings.SetMusicVolume(0.35f);
             Object.Destroy(settings.gameObject);
             Engine.Step();
@@ -100,54 +104,13 @@ namespace Game.Tests
             Assert.Equal((1600, 900, FullScreenMode.ExclusiveFullScreen), (Screen.width, Screen.height, Screen.fullScreenMode));
         }
 
-        // The hub's generic modal popup as its prefab holds it: a ModalPopup with cancel and confirm buttons, and the
-        // builder with the message option prefab.
-        private static ModalElementContainer ModalPopupScene()
-        {
-            var canvas = Make<Canvas>("Canvas");
-            var root = new GameObject("ModalPopup", typeof(RectTransform));
-            root.SetActive(false);
-            root.transform.SetParent(canvas.transform, false);
-            var popup = root.AddComponent<ModalPopup>();
-            var scroller = Make<ScrollRect>("Scroll", popup);
-            scroller.content = Make<RectTransform>("Content", scroller);
-            var buttons = new List<Button> { Make<Button>("Cancel", popup), Make<Button>("Confirm", popup) };
-            var aux = Make<AuxiliaryButton>("Aux", popup);
-            Set(aux, "activeSetter", aux.gameObject.AddComponent<AnimatedSetActive>());
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("layoutGroup", scroller.content.gameObject.AddComponent<VerticalLayoutGroup>()), ("controlledRect", Make<RectTransform>("Window", popup)),
-                ("scroller", scroller), ("backgroundBlocker", Make<Image>("Blocker", popup)), ("backgroundBlockerButton", Make<Button>("BlockerButton", popup)),
-                ("bottomButtonContainer", Make<RectTransform>("Bottom", popup)), ("bottomButtons", buttons),
-                ("bottomButtonLabels", buttons.ConvertAll(b => Make<TextMeshProUGUI>("Label", b).gameObject.AddComponent<LocText>())),
-                ("PortraitButtonContainer", new GameObject("Portrait")), ("portraitButton", Make<Button>("PortraitButton", popup)),
-                ("auxButton", aux), ("header", Make<RectTransform>("Header", popup)), ("titleText", Make<TextMeshProUGUI>("Title", popup).gameObject.AddComponent<LocText>()),
-                ("activeSetter", Make<AnimatedSetActive>("Active", popup)), ("windowCanvasGroup", Make<CanvasGroup>("Window", popup)),
-                ("backgroundCanvasGroup", Make<CanvasGroup>("Background", popup)), ("fancyHeader", Make<FancyHeader>("FancyHeader", popup)),
-                ("fancyHorizontalTrim", new GameObject("Trim"))
-            }) Set(popup, field, value);
-            root.SetActive(true);
-
-            var message = Make<SimpleMessageModalOption>("MessageOption");
-            Set(message, "messageDisplay", Make<TextMeshProUGUI>("Message", message).gameObject.AddComponent<LocText>());
-            var prefabs = new ModalDrawerOption[37];
-            prefabs[(int)ModalDrawerEntryType.StandardMessage] = message;
-            var builder = Make<ModalDrawerBuilder>("ModalBuilder", canvas);
-            Set(builder, "optionPrefabs", prefabs);
-            Set(builder, "temporaryParent", Make<RectTransform>("Pool", canvas));
-            Set(builder, "drawer", popup);
-            new GameObject("Rainier").AddComponent<RainierManager>().genericModalPopup = builder;
-            return popup;
-        }
-
         // Job 61: the language list disables the current language's button; picking another asks first (cancel keeps
         // the language), confirming saves the new language and restarts the game.
         [Fact]
         public void PickedLanguageIsConfirmedThenSavedAndTheGameRestarts()
         {
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["startup_language_confirm"] = "Switch to {0}?", ["fr"] = "French" });
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var popup = ModalPopupScene();
+            StartToHub();
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
             var group = new GameObject("Languages").AddComponent<LanguageSelectionGroup>();
             var buttons = new Dictionary<string, LanguageSelectionButton>();
             foreach (string tag in new[] { "en", "fr" })
@@ -163,7 +126,8 @@ namespace Game.Tests
             buttons["fr"].OnClickedButton();
             Engine.RunFrames(10, 0.1f);
             Assert.True(popup.IsOpen);
-            Assert.Equal("Switch to French?", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Play in fr?", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal(new[] { "global_cancel", "Global_Confirm" }, popup.BottomButtons.ConvertAll(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
             popup.BottomButtons[0].onClick.Invoke();
             Engine.RunFrames(10, 0.1f);
             Assert.True(popup.IsClosed);

@@ -255,9 +255,10 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
-        // Job 15, from the daily quests panels: the two quests are shown from the server's copies; a reroll asked for one (as
-        // its confirm button does) has the server draw a quest the player doesn't hold from its pool into that slot, and the
-        // panels show it; the drawn quest can't be rerolled again. Collecting a finished quest from its panel claims it and the
+        // Job 15, from the daily quests panels, with the managers the start initializes: the two quests are shown from the
+        // server's copies; a reroll asks with the popup's cancel and replace buttons: cancel keeps the quest, replace has the
+        // server draw a quest the player doesn't hold from its pool into that slot, and the panels show it; the drawn quest
+        // can't be rerolled again (its popup only tells so). Collecting a finished quest from its panel claims it and the
         // panels refresh from the quests the server sends back.
         [Fact]
         public void DailyQuestRerollDrawsFromThePoolAndCollectingRefreshesFromTheReply()
@@ -272,12 +273,9 @@ namespace Game.Tests
             server.QuestPool.AddRange(new[] { Quest("win", 0), Quest("play", 0), Quest("attack", 0) });
             server.ShopOfferings["quest_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 50 } } };
             long soft = server.Currencies[CurrencyType.Soft];
+            StartToHub();
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["quest_win"] = "Win {0}", ["quest_play"] = "Play {0}", ["quest_attack"] = "Attack {0}" });
-            new GameObject("Quests").AddComponent<QuestManager>();
-            Set(new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>(), "_itemSets", new Dictionary<string, ItemSet>());
-            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
-            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
-            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
             var controller = new GameObject("DailyQuests").AddComponent<DailyQuestsController>();
             DailyQuestPanelParts Panel(string name)
             {
@@ -297,16 +295,29 @@ namespace Game.Tests
             controller.Initialize(new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>());
             Engine.RunFrames(5);
             Assert.Equal(("Win 3", "Play 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
-            Held(controller.questPanelB).isClaimed = true;
-            Assert.False(server.Quests[1].isClaimed);
 
-            controller.RerollQuest(Held(controller.questPanelB));
-            Engine.RunFrames(5);
+            string[] Asked()
+            {
+                controller.questPanelB.OnResetClick();
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                return popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null).ToArray();
+            }
+            foreach (int answer in new[] { 0, 1 })
+            {
+                Assert.Equal(new[] { "global_cancel", "ec_replace" }, Asked());
+                popup.BottomButtons[answer].onClick.Invoke();
+                Engine.RunFrames(20);
+                Assert.True(popup.IsClosed);
+            }
             Assert.Equal(("Win 3", "Attack 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
             Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
-            controller.RerollQuest(Held(controller.questPanelB));
-            Engine.RunFrames(5);
+            Assert.Equal(new[] { "OK", null }, Asked());
+            popup.BottomButtons[0].onClick.Invoke();
+            Engine.RunFrames(20);
             Assert.Equal("attack", server.Quests[1].questName);
+            Held(controller.questPanelB).isClaimed = true;
+            Assert.False(server.Quests[1].isClaimed);
 
             controller.questPanelA.OnQuestPartsClicked();
             Assert.True(Engine.RunUntil(() => Held(controller.questPanelA).isClaimed, 30));

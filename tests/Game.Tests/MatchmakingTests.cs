@@ -99,6 +99,26 @@ namespace Game.Tests
             // Once the fade is over the scene's MatchManager starts the game: its network parser is on, in the landscape match.
             Assert.True(Engine.RunUntil(() => MatchManager.instance.network.enabled, 60));
             Assert.True(MatchManager.instance.IsLandscapeMatch);
+
+            // The landscape match confirms with the generic popup: the in-match settings' concede asks with both its
+            // buttons; "never mind" keeps the match, "I give up" concedes it and the match scene is left.
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
+            var settings = new GameObject("BattleSettings").AddComponent<BattleSettings>();
+            var match = StandInServer.LocalServer.Instance.Matches.Lookup[NetworkMatchController.currentMatchID];
+            foreach (int answer in new[] { 0, 1 })
+            {
+                settings.OnClickConcede();
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                Assert.Equal(new[] { "never_mind", "i_give_up" }, popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
+                Assert.Equal("concede_message", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
+                popup.BottomButtons[answer].onClick.Invoke();
+                Engine.RunFrames(20);
+                Assert.True(popup.IsClosed);
+                Assert.True(answer == 1 || UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape");
+            }
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Match_Landscape", 600, 0.05f));
+            Assert.Equal(RainierClientSDK.MatchInfo.MatchState.Ended, match.matchState);
         }
 
         // Job 39, from the hub's Play (as its button calls it): the matchmaking overlay opens and shows a tip while the

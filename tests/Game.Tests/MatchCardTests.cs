@@ -334,6 +334,7 @@ namespace Game.Tests
             // From the card's own menu: with energy left in the hand it asks first, and yes takes the attack.
             Assert.False(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
             Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(("confirm_attack_header", "Global_No"), (RainierManager.instance.genericModalDrawer.Drawer.transform.Find("Panel/Title").GetComponent<TMPro.TMP_Text>().text, RainierManager.instance.genericModalDrawer.Drawer.BottomButtons[0].GetComponentInChildren<TMPro.TMP_Text>().text));
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);

@@ -103,6 +103,15 @@ namespace Player
             // The coin model's renderer has two material slots: its back and its front.
             foreach (var coin in root.GetComponentsInChildren<CoinAssetBundleLoader>(true))
                 ((MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(coin)).sharedMaterials = new[] { new Material((Shader)null) { name = "Back" }, new Material((Shader)null) { name = "Front" } };
+            // The coin, shown with its overlay, runs the coin's controller, which reports when the coin has landed; the result's text ids.
+            foreach (var overlay in root.GetComponentsInChildren<CoinFlipOverlay>(true))
+            {
+                var coinAnim = (Animator)typeof(CoinFlipOverlay).GetField("coinAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlay);
+                coinAnim.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CoinFlip");
+                coinAnim.gameObject.SetActive(true);
+                SetField(overlay, "headsLocTextID", "coin_heads");
+                SetField(overlay, "tailsLocTextID", "coin_tails");
+            }
             root.SetActive(true);
             return manager;
         }

@@ -115,6 +115,7 @@ namespace Game.Tests
             var overlayAnim = go.AddComponent<Animator>();
             var overlay = go.AddComponent<CoinFlipOverlay>();
             var coin = new GameObject("Coin").AddComponent<Animator>();
+            coin.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CoinFlip");
             Set(overlay, "coinAnim", coin);
             Set(overlay, "landingRing", new GameObject("Ring").AddComponent<Animator>());
             foreach (string f in new[] { "textAnim", "tailsCountAnim", "headsCountAnim" })
@@ -135,13 +136,11 @@ namespace Game.Tests
             var op = new CoinFlipOperation(new MatchOperationResult(), new CoinFlipModification { flipResults = "10" });
             MatchNetworkParser.QueueOperation(op);
             Assert.True(Engine.RunUntil(() => message.text == "Flipping 2 coins", 3, 0.1f));
-            Engine.RunFrames(20, 0.1f);
-            Assert.True(overlayAnim.GetBool("IsOpen"));
+            Assert.True(Engine.RunUntil(() => overlayAnim.GetBool("IsOpen"), 30, 0.1f));
             Assert.Equal("", texts["resultText"].text);
-            coin.SetBool("isComplete", true);
-            Assert.True(Engine.RunUntil(() => texts["resultText"].text != "", 5));
+            Assert.True(Engine.RunUntil(() => texts["resultText"].text != "", 30, 0.1f));
             Assert.Equal(("Heads", "1", "0"), (texts["resultText"].text, texts["headsCountTxt"].text, texts["tailsCountTxt"].text));
-            Assert.True(Engine.RunUntil(() => { coin.SetBool("isComplete", true); return !op.IsRunning; }, 100, 0.1f));
+            Assert.True(Engine.RunUntil(() => !op.IsRunning, 100, 0.1f));
 
             Assert.Equal(("Tails", "1", "1"), (texts["resultText"].text, texts["headsCountTxt"].text, texts["tailsCountTxt"].text));
             Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, overlay.currentState);
@@ -151,7 +150,7 @@ namespace Game.Tests
 
         // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
         // the server's opening, as NetworkMatchController hands it on, opens the scene's coin flip overlay (the deck's
-        // coin, closed once it has landed), enters the setup (both decks laid out) and deals: each side's hand and
+        // coin, closed once its controller has landed it and its result shown), enters the setup (both decks laid out) and deals: each side's hand and
         // prizes leave its deck, the local hand showing the server's cards.
         [Fact]
         public void ServerOpeningShowsTheCoinFlipEntersSetupAndDealsHandsAndPrizes()
@@ -160,6 +159,8 @@ namespace Game.Tests
             var match = MatchManager.instance;
             var board = NetworkMatchController.currentMatchInfo.GetBoardState();
             Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, match.coinFlip.currentState);
+            // The coin's controller landed it: its result was shown.
+            Assert.Contains(((LocText)typeof(CoinFlipOverlay).GetField("resultText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.coinFlip)).GetComponent<TMP_Text>().text, new[] { "Heads", "Tails" });
             // The deck's coin has no art: the coin's front face is darkened.
             var coin = (MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.GetComponentInChildren<CoinAssetBundleLoader>(true));
             Assert.Equal((2, Color.black), (coin.sharedMaterials.Length, coin.sharedMaterials[1].color));

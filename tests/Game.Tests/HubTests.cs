@@ -359,6 +359,21 @@ namespace Game.Tests
             Assert.True(server.Currencies[CurrencyType.Trader] > 0);
         }
 
+        // Job 17 rule: the server refuses a pack id that names no card set; the granting's pack opening gives that pack's
+        // entry no cards (the error is logged) and the pack stays held, while a known pack beside it opens.
+        [Fact]
+        public void UnknownPackIdOpensNothing()
+        {
+            var server = LocalServer.Instance;
+            server.Boosters["st1_booster"] = 1;
+            server.Boosters["zz9_booster"] = 1;
+            var entries = new[] { "st1_booster", "zz9_booster" }.Select(id => new GrantedItem { itemData = new ItemData { itemType = ItemData.ItemType.BOOSTER, clientId = id, amount = 1 } }).ToList();
+            var total = new _CoreUtils.Ref<int>(0);
+            ContentItemGrantingServerUtils.GetBoosterItemsAsync(entries.ToDictionary(e => e.clientId, e => 1), new _CoreUtils.Ref<List<GrantedItem>>(entries), total, ActionGroupType.AUTO_CLAIM_UNOPENED_BOOSTER).Wait();
+            Assert.Equal((2, 6, 0), (total.Value, entries[0].additionalItems.Count, entries[1].additionalItems.Count));
+            Assert.Equal("zz9_booster", Assert.Single(server.Boosters).Key);
+        }
+
         // Job 18, up to the last card's reveal (the results screen's Activate needs the hub's MainMenuController): the pack
         // opens on the first tap, taps within the pause are ignored, each later tap sends one card away, and the last one is
         // turned over.

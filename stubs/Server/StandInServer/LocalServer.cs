@@ -247,15 +247,11 @@ namespace StandInServer
             return false;
         }
 
-        // Opens up to count held packs of one id: each is consumed and grants cardsEach cards drawn from the cards of its set (any card when no set matches the id).
+        // Opens up to count held packs of one id: each is consumed and grants cardsEach cards drawn from the cards of its set; a pack id that names no card set opens none.
         public List<List<ItemData>> OpenPacks(string packId, int count, int cardsEach)
         {
             var opened = new List<List<ItemData>>();
             var pool = Cards.Values.Where(c => packId != null && packId.IndexOf(c.id.Split('_')[0], StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-            if (pool.Count == 0)
-            {
-                pool = Cards.Values.ToList();
-            }
             for (int i = 0; i < count && pool.Count > 0 && TakeHeld(packId); i++)
             {
                 var cards = new List<ItemData>();

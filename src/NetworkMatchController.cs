@@ -150,6 +150,7 @@ public static class NetworkMatchController
         RainierClientSDK.MatchService.receivePlayerSelection += OnPlayerSelection;
         RainierClientSDK.MatchService.receiveOpponentSelection += OnOpponentSelection;
         RainierClientSDK.MatchService.receiveEmote += OnReceiveEmote;
+        RainierClientSDK.MatchService.receiveSaveOperationString += OnSaveOperationString;
     }
 
     public static void Clear()
@@ -162,6 +163,7 @@ public static class NetworkMatchController
         RainierClientSDK.MatchService.receivePlayerSelection -= OnPlayerSelection;
         RainierClientSDK.MatchService.receiveOpponentSelection -= OnOpponentSelection;
         RainierClientSDK.MatchService.receiveEmote -= OnReceiveEmote;
+        RainierClientSDK.MatchService.receiveSaveOperationString -= OnSaveOperationString;
     }
 
     /// <summary>

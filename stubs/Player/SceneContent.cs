@@ -114,8 +114,8 @@ namespace Player
             // Parts of the start-up scene itself, built from their data file in place.
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
-            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
-            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
+            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button) and a server message's long text.
+            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LongMessage, "Prefabs/DrawerLongTextOption")) },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>

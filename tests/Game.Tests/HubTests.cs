@@ -531,7 +531,7 @@ namespace Game.Tests
                 (ModalDrawerEntryType.StandardMessage, message), (ModalDrawerEntryType.BannerImage, banner));
         }
 
-        // Job 19: messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,
+        // Job 19 rule: messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,
         // one at a time: the title and each entry by its type (an entry of no known type adds nothing); the next waits
         // until the drawer has closed, then reuses the pooled options.
         [Fact]
@@ -583,6 +583,56 @@ namespace Game.Tests
             finally
             {
                 queue.Clear();
+            }
+        }
+
+        // Job 19, as the program joins it: in a match, the operation saver's save (a case name and a span of the match's
+        // operations, as the debug layover's input and sliders give them) goes to the server, which answers with the case:
+        // its file is written under the desktop's saved-operations folder and the "Server Response" opens in the start-up
+        // scene's generic drawer. An empty case name sends nothing. (No code of the first commit records the match's
+        // operations: the test hands each of the server's results to SetOperationInfo.)
+        [Fact]
+        public void SavedMatchOperationsAreAnsweredByTheServerInTheGenericDrawer()
+        {
+            string home = System.Environment.GetEnvironmentVariable("HOME");
+            Directory.CreateDirectory(Path.Combine(DataFolder, "Desktop"));
+            System.Environment.SetEnvironmentVariable("HOME", DataFolder);
+            void Call(string method, params object[] args) => typeof(OperationSaver).GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(OperationSaver.instance, args);
+            int sent = 0;
+            System.Action<string, MatchOperationResult, List<ActionModification>> record = (id, r, m) =>
+            {
+                sent += r.playerOperation.operationType.Contains("SAVE_PLAYER_OPERATIONS") ? 1 : 0;
+                Call("SetOperationInfo", id, r.playerOperation.accountID, r.operationID, r.playerOperation.operationType, r.playerOperation.originEntityID, null);
+            };
+            RainierClientSDK.MatchService.receiveMatchOperationResult += record;
+            try
+            {
+                MatchInScene();
+                var starter = NetworkMatchController.currentMatchInfo.GetBoardState().p1Hand[0];
+                MatchNetworkParser.PlaceStarter(starter.entityID);
+                Assert.True(Engine.RunUntil(() => OperationSaver.instance.savedOperations.Count == 2, 400, 0.05f));
+                var drawer = RainierManager.instance.genericModalDrawer.Drawer;
+                Call("ChooseStartOp", 0f);
+                Call("ChooseEndOp", 1f);
+                Call("SaveOperations", false);
+                Engine.RunFrames(30, 0.1f);
+                Assert.Equal(0, sent);
+                Assert.True(drawer.IsClosed);
+
+                Call("SetCaseName", "Starter");
+                Call("SaveOperations", false);
+                Assert.True(Engine.RunUntil(() => drawer.IsOpen, 100, 0.1f));
+                Assert.Equal(1, sent);
+                Assert.Equal("Server Response", drawer.GetComponentsInChildren<TMP_Text>().First(t => t.name == "Title").text);
+                string placed = OperationSaver.instance.savedOperations[1].operationID;
+                Assert.Equal($"Test case 'Starter' saved: 2 of the 2 operations, up to operation {placed}.", Assert.IsType<LongTextModalOption>(Assert.Single(drawer.CurrentOptions)).GetComponentInChildren<TMP_Text>().text);
+                var file = JsonConvert.DeserializeObject<List<string>>(File.ReadAllText(Path.Combine(DataFolder, "Desktop", "RainierSavedOperations", "Starter.json")));
+                Assert.Equal(new[] { "Player Action: Deal", "Player Action: " + RainierClientSDK.CardInfo.Get(starter.entityID).cardName + " => PlaceCard:ACTIVE1" }, file);
+            }
+            finally
+            {
+                RainierClientSDK.MatchService.receiveMatchOperationResult -= record;
+                System.Environment.SetEnvironmentVariable("HOME", home);
             }
         }
 

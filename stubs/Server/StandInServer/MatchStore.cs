@@ -215,6 +215,21 @@ namespace StandInServer
             Later(matchId, match => Send(match, Result(match, operationType, originEntityID, actionGuid)));
         }
 
+        // A game message is acknowledged; a tester's saved operations (SAVE_PLAYER_OPERATIONS: case name, operation count,
+        // suites, tags, local, qTest id, the operations) also come back as the test case: its name, its file (the operations
+        // received) and a response text.
+        public void GameMessage(string matchId, ServerMessage message, string label)
+        {
+            Acknowledge(matchId, label, null, null);
+            if (message.messageType == MessageType.SAVE_PLAYER_OPERATIONS)
+            {
+                var args = message.args;
+                var operations = (List<string>)args[6];
+                string response = $"Test case '{args[0]}' saved: {args[1]} of the {operations.Count} operations, up to operation {message.operationID}.";
+                Later(matchId, match => MatchService.RaiseSaveOperationString(match.matchID, new[] { (string)args[0], JsonConvert.SerializeObject(operations, Formatting.Indented), response }));
+            }
+        }
+
         private void Later(string matchId, Action<MatchInfo> move)
         {
             var match = Current(matchId);

@@ -31,6 +31,8 @@ namespace RainierClientSDK
         public static event Action<string, OpponentSelectionInfo> receiveOpponentSelection;
         // (emote name) when the opponent sends an emote.
         public static event Action<string> receiveEmote;
+        // (matchID, [case name, file contents, response text]) when the server has saved a tester's operations as a test case.
+        public static event Action<string, string[]> receiveSaveOperationString;
 
         public static MatchInfo GetMatchInfo(string matchID)
         {
@@ -53,6 +55,8 @@ namespace RainierClientSDK
         internal static void RaiseOpponentSelection(string matchID, OpponentSelectionInfo info) => receiveOpponentSelection?.Invoke(matchID, info);
 
         internal static void RaiseEmote(string emoteName) => receiveEmote?.Invoke(emoteName);
+
+        internal static void RaiseSaveOperationString(string matchID, string[] info) => receiveSaveOperationString?.Invoke(matchID, info);
 
         internal static void RaiseOperationResult(string matchID, MatchOperationResult result)
         {
@@ -98,7 +102,7 @@ namespace RainierClientSDK
 
         public static void SendEmote(string emoteName, string message) => Matches.Emote(null, emoteName, nameof(SendEmote) + ":" + emoteName);
 
-        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Matches.Acknowledge(matchID, nameof(SendGameMessage) + ":" + serverMessage.messageType, null, null);
+        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Matches.GameMessage(matchID, serverMessage, nameof(SendGameMessage) + ":" + serverMessage.messageType);
     }
 
     public static class ConsoleProDebug

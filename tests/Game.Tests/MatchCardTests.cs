@@ -359,14 +359,23 @@ namespace Game.Tests
             Assert.Same(me.bench, C(stage1).owner);
 
             // Ending the turn with energy left to attach (and an attack left, where the active creature holds its energy)
-            // asks first (the drawer's message, its don't-ask-again toggle and its yes button); yes sends the EndTurn.
+            // asks first (the drawer's message, its don't-ask-again toggle and its yes button); "no" (the drawer's bottom
+            // button) sends nothing and leaves the button working: it asks again, yes sends the EndTurn, and a press while
+            // it is on its way sends no other.
             int endTurns = sent.Count(op => op == "EndTurn@");
+            var drawer = RainierManager.instance.genericModalDrawer.Drawer;
+            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Assert.NotNull(Object.FindObjectOfType<PlayerPrefToggleModalOption>());
+            drawer.InvokeBottomButtonEvent();
+            Settle(() => drawer.IsClosed);
             manager.MatchInfoSidebar.EndTurnButton.OnClick();
             Assert.Equal(chosen == basics[0].entityID ? "combined_confirm_end_turn_body" : "attachable_energy_confirm_end_turn_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
-            Assert.NotNull(Object.FindObjectOfType<PlayerPrefToggleModalOption>());
             Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(Engine.RunUntil(() => sent.Count(op => op == "EndTurn@") == endTurns + 1, 20));
+            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Settle(() => sent.Count(op => op == "EndTurn@") == endTurns + 1 && drawer.IsClosed);
+            Engine.RunFrames(20);
+            Assert.Equal(endTurns + 1, sent.Count(op => op == "EndTurn@"));
         }
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order

@@ -92,16 +92,9 @@ namespace RainierClientSDK
 
         public MatchAction GetActionByName(string actionName) => actions.Values.FirstOrDefault(a => a.actionName == actionName);
 
-        // Asks to end the turn; true when the request is taken (it is the player's turn and not already asked).
-        public bool UpdateEndTurn()
-        {
-            if (!canEndTurn || endTurnRequested)
-            {
-                return false;
-            }
-            endTurnRequested = true;
-            return true;
-        }
+        // Asks to end the turn; true when it may end (it is the player's turn and no EndTurn is on its way). The guard is
+        // taken only when the EndTurn is sent (MatchUserOperations.EndTurn), so a confirmation answered "no" leaves it free.
+        public bool UpdateEndTurn() => canEndTurn && !endTurnRequested;
     }
 
     // What the rules stand-in offers one card until the board next changes.

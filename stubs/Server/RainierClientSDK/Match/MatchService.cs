@@ -69,14 +69,18 @@ namespace RainierClientSDK
 
         public static void MatchReadyUp(string matchID) => Matches.ReadyUp(matchID);
 
-        public static void EndTurn(string message = "") => Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
-
-        // True while the active match lets the player end the turn (the client asks after its own request, UpdateEndTurn, was made).
-        public static bool CanEndTurn(string message = "")
+        // The EndTurn goes out and holds the guard until the server answers it (the turn changes, or the end is refused).
+        public static void EndTurn(string message = "")
         {
-            MatchInfo info = MatchService.GetMatchInfo(MatchService._gameID);
-            return info != null && info.canEndTurn;
+            if (MatchService.GetMatchInfo(MatchService._gameID) is MatchInfo info)
+            {
+                info.endTurnRequested = true;
+            }
+            Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
         }
+
+        // True while the active match lets the player end the turn and no EndTurn is on its way.
+        public static bool CanEndTurn(string message = "") => MatchService.GetMatchInfo(MatchService._gameID)?.UpdateEndTurn() == true;
 
         public static void Concede(string message = "") => Matches.Concede(null, IsPlayer1, nameof(Concede));
 

@@ -60,9 +60,10 @@ namespace Player
                     zoneGo.transform.SetParent(player.transform, false);
                     // The hand's layout sits on the hand's object, which its controller requires.
                     if (type == typeof(HandFanController)) zoneGo.AddComponent<PlayerHandLayoutController>();
-                    // Each side's active spot is its own kind, holding the mover that parents the active card to the spot.
+                    // Each side's active spot is its own kind, holding the mover that parents the active card to the spot (the
+                    // opponent's, the one that reveals it).
                     var zone = (PlayerCardOwner)zoneGo.AddComponent(type != typeof(BaseActiveController) ? type : id == PlayerID.LOCAL ? typeof(ActiveController) : typeof(OpponentActiveController));
-                    if (zone is BaseActiveController) SetField(zone, "baseSlotMover", Part<ActiveCardMover>(zoneGo.transform, "ActiveCardMover"));
+                    if (zone is BaseActiveController) SetField(zone, "baseSlotMover", (ActiveCardMover)Part(id == PlayerID.LOCAL ? typeof(ActiveCardMover) : typeof(OpponentActiveCardMover), zoneGo.transform, "ActiveCardMover"));
                     SetField(zone, "_playerPos", pos);
                     typeof(PlayerController).GetField(field).SetValue(player, zone);
                 }
@@ -86,6 +87,7 @@ namespace Player
             Shared.UnionWith(SerializedFields(typeof(MatchManager)).Select(f => Kind(f.FieldType, f.Name)).Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MatchManager).Assembly));
             // An active spot's mover is that spot's own.
             Shared.Remove(typeof(ActiveCardMover));
+            Shared.Remove(typeof(OpponentActiveCardMover));
             foreach (var component in named.ToList()) FillPart(component, named, players, PartDepth);
             // Each player's sidebar holds its optional elements, each under its key: the match clock and the single-use tokens.
             foreach (var info in root.GetComponentsInChildren<BIO_Group_PlayerInfo>(true))
@@ -100,6 +102,18 @@ namespace Player
                 }
                 SetField(info, "optionalSidebarElements", optional);
             }
+            // The stack overlay's card carousel holds its cards in carousel slots that move them.
+            foreach (var view in root.GetComponentsInChildren<StackCardOverlayCustomView_H>(true))
+            {
+                var carousel = (Component)typeof(StackCardOverlayCustomView_H).GetField("cardCarousel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                var slot = Part<CarouselSlotMover>(Originals(carousel), "slotPrefab");
+                FillPart(slot, named, players, PartDepth - 1);
+                SetField(carousel, "slotPrefab", slot);
+            }
+            // A card animation clip (no art) holds the one event that the card's clip player renames to Complete.
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
+                foreach (var field in SerializedFields(component.GetType()).Where(f => f.FieldType == typeof(AnimationClip)))
+                    if (field.GetValue(component) is AnimationClip clip && clip.events.Length == 0) clip.events = new[] { new AnimationEvent() };
             // The coin model's renderer has two material slots: its back and its front.
             foreach (var coin in root.GetComponentsInChildren<CoinAssetBundleLoader>(true))
                 ((MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(coin)).sharedMaterials = new[] { new Material((Shader)null) { name = "Back" }, new Material((Shader)null) { name = "Front" } };
@@ -172,6 +186,12 @@ namespace Player
                 if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
                 if ((type = Kind(type, field.Name)) == null) continue;
                 if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
+                // A part built from a prefab data file (the reveal grid's drawer) is its own copy of it.
+                if (SceneParts.Contains(target.GetType().Name + "." + field.Name))
+                {
+                    field.SetValue(target, Value(field.Name, type, target.GetType().Name + "." + field.Name, target.transform, scene, 0));
+                    continue;
+                }
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
                 bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
                 if (script && !original)

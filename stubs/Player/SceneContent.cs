@@ -114,12 +114,14 @@ namespace Player
             // Parts of the start-up scene itself, built from their data file in place.
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
+            // The match scene's reveal grid drawer is one as well.
+            { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup" };
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder" };
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
         private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>
@@ -248,6 +250,8 @@ namespace Player
             var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(parent, false);
+            // A localized text's object holds the text it sets.
+            if (type == typeof(LANNOLIX.Localization.LocText)) go.AddComponent<TMPro.TextMeshProUGUI>();
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
             return component ? component : go;
         }

@@ -237,16 +237,40 @@ namespace UnityEngine
         NotEqual = 7
     }
 
+    // A legacy animation: a clip played by name sends its events to the object when the clip's length has run (no
+    // curve is evaluated).
     public class Animation : Behaviour
     {
+        static readonly List<Animation> s_Playing = new List<Animation>();
         readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
+        AnimationClip m_Playing;
+        float m_Time;
 
         public AnimationClip clip { get; set; }
 
         public void AddClip(AnimationClip clip, string newName) => m_Clips[newName] = clip;
         public bool Play() => clip != null;
-        public bool Play(string animation) => m_Clips.ContainsKey(animation);
-        public void Stop() { }
-        public void Stop(string name) { }
+
+        public bool Play(string animation)
+        {
+            if (!m_Clips.TryGetValue(animation, out m_Playing)) return false;
+            m_Time = 0f;
+            if (!s_Playing.Contains(this)) s_Playing.Add(this);
+            return true;
+        }
+
+        /// <summary>The engine's animation update: each clip that has run its length sends its events.</summary>
+        internal static void UpdateAll(float deltaTime)
+        {
+            s_Playing.RemoveAll(a => a.m_Destroyed);
+            foreach (var animation in s_Playing.ToArray())
+            {
+                if (!animation.isActiveAndEnabled || (animation.m_Time += deltaTime) < animation.m_Playing.length) continue;
+                s_Playing.Remove(animation);
+                foreach (var e in animation.m_Playing.events) Engine.SendMessage(animation.gameObject, e.functionName);
+            }
+        }
+        public void Stop() => s_Playing.Remove(this);
+        public void Stop(string name) => s_Playing.Remove(this);
     }
 }

@@ -52,6 +52,7 @@ namespace UnityEngine
             ProcessCoroutines(false);
             ProcessOperations();
             Animator.UpdateAll(deltaTime);
+            Animation.UpdateAll(deltaTime);
             foreach (var mb in s_Behaviours.ToArray())
                 if (!mb.m_Destroyed && mb.m_Live && mb.m_Started) Call(mb, "LateUpdate");
             ProcessCoroutines(true);

@@ -171,8 +171,8 @@ namespace Game.Tests
             Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
-        // Job 49, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
-        // end-turn button send one EndTurn; the setup ends, the bot sets up and plays its turn whenever it goes first, and
+        // Jobs 49 and 50, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
+        // end-turn button send one EndTurn; the setup ends (its creatures revealed), the bot sets up and plays its turn whenever it goes first, and
         // the player's turn comes with its move time: the action timer shows 15 s before it runs out, and running out
         // sends the EndTurn the server applies (the bot's turn follows).
         [Fact]
@@ -196,6 +196,12 @@ namespace Game.Tests
             button.OnClick();
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
             Assert.Equal(1, endTurns);
+            // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest (job 50);
+            // the scene's reveal grid drawer stands closed, ready to open.
+            var opponent = (OpponentActiveController)MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).active;
+            Assert.True(opponent.IsActiveSpotRevealed());
+            Assert.False(opponent.ActiveCard.positioner.isAnimating);
+            Assert.True(MatchManager.instance.CardRevealMenu.TargetContainer.IsClosed);
 
             var timer = MatchManager.instance.actionTimer;
             var visibility = (Animator)typeof(ActionTimer).GetField("timerVisibilityController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(timer);

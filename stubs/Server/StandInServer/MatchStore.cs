@@ -529,6 +529,7 @@ namespace StandInServer
                     match.firstPlayer = match.scripted ? (OfflineSetup.goFirst ? 1 : 2) : match.firstPlayer;
                     Send(match, result);
                     BotSetup(match);
+                    RevealSetup(match);
                     StartTurn(match, match.firstPlayer);
                     return;
                 }
@@ -540,6 +541,19 @@ namespace StandInServer
             {
                 match.endTurnRequested = false;
             }
+            Send(match, result);
+        }
+
+        // The creatures set up face down are revealed to both sides as the setup ends.
+        private void RevealSetup(MatchInfo match)
+        {
+            var shown = new RevealCardsModification.RevealCardsModData { revealToP1 = true, revealToP2 = true };
+            foreach (var card in InPlay(match.GetBoardState(), true).Concat(InPlay(match.GetBoardState(), false)))
+            {
+                shown.revealedCardsDelta.Add(new RevealCardsModification.RevealCardDelta { cardAddress = new CardAddress(card.entityID, card.currentPos, card.index) });
+            }
+            var result = Result(match, "RevealSetup", null, null);
+            result.actionModifications.Add(new RevealCardsModification { revealType = RevealCards.RevealType.RevealBoardCard, actionModificationData = shown });
             Send(match, result);
         }
 

@@ -116,8 +116,8 @@ namespace Player
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
             // The match scene's reveal grid drawer is one as well.
             { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
-            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
-            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
+            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button) and the mulligans' page.
+            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LandscapeMulligan, "Prefabs/DrawerMulliganOption")) },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>

@@ -149,14 +149,26 @@ namespace Game.Tests
             Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
         }
 
-        // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
+        // Jobs 38 and 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
         // the server's opening, as NetworkMatchController hands it on, opens the scene's coin flip overlay (the deck's
         // coin, closed once it has landed), enters the setup (both decks laid out) and deals: each side's hand and
-        // prizes leave its deck, the local hand showing the server's cards.
+        // prizes leave its deck, the local hand showing the server's cards. A deck of few basics whose first deal (by the
+        // server's shuffle, seeded) has none is redealt: each side's hands without a basic are shown (local, then opponent's) until Done.
         [Fact]
         public void ServerOpeningShowsTheCoinFlipEntersSetupAndDealsHandsAndPrizes()
         {
-            Assert.True(MatchInScene());
+            var cards = LocalServer.Instance.Decks["starter-deck"].cards;
+            cards.Clear();
+            cards["st1_1"] = 4;
+            cards["st1_5"] = 56;
+            LocalServer.Instance.Matches.Random = new System.Random(2);
+            var mulligans = new List<int>();
+            int redeals = 0;
+            MatchService.receiveMatchOperationResult += (id, r, m) => redeals += m.OfType<RevealCardsModification>().Count(x => x.revealType == MatchLogic.RevealCards.RevealType.MulliganReveal);
+            Assert.True(MatchInScene(mulligans));
+            Assert.Equal(3, redeals);
+            Assert.Equal(redeals, mulligans.Sum());
+            Assert.Contains(NetworkMatchController.currentMatchInfo.GetBoardState().p1Hand, c => c.cardSourceID == "st1_1");
             var match = MatchManager.instance;
             var board = NetworkMatchController.currentMatchInfo.GetBoardState();
             Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, match.coinFlip.currentState);

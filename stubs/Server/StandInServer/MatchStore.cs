@@ -34,7 +34,8 @@ namespace StandInServer
         public readonly OfflineSetup OfflineSetup = new OfflineSetup();
         public string ActiveMatchId;
         private int operationNumber;
-        private readonly Random random = new Random();
+        // The shuffles and the coin (a test may seed it).
+        public Random Random = new Random();
         private const int HandSize = 7;
         private const string Creature = "Daldedor";
 
@@ -115,8 +116,10 @@ namespace StandInServer
 
         // Both seats are ready once the player readies up: each side's deck is shuffled (a scripted tutorial keeps its
         // order), the coin decides who goes first and the setup turn begins, then each side draws its hand and sets its
-        // prizes from its deck, as operation results the client plays out once its match scene has started. (A board
-        // state is a full rebuild of the client's board, sent when a saved board is loaded.)
+        // prizes from its deck, as operation results the client plays out once its match scene has started. A hand with
+        // no basic creature is a mulligan: it is revealed to both sides (the client collects it) and the deck shuffled
+        // again until the hand holds one; the client shows the mulligans once the hands are dealt. (A board state is a
+        // full rebuild of the client's board, sent when a saved board is loaded.)
         public void ReadyUp(string matchId)
         {
             var match = Current(matchId);
@@ -130,16 +133,23 @@ namespace StandInServer
             match.myPlayerInfo.timeActive = MatchService.useMatchTimer;
             var board = match.GetBoardState();
             var deal = Result(match, "Deal", null, null);
+            bool mulligan = false;
             foreach (bool player1 in new[] { true, false })
             {
                 var deck = player1 ? board.p1Deck : board.p2Deck;
                 if (!match.scripted)
                 {
-                    deck = deck.OrderBy(_ => random.Next()).ToList();
+                    deck = deck.OrderBy(_ => Random.Next()).ToList();
                 }
-                for (int i = 0; i < deck.Count; i++)
+                Reindex(deck);
+                while (!deck.Take(HandSize).Any(IsBasic) && deck.Any(IsBasic))
                 {
-                    deck[i].index = i;
+                    var shown = new RevealCardsModification.RevealCardsModData { revealToP1 = true, revealToP2 = true };
+                    shown.revealedCardsDelta.AddRange(deck.Take(HandSize).Select(card => new RevealCardsModification.RevealCardDelta { cardAddress = new CardAddress(card.entityID, card.currentPos, card.index) }));
+                    deal.actionModifications.Add(new RevealCardsModification { revealType = RevealCards.RevealType.MulliganReveal, actionModificationData = shown });
+                    deck = deck.OrderBy(_ => Random.Next()).ToList();
+                    Reindex(deck);
+                    mulligan = true;
                 }
                 var draw = new MoveCardsModification { revealToP1 = player1, revealToP2 = !player1 };
                 foreach (var card in deck.Take(HandSize))
@@ -156,10 +166,14 @@ namespace StandInServer
                 deal.actionModifications.Add(draw);
                 deal.actionModifications.Add(prizes);
             }
+            if (mulligan)
+            {
+                deal.actionModifications.Add(new CreateUITriggerModification { uiTriggerDelta = { triggerKey = ClientTrigger.MULLIGAN_SHOW_HAND }, revealToP1 = true, revealToP2 = true });
+            }
             SetTurn(match, 0);
             Recompute(match);
 
-            bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : random.Next(2) == 0;
+            bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : Random.Next(2) == 0;
             match.firstPlayer = heads ? 1 : 2;
             var result = Result(match, "CoinFlip", null, null);
             result.actionModifications.Add(new CoinFlipModification { flipResults = heads ? "1" : "0", headsCount = heads ? 1 : 0, useP1Coin = true });
@@ -243,11 +257,13 @@ namespace StandInServer
 
         private static BoardPos HandOf(bool player1) => player1 ? BoardPos.P1Hand : BoardPos.P2Hand;
 
+        private static bool IsBasic(CardEntity card) => Record(card).category == Creature && string.Equals(Record(card).stage, "BASIC", StringComparison.OrdinalIgnoreCase);
+
         private bool CanPlace(MatchInfo match, bool player1, CardEntity card, BoardPos pos)
         {
             var board = match.GetBoardState();
             var record = Record(card);
-            if (card == null || record.category != Creature || !string.Equals(record.stage, "BASIC", StringComparison.OrdinalIgnoreCase))
+            if (card == null || !IsBasic(card))
             {
                 return false;
             }

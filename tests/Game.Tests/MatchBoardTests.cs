@@ -148,14 +148,26 @@ namespace Game.Tests
             Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
         }
 
-        // Job 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
+        // Jobs 38 and 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
         // the server's opening, as NetworkMatchController hands it on, opens the scene's coin flip overlay (the deck's
         // coin, closed once its controller has landed it and its result shown), enters the setup (both decks laid out) and deals: each side's hand and
-        // prizes leave its deck, the local hand showing the server's cards.
+        // prizes leave its deck, the local hand showing the server's cards. A deck of few basics whose first deal (by the
+        // server's shuffle, seeded) has none is redealt: each side's hands without a basic are shown (local, then opponent's) until Done.
         [Fact]
         public void ServerOpeningShowsTheCoinFlipEntersSetupAndDealsHandsAndPrizes()
         {
-            Assert.True(MatchInScene());
+            var cards = LocalServer.Instance.Decks["starter-deck"].cards;
+            cards.Clear();
+            cards["st1_1"] = 4;
+            cards["st1_5"] = 56;
+            LocalServer.Instance.Matches.Random = new System.Random(2);
+            var mulligans = new List<int>();
+            int redeals = 0;
+            MatchService.receiveMatchOperationResult += (id, r, m) => redeals += m.OfType<RevealCardsModification>().Count(x => x.revealType == MatchLogic.RevealCards.RevealType.MulliganReveal);
+            Assert.True(MatchInScene(mulligans));
+            Assert.Equal(3, redeals);
+            Assert.Equal(redeals, mulligans.Sum());
+            Assert.Contains(NetworkMatchController.currentMatchInfo.GetBoardState().p1Hand, c => c.cardSourceID == "st1_1");
             var match = MatchManager.instance;
             var board = NetworkMatchController.currentMatchInfo.GetBoardState();
             Assert.Equal(CoinFlipOverlay.CoinOverlayState.Closed, match.coinFlip.currentState);
@@ -172,8 +184,8 @@ namespace Game.Tests
             Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
-        // Job 49, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
-        // end-turn button send one EndTurn; the setup ends, the bot sets up and plays its turn whenever it goes first, and
+        // Jobs 49 and 50, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
+        // end-turn button send one EndTurn; the setup ends (its creatures revealed), the bot sets up and plays its turn whenever it goes first, and
         // the player's turn comes with its move time: the action timer shows 15 s before it runs out, and running out
         // sends the EndTurn the server applies (the bot's turn follows).
         [Fact]
@@ -197,6 +209,12 @@ namespace Game.Tests
             button.OnClick();
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
             Assert.Equal(1, endTurns);
+            // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest (job 50);
+            // the scene's reveal grid drawer stands closed, ready to open.
+            var opponent = (OpponentActiveController)MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).active;
+            Assert.True(opponent.IsActiveSpotRevealed());
+            Assert.False(opponent.ActiveCard.positioner.isAnimating);
+            Assert.True(MatchManager.instance.CardRevealMenu.TargetContainer.IsClosed);
 
             var timer = MatchManager.instance.actionTimer;
             var visibility = (Animator)typeof(ActionTimer).GetField("timerVisibilityController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(timer);

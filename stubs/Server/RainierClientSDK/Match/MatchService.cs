@@ -31,6 +31,8 @@ namespace RainierClientSDK
         public static event Action<string, OpponentSelectionInfo> receiveOpponentSelection;
         // (emote name) when the opponent sends an emote.
         public static event Action<string> receiveEmote;
+        // (matchID, [case name, file contents, response text]) when the server has saved a tester's operations as a test case.
+        public static event Action<string, string[]> receiveSaveOperationString;
 
         public static MatchInfo GetMatchInfo(string matchID)
         {
@@ -54,6 +56,8 @@ namespace RainierClientSDK
 
         internal static void RaiseEmote(string emoteName) => receiveEmote?.Invoke(emoteName);
 
+        internal static void RaiseSaveOperationString(string matchID, string[] info) => receiveSaveOperationString?.Invoke(matchID, info);
+
         internal static void RaiseOperationResult(string matchID, MatchOperationResult result)
         {
             receiveMatchOperationResult?.Invoke(matchID, result, result.actionModifications);
@@ -69,14 +73,18 @@ namespace RainierClientSDK
 
         public static void MatchReadyUp(string matchID) => Matches.ReadyUp(matchID);
 
-        public static void EndTurn(string message = "") => Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
-
-        // True while the active match lets the player end the turn (the client asks after its own request, UpdateEndTurn, was made).
-        public static bool CanEndTurn(string message = "")
+        // The EndTurn goes out and holds the guard until the server answers it (the turn changes, or the end is refused).
+        public static void EndTurn(string message = "")
         {
-            MatchInfo info = MatchService.GetMatchInfo(MatchService._gameID);
-            return info != null && info.canEndTurn;
+            if (MatchService.GetMatchInfo(MatchService._gameID) is MatchInfo info)
+            {
+                info.endTurnRequested = true;
+            }
+            Matches.EndTurn(null, IsPlayer1, nameof(EndTurn));
         }
+
+        // True while the active match lets the player end the turn and no EndTurn is on its way.
+        public static bool CanEndTurn(string message = "") => MatchService.GetMatchInfo(MatchService._gameID)?.UpdateEndTurn() == true;
 
         public static void Concede(string message = "") => Matches.Concede(null, IsPlayer1, nameof(Concede));
 
@@ -98,7 +106,7 @@ namespace RainierClientSDK
 
         public static void SendEmote(string emoteName, string message) => Matches.Emote(null, emoteName, nameof(SendEmote) + ":" + emoteName);
 
-        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Matches.Acknowledge(matchID, nameof(SendGameMessage) + ":" + serverMessage.messageType, null, null);
+        public static void SendGameMessage(string matchID, ServerMessage serverMessage) => Matches.GameMessage(matchID, serverMessage, nameof(SendGameMessage) + ":" + serverMessage.messageType);
     }
 
     public static class ConsoleProDebug

@@ -298,10 +298,10 @@ public class FTUEManager : ManagerSingleton<FTUEManager>
         ftueVersion = ftueTask.Result.ftueVersion;
         checkpoint = ftueTask.Result.ftueCheckpoint;
 
-        // A tutorial is only loaded when the player has not reached finalCheckpoint. If
-        // SetupCheckpoints has not run, finalCheckpoint is 0, so no checkpoint of 0 or more loads
-        // it.
-        if (checkpoint < finalCheckpoint)
+        // A tutorial is only loaded when the player has not reached finalCheckpoint. Until the
+        // controller's setup state has run SetupCheckpoints, finalCheckpoint is 0 and the controller
+        // is loaded; its states resume at the checkpoint, a finished one included.
+        if (finalCheckpoint == 0 || checkpoint < finalCheckpoint)
         {
             yield return AssetBundleManager.instance.LoadAssetBundle(new AssetBundleManager.LoadParams
             {

@@ -20,6 +20,7 @@ namespace Player
                 Engine.Step();
                 if (languageStep < 2 && SceneContent.AnswerLanguagePrompt(languageStep)) languageStep++;
                 SceneContent.ReportHubScreen();
+                SceneContent.PlayTutorial();
                 // A frame takes time on a real player: the game's background work (loading on other threads) gets
                 // its share before the next frame's time advances.
                 System.Threading.Thread.Sleep(1);

@@ -83,6 +83,7 @@ namespace Player
                 button.onClick.AddListener(() => login.SelectLanguage(language));
             }
             SetUpAnimators(root);
+            WireBattleWindows(root);
             root.SetActive(true);
             return gameManager;
         }

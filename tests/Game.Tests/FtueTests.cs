@@ -14,88 +14,33 @@ namespace Game.Tests
     // of the server's tutorial version (src/Resources/ftuecontrollers/FTUEController_1.json) with the game's FTUE states.
     public class FtueTests : EngineTest
     {
-        // The main menu scene as the tutorial finds it (portrait), after the start-up (MatchmakingTests.StartHub):
-        // RainierManager's main menu controller with its navigation, blockers and the shop screen's drag detection; the
-        // overlay manager with its input blocker and overflow menu; the dialogue manager with its parts (the floating
-        // chatbox the controller's lines use); the avatar manager; and the FTUE manager with its Animator (off until the
-        // main menu is up) and its battle window. Its final checkpoint is set as the controller's setup state gives it, since FTUEManager reads it
-        // before loading the controller.
-        private static (FTUEManager ftue, Animator fsm, FTUEManagerParts battle, DialogueManager dialogue, OverlayManager overlays) MainMenu(int checkpoint)
+        // The program's start for a player at this tutorial checkpoint on the server (signed in as the debug login does, which
+        // skips the consent flow), with the FTUE manager's Animator and its landscape battle window.
+        private static (FTUEManager ftue, Animator fsm, FTUEManagerParts battle) Start(int checkpoint)
         {
-            Screen.width = 1080;
-            Screen.height = 1920;
             LocalServer.Instance.Profile.ftueCheckpoint = checkpoint;
-            T Hidden<T>(string name) where T : Component
-            {
-                var go = new GameObject(name);
-                go.SetActive(false);
-                return go.AddComponent<T>();
-            }
-            MatchmakingTests.StartHub();
-            new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
-            new GameObject("Avatars").AddComponent<AvatarManager>();
-            var rainier = new GameObject("Rainier").AddComponent<RainierManager>();
-            rainier.popupBlocker = Hidden<ClickBlocker>("PopupBlocker");
-            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
-            menu.enabled = false;
-            menu.navigation = Make<MainMenuNavigation_P>("Navigation");
-            Set(menu.navigation, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB"));
-            menu.blocker = Hidden<ClickBlocker>("Blocker");
-            menu.overlayBlocker = Hidden<ClickBlocker>("OverlayBlocker");
-            menu.shopScreenButtonController = Hidden<ShopScreenButtonController>("ShopButtons");
-            menu.shopScreenButtonController.DragDetection = Hidden<DragDetection>("Drag");
-            menu.leagueTowerController = Hidden<HUBLeagueTowerController>("LeagueTower");
-            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.gameObject.AddComponent<InvisibleUIRaycastTarget>();
-            overlays.overflowMenu = Hidden<HUBOverflowMenuController>("Overflow");
-            Set(overlays.overflowMenu, "_myOverlayScreenGroup", Hidden<OverlayScreenGroup>("OverflowGroup"));
-
-            var dialogue = new GameObject("Dialogue").AddComponent<DialogueManager>();
-            dialogue.enabled = false;
-            foreach (string field in new[] { "portraitParts", "landscapeParts" })
-            {
-                var parts = Hidden<DialogueManagerParts>(field);
-                foreach (string box in new[] { "canvas", "floatingChatbox", "floatingArrow", "avatarUpBox", "avatarUpArrow", "avatarDownBox", "avatarDownArrow", "overflowButton" })
-                    Set(parts, box, new GameObject(box, typeof(RectTransform)));
-                parts.floatingText = Text("floatingText", parts.transform);
-                parts.professor = Make<BIO_AvatarView>("Professor");
-                Set(parts.professor, "frameAnimator", parts.professor.gameObject.AddComponent<Animator>());
-                parts.invisibleTarget = Make<InvisibleUIRaycastTarget>("TapTarget");
-                Set(dialogue, field, parts);
-            }
-            dialogue.StartCoroutine(dialogue.InitializeManager());
-
-            var go = new GameObject("FTUE");
-            go.SetActive(false);
-            var fsm = go.AddComponent<Animator>();
-            fsm.enabled = false;
-            var ftue = go.AddComponent<FTUEManager>();
-            FTUEManagerParts battle = null;
-            foreach (string field in new[] { "portraitParts", "landscapeParts" })
-            {
-                var p = new GameObject(field).AddComponent<FTUEManagerParts>();
-                p.battleCanvas = new GameObject("BattleCanvas");
-                p.battleOverlay = Make<OverlayScreenGroup>("BattleOverlay");
-                p.battleOverlay.blurOnOpen = false;
-                p.battleOverlay.gameObject.AddComponent<EnabledAnimation>();
-                p.battleOverlay.gameObject.AddComponent<AnimatedSetActive>();
-                p.battleText = Text("BattleText", p.transform);
-                p.battleCountText = Text("BattleCount", p.transform);
-                p.playButton = Make<UnityEngine.UI.Button>("Play", p.transform);
-                p.skipThisButton = Make<UnityEngine.UI.Button>("SkipThis", p.transform);
-                p.skipAllButton = Make<UnityEngine.UI.Button>("SkipAll", p.transform);
-                Set(ftue, field, p);
-                battle = battle ?? p;
-            }
-            Set(ftue, "headerLocID", "ftue_battle_header");
-            go.SetActive(true);
-            ftue.SetupCheckpoints(1, 2, 2, 2, 3);
-            ftue.StartCoroutine(ftue.InitializeManager());
-            Assert.True(Engine.RunUntil(() => ftue.isInitialized && dialogue.isInitialized, 30));
-            return (ftue, fsm, battle, dialogue, overlays);
+            Player.SceneContent.StartGame();
+            Engine.Step();
+            var ftue = GameManager.instance.GetComponentInChildren<FTUEManager>(true);
+            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            var battle = (FTUEManagerParts)typeof(FTUEManager).GetField("landscapeParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ftue);
+            return (ftue, ftue.GetComponent<Animator>(), battle);
         }
 
         private static bool In(Animator fsm, string state) => fsm.GetCurrentAnimatorStateInfo(0).IsName(state);
+
+        private static bool Talking() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true;
+
+        // Taps through the dialogue of the tutorial's state once it shows.
+        private static void TapThrough(Animator fsm, string state)
+        {
+            Assert.True(Engine.RunUntil(Talking, 10));
+            for (int tap = 0; tap < 4 && In(fsm, state); tap++)
+            {
+                DialogueManager.instance.NextSpeaker();
+                Engine.RunFrames(3);
+            }
+        }
 
         // Jobs 56-57: a new player (checkpoint 0) gets the tutorial from the program's start: once the main menu is up its
         // Animator runs the setup (the tutorial deck saved), the opening dialogue (tapped through), the forced play screen and
@@ -106,12 +51,7 @@ namespace Game.Tests
         [Fact]
         public void NewPlayerRunsTheTutorialFromTheStartThroughTheForcedMatchToCompletion()
         {
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            var ftue = GameManager.instance.GetComponentInChildren<FTUEManager>(true);
-            ftue.SetupCheckpoints(1, 2, 2, 2, 3); // as the controller's setup state gives them (read before it loads)
-            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
-            var fsm = ftue.GetComponent<Animator>();
+            var (ftue, fsm, battle) = Start(0);
             Assert.True(Engine.RunUntil(() => In(fsm, "Welcome"), 5000));
             Assert.True(ftue.runFTUE);
             Assert.Equal("FTUEController_1", fsm.runtimeAnimatorController.name);
@@ -119,24 +59,18 @@ namespace Game.Tests
             RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
             Assert.Contains(decks.Values, d => d.deckDefinitionID == "ftue_deck" && d.size == 20 && d.cards["st1_5"] == 12);
 
-            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
-            for (int tap = 0; tap < 4 && In(fsm, "Welcome"); tap++)
-            {
-                DialogueManager.instance.NextSpeaker();
-                Engine.RunFrames(3);
-            }
+            TapThrough(fsm, "Welcome");
             Assert.True(Engine.RunUntil(() => In(fsm, "BattleWindow"), 30));
             Assert.Equal(1, LocalServer.Instance.Profile.ftueCheckpoint);
             Assert.Equal(1, ftue.checkpoint);
-            var battle = (FTUEManagerParts)typeof(FTUEManager).GetField("landscapeParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ftue);
             Assert.True(battle.battleCanvas.activeSelf);
             Assert.True(OverlayManager.instance.IsCurrentOverlay(battle.battleOverlay));
 
-            ftue.PlayBattle();
+            battle.playButton.onClick.Invoke();
             Assert.False(battle.battleCanvas.activeSelf);
             Assert.True(Engine.RunUntil(() => In(fsm, "ForceMatch"), 5));
             var player = LocalServer.Instance.Matches.OfflineSetup.player;
-            Assert.Equal(("ftue_deck", 20), (player.deckInfo.deckDefinitionID, player.deckInfo.size));
+            Assert.Equal(("ftue_deck", 20, "coin_basic"), (player.deckInfo.deckDefinitionID, player.deckInfo.size, player.deckInfo.coin));
             Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape", 60));
             var match = LocalServer.Instance.Matches.Lookup[NetworkMatchController.currentMatchID];
             Assert.Equal("PVE", match.matchDetails.gameplayType);
@@ -147,12 +81,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 600));
             Assert.Equal("MainMenu_3_Landscape", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(2, LocalServer.Instance.Profile.ftueCheckpoint);
-            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
-            for (int tap = 0; tap < 3 && In(fsm, "Farewell"); tap++)
-            {
-                DialogueManager.instance.NextSpeaker();
-                Engine.RunFrames(3);
-            }
+            TapThrough(fsm, "Farewell");
             Assert.True(Engine.RunUntil(() => !fsm.enabled, 10));
             Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
             Assert.False(ftue.runFTUE);
@@ -165,30 +94,31 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Job 56: a player who saved checkpoint 2 (the first battle over) resumes at the closing dialogue and completes
-        // the tutorial, which saves the final checkpoint and stops the Animator; a player at the final checkpoint then
-        // gets no tutorial.
+        // Job 56: a player who saved checkpoint 1 resumes at the battle window, whose Skip button saves checkpoint 2 (the
+        // window closes) and the closing dialogue completes the tutorial, which saves the final checkpoint and stops the
+        // Animator; a player at the final checkpoint then starts with no tutorial (no dialogue, no controller).
         [Fact]
-        public void TutorialResumesAtTheSavedCheckpointCompletesAndIsSkippedOnceDone()
+        public void TutorialResumesAtTheBattleWindowIsSkippedToCompletionAndNotRunOnceDone()
         {
-            var (ftue, fsm, _, dialogue, _) = MainMenu(2);
-            fsm.enabled = true;
+            var (ftue, fsm, battle) = Start(1);
+            Assert.True(Engine.RunUntil(() => In(fsm, "BattleWindow") && battle.battleCanvas.activeSelf, 5000));
+            battle.skipThisButton.onClick.Invoke();
             Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 10));
-            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true, 10));
-            for (int tap = 0; tap < 3 && In(fsm, "Farewell"); tap++)
-            {
-                dialogue.NextSpeaker();
-                Engine.RunFrames(3);
-            }
+            Assert.Equal(2, LocalServer.Instance.Profile.ftueCheckpoint);
+            Assert.False(battle.battleCanvas.activeSelf);
+            TapThrough(fsm, "Farewell");
             Assert.True(Engine.RunUntil(() => !fsm.enabled, 10));
             Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
             Assert.False(ftue.runFTUE);
-            Assert.Null(fsm.runtimeAnimatorController);
 
             Engine.Reset();
-            var (again, againFsm, _, _, _) = MainMenu(3);
-            Assert.False(again.runFTUE);
+            var (again, againFsm, _) = Start(3);
+            bool talked = false;
+            Assert.True(Engine.RunUntil(() => (talked |= Talking()) || UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.StartsWith("MainMenu") && !again.runFTUE, 5000));
+            Engine.RunFrames(60);
+            Assert.False(talked || Talking() || again.runFTUE);
             Assert.Null(againFsm.runtimeAnimatorController);
+            Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
         }
 
         // Job 57: a scripted tutorial step moves the bot's card from its hand to its active spot in the server's match, then fires

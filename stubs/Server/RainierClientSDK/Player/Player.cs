@@ -61,6 +61,7 @@ namespace RainierClientSDK.source.Player
             var profile = LocalServer.Instance.Profile;
             profile.ftueCheckpoint = checkpoint;
             profile.ftueTimeSpent += timeSpent;
+            UnityEngine.Debug.Log($"Server stand-in: tutorial checkpoint {checkpoint} saved");
             return Task.FromResult(checkpoint);
         }
     }

@@ -1,0 +1,54 @@
+// Stand-in for the engine's player: the tutorial's battle window in the start-up scene, and the console's user who plays the tutorial.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class SceneContent
+    {
+        private static readonly string[] BattleWindows = { "portraitParts", "landscapeParts" };
+
+        /// <summary>The FTUEManager's battle window of each orientation: its Play, Skip this and Skip all buttons call the manager, as the scene file wires them.</summary>
+        private static void WireBattleWindows(GameObject root)
+        {
+            var ftue = root.GetComponentInChildren<FTUEManager>(true);
+            foreach (var parts in BattleWindows.Select(field => BattleWindow(ftue, field)))
+            {
+                parts.playButton.onClick.AddListener(ftue.PlayBattle);
+                parts.skipThisButton.onClick.AddListener(ftue.SkipThisBattle);
+                parts.skipAllButton.onClick.AddListener(ftue.SkipAllBattles);
+            }
+        }
+
+        private static FTUEManagerParts BattleWindow(FTUEManager ftue, string field) =>
+            (FTUEManagerParts)typeof(FTUEManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ftue);
+
+        private static int s_NextTutorialTap;
+
+        /// <summary>
+        /// The console's user in the tutorial: taps the dialogue on (a tap shows a typing line whole, the next moves on)
+        /// and presses the battle window's Play; one action every 30 frames.
+        /// </summary>
+        public static void PlayTutorial()
+        {
+            var ftue = FTUEManager.instance;
+            if (!ftue || !ftue.runFTUE || Time.frameCount < s_NextTutorialTap) return;
+            var dialogue = UnityEngine.Object.FindObjectsOfType<DialogueManagerParts>().FirstOrDefault(p => p.floatingChatbox.activeSelf && p.invisibleTarget.raycastTarget);
+            var play = BattleWindows.Select(field => BattleWindow(ftue, field)).FirstOrDefault(p => p.battleCanvas.activeSelf && p.playButton.enabled)?.playButton;
+            if (dialogue)
+            {
+                Console.WriteLine("Player: the user taps the tutorial's dialogue");
+                DialogueManager.instance.NextSpeaker();
+            }
+            else if (play)
+            {
+                Console.WriteLine("Player: the user presses the battle window's Play");
+                play.onClick.Invoke();
+            }
+            else return;
+            s_NextTutorialTap = Time.frameCount + 30;
+        }
+    }
+}

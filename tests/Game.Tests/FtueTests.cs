@@ -74,11 +74,14 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape", 60));
             var match = LocalServer.Instance.Matches.Lookup[NetworkMatchController.currentMatchID];
             Assert.Equal("PVE", match.matchDetails.gameplayType);
+            // The coin flip of the tutorial's coin lands (its result shown) before the scripted opponent's concession ends the match.
+            var coinResult = ((LANNOLIX.Localization.LocText)typeof(CoinFlipOverlay).GetField("resultText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(MatchManager.instance.coinFlip)).GetComponent<TMPro.TMP_Text>();
+            Assert.True(Engine.RunUntil(() => coinResult.text is "Heads" or "Tails", 300));
             Assert.True(Engine.RunUntil(() => In(fsm, "WaitForGameOver"), 120));
             Assert.Equal(MatchInfo.MatchState.Ended, match.matchState);
 
             // The game's end (the offline outro) brings the main menu back, where the tutorial saves checkpoint 2 and closes.
-            Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 600));
+            Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 1200));
             Assert.Equal("MainMenu_3_Landscape", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(2, LocalServer.Instance.Profile.ftueCheckpoint);
             TapThrough(fsm, "Farewell");

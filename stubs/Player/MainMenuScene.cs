@@ -42,6 +42,9 @@ namespace Player
             var parts = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(others.SelectMany(o => o.GetComponentsInChildren<MonoBehaviour>(true))).ToList();
             var sceneObjects = parts.Concat(GameManager.instance ? GameManager.instance.GetComponentsInChildren<ManagerBase>(true) : Array.Empty<ManagerBase>()).ToList();
             foreach (var part in parts) FillSerializedFields(part, sceneObjects);
+            // The consent steps' buttons call the flow, as the scene file wires them.
+            foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
+                ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's player: the tutorial's battle window in the start-up scene, and the console's user who plays the tutorial.
+// Stand-in for the engine's player: the tutorial's battle window in the start-up scene, and the console's user who accepts the consent and plays the tutorial.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -27,12 +27,35 @@ namespace Player
 
         private static int s_NextTutorialTap;
 
+        private static T ConsentPart<T>(ConsentFlow flow, string field) =>
+            (T)typeof(ConsentFlow).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(flow);
+
+        /// <summary>The console's user on a first run's consent flow (the tutorial waits for it): ticks both terms and confirms, then accepts all analytics.</summary>
+        private static void AnswerConsent()
+        {
+            var flow = ConsentFlow.consentDone ? null : ConsentFlow.Instance;
+            if (!flow || flow.menuIndex < 0 || flow.menuIndex > 1 || !flow.groups[flow.menuIndex].IsOpen) return;
+            var confirm = ConsentPart<UnityEngine.UI.Button>(flow, flow.menuIndex == 0 ? "tosConfirm" : "acceptAnalytics");
+            if (flow.menuIndex == 0 && !confirm.interactable)
+            {
+                Console.WriteLine("Player: the user ticks the privacy policy and the terms of use");
+                ConsentPart<UnityEngine.UI.Toggle>(flow, "privacy").isOn = true;
+                ConsentPart<UnityEngine.UI.Toggle>(flow, "tos").isOn = true;
+            }
+            else if (confirm.interactable)
+            {
+                Console.WriteLine(flow.menuIndex == 0 ? "Player: the user confirms the terms" : "Player: the user accepts all analytics");
+                confirm.onClick.Invoke();
+            }
+        }
+
         /// <summary>
         /// The console's user in the tutorial: taps the dialogue on (a tap shows a typing line whole, the next moves on)
         /// and presses the battle window's Play; one action every 30 frames.
         /// </summary>
         public static void PlayTutorial()
         {
+            AnswerConsent();
             var ftue = FTUEManager.instance;
             if (!ftue || !ftue.runFTUE || Time.frameCount < s_NextTutorialTap) return;
             var dialogue = UnityEngine.Object.FindObjectsOfType<DialogueManagerParts>().FirstOrDefault(p => p.floatingChatbox.activeSelf && p.invisibleTarget.raycastTarget);

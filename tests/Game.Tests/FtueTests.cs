@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MatchLogic;
 using RainierClientSDK;
-using LANNOLIX.AssetBundleSystem;
 using StandInServer;
 using UnityEngine;
 using Xunit;

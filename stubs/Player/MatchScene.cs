@@ -45,7 +45,18 @@ namespace Player
             Part<ActionTimer>(root.transform, "ActionTimer");
             Part<SelectionOverlayOpener>(root.transform, "SelectionOverlayOpener");
             Part<MatchAudioCollection>(root.transform, "MatchAudio");
-            Part<Board3dViewController>(root.transform, "Board3dView");
+            var boardView = Part<Board3dViewController>(root.transform, "Board3dView");
+            // The board's FX holds the render layers the view looks up, each with the anchor its effects go under; the
+            // mask layer holds the background plane that board positions are mapped onto.
+            var boardFX = Part<BoardFXController>(boardView.transform, "BoardFX");
+            SetField(boardView, "_boardFXController", boardFX);
+            foreach (var layer in new[] { "MainObject", "DefaultObject", "MaskObject" })
+            {
+                var layerObject = new GameObject(layer);
+                layerObject.transform.SetParent(boardFX.transform, false);
+                new GameObject("RenderTexture_FX_Anchor").transform.SetParent(layerObject.transform, false);
+                if (layer == "MaskObject") new GameObject("Plane_Background", typeof(BoxCollider)).transform.SetParent(layerObject.transform, false);
+            }
             Part<FTUEMatchManager>(root.transform, "FTUEMatchManager");
 
             var board = Part<BoardController>(root.transform, "Board");

@@ -283,7 +283,7 @@ namespace Game.Tests
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
         // the Lightning attack, taken from the card's own menu once its prompt is answered, whose damage shows on the
-        // opponent's active creature; an evolution dropped on the bench creature takes its spot and holds it; a retreat
+        // opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench creature takes its spot and holds it; a retreat
         // swaps the active creature with the bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer
         // the attack prompt closed (job 49).
         [Fact]
@@ -337,6 +337,7 @@ namespace Game.Tests
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
+            Assert.Contains(FXManager.instance._board3dViewController.BoardFX.transform.Find("MaskObject/RenderTexture_FX_Anchor").Cast<Transform>(), fx => fx.name.StartsWith("BoardInteraction_Damage"));
 
             C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);
             Settle(() => stage1.currentPos == BoardPos.P1Bench && C(basics[1]).owner == C(stage1));

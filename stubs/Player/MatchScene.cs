@@ -163,7 +163,7 @@ namespace Player
         private static readonly HashSet<Type> Shared = new HashSet<Type>();
 
         /// <summary>How many levels of a scene part's own parts are built.</summary>
-        private const int PartDepth = 3;
+        private const int PartDepth = 4;
 
         /// <summary>
         /// Fills a match scene part as the scene file holds it: a script field points at a part of its type that the scene
@@ -181,6 +181,8 @@ namespace Player
             {
                 var type = field.FieldType;
                 if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
+                // Where a menu waits while closed is the place the scene holds it in.
+                if (field.Name == "parentWhileClosed") { field.SetValue(target, target.transform.parent); continue; }
                 if ((type = Kind(type, field.Name)) == null) continue;
                 if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
@@ -193,7 +195,8 @@ namespace Player
                     var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
                     if (existing) { field.SetValue(target, existing); continue; }
                 }
-                if (depth == 0) continue;
+                // A place the part lays out its own parts in is one of its own at any depth, with a rect transform.
+                if (depth == 0 && type != typeof(Transform)) continue;
                 var part = Part(type, original ? Originals(target) : target.transform, field.Name);
                 field.SetValue(target, part);
                 if (PartCompanions.TryGetValue(type.Name, out var companions) || PartCompanions.TryGetValue(target.GetType().Name + "." + field.Name, out companions))
@@ -204,7 +207,28 @@ namespace Player
                 foreach (var held in ((Component)part).GetComponents<MonoBehaviour>()) FillPart(held, scene, players, depth - 1);
             }
             FillSerializedFields(target, players == null ? scene : scene.Where(c => Shared.Contains(c.GetType())).ToList());
+            // A row of parts holds its first ones, in the region that lays the row out.
+            foreach (var field in fields)
+                if (Rows.TryGetValue(target.GetType().Name + "." + field.Name, out var row) && ((System.Collections.ICollection)field.GetValue(target)).Count == 0)
+                {
+                    var kind = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                    var parent = row.region == null ? target.transform : (Transform)fields.Single(f => f.Name == row.region).GetValue(target);
+                    var parts = Array.CreateInstance(kind, row.count);
+                    for (int i = 0; i < row.count; i++) parts.SetValue(Part(kind, parent, field.Name + "_" + i), i);
+                    field.SetValue(target, field.FieldType.IsArray ? parts : Activator.CreateInstance(field.FieldType, parts));
+                    foreach (var part in parts.OfType<MonoBehaviour>()) FillPart(part, scene, players, Math.Max(depth - 1, 0));
+                }
         }
+
+        /// <summary>
+        /// The rows of parts a part holds (by the part's type and field): how many, and the region they stand in (none: the
+        /// part itself). A row of icons holds its first, which the code copies to show more.
+        /// </summary>
+        private static readonly Dictionary<string, (int count, string region)> Rows = new Dictionary<string, (int, string)>
+        {
+            { "WeakResistRetreatBar.weaknessIcons", (1, "weaknessRegion") },
+            { "WeakResistRetreatBar.resistIcons", (1, "resistRegion") },
+        };
 
         /// <summary>
         /// Where a scene's prefabs and templates are kept: an inactive object under its root, so that each original is

@@ -282,10 +282,11 @@ namespace Game.Tests
         // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
-        // the Lightning attack, taken from the card's own menu once its prompt is answered, whose damage shows on the
-        // opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench creature takes its spot and holds it; a retreat
-        // swaps the active creature with the bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer
-        // the attack prompt closed (job 49).
+        // the Lightning attack, taken from the card's own menu (a tap on the card) once its prompt is answered, whose damage
+        // shows on the opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench
+        // creature takes its spot and holds it; a retreat from the menu swaps the active creature with the bench one, or,
+        // with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer the attack
+        // prompt closed (job 49). No exception is logged in the Match scene.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -294,6 +295,8 @@ namespace Game.Tests
             deck["st1_1"] = 3;
             deck["st1_2"] = 1;
             deck["st1_5"] = 3;
+            var thrown = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match") thrown.Add(text + stack); };
             SceneBuilding.MatchInScene();
             var info = NetworkMatchController.currentMatchInfo;
             var board = info.GetBoardState();
@@ -301,6 +304,10 @@ namespace Game.Tests
             var me = manager.board.GetPlayer(PlayerID.LOCAL);
             Card3D C(CardEntity e) => manager.GetCard(e.entityID);
             void Settle(System.Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            var menu = manager.attackOverlay;
+            var tap = new TouchInfo(Vector3.zero, null, false);
+            bool Usable(CardActionOption option) => option.ButtonTransform.GetComponent<UnityEngine.UI.Button>().interactable;
+            void Tap(Card3D card) { card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
             var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").ToList();
             var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
             var stage1 = board.p1Hand.Single(c => c.cardSourceID == "st1_2");
@@ -328,11 +335,14 @@ namespace Game.Tests
             Assert.Equal(taken, CardInfo.Get(opponent.entityID).damageCounters);
 
             C(energy).SetOwnership(active, gainedFromDrop: true);
-            Settle(() => energy.parent == basics[0] && C(energy).owner == active);
+            Settle(() => energy.parent == basics[0] && C(energy).owner == active && !active.AreAttachmentsBusy());
             Assert.Equal("{Y}", active.cardInfo.totalEnergy);
             Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
-            // From the card's own menu: with energy left in the hand it asks first, and yes takes the attack.
-            Assert.False(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
+            // From the card's own menu, where only the paid attack is usable: with energy left in the hand it asks first, and
+            // yes takes the attack; its damage effect goes to the board's FX layer.
+            Tap(active);
+            menu.AttackOptions.Single(Usable).OnClick();
+            Assert.False(menu.isOpen);
             Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
@@ -342,7 +352,9 @@ namespace Game.Tests
             C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);
             Settle(() => stage1.currentPos == BoardPos.P1Bench && C(basics[1]).owner == C(stage1));
             Assert.Same(me.bench, C(stage1).owner);
-            MatchUserOperations.Retreat();
+            Tap(active);
+            Assert.True(Usable(menu.RetreatOption));
+            menu.RetreatOption.OnClick();
             Settle(() => board.p1Active == stage1 && C(stage1).owner == me.active);
             Assert.Same(me.bench, active.owner);
             Assert.Same(active, C(energy).owner);
@@ -368,6 +380,7 @@ namespace Game.Tests
             Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => sent.Count(op => op == "EndTurn@") == endTurns + 1, 20));
+            Assert.Empty(thrown);
         }
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order

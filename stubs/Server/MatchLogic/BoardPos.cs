@@ -8,7 +8,7 @@ namespace MatchLogic
         P2Deck, OPPONENT_DECK = P2Deck, OPPONENT_BASE = P2Deck,
         P1Hand, HAND_LOCAL = P1Hand, LocalHand = P1Hand, HAND0 = P1Hand,
         P2Hand, HAND_OPPONENT = P2Hand, RemoteHand = P2Hand,
-        P1FocusA, PLAYER1_ACTIVE = P1FocusA, ACTIVE1 = P1FocusA, ACTIVE_LOCAL = P1FocusA, LOCAL_ACTIVESPOT = P1FocusA, BattlePlayerSlot1 = P1FocusA, ACTIVE = P1FocusA,
+        P1FocusA, PLAYER1_ACTIVE = P1FocusA, ACTIVE1 = P1FocusA, ACTIVE_LOCAL = P1FocusA, LOCAL_ACTIVESPOT = P1FocusA, BattlePlayerSlot1 = P1FocusA, ACTIVE = P1FocusA, ActiveDaldedor = P1FocusA,
         P2FocusA, PLAYER2_ACTIVE = P2FocusA, ACTIVE2 = P2FocusA, ACTIVE_OPPONENT = P2FocusA, REMOTE_ACTIVESPOT = P2FocusA, BattlePlayerSlot2 = P2FocusA,
         P1Bench, LOCAL_BENCH = P1Bench, BENCH_LOCAL = P1Bench, BenchPlayerSlot1 = P1Bench, BENCH = P1Bench,
         P2Bench, REMOTE_BENCH = P2Bench, BENCH_OPPONENT = P2Bench, OPPONENT_BENCH = P2Bench, BenchPlayerSlot2 = P2Bench,
@@ -25,9 +25,9 @@ namespace MatchLogic
         Resistance,
         Player, PLAYER_LOCAL = Player, A2 = Player,
         Opponent, PLAYER_OPPONENT = Opponent, B2 = Opponent,
-        // ACTIVE and BENCH name the local player's (player 1's) spots, as the client compares a card's position with them.
+        // ACTIVE, ActiveDaldedor and BENCH name the local player's (player 1's) spots, as the client compares a card's position with them.
         // Distinct: owner-relative, either-player or unknown spots; PENDING_OPPONENT shares a switch with PENDING_LOCAL.
-        ActiveDaldedor, Tool, EVENT_DECK, PRIZE, PRIZES, PRIZE_LOSER, SECRET, PRIVATE_PILE, PENDING_OPPONENT,
+        Tool, EVENT_DECK, PRIZE, PRIZES, PRIZE_LOSER, SECRET, PRIVATE_PILE, PENDING_OPPONENT,
         InvalidPosition = -1, Invalid = InvalidPosition, INVALID = InvalidPosition
     }
 }

@@ -222,12 +222,13 @@ namespace Player
 
         /// <summary>
         /// The rows of parts a part holds (by the part's type and field): how many, and the region they stand in (none: the
-        /// part itself). A row of icons holds its first, which the code copies to show more.
+        /// part itself). A row of icons holds its first, which the code copies to show more; the emote wheel holds its slots.
         /// </summary>
         private static readonly Dictionary<string, (int count, string region)> Rows = new Dictionary<string, (int, string)>
         {
             { "WeakResistRetreatBar.weaknessIcons", (1, "weaknessRegion") },
             { "WeakResistRetreatBar.resistIcons", (1, "resistRegion") },
+            { "LandscapeEmoteWheel.options", (4, null) },
         };
 
         /// <summary>

@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 45, 46, 48, 50 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
+    // Jobs 45-48, 50, 51, 53 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
     // by the server stand-in's matchmaking, in the Match scene as the player builds it (MatchManager, board and menus).
     public class MatchCardTests : EngineTest
     {
@@ -285,8 +285,9 @@ namespace Game.Tests
         // the Lightning attack, taken from the card's own menu (a tap on the card) once its prompt is answered, whose damage
         // shows on the opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench
         // creature takes its spot and holds it; a retreat from the menu swaps the active creature with the bench one, or,
-        // with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer the attack
-        // prompt closed (job 49). No exception is logged in the Match scene.
+        // with two on the bench, asks which one; an emote sent from the wheel comes back as the opponent's (job 51); ending
+        // the turn with a move left asks first, in the drawer the attack prompt closed (job 49). No exception is logged in
+        // the Match scene.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -370,6 +371,15 @@ namespace Game.Tests
             Assert.Equal(chosen, board.p1Active.entityID);
             Settle(() => manager.GetCard(chosen).owner == me.active);
             Assert.Same(me.bench, C(stage1).owner);
+
+            // The avatar panel's emote button opens the wheel, one of its emotes is sent, and the server's echo shows the
+            // opponent's avatar with it.
+            var opponentAvatar = (BIO_AvatarView)typeof(BIO_HUD_AvatarDisplay).GetField("opponentAvatarView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager.AvatarDisplay);
+            Assert.False(opponentAvatar.currentlyVisible);
+            manager.AvatarDisplay.EmoteButtonClicked();
+            Object.FindObjectsOfType<EmoteWheelOption>()[1].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => opponentAvatar.currentlyVisible, 40, 0.05f));
+            Assert.Contains("SendEmote:happy@", sent);
 
             // Ending the turn with energy left to attach (and an attack left, where the active creature holds its energy)
             // asks first (the drawer's message, its don't-ask-again toggle and its yes button); yes sends the EndTurn.

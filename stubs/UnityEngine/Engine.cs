@@ -364,7 +364,9 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { c.m_Stack.Push(nested); continue; }
                 c.m_Wait = y;
                 c.m_ResumeFrame = Time.frameCount + 1;
-                if (y is WaitForSeconds w) c.m_ResumeTime = Time.s_Time + w.m_Seconds;
+                // WaitForSeconds keeps to the scripts' own clock, Time.time (a float), as the engine does: a script that compares Time.time
+                // with the same sum sees the wait end on the same frame.
+                if (y is WaitForSeconds w) c.m_ResumeTime = Time.time + w.m_Seconds;
                 else if (y is WaitForEndOfFrame) c.m_ResumeFrame = Time.frameCount;
                 return;
             }
@@ -377,7 +379,7 @@ namespace UnityEngine
             if (endOfFrame || Time.frameCount < c.m_ResumeFrame) return false;
             switch (c.m_Wait)
             {
-                case WaitForSeconds _: return Time.s_Time + 1e-5 >= c.m_ResumeTime;
+                case WaitForSeconds _: return Time.time >= c.m_ResumeTime;
                 case Coroutine other: return other.m_Done;
                 case AsyncOperation op: return op.isDone;
                 default: return true;

@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 45, 46, 48, 50 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
+    // Jobs 45-48, 50, 51, 53 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
     // by the server stand-in's matchmaking, in the Match scene as the player builds it (MatchManager, board and menus).
     public class MatchCardTests : EngineTest
     {
@@ -282,10 +282,12 @@ namespace Game.Tests
         // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
         // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
         // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
-        // the Lightning attack, taken from the card's own menu once its prompt is answered, whose damage shows on the
-        // opponent's active creature; an evolution dropped on the bench creature takes its spot and holds it; a retreat
-        // swaps the active creature with the bench one, or, with two on the bench, asks which one; ending the turn with a move left asks first, in the drawer
-        // the attack prompt closed (job 49).
+        // the Lightning attack, taken from the card's own menu (a tap on the card) once its prompt is answered, whose damage
+        // shows on the opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench
+        // creature takes its spot and holds it; a retreat from the menu swaps the active creature with the bench one, or,
+        // with two on the bench, asks which one; an emote sent from the wheel comes back as the opponent's (job 51); ending
+        // the turn with a move left asks first, in the drawer the attack prompt closed (job 49). No exception is logged in
+        // the Match scene.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -294,6 +296,8 @@ namespace Game.Tests
             deck["st1_1"] = 3;
             deck["st1_2"] = 1;
             deck["st1_5"] = 3;
+            var thrown = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match") thrown.Add(text + stack); };
             SceneBuilding.MatchInScene();
             var info = NetworkMatchController.currentMatchInfo;
             var board = info.GetBoardState();
@@ -301,6 +305,10 @@ namespace Game.Tests
             var me = manager.board.GetPlayer(PlayerID.LOCAL);
             Card3D C(CardEntity e) => manager.GetCard(e.entityID);
             void Settle(System.Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            var menu = manager.attackOverlay;
+            var tap = new TouchInfo(Vector3.zero, null, false);
+            bool Usable(CardActionOption option) => option.ButtonTransform.GetComponent<UnityEngine.UI.Button>().interactable;
+            void Tap(Card3D card) { card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
             var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").ToList();
             var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
             var stage1 = board.p1Hand.Single(c => c.cardSourceID == "st1_2");
@@ -328,21 +336,27 @@ namespace Game.Tests
             Assert.Equal(taken, CardInfo.Get(opponent.entityID).damageCounters);
 
             C(energy).SetOwnership(active, gainedFromDrop: true);
-            Settle(() => energy.parent == basics[0] && C(energy).owner == active);
+            Settle(() => energy.parent == basics[0] && C(energy).owner == active && !active.AreAttachmentsBusy());
             Assert.Equal("{Y}", active.cardInfo.totalEnergy);
             Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
-            // From the card's own menu: with energy left in the hand it asks first, and yes takes the attack.
-            Assert.False(active.TryUseAction(active.cardInfo.activeUsableActions.Single()));
+            // From the card's own menu, where only the paid attack is usable: with energy left in the hand it asks first, and
+            // yes takes the attack; its damage effect goes to the board's FX layer.
+            Tap(active);
+            menu.AttackOptions.Single(Usable).OnClick();
+            Assert.False(menu.isOpen);
             Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             Assert.Equal(("confirm_attack_header", "Global_No"), (RainierManager.instance.genericModalDrawer.Drawer.transform.Find("Panel/Title").GetComponent<TMPro.TMP_Text>().text, RainierManager.instance.genericModalDrawer.Drawer.BottomButtons[0].GetComponentInChildren<TMPro.TMP_Text>().text));
             Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
+            Assert.Contains(FXManager.instance._board3dViewController.BoardFX.transform.Find("MaskObject/RenderTexture_FX_Anchor").Cast<Transform>(), fx => fx.name.StartsWith("BoardInteraction_Damage"));
 
             C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);
             Settle(() => stage1.currentPos == BoardPos.P1Bench && C(basics[1]).owner == C(stage1));
             Assert.Same(me.bench, C(stage1).owner);
-            MatchUserOperations.Retreat();
+            Tap(active);
+            Assert.True(Usable(menu.RetreatOption));
+            menu.RetreatOption.OnClick();
             Settle(() => board.p1Active == stage1 && C(stage1).owner == me.active);
             Assert.Same(me.bench, active.owner);
             Assert.Same(active, C(energy).owner);
@@ -358,6 +372,15 @@ namespace Game.Tests
             Assert.Equal(chosen, board.p1Active.entityID);
             Settle(() => manager.GetCard(chosen).owner == me.active);
             Assert.Same(me.bench, C(stage1).owner);
+
+            // The avatar panel's emote button opens the wheel, one of its emotes is sent, and the server's echo shows the
+            // opponent's avatar with it.
+            var opponentAvatar = (BIO_AvatarView)typeof(BIO_HUD_AvatarDisplay).GetField("opponentAvatarView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager.AvatarDisplay);
+            Assert.False(opponentAvatar.currentlyVisible);
+            manager.AvatarDisplay.EmoteButtonClicked();
+            Object.FindObjectsOfType<EmoteWheelOption>()[1].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => opponentAvatar.currentlyVisible, 40, 0.05f));
+            Assert.Contains("SendEmote:happy@", sent);
 
             // Ending the turn with energy left to attach (and an attack left, where the active creature holds its energy)
             // asks first (the drawer's message, its don't-ask-again toggle and its yes button); "no" (the drawer's bottom
@@ -377,6 +400,7 @@ namespace Game.Tests
             Settle(() => sent.Count(op => op == "EndTurn@") == endTurns + 1 && drawer.IsClosed);
             Engine.RunFrames(20);
             Assert.Equal(endTurns + 1, sent.Count(op => op == "EndTurn@"));
+            Assert.Empty(thrown);
         }
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order

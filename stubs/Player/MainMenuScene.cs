@@ -15,7 +15,9 @@ namespace Player
         /// </summary>
         public static MainMenuController BuildMainMenuScene(bool landscape)
         {
-            var root = new GameObject("MainMenu", typeof(RectTransform));
+            // The scene's event system, and the hub standing on its canvas.
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var root = new GameObject("MainMenu", typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
             root.SetActive(false);
             var menu = root.AddComponent<MainMenuController>();
             var navigation = new GameObject("Navigation", typeof(RectTransform));
@@ -35,13 +37,36 @@ namespace Player
             var playScreen = new GameObject("PlayScreen", typeof(RectTransform));
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
-            var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber) }
+            var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
+                    typeof(CardFiltersDataManager) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 
-            var parts = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(others.SelectMany(o => o.GetComponentsInChildren<MonoBehaviour>(true))).ToList();
-            var sceneObjects = parts.Concat(GameManager.instance ? GameManager.instance.GetComponentsInChildren<ManagerBase>(true) : Array.Empty<ManagerBase>()).ToList();
-            foreach (var part in parts) FillSerializedFields(part, sceneObjects);
+            var named = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(others.SelectMany(o => o.GetComponentsInChildren<MonoBehaviour>(true))).ToList();
+            var managers = GameManager.instance ? GameManager.instance.GetComponentsInChildren<ManagerBase>(true) : Array.Empty<ManagerBase>();
+            var overlays = managers.OfType<OverlayManager>().FirstOrDefault();
+            // The scene's own parts (the named ones, the kept managers and the game's scripts that the hub's controller and its
+            // overlay manager hold) are shared by every field of their type; any other part (a text, a button) is each field's own.
+            Shared.Clear();
+            Shared.UnionWith(named.Concat<MonoBehaviour>(managers).Select(c => c.GetType()));
+            Shared.UnionWith(new[] { typeof(MainMenuController), typeof(OverlayManager) }.SelectMany(SerializedFields).Select(f => Kind(f.FieldType, f.Name))
+                .Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MainMenuController).Assembly));
+            var scene = named.Concat<MonoBehaviour>(managers).ToList();
+            // The overlay manager is kept across scenes; its overlays and other parts are the hub's (they start once the hub's
+            // controller is there and go with the hub's scene), built with the hub under its own overlay holder.
+            if (overlays)
+            {
+                var kept = overlays.transform.Cast<Transform>().ToList();
+                overlays.gameObject.SetActive(false);
+                FillPart(overlays, scene, null, PartDepth);
+                var holder = new GameObject("Overlays", typeof(RectTransform)).transform;
+                holder.SetParent(root.transform, false);
+                foreach (var part in overlays.transform.Cast<Transform>().Except(kept).ToList()) part.SetParent(holder, false);
+                overlays.gameObject.SetActive(true);
+            }
+            foreach (var part in named) FillPart(part, scene, null, PartDepth);
+            // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
+            SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

@@ -110,6 +110,7 @@ namespace Player
         /// <summary>The results scene: the results overlay, its return button wired to Continue as the prefab holds it.</summary>
         public static MatchResultsScreenOverlay BuildMatchResultsScene()
         {
+            Shared.Clear();
             var root = new GameObject("MatchResults", typeof(RectTransform));
             root.SetActive(false);
             var overlay = root.AddComponent<MatchResultsScreenOverlay>();
@@ -138,12 +139,13 @@ namespace Player
         /// <summary>
         /// What a match scene part's object holds beside it (by the part's type, or by the field that names it), which the
         /// code gets with GetComponent: a localized text's text, the coin flip overlay's own animator, and the show/hide
-        /// controller of its counters.
+        /// controller of its counters; an expandable filter group's header button.
         /// </summary>
         private static readonly Dictionary<string, Type[]> PartCompanions = new Dictionary<string, Type[]>
         {
             { nameof(LANNOLIX.Localization.LocText), new[] { typeof(TMPro.TextMeshProUGUI) } },
             { nameof(CoinFlipOverlay), new[] { typeof(Animator) } },
+            { nameof(ExpandableFilterGroupParts), new[] { typeof(UnityEngine.UI.Button) } },
             { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
@@ -169,16 +171,16 @@ namespace Player
             foreach (var field in fields)
             {
                 var type = field.FieldType;
-                if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
-                if ((type = Kind(type, field.Name)) == null) continue;
+                if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type) || ScenePrefabs.ContainsKey(field.DeclaringType.Name + "." + field.Name)) continue;
+                if ((type = FieldKind(target, field)) == null) continue;
                 if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
-                bool original = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
+                bool original = IsOriginal(field.Name);
                 if (script && !original)
                 {
                     var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
                     var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
-                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c) && (players == null || Shared.Contains(c.GetType())));
+                        .Where(c => type.IsInstanceOfType(c) && scene.Contains(c) && (Shared.Count == 0 || Shared.Contains(c.GetType())));
                     var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
                     if (existing) { field.SetValue(target, existing); continue; }
                 }
@@ -192,7 +194,7 @@ namespace Player
                 // The part and the scripts its object holds with it.
                 foreach (var held in ((Component)part).GetComponents<MonoBehaviour>()) FillPart(held, scene, players, depth - 1);
             }
-            FillSerializedFields(target, players == null ? scene : scene.Where(c => Shared.Contains(c.GetType())).ToList());
+            FillSerializedFields(target, Shared.Count == 0 ? scene : scene.Where(c => Shared.Contains(c.GetType())).ToList());
         }
 
         /// <summary>
@@ -225,7 +227,10 @@ namespace Player
                 if (req.m_Type0 is Type required && required.IsAbstract && !go.GetComponent(required))
                     go.AddComponent(required.Assembly.GetTypes().Where(t => required.IsAssignableFrom(t) && !t.IsAbstract)
                         .OrderByDescending(t => t.Name.Zip(type.Name, (a, b) => a == b).TakeWhile(same => same).Count()).First());
-            return go.GetComponent(type) ?? go.AddComponent(type);
+            var component = go.GetComponent(type) ?? go.AddComponent(type);
+            // A scroll view holds its viewport and, in it, its content.
+            if (component is UnityEngine.UI.ScrollRect scroll) scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
+            return component;
         }
 
     }

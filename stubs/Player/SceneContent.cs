@@ -49,12 +49,14 @@ namespace Player
             var screen = new GameObject("StartupScreen").AddComponent<StartupScreenText>();
             SetField(screen, "versionText", new GameObject("VersionText").AddComponent<TMPro.TextMeshProUGUI>());
             SetField(screen, "loadingText", new GameObject("LoadingText").AddComponent<TMPro.TextMeshProUGUI>());
-            var message = new GameObject("SimpleMessage").AddComponent<SimpleMessage>();
-            SetField(screen, "_simpleMessage", message);
             screen._startupLoc = new GameObject("StartupLocalization").AddComponent<LANNOLIX.Localization.StartupLocalization>();
 
             var root = new GameObject("GameManager");
             root.SetActive(false);
+            // The message box is kept across scenes with the GameManager: the log-out and account notices open it in the hub.
+            var message = new GameObject("SimpleMessage").AddComponent<SimpleMessage>();
+            message.transform.SetParent(root.transform, false);
+            SetField(screen, "_simpleMessage", message);
             var gameManager = root.AddComponent<GameManager>();
             gameManager.startupScreenText = screen;
             foreach (var type in StartupManagerTypes())
@@ -71,8 +73,9 @@ namespace Player
             // So does the main-thread dispatcher that server callbacks are queued on (kept across scenes).
             new GameObject("Dispatcher").AddComponent<UnityMainThreadDispatcher>();
             GiveDebugLayoverPrefab(root.GetComponentInChildren<DebugManager>(true));
-            var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).Append(message).ToList();
-            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList()) FillSerializedFields(component, sceneObjects);
+            var sceneObjects = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(screen.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            // The overlay manager's overlays are the hub's: they are built with the hub (BuildMainMenuScene).
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => !(c is OverlayManager)).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);
             var languagePanel = (Component)typeof(LoginManager).GetField("_languageAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
             // One button for each language whose data ships.
@@ -114,12 +117,42 @@ namespace Player
             // Parts of the start-up scene itself, built from their data file in place.
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
+            { "ContentItemGrantingOverlay.boosterRewardTemplate", "Prefabs/BoosterReward" },
+            // The hub's own modal drawers, built as the generic one.
+            { "ConsentFlow.noMigrationConfirmation", "Prefabs/ModalDrawer" },
+            { "HUBProfileController._modalDrawer", "Prefabs/ModalDrawer" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup" };
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer" };
+
+        /// <summary>
+        /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
+        /// or its kind named most like the field, is not the one the scene holds (none: the scene leaves the field empty).
+        /// </summary>
+        private static readonly Dictionary<string, Type> FieldKinds = new Dictionary<string, Type>
+        {
+            // The friends tab reaches the scene's managers and the platform's services through these.
+            { "FriendsHUBScreenController.componentReferenceProvider", typeof(_Rainier.Scripts.Utils.ReferenceProvider.SingletonComponentReferenceProvider) },
+            { "FriendsHUBScreenController.serviceReferenceProvider", typeof(_Rainier.Scripts.Utils.ReferenceProvider.PlatformServiceProvider) },
+            { "FriendsHUBScreenController.sceneReferenceProvider", null }, // the friend notification monitor is not in the main menu
+            // A category selector's default tab is one of its own category tabs.
+            { "BasicCategorySelector.defaultTab", typeof(CardCategoryOption) },
+            // The booster reward's 3D pack is art, which does not ship.
+            { "ContentItemRewardController_Booster.assetTemplate", null },
+            // The collection filters' card group (the energy group has its own prefab).
+            { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+        };
+
+        /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>
+        private static Type FieldKind(object holder, FieldInfo field)
+        {
+            for (var type = holder.GetType(); type != null; type = type.BaseType)
+                if (FieldKinds.TryGetValue(type.Name + "." + field.Name, out var kind)) return kind;
+            return Kind(field.FieldType, field.Name);
+        }
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
         private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>
@@ -176,13 +209,13 @@ namespace Player
                         && mapType.GetGenericArguments() is var kv && kv.Length >= 2 && kv[0].IsEnum && typeof(UnityEngine.Object).IsAssignableFrom(kv[1]))
                         // A map from a kind to its object holds one entry for every kind.
                         foreach (var kind in Enum.GetValues(kv[0]))
-                            map[kind] = Value(field.Name + "_" + kind, kv[1], null, owner, sceneObjects, depth);
+                            map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, null, owner, sceneObjects, depth) : null;
                     if (part is System.Collections.IEnumerable) continue;
                     if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
                 }
-                if (field.GetValue(target) as UnityEngine.Object || (type = Kind(type, field.Name)) == null) continue;
+                if (field.GetValue(target) as UnityEngine.Object || (type = FieldKind(target, field)) == null) continue;
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
                 if (value) field.SetValue(target, value);
             }
@@ -201,7 +234,9 @@ namespace Player
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 value = Placeholder(name, type, owner);
-                if (value is MonoBehaviour placeholder && depth < FillDepth) Fill(placeholder, placeholder.transform, sceneObjects, depth + 1);
+                // The placeholder and the scripts its object holds with it (those it requires).
+                if (value is MonoBehaviour placeholder && depth < FillDepth)
+                    foreach (var held in placeholder.GetComponents<MonoBehaviour>()) Fill(held, placeholder.transform, sceneObjects, depth + 1);
             }
             else if (type.GetConstructor(Type.EmptyTypes) != null)
                 value = (UnityEngine.Object)Activator.CreateInstance(type);
@@ -212,16 +247,20 @@ namespace Player
 
         /// <summary>
         /// The kind of object a field of this type holds in a scene: the type itself, or for an abstract script or asset
-        /// type, its kind whose name has most of the field's words (none if it has no kind).
+        /// type or a prefab or template script field, its kind whose name has most of the field's words (the type itself first;
+        /// none if it has no kind).
         /// </summary>
         private static Type Kind(Type type, string field)
         {
-            if (!type.IsAbstract) return type;
+            if (!type.IsAbstract && (!IsOriginal(field) || !typeof(MonoBehaviour).IsAssignableFrom(type))) return type;
             if (!typeof(MonoBehaviour).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
             var words = System.Text.RegularExpressions.Regex.Matches(field, "[A-Za-z][a-z]+").Select(m => m.Value.ToLowerInvariant()).ToList();
             return type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
-                .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
+                .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t != type).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
         }
+
+        /// <summary>A field named as a prefab or a template holds the original that the code copies.</summary>
+        private static bool IsOriginal(string field) => field.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
 
         /// <summary>A prefab shipped as a data file, its parts filled in turn and pointing at each other.</summary>
         private static UnityEngine.Object LoadPrefab(string file, Type type, int depth)
@@ -247,8 +286,10 @@ namespace Player
         {
             var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
-            go.transform.SetParent(parent, false);
+            go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
+            go.SetActive(IsOriginal(name));
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
+            if (PartCompanions.TryGetValue(type.Name, out var companions)) foreach (var companion in companions) go.AddComponent(companion);
             return component ? component : go;
         }
 

@@ -48,9 +48,18 @@ namespace Game.Tests
             Assert.IsType<MainMenuNavigation_L>(menu.navigation);
             Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
             Assert.Same(first, GameManager.instance);
+            // Every hub screen is a part of the scene, which the hub's Start initialized (the league tower among them); the
+            // profile's avatar view parts registered with the avatar manager (job 20), so leaving the profile resets its camera.
+            var initialized = typeof(HUBGroupController).GetField("_isInitialized", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var screens = menu.GetComponentsInChildren<HUBScreenController>();
+            Assert.Contains(menu.leagueTowerController, screens);
+            Assert.All(screens, s => Assert.True((bool)initialized.GetValue(s), s.name));
+            Assert.NotNull(AvatarManager.instance.GetAvatarViewParts());
+            AvatarManager.instance.ResetProfileItemsForClose();
 
             // Job 61: a language change (as the settings' language list confirms it) restarts the start, which reaches
             // the hub again in the new language, with its own asset manifest and tables.
+            SceneBuilding.SettleHub();
             LANNOLIX.Localization.LocalizationManager.Instance.localizationSettings.ChangeLanguage("fr");
             first.RestartProject();
             Assert.True(Engine.RunUntil(() => GameManager.instance is GameManager second && second != first && (second.finishedLoading || second.errorCode != null), 5000));

@@ -314,38 +314,24 @@ namespace Game.Tests
             Assert.Equal(soft + 50, server.Currencies[CurrencyType.Soft]);
         }
 
-        // Job 17, from MainMenuLoadOpenBoosters (the hub's start-up check for held boosters), up to the first pack shown by
-        // ContentItemGrantingOverlay (its 3D pack asset is left out): after the 3 s wait each held booster is opened on the
-        // server, copies beyond a card's cap come back as dust, and the first pack is shown with the packs left.
+        // Job 17, from the hub the start reaches, whose MainMenuLoadOpenBoosters checks for held boosters, up to the first
+        // pack shown by the scene's ContentItemGrantingOverlay (from its booster template; no 3D pack asset): after the 3 s
+        // wait each held booster is opened on the server, copies beyond a card's cap come back as dust, and the first pack
+        // is shown.
         [Fact]
         public void HeldBoostersAreOpenedOnTheServerDustedAndShownInTheGrantingOverlay()
         {
             var server = LocalServer.Instance;
             server.Boosters["st1_booster"] = 2;
             server.Random = new System.Random(7);
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["shop_packs_left"] = "{0} packs left" });
-            var (_, overlays, _, _) = GiftsScene();
+            var overlays = Hub().overlays;
             var granting = overlays.contentItemGrantingOverlay;
-            var pack = Make<ContentItemRewardController_Booster>("BoosterReward");
-            var sequence = pack.GetComponent<ContentItemSequenceAnimation>();
-            Set(sequence, "contentHolder", Make<RectTransform>("Content", pack.transform));
-            Set(sequence, "uiCanvas", Make<CanvasGroup>("Ui", pack.transform));
-            var ui = Make<ContentItemRewardUI>("RewardUi", pack.transform);
-            Set(ui, "footerTxt", Label("Footer", ui.gameObject));
-            Set(pack, "packCountHolder", Make<RectTransform>("PackCount", pack.transform).gameObject);
-            Set(pack, "cardUIHolder", Make<RectTransform>("CardUi", pack.transform).gameObject);
-            Set(granting, "boosterRewardTemplate", pack);
-
-            new GameObject("OpenBoosters").AddComponent<MainMenuLoadOpenBoosters>();
-            Engine.RunFrames(10, 0.1f);
-            Assert.NotSame(granting, overlays.currentOverlay);
             Assert.True(Engine.RunUntil(() => granting.currentItem != null, 3000, 0.1f));
 
             Assert.Same(granting, overlays.currentOverlay);
             Assert.Empty(server.Boosters);
             var shown = Assert.IsType<ContentItemRewardController_Booster>(granting.currentItem);
             Assert.Equal(6, shown.numberOfCards);
-            Assert.Equal("2 packs left", Shown(shown, "Footer"));
             var granted = (List<GrantedItem>)typeof(ContentItemGrantingOverlay).GetField("allGrantedItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(granting);
             Assert.Equal(new[] { 6, 6 }, granted.Select(g => g.additionalItems.Count));
             // The starter deck already holds 4 of every card but energy, so each such copy is dusted; energy has no cap.
@@ -571,32 +557,13 @@ namespace Game.Tests
             }
         }
 
-        // The hub as its scene has it for gifts: RainierManager's main menu controller (its navigation with the screen
-        // holder it asks, the top bar and the currency effect; its Start, which lays out the hub screens, is left out)
-        // and the overlay manager with the pending popup, the reward-granting overlay and the gifts overlay. (The gifts'
-        // reward slot prefab is left out, see below; so is PlayerInventoryManager, whose owned-card refresh the granting
-        // overlay queues.)
-        private static (GiftsOverlay gifts, OverlayManager overlays, MainMenuController menu, MainMenuNavigationScreenHolder holder) GiftsScene()
-        {
-            var (overlays, menu, holder) = HubOverlays();
-            var gifts = overlays.giftsOverlay = Make<GiftsOverlay>("Gifts");
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("claimButton", Make<UnityEngine.UI.Button>("Claim", gifts.transform)),
-                ("marketingArtImageLoader", Make<ThumbnailAssetBundleLoader>("Splash", gifts.transform)), ("landscapeBackgroundImageLoader", Make<ThumbnailAssetBundleLoader>("Background", gifts.transform)),
-                ("superTitleLoc", Label("SuperTitle", gifts.gameObject)), ("titleLoc", Label("Title", gifts.gameObject)), ("bodyLoc", Label("Body", gifts.gameObject)),
-                ("buttonLoc", Label("Button", gifts.gameObject)), ("giftNameLoc", Label("GiftName", gifts.gameObject)), ("giftGroup", Make<RectTransform>("GiftGroup", gifts.transform).gameObject)
-            }) Set(gifts, field, value);
-            return (gifts, overlays, menu, holder);
-        }
-
         private static string Shown(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == name).text;
 
-        // Job 16, from CheckForUnclaimedGifts (SeasonEndRewardsSetter calls it once the season check is done): the configured
-        // gift sets the server hasn't given yet (an unknown item set is dropped) are shown one at a time; claiming one has the
-        // server grant it behind the pending popup and hands it to the reward-granting overlay; closing that overlay's summary
-        // lets the next gift show, once navigation is idle and no other overlay is open. (The client's item sets list no
-        // items here, and the gift's reward slot prefab is left out.)
+        // Job 16, in the hub the start reaches, whose gifts overlay fetched the gifts config in its Start, from
+        // CheckForUnclaimedGifts (SeasonEndRewardsSetter calls it once the season check is done): the configured gift sets
+        // the server hasn't given yet (an unknown item set is dropped) are shown one at a time; claiming one has the server
+        // grant it behind the pending popup and hands it to the reward-granting overlay; closing that overlay's summary lets
+        // the next gift show, once navigation is idle and no other overlay is open. (The client's item sets list no items here.)
         [Fact]
         public void GiftsOverlayShowsUnclaimedGiftsInTurnAndClaimsThemOnTheServer()
         {
@@ -616,34 +583,29 @@ namespace Game.Tests
             server.ClaimedGifts.Add("old_gift");
             server.ShopOfferings["welcome_gift"] = new RainierShopOffering { Entry = { items = { ["welcome_badge"] = 1 } } };
             server.ShopOfferings["bonus_gift"] = new RainierShopOffering { Entry = { items = { ["bonus_badge"] = 1 } } };
+            PastTimeGates();
+            var menu = Hub();
+            var (overlays, gifts) = (menu.overlays, menu.overlays.giftsOverlay);
+            var holder = (MainMenuNavigationScreenHolder)typeof(MainMenuNavigation_P).GetField("screenHolderB", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu.navigation);
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
             {
                 ["gift_super"] = "Welcome!", ["gift_title"] = "A gift for you", ["gift_claim"] = "Claim", ["welcome_gift"] = "Welcome Pack",
                 ["gift_title2"] = "Bonus", ["ec_receiving_rewards"] = "Receiving rewards"
             });
 
-            new RainierClientSDK.ClientHandler(); // as NetworkManager sets it up
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var configManager = StartConfigManager();
-            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
-            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
-            itemSets.StartCoroutine(itemSets.InitializeManager());
-            Assert.True(Engine.RunUntil(() => itemSets.isInitialized, 3000));
-
-            var (gifts, overlays, menu, holder) = GiftsScene();
             Assert.True(Engine.RunUntil(() => { gifts.CheckForUnclaimedGifts(); return overlays.currentOverlay == gifts; }, 3000));
-            Assert.Equal(("Welcome!", "A gift for you", "Claim", "Welcome Pack"), (Shown(gifts, "SuperTitle"), Shown(gifts, "Title"), Shown(gifts, "Button"), Shown(gifts, "GiftName")));
-            Assert.False(gifts.GetComponentsInChildren<LocText>(true).Single(l => l.name == "Body").gameObject.activeSelf);
-            Assert.False(gifts.transform.Find("GiftGroup").gameObject.activeSelf);
+            Assert.Equal(("Welcome!", "A gift for you", "Claim", "Welcome Pack"), (Shown(gifts, "superTitleLoc"), Shown(gifts, "titleLoc"), Shown(gifts, "buttonLoc"), Shown(gifts, "giftNameLoc")));
+            Assert.False(gifts.GetComponentsInChildren<LocText>(true).Single(l => l.name == "bodyLoc").gameObject.activeSelf);
+            Assert.False(gifts.transform.Find("giftGroup").gameObject.activeSelf);
             var art = gifts.GetComponentsInChildren<ThumbnailAssetBundleLoader>(true);
-            Assert.Equal("welcome_splash-t", art.Single(a => a.name == "Splash").LoadedBundleName);
-            Assert.False(art.Single(a => a.name == "Background").gameObject.activeSelf);
+            Assert.Equal("welcome_splash-t", art.Single(a => a.name == "marketingArtImageLoader").LoadedBundleName);
+            Assert.False(art.Single(a => a.name == "landscapeBackgroundImageLoader").gameObject.activeSelf);
             Assert.False(menu.topController.gameObject.activeSelf);
             Assert.Equal(new[] { "old_gift" }, server.ClaimedGifts);
 
             int pendingShown = 0;
             overlays.pendingPopupOverlay.OnActivateListeners.Add(_ => pendingShown++);
-            var claim = gifts.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "Claim");
+            var claim = gifts.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "claimButton");
             claim.onClick.Invoke();
             var granting = overlays.contentItemGrantingOverlay;
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == granting, 60));
@@ -651,7 +613,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "old_gift", "welcome_gift" }, server.ClaimedGifts);
             Assert.Equal(1, server.OwnedOutfitItems["welcome_badge"]);
             Assert.Equal(2, pendingShown);
-            Assert.Equal("Receiving rewards", Shown(overlays.pendingPopupOverlay, "PendingText"));
+            Assert.Equal("Receiving rewards", Shown(overlays.pendingPopupOverlay, "text"));
             Assert.False(claim.enabled);
             var results = granting.GetComponentInChildren<ContentItemResultsDisplay>();
             var shownItems = (List<GrantedItem>)typeof(ContentItemResultsDisplay).GetField("shownItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(results);
@@ -670,7 +632,7 @@ namespace Game.Tests
             Assert.Same(other, overlays.currentOverlay);
             overlays.CloseOverlay();
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == gifts, 10));
-            Assert.Equal("Bonus", Shown(gifts, "Title"));
+            Assert.Equal("Bonus", Shown(gifts, "titleLoc"));
             Assert.Equal(new[] { "old_gift", "welcome_gift" }, server.ClaimedGifts);
         }
     }

@@ -65,13 +65,12 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55, from HUBLeagueTowerController.Initialize to SetSeasonTimer (the tower's rank parts are left out, so the tower
-        // isn't populated): the static, time-gated request loads the current season's config, and the season timers count
-        // down to its end; the small play-menu timer shows because fewer than 7 days are left. CheckSeasonEnded, which calls
-        // SetSeasonTimer, never gets past its wait: the rank request's TimeGatedRequest hangs when the stand-in's
-        // SeasonRank.UpdateSeasonRankInfoAsync completes synchronously (reported), so SetSeasonTimer is called here.
+        // Job 55, from the hub the start reaches (MainMenuController.Start initializes the league tower among its screens):
+        // the tower requests the current season (here ending in 4 days) and its rank, populates and can be entered; the
+        // season timers count down to its end, the small play-menu timer shown as fewer than 7 days are left. (The timers
+        // are set by CheckSeasonEnded once the consent flow is done; a first run's terms step is open, so it is called here.)
         [Fact]
-        public void LeagueTowerLoadsTheSeasonAndItsTimersCountDownToItsEnd()
+        public void LeagueTowerLoadsTheSeasonCanBeEnteredAndItsTimersCountDownToItsEnd()
         {
             string folder = Path.Combine(DataFolder, "ServerConfig");
             Directory.CreateDirectory(folder);
@@ -81,34 +80,16 @@ namespace Game.Tests
             season["values"][0]["content"]["endDate"] = DateTime.UtcNow.Date.AddDays(4).ToString("yyyy-MM-dd");
             File.WriteAllText(Path.Combine(folder, "season_1_1.0.json"), season.ToString());
             StandInServer.LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+
+            SceneBuilding.PastTimeGates();
+            var tower = SceneBuilding.Hub().leagueTowerController;
+            Assert.True(tower.CanEnter());
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["global_countdown_timer_dh"] = "{0}d {1}h" });
-
-            new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var configManager = StartConfigManager();
-            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
-
-            TimeLeftDisplay Timer(string name)
-            {
-                var go = new GameObject(name);
-                go.AddComponent<TextMeshProUGUI>();
-                var timer = go.AddComponent<TimeLeftDisplay>();
-                timer.timeLeftText = go.AddComponent<LocText>();
-                return timer;
-            }
-            var tower = new GameObject("LeagueTower", typeof(RectTransform)).AddComponent<HUBLeagueTowerController>();
-            tower.rankDetails = new List<SeasonRankDetails>();
-            tower.seasonImageLoaders = new ThumbnailAssetBundleLoader[0];
-            tower.seasonTimer = Timer("SeasonTimer");
-            tower.playMenuTimer = Timer("PlayMenuTimer");
-            HUBLeagueTowerController.seasonConfigContent = null;
-            tower.Initialize();
-            Assert.False(tower.playMenuTimer.gameObject.activeSelf);
-            Assert.True(Engine.RunUntil(() => HUBLeagueTowerController.seasonConfigContent != null, 3000));
             tower.SetSeasonTimer();
-            Assert.Matches(@"^3d \d+h$", tower.seasonTimer.GetComponent<TextMeshProUGUI>().text);
+            string Shown(TimeLeftDisplay timer) => timer.timeLeftText.GetComponent<TextMeshProUGUI>().text;
+            Assert.Matches(@"^3d \d+h$", Shown(tower.seasonTimer));
             Assert.True(tower.playMenuTimer.gameObject.activeSelf);
-            Assert.Equal(tower.seasonTimer.GetComponent<TextMeshProUGUI>().text, tower.playMenuTimer.GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(Shown(tower.seasonTimer), Shown(tower.playMenuTimer));
         }
 
         // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, and nothing below zero.

@@ -68,15 +68,10 @@ namespace Game.Tests
         [Fact]
         public void VersusScreenShowsBothPlayersThenStartsTheMatchInTheMatchScene()
         {
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
-            Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
+            Hub();
             var decks = new System.Collections.Generic.Dictionary<string, SharedSDKUtils.DeckInfo>();
             RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
             var overlays = OverlayManager.instance;
-            overlays.matchmakingOverlay.gameObject.SetActive(true); // the overlay starts closed, as it does in a scene
-            Engine.Step();
             overlays.matchmakingOverlay.OpenMatchmakingOverlay(new LANNOLIX.UI.PlaySubGroups.MatchmakingOverlayContext { gameplayType = MatchLogic.GameplayType.Casual, gameMode = MatchLogic.GameMode.Standard, deck = decks["starter-deck"] });
             NetworkMatchController.JoinMatchMaking(decks["starter-deck"], MatchLogic.GameplayType.Casual, MatchLogic.GameMode.Standard, "", NetworkMatchController.StartVersusScene);
 

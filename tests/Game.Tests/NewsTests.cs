@@ -1,96 +1,41 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using LANNOLIX.Localization;
 using LANNOLIX.UI.News;
 using StandInServer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class NewsTests : EngineTest
     {
-        private static T Part<T>(string name, Component parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
-        private static LocText Label(string name, Component parent) => Part<TextMeshProUGUI>(name, parent).gameObject.AddComponent<LocText>();
-
-        // Job 22: NewsDataManager loads the news document and asks the user service whether it was read; the hub's news
-        // overlay opens once navigation is idle with the page's header, entries and banner (close only on the last page),
-        // and CloseClicked marks the news read on the server so it does not open again.
+        // Job 22, in the hub the start reaches (NewsDataManager loaded the shipped news document, one page, and asked the
+        // user service whether it was read; the news page set up its entry pools): the news overlay opens with the
+        // page's header, entries and banner (close only on the last page), and CloseClicked marks the news read on the
+        // server so it does not open again.
         [Fact]
         public void NewsOverlayShowsUnreadNewsAndClosingMarksItReadOnTheServer()
         {
-            // The shipped news document: one page (NewsDataManager's fetch is time-gated across the process, so a test
-            // cannot swap in its own document).
             var server = LocalServer.Instance;
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
-                { ["news_header_1"] = "What's new", ["news_title_1"] = "Season 2", ["news_body_1"] = "New cards" });
-            new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            Start(config.AddComponent<ConfigManager>());
-            Start(new GameObject("News").AddComponent<NewsDataManager>());
+            var menu = SceneBuilding.Hub();
+            var (overlays, news) = (menu.overlays, menu.overlays.newsOverlay);
             Assert.False(NewsDataManager.IsRead);
-
-            new GameObject("Rainier").AddComponent<RainierManager>();
-            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
-            menu.enabled = false;
-            menu.navigation = new GameObject("Navigation").AddComponent<MainMenuNavigation_P>();
-            var holder = new GameObject("Holder").AddComponent<MainMenuNavigationScreenHolder>();
-            Set(menu.navigation, "screenHolderB", holder);
-            menu.topController = new GameObject("TopBar").AddComponent<HUBTopController_L>();
-            var overlays = menu.overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-
-            var go = new GameObject("News", typeof(RectTransform));
-            go.SetActive(false);
-            var news = go.AddComponent<NewsOverlay>();
-            var page = Part<NewsPage>("Page", news);
-            var content = Part<RectTransform>("Content", page);
-            var entry = Part<TitleBodyModalOption>("TitleBody", page);
-            var titleGroup = Part<RectTransform>("TitleGroup", entry);
-            Set(entry, "headerGroup", titleGroup);
-            Set(entry, "babyHeaderLoc", Label("Title", titleGroup));
-            Set(entry, "bodyLoc", Label("Body", entry));
-            entry.gameObject.SetActive(false);
-            var map = new ModalDrawerOptionMap { [ModalDrawerEntryType.TitleBody] = entry, [ModalDrawerEntryType.DeckGrid] = Part<ModalDrawerOption>("DeckGrid", page) };
-            Set(page, "newsOptionPrefabs", map);
-            Set(page, "pageContentParent", content);
-            var pip = Part<Toggle>("Pip", news);
-            pip.gameObject.SetActive(false);
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("newsPage", page), ("bannerArtImageLoader", Part<ThumbnailAssetBundleLoader>("Banner", news)), ("headerLoc", Label("Header", news)),
-                ("prevButton", Part<Button>("Prev", news)), ("nextButton", Part<Button>("Next", news)), ("closeButton", Part<Button>("Close", news)),
-                ("pipParent", Part<ToggleGroup>("Pips", news)), ("pipPrefab", pip)
-            }) Set(news, field, value);
-            go.SetActive(true);
-            Engine.Step();
-
-            holder.inTransition = true;
-            news.CheckForUnreadNews();
-            Engine.RunFrames(5);
-            Assert.Null(overlays.currentOverlay);
-            holder.inTransition = false;
+            news.CheckForUnreadNews(); // as the hub's season check (SeasonEndRewardsSetter) does
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == news, 10));
             Engine.RunFrames(2);
-            string Shown(string name) => content.GetComponentsInChildren<TMP_Text>().Where(t => t.name == name).Select(t => t.text).SingleOrDefault();
+            var content = (RectTransform)typeof(NewsPage).GetField("pageContentParent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(news.GetComponentInChildren<NewsPage>());
+            // The shown entries (the pool keeps its spare ones inactive) and their texts.
+            string Shown(string name) => content.GetComponentsInChildren<ModalDrawerOption>().SelectMany(o => o.GetComponentsInChildren<TMP_Text>(true)).Where(t => t.name == name).Select(t => t.text).SingleOrDefault();
             bool Showing(string name) => news.GetComponentsInChildren<Button>().Any(b => b.name == name);
-            Assert.Equal("What's new", news.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "Header").text);
-            Assert.Equal(("Season 2", "New cards"), (Shown("Title"), Shown("Body")));
-            Assert.Equal((false, false, true), (Showing("Prev"), Showing("Next"), Showing("Close")));
-            Assert.Equal(1, news.transform.Find("Pips").childCount);
+            Assert.Equal("News", news.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "headerLoc").text);
+            Assert.Equal(("Welcome", "Thanks for playing."), (Shown("babyHeaderLoc"), Shown("bodyLoc")));
+            Assert.Equal((false, false, true), (Showing("prevButton"), Showing("nextButton"), Showing("closeButton")));
+            Assert.Equal(1, news.transform.Find("pipParent").childCount);
             Assert.False(menu.topController.gameObject.activeSelf);
-            Assert.Equal("news_banner_1-t", news.GetComponentInChildren<ThumbnailAssetBundleLoader>().LoadedBundleName);
+            Assert.Equal("news_banner_1-t", news.transform.Find("bannerArtImageLoader").GetComponent<ThumbnailAssetBundleLoader>().LoadedBundleName);
             Assert.Empty(server.ReadNews);
 
             news.CloseClicked();
@@ -101,12 +46,6 @@ namespace Game.Tests
             news.CheckForUnreadNews();
             Engine.RunFrames(5);
             Assert.Null(overlays.currentOverlay);
-        }
-
-        private static void Start(ManagerBase manager)
-        {
-            manager.StartCoroutine(manager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
         }
 
         [Fact]

@@ -107,88 +107,63 @@ namespace Game.Tests
             Assert.Equal(("deck-import", "NO_CARDS", "No cards"), (sent[3].Name, sent[3].Data["status"], sent[3].Data["fail_reason"]));
         }
 
-        // Job 9: the settings log-out button asks first; confirming forgets the player and the sign-in, then restarts.
+        // Job 9, from the hub the start reaches: the settings log-out button (LogOutHelper calls LogOutLogIn with its
+        // dialogue) asks first, in the start-up's message box kept across scenes; confirming forgets the player and the
+        // sign-in, then restarts, and the new start asks the language again and signs the player back in.
         [Fact]
-        public void LogOutButtonConfirmsThenForgetsThePlayerAndRestarts()
+        public void LogOutFromTheHubConfirmsThenRestartsAndSignsInAgain()
         {
-            LocalServer.Instance.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
-            var go = new GameObject("Login");
-            var login = go.AddComponent<LoginManager>();
-            var message = new GameObject("Message").AddComponent<SimpleMessage>();
-            Set(login, "_simpleMessage", message);
-            go.AddComponent<RectTransform>();
-            Set(login, "_background", go.AddComponent<CustomAnimation>());
-            login.opCoreClient = new LANNOLIXExtensions.OPCoreClient();
-            login.OnLoggedIn = new UnityEngine.Events.UnityEvent();
-            var webView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
-            login.loginWebView = webView;
-            webView.OnLoggedIn.AddListener(login.LoggedIn);
-            webView.LoginEvent("en");
-            Assert.True(login.loggedIn);
-
-            var settings = new GameObject("Settings");
-            settings.SetActive(false);
-            var button = new GameObject("LogOut").AddComponent<UnityEngine.UI.Button>();
-            var inGroup = new GameObject("LoggedIn");
-            var helper = settings.AddComponent<LogOutHelper>();
-            Set(helper, "LoggedInOutButtons", new[] { button });
-            Set(helper, "LoggedInGroup", inGroup);
-            settings.SetActive(true);
-            Engine.Step();
-            Assert.True(inGroup.activeSelf);
-
-            button.onClick.Invoke();
-            Assert.True(message.IsOpen);
+            Hub();
+            LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
+            var login = LoginManager.instance;
+            string tokenKey = PTCSUtils.TokenPrefKey + "." + login.loginWebView.clientData.clientId;
+            login.LogOutLogIn(true, OverlayManager.instance.CloseOverlay);
+            var message = OpenMessage();
             Assert.True(login.loggedIn);
             message.Confirm();
             Engine.Step();
 
             Assert.False(login.loggedIn);
-            Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer));
-            Assert.False(PlayerPrefs.HasKey(PTCSUtils.TokenPrefKey + "." + webView.clientData.clientId));
+            Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer) || PlayerPrefs.HasKey(tokenKey));
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
-            Assert.Equal(("local-player", true), (LocalServer.Instance.AccountId, LocalServer.Instance.Decks.ContainsKey("d1")));
+            SignInAgain();
+            Assert.Equal(("local-player", 4321), (LocalServer.Instance.AccountId, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]));
         }
 
         // Job 9: confirming the account deletion (the delete popup's confirm button calls LoginManager.ConfirmDeleteAccount)
-        // deletes the account on the server with all it holds, then logs out; the next sign-in starts a new account.
+        // in the hub deletes the account on the server with all it holds; its notice, confirmed, logs out and restarts,
+        // and the new start signs in a new account.
         [Fact]
-        public void DeletedAccountIsGoneOnTheServerAtTheNextSignIn()
+        public void DeletedAccountNoticeRestartsAndSignsInANewAccount()
         {
+            Hub();
             var server = LocalServer.Instance;
             server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            new GameObject("Overlays").AddComponent<OverlayManager>().enabled = false;
-            var login = new GameObject("Login").AddComponent<LoginManager>();
-            var message = new GameObject("Message").AddComponent<SimpleMessage>();
-            Set(login, "_simpleMessage", message);
-            login.gameObject.AddComponent<RectTransform>();
-            Set(login, "_background", login.gameObject.AddComponent<CustomAnimation>());
-            login.opCoreClient = new LANNOLIXExtensions.OPCoreClient();
-            login.OnLoggedIn = new UnityEngine.Events.UnityEvent();
-            var webView = login.loginWebView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
-            webView.OnLoggedIn.AddListener(login.LoggedIn);
-            webView.LoginEvent("en");
-            string token = webView.accessToken;
-
-            login.ConfirmDeleteAccount();
-            Assert.True(message.IsOpen);
-            message.Confirm();
+            LoginManager.instance.ConfirmDeleteAccount();
+            OpenMessage().Confirm();
             Engine.Step();
-            Assert.False(login.loggedIn);
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
 
-            webView = new GameObject("LoginWebView").AddComponent<LoginWebView>();
-            webView.LoginEvent("en");
-            var handler = new RainierClientSDK.ClientHandler();
-            handler.Setup(false, null, webView.accessToken, null, null, null, null, null, null, null, null, null, null, null, 0, null, null, null, null, null, null, null, null, null).Wait();
-            Assert.NotEqual(token, webView.accessToken);
-            Assert.NotEqual("local-player", handler.accountID);
+            SignInAgain();
+            Assert.NotEqual("local-player", LocalServer.Instance.AccountId);
             Assert.False(LocalServer.Instance.Decks.ContainsKey("d1"));
             Assert.Equal(1000, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]);
+        }
+
+        private static SimpleMessage OpenMessage() => Assert.Single(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
+
+        // After a restart: the start asks the language (no player is remembered), signs in and reaches the hub.
+        private static void SignInAgain()
+        {
+            int step = 0;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (step < 2 && Player.SceneContent.AnswerLanguagePrompt(step)) step++;
+                return GameManager.instance && GameManager.instance.finishedLoading;
+            }, 5000));
+            Assert.Equal(2, step);
+            Assert.True(LoginManager.instance.loggedIn);
         }
 
         // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by

@@ -93,7 +93,8 @@ namespace StandInServer
         public readonly SeasonState Season = new SeasonState();
         public readonly PrestigeQuery.PrestigeInfo Prestige = new PrestigeQuery.PrestigeInfo();
         public readonly Dictionary<string, TrackedStats> Stats = new Dictionary<string, TrackedStats>();
-        public readonly ExpansionChallengeProfileData ExpansionProfile = new ExpansionChallengeProfileData();
+        // No expansion challenge runs: the profile names none (an empty id, as a server sends it).
+        public readonly ExpansionChallengeProfileData ExpansionProfile = new ExpansionChallengeProfileData { currentExpansionChallengeId = "" };
         public readonly List<string> ClaimedGifts = new List<string>();
         public readonly List<SharedLogicUtils.DataTypes.Consent.ConsentData> Consents = new List<SharedLogicUtils.DataTypes.Consent.ConsentData>();
         public readonly HashSet<string> ReadNews = new HashSet<string>();

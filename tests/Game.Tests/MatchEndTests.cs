@@ -66,7 +66,7 @@ namespace Game.Tests
         }
 
         // Job 55, from the hub the start reaches (MainMenuController.Start initializes the league tower among its screens):
-        // the tower requests the current season (here ending in 4 days) and its rank, populates and can be entered; the
+        // the tower requests the current season (here ending in 4 days) and its rank, populates and is entered; the
         // season timers count down to its end, the small play-menu timer shown as fewer than 7 days are left. (The timers
         // are set by CheckSeasonEnded once the consent flow is done; a first run's terms step is open, so it is called here.)
         [Fact]
@@ -82,8 +82,11 @@ namespace Game.Tests
             StandInServer.LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
 
             SceneBuilding.PastTimeGates();
-            var tower = SceneBuilding.Hub().leagueTowerController;
+            var menu = SceneBuilding.Hub();
+            var tower = menu.leagueTowerController;
             Assert.True(tower.CanEnter());
+            tower.Activate();
+            Assert.True(Engine.RunUntil(() => menu.navigation.currentScreen == tower, 120));
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["global_countdown_timer_dh"] = "{0}d {1}h" });
             tower.SetSeasonTimer();
             string Shown(TimeLeftDisplay timer) => timer.timeLeftText.GetComponent<TextMeshProUGUI>().text;

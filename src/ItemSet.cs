@@ -8,14 +8,14 @@ using SharedLogicUtils.source.DataTypes;
 /// its price, the dates it is offered between and its purchase limit (0 for none).
 /// </summary>
 [Serializable]
-public class ItemSet
+public struct ItemSet
 {
     public string itemSetId;
-    public List<ItemData> itemSet = new List<ItemData>();
+    public List<ItemData> itemSet;
     public string nameLocId;
     public string descriptionLocId;
     public string assetId;
     public ItemCost costs;
-    public DateRange date = new DateRange();
+    public DateRange date;
     public int limited;
 }

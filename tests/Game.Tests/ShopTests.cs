@@ -289,8 +289,8 @@ namespace Game.Tests
             ItemData Item(ItemData.ItemType type, string id, int amount = 1) => new ItemData { itemType = type, clientId = id, serviceId = id, amount = amount };
             Set(itemSets, "_itemSets", new Dictionary<string, ItemSet>
             {
-                ["fire_bundle"] = new ItemSet { itemSetId = "fire_bundle", itemSet = { Item(ItemData.ItemType.Recipe, "deck_fire"), Item(ItemData.ItemType.Booster, "st1_booster", 2) } },
-                ["odd_bundle"] = new ItemSet { itemSetId = "odd_bundle", itemSet = { Item(ItemData.ItemType.Recipe, "deck_unknown") } }
+                ["fire_bundle"] = new ItemSet { itemSetId = "fire_bundle", itemSet = new List<ItemData> { Item(ItemData.ItemType.Recipe, "deck_fire"), Item(ItemData.ItemType.Booster, "st1_booster", 2) } },
+                ["odd_bundle"] = new ItemSet { itemSetId = "odd_bundle", itemSet = new List<ItemData> { Item(ItemData.ItemType.Recipe, "deck_unknown") } }
             });
             HubOverlays();
             ProductItemSummarySlot Slot(string name)

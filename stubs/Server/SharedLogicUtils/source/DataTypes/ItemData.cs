@@ -40,7 +40,7 @@ namespace SharedLogicUtils.source.DataTypes
     }
 
     [Serializable]
-    public class ItemCost
+    public struct ItemCost
     {
         public int soft;
         public int hard;

@@ -33,6 +33,20 @@ namespace UnityEngine
 
         internal Texture2D() { }
 
+        static Texture2D s_White;
+
+        /// <summary>The engine's 4x4 white texture.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (s_White) return s_White;
+                s_White = new Texture2D(4, 4) { name = "UnityWhite" };
+                for (int i = 0; i < 16; i++) s_White.SetPixel(i % 4, i / 4, Color.white);
+                return s_White;
+            }
+        }
+
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
         Color[] Pixels => m_Pixels != null && m_Pixels.Length == width * height ? m_Pixels : (m_Pixels = new Color[Math.Max(0, width * height)]);

@@ -84,8 +84,11 @@ namespace UnityEngine
         public static void Reset()
         {
             s_DestroyQueue.Clear();
-            foreach (var go in s_Objects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+            // An object that a destroyed one's OnDisable or OnDestroy creates (a coroutine host asked for again) goes too,
+            // rather than living on outside the registry.
+            for (int pass = 0; pass < 4 && s_Objects.Exists(go => !go.m_Destroyed); pass++)
+                foreach (var go in s_Objects.ToArray())
+                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
             s_Objects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();

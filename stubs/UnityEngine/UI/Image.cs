@@ -22,7 +22,8 @@ namespace UnityEngine.UI
     {
         public Texture texture { get; set; }
 
-        public override Texture mainTexture => texture;
+        // With no texture the engine draws (and answers) its white texture.
+        public override Texture mainTexture => texture ? texture : Texture2D.whiteTexture;
     }
 
     public class Text : MaskableGraphic

@@ -145,6 +145,26 @@ namespace StandInServer
                 string id = "outfit-" + look.ToString().ToLowerInvariant();
                 Outfits[id] = new Outfit { id = id, collectionID = id, look = look };
             }
+            LoadOutfitItemSets();
+        }
+
+        // The outfit item sets of the shipped item-set database: a set priced in soft or hard currency is sold as a shop
+        // offering of that id; an unpriced one is owned by every player from the start.
+        private void LoadOutfitItemSets()
+        {
+            var sets = ConfigLoader.GetCachedValue<Dictionary<string, JObject>>("item-set-database-avatar_0.0", "itemsets", null) ?? new Dictionary<string, JObject>();
+            foreach (var set in sets)
+            {
+                var items = (set.Value["itemSet"] ?? new JArray()).ToDictionary(item => (string)item["serviceId"], item => (int?)item["amount"] ?? 1);
+                var offering = new RainierShopOffering { shopOfferingId = set.Key, name = (string)set.Value["nameLocId"], Entry = { items = items } };
+                foreach (var (currency, key) in new[] { (CurrencyType.Soft, "soft"), (CurrencyType.Hard, "hard") })
+                    if ((int?)set.Value["costs"]?[key] is int price && price > 0)
+                        offering.PriceEntry[currency] = price.ToString();
+                if (offering.PriceEntry.Count > 0)
+                    ShopOfferings[set.Key] = offering;
+                else
+                    Grant(offering.Entry);
+            }
         }
 
         private void LoadCards()

@@ -114,12 +114,19 @@ namespace Player
             // Parts of the start-up scene itself, built from their data file in place.
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
-            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button).
-            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption")) },
+            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button, purchase cost).
+            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"),
+                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption")) },
+            // Parts of the main menu scene: the profile's outfit editor (colour drawer panels) and the avatar view parts.
+            { "MainMenuController.profileScreenController", "Prefabs/ProfileScreen" },
+            { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
+            { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
+            { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup" };
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup",
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts" };
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
         private static string Slots(params (ModalDrawerEntryType slot, string file)[] files) =>
@@ -184,7 +191,8 @@ namespace Player
                 }
                 if (field.GetValue(target) as UnityEngine.Object || (type = Kind(type, field.Name)) == null) continue;
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
-                if (value) field.SetValue(target, value);
+                // A part never points at itself (a placeholder filled again among a prefab's parts would be its own fallback).
+                if (value && value != (object)target) field.SetValue(target, value);
             }
         }
 

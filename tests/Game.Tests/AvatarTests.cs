@@ -1,4 +1,5 @@
 using System.Linq;
+using SharedLogicUtils.source.DataTypes;
 using SharedSDKUtils;
 using StandInServer;
 using UnityEngine;
@@ -6,34 +7,64 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 58: avatar outfit editing. HUBProfileController.AddToInventory/SaveCustomizations hand the chosen item to the
-    // player inventory's AvatarCustomizationPlayerInventory (the controller's item lists come from the profile scene).
+    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, with the shipped outfit data
+    // (hair and the first hat owned by every player, a hat priced in soft and one in hard currency).
     public class AvatarTests : EngineTest
     {
         [Fact]
-        public void OwnedOutfitItemIsSavedToTheServerAndAnUnownedOneOnlyPreviewed()
+        public void OutfitItemsArePickedBoughtOrRefusedAndTheGenderSwitchReloadsTheLists()
         {
             var server = LocalServer.Instance;
-            server.OwnedOutfitItems["hair_m_015-001"] = 1;
-            server.SignIn("token", null);
-            var db = new GameObject("CardDatabase").AddComponent<CardDatabaseManager>();
-            new GameObject("Config").AddComponent<ConfigManager>();
-            db.StartCoroutine(db.InitializeManager());
-            new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
-            var inventory = new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>();
-            inventory.StartCoroutine(inventory.InitializeManager());
-            Assert.True(Engine.RunUntil(() => inventory.isInitialized, 3000));
-            var outfits = inventory.AvatarCustomizations;
-            outfits.InitializeCurrentOutfit();
-            string outfitId = outfits._currentOutfit.id;
-
-            outfits.SaveAvatarItemToInventoryAndService(AvatarCustomizationType.Hair, "hair_m_015-001");
-            outfits.SaveAvatarItemToInventoryAndService(AvatarCustomizationType.Upper, "upper_m_999-001");
+            Player.SceneContent.StartGame();
+            Engine.Step();
+            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
+            var hub = RainierManager.instance._mainMenuController;
+            var (screen, profile) = (hub.profileScreenController, hub.profileController);
+            Engine.RunFrames(30);
+            hub.navigation.GoToScreen(screen);
+            Engine.RunFrames(30);
+            Assert.Same(screen, hub.navigation.currentScreen);
+            var groups = new[] { "Customize", "Stats" }.Select(n => screen.transform.Find(n).GetComponent<AnimatedSetActive>()).ToArray();
+            screen.ShowStats();
+            Assert.Equal((false, true), (groups[0].currentlyVisible, groups[1].currentlyVisible));
+            screen.ShowCustomizations();
+            Assert.Equal((true, false), (groups[0].currentlyVisible, groups[1].currentlyVisible));
+            string outfitId = RainierClientSDK.Inventory.InventoryService.currentOutfit.id;
+            string Worn(AvatarCustomizationType type) => server.Outfits[outfitId].customizations[type];
+            int Pick(AvatarCustomizationType type, string id)
+            {
+                profile.SelectCategory((int)type);
+                int index = profile.GetSortedCustomizationsForType(type).FindIndex(d => d.ID == id);
+                profile.SelectItemByID(index);
+                return index;
+            }
+            Pick(AvatarCustomizationType.Hat, "hat_m_001-001");
+            Assert.Equal(new[] { "hat_m_none", "hat_m_001-001", "hat_m_002-001", "hat_m_003-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
+            Pick(AvatarCustomizationType.Hair, "hair_m_002-001");
+            profile.SaveCustomizations();
             Engine.RunFrames(10);
+            Assert.Equal(("hat_m_001-001", "hair_m_002-001"), (Worn(AvatarCustomizationType.Hat), Worn(AvatarCustomizationType.Hair)));
 
-            Assert.Equal("hair_m_015-001", server.Outfits[outfitId].customizations[AvatarCustomizationType.Hair]);
-            Assert.False(server.Outfits[outfitId].customizations.ContainsKey(AvatarCustomizationType.Upper));
-            Assert.True(outfits.HasBeenInitialized());
+            // A priced hat: the first tap previews it, the second asks; purchase buys it for its soft price and wears it.
+            var popup = RainierManager.instance.genericModalPopup;
+            long soft = server.Currencies[CurrencyType.Soft];
+            profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_002-001"));
+            Assert.True(profile._purchaseConfirmIsOpen);
+            popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => Worn(AvatarCustomizationType.Hat) == "hat_m_002-001", 300));
+            Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["hat_m_002-001"]));
+            // One priced in hard currency, which the player lacks: refused, nothing charged or granted.
+            profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_003-001"));
+            popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
+            Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
+            Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));
+
+            screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female").isOn = true;
+            Engine.RunFrames(30);
+            Assert.Equal(AvatarLookType.Female, server.CurrentLook);
+            Assert.Equal(new[] { "hat_f_none", "hat_f_001-001", "hat_f_002-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
         }
 
         // Job 59, at AvatarManager.LoadLighting after the manager has placed its avatar groups (InstantiateNecessaryObjects,

@@ -136,6 +136,10 @@ namespace Game.Tests
             var configManager = StartConfigManager();
             Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
             HubOverlays();
+            // The client's item-set database (the shipped documents) has no set of the level's reward.
+            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
+            itemSets.StartCoroutine(itemSets.InitializeManager());
+            Assert.True(Engine.RunUntil(() => itemSets.isInitialized, 3000));
             new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
             var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
             music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
@@ -157,6 +161,10 @@ namespace Game.Tests
                 Set(levelUp, "popupLevelHex", Hex("PopupHex", levelUp.transform));
                 Set(levelUp, "levelUpMessage", Text("Message", levelUp.transform));
                 Set(levelUp, "levelUpMessageVisibilityController", Make<AnimatedSetActive>("MessageShow", levelUp.transform));
+                var motion = Make<ClonedUiAnimator>("Motion", levelUp.transform);
+                Set(motion, "cloneParent", motion.transform);
+                foreach (var (field, value) in new (string, object)[] { ("hexObjToClone", Make<RectTransform>("HexToClone", levelUp.transform).gameObject), ("hexMotionController", motion),
+                    ("targetMotionRect", Make<RectTransform>("Target", hub.transform)), ("socialLevelHex", Hex("SocialHex", hub.transform)) }) Set(levelUp, field, value);
                 foreach (var (field, value) in new (string, object)[]
                 {
                     ("xpFillBar", Make<RectTransform>("Fill", hub.transform)), ("profileXpFillBar", Make<RectTransform>("ProfileFill", hub.transform)),
@@ -175,6 +183,11 @@ namespace Game.Tests
             var handed = (SortedDictionary<int, List<SharedLogicUtils.source.DataTypes.Prestige.LevelRewards>>)typeof(LevelUpTransitionOverlay)
                 .GetField("storedLevelRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(first.GetComponentInChildren<LevelUpTransitionOverlay>(true));
             Assert.Equal("level_3_reward", Assert.Single(handed[3]).ItemSetId);
+            // The reward set the client lacks is skipped: the reward screen is handed no items.
+            var levelUp = first.GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            var shown = typeof(LevelUpTransitionOverlay).GetField("rewardedItems", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(Engine.RunUntil(() => shown.GetValue(levelUp) != null, 600));
+            Assert.Empty((ItemData[])shown.GetValue(levelUp));
             Assert.Equal((3, 50), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
             Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
 

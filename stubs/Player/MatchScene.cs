@@ -226,7 +226,7 @@ namespace Player
                     var prefer = players == null ? null : field.Name.IndexOf("opp", StringComparison.OrdinalIgnoreCase) >= 0 ? players[1] : side ?? players[0];
                     var candidates = (prefer ? prefer.GetComponentsInChildren<MonoBehaviour>(true) : Enumerable.Empty<MonoBehaviour>()).Concat(scene)
                         .Where(c => type.IsInstanceOfType(c) && scene.Contains(c) && (Shared.Count == 0 || Shared.Contains(c.GetType())));
-                    var existing = candidates.FirstOrDefault(c => !fields.Any(f => ReferenceEquals(f.GetValue(target), c)));
+                    var existing = candidates.FirstOrDefault(c => c != target && !fields.Any(f => ReferenceEquals(f.GetValue(target), c))); // a part never points at itself
                     if (existing) { field.SetValue(target, existing); continue; }
                 }
                 // A place the part lays out its own parts in is one of its own at any depth, with a rect transform.

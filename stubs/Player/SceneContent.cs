@@ -127,12 +127,19 @@ namespace Player
             { "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "Prefabs/ModalDrawer" },
             { "LostZoneDisplayCustomView_H.sideDrawerBuilder", "Prefabs/ModalDrawer" },
             { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
-            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button), a server message's long text and the mulligans' page.
-            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LongMessage, "Prefabs/DrawerLongTextOption"), (ModalDrawerEntryType.LandscapeMulligan, "Prefabs/DrawerMulliganOption")) },
+            // Indexed by entry type: the options a confirmation uses (message, preference toggle, button), a server message's long text, the mulligans' page and a purchase's cost.
+            { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LongMessage, "Prefabs/DrawerLongTextOption"), (ModalDrawerEntryType.LandscapeMulligan, "Prefabs/DrawerMulliganOption"),
+                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption")) },
+            // Parts of the main menu scene: the profile's outfit editor (colour drawer panels) and the avatar view parts.
+            { "MainMenuController.profileScreenController", "Prefabs/ProfileScreen" },
+            { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
+            { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
+            { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder" };
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -148,6 +155,8 @@ namespace Player
             { "BasicCategorySelector.defaultTab", typeof(CardCategoryOption) },
             // The booster reward's 3D pack is art, which does not ship.
             { "ContentItemRewardController_Booster.assetTemplate", null },
+            // A reference provider's fallback is another scene's provider, which the scene does not hold.
+            { "ComponentReferenceProvider.fallbackProvider", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
         };
@@ -223,7 +232,8 @@ namespace Player
                 }
                 if (field.GetValue(target) as UnityEngine.Object || (type = FieldKind(target, field)) == null) continue;
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
-                if (value) field.SetValue(target, value);
+                // A part never points at itself (a placeholder filled again among a prefab's parts would be its own fallback).
+                if (value && value != (object)target) field.SetValue(target, value);
             }
         }
 

@@ -286,7 +286,7 @@ namespace Game.Tests
             server.QuestPool.AddRange(new[] { Quest("win", 0), Quest("play", 0), Quest("attack", 0) });
             server.ShopOfferings["quest_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 50 } } };
             long soft = server.Currencies[CurrencyType.Soft];
-            StartToHub();
+            Hub();
             var popup = RainierManager.instance.genericModalPopup.Drawer;
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["quest_win"] = "Win {0}", ["quest_play"] = "Play {0}", ["quest_attack"] = "Attack {0}" });
             var controller = new GameObject("DailyQuests").AddComponent<DailyQuestsController>();

@@ -121,7 +121,7 @@ namespace Game.Tests
         [Fact]
         public void PlayQueuesWithATipShownAndACancelLeavesTheQueue()
         {
-            var hub = StartToHub();
+            var hub = Hub();
             var overlay = OverlayManager.instance.matchmakingOverlay;
             hub.rankedController.Play();
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(overlay) && NetworkMatchController.inMatchQueue, 30));
@@ -144,7 +144,7 @@ namespace Game.Tests
         {
             var cards = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
             cards[cards.Keys.First()]--;
-            var hub = StartToHub();
+            var hub = Hub();
             var popup = RainierManager.instance.genericModalPopup.Drawer;
             hub.rankedController.Play();
             Engine.RunFrames(20);

@@ -47,7 +47,7 @@ namespace Game.Tests
         [Fact]
         public void SettingsScreenChangesResolutionVolumeAndMusicMute()
         {
-            StartToHub();
+            Hub();
             var resolution = ResolutionManager.instance;
             var audio = RainierAudio.instance;
             var popup = RainierManager.instance.genericModalPopup.Drawer;
@@ -109,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void PickedLanguageIsConfirmedThenSavedAndTheGameRestarts()
         {
-            StartToHub();
+            Hub();
             var popup = RainierManager.instance.genericModalPopup.Drawer;
             var group = new GameObject("Languages").AddComponent<LanguageSelectionGroup>();
             var buttons = new Dictionary<string, LanguageSelectionButton>();

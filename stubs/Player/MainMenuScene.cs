@@ -1,5 +1,6 @@
 // Stand-in for the engine's player: builds what the main menu scenes (MainMenu_3, MainMenu_3_Landscape) would hold.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -65,15 +66,49 @@ namespace Player
                 overlays.gameObject.SetActive(true);
             }
             foreach (var part in named) FillPart(part, scene, null, HubPartDepth);
+            // The parts the scene holds switched off until the code opens them.
+            foreach (var holder in root.GetComponentsInChildren<MonoBehaviour>(true))
+                foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name)))
+                    ((Component)field.GetValue(holder))?.gameObject.SetActive(false);
             // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+            WireNavigation(menu, landscape);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;
         }
+
+        /// <summary>
+        /// The hub's navigation buttons, as the scene wires them: the nav bar's back arrow (in its back button's holder) goes to
+        /// the previous screen; the landscape top bar holds one persistent nav button for each screen it switches to (home, the
+        /// play screen shown first, then decks, social (the profile in landscape), shop, league tower and challenge), which the
+        /// bar wires itself; each button's Animator runs the nav button's on/off controller.
+        /// </summary>
+        private static void WireNavigation(MainMenuController menu, bool landscape)
+        {
+            Part<UnityEngine.UI.Button>(menu.globalObjects.navBar.backBtnHolder.transform, "BackButton").onClick.AddListener(menu.navigation.GoToPreviousScreen);
+            if (!landscape) return;
+            var onOff = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/PersistentNavButton");
+            var buttons = new HUBScreenController[] { menu.playScreenController, menu.deckSelectController, menu.profileScreenController, menu.shopScreenController, menu.leagueTowerController, menu.expansionChallengeScreen }
+                .Select(screen =>
+                {
+                    var nav = Part<PersistentNavButtonGroup>(menu.topController.transform, "Nav_" + screen.name);
+                    nav.gameObject.AddComponent<Animator>().runtimeAnimatorController = onOff;
+                    nav.navButton = Part<UnityEngine.UI.Button>(nav.transform, "NavButton");
+                    nav.navDestination = screen;
+                    return nav;
+                }).ToList();
+            SetField(menu.topController, "persistentNavButtons", buttons);
+        }
+
+        /// <summary>
+        /// Hub parts (by holder type and field) that the scene holds switched off: the league tower's season reset overlay,
+        /// which the season check opens, and whose being on tells the check that it opened (the top bar stays hidden).
+        /// </summary>
+        private static readonly HashSet<string> ClosedParts = new HashSet<string> { "LeagueTowerScreenOverlays.seasonResetOverlay" };
 
         private static MainMenuController s_Hub, s_HubReported;
 

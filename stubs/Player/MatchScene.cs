@@ -173,13 +173,14 @@ namespace Player
         /// <summary>
         /// What a match scene part's object holds beside it (by the part's type, or by the field that names it), which the
         /// code gets with GetComponent: a localized text's text, the coin flip overlay's own animator, and the show/hide
-        /// controller of its counters; an expandable filter group's header button.
+        /// controller of its counters; an expandable filter group's header button; the hub's nav bar's canvas, which shows and hides it.
         /// </summary>
         private static readonly Dictionary<string, Type[]> PartCompanions = new Dictionary<string, Type[]>
         {
             { nameof(LANNOLIX.Localization.LocText), new[] { typeof(TMPro.TextMeshProUGUI) } },
             { nameof(CoinFlipOverlay), new[] { typeof(Animator) } },
             { nameof(ExpandableFilterGroupParts), new[] { typeof(UnityEngine.UI.Button) } },
+            { nameof(MainMenuNavBar), new[] { typeof(Canvas) } },
             { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },

@@ -29,69 +29,48 @@ namespace Game.Tests
 {
     public class HubTests : EngineTest
     {
-        // Job 11: the hub's MainMenuController lays out its screens through the portrait navigation on Start; a screen's
-        // Activate (its nav button) is dropped while a transition runs or a screen holds the busy lock (released by
-        // SetHubBusyState, or force-cleared by the watchdog after 10 s); the nav bar shows once a screen is pushed, its back
-        // arrow from two deep, and going home empties the history.
+        // Job 11, from a returning player's hub, by clicks: the top bar's nav buttons open the decks, social (the profile
+        // in landscape), shop and league tower screens, each screen's OnActivate run (the deck list shows the server's
+        // decks); a click while a switch still runs is dropped; the nav bar shows its back arrow from two screens deep,
+        // which goes back a screen, and home (the play button) returns to the play screen. Nothing is logged as an error.
         [Fact]
-        public void HubNavigatesBetweenScreensOnlyWhileNotBusy()
+        public void TopBarOpensTheHubScreensAndBackAndHomeWalkTheTrail()
         {
-            new GameObject("Rainier").AddComponent<RainierManager>();
-            var root = new GameObject("MainMenu", typeof(RectTransform));
-            root.SetActive(false);
-            var menu = root.AddComponent<MainMenuController>();
-            var nav = menu.navigation = Make<MainMenuNavigation_P>("Navigation");
-            var curve = AnimationCurve.Linear(0, 0, 1, 1);
-            nav.inAlpha = nav.inScale = nav.outAlpha = nav.outScale = curve;
-            Set(nav, "inactiveCanvas", Make<Canvas>("Inactive"));
-            var holderA = Make<MainMenuNavigationScreenHolder>("HolderA");
-            Set(nav, "screenHolderA", holderA);
-            Set(nav, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB"));
-            menu.globalObjects = Make<MainMenuGlobalController>("Global");
-            var bar = menu.globalObjects.navBar = Make<MainMenuNavBar>("NavBar");
-            var barCanvas = bar.gameObject.AddComponent<Canvas>();
-            bar.Awake();
-            barCanvas.enabled = false;
-            bar.backBtnHolder = new GameObject("Back");
-            var home = Make<HUBScreenController>("Home", root.transform);
-            var decks = Make<HUBScreenController>("Decks", root.transform);
-            var shop = Make<HUBScreenController>("Shop", root.transform);
-            root.SetActive(true);
-            Engine.Step();
+            var server = LocalServer.Instance;
+            server.ReadNews.Add("news_1");
+            server.Decks["fire"] = new SharedSDKUtils.DeckInfo { id = "fire", collectionID = "fire", deckName = "Fire Deck", cards = server.Decks["starter-deck"].cards, valid = true };
+            var hub = Hub();
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+            var nav = hub.navigation;
+            var buttons = hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().ToDictionary(b => b.navDestination, b => b.navButton);
+            var activated = new List<HUBScreenController>();
+            foreach (var screen in buttons.Keys.OfType<HUBScreenController>()) screen.OnActivateEvent.AddListener(() => activated.Add(screen));
+            void Open(HUBScreenController screen)
+            {
+                Click(buttons[screen]);
+                Assert.True(Engine.RunUntil(() => nav.currentScreen == screen && !hub.navBusy, 60));
+            }
 
-            Assert.Same(home, nav.currentScreen);
-            Assert.Same(holderA.transform, home.transform.parent);
-            Assert.True(menu.navBusy);
-            decks.Activate();
-            Assert.Same(home, nav.currentScreen);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
-
-            decks.Activate();
-            Assert.Same(decks, nav.currentScreen);
-            Assert.True(barCanvas.enabled);
+            Open(hub.deckSelectController);
+            Assert.Equal(server.Decks.Values.Select(d => d.deckName).OrderBy(n => n), hub.deckSelectController.GetComponentsInChildren<DeckSelectEntry>().Select(e => e.DeckName).OrderBy(n => n));
+            var bar = hub.globalObjects.navBar;
+            Assert.True(bar.GetComponent<Canvas>().enabled);
             Assert.False(bar.backBtnHolder.activeSelf);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
-            Assert.Same(root.transform, home.transform.parent);
-
-            menu.SetBusy(true, "SetHubBusyState");
-            shop.Activate();
-            Assert.Same(decks, nav.currentScreen);
-            new GameObject("Animation").AddComponent<SetHubBusyState>().SetHubNotBusy();
-            shop.Activate();
-            Assert.Same(shop, nav.currentScreen);
+            Click(buttons[hub.profileScreenController]);
+            Click(buttons[hub.shopScreenController]);
+            Assert.True(Engine.RunUntil(() => !hub.navBusy, 60));
+            Assert.Same(hub.profileScreenController, nav.currentScreen);
+            Open(hub.shopScreenController);
+            Open(hub.leagueTowerController);
+            Assert.Equal(new HUBScreenController[] { hub.deckSelectController, hub.profileScreenController, hub.shopScreenController, hub.leagueTowerController }, activated);
             Assert.True(bar.backBtnHolder.activeSelf);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
 
-            menu.SetBusy(true, "shop");
-            Engine.RunFrames(9, 1f);
-            Assert.True(menu.navBusy);
-            Engine.RunFrames(2, 1f);
-            Assert.False(menu.navBusy);
-
-            nav.GoToHomeScreen();
-            Assert.Same(home, nav.currentScreen);
-            Assert.Equal(0, nav.screenCount);
-            Assert.False(barCanvas.enabled);
+            Click(bar.backBtnHolder.GetComponentInChildren<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => !hub.navBusy, 60));
+            Assert.Same(hub.shopScreenController, nav.currentScreen);
+            Open(hub.playScreenController);
+            Assert.Empty(errors);
         }
 
         // Job 21: on start the invoker claims the pending match currency from the server and refreshes the balances.

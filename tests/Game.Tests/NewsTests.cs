@@ -23,7 +23,7 @@ namespace Game.Tests
             var menu = SceneBuilding.Hub();
             var (overlays, news) = (menu.overlays, menu.overlays.newsOverlay);
             Assert.False(NewsDataManager.IsRead);
-            news.CheckForUnreadNews(); // as the hub's season check (SeasonEndRewardsSetter) does
+            // The hub's season check (SeasonEndRewardsSetter) opens the unread news for the returning player.
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == news, 10));
             Engine.RunFrames(2);
             var content = (RectTransform)typeof(NewsPage).GetField("pageContentParent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(news.GetComponentInChildren<NewsPage>());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LANNOLIX.Localization;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -65,34 +66,22 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55, from the hub the start reaches (MainMenuController.Start initializes the league tower among its screens):
-        // the tower requests the current season (here ending in 4 days) and its rank, populates and is entered; the
-        // season timers count down to its end, the small play-menu timer shown as fewer than 7 days are left. (The timers
-        // are set by CheckSeasonEnded once the consent flow is done; a first run's terms step is open, so it is called here.)
+        // Job 55, from a returning player's hub, by clicks: the league tower (its season requested and populated as the hub
+        // starts) opens from the top bar; the hub's season check has set the season's countdown, shown in weeks and days to
+        // the shipped season's end (2099-12-31) as the shipped English table words them; the play menu's small timer shows
+        // only in the season's last week.
         [Fact]
-        public void LeagueTowerLoadsTheSeasonCanBeEnteredAndItsTimersCountDownToItsEnd()
+        public void LeagueTowerOpensFromTheTopBarWithItsSeasonCountdownInWeeksAndDays()
         {
-            string folder = Path.Combine(DataFolder, "ServerConfig");
-            Directory.CreateDirectory(folder);
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            var season = JObject.Parse(File.ReadAllText(Path.Combine(folder, "season_1_1.0.json")));
-            season["values"][0]["content"]["endDate"] = DateTime.UtcNow.Date.AddDays(4).ToString("yyyy-MM-dd");
-            File.WriteAllText(Path.Combine(folder, "season_1_1.0.json"), season.ToString());
-            StandInServer.LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
-
+            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
             SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var tower = menu.leagueTowerController;
-            Assert.True(tower.CanEnter());
-            tower.Activate();
+            Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == tower).navButton);
             Assert.True(Engine.RunUntil(() => menu.navigation.currentScreen == tower, 120));
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["global_countdown_timer_dh"] = "{0}d {1}h" });
-            tower.SetSeasonTimer();
-            string Shown(TimeLeftDisplay timer) => timer.timeLeftText.GetComponent<TextMeshProUGUI>().text;
-            Assert.Matches(@"^3d \d+h$", Shown(tower.seasonTimer));
-            Assert.True(tower.playMenuTimer.gameObject.activeSelf);
-            Assert.Equal(Shown(tower.seasonTimer), Shown(tower.playMenuTimer));
+            var left = new DateTime(2099, 12, 31, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow;
+            Assert.Equal($"{left.Days / 7}w {left.Days % 7}d", tower.seasonTimer.timeLeftText.GetComponent<TextMeshProUGUI>().text);
+            Assert.False(tower.playMenuTimer.gameObject.activeSelf);
         }
 
         // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, and nothing below zero.

@@ -76,6 +76,9 @@ namespace Player
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
             WireNavigation(menu, landscape);
+            // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
+            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
+            if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;
@@ -102,6 +105,8 @@ namespace Player
                     return nav;
                 }).ToList();
             SetField(menu.topController, "persistentNavButtons", buttons);
+            // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
+            SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Game.Tests
             Assert.True(loading.GetBool("LoadStart"));
         }
 
-        // Job 41: from the hub the start reaches, a casual match found as the hub's Play asks for it: the versus scene loads
+        // Job 41: from a returning player's hub, a match found as the hub's Play button asks for it: the versus scene loads
         // over the hub, shows both players' names once the opponent avatar is loaded, and its group's Animator, running
         // its controller, plays the intro into the idle state the screen waits for before it closes the matchmaking
         // overlay; once both avatars' intro poses are done the screen starts the match, which unloads the versus scene,
@@ -68,12 +68,9 @@ namespace Game.Tests
         [Fact]
         public void VersusScreenShowsBothPlayersThenStartsTheMatchInTheMatchScene()
         {
-            Hub();
-            var decks = new System.Collections.Generic.Dictionary<string, SharedSDKUtils.DeckInfo>();
-            RainierClientSDK.Inventory.InventoryService.deck.GetCachedCollections(ref decks);
+            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
+            Click(PlayButton(Hub()));
             var overlays = OverlayManager.instance;
-            overlays.matchmakingOverlay.OpenMatchmakingOverlay(new LANNOLIX.UI.PlaySubGroups.MatchmakingOverlayContext { gameplayType = MatchLogic.GameplayType.Casual, gameMode = MatchLogic.GameMode.Standard, deck = decks["starter-deck"] });
-            NetworkMatchController.JoinMatchMaking(decks["starter-deck"], MatchLogic.GameplayType.Casual, MatchLogic.GameMode.Standard, "", NetworkMatchController.StartVersusScene);
 
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() != null, 300));
             var versus = Object.FindObjectOfType<VersusScreenController>();
@@ -116,21 +113,25 @@ namespace Game.Tests
             Assert.Equal(RainierClientSDK.MatchInfo.MatchState.Ended, match.matchState);
         }
 
-        // Job 39, from the hub's Play (as its button calls it): the matchmaking overlay opens and shows a tip while the
+        // The hub's Play button, as a returning player (the news read) finds it.
+        private static UnityEngine.UI.Button PlayButton(MainMenuController hub) =>
+            (UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hub.rankedController);
+
+        // Job 39, from a returning player's hub, by clicks: Play opens the matchmaking overlay, which shows a tip while the
         // player waits in the queue for an opponent; its cancel leaves the queue and the server's answer closes it.
         [Fact]
         public void PlayQueuesWithATipShownAndACancelLeavesTheQueue()
         {
+            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
             var hub = Hub();
             var overlay = OverlayManager.instance.matchmakingOverlay;
-            hub.rankedController.Play();
+            Click(PlayButton(hub));
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(overlay) && NetworkMatchController.inMatchQueue, 30));
             Assert.Equal("matchmaking_tip_", overlay.transform.Find("Tip").GetComponent<TMP_Text>().text[..^1]);
             Engine.RunFrames(60);
             Assert.True(NetworkMatchController.inMatchQueue);
-            Assert.True(overlay.transform.Find("Cancel").gameObject.activeSelf);
 
-            overlay.CancelMatchmaking();
+            Click(overlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => !OverlayManager.instance.IsCurrentOverlay(overlay), 10));
             Assert.False(NetworkMatchController.inMatchQueue);
             Engine.RunFrames(300);
@@ -138,30 +139,30 @@ namespace Game.Tests
         }
 
         // Job 39, refused: the active deck lacks a card (59 of 60), so Play asks with the popup's two buttons: cancel
-        // closes it and nothing is queued; so does "go to decks" (which asks the hub for its deck list).
+        // closes it and nothing is queued; "go to decks" opens the hub's deck list through the top bar.
         [Fact]
         public void PlayWithAnInvalidDeckOffersCancelOrTheDecks()
         {
             var cards = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
             cards[cards.Keys.First()]--;
+            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
             var hub = Hub();
             var popup = RainierManager.instance.genericModalPopup.Drawer;
-            hub.rankedController.Play();
+            Click(PlayButton(hub));
             Engine.RunFrames(20);
             Assert.True(popup.IsOpen);
             Assert.Equal(new[] { "global_cancel", "go_to_decks" }, popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
             Assert.Equal("home_deck_nolongervalid_standard", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
-            popup.BottomButtons[0].onClick.Invoke();
+            Click(popup.BottomButtons[0]);
             Engine.RunFrames(20);
             Assert.True(popup.IsClosed);
             Assert.False(NetworkMatchController.inMatchQueue);
 
-            hub.rankedController.Play();
+            Click(PlayButton(hub));
             Engine.RunFrames(20);
             Assert.True(popup.IsOpen);
-            popup.BottomButtons[1].onClick.Invoke();
-            Engine.RunFrames(20);
-            Assert.True(popup.IsClosed);
+            Click(popup.BottomButtons[1]);
+            Assert.True(Engine.RunUntil(() => popup.IsClosed && hub.navigation.currentScreen == hub.deckSelectController, 60));
             Assert.False(NetworkMatchController.inMatchQueue);
         }
 

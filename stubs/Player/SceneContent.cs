@@ -157,6 +157,8 @@ namespace Player
             { "ContentItemRewardController_Booster.assetTemplate", null },
             // A reference provider's fallback is another scene's provider, which the scene does not hold.
             { "ComponentReferenceProvider.fallbackProvider", null },
+            // An overlay's own parent target is left empty in the scene: over another overlay's close it returns under the overlay manager's.
+            { "OverlayScreenGroup.parentTarget", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
         };

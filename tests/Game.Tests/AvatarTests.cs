@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SharedLogicUtils.source.DataTypes;
 using SharedSDKUtils;
@@ -15,14 +16,12 @@ namespace Game.Tests
         public void OutfitItemsArePickedBoughtOrRefusedAndTheGenderSwitchReloadsTheLists()
         {
             var server = LocalServer.Instance;
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
-            Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
-            var hub = RainierManager.instance._mainMenuController;
+            server.ReadNews.Add("news_1");
+            var hub = SceneBuilding.Hub();
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
             var (screen, profile) = (hub.profileScreenController, hub.profileController);
-            Engine.RunFrames(30);
-            hub.navigation.GoToScreen(screen);
+            SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == screen).navButton);
             Engine.RunFrames(30);
             Assert.Same(screen, hub.navigation.currentScreen);
             var groups = new[] { "Customize", "Stats" }.Select(n => screen.transform.Find(n).GetComponent<AnimatedSetActive>()).ToArray();
@@ -60,6 +59,8 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));
+            // The purchase's pending popup, opened over another overlay and closed, logged no error.
+            Assert.Empty(errors);
 
             screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female").isOn = true;
             Engine.RunFrames(30);

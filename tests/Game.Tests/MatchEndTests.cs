@@ -82,6 +82,25 @@ namespace Game.Tests
             Assert.False(tower.playMenuTimer.gameObject.activeSelf);
         }
 
+        // Job 55, refused: the player's season on the server (2) is past the current season of the config (1), so the
+        // league tower's button leaves the hub where it is and the popup tells the feature is unavailable.
+        [Fact]
+        public void LeagueTowerRefusesEntryWhenThePlayersSeasonIsPastTheCurrentOne()
+        {
+            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
+            StandInServer.LocalServer.Instance.Season.seasonIndex = 2;
+            SceneBuilding.PastTimeGates();
+            var menu = SceneBuilding.Hub();
+            var tower = menu.leagueTowerController;
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
+            Assert.False(popup.IsOpen);
+            Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == tower).navButton);
+            Engine.RunFrames(30);
+            Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
+            Assert.True(popup.IsOpen);
+            Assert.Equal("feature_not_available", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TextMeshProUGUI>().text);
+        }
+
         // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, and nothing below zero.
         [Fact]
         public void SeasonCountdownShowsTheLargestUnitsLeft()

@@ -16,13 +16,16 @@ namespace Player
     {
         public const string LanguageButtonName = "Language_en";
 
+        /// <summary>The first scene of the build: the splash, whose EndPreload loads the start-up scene over it.</summary>
+        public const string PreloadSceneName = "Preload";
+
         /// <summary>Hooks scene loading and loads the first scene.</summary>
         public static void StartGame()
         {
             // The player runs in its own folder, so relative paths in the settings reach its data.
             System.IO.Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             BuildScenesOnLoad();
-            SceneManager.LoadScene(GameManager.StartupSceneName);
+            SceneManager.LoadScene(PreloadSceneName);
         }
 
         /// <summary>From now on, a scene that is loaded gets its content.</summary>
@@ -35,12 +38,44 @@ namespace Player
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             Debug.Log($"Player: scene '{scene.name}' loaded");
-            if (scene.name == GameManager.StartupSceneName) BuildStartupScene();
+            if (scene.name == PreloadSceneName) BuildPreloadScene();
+            else if (scene.name == GameManager.StartupSceneName) BuildInScene(scene, () => BuildStartupScene());
             else if (scene.name == GameManager.RestartSceneName) BuildRestartScene();
             else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
             else if (scene.name.StartsWith("VersusScreenGroup")) BuildVersusScene(scene);
             else if (IsMatchScene(scene.name)) BuildMatchScene();
             else if (IsMatchResultsScene(scene.name)) BuildMatchResultsScene();
+        }
+
+        /// <summary>
+        /// A scene loaded over another (additively) holds the objects built for it: they are not the active scene's, which
+        /// may be unloaded under them.
+        /// </summary>
+        private static void BuildInScene(Scene scene, Action build)
+        {
+            var active = SceneManager.GetActiveScene();
+            var before = new HashSet<GameObject>(UnityEngine.Object.FindObjectsOfType<GameObject>(true));
+            build();
+            if (scene == active) return;
+            foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>(true))
+                if (!before.Contains(go) && go.transform.parent == null && go.scene == active) SceneManager.MoveGameObjectToScene(go, scene);
+        }
+
+        /// <summary>
+        /// The splash scene: its EndPreload, which loads the start-up scene additively, unloads this one, fades its transition
+        /// image out and removes itself with the image (no art: a blank image).
+        /// </summary>
+        public static EndPreload BuildPreloadScene()
+        {
+            var root = new GameObject(PreloadSceneName, typeof(RectTransform), typeof(Canvas));
+            root.SetActive(false);
+            var image = new GameObject("TransitionImage", typeof(RectTransform)).AddComponent<UnityEngine.UI.RawImage>();
+            image.transform.SetParent(root.transform, false);
+            var preload = root.AddComponent<EndPreload>();
+            preload.sceneName = GameManager.StartupSceneName;
+            preload.transitionImage = image;
+            root.SetActive(true);
+            return preload;
         }
 
         /// <summary>The start-up scene: the startup screen, and the GameManager with every start-up manager under it.</summary>
@@ -54,8 +89,7 @@ namespace Player
             var root = new GameObject("GameManager");
             root.SetActive(false);
             // The message box is kept across scenes with the GameManager: the log-out and account notices open it in the hub.
-            var message = new GameObject("SimpleMessage").AddComponent<SimpleMessage>();
-            message.transform.SetParent(root.transform, false);
+            var message = UnityEngine.Object.Instantiate(Resources.Load<SimpleMessage>("Prefabs/SimpleMessage"), root.transform);
             SetField(screen, "_simpleMessage", message);
             var gameManager = root.AddComponent<GameManager>();
             gameManager.startupScreenText = screen;
@@ -119,6 +153,11 @@ namespace Player
             { "RainierManager.genericModalDrawer", "Prefabs/ModalDrawer" },
             { "RainierManager.genericModalPopup", "Prefabs/ModalPopup" },
             { "OverlayManager.matchmakingOverlay", "Prefabs/MatchmakingOverlay" },
+            // The tutorial's battle window and dialogue parts, one of each for each orientation.
+            { "FTUEManager.portraitParts", "Prefabs/FTUEBattleWindow" },
+            { "FTUEManager.landscapeParts", "Prefabs/FTUEBattleWindow" },
+            { "DialogueManager.portraitParts", "Prefabs/DialogueParts" },
+            { "DialogueManager.landscapeParts", "Prefabs/DialogueParts" },
             { "ContentItemGrantingOverlay.boosterRewardTemplate", "Prefabs/BoosterReward" },
             // The hub's own modal drawers, built as the generic one, and the match scene's reveal grid drawer.
             { "ConsentFlow.noMigrationConfirmation", "Prefabs/ModalDrawer" },
@@ -139,7 +178,8 @@ namespace Player
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
-            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts" };
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts",
+            "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -324,7 +364,7 @@ namespace Player
             type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
 
-        /// <summary>The console's user on the first-run language prompt: taps English (step 0), then confirms it (step 1).</summary>
+        /// <summary>The console's user on the first-run language prompt: clicks English (step 0), then the message box's Continue (step 1).</summary>
         public static bool AnswerLanguagePrompt(int step)
         {
             if (step == 0)
@@ -332,14 +372,22 @@ namespace Player
                 var button = GameObject.Find(SceneContent.LanguageButtonName);
                 if (button == null || !button.transform.parent.GetComponent<MenuGroupAnimation>().isOpen) return false;
                 Console.WriteLine("Player: the user picks English");
-                button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Click(button.GetComponent<UnityEngine.UI.Button>());
                 return true;
             }
             var message = UnityEngine.Object.FindObjectsOfType<SimpleMessage>().FirstOrDefault(m => m.IsOpen);
             if (message == null) return false;
             Console.WriteLine("Player: the user confirms the language");
-            message.Confirm();
+            Click(MessageButton(message, "confirmButton"));
             return true;
         }
+
+        /// <summary>A message box's confirm or cancel button.</summary>
+        public static UnityEngine.UI.Button MessageButton(SimpleMessage message, string button) =>
+            (UnityEngine.UI.Button)typeof(SimpleMessage).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(message);
+
+        /// <summary>The user's click on a button: its own pointer click, which answers only an active, interactable button.</summary>
+        private static void Click(UnityEngine.UI.Selectable target) =>
+            ((UnityEngine.EventSystems.IPointerClickHandler)target).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's player: the tutorial's battle window in the start-up scene, and the console's user who accepts the consent and plays the tutorial.
+// Stand-in for the engine's player: the tutorial's battle window and dialogue tap target in the start-up scene, and the console's user who accepts the consent and plays the tutorial.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -8,17 +8,28 @@ namespace Player
 {
     public static partial class SceneContent
     {
-        private static readonly string[] BattleWindows = { "portraitParts", "landscapeParts" };
+        /// <summary>The fields holding the parts of each orientation, on the FTUEManager and on the DialogueManager.</summary>
+        private static readonly string[] OrientationParts = { "portraitParts", "landscapeParts" };
 
-        /// <summary>The FTUEManager's battle window of each orientation: its Play, Skip this and Skip all buttons call the manager, as the scene file wires them.</summary>
+        /// <summary>
+        /// The FTUEManager's battle window of each orientation: its Play, Skip this and Skip all buttons call the manager, and the
+        /// DialogueManager's tap target of each orientation calls it, as the scene file wires them.
+        /// </summary>
         private static void WireBattleWindows(GameObject root)
         {
             var ftue = root.GetComponentInChildren<FTUEManager>(true);
-            foreach (var parts in BattleWindows.Select(field => BattleWindow(ftue, field)))
+            foreach (var parts in OrientationParts.Select(field => BattleWindow(ftue, field)))
             {
                 parts.playButton.onClick.AddListener(ftue.PlayBattle);
                 parts.skipThisButton.onClick.AddListener(ftue.SkipThisBattle);
                 parts.skipAllButton.onClick.AddListener(ftue.SkipAllBattles);
+            }
+            // The dialogue's full-screen tap target moves the dialogue on.
+            var dialogue = root.GetComponentInChildren<DialogueManager>(true);
+            foreach (var field in OrientationParts)
+            {
+                var parts = (DialogueManagerParts)typeof(DialogueManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialogue);
+                parts.invisibleTarget.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(dialogue.NextSpeaker);
             }
         }
 
@@ -59,16 +70,16 @@ namespace Player
             var ftue = FTUEManager.instance;
             if (!ftue || !ftue.runFTUE || Time.frameCount < s_NextTutorialTap) return;
             var dialogue = UnityEngine.Object.FindObjectsOfType<DialogueManagerParts>().FirstOrDefault(p => p.floatingChatbox.activeSelf && p.invisibleTarget.raycastTarget);
-            var play = BattleWindows.Select(field => BattleWindow(ftue, field)).FirstOrDefault(p => p.battleCanvas.activeSelf && p.playButton.enabled)?.playButton;
+            var play = OrientationParts.Select(field => BattleWindow(ftue, field)).FirstOrDefault(p => p.playButton.IsActive() && p.playButton.IsInteractable())?.playButton;
             if (dialogue)
             {
                 Console.WriteLine("Player: the user taps the tutorial's dialogue");
-                DialogueManager.instance.NextSpeaker();
+                Click(dialogue.invisibleTarget.GetComponent<UnityEngine.UI.Button>());
             }
             else if (play)
             {
                 Console.WriteLine("Player: the user presses the battle window's Play");
-                play.onClick.Invoke();
+                Click(play);
             }
             else return;
             s_NextTutorialTap = Time.frameCount + 30;

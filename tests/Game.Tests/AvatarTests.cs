@@ -15,9 +15,7 @@ namespace Game.Tests
         public void OutfitItemsArePickedBoughtOrRefusedAndTheGenderSwitchReloadsTheLists()
         {
             var server = LocalServer.Instance;
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
+            SceneBuilding.StartProgram().GetComponentInChildren<LoginManager>(true).SkipDebug();
             Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
             var hub = RainierManager.instance._mainMenuController;
             var (screen, profile) = (hub.profileScreenController, hub.profileController);

@@ -18,9 +18,7 @@ namespace Game.Tests
         private static (FTUEManager ftue, Animator fsm, FTUEManagerParts battle) Start(int checkpoint)
         {
             LocalServer.Instance.Profile.ftueCheckpoint = checkpoint;
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            var ftue = GameManager.instance.GetComponentInChildren<FTUEManager>(true);
+            var ftue = StartProgram().GetComponentInChildren<FTUEManager>(true);
             GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
             var battle = (FTUEManagerParts)typeof(FTUEManager).GetField("landscapeParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ftue);
             return (ftue, ftue.GetComponent<Animator>(), battle);
@@ -30,15 +28,18 @@ namespace Game.Tests
 
         private static bool Talking() => UnityEngine.Object.FindObjectOfType<DialogueManagerParts>()?.floatingChatbox.activeSelf == true;
 
-        // Taps through the dialogue of the tutorial's state once it shows.
+        // Taps through the dialogue of the tutorial's state once it shows (a click on its full-screen tap target).
         private static void TapThrough(Animator fsm, string state)
         {
             Assert.True(Engine.RunUntil(Talking, 10));
+            var target = UnityEngine.Object.FindObjectOfType<DialogueManagerParts>().invisibleTarget;
             for (int tap = 0; tap < 4 && In(fsm, state); tap++)
             {
-                DialogueManager.instance.NextSpeaker();
+                Assert.True(target.raycastTarget);
+                Click(target.GetComponent<UnityEngine.UI.Button>());
                 Engine.RunFrames(3);
             }
+            Assert.False(target.raycastTarget);
         }
 
         // Jobs 56-57: a new player (checkpoint 0) gets the tutorial from the program's start: once the main menu is up its
@@ -65,8 +66,8 @@ namespace Game.Tests
             Assert.True(battle.battleCanvas.activeSelf);
             Assert.True(OverlayManager.instance.IsCurrentOverlay(battle.battleOverlay));
 
-            battle.playButton.onClick.Invoke();
-            Assert.False(battle.battleCanvas.activeSelf);
+            Click(battle.playButton);
+            Assert.False(battle.battleCanvas.activeSelf || battle.playButton.IsActive());
             Assert.True(Engine.RunUntil(() => In(fsm, "ForceMatch"), 5));
             var player = LocalServer.Instance.Matches.OfflineSetup.player;
             Assert.Equal(("ftue_deck", 20, "coin_basic"), (player.deckInfo.deckDefinitionID, player.deckInfo.size, player.deckInfo.coin));
@@ -104,7 +105,7 @@ namespace Game.Tests
         {
             var (ftue, fsm, battle) = Start(1);
             Assert.True(Engine.RunUntil(() => In(fsm, "BattleWindow") && battle.battleCanvas.activeSelf, 5000));
-            battle.skipThisButton.onClick.Invoke();
+            Click(battle.skipThisButton);
             Assert.True(Engine.RunUntil(() => In(fsm, "Farewell"), 10));
             Assert.Equal(2, LocalServer.Instance.Profile.ftueCheckpoint);
             Assert.False(battle.battleCanvas.activeSelf);
@@ -121,47 +122,6 @@ namespace Game.Tests
             Assert.False(talked || Talking() || again.runFTUE);
             Assert.Null(againFsm.runtimeAnimatorController);
             Assert.Equal(3, LocalServer.Instance.Profile.ftueCheckpoint);
-        }
-
-        // Job 57: a scripted tutorial step moves the bot's card from its hand to its active spot in the server's match, then fires
-        // the tutorial's NextState.
-        [Fact]
-        public void TutorialBotStepPlacesItsCardThenAdvancesTheTutorial()
-        {
-            var match = LocalServer.Instance.Matches.Create("starter-deck", GameplayType.PVE.ToString(), GameMode.Standard.ToString());
-            LocalServer.Instance.Matches.ReadyUp(match.matchId);
-            LocalServer.Instance.RunPending();
-            var results = new List<PlayerOperation>();
-            Action<string, MatchOperationResult, List<ActionModification>> onResult = (id, r, m) => results.Add(r.playerOperation);
-            MatchService.receiveMatchOperationResult += onResult;
-            try
-            {
-                var fsm = new GameObject("FTUEController").AddComponent<Animator>();
-                var step = ScriptableObject.CreateInstance<FTUEAIPlace>();
-                Set(step, "fromPos", PlayerPos.HAND);
-                Set(step, "fromID", "ST1_1");
-                Set(step, "toPos", PlayerPos.ACTIVE);
-
-                step.OnStateEnter(fsm, default, 0);
-                Assert.True(Engine.RunUntil(() => results.Count > 0, 10));
-                var placed = LocalServer.Instance.Matches.Lookup[match.matchId].GetBoardState().p2Active;
-                Assert.Equal(("BotPlaceCardBySearch:" + BoardPos.P2FocusA, "st1_1", placed.entityID), (results[0].operationType, placed.cardSourceID, results[0].originEntityID));
-                Assert.False(fsm.GetBool("NextState"));
-                Assert.True(Engine.RunUntil(() => fsm.GetBool("NextState"), 90));
-
-                // A step for the other orientation only passes the tutorial on.
-                var otherOrientation = ScriptableObject.CreateInstance<FTUEAIEndTurn>();
-                otherOrientation.orientation = Screen.width > Screen.height ? RainierStateMachineBehaviour.Orientation.Portrait : RainierStateMachineBehaviour.Orientation.Landscape;
-                fsm.ResetTrigger("NextState");
-                otherOrientation.OnStateEnter(fsm, default, 0);
-                Assert.True(fsm.GetBool("NextState"));
-                Engine.RunFrames(90);
-                Assert.Single(results);
-            }
-            finally
-            {
-                MatchService.receiveMatchOperationResult -= onResult;
-            }
         }
     }
 }

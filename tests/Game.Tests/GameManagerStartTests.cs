@@ -4,21 +4,20 @@ using Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt,
-        // sign-in and the connection to the server stand-in, then every other manager, and loads the main menu scene,
-        // whose hub shows its first screen; a language change restarts into the hub in that language.
+        // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt (English
+        // picked, its confirmation cancelled once, then picked again and continued, each with a click), sign-in and the
+        // connection to the server stand-in, then every other manager, and loads the main menu scene, whose hub shows its
+        // first screen; a language change restarts into the hub in that language.
         [Fact]
         public void StartSignsInAndConnectsInDependencyOrderAndReachesTheHub()
         {
-            SceneContent.StartGame();
-            Engine.Step();
-            var first = GameManager.instance;
-            Assert.NotNull(first);
+            var first = StartProgram();
 
             var order = first.GetManagersInLoadOrder();
             foreach (var manager in order)
@@ -28,14 +27,20 @@ namespace Game.Tests
                     Assert.True(at < order.IndexOf(manager), $"{manager.GetType().Name} before its dependency {dependency.Name}");
                 }
 
-            int step = 0;
-            Assert.True(Engine.RunUntil(() =>
-            {
-                if (step < 2 && SceneContent.AnswerLanguagePrompt(step)) step++;
-                return first.finishedLoading || first.errorCode != null;
-            }, 5000));
+            Assert.True(Engine.RunUntil(() => GameObject.Find(SceneContent.LanguageButtonName), 600));
+            var english = GameObject.Find(SceneContent.LanguageButtonName).GetComponent<UnityEngine.UI.Button>();
+            Click(english);
+            var prompt = OpenMessage();
+            var (confirm, cancel) = (SceneContent.MessageButton(prompt, "confirmButton"), SceneContent.MessageButton(prompt, "cancelButton"));
+            Assert.Equal("Continue", confirm.GetComponentInChildren<TMPro.TMP_Text>().text);
+            Click(cancel);
+            Engine.RunFrames(30);
+            Assert.False(prompt.IsOpen || LoginManager.instance.hasPlayerSelectedLanguage || LoginManager.instance.loggedIn);
+            Click(english);
+            Click(confirm);
+            Assert.True(Engine.RunUntil(() => first.finishedLoading || first.errorCode != null, 5000));
             Assert.Null(first.errorCode);
-            Assert.Equal(2, step);
+            Assert.Equal("en", LANNOLIX.Localization.LocalizationManager.Instance.GetCurrentLanguage());
             Assert.True(LoginManager.instance.loggedIn);
             Assert.Equal(RainierClientSDK.ClientHandler.ClientStatus.Ready, RainierClientSDK.ClientHandler.instance.status);
             Assert.All(order, m => Assert.True(m.isInitialized, m.GetType().Name));
@@ -74,9 +79,7 @@ namespace Game.Tests
         [Fact]
         public void SkippedDebugLoginSignsInWithoutThePromptAndReachesTheMainMenu()
         {
-            SceneContent.StartGame();
-            Engine.Step();
-            var first = GameManager.instance;
+            var first = StartProgram();
             first.GetComponentInChildren<LoginManager>(true).SkipDebug();
             Assert.True(Engine.RunUntil(() => first.finishedLoading || first.errorCode != null, 5000));
             Assert.Null(first.errorCode);
@@ -86,27 +89,42 @@ namespace Game.Tests
             Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
         }
 
-        // An exception logged while loading (RainierLogHandler's 10099) stops the start at the startup screen's error
-        // popup, whose retry button reads "Retry" and restarts from the start-up scene.
+        // Jobs 2 and 8: a start whose settings address answers nothing stops at the startup screen's error popup, whose one
+        // button reads "Retry"; the start goes no further. Once the settings are there, Retry (clicked) restarts from the
+        // start-up scene, and the new start gets past the settings to the language prompt.
         [Fact]
-        public void AnExceptionWhileLoadingStopsTheStartAndRetryRestartsFromTheStartupScene()
+        public void AStartStoppedByABadSettingsAddressShowsRetryWhichRestartsIt()
         {
-            SceneContent.StartGame();
-            Engine.Step();
-            var first = GameManager.instance;
-            var shown = new System.Collections.Generic.List<string>();
-            Application.logMessageReceived += (text, stack, type) => shown.Add(text);
-            Debug.LogException(new InvalidOperationException("broken asset"));
-            Assert.Equal("10099", first.errorCode);
-            Assert.Contains(shown, text => text.StartsWith("SimpleMessage: ") && text.EndsWith("[Retry]"));
-            var popup = Array.Find(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
-            Assert.NotNull(popup);
-            Engine.RunFrames(200);
-            Assert.False(first.finishedLoading);
+            var settings = GameSettingsEndpointSettings.instance;
+            string host = System.IO.Path.Combine(DataFolder, "settings-host");
+            settings.configPathOverride = new Uri(host).AbsoluteUri + "/";
+            try
+            {
+                var first = StartProgram();
+                Assert.True(Engine.RunUntil(() => first.errorCode != null, 600));
+                Assert.Equal(nameof(GameSettingsEndpoint), first.errorCode);
+                var popup = OpenMessage();
+                var retry = SceneContent.MessageButton(popup, "confirmButton");
+                Assert.Equal("Retry", retry.GetComponentInChildren<TMPro.TMP_Text>().text);
+                Assert.False(SceneContent.MessageButton(popup, "cancelButton").IsActive());
+                Engine.RunFrames(200);
+                Assert.False(first.finishedLoading || SceneContent.AnswerLanguagePrompt(0));
 
-            popup.Confirm();
-            Assert.True(Engine.RunUntil(() => GameManager.instance != null && GameManager.instance != first, 120));
-            Assert.Equal(GameManager.StartupSceneName, SceneManager.GetActiveScene().name);
+                string version = LANNOLIX.Build.GameVersionInfo.instance.appDisplayVersion;
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(host, version));
+                System.IO.File.Copy(System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets/content/rainier/GameSettings", version, "GameSettings.json"), System.IO.Path.Combine(host, version, "GameSettings.json"));
+                Click(retry);
+                Assert.True(Engine.RunUntil(() => GameManager.instance && GameManager.instance != first, 120));
+                Assert.Equal(GameManager.StartupSceneName, SceneManager.GetActiveScene().name);
+                Assert.True(Engine.RunUntil(() => SceneContent.AnswerLanguagePrompt(0), 600));
+                Assert.Null(GameManager.instance.errorCode);
+            }
+            finally
+            {
+                settings.configPathOverride = "";
+            }
         }
+
+        private static SimpleMessage OpenMessage() => Assert.Single(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
     }
 }

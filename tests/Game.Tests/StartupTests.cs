@@ -37,25 +37,28 @@ namespace Game.Tests
             Assert.Equal(-1, PlayerPrefs.GetInt("prefsMatchTimer", 5));
         }
 
-        // Job 1: the splash object loads the target scene, drops "Preload", fades its image out and removes itself.
+        // Job 1: the program starts at its splash scene, "Preload", whose EndPreload loads the start-up scene over it,
+        // unloads "Preload", fades its transition image out and removes itself with the image; the start-up scene's
+        // objects stay, and the start goes on in it.
         [Fact]
-        public void EndPreloadLoadsTheTargetSceneUnloadsPreloadAndFadesOut()
+        public void TheStartGoesFromTheSplashToTheStartupSceneAndRemovesTheSplash()
         {
-            SceneManager.LoadScene("Preload");
+            Player.SceneContent.StartGame();
             Engine.Step();
-            var go = new GameObject("Preload");
-            var image = new GameObject("Transition").AddComponent<RawImage>();
-            image.transform.SetParent(go.transform);
-            var endPreload = go.AddComponent<EndPreload>();
-            endPreload.sceneName = "MainMenu_3";
-            endPreload.transitionImage = image;
+            var splash = Object.FindObjectOfType<EndPreload>();
+            var image = splash.transitionImage;
+            Assert.Equal(("Preload", 1f), (SceneManager.GetActiveScene().name, image.color.a));
+            Assert.Null(GameManager.instance);
 
             float alpha = 1f;
-            Assert.True(Engine.RunUntil(() => { alpha = image.color.a; return !endPreload; }, 300));
-
-            Assert.True(SceneManager.GetSceneByName("MainMenu_3").isLoaded);
-            Assert.False(SceneManager.GetSceneByName("Preload").IsValid());
+            Assert.True(Engine.RunUntil(() => { alpha = image.color.a; return !splash; }, 300));
             Assert.Equal(0f, alpha);
+            Assert.False(image);
+            Assert.False(SceneManager.GetSceneByName("Preload").IsValid());
+            Assert.Equal(GameManager.StartupSceneName, SceneManager.GetActiveScene().name);
+            var screen = Object.FindObjectOfType<StartupScreenText>();
+            Assert.Equal(GameManager.StartupSceneName, screen.gameObject.scene.name);
+            Assert.True(GameManager.instance.GetManagersInLoadOrder()[0].isInitialized);
         }
 
         // Job 6: the device check takes the check of the player it runs on: the Windows player (as this player
@@ -120,7 +123,7 @@ namespace Game.Tests
             login.LogOutLogIn(true, OverlayManager.instance.CloseOverlay);
             var message = OpenMessage();
             Assert.True(login.loggedIn);
-            message.Confirm();
+            Click(Player.SceneContent.MessageButton(message, "confirmButton"));
             Engine.Step();
 
             Assert.False(login.loggedIn);
@@ -141,7 +144,7 @@ namespace Game.Tests
             server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
             LoginManager.instance.ConfirmDeleteAccount();
-            OpenMessage().Confirm();
+            Click(Player.SceneContent.MessageButton(OpenMessage(), "confirmButton"));
             Engine.Step();
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);
 
@@ -173,8 +176,7 @@ namespace Game.Tests
         [Fact]
         public void PushedReconnectRequestShowsTheRestartPromptInTheMainMenu()
         {
-            Player.SceneContent.StartGame();
-            Engine.Step();
+            StartProgram();
             int step = 0;
             Assert.True(Engine.RunUntil(() =>
             {

@@ -45,12 +45,14 @@ namespace Player
             var named = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(others.SelectMany(o => o.GetComponentsInChildren<MonoBehaviour>(true))).ToList();
             var managers = GameManager.instance ? GameManager.instance.GetComponentsInChildren<ManagerBase>(true) : Array.Empty<ManagerBase>();
             var overlays = managers.OfType<OverlayManager>().FirstOrDefault();
-            // The scene's own parts (the named ones, the kept managers and the game's scripts that the hub's controller and its
-            // overlay manager hold) are shared by every field of their type; any other part (a text, a button) is each field's own.
+            // The scene's own parts (the named ones, the kept managers, the game's scripts that the hub's controller and its
+            // overlay manager hold, and the hub's screens, one of each) are shared by every field of their type; any other part
+            // (a text, a button) is each field's own.
             Shared.Clear();
             Shared.UnionWith(named.Concat<MonoBehaviour>(managers).Select(c => c.GetType()));
             Shared.UnionWith(new[] { typeof(MainMenuController), typeof(OverlayManager) }.SelectMany(SerializedFields).Select(f => Kind(f.FieldType, f.Name))
                 .Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MainMenuController).Assembly));
+            Shared.UnionWith(typeof(HUBScreenController).Assembly.GetTypes().Where(t => typeof(HUBScreenController).IsAssignableFrom(t) && !t.IsAbstract));
             var scene = named.Concat<MonoBehaviour>(managers).ToList();
             // The overlay manager is kept across scenes; its overlays and other parts are the hub's (they start once the hub's
             // controller is there and go with the hub's scene), built with the hub under its own overlay holder.
@@ -70,6 +72,12 @@ namespace Player
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+            // The challenge screen's buttons call it as the scene wires them: a quest panel's button (a finished quest is
+            // collected, any other rerolled) and the get-pass button that the header shows while the pass is locked.
+            foreach (var panel in root.GetComponentsInChildren<DailyQuestPanelParts>(true))
+                ((UnityEngine.UI.Button)typeof(DailyQuestPanelParts).GetField("_fullPanelButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).onClick.AddListener(panel.OnQuestPartsClicked);
+            if (menu.expansionChallengeScreen.header.passLocked)
+                Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

@@ -298,9 +298,15 @@ namespace Player
                     go.AddComponent(required.Assembly.GetTypes().Where(t => required.IsAssignableFrom(t) && !t.IsAbstract)
                         .OrderByDescending(t => t.Name.Zip(type.Name, (a, b) => a == b).TakeWhile(same => same).Count()).First());
             var component = go.GetComponent(type) ?? go.AddComponent(type);
-            // A scroll view holds its viewport and, in it, its content.
-            if (component is UnityEngine.UI.ScrollRect scroll) scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
+            ScrollView(go);
             return component;
+        }
+
+        /// <summary>A scroll view (a part's own or the one it requires, as a scroller does) holds its viewport and, in it, its content.</summary>
+        private static void ScrollView(GameObject go)
+        {
+            if (go.GetComponent<UnityEngine.UI.ScrollRect>() is UnityEngine.UI.ScrollRect scroll && !scroll.viewport)
+                scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
         }
 
     }

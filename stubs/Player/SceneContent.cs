@@ -135,11 +135,18 @@ namespace Player
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
             { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
             { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
+            // The expansion challenge screen's tier list, its tier cells and its two quest panels.
+            { "HUBExpansionChallengeScreenController.tiers", "Prefabs/ExpansionChallengeTiers" },
+            { "ExpansionChallengeTiersController.tierZeroPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "ExpansionChallengeTiersController.tierOneAndUpPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "DailyQuestsController.questPanelA", "Prefabs/DailyQuestPanel" },
+            { "DailyQuestsController.questPanelB", "Prefabs/DailyQuestPanel" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
-            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts" };
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts",
+            "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -305,6 +312,7 @@ namespace Player
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
+            ScrollView(go);
             if (PartCompanions.TryGetValue(type.Name, out var companions)) foreach (var companion in companions) go.AddComponent(companion);
             return component ? component : go;
         }

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 namespace EnhancedUI.EnhancedScroller
 {
+    [RequireComponent(typeof(ScrollRect))]
     public class EnhancedScroller : MonoBehaviour
     {
         public enum ScrollDirectionEnum { Vertical, Horizontal }
@@ -27,11 +28,17 @@ namespace EnhancedUI.EnhancedScroller
         [NonSerialized] ScrollRect scrollRect;
         [NonSerialized] Tween jumpTween;
         [NonSerialized] bool settingRect;
+        [NonSerialized] bool reloadPending;
 
+        /// <summary>A new delegate's cells are loaded on the scroller's next update.</summary>
         public IEnhancedScrollerDelegate Delegate
         {
             get => scrollerDelegate;
-            set => scrollerDelegate = value;
+            set
+            {
+                scrollerDelegate = value;
+                reloadPending = true;
+            }
         }
 
         public ScrollRect ScrollRect => scrollRect != null ? scrollRect : (scrollRect = GetComponent<ScrollRect>());
@@ -63,8 +70,14 @@ namespace EnhancedUI.EnhancedScroller
             if (ScrollRect != null) ScrollRect.onValueChanged.AddListener(OnScrollRectChanged);
         }
 
+        void Update()
+        {
+            if (reloadPending) ReloadData();
+        }
+
         public void ReloadData(float scrollPositionFactor = 0f)
         {
+            reloadPending = false;
             RecycleAll();
             Measure();
             SetScrollPosition(scrollPositionFactor * ScrollSize);

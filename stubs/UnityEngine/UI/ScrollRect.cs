@@ -22,9 +22,10 @@ namespace UnityEngine.UI
 
         private Vector2 m_NormalizedPosition;
         [SerializeField] private RectTransform m_Content;
+        [SerializeField] private RectTransform m_Viewport;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get; set; }
+        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public Scrollbar verticalScrollbar { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;

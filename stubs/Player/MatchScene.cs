@@ -183,6 +183,7 @@ namespace Player
             { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
+            { "HUBDeckCustomizationController.purchaseConfirmDrawer", new[] { typeof(CanvasGroup) } },
         };
 
         private static readonly HashSet<Type> Shared = new HashSet<Type>();

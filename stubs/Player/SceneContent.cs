@@ -141,6 +141,8 @@ namespace Player
             { "ExpansionChallengeTiersController.tierOneAndUpPrefab", "Prefabs/ExpansionChallengeTier" },
             { "DailyQuestsController.questPanelA", "Prefabs/DailyQuestPanel" },
             { "DailyQuestsController.questPanelB", "Prefabs/DailyQuestPanel" },
+            // The deck customization screen's grid row.
+            { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
@@ -256,7 +258,7 @@ namespace Player
                 value = SceneParts.Contains(prefabKey) ? UnityEngine.Object.Instantiate(shipped, owner) : shipped;
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                value = Placeholder(name, type, owner);
+                value = Placeholder(name, type, owner, prefabKey);
                 // The placeholder and the scripts its object holds with it (those it requires).
                 if (value is MonoBehaviour placeholder && depth < FillDepth)
                     foreach (var held in placeholder.GetComponents<MonoBehaviour>()) Fill(held, placeholder.transform, sceneObjects, depth + 1);
@@ -305,7 +307,7 @@ namespace Player
 
         private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
 
-        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
+        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent, string key = null)
         {
             var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
@@ -313,7 +315,7 @@ namespace Player
             go.SetActive(IsOriginal(name));
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
             ScrollView(go);
-            if (PartCompanions.TryGetValue(type.Name, out var companions)) foreach (var companion in companions) go.AddComponent(companion);
+            if (PartCompanions.TryGetValue(type.Name, out var companions) || key != null && PartCompanions.TryGetValue(key, out companions)) foreach (var companion in companions) go.AddComponent(companion);
             return component ? component : go;
         }
 

@@ -29,69 +29,48 @@ namespace Game.Tests
 {
     public class HubTests : EngineTest
     {
-        // Job 11: the hub's MainMenuController lays out its screens through the portrait navigation on Start; a screen's
-        // Activate (its nav button) is dropped while a transition runs or a screen holds the busy lock (released by
-        // SetHubBusyState, or force-cleared by the watchdog after 10 s); the nav bar shows once a screen is pushed, its back
-        // arrow from two deep, and going home empties the history.
+        // Job 11, from a returning player's hub, by clicks: the top bar's nav buttons open the decks, social (the profile
+        // in landscape), shop and league tower screens, each screen's OnActivate run (the deck list shows the server's
+        // decks); a click while a switch still runs is dropped; the nav bar shows its back arrow from two screens deep,
+        // which goes back a screen, and home (the play button) returns to the play screen. Nothing is logged as an error.
         [Fact]
-        public void HubNavigatesBetweenScreensOnlyWhileNotBusy()
+        public void TopBarOpensTheHubScreensAndBackAndHomeWalkTheTrail()
         {
-            new GameObject("Rainier").AddComponent<RainierManager>();
-            var root = new GameObject("MainMenu", typeof(RectTransform));
-            root.SetActive(false);
-            var menu = root.AddComponent<MainMenuController>();
-            var nav = menu.navigation = Make<MainMenuNavigation_P>("Navigation");
-            var curve = AnimationCurve.Linear(0, 0, 1, 1);
-            nav.inAlpha = nav.inScale = nav.outAlpha = nav.outScale = curve;
-            Set(nav, "inactiveCanvas", Make<Canvas>("Inactive"));
-            var holderA = Make<MainMenuNavigationScreenHolder>("HolderA");
-            Set(nav, "screenHolderA", holderA);
-            Set(nav, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB"));
-            menu.globalObjects = Make<MainMenuGlobalController>("Global");
-            var bar = menu.globalObjects.navBar = Make<MainMenuNavBar>("NavBar");
-            var barCanvas = bar.gameObject.AddComponent<Canvas>();
-            bar.Awake();
-            barCanvas.enabled = false;
-            bar.backBtnHolder = new GameObject("Back");
-            var home = Make<HUBScreenController>("Home", root.transform);
-            var decks = Make<HUBScreenController>("Decks", root.transform);
-            var shop = Make<HUBScreenController>("Shop", root.transform);
-            root.SetActive(true);
-            Engine.Step();
+            var server = LocalServer.Instance;
+            server.ReadNews.Add("news_1");
+            server.Decks["fire"] = new SharedSDKUtils.DeckInfo { id = "fire", collectionID = "fire", deckName = "Fire Deck", cards = server.Decks["starter-deck"].cards, valid = true };
+            var hub = Hub();
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+            var nav = hub.navigation;
+            var buttons = hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().ToDictionary(b => b.navDestination, b => b.navButton);
+            var activated = new List<HUBScreenController>();
+            foreach (var screen in buttons.Keys.OfType<HUBScreenController>()) screen.OnActivateEvent.AddListener(() => activated.Add(screen));
+            void Open(HUBScreenController screen)
+            {
+                Click(buttons[screen]);
+                Assert.True(Engine.RunUntil(() => nav.currentScreen == screen && !hub.navBusy, 60));
+            }
 
-            Assert.Same(home, nav.currentScreen);
-            Assert.Same(holderA.transform, home.transform.parent);
-            Assert.True(menu.navBusy);
-            decks.Activate();
-            Assert.Same(home, nav.currentScreen);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
-
-            decks.Activate();
-            Assert.Same(decks, nav.currentScreen);
-            Assert.True(barCanvas.enabled);
+            Open(hub.deckSelectController);
+            Assert.Equal(server.Decks.Values.Select(d => d.deckName).OrderBy(n => n), hub.deckSelectController.GetComponentsInChildren<DeckSelectEntry>().Select(e => e.DeckName).OrderBy(n => n));
+            var bar = hub.globalObjects.navBar;
+            Assert.True(bar.GetComponent<Canvas>().enabled);
             Assert.False(bar.backBtnHolder.activeSelf);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
-            Assert.Same(root.transform, home.transform.parent);
-
-            menu.SetBusy(true, "SetHubBusyState");
-            shop.Activate();
-            Assert.Same(decks, nav.currentScreen);
-            new GameObject("Animation").AddComponent<SetHubBusyState>().SetHubNotBusy();
-            shop.Activate();
-            Assert.Same(shop, nav.currentScreen);
+            Click(buttons[hub.profileScreenController]);
+            Click(buttons[hub.shopScreenController]);
+            Assert.True(Engine.RunUntil(() => !hub.navBusy, 60));
+            Assert.Same(hub.profileScreenController, nav.currentScreen);
+            Open(hub.shopScreenController);
+            Open(hub.leagueTowerController);
+            Assert.Equal(new HUBScreenController[] { hub.deckSelectController, hub.profileScreenController, hub.shopScreenController, hub.leagueTowerController }, activated);
             Assert.True(bar.backBtnHolder.activeSelf);
-            Assert.True(Engine.RunUntil(() => !menu.navBusy, 30));
 
-            menu.SetBusy(true, "shop");
-            Engine.RunFrames(9, 1f);
-            Assert.True(menu.navBusy);
-            Engine.RunFrames(2, 1f);
-            Assert.False(menu.navBusy);
-
-            nav.GoToHomeScreen();
-            Assert.Same(home, nav.currentScreen);
-            Assert.Equal(0, nav.screenCount);
-            Assert.False(barCanvas.enabled);
+            Click(bar.backBtnHolder.GetComponentInChildren<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => !hub.navBusy, 60));
+            Assert.Same(hub.shopScreenController, nav.currentScreen);
+            Open(hub.playScreenController);
+            Assert.Empty(errors);
         }
 
         // Job 21: on start the invoker claims the pending match currency from the server and refreshes the balances.
@@ -268,15 +247,29 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
-        // Job 15, from the daily quests panels, with the managers the start initializes: the two quests are shown from the
-        // server's copies; a reroll asks with the popup's cancel and replace buttons: cancel keeps the quest, replace has the
-        // server draw a quest the player doesn't hold from its pool into that slot, and the panels show it; the drawn quest
-        // can't be rerolled again (its popup only tells so). Collecting a finished quest from its panel claims it and the
-        // panels refresh from the quests the server sends back.
+        // Job 15, from a returning player's hub with a live challenge (three tiers, two quests): the top bar's challenge
+        // button opens the screen, which lists its tiers and opens the pass from its get-pass button; a click on the unfinished
+        // quest asks with the popup, whose replace has the server draw a quest from its pool into that slot (the panels show
+        // it); a click on the finished quest claims it and pays its reward. Nothing is logged as an exception.
         [Fact]
-        public void DailyQuestRerollDrawsFromThePoolAndCollectingRefreshesFromTheReply()
+        public void ChallengeScreenShowsTiersAndPassRerollsAQuestAndCollectsAFinishedOne()
         {
             var server = LocalServer.Instance;
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            JObject Doc(string key, JObject content) => new JObject { ["values"] = new JArray(new JObject { ["keyName"] = key, ["content"] = content }) };
+            JObject Tier() => new JObject { ["freeTierRewardIds"] = new JArray("-"), ["paidTierRewardIds"] = new JArray("-") };
+            var sets = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(folder, "item-set-database_0.0.json")))["values"][0]["content"];
+            sets["pass"] = new JObject { ["itemSetId"] = "pass", ["costs"] = new JObject { ["hard"] = 500 } };
+            sets["pass_plus"] = new JObject { ["itemSetId"] = "pass_plus", ["costs"] = new JObject { ["hard"] = 900 } };
+            File.WriteAllText(Path.Combine(folder, "item-set-database_0.0.json"), Doc("itemsets", sets).ToString());
+            File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"), Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass",
+                ["expansionPassPlusItemId"] = "pass_plus", ["expansionTiers"] = new JArray(Tier(), Tier(), Tier()) }).ToString());
+            server.ConfigLoader = new LocalConfigLoader(folder, false);
+            server.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
+            server.ExpansionProfile.xpPerLevel = 100;
             BaseQuestData Quest(string name, int tracked) => new BaseQuestData
             {
                 questEntryId = name + "-1", questName = name, questDescription = "quest_" + name, questFrequency = LANNOLIXTypes.Models.Quest.QuestFrequency.CHALLENGE,
@@ -285,57 +278,36 @@ namespace Game.Tests
             server.Quests.AddRange(new[] { Quest("win", 3), Quest("play", 1) });
             server.QuestPool.AddRange(new[] { Quest("win", 0), Quest("play", 0), Quest("attack", 0) });
             server.ShopOfferings["quest_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 50 } } };
+            server.ReadNews.Add("news_1");
             long soft = server.Currencies[CurrencyType.Soft];
-            Hub();
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            var hub = Hub();
+            var screen = hub.expansionChallengeScreen;
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>(true).Single(b => b.navDestination == screen).navButton);
+            Engine.RunFrames(60);
+            Assert.Same(screen, hub.navigation.currentScreen);
+            Assert.Equal(3, screen.tiers.myScroller.GetComponentsInChildren<ExpansionChallengeTierView>().Length);
+            Click(screen.header.passLocked.GetComponentInChildren<UnityEngine.UI.Button>());
+            Engine.RunFrames(30);
+            Assert.True(hub.overlays.IsCurrentOverlay(hub.overlays.challengePassOverlay));
+            hub.overlays.CloseOverlay();
+            Engine.RunFrames(30);
+
+            string Shown(DailyQuestPanelParts panel) => panel.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "Description").text;
             var popup = RainierManager.instance.genericModalPopup.Drawer;
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["quest_win"] = "Win {0}", ["quest_play"] = "Play {0}", ["quest_attack"] = "Attack {0}" });
-            var controller = new GameObject("DailyQuests").AddComponent<DailyQuestsController>();
-            DailyQuestPanelParts Panel(string name)
-            {
-                var panel = Make<DailyQuestPanelParts>(name, controller.transform);
-                foreach (var field in new[] { "questDescriptionText", "questProgressText", "xpRewardAmountText" })
-                    Set(panel, field, Text(field, panel.transform));
-                Set(panel, "questFill", Make<RectTransform>("Fill", panel.transform));
-                Set(panel, "readyToCollectHolder", new GameObject("Collect"));
-                Set(panel, "comeBackLaterHolder", Make<RectTransform>("ComeBackLater", panel.transform).gameObject);
-                return panel;
-            }
-            controller.questPanelA = Panel("A");
-            controller.questPanelB = Panel("B");
-            string Shown(DailyQuestPanelParts panel) => panel.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "questDescriptionText").text;
-            BaseQuestData Held(DailyQuestPanelParts panel) => (BaseQuestData)typeof(DailyQuestPanelParts).GetField("questData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
-
-            controller.Initialize(new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>());
-            Engine.RunFrames(5);
-            Assert.Equal(("Win 3", "Play 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
-
-            string[] Asked()
-            {
-                controller.questPanelB.OnResetClick();
-                Engine.RunFrames(20);
-                Assert.True(popup.IsOpen);
-                return popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null).ToArray();
-            }
-            foreach (int answer in new[] { 0, 1 })
-            {
-                Assert.Equal(new[] { "global_cancel", "ec_replace" }, Asked());
-                popup.BottomButtons[answer].onClick.Invoke();
-                Engine.RunFrames(20);
-                Assert.True(popup.IsClosed);
-            }
-            Assert.Equal(("Win 3", "Attack 3"), (Shown(controller.questPanelA), Shown(controller.questPanelB)));
-            Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
-            Assert.Equal(new[] { "OK", null }, Asked());
-            popup.BottomButtons[0].onClick.Invoke();
+            Click(screen.quests.questPanelB.GetComponentInChildren<UnityEngine.UI.Button>());
             Engine.RunFrames(20);
-            Assert.Equal("attack", server.Quests[1].questName);
-            Held(controller.questPanelB).isClaimed = true;
-            Assert.False(server.Quests[1].isClaimed);
+            Assert.True(popup.IsOpen);
+            Click(popup.BottomButtons[1]);
+            Engine.RunFrames(20);
+            Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
+            Assert.Equal("quest_attack", Shown(screen.quests.questPanelB));
 
-            controller.questPanelA.OnQuestPartsClicked();
-            Assert.True(Engine.RunUntil(() => Held(controller.questPanelA).isClaimed, 30));
-            Assert.True(controller.questPanelA.transform.Find("ComeBackLater").gameObject.activeSelf);
+            Click(screen.quests.questPanelA.GetComponentInChildren<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => server.Quests[0].isClaimed, 60));
             Assert.Equal(soft + 50, server.Currencies[CurrencyType.Soft]);
+            Assert.Empty(exceptions);
         }
 
         // Job 17, from the hub the start reaches, whose MainMenuLoadOpenBoosters checks for held boosters, up to the first

@@ -174,12 +174,21 @@ namespace Player
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
             { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
             { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
+            // The expansion challenge screen's tier list, its tier cells and its two quest panels.
+            { "HUBExpansionChallengeScreenController.tiers", "Prefabs/ExpansionChallengeTiers" },
+            { "ExpansionChallengeTiersController.tierZeroPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "ExpansionChallengeTiersController.tierOneAndUpPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "DailyQuestsController.questPanelA", "Prefabs/DailyQuestPanel" },
+            { "DailyQuestsController.questPanelB", "Prefabs/DailyQuestPanel" },
+            // The deck customization screen's grid row.
+            { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
             "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts",
-            "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts" };
+            "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts",
+            "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -291,7 +300,7 @@ namespace Player
                 value = SceneParts.Contains(prefabKey) ? UnityEngine.Object.Instantiate(shipped, owner) : shipped;
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                value = Placeholder(name, type, owner);
+                value = Placeholder(name, type, owner, prefabKey);
                 // The placeholder and the scripts its object holds with it (those it requires).
                 if (value is MonoBehaviour placeholder && depth < FillDepth)
                     foreach (var held in placeholder.GetComponents<MonoBehaviour>()) Fill(held, placeholder.transform, sceneObjects, depth + 1);
@@ -340,14 +349,15 @@ namespace Player
 
         private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
 
-        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
+        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent, string key = null)
         {
             var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
-            if (PartCompanions.TryGetValue(type.Name, out var companions)) foreach (var companion in companions) go.AddComponent(companion);
+            ScrollView(go);
+            if (PartCompanions.TryGetValue(type.Name, out var companions) || key != null && PartCompanions.TryGetValue(key, out companions)) foreach (var companion in companions) go.AddComponent(companion);
             return component ? component : go;
         }
 

@@ -38,7 +38,7 @@ namespace Player
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
             var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
-                    typeof(CardFiltersDataManager) }
+                    typeof(CardFiltersDataManager), typeof(ItemSetGraphicTemplates) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 
@@ -52,6 +52,13 @@ namespace Player
             Shared.UnionWith(new[] { typeof(MainMenuController), typeof(OverlayManager) }.SelectMany(SerializedFields).Select(f => Kind(f.FieldType, f.Name))
                 .Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MainMenuController).Assembly));
             var scene = named.Concat<MonoBehaviour>(managers).ToList();
+            // The hub's screens that ship as data files are built first, so that the overlays' fields of their type point at them.
+            foreach (var field in SerializedFields(typeof(MainMenuController)).Where(f => SceneParts.Contains(nameof(MainMenuController) + "." + f.Name)))
+            {
+                var screen = (MonoBehaviour)Value(field.Name, field.FieldType, nameof(MainMenuController) + "." + field.Name, root.transform, scene, 0);
+                field.SetValue(menu, screen);
+                scene.Add(screen);
+            }
             // The overlay manager is kept across scenes; its overlays and other parts are the hub's (they start once the hub's
             // controller is there and go with the hub's scene), built with the hub under its own overlay holder.
             if (overlays)

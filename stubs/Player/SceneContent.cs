@@ -135,11 +135,40 @@ namespace Player
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
             { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
             { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
+            // The shop's pooled prefabs, in the order the code indexes them: the product; the item-set graphics by template
+            // index (0-8 a single item's type, 9-13 the bundle kinds), one blank kind for all; a drop-rate row, then its rate.
+            { "ResourceManager.shopProductResources", "Prefabs/ShopProduct" },
+            { "ResourceManager.shopLayoutResources", string.Join(";", Enumerable.Repeat("Prefabs/ShopItemSetGraphics", 14)) },
+            { "ResourceManager.offeringRatesResources", "Prefabs/DropRateCardRow;Prefabs/DropRate" },
+            // The hub's shop screen and product overlay, built from their data files in place; the shop's page templates
+            // (the currency page is also the shop overlay's page) and the product overlay's item slot.
+            { "MainMenuController.shopScreenController", "Prefabs/ShopScreen" },
+            { "OverlayManager.productOverlay", "Prefabs/ShopProductOverlay" },
+            { "ShopBuilder.bundleSubScreenTemplate", "Prefabs/ShopBundlesPage" },
+            { "ShopBuilder.currencySubScreenTemplate", "Prefabs/ShopCurrencyPage" },
+            { "ShopBuilder.codeCardRedemptionScreenTemplate", "Prefabs/ShopCodeCardPage" },
+            { "ShopPageOverlay.shopPage", "Prefabs/ShopCurrencyPage" },
+            { "ShopProductOverlay.productItemTemplate", "Prefabs/ShopProductItem" },
+            { "ShopProductOverlay.deckItemTemplate", "Prefabs/ShopProductItem" },
+        };
+
+        /// <summary>
+        /// The buttons of a prefab data file, each calling a method of the script at or above it, as the prefab file
+        /// holds them (persistent listeners, which its copies keep): (file, button's path, script type, method).
+        /// </summary>
+        private static readonly (string file, string button, Type script, string method)[] PrefabButtons =
+        {
+            ("Prefabs/ShopProduct", "", typeof(ShopProductController), nameof(ShopProductController.OnClick)),
+            ("Prefabs/ShopBundlesPage", "Scroll/Content/ViewAll", typeof(ShopPageBundlesScreen), nameof(ShopPageBundlesScreen.OnClickViewAll)),
+            ("Prefabs/ShopProductOverlay", "Purchase", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickPurchase)),
+            ("Prefabs/ShopProductOverlay", "BoosterOdds", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickBoosterOdds)),
+            ("Prefabs/ShopProductOverlay", "Close", typeof(ShopProductOverlay), nameof(ShopProductOverlay.Deactivate)),
+            ("Prefabs/ShopProductItem", "", typeof(ProductItemSummarySlot), nameof(ProductItemSummarySlot.OnClickProduct)),
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
-            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts" };
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts", "MainMenuController.shopScreenController", "OverlayManager.productOverlay" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -159,6 +188,8 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+            // The shop overlay shows the currency page.
+            { "ShopPageOverlay.shopPage", typeof(ShopPageCurrencyScreen) },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>
@@ -226,6 +257,9 @@ namespace Player
                         foreach (var kind in Enum.GetValues(kv[0]))
                             map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, null, owner, sceneObjects, depth) : null;
                     if (part is System.Collections.IEnumerable) continue;
+                    // A pool's prefab list that ships as data files (ScenePrefabs) holds them, in their order.
+                    if (part is ResourceItem pool && (pool.prefabs?.Length ?? 0) == 0 && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var pooled))
+                        pool.prefabs = pooled.Split(';').Select(file => new ResourcePrefab { friendlyName = file, prefabTemplate = (Transform)LoadPrefab(file, typeof(Transform), depth) }).ToArray();
                     if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
@@ -284,6 +318,9 @@ namespace Player
             var shipped = Resources.Load(file, type);
             if (!shipped) return null;
             var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+            foreach (var (_, path, script, method) in PrefabButtons.Where(b => b.file == file))
+                if (root.transform.Find(path).GetComponent<UnityEngine.UI.Button>() is var button && button.onClick.GetPersistentEventCount() == 0)
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), button.gameObject.GetComponentInParent(script, true), method));
             var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
             foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
             return shipped;

@@ -149,15 +149,19 @@ namespace StandInServer
             LoadOutfitItemSets();
         }
 
-        // The outfit item sets of the shipped item-set database: a set priced in soft or hard currency is sold as a shop
-        // offering of that id; an unpriced one is owned by every player from the start.
+        // The item sets of the shipped item-set databases (the shop's, the card set's and the outfits'): a set priced in soft or
+        // hard currency is sold as a shop offering of that id (a currency item grants that currency); an unpriced one is
+        // owned by every player from the start.
         private void LoadOutfitItemSets()
         {
-            var sets = ConfigLoader.GetCachedValue<Dictionary<string, JObject>>("item-set-database-avatar_0.0", "itemsets", null) ?? new Dictionary<string, JObject>();
+            var sets = new[] { "item-set-database_0.0", "item-set-database-st1_0.0", "item-set-database-avatar_0.0" }
+                .SelectMany(doc => ConfigLoader.GetCachedValue<Dictionary<string, JObject>>(doc, "itemsets", null) ?? new Dictionary<string, JObject>());
             foreach (var set in sets)
             {
-                var items = (set.Value["itemSet"] ?? new JArray()).ToDictionary(item => (string)item["serviceId"], item => (int?)item["amount"] ?? 1);
-                var offering = new RainierShopOffering { shopOfferingId = set.Key, name = (string)set.Value["nameLocId"], Entry = { items = items } };
+                var contents = (set.Value["itemSet"] ?? new JArray()).ToLookup(item => (string)item["itemType"] == "Currency");
+                var items = contents[false].ToDictionary(item => (string)item["serviceId"], item => (int?)item["amount"] ?? 1);
+                var currencies = contents[true].ToDictionary(item => Enum.Parse<CurrencyType>((string)item["serviceId"], true), item => (long?)item["amount"] ?? 1);
+                var offering = new RainierShopOffering { shopOfferingId = set.Key, name = (string)set.Value["nameLocId"], Entry = { items = items, currencies = currencies } };
                 foreach (var (currency, key) in new[] { (CurrencyType.Soft, "soft"), (CurrencyType.Hard, "hard") })
                     if ((int?)set.Value["costs"]?[key] is int price && price > 0)
                         offering.PriceEntry[currency] = price.ToString();

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: UnityEventBase, the listener list shared by all UnityEvents.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -11,21 +13,35 @@ namespace UnityEngine.Events
         RuntimeOnly = 2
     }
 
+    /// <summary>A listener saved with the scene or prefab: a method of an object of it, copied (pointing at the copy) with the object.</summary>
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+        public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
+    }
+
     [Serializable]
     public abstract class UnityEventBase
     {
         private readonly List<Delegate> calls = new List<Delegate>();
 
-        // Persistent (inspector-made) listeners don't exist here: no scene or prefab files are read.
-        public int GetPersistentEventCount() => 0;
+        // The persistent listeners a builder adds as the scene or prefab file holds them (UnityEventTools); they are
+        // serialized fields, so Instantiate copies them with their targets remapped to the copy.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public Object GetPersistentTarget(int index) => null;
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-        }
+        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
+
+        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].m_CallState = state;
 
         public void RemoveAllListeners() => calls.Clear();
+
+        internal void AddPersistentCall(Object target, string method) => m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method });
 
         protected void AddCall(Delegate call)
         {
@@ -36,5 +52,30 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate call) => calls.RemoveAll(c => c.Equals(call));
 
         protected Delegate[] GetCalls() => calls.ToArray();
+
+        /// <summary>The persistent listeners that are on, called before the runtime ones with the event's arguments (or none).</summary>
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_CallState == UnityEventCallState.Off || !Object.IsAlive(call.m_Target)) continue;
+                var method = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
+                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
+            }
+        }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    /// <summary>Stand-in for the editor's tool that saves a listener into a scene or prefab (a persistent call).</summary>
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
+
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
     }
 }

@@ -188,6 +188,8 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+            // An overlay returns to the overlay manager's place unless the scene names another (its own part would be its child).
+            { "OverlayScreenGroup.parentTarget", null },
             // The shop overlay shows the currency page.
             { "ShopPageOverlay.shopPage", typeof(ShopPageCurrencyScreen) },
         };

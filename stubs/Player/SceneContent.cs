@@ -164,6 +164,19 @@ namespace Player
             ("Prefabs/ShopProductOverlay", "BoosterOdds", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickBoosterOdds)),
             ("Prefabs/ShopProductOverlay", "Close", typeof(ShopProductOverlay), nameof(ShopProductOverlay.Deactivate)),
             ("Prefabs/ShopProductItem", "", typeof(ProductItemSummarySlot), nameof(ProductItemSummarySlot.OnClickProduct)),
+            ("Prefabs/ShopCodeCardPage", "Submit", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickSubmitButton)),
+            ("Prefabs/ShopCodeCardPage", "Clear", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickClearInputField)),
+            ("Prefabs/ShopCodeCardPage", "CollectAll", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickCollectAllButton)),
+            ("Prefabs/ShopCodeCardPage", "List/Row0/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row1/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row2/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row3/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row4/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row5/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row6/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row7/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row8/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>

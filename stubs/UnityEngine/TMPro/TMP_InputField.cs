@@ -1,4 +1,4 @@
-// Stand-in for the TextMesh Pro package: TMP_InputField, whose text setter raises onValueChanged, with focus and submit events.
+// Stand-in for the TextMesh Pro package: TMP_InputField, whose text setter raises onValueChanged, with typed key presses (through onValidateInput), focus and submit events.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -42,6 +42,25 @@ namespace TMPro
         }
 
         public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+        /// <summary>A key press typed into the field: its character is appended at the caret.</summary>
+        public void ProcessEvent(UnityEngine.Event e)
+        {
+            if (e != null && e.type == UnityEngine.EventType.KeyDown && e.character != '\0')
+                Append(e.character);
+        }
+
+        /// <summary>A typed character passes the field's onValidateInput first, which may change it or drop it ('\0').</summary>
+        protected virtual void Append(char input)
+        {
+            if (onValidateInput != null)
+                input = onValidateInput(m_Text, caretPosition, input);
+            if (input == '\0')
+                return;
+            int at = caretPosition;
+            text = m_Text.Insert(at, input.ToString());
+            caretPosition = at + 1;
+        }
 
         public void ActivateInputField()
         {

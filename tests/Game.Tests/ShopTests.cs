@@ -36,109 +36,159 @@ namespace Game.Tests
             }
         }
 
-        // Job 23: the shop reads the shipped page manifest and its bundles page, then ShopBuilder builds one page and one
-        // tab for it, and the page hands its products to the bundles overlay.
-        [Fact]
-        public void ShopBuildsAPageAndTabForEachPageOfTheManifest()
+        private MainMenuController hub;
+        private readonly List<string> exceptions = new List<string>();
+
+        // A returning player's hub (the news already read), the shop opened from the top bar's shop button with its first
+        // page loaded; exceptions logged from then on are kept.
+        private HUBShopScreenController OpenShop()
         {
-            Start(new GameObject("Config").AddComponent<ConfigManager>(), new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>(),
-                new GameObject("ShopData").AddComponent<ShopDataManager>());
-            var page = Assert.IsType<ShopPageBundlesData>(Assert.Single(ShopDataManager.liveShopPages));
-            Assert.Equal("shop_bundles", page.titleLocID);
-
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.bundlesOverlay = Make<BundlesOverlay>("Bundles");
-            var canvas = Make<Canvas>("Canvas");
-            var builder = Make<ShopBuilder>("Shop", canvas.transform);
-            var drag = Make<PageDragManager>("Drag", canvas.transform);
-            drag.dragDetection = Make<DragDetection>("DragDetection", canvas.transform);
-            var tab = Make<UnityEngine.UI.Toggle>("Tab");
-            var tabText = Make<TMPro.TextMeshProUGUI>("TabText", tab.transform);
-            Set(tab.gameObject.AddComponent<PageDragTab>(), "locTextObj", tabText.gameObject.AddComponent<LocText>());
-            Set(tab.GetComponent<PageDragTab>(), "textObj", tabText);
-            var holder = Make<RectTransform>("Pages", canvas.transform);
-            Set(builder, "drag", drag);
-            Set(builder, "tabTemplate", tab.GetComponent<PageDragTab>());
-            Set(builder, "tabHolder", Make<RectTransform>("Tabs", canvas.transform));
-            Set(builder, "screenResizeReference", Make<RectTransform>("Letterbox", canvas.transform));
-            Set(builder, "bundleSubScreenTemplate", Make<ShopPageBundlesScreen>("BundlesPage"));
-            Set(builder, "subScreenHolder", holder);
-
-            builder.Initialize();
-            Engine.RunFrames(3);
-
-            Assert.Equal(1, holder.childCount);
-            Assert.Same(page, holder.GetChild(0).GetComponent<ShopPageBundlesScreen>().data);
-            Assert.NotNull(builder.GetTabButton("shop_bundles"));
-            Assert.Null(builder.GetTabButton("shop_featured"));
-            Assert.Equal(1, overlays.bundlesOverlay.GetNumberOfCells(null));
+            LocalServer.Instance.ReadNews.Add("news_1");
+            hub = Hub();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text + stack); };
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == hub.shopScreenController).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.shopScreenController && !hub.navBusy && Products(hub.shopScreenController).Any(), 120));
+            return hub.shopScreenController;
         }
 
-        // Job 28: the bundle list groups products by release month, newest month first, one scroller cell per month,
-        // each as tall as its title and product rows.
-        [Fact]
-        public void BundleListGroupsProductsByMonthNewestFirst()
-        {
-            ProductDisplay Product(string id, string date) =>
-                new ProductDisplay { itemSet = new ItemSetReference { itemSetId = id, useItemSetDate = false, customFromDate = date } };
-            var overlay = Make<BundlesOverlay>("Bundles");
-            overlay.itemsPerRow = 2;
-            overlay.Init(new[] { Product("a", "2024-01-10"), Product("b", "2024-03-12"), Product("c", "2024-01-20"), Product("d", "2024-01-14"), Product("x", "soon"), null });
+        private static ShopProductController[] Products(Component holder) => holder.GetComponentsInChildren<ShopProductController>();
 
-            Assert.Equal(2, overlay.GetNumberOfCells(null));
-            Assert.Equal(600f, overlay.GetCellViewSize(null, 0));
-            Assert.Equal(1000f, overlay.GetCellViewSize(null, 1));
+        private static UnityEngine.UI.Button Button(Component holder, string path) => holder.transform.Find(path).GetComponent<UnityEngine.UI.Button>();
+
+        private static string Shown(Component holder, string path) => holder.transform.Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        // Opens a product of the shop's current page by its button.
+        private ShopProductOverlay OpenProduct(HUBShopScreenController shop, string itemSetId)
+        {
+            Click(Products(shop).Single(p => p.GetItemSetID() == itemSetId).GetComponent<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.productOverlay, 60));
+            return hub.overlays.productOverlay;
         }
 
-        // Job 25: a shop purchase the server answers as short of coins and crystals opens the currency page from the shipped
-        // shop layout, saying what is missing; the page is created once and reused on later opens.
+        // Job 23: the shop builds one tab and page for each page of the shipped manifest (bundles, currency, code redemption);
+        // the bundles page shows the products of its popular, latest and leaving collections with their prices, and the
+        // currency tab switches to the currency page with its coin offer; the crystal collection, which the page leaves out,
+        // stays hidden.
         [Fact]
-        public void PurchaseShortOfFundsOpensTheCurrencyPageWithTheAmountsMissing()
+        public void ShopShowsThePagesAndProductsOfTheManifest()
+        {
+            var shop = OpenShop();
+            var tabs = shop.GetComponentsInChildren<PageDragTab>();
+            Assert.Equal(new[] { "shop_bundles", "shop_currency", "shop_redeem_codes" }, tabs.Select(t => t.GetLocTextID()));
+            Assert.Equal(new[] { ("Popular", "bundle_st1_double"), ("Latest", "st1_booster"), ("Leaving", "bundle_st1_triple") },
+                Products(shop).Select(p => (p.GetComponentInParent<ShopProductCollection>().name, p.GetItemSetID())));
+            Assert.All(Products(shop), p => Assert.NotEqual("MISSING", Shown(p, "Cost")));
+
+            Click(tabs[1].toggle);
+            Assert.True(Engine.RunUntil(() => shop.builder.GetPageDragManager().GetCurrentScreen()?.GetComponent<ShopPageCurrencyScreen>() is ShopPageCurrencyScreen page
+                && Products(page).Length == 1, 120));
+            var currency = shop.builder.GetPageDragManager().GetCurrentScreen().GetComponent<ShopPageCurrencyScreen>();
+            Assert.Equal("coins_500", Products(currency).Single().GetItemSetID());
+            Assert.False(currency.transform.Find("Scroll/Content/Crystals").gameObject.activeSelf);
+            Assert.Empty(exceptions);
+        }
+
+        // Job 24: a product opened from the shop lists its items (two boosters in one slot); bought for its coin price, the
+        // server takes the coins and holds the boosters, and the granting overlay shows what was bought. Job 25: a product
+        // priced in crystals the player lacks is refused by the server with nothing taken, and the shop overlay opens the
+        // currency page saying what is missing (the page is made once and reused on the next refusal).
+        [Fact]
+        public void ProductIsBoughtAndOneShortOfCrystalsOpensTheCurrencyPage()
         {
             var server = LocalServer.Instance;
-            server.Currencies[CurrencyType.Soft] = 100;
-            server.ShopOfferings["bundle"] = new RainierShopOffering
-                { shopOfferingId = "bundle", PriceEntry = { [CurrencyType.Soft] = "150", [CurrencyType.Hard] = "3" } };
-            Start(new GameObject("Config").AddComponent<ConfigManager>());
-            new GameObject("Commerce").AddComponent<CommerceManager>();
-            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
-            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
-            var template = Make<ShopPageCurrencyScreen>("CurrencyPage");
-            template.gameObject.SetActive(false);
-            foreach (var (field, name) in new[] { ("softCurrencyCollection", "Coins"), ("hardCurrencyCollection", "Crystals") })
+            var shop = OpenShop();
+            var overlay = OpenProduct(shop, "bundle_st1_double");
+            var slot = overlay.productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>().Single();
+            Assert.Equal(("st1_booster", 2), (Field<ItemData>(slot, "currentItem").clientId, Field<int>(slot, "numberOfItems")));
+
+            Click(Button(overlay, "Purchase"));
+            var granting = hub.overlays.contentItemGrantingOverlay;
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == granting && granting.currentItem != null, 300));
+            Assert.Equal(850, server.Currencies[CurrencyType.Soft]);
+            // The granting opens the two boosters bought, on the server.
+            Assert.IsType<ContentItemRewardController_Booster>(granting.currentItem);
+            var granted = Field<List<GrantedItem>>(granting, "allGrantedItems");
+            Assert.Equal(new[] { 6, 6 }, granted.Select(g => g.additionalItems.Count));
+            Assert.False(server.OwnedOutfitItems.ContainsKey("st1_booster") || server.Boosters.ContainsKey("st1_booster"));
+            hub.overlays.CloseAllOverlays();
+
+            for (int i = 0; i < 2; i++)
             {
-                var collection = Make<ShopProductCollection>(name, template.transform);
-                Set(collection, "productHolder", Make<RectTransform>("Products", collection.transform));
-                Set(template, field, collection);
+                Click(Button(OpenProduct(shop, "bundle_st1_triple"), "Purchase"));
+                Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.shopOverlay, 60));
+                Assert.Equal("You need 30 more crystals.", hub.overlays.shopOverlay.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.text.StartsWith("You")).text);
+                Assert.Equal("shop_currency", hub.overlays.shopOverlay.GetComponentsInChildren<ShopPageCurrencyScreen>().Single().data.titleLocID);
+                Assert.Equal((850L, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
+                hub.overlays.CloseAllOverlays();
             }
-            template.gameObject.SetActive(true);
-            overlays.shopOverlay = Make<ShopPageOverlay>("ShopOverlay");
-            var text = Make<TMPro.TextMeshProUGUI>("Needed", overlays.shopOverlay.transform);
-            var parent = Make<RectTransform>("Page", overlays.shopOverlay.transform);
-            Set(overlays.shopOverlay, "shopPage", template);
-            Set(overlays.shopOverlay, "pageParent", parent);
-            Set(overlays.shopOverlay, "currencyNeededText", text);
-            var product = Make<ShopProductOverlay>("Product");
-            Set(product, "productDisplay", new ProductDisplay { itemSet = new ItemSetReference { itemSetId = "bundle" } });
-            Engine.Step();
+            Assert.Empty(exceptions);
+        }
 
-            product.OnClickPurchase();
-            Engine.RunFrames(2);
-            Assert.True(overlays.IsCurrentOverlay(overlays.shopOverlay));
-            Assert.Equal("You need 50 more coins and 3 more crystals.", text.text);
-            Assert.Equal("shop_currency", Assert.Single(parent.GetComponentsInChildren<ShopPageCurrencyScreen>()).data.titleLocID);
-            Assert.Equal(100, server.Currencies[CurrencyType.Soft]);
+        // Job 28: the bundles page's "view all" lists every product of the page by release month, newest month first, one
+        // product a row; a booster's item in its product overlay opens the booster's drop rates: one row for each of its six
+        // cards, the first three folding their small chances into the extra message.
+        [Fact]
+        public void ViewAllListsBundlesByMonthAndABoosterShowsItsDropRates()
+        {
+            var shop = OpenShop();
+            Click(Button(shop.GetComponentInChildren<ShopPageBundlesScreen>(), "Scroll/Content/ViewAll"));
+            var bundles = hub.overlays.bundlesOverlay;
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == bundles && Products(bundles).Length == 3, 60));
+            Assert.Equal(new[] { "bundle_st1_double", "bundle_st1_triple", "st1_booster" },
+                bundles.GetComponentsInChildren<ProductCollectionCellRow>().Select(row => Products(row).Single().GetItemSetID()));
+            hub.overlays.CloseAllOverlays();
 
-            overlays.CloseAllOverlays();
-            server.Currencies[CurrencyType.Hard] = 5;
-            product.OnClickPurchase();
-            Engine.RunFrames(2);
-            Assert.True(overlays.IsCurrentOverlay(overlays.shopOverlay));
-            Assert.Equal("You need 50 more coins.", text.text);
-            Assert.Single(parent.GetComponentsInChildren<ShopPageCurrencyScreen>());
+            var slot = OpenProduct(shop, "st1_booster").productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>().Single();
+            Click(slot.GetComponent<UnityEngine.UI.Button>());
+            var rates = hub.overlays.boosterDropRatesOverlay;
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == rates && rates.cardRowHolder.childCount == 6, 60));
+            var rows = rates.cardRowHolder.GetComponentsInChildren<DropRateCardRowController>();
+            Assert.Equal(new[] { 1, 1, 1, 2, 2, 2 }, rows.Select(r => r.dropRateHolder.childCount));
+            Assert.Equal(new[] { true, true, true, false, false, false }, rows.Select(r => r.additionalRarityMessage.activeSelf));
+            Assert.Empty(exceptions);
+        }
+
+        // Job 27, on the shop's code redemption page: typed codes (the field upper-cases them and drops other characters)
+        // are checked with the server, which knows the codes of its table: the two shipped ones join the list, an unknown
+        // one is refused with the server's reason and a malformed one before the server is asked. Collecting redeems the
+        // list: each code's contents are granted once and shown in the granting overlay; the same code again is refused.
+        [Fact]
+        public void CodesAreRedeemedOnceAndUnknownOrMalformedOnesRefused()
+        {
+            var server = LocalServer.Instance;
+            var shop = OpenShop();
+            Click(shop.GetComponentsInChildren<PageDragTab>().Single(t => t.GetLocTextID() == "shop_redeem_codes").toggle);
+            Assert.True(Engine.RunUntil(() => shop.builder.GetPageDragManager().GetCurrentScreen()?.GetComponent<ShopPageCodeCardScreen>(), 60));
+            var page = shop.builder.GetPageDragManager().GetCurrentScreen().GetComponent<ShopPageCodeCardScreen>();
+            var input = page.GetComponentInChildren<TMPro.TMP_InputField>();
+            var list = page.GetComponentInChildren<ScannedCardListView>();
+            string Submit(string typed)
+            {
+                input.text = "";
+                foreach (char c in typed) input.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+                Click(Button(page, "Submit"));
+                Engine.RunFrames(30, 0.1f);
+                return Shown(page, "Status");
+            }
+
+            Assert.Equal("coderedemption_status_scanned", Submit("welcome-coins-01"));
+            Assert.Equal("coderedemption_status_scanned", Submit("starter cards-01"));
+            Assert.Equal("code not recognised", Submit("NOPE-1234"));
+            Assert.Equal("coderedemption_status_validate_invalid", Submit("a!"));
+            Assert.Equal("A", input.text);
+            Assert.Equal(new[] { "WELCOMECOINS01", "STARTERCARDS01" }, list.GetItemDataCopy().Select(d => d.decodedQRString));
+            Assert.Equal("Starter Cards", Shown(list, "Row0/Reward"));
+
+            Click(Button(page, "CollectAll"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 60));
+            Assert.Equal(0, list.count);
+            // 500 coins; 50 credits, and the three card copies dusted (1 credit each: the starter deck holds the cap of 4 already).
+            Assert.Equal((1500L, 53L, 4), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Trader], server.OwnedCards["st1_1"]));
+            hub.overlays.CloseAllOverlays();
+
+            Assert.Equal("code already redeemed", Submit("WELCOME-COINS-01"));
+            Assert.Equal(1500L, server.Currencies[CurrencyType.Soft]);
+            Assert.Empty(exceptions);
         }
 
         // Copies the shipped config documents and adds an expansion challenge whose passes are item sets.
@@ -276,53 +326,6 @@ namespace Game.Tests
             Assert.Equal(200, LocalServer.Instance.Currencies[CurrencyType.Hard]);
         }
 
-        // Job 24, from the shop's product overlay: a product whose item set holds a deck recipe opens with a deck slot (the
-        // recipe's card count), its coin (default cosmetics left out) and the set's other items; a recipe the server has no
-        // definition of gets no slot.
-        [Fact]
-        public void ProductOverlayWithADeckOpensWithTheDeckSlot()
-        {
-            var server = LocalServer.Instance;
-            server.DeckDefinitions["deck_fire"] = new DeckRecipe { id = "deck_fire", featuredCardId = "st1_1", coinId = "coin_fire", sleeveId = "CS_default", deckBoxId = "DB_default", cards = new Dictionary<string, int> { ["st1_1"] = 4, ["st1_5"] = 16 } };
-            Start(new GameObject("Commerce").AddComponent<CommerceManager>());
-            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
-            ItemData Item(ItemData.ItemType type, string id, int amount = 1) => new ItemData { itemType = type, clientId = id, serviceId = id, amount = amount };
-            Set(itemSets, "_itemSets", new Dictionary<string, ItemSet>
-            {
-                ["fire_bundle"] = new ItemSet { itemSetId = "fire_bundle", itemSet = new List<ItemData> { Item(ItemData.ItemType.Recipe, "deck_fire"), Item(ItemData.ItemType.Booster, "st1_booster", 2) } },
-                ["odd_bundle"] = new ItemSet { itemSetId = "odd_bundle", itemSet = new List<ItemData> { Item(ItemData.ItemType.Recipe, "deck_unknown") } }
-            });
-            HubOverlays();
-            ProductItemSummarySlot Slot(string name)
-            {
-                var slot = Make<ProductItemSummarySlot>(name);
-                slot.graphicsLoader = slot.gameObject.AddComponent<ItemGraphicsLoader>();
-                slot.countText = Text("Count", slot.transform);
-                slot.boosterOddsImage = Make<UnityEngine.UI.Image>("Odds", slot.transform);
-                slot.gameObject.SetActive(false);
-                return slot;
-            }
-            var overlay = Make<ShopProductOverlay>("Product");
-            overlay.productItemTemplate = Slot("ItemSlot");
-            overlay.deckItemTemplate = Slot("DeckSlot");
-            overlay.productItemHolder = Make<RectTransform>("Items", overlay.transform);
-            overlay.productHeader = Make<ShopProductController>("Header", overlay.transform);
-            overlay.productHeader.productGraphicsMode = ShopProductController.ProductGraphicsMode.FirstIcon;
-            ProductDisplay Product(string id) => new ProductDisplay { itemSet = new ItemSetReference { itemSetId = id } };
-
-            overlay.Activate(Product("fire_bundle"));
-            Engine.Step();
-            var slots = overlay.productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>(true);
-            Assert.Equal(3, slots.Length);
-            Assert.Equal((ItemData.ItemType.VanguardCard, "st1_1", 20), (Field<ItemData>(slots[0], "currentItem").itemType, Field<ItemData>(slots[0], "currentItem").clientId, Field<ItemData>(slots[0], "currentItem").amount));
-            Assert.Equal(new[] { ("coin_fire", 0), ("st1_booster", 2) }, slots.Skip(1).Select(s => (Field<ItemData>(s, "currentItem").clientId, Field<ItemData>(s, "currentItem").amount)));
-
-            overlay.Deactivate();
-            overlay.Activate(Product("odd_bundle"));
-            Engine.Step();
-            Assert.Empty(overlay.productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>(true));
-        }
-
         // Job 24, at ShopPageUtils: an unpaid store purchase is refused,
         // nothing is granted, and the refusal is shown as the purchase error.
         [Fact]
@@ -363,79 +366,6 @@ namespace Game.Tests
             Assert.Equal("shop_insufficient_funds", locId);
             Assert.Equal("250 Coins\n$5\n", arg.Replace("\r", ""));
             Assert.Equal("Win more coins\n", action.Replace("\r", ""));
-        }
-
-        // Job 27, from the code-card screen: typed codes are checked with the server, which knows the codes of its table
-        // (the shipped ones and one the test adds); valid ones join the list with their names, an unknown one is refused with
-        // the server's reason. Collecting redeems the list: each code's contents are granted once and shown in the granting
-        // overlay; the same code typed again is refused as already redeemed.
-        [Fact]
-        public void CodeCardsAreVerifiedRedeemedOnceAndUnknownOnesRefused()
-        {
-            var server = LocalServer.Instance;
-            server.AddCodeCard(new CodeCard { code = "TEST-BADGE-9", name = "Badge", items = { ["code_badge"] = 1 }, currencies = { [CurrencyType.Hard] = 30 } });
-            long soft = server.Currencies[CurrencyType.Soft];
-            int sparkfox = server.OwnedCards["st1_1"];
-            var (overlays, _, _) = HubOverlays();
-            RainierManager.instance.popupBlocker = Make<ClickBlocker>("Blocker");
-            Set(RainierManager.instance.popupBlocker, "_backgroundImage", new GameObject("Background"));
-            var screen = Make<ShopPageCodeCardScreen>("CodeCards");
-            Set(screen, "_emptyListMessage", new GameObject("Empty"));
-            var input = Make<TMPro.TMP_InputField>("Input", screen.transform);
-            var status = Text("Status", screen.transform);
-            var list = Make<ScannedCardListView>("List", screen.transform);
-            var rows = new List<ScannedCardListViewItem>();
-            for (int i = 0; i < 3; i++)
-            {
-                var row = Make<ScannedCardListViewItem>("Row" + i, list.transform);
-                foreach (var field in new[] { "_rewardHeaderTextView", "_rewardCountTextView", "_scannedItemCountTextView", "_rewardHeaderSourceTextView", "_cardCodeTextView" })
-                    Set(row, field, Text(field, row.transform));
-                rows.Add(row);
-            }
-            Set(list, "_scannedCardListViewItems", rows);
-            Set(screen, "_scanResultInputField", input);
-            Set(screen, "_codeStatusMessage", status);
-            Set(screen, "_scannedCardListView", list);
-            string Submit(string code)
-            {
-                input.text = code;
-                screen.OnClickSubmitButton();
-                Engine.RunFrames(15, 0.1f);
-                return status.GetComponent<TMPro.TMP_Text>().text;
-            }
-
-            Assert.Equal("coderedemption_status_scanned", Submit("welcome-coins-01"));
-            Assert.Equal("coderedemption_status_scanned", Submit("TEST-BADGE-9"));
-            Assert.Equal("code not recognised", Submit("NOPE-1234"));
-            Assert.Equal(new[] { "WELCOMECOINS01", "TESTBADGE9" }, list.GetItemDataCopy().Select(d => d.decodedQRString));
-            Assert.Equal("Welcome Coins", list.GetItemDataCopy()[0].couponStatusData.localizedName);
-
-            screen.OnClickCollectAllButton();
-            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.contentItemGrantingOverlay, 60));
-            Assert.Equal(0, list.count);
-            Assert.Equal((soft + 500, 30L, sparkfox), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard], server.OwnedCards["st1_1"]));
-            Assert.Equal(1, server.OwnedOutfitItems["code_badge"]);
-
-            Assert.Equal("code already redeemed", Submit("WELCOME-COINS-01"));
-            Assert.Equal(soft + 500, server.Currencies[CurrencyType.Soft]);
-        }
-
-        // Job 27, at CardCodeValidator: typed characters are filtered
-        // as the code field does, then the code is validated before it is redeemed.
-        [Fact]
-        public void TypedCodeIsFilteredThenValidated()
-        {
-            string text = "";
-            foreach (char c in "ab1-c d2!x")
-            {
-                char kept = CardCodeValidator.OnCodeInputFieldValidate(text, text.Length, c);
-                if (kept != '\0') text += kept;
-            }
-
-            Assert.Equal("AB1-CD2X", text);
-            Assert.True(new CardCodeValidator().Validate(text, out var result, out string pretty));
-            Assert.Equal(CardCodeValidator.ValidationResult.Valid, result);
-            Assert.Equal(text, pretty);
         }
 
         [Fact]

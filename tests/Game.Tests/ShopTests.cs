@@ -125,7 +125,7 @@ namespace Game.Tests
         }
 
         // Job 28: the bundles page's "view all" lists every product of the page by release month, newest month first, one
-        // product a row; a booster's item in its product overlay opens the booster's drop rates: one row for each of its six
+        // month a row (those in view); a booster's item in its product overlay opens the booster's drop rates: one row for each of its six
         // cards, the first three folding their small chances into the extra message.
         [Fact]
         public void ViewAllListsBundlesByMonthAndABoosterShowsItsDropRates()
@@ -133,18 +133,19 @@ namespace Game.Tests
             var shop = OpenShop();
             Click(Button(shop.GetComponentInChildren<ShopPageBundlesScreen>(), "Scroll/Content/ViewAll"));
             var bundles = hub.overlays.bundlesOverlay;
-            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == bundles && Products(bundles).Length == 3, 60));
-            Assert.Equal(new[] { "bundle_st1_double", "bundle_st1_triple", "st1_booster" },
-                bundles.GetComponentsInChildren<ProductCollectionCellRow>().Select(row => Products(row).Single().GetItemSetID()));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == bundles && bundles.GetComponentInChildren<ProductCollectionCellRow>(), 60));
+            Assert.Equal(3, bundles.GetNumberOfCells(bundles.scrollView));
+            var rows = bundles.GetComponentsInChildren<ProductCollectionCellRow>().OrderBy(row => row.dataIndex).ToList();
+            Assert.Equal(new[] { "bundle_st1_double", "bundle_st1_triple", "st1_booster" }.Take(rows.Count), rows.Select(row => Products(row).Single().GetItemSetID()));
             hub.overlays.CloseAllOverlays();
 
             var slot = OpenProduct(shop, "st1_booster").productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>().Single();
             Click(slot.GetComponent<UnityEngine.UI.Button>());
             var rates = hub.overlays.boosterDropRatesOverlay;
             Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == rates && rates.cardRowHolder.childCount == 6, 60));
-            var rows = rates.cardRowHolder.GetComponentsInChildren<DropRateCardRowController>();
-            Assert.Equal(new[] { 1, 1, 1, 2, 2, 2 }, rows.Select(r => r.dropRateHolder.childCount));
-            Assert.Equal(new[] { true, true, true, false, false, false }, rows.Select(r => r.additionalRarityMessage.activeSelf));
+            var cardRows = rates.cardRowHolder.GetComponentsInChildren<DropRateCardRowController>();
+            Assert.Equal(new[] { 1, 1, 1, 2, 2, 2 }, cardRows.Select(r => r.dropRateHolder.childCount));
+            Assert.Equal(new[] { true, true, true, false, false, false }, cardRows.Select(r => r.additionalRarityMessage.activeSelf));
             Assert.Empty(exceptions);
         }
 

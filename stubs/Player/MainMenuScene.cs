@@ -90,6 +90,12 @@ namespace Player
                 ((UnityEngine.UI.Button)typeof(DailyQuestPanelParts).GetField("_fullPanelButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).onClick.AddListener(panel.OnQuestPartsClicked);
             if (menu.expansionChallengeScreen.header.passLocked)
                 Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
+            menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
+            // The overflow menu opens and closes with its own overlay group, on its object (the scene's first overlay is another's:
+            // the challenge's welcome waited on it for ever).
+            if (overlays) SetField(overlays.overflowMenu, "_myOverlayScreenGroup", overlays.overflowMenu.gameObject.AddComponent<OverlayScreenGroup>());
+            if (overlays) WireChallengePass(overlays.challengePassOverlay);
+            if (overlays) WireRewards(overlays.rewardsOverlay);
             WireNavigation(menu, landscape);
             // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
             ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
@@ -122,6 +128,33 @@ namespace Player
             SetField(menu.topController, "persistentNavButtons", buttons);
             // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
             SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
+        }
+
+        /// <summary>
+        /// The challenge pass overlay's buttons, as the scene wires them: its back button; on the main page the pass and info
+        /// buttons and the pass-plus button, each opening its page; on the pass and pass-plus pages the buy button.
+        /// </summary>
+        private static void WireChallengePass(ChallengePassOverlay pass)
+        {
+            Part<UnityEngine.UI.Button>(pass.transform, "Back").onClick.AddListener(pass.OnClickBack);
+            Part<UnityEngine.UI.Button>(pass.mainScreenHolder.transform, "Pass").onClick.AddListener(pass.OnClickPass);
+            Part<UnityEngine.UI.Button>(pass.mainScreenHolder.transform, "Info").onClick.AddListener(pass.OnClickInfo);
+            pass.passPlusButton.transform.SetParent(pass.mainScreenHolder.transform, false);
+            pass.passPlusButton.onClick.AddListener(pass.OnClickPassPlus);
+            Part<UnityEngine.UI.Button>(pass.passScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(false));
+            Part<UnityEngine.UI.Button>(pass.passPlusScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(true));
+        }
+
+        /// <summary>
+        /// The rewards overlay's buttons, as its prefab wires them: the default button and the custom views' own bottom buttons
+        /// submit the screen (the view's call to action), the close button closes it, the odds button opens the odds.
+        /// </summary>
+        private static void WireRewards(RewardOverlaysController rewards)
+        {
+            foreach (var button in new[] { "Generic/DefaultButton", "Generic/SingleTier/Button", "Generic/UnlockTier/Button" })
+                rewards.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(true));
+            rewards.transform.Find("Generic/Close").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(false));
+            rewards.transform.Find("Generic/BoosterOdds").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(rewards.OnClickBoosterOdds);
         }
 
         /// <summary>

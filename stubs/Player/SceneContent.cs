@@ -195,6 +195,10 @@ namespace Player
             { "ExpansionChallengeTiersController.tierOneAndUpPrefab", "Prefabs/ExpansionChallengeTier" },
             { "DailyQuestsController.questPanelA", "Prefabs/DailyQuestPanel" },
             { "DailyQuestsController.questPanelB", "Prefabs/DailyQuestPanel" },
+            // The hub's rewards overlay (a challenge tier's, several tiers', a tier unlock's), built from its data file in place; its reward slot.
+            { "OverlayManager.rewardsOverlay", "Prefabs/RewardsOverlay" },
+            { "ContentItemRewardOverlay.rewardTemplate", "Prefabs/ShopProductItem" },
+            { "ContentItemRewardOverlay.deckRewardTemplate", "Prefabs/ShopProductItem" },
             // The deck customization screen's grid row.
             { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
         };
@@ -226,11 +230,19 @@ namespace Player
             ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
         };
 
+        /// <summary>The buttons of a prefab data file that call their script's method with a bool, as the prefab file holds them.</summary>
+        private static readonly (string file, string button, Type script, string method, bool argument)[] PrefabBoolButtons =
+        {
+            // A challenge tier's reward slots: the free one's click, and the paid one's.
+            ("Prefabs/ExpansionChallengeTier", "Free", typeof(ExpansionChallengeRewardController), nameof(ExpansionChallengeRewardController.OnClick), false),
+            ("Prefabs/ExpansionChallengeTier", "Paid", typeof(ExpansionChallengeRewardController), nameof(ExpansionChallengeRewardController.OnClick), true),
+        };
+
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
             "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts", "MainMenuController.shopScreenController", "OverlayManager.productOverlay",
             "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts",
-            "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB" };
+            "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB", "OverlayManager.rewardsOverlay" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -385,6 +397,9 @@ namespace Player
             foreach (var (_, path, script, method) in PrefabButtons.Where(b => b.file == file))
                 if (root.transform.Find(path).GetComponent<UnityEngine.UI.Button>() is var button && button.onClick.GetPersistentEventCount() == 0)
                     UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), button.gameObject.GetComponentInParent(script, true), method));
+            foreach (var (_, path, script, method, argument) in PrefabBoolButtons.Where(b => b.file == file))
+                if (root.transform.Find(path).GetComponent<UnityEngine.UI.Button>() is var button && button.onClick.GetPersistentEventCount() == 0)
+                    UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(button.onClick, (UnityEngine.Events.UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<bool>), button.gameObject.GetComponentInParent(script, true), method), argument);
             var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
             foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
             return shipped;

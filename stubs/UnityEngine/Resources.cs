@@ -76,6 +76,15 @@ namespace UnityEngine
                         var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
                         if (ListOf(field.FieldType) is Type item)
                         {
+                            if (field.FieldType.IsArray)
+                            {
+                                var parts = (Array)field.GetValue(component) ?? Array.CreateInstance(item, 0);
+                                var array = Array.CreateInstance(item, parts.Length + 1);
+                                parts.CopyTo(array, 0);
+                                array.SetValue(part.GetComponent(item), parts.Length);
+                                field.SetValue(component, array);
+                                continue;
+                            }
                             var list = (System.Collections.IList)field.GetValue(component) ?? (System.Collections.IList)Activator.CreateInstance(field.FieldType);
                             list.Add(part.GetComponent(item));
                             field.SetValue(component, list);
@@ -120,7 +129,7 @@ namespace UnityEngine
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
         // the prefab's own references would; a GameObject or component field given as a string is the part at that path
-        // from the prefab's root (its component of the field's type), a list of components given as strings those parts. Only what the code looks up is written: no art.
+        // from the prefab's root (its component of the field's type), a list or array of components given as strings those parts. Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(Component, FieldInfo, string)> paths)
         {
             var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
@@ -152,8 +161,8 @@ namespace UnityEngine
             return go;
         }
 
-        // The component type a list field of parts holds (none for any other field).
-        static Type ListOf(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
+        // The component type a list or array field of parts holds (none for any other field).
+        static Type ListOf(Type type) => type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
 
         static FieldInfo FieldOf(Type type, string name)
         {

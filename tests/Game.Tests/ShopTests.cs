@@ -8,13 +8,13 @@ using LANNOLIX.Localization;
 using LANNOLIX.UI.Screens.ShopScreen;
 using RainierClientSDK.source.Commerce;
 using SharedLogicUtils.source.DataTypes;
+using SharedLogicUtils.DataTypes.Quest;
 using SharedLogicUtils.source.DataTypes.Analytics;
 using SharedLogicUtils.source.Services.Query.Responses;
 using StandInServer;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RainierClientSDK.source.ExpansionChallenge;
 using Xunit;
 using static Game.Tests.SceneBuilding;
 
@@ -22,19 +22,6 @@ namespace Game.Tests
 {
     public class ShopTests : EngineTest
     {
-
-        // Managers as the start-up runs them, in dependency order, each through its own InitializeManager.
-        private static void Start(params ManagerBase[] managers)
-        {
-            if (RainierClientSDK.ClientHandler.instance == null) new RainierClientSDK.ClientHandler();
-            if (!GameManager.instance) new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            foreach (var manager in managers)
-            {
-                if (manager is ConfigManager) manager.gameObject.AddComponent<LocalConfigManager>();
-                manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
-            }
-        }
 
         private MainMenuController hub;
         private readonly List<string> exceptions = new List<string>();
@@ -192,139 +179,110 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Copies the shipped config documents and adds an expansion challenge whose passes are item sets.
-        private void WriteChallengeConfig(long passCost, long plusCost, JArray tiers = null)
+        // Job 30, from a returning player's hub with a live challenge (four tiers; tier 0's paid reward, coins and crystals on
+        // the later free tiers, each reward set in the client's item sets and on the server): the top bar's challenge button
+        // opens the screen; the get-pass button opens the pass overlay, whose pass page shows tier 0's paid reward; buying the
+        // pass short of crystals is refused with what is missing and nothing charged. A click on tier 3's locked reward
+        // unlocks tiers 1-3 at the tier price; tier 1's reward is collected by its own click, the others by collect all, and
+        // the crystals they grant buy the pass.
+        [Fact]
+        public void ChallengePassRefusedShortThenTiersUnlockedRewardsCollectedAndPassBought()
         {
+            var server = LocalServer.Instance;
             string folder = Path.Combine(DataFolder, "ServerConfig");
             Directory.CreateDirectory(folder);
             foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             JObject Doc(string key, JObject content) => new JObject { ["values"] = new JArray(new JObject { ["keyName"] = key, ["content"] = content }) };
-            File.WriteAllText(Path.Combine(folder, "item-set-database_0.0.json"), Doc("itemsets", new JObject
-            {
-                ["pass"] = new JObject { ["itemSetId"] = "pass", ["costs"] = new JObject { ["hard"] = passCost } },
-                ["pass_plus"] = new JObject { ["itemSetId"] = "pass_plus", ["costs"] = new JObject { ["hard"] = plusCost } }
-            }).ToString());
-            File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"),
-                Doc("data", new JObject { ["serverId"] = "challenge-1", ["expansionPassItemId"] = "pass", ["expansionPassPlusItemId"] = "pass_plus", ["expansionTiers"] = tiers ?? new JArray() }).ToString());
-            LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
-            LocalServer.Instance.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
-        }
-
-        private static ExpansionChallengeManager StartChallenge()
-        {
-            var challenges = new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
-            Start(new GameObject("Config").AddComponent<ConfigManager>(), new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>(), challenges);
-            return challenges;
-        }
-
-        private static PurchaseProExpansionResult BuyPass(ExpansionChallengeManager challenges, bool withPlus)
-        {
-            var result = new ExpansionChallengeManager.PurchaseChallengePassResult();
-            challenges.StartCoroutine(challenges.PurchaseChallengePass(result, withPlus, ActionGroupType.ACQUISITION));
-            Engine.RunFrames(5);
-            return result.data;
-        }
-
-        // Job 30: the pass is bought for its hard-currency price and the profile then holds it; the server refuses a pass
-        // it has no price for.
-        [Fact]
-        public void ChallengePassIsBoughtWithHardCurrencyAndRefusedWithoutAPrice()
-        {
-            WriteChallengeConfig(500, 0);
-            var server = LocalServer.Instance;
-            server.Currencies[CurrencyType.Hard] = 800;
-            server.ExpansionPassHardCost[false] = 500;
-            var challenges = StartChallenge();
-            Assert.Equal("pass", challenges.LoadedChallengeData.expansionPassItemId);
-
-            Assert.Equal(PurchaseProExpansionResult.Status.ServerError, BuyPass(challenges, true).status);
-            Assert.False(challenges.ProfileData.hasChallengePass);
-            Assert.Equal(800, server.Currencies[CurrencyType.Hard]);
-
-            int updates = 0;
-            challenges.OnUpdateProfile += () => updates++;
-            Assert.True(BuyPass(challenges, false).success);
-            Assert.True(challenges.ProfileData.hasChallengePass);
-            Assert.Equal(1, updates);
-            Assert.Equal(300, server.Currencies[CurrencyType.Hard]);
-        }
-
-        // Job 30: tiers are bought at the tier price the server holds, in its currency, and unlocked (the profile follows);
-        // a tier the player can't pay for is refused with nothing charged. Redeeming the unlocked tiers grants their free
-        // rewards once (paid ones only with the pass); a tier not yet unlocked is refused.
-        [Fact]
-        public void TiersAreBoughtUnlockedAndTheirRewardsGrantedOnce()
-        {
             JObject Tier(string free, string paid) => new JObject { ["freeTierRewardIds"] = new JArray(free), ["paidTierRewardIds"] = new JArray(paid) };
-            WriteChallengeConfig(500, 0, new JArray(Tier("-", "-"), Tier("tier1_coins", "tier1_paid"), Tier("tier2_badge", "-"), Tier("tier3_coins", "-")));
-            var server = LocalServer.Instance;
-            server.ShopOfferings["tier1_coins"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 40 } } };
-            server.ShopOfferings["tier1_paid"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 1000 } } };
-            server.ShopOfferings["tier2_badge"] = new RainierShopOffering { Entry = { items = { ["tier_badge"] = 1 } } };
+            var sets = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(folder, "item-set-database_0.0.json")))["values"][0]["content"];
+            foreach (var (id, cost) in new[] { ("pass", 500), ("pass_plus", 900), ("tier_unlock", 100) })
+                sets[id] = new JObject { ["itemSetId"] = id, ["costs"] = new JObject { ["hard"] = cost } };
+            foreach (var (id, currency, amount) in new[] { ("tier0_paid", "soft", 100), ("tier1_coins", "soft", 40), ("tier2_crystals", "hard", 500), ("tier3_coins", "soft", 60) })
+            {
+                sets[id] = new JObject { ["itemSetId"] = id, ["itemSet"] = new JArray(new JObject { ["itemType"] = "Currency", ["clientId"] = currency, ["serviceId"] = currency, ["amount"] = amount }) };
+                server.ShopOfferings[id] = new RainierShopOffering { shopOfferingId = id, Entry = { currencies = { [currency == "soft" ? CurrencyType.Soft : CurrencyType.Hard] = amount } } };
+            }
+            File.WriteAllText(Path.Combine(folder, "item-set-database_0.0.json"), Doc("itemsets", sets).ToString());
+            File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"), Doc("data", new JObject { ["serverId"] = "challenge-1_0.0", ["expansionPassItemId"] = "pass",
+                ["expansionPassPlusItemId"] = "pass_plus", ["tierUnlockItemId"] = "tier_unlock", ["maxFreeTierLevel"] = 3,
+                ["expansionTiers"] = new JArray(Tier("-", "tier0_paid"), Tier("tier1_coins", "-"), Tier("tier2_crystals", "-"), Tier("tier3_coins", "-")) }).ToString());
+            server.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+            server.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
+            server.ExpansionProfile.xpPerLevel = 100;
+            foreach (var quest in new[] { "win", "play" })
+                server.Quests.Add(new BaseQuestData { questEntryId = quest, questName = quest, questDescription = "quest_" + quest, questRewardItemSetId = "tier1_coins", questFrequency = LANNOLIXTypes.Models.Quest.QuestFrequency.CHALLENGE,
+                    updateTime = DateTime.UtcNow.AddHours(5), questGoalConditions = { new QuestGoalCondition { goalAmount = 3 } } });
+            server.ExpansionPassHardCost[false] = 500;
             server.TierPrice[CurrencyType.Hard] = 100;
-            server.Currencies[CurrencyType.Hard] = 250;
-            server.ExpansionProfile.xpPerLevel = 10;
+            server.Currencies[CurrencyType.Hard] = 300;
+            server.ReadNews.Add("news_1");
             long soft = server.Currencies[CurrencyType.Soft];
-            var challenges = StartChallenge();
-            PurchaseTierResponse Buy(int tier)
-            {
-                var result = new ExpansionChallengeManager.PurchaseTierResult();
-                challenges.StartCoroutine(challenges.PurchaseTier(tier, ActionGroupType.ACQUISITION, result));
-                Engine.RunFrames(5);
-                return result.data;
-            }
-            RedeemExpansionResult Redeem(int tier)
-            {
-                var result = new ExpansionChallengeManager.RedeemTierRewardResult();
-                challenges.StartCoroutine(challenges.RedeemTierRewards(tier, TierRewardType.Free | TierRewardType.Paid, result));
-                Engine.RunFrames(5);
-                return result.data;
-            }
+            hub = Hub();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text + stack); };
+            var screen = hub.expansionChallengeScreen;
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == screen).navButton);
+            // The challenge's welcome plays once (3 s), then the tiers show their rewards.
+            var animations = hub.overlays.expansionAnimationsOverlay;
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == screen && screen.welcomeScreenDone && !hub.overlays.IsOpenOverlay(animations), 100, 0.1f));
+            Assert.True(server.ExpansionProfile.welcomeSeen);
 
-            Assert.True(Buy(2).success);
-            Assert.Equal((50L, 20, 2), (server.Currencies[CurrencyType.Hard], challenges.ProfileData.expansionChallengeTotalXP, challenges.ProfileData.currentLevel));
-            Assert.False(Buy(3).success);
-            Assert.Equal(50, server.Currencies[CurrencyType.Hard]);
+            var pass = hub.overlays.challengePassOverlay;
+            Click(screen.header.passLocked.GetComponentInChildren<UnityEngine.UI.Button>());
+            Engine.RunFrames(30);
+            // Pass plus is offered only with 15 tiers or more still locked.
+            Assert.Equal((true, false), (hub.overlays.IsCurrentOverlay(pass), pass.passPlusButton.interactable));
+            Click(Button(pass, "mainScreenHolder/Pass"));
+            Assert.True(pass.passScreenHolder.activeSelf);
+            // Tier 0's paid reward graphics (no art: they stay loading, hidden) moved to the pass page.
+            Assert.Single(pass.passItemGraphicsHolder.GetComponentsInChildren<ItemSetGraphicsLoader>(true));
+            Click(Button(pass, "passScreenHolder/Buy"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.IsCurrentOverlay(hub.overlays.errorOverlay), 60));
+            // Short of crystals (the English table has no text for these ids: they show as themselves).
+            Assert.Equal(("shop_insufficient_funds", "buy_more_crystals\n"), (Field<LANNOLIX.Localization.LocText>(hub.overlays.errorOverlay, "errorLocText").resourceId,
+                Field<LANNOLIX.Localization.LocText>(hub.overlays.errorOverlay, "userActionLocText").GetComponent<TMPro.TMP_Text>().text.Replace("\r", "")));
+            Assert.Equal((300L, false), (server.Currencies[CurrencyType.Hard], server.ExpansionProfile.hasChallengePass));
+            hub.overlays.CloseAllOverlays();
+            Engine.RunFrames(30);
+            var rewards = hub.overlays.rewardsOverlay;
+            ExpansionChallengeRewardController Reward(int rank) => screen.tiers.myScroller.GetComponentsInChildren<ExpansionChallengeTierView>().Single(t => t.rank == rank).freeProductReward;
+            string Shown(string path) => rewards.transform.Find(path).GetComponent<TMPro.TMP_Text>().text;
+            Click(Reward(3).RewardButton);
+            Engine.RunFrames(10);
+            Assert.Equal(("tier_locked", "unlock_tier"), (Shown("Generic/SingleTier/Message"), Shown("Generic/SingleTier/Button/Label")));
+            Click(Button(rewards, "Generic/SingleTier/Button"));
+            Engine.RunFrames(10);
+            // Tiers 1-3, affordable (ids the English table lacks show as themselves).
+            Assert.Equal(("tier_range", "x_tiers", "global_confirm_purchase"), (Shown("Generic/UnlockTier/Tiers"), Shown("Generic/UnlockTier/TierCount"), Shown("Generic/UnlockTier/Button/Label")));
+            Click(Button(rewards, "Generic/UnlockTier/Button"));
+            // The unlock plays (3 s), then tier 1's reward is the first to collect.
+            Assert.True(Engine.RunUntil(() => screen.tiers.FirstCollectableFreeTier == 1 && !hub.overlays.IsOpenOverlay(animations), 100, 0.1f));
+            Assert.Equal((3, 0L), (screen.serverData.highestUnlockedRank, server.Currencies[CurrencyType.Hard]));
 
-            Assert.False(Redeem(3).success);
-            var redeemed = Redeem(2);
-            Assert.True(redeemed.success);
-            Assert.Equal(new[] { (ItemData.ItemType.SoftCurrency, 40), (ItemData.ItemType.Item, 1) }, redeemed.redeemedItemData.Select(i => (i.itemType, i.amount)));
-            Assert.Equal((soft + 40, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["tier_badge"]));
-            Assert.Empty(Redeem(2).redeemedItemData);
+            Click(Reward(1).RewardButton);
+            Engine.RunFrames(10);
+            Click(Button(rewards, "Generic/SingleTier/Button"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
             Assert.Equal(soft + 40, server.Currencies[CurrencyType.Soft]);
-            Assert.Equal(2, challenges.ProfileData.GetCurrentRewardsProgress().claimedFreeTier);
-        }
+            hub.overlays.CloseAllOverlays();
+            Engine.RunFrames(60);
 
-        // The client's own funds check refuses the pass before the server is asked, and the challenge screen's purchase
-        // shows the insufficient-funds text with the amount missing.
-        [Fact]
-        public void ChallengePassShortOfFundsIsRefusedBeforeTheServerIsAsked()
-        {
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
-            {
-                ["shop_insufficient_funds"] = "Missing: {0}", ["currency_crystals"] = "Crystals", ["currency_value_separator"] = "{1} {0}",
-                ["buy_more_crystals"] = "Buy crystals"
-            });
-            WriteChallengeConfig(500, 0);
-            LocalServer.Instance.Currencies[CurrencyType.Hard] = 200;
-            LocalServer.Instance.ExpansionPassHardCost[false] = 0;
-            StartChallenge();
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
-            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
-            overlays.errorOverlay = Make<ErrorOverlay>("Error");
-            Set(overlays.errorOverlay, "errorLocText", Text("ErrorText", overlays.errorOverlay.transform));
-            var serverData = new GameObject("ServerData").AddComponent<ExpansionChallengeServerData>();
-            Engine.Step();
+            Click(screen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>());
+            Engine.RunFrames(10);
+            Click(Button(rewards, "Generic/DefaultButton"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
+            Assert.Equal((soft + 100, 500L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
+            hub.overlays.CloseAllOverlays();
+            Engine.RunFrames(60);
 
-            serverData.StartCoroutine(serverData.PurchaseChallengePass(false, ActionGroupType.ACQUISITION));
-            Assert.True(Engine.RunUntil(() => overlays.IsCurrentOverlay(overlays.errorOverlay), 20));
-            Assert.Equal("Missing: 300 Crystals", overlays.errorOverlay.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim());
-            Assert.False(ExpansionChallengeManager.instance.ProfileData.hasChallengePass);
-            Assert.Equal(200, LocalServer.Instance.Currencies[CurrencyType.Hard]);
+            Click(screen.header.passLocked.GetComponentInChildren<UnityEngine.UI.Button>());
+            Engine.RunFrames(30);
+            Click(Button(pass, "mainScreenHolder/Pass"));
+            Click(Button(pass, "passScreenHolder/Buy"));
+            Assert.True(Engine.RunUntil(() => screen.serverData.challengePassActive, 120));
+            Assert.Equal((0L, true), (server.Currencies[CurrencyType.Hard], server.ExpansionProfile.hasChallengePass));
+            Engine.RunFrames(60);
+            Assert.Empty(exceptions);
         }
 
         // Job 24, at ShopPageUtils: an unpaid store purchase is refused,

@@ -20,6 +20,20 @@ namespace UnityEngine.Events
         public Object m_Target;
         public string m_MethodName;
         public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
+        // A call saved with a bool argument (the editor's Bool mode) passes it instead of the event's arguments.
+        public PersistentListenerMode m_Mode = PersistentListenerMode.EventDefined;
+        public bool m_BoolArgument;
+    }
+
+    public enum PersistentListenerMode
+    {
+        EventDefined = 0,
+        Void = 1,
+        Object = 2,
+        Int = 3,
+        Float = 4,
+        String = 5,
+        Bool = 6
     }
 
     [Serializable]
@@ -43,6 +57,9 @@ namespace UnityEngine.Events
 
         internal void AddPersistentCall(Object target, string method) => m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method });
 
+        internal void AddPersistentCall(Object target, string method, bool argument) =>
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method, m_Mode = PersistentListenerMode.Bool, m_BoolArgument = argument });
+
         protected void AddCall(Delegate call)
         {
             if (call != null)
@@ -59,6 +76,12 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.m_CallState == UnityEventCallState.Off || !Object.IsAlive(call.m_Target)) continue;
+                if (call.m_Mode == PersistentListenerMode.Bool)
+                {
+                    call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null)
+                        .Invoke(call.m_Target, new object[] { call.m_BoolArgument });
+                    continue;
+                }
                 var method = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
                 method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
@@ -77,5 +100,8 @@ namespace UnityEditor.Events
 
         public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
+
+        public static void AddBoolPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<bool> call, bool argument) =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name, argument);
     }
 }

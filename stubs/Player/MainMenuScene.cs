@@ -38,7 +38,7 @@ namespace Player
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
             var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
-                    typeof(CardFiltersDataManager) }
+                    typeof(CardFiltersDataManager), typeof(DeckImportDataManager) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 
@@ -70,6 +70,8 @@ namespace Player
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+            BuildDeckScreens(menu);
+            WireToggles(root.transform);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

@@ -220,6 +220,7 @@ namespace Player
                     continue;
                 }
                 if (ScenePrefabs.ContainsKey(key) || (type = FieldKind(target, field)) == null) continue;
+                if (OwnRequired(target, type) is Component own) { field.SetValue(target, own); continue; }
                 if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
                 bool original = IsOriginal(field.Name);

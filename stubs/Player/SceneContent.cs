@@ -129,7 +129,7 @@ namespace Player
             { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button), a server message's long text, the mulligans' page and a purchase's cost.
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LongMessage, "Prefabs/DrawerLongTextOption"), (ModalDrawerEntryType.LandscapeMulligan, "Prefabs/DrawerMulliganOption"),
-                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption")) },
+                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption"), (ModalDrawerEntryType.IconDynamicButton, "Prefabs/DrawerIconDynamicOption")) },
             // Parts of the main menu scene: the profile's outfit editor (colour drawer panels) and the avatar view parts.
             { "MainMenuController.profileScreenController", "Prefabs/ProfileScreen" },
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
@@ -159,6 +159,11 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+            // The deck list's draggable drawer is the portrait screen's; the landscape deck panel stands beside the list.
+            { "HUBDeckSelectController.draggableDrawer", null },
+            // The deck list's entries can be favourited, with their star.
+            { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
+            { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>
@@ -231,6 +236,7 @@ namespace Player
                     continue;
                 }
                 if (field.GetValue(target) as UnityEngine.Object || (type = FieldKind(target, field)) == null) continue;
+                if (OwnRequired(target, type) is Component own) { field.SetValue(target, own); continue; }
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
                 // A part never points at itself (a placeholder filled again among a prefab's parts would be its own fallback).
                 if (value && value != (object)target) field.SetValue(target, value);
@@ -274,6 +280,11 @@ namespace Player
             return type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
                 .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t != type).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
         }
+
+        /// <summary>A part that a script requires on its own object (a toggle wrapper's toggle) is the one its field points at.</summary>
+        private static Component OwnRequired(object target, Type type) =>
+            target is Component holder && holder.GetType().GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>()
+                .Any(r => new[] { r.m_Type0, r.m_Type1 }.Any(t => t != null && type.IsAssignableFrom(t))) ? holder.GetComponent(type) : null;
 
         /// <summary>A field named as a prefab or a template holds the original that the code copies.</summary>
         private static bool IsOriginal(string field) => field.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;

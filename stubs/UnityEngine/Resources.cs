@@ -99,6 +99,7 @@ namespace UnityEngine
                 {
                     var so = (ScriptableObject)Activator.CreateInstance(type, true);
                     JsonConvert.PopulateObject(text, so, UnityJson.Settings);
+                    Cloner.FillSerializedDefaults(so);
                     so.name = Path.GetFileName(path);
                     Engine.Call(so, "Awake");
                     Engine.Call(so, "OnEnable");

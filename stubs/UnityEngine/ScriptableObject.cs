@@ -10,6 +10,8 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            // The serializer fills a new asset's serialized strings, lists and classes, as it fills a script's.
+            Cloner.FillSerializedDefaults(so);
             so.name = "";
             Engine.Call(so, "Awake");
             Engine.Call(so, "OnEnable");

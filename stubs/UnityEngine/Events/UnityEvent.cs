@@ -6,6 +6,8 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        protected override Type ListenerType => typeof(UnityAction);
+
         public void AddListener(UnityAction call) => AddCall(call);
 
         public void RemoveListener(UnityAction call) => RemoveCall(call);
@@ -20,6 +22,8 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
+        protected override Type ListenerType => typeof(UnityAction<T0>);
+
         public void AddListener(UnityAction<T0> call) => AddCall(call);
 
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
@@ -34,6 +38,8 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
+        protected override Type ListenerType => typeof(UnityAction<T0, T1>);
+
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
 
         public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);

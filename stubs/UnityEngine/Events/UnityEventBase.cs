@@ -16,14 +16,30 @@ namespace UnityEngine.Events
     {
         private readonly List<Delegate> calls = new List<Delegate>();
 
-        // Persistent (inspector-made) listeners don't exist here: no scene or prefab files are read.
-        public int GetPersistentEventCount() => 0;
+        // The persistent listeners a scene or prefab holds (a target object and its method's name), copied with the
+        // object that holds the event, their target remapped into the copy; the player's builders make them.
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public Object GetPersistentTarget(int index) => null;
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
+        [Serializable]
+        private class PersistentCall
         {
+            public Object target;
+            public string methodName;
+            public UnityEventCallState callState = UnityEventCallState.RuntimeOnly;
         }
+
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
+
+        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].callState = state;
+
+        internal void AddPersistentCall(Delegate call) =>
+            m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name });
+
+        /// <summary>The listener type of this event's calls (a persistent call is bound as one).</summary>
+        protected virtual Type ListenerType => null;
 
         public void RemoveAllListeners() => calls.Clear();
 
@@ -35,6 +51,14 @@ namespace UnityEngine.Events
 
         protected void RemoveCall(Delegate call) => calls.RemoveAll(c => c.Equals(call));
 
-        protected Delegate[] GetCalls() => calls.ToArray();
+        protected Delegate[] GetCalls()
+        {
+            var all = new List<Delegate>();
+            foreach (var call in m_PersistentCalls)
+                if (call.callState != UnityEventCallState.Off && call.target && ListenerType != null)
+                    all.Add(Delegate.CreateDelegate(ListenerType, call.target, call.methodName));
+            all.AddRange(calls);
+            return all.ToArray();
+        }
     }
 }

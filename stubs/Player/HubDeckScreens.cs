@@ -1,0 +1,62 @@
+// Stand-in for the engine's player: the parts of the main menu scene's deck and friends screens that the scene shows and wires.
+using System.Linq;
+using System.Reflection;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class SceneContent
+    {
+        /// <summary>
+        /// The deck list's buttons and toggles as the scene shows them, wired as the scene and the entry prefab wire them:
+        /// an entry's click selects its deck and its star reports the favourite; the format button switches the format; the
+        /// search field filters the list; the create button's drawer offers a new deck and an import from the clipboard; the
+        /// deck panel's buttons (edit, favourite, delete, rename, export, test) show.
+        /// </summary>
+        private static void BuildDeckScreens(MainMenuController menu)
+        {
+            var decks = menu.deckSelectController;
+            if (!decks) return;
+            var list = (DeckSelectList)Field(decks, "deckList");
+            Own<Button>((GameObject)Field(list, "createDeckPrefab"));
+            var entry = (FavoritableDeckSelectEntry)Field(list, "deckEntryPrefab");
+            UnityEventTools.AddPersistentListener(Own<Button>(entry.gameObject).onClick, entry.ReportDeckOptionClicked);
+            var star = (SilencableToggle)Field(entry, "starredDeckToggle");
+            UnityEventTools.AddPersistentListener(star.onToggleChangedEvent, entry.ReportStarToggled);
+            foreach (var format in new[] { "standardFormatButton", "expandedFormatButton" })
+                UnityEventTools.AddPersistentListener(Own<Button>((GameObject)Field(decks, format)).onClick, decks.OnFormatToggle);
+            var search = Part<TMPro.TMP_InputField>(decks.transform, "SearchField");
+            UnityEventTools.AddPersistentListener(search.onValueChanged, decks.OnSearchTextUpdated);
+            foreach (var options in new[] { "createDeckStandardPopupOptions", "createDeckExpandedPopupOptions" })
+            {
+                var create = new IconDynamicButtonModalOption.IconDynamicSetupData { headerTextId = "ui_create_empty_deck", closeSettingsOnClick = true, buttonAction = new UnityEngine.Events.UnityEvent() };
+                UnityEventTools.AddPersistentListener(create.buttonAction, decks.CreateEmptyStandardDeck);
+                var import = new IconDynamicButtonModalOption.IconDynamicSetupData { headerTextId = "ui_import_deck", closeSettingsOnClick = true, buttonAction = new UnityEngine.Events.UnityEvent() };
+                UnityEventTools.AddPersistentListener(import.buttonAction, decks.BeginImportDeckFromClipboard);
+                SetField(decks, options, new System.Collections.Generic.List<IconDynamicButtonModalOption.IconDynamicSetupData> { create, import });
+            }
+            var panel = decks.GetDeckPanel();
+            foreach (var part in new Component[] { panel.editDeckButton, panel.favoriteToggle, panel.deleteDeckButton, panel.editDeckNameButton, panel.exportDeckButton, panel.testDeckButton, panel.deckTitleText, panel.deckCountText })
+                part.gameObject.SetActive(true);
+        }
+
+        /// <summary>A toggle wrapper hears its toggle, as its prefab wires it.</summary>
+        private static void WireToggles(Transform root)
+        {
+            foreach (var toggle in root.GetComponentsInChildren<ImprovedToggle>(true))
+                if (toggle.MyToggle.onValueChanged.GetPersistentEventCount() == 0)
+                    UnityEventTools.AddPersistentListener(toggle.MyToggle.onValueChanged, toggle.ToggleChanged);
+        }
+
+        private static T Own<T>(GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
+
+        private static object Field(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+                if (type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo field) return field.GetValue(target);
+            return null;
+        }
+    }
+}

@@ -40,6 +40,42 @@ namespace Player
             var panel = decks.GetDeckPanel();
             foreach (var part in new Component[] { panel.editDeckButton, panel.favoriteToggle, panel.deleteDeckButton, panel.editDeckNameButton, panel.exportDeckButton, panel.testDeckButton, panel.deckTitleText, panel.deckCountText })
                 part.gameObject.SetActive(true);
+
+            // The deck panels' card stubs are clicked to open the add-card overlay, whose add and remove buttons its prefab wires.
+            foreach (var deckPanel in menu.GetComponentsInChildren<ModifiedDeckPanel>(true))
+                if (Field(deckPanel, "cardStackPrefab") is CardStubParts stub && stub.CardButton) stub.CardButton.gameObject.SetActive(true);
+            var addCard = OverlayManager.instance ? OverlayManager.instance.addCardOverlay : null;
+            if (addCard)
+                foreach (var (button, action) in new (string, UnityEngine.Events.UnityAction)[] { ("addButton", addCard.AddClicked), ("removeButton", addCard.RemoveClicked) })
+                {
+                    var part = (Button)Field(addCard, button);
+                    part.gameObject.SetActive(true);
+                    UnityEventTools.AddPersistentListener(part.onClick, action);
+                }
+        }
+
+        /// <summary>
+        /// A card category selector's tabs, one for each category it counts (their counts are indexed by category), under
+        /// the parent it finds them in; its default tab is one of them. A tab's toggle reports its category when turned on.
+        /// </summary>
+        private static void BuildCategoryTabs(Transform root)
+        {
+            foreach (var selector in root.GetComponentsInChildren<BasicCategorySelector>(true))
+            {
+                var parent = (Transform)Field(selector, "tabParent") ?? selector.transform;
+                if (parent.GetComponentsInChildren<CardCategoryOption>(true).Any()) continue;
+                parent.gameObject.SetActive(true);
+                var tabs = new[] { CardCategory.Daldedor, CardCategory.Trainer, CardCategory.Energy, CardCategory.All }.Select(category =>
+                {
+                    var tab = Part<CardCategoryOption>(parent, category.ToString());
+                    SetField(tab, "reportedData", category);
+                    SetField(tab, "categoryName", "category_" + category.ToString().ToLowerInvariant());
+                    UnityEventTools.AddPersistentListener(tab.gameObject.AddComponent<SilencableToggle>().onToggleChangedEvent, tab.OnCategoryToggleChanged);
+                    return tab;
+                }).ToList();
+                var placeholder = (CardCategoryOption)Field(selector, "defaultTab");
+                SetField(selector, "defaultTab", tabs.First(t => !placeholder || t.ReportedData == placeholder.ReportedData));
+            }
         }
 
         /// <summary>A toggle wrapper hears its toggle, as its prefab wires it.</summary>

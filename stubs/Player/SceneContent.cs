@@ -161,6 +161,8 @@ namespace Player
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
             // The deck list's draggable drawer is the portrait screen's; the landscape deck panel stands beside the list.
             { "HUBDeckSelectController.draggableDrawer", null },
+            // The swiped category tab bar is the portrait deck editor's; the landscape editor has its category selector's tabs.
+            { "HUBEditDeckController.dragSelectScrollRect", null },
             // The deck list's entries can be favourited, with their star.
             { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
             { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },

@@ -1,4 +1,5 @@
 // Stand-in for the engine's player: the parts of the main menu scene's deck and friends screens that the scene shows and wires.
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEditor.Events;
@@ -38,6 +39,16 @@ namespace Player
                 SetField(decks, options, new System.Collections.Generic.List<IconDynamicButtonModalOption.IconDynamicSetupData> { create, import });
             }
             var panel = decks.GetDeckPanel();
+            // The deck panel exports through the list's settings drawer, which holds the selected deck.
+            panel.deckSelectSettings = (DeckSelectSettings)Field(decks, "settingsDrawer");
+            // The rename popup: its name field, and its done and cancel buttons wired as its prefab wires them.
+            foreach (var deckPanel in menu.GetComponentsInChildren<DeckPanel_L>(true))
+                if (deckPanel.editDeckNamePopup is LandscapeEditDeckNamePopupGroup rename)
+                {
+                    if (Field(rename, "deckTitleInputField") is Component name) name.gameObject.SetActive(true);
+                    UnityEventTools.AddPersistentListener(Part<Button>(rename.transform, "Done").onClick, rename.OnDone);
+                    UnityEventTools.AddPersistentListener(Part<Button>(rename.transform, "Cancel").onClick, rename.OnCancel);
+                }
             foreach (var part in new Component[] { panel.editDeckButton, panel.favoriteToggle, panel.deleteDeckButton, panel.editDeckNameButton, panel.exportDeckButton, panel.testDeckButton, panel.deckTitleText, panel.deckCountText })
                 part.gameObject.SetActive(true);
 
@@ -52,6 +63,36 @@ namespace Player
                     part.gameObject.SetActive(true);
                     UnityEventTools.AddPersistentListener(part.onClick, action);
                 }
+        }
+
+        /// <summary>
+        /// The friends tab's rows hold their friend buttons (the cell prefab, its parts filled as the scene's are); the tab's add
+        /// button opens the add-friend overlay, which the hub holds among its overlays: its name field and its send button,
+        /// reaching the friends service through the tab's service provider.
+        /// </summary>
+        private static void BuildFriendsScreens(MainMenuController menu, IList<MonoBehaviour> scene)
+        {
+            var friends = menu.friendsScreenController;
+            if (!friends) return;
+            var row = (LANNOLIX.UI.Screens.FriendsScreen.FriendButtonRowCellView)Field(friends, "friendButtonPrefab");
+            Own<HorizontalLayoutGroup>(row.gameObject);
+            var cell = Part<LANNOLIX.UI.Screens.FriendsScreen.FriendButtonEnhancedCellView>(Originals(row), "buttonPrefab");
+            FillSerializedFields(cell, scene);
+            SetField(row, "buttonPrefab", cell.gameObject);
+
+            var overlay = new GameObject("AddFriendOverlay", typeof(RectTransform));
+            overlay.SetActive(false);
+            overlay.transform.SetParent(menu.transform.Find("Overlays") ?? menu.transform, false);
+            var addFriend = overlay.AddComponent<AddFriendOverlayScreenGroup>();
+            SetField(addFriend, "_inputField", Part<TMPro.TMP_InputField>(overlay.transform, "Name"));
+            var send = Part<Button>(overlay.transform, "Send");
+            UnityEventTools.AddPersistentListener(send.onClick, addFriend.AddFriend);
+            SetField(addFriend, "sendRequestButton", send);
+            SetField(addFriend, "serviceReferenceProvider", Field(friends, "serviceReferenceProvider"));
+            addFriend.parentTarget = overlay.transform.parent;
+            overlay.SetActive(true);
+            UnityEventTools.AddPersistentListener(friends.OnOpenAddFriend, addFriend.Activate);
+            UnityEventTools.AddPersistentListener(Part<Button>(friends.transform, "AddFriendButton").onClick, friends.OpenAddFriendOverlay);
         }
 
         /// <summary>

@@ -183,6 +183,7 @@ namespace Player
             { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
+            { nameof(LandscapeEditDeckNamePopupGroup), new[] { typeof(AnimatedSetActive) } },
         };
 
         private static readonly HashSet<Type> Shared = new HashSet<Type>();

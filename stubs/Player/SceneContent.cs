@@ -163,6 +163,8 @@ namespace Player
             { "HUBDeckSelectController.draggableDrawer", null },
             // The swiped category tab bar is the portrait deck editor's; the landscape editor has its category selector's tabs.
             { "HUBEditDeckController.dragSelectScrollRect", null },
+            // A deck panel renames its deck in the landscape rename popup.
+            { "DeckPanel_L.editDeckNamePopup", typeof(LandscapeEditDeckNamePopupGroup) },
             // The deck list's entries can be favourited, with their star.
             { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
             { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },

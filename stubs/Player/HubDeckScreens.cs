@@ -55,6 +55,10 @@ namespace Player
             // The deck panels' card stubs are clicked to open the add-card overlay, whose add and remove buttons its prefab wires.
             foreach (var deckPanel in menu.GetComponentsInChildren<ModifiedDeckPanel>(true))
                 if (Field(deckPanel, "cardStackPrefab") is CardStubParts stub && stub.CardButton) stub.CardButton.gameObject.SetActive(true);
+            // A validity drawer shows its title and its rows' container.
+            foreach (var drawer in menu.GetComponentsInChildren<DeckValidityDrawer>(true))
+                foreach (var part in new[] { "title", "validationRowContainer" })
+                    if (Field(drawer, part) is Component shown) shown.gameObject.SetActive(true);
             var addCard = OverlayManager.instance ? OverlayManager.instance.addCardOverlay : null;
             if (addCard)
                 foreach (var (button, action) in new (string, UnityEngine.Events.UnityAction)[] { ("addButton", addCard.AddClicked), ("removeButton", addCard.RemoveClicked) })

@@ -12,205 +12,203 @@ using Xunit;
 using Import = DeckImportData.ImportedDeckInfo.DeckImportState;
 using CardState = DeckImportData.CardImportState;
 using Rainier.Deck.DeckValidation;
+using UnityEngine.UI;
 using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
     public class DeckTests : EngineTest
     {
-        // Job 31: the deck manager screen, on activation, lists the player's decks from the inventory: a deck saved with an
-        // unlocalized name gets its definition's name (saved to the server), an invalid deck shows its marker, the active
-        // deck is selected into the deck panel, and a search narrows the list once typing pauses.
-        [Fact]
-        public void DeckManagerListsRepairedDecksSelectsOneAndFiltersBySearch()
+        // A returning player's decks on the server: a legal one of each named card and basic energies, two more like it, and
+        // a small one of one card each.
+        private static DeckInfo Deck(string id, string name, int copies)
         {
-            var server = LocalServer.Instance;
-            server.Decks["d1"] = new DeckInfo { id = "d1", deckName = "(MISSING) deck_fire", deckDefinitionID = "deck_fire", cards = { ["st1_1"] = 1 } };
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["deck_fire"] = "Fire Deck" });
-            StartDeckManagers();
-
-            var (screen, list, panel) = DeckSelectScreen();
-            screen.OnActivate(null);
-
-            var shown = list.ActiveDeckEntries.ToList();
-            Assert.Equal(new[] { "Fire Deck", server.Decks["starter-deck"].deckName }, shown.Select(e => e.GetComponentInChildren<TMP_Text>().text));
-            Assert.Equal(new[] { true, false }, shown.Select(e => e.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single(i => i.name == "Invalid").gameObject.activeSelf));
-            Assert.Same(shown[1].storedDeck, panel.GetCurrentSelection());
-            Assert.Equal(new[] { 0f, 1f }, shown.Select(e => e.GetComponent<CanvasGroup>().alpha));
-            Assert.True(Engine.RunUntil(() => server.Decks["d1"].deckName == "Fire Deck", 30));
-
-            screen.OnSearchTextUpdated("STARTER");
-            Engine.RunFrames(10);
-            Assert.Equal(2, list.ActiveDeckEntries.Count());
-            Engine.RunFrames(20);
-            Assert.Equal("starter-deck", Assert.Single(list.ActiveDeckEntries).storedDeck.id);
+            var deck = new DeckInfo { id = id, collectionID = id, deckName = name };
+            foreach (var card in new[] { "st1_1", "st1_2", "st1_3", "st1_4", "st1_9", "st1_10", "st1_11", "st1_12" }) deck.cards[card] = copies;
+            foreach (var (energy, count) in new[] { ("st1_5", 10), ("st1_6", 9), ("st1_7", 9) }) deck.cards[energy] = copies == 4 ? count : 1;
+            return deck;
         }
 
-        // Jobs 31 and 33: a deck created from the deck list's button and one imported from the clipboard enter the inventory
-        // without an id; the server gives each one, which the listed deck keeps, and once saved both are listed again from
-        // the server under those ids. A clipboard text with no cards imports nothing (the reasons drawer it then opens needs
-        // the hub's modal builder, left out here).
-        [Fact]
-        public void CreatedAndImportedDecksGetServerIdsAndAreListedAgain()
+        private MainMenuController hub;
+        private HUBDeckSelectController decks;
+        private DeckPanel_L panel;
+        private readonly List<string> errors = new List<string>();
+
+        // The hub of a returning player with four decks, the decks screen opened with its top bar button.
+        private void OpenDecks()
         {
             var server = LocalServer.Instance;
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["deck_manager_new_deck"] = "New Deck" });
-            StartDeckManagers();
-            Start(new GameObject("Telemetry").AddComponent<TelemetryManagerWrapper>());
-            new GameObject("DeckImport").AddComponent<DeckImportDataManager>();
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending");
-            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<UnityEngine.UI.Button>("Close", overlays.pendingPopupOverlay.transform));
-            var (screen, list, panel) = DeckSelectScreen();
-            screen.OnActivate(null);
+            server.ReadNews.Add("news_1");
+            foreach (var deck in new[] { Deck("fire", "Fire Deck", 4), Deck("water", "Water Deck", 4), Deck("small", "Small Deck", 1) }) server.Decks[deck.id] = deck;
+            foreach (var energy in server.Decks["fire"].cards.Where(c => c.Key == "st1_5" || c.Key == "st1_6" || c.Key == "st1_7")) server.OwnedCards[energy.Key] = energy.Value;
+            hub = Hub();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + stack); };
+            decks = hub.deckSelectController;
+            panel = decks.GetDeckPanel();
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == decks).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+        }
 
-            screen.CreateEmptyStandardDeck();
-            var created = panel.GetCurrentSelection();
-            Assert.Equal("New Deck", created.deckName);
-            Assert.NotNull(created.id);
+        private IEnumerable<string> Listed => decks.GetDeckList().ActiveDeckEntries.Select(e => e.DeckName);
 
-            GUIUtility.systemCopyBuffer = "Daldedor: 1\n4 Sparkfox ST1 1\n\nEnergy: 1\n10 Basic Lightning Energy Energy 1\n";
-            screen.BeginImportDeckFromClipboard();
-            Assert.True(Engine.RunUntil(() => panel.GetCurrentSelection() != created, 200, 0.1f));
-            var imported = panel.GetCurrentSelection();
-            Assert.Equal(new Dictionary<string, int> { ["st1_1"] = 4, ["st1_5"] = 10 }, imported.cards);
-            Assert.Equal("New Deck 2", imported.deckName);
-            Assert.NotNull(imported.id);
-            Assert.NotEqual(created.id, imported.id);
-            Assert.Equal(new[] { "starter-deck" }, server.Decks.Keys);
+        private void Pick(string id) => Click(decks.GetDeckList().ActiveDeckEntries.Single(e => e.storedDeck.id == id).GetComponent<Button>());
 
+        private static Button PopupButton(string name)
+        {
+            Button Find() => RainierManager.instance.genericModalPopup.GetComponentsInChildren<Button>().SingleOrDefault(b => b.name == name || b.GetComponentInChildren<TMP_Text>()?.text == name);
+            Assert.True(Engine.RunUntil(() => Find(), 60), name);
+            return Find();
+        }
+
+        private void Create(string option)
+        {
+            Click(decks.GetDeckList().GetComponentsInChildren<Button>().Single(b => b.name.StartsWith("createDeckPrefab")));
+            Click(PopupButton(option));
+        }
+
+        // Job 31, by clicks: the list shows the server's decks; a deck is picked, favourited (saved to the server when the
+        // screen is left), found by search, listed again in the other format; the active deck can't be deleted, another one
+        // is deleted from the server once confirmed; a new deck is created and opened in the editor.
+        [Fact]
+        public void DeckListPicksFavouritesSearchesSwitchesFormatDeletesAndCreates()
+        {
+            OpenDecks();
+            var server = LocalServer.Instance;
+            Assert.Equal(server.Decks.Values.Select(d => d.deckName).OrderBy(n => n), Listed.OrderBy(n => n));
+            Pick("fire");
+            Assert.Equal("Fire Deck", panel.GetCurrentSelection().deckName);
+            Click(panel.favoriteToggle.MyToggle);
+            Assert.Equal("Fire Deck", Listed.First());
+
+            decks.GetComponentsInChildren<TMP_InputField>().Single(f => f.name == "SearchField").text = "WAT";
+            Engine.RunFrames(30);
+            Assert.Equal(new[] { "Water Deck" }, Listed);
+            decks.GetComponentsInChildren<TMP_InputField>().Single(f => f.name == "SearchField").text = "";
+            Engine.RunFrames(30);
+            Click(decks.GetComponentsInChildren<Button>().Single(b => b.name == "standardFormatButton"));
+            Assert.Equal(MatchLogic.GameMode.Expanded, HUBGameModeController.gameMode);
+            Assert.Equal(server.Decks.Count, Listed.Count());
+            Click(decks.GetComponentsInChildren<Button>().Single(b => b.name == "expandedFormatButton"));
+            Assert.Equal(MatchLogic.GameMode.Standard, HUBGameModeController.gameMode);
+
+            Pick("starter-deck");
+            Click(panel.deleteDeckButton);
+            Assert.Equal("ui_cant_delete_active", RainierManager.instance.genericModalPopup.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "Message").text);
+            Click(PopupButton("Cancel"));
+            Assert.True(Engine.RunUntil(() => RainierManager.instance.genericModalPopup.Drawer.IsClosed, 60));
+            Pick("water");
+            Click(panel.deleteDeckButton);
+            Click(PopupButton("ui_delete"));
+            Assert.True(Engine.RunUntil(() => !server.Decks.ContainsKey("water"), 300));
+            Assert.Equal(server.Decks.Count, Listed.Count());
+
+            Create("ui_create_empty_deck");
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.editDeckController && !hub.navBusy, 60));
+            Assert.True(Engine.RunUntil(() => server.Decks.Count == Listed.Count() && server.Decks["fire"].IsStarred(MatchLogic.GameMode.Standard), 300));
+            Assert.Empty(errors);
+        }
+
+        // Job 32, by clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
+        // adds a copy and its remove button removes it (the validity drawer listing the too-small deck's error); a card held
+        // four times in a full deck can't be added again.
+        [Fact]
+        public void EditorAddsAndRemovesCardsAndShowsValidity()
+        {
+            OpenDecks();
+            var editor = hub.editDeckController;
+            var overlay = OverlayManager.instance.addCardOverlay;
+            Button Add() => (Button)typeof(AddCardOverlayManager).GetField("addButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(overlay);
+            Button Remove() => (Button)typeof(AddCardOverlayManager).GetField("removeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(overlay);
+            void Edit(string id)
+            {
+                Pick(id);
+                Click(panel.editDeckButton);
+                Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == editor && !hub.navBusy, 60));
+                Click(editor.GetComponentsInChildren<CardStubParts>().First().CardButton);
+                Assert.True(overlay.isActiveAndEnabled);
+            }
+            Edit("fire");
+            Assert.False(Add().interactable);
+            OverlayManager.instance.CloseOverlay();
+            Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+
+            Edit("small");
+            Click(Add());
+            Assert.Equal(12, panel.GetCurrentSelection().size);
+            Assert.Contains("deck_validation_error_not_enough_cards", editor.GetComponentsInChildren<DeckValidationInfo>().Select(i => i.GetComponentInChildren<TMP_Text>(true).text));
+            Click(Remove());
+            Assert.Equal(11, panel.GetCurrentSelection().size);
+            Assert.Empty(errors);
+        }
+
+        // Jobs 33 and 7, by clicks: a deck is exported as text and imported back from the create button's drawer as a new
+        // deck with the same cards, opened in the editor, and the import's telemetry is sent; a text of no deck is refused
+        // with its reasons and adds no deck.
+        [Fact]
+        public void ExportedDeckImportsBackAndABadImportIsRefused()
+        {
+            OpenDecks();
+            Pick("fire");
+            Click(panel.exportDeckButton);
+            Assert.True(Engine.RunUntil(() => GUIUtility.systemCopyBuffer.Contains("Sparkfox"), 120));
+            Create("ui_import_deck");
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.editDeckController && !hub.navBusy, 300));
+            var imported = decks.CurrDeckList.Single(d => d.deckName == "deck_manager_new_deck");
+            Assert.Equal(LocalServer.Instance.Decks["fire"].cards, imported.cards);
+            Assert.Contains(TelemetryManagerWrapper.instance.manager.SentEvents, e => e.Name == "deck-import" && (string)e.Data["status"] == "VALID_IMPORTED");
+
+            Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+            int count = decks.CurrDeckList.Length;
             GUIUtility.systemCopyBuffer = "Daldedor: 0\n";
-            screen.BeginImportDeckFromClipboard();
-            Assert.True(Engine.RunUntil(() => overlays.pendingPopupOverlay.GetComponentInChildren<TMP_Text>(true).text == "ui_deck_import_failed", 200, 0.1f));
-            Engine.RunFrames(20, 0.1f);
-            Assert.Same(imported, panel.GetCurrentSelection());
-            Assert.Equal(3, list.ActiveDeckEntries.Count());
-
-            PlayerInventoryManager.instance.SaveDecksToServiceAsync(true).Wait();
-            Assert.Equal(new[] { "New Deck", "New Deck 2" }, new[] { created.id, imported.id }.Select(id => server.Decks[id].deckName));
-            InventoryService.deck.ClearCache();
-            var listed = InventoryService.deck.GetCollectionsAsync(null, null, true).Result;
-            Assert.Equal(new[] { "starter-deck", created.id, imported.id }.OrderBy(id => id), listed.Keys.OrderBy(id => id));
-            Assert.Equal(10, listed[imported.id].cards["st1_5"]);
+            Create("ui_import_deck");
+            Assert.True(Engine.RunUntil(() => RainierManager.instance.genericModalPopup.GetComponentsInChildren<TMP_Text>().Any(t => t.text == "ui_deck_import_reasons_failed"), 300));
+            Assert.Equal(count, decks.CurrDeckList.Length);
+            Assert.Empty(errors);
         }
 
-        // The deck list screen as its scene holds it: the list with its entry prefab, the settings drawer and the deck panel.
-        private static (HUBDeckSelectController, DeckSelectList, DeckPanel_L) DeckSelectScreen()
-        {
-            var go = new GameObject("DeckSelect", typeof(RectTransform));
-            go.SetActive(false);
-            var screen = go.AddComponent<HUBDeckSelectController>();
-            var list = go.AddComponent<DeckSelectList>();
-            var prefab = new GameObject("Entry", typeof(RectTransform));
-            var entry = prefab.AddComponent<DeckSelectEntry>();
-            var display = prefab.AddComponent<DeckInfoDisplay>();
-            var name = new GameObject("Name").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<LocText>();
-            name.transform.SetParent(prefab.transform);
-            Set(display, "deckName", name);
-            Set(entry, "deckInfoDisplay", display);
-            Set(entry, "selectionMarker", prefab.AddComponent<CanvasGroup>());
-            Set(entry, "activeDeckIcon", prefab.AddComponent<UnityEngine.UI.Image>());
-            var invalid = new GameObject("Invalid").AddComponent<UnityEngine.UI.Image>();
-            invalid.transform.SetParent(prefab.transform);
-            Set(entry, "invalidDeckIcon", invalid);
-            var content = new GameObject("Content").transform;
-            content.SetParent(go.transform);
-            Set(list, "deckOptionParent", content);
-            Set(list, "deckEntryPrefab", entry);
-            var panel = new GameObject("DeckPanel").AddComponent<DeckPanel_L>();
-            panel.deckSelectController = screen;
-            Set(screen, "deckList", list);
-            Set(screen, "settingsDrawer", go.AddComponent<DeckSelectSettings>());
-            Set(screen, "deckPanel", panel);
-            go.SetActive(true);
-            screen.Initialize();
-
-            return (screen, list, panel);
-        }
-
-        // Job 34: the deck title bar hands a new name to the save callback; a blank name puts the old one back.
+        // Job 34, by clicks: the rename popup takes the typed name, which the list shows and the server keeps; a blank name
+        // keeps the old one.
         [Fact]
-        public void TitleBarSubmitsANewNameAndRestoresTheOldOneWhenBlank()
+        public void DeckIsRenamedAndABlankNameKeepsTheOld()
         {
-            var go = new GameObject("DeckTitle");
-            var field = go.AddComponent<TMP_InputField>();
-            var bar = go.AddComponent<DeckTitleEditBar>();
-            field.onSubmit.AddListener(bar.OnSubmitName);
-            field.text = "Old Deck";
-            var saved = new List<string>();
+            OpenDecks();
+            Pick("fire");
+            var popup = (LandscapeEditDeckNamePopupGroup)panel.editDeckNamePopup;
+            Click(panel.editDeckNameButton);
+            popup.GetComponentInChildren<TMP_InputField>().text = "Blaze";
+            Click(popup.GetComponentsInChildren<Button>().Single(b => b.name == "Done"));
+            Assert.Contains("Blaze", Listed);
+            Click(panel.editDeckNameButton);
+            popup.GetComponentInChildren<TMP_InputField>().text = "   ";
+            Click(popup.GetComponentsInChildren<Button>().Single(b => b.name == "Done"));
+            Assert.Equal("Blaze", panel.GetCurrentSelection().deckName);
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == hub.playScreenController).navButton);
+            Assert.True(Engine.RunUntil(() => LocalServer.Instance.Decks["fire"].deckName == "Blaze", 300));
+            Assert.Empty(errors);
+        }
 
-            bar.StartEditing(saved.Add);
-            Assert.True(field.interactable);
-            field.text = "New Deck";
-            field.onSubmit.Invoke(field.text);
-            Assert.False(field.interactable);
-
-            bar.StartEditing(saved.Add);
-            field.text = "   ";
-            field.onSubmit.Invoke(field.text);
-
-            Assert.Equal(new[] { "New Deck" }, saved);
-            Assert.Equal("New Deck", field.text);
+        // Job 38, by clicks: a too-small deck is refused for a test match (its popup), a legal one starts the match.
+        [Fact]
+        public void TooSmallDeckIsRefusedForATestMatchAndALegalOneStartsIt()
+        {
+            OpenDecks();
+            Pick("small");
+            Click(panel.testDeckButton);
+            Assert.Equal("invalid_deck", RainierManager.instance.genericModalPopup.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "Title").text);
+            Click(PopupButton("Cancel"));
+            Assert.Empty(errors);
+            Pick("fire");
+            Click(panel.testDeckButton);
+            Assert.True(Engine.RunUntil(() => MatchManager.instance, 600));
+            Assert.Equal("Match_Landscape", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
         public override void Dispose()
         {
             DeckValidationUtils.ClearCache();
             base.Dispose();
-        }
-
-        private static void Start(ManagerBase manager)
-        {
-            manager.StartCoroutine(manager.InitializeManager());
-            Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
-        }
-
-        // The managers the hub's deck screens rest on, started as the start-up does for a signed-in player.
-        private static DeckValidationManager StartDeckManagers()
-        {
-            LocalServer.Instance.SignIn("token", null);
-            new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            Start(config.AddComponent<ConfigManager>());
-            Start(new GameObject("CardDatabase").AddComponent<CardDatabaseManager>());
-            new GameObject("CommandLine").AddComponent<LANNOLIX.Rainier.Client3rdParty.Core.CommandLineOptionsProvider>();
-            Start(new GameObject("PlayerInventory").AddComponent<PlayerInventoryManager>());
-            var validation = new GameObject("DeckValidation").AddComponent<DeckValidationManager>();
-            Start(validation);
-            return validation;
-        }
-
-        // Job 32, at DataRowDeck (HUBEditDeckController.SetupForDeck wraps the deck in one and its Add/RemoveCard call it;
-        // the editor's panels are scene objects): edits are revalidated against the shipped standard rules, a fifth copy
-        // is refused, and the inventory's delayed save puts the edited deck on the server.
-        [Fact]
-        public void EditedDeckIsRevalidatedAndAutosavedToTheServer()
-        {
-            var server = LocalServer.Instance;
-            var validation = StartDeckManagers();
-
-            var decks = new Dictionary<string, DeckInfo>();
-            InventoryService.deck.GetCachedCollections(ref decks);
-            var deck = new DataRowDeck(decks["starter-deck"]);
-            string format = validation.CurrentFormat;
-            var sparkfox = CardDatabaseManager.instance.TryGetCardFromDatabase("st1_1");
-            Assert.True(deck.IsValid(format));
-            Assert.False(deck.CanAddCard(sparkfox, format));
-
-            deck.RemoveCard(sparkfox);
-            deck.UpdateWorkingDeckValidity();
-            Assert.False(deck.IsValid(format));
-            Assert.True(deck.CanAddCard(sparkfox, format));
-            Engine.RunFrames(29, 1f);
-            Assert.Equal(4, server.Decks["starter-deck"].cards["st1_1"]);
-            Engine.RunFrames(2, 1f);
-            Assert.Equal(3, server.Decks["starter-deck"].cards["st1_1"]);
-
-            deck.AddCard(sparkfox);
-            Assert.True(deck.IsValid(format));
         }
 
         // The import rules as DeckImportDataManager reads them from the "deck_import_data" document, and the card database.
@@ -229,37 +227,6 @@ namespace Game.Tests
                 energyNameMappings: { '4': 'st1_5' },
                 internalCardIDCapture: '^(?<setId>[^_]+)_(?<cardNum>\\d+)'
             }").ToObject<DeckImportData>();
-        }
-
-        // Job 33, at DeckImportData (the export button and the clipboard import need OverlayManager and the config
-        // service of a scene): a deck is written as text by category and the text imports back as the same deck.
-        [Fact]
-        public void ExportedDeckTextImportsBackAsTheSameDeck()
-        {
-            // The named-card limit comes from the shipped standard deck rules, read as DeckValidationManager reads them.
-            LocalServer.Instance.SignIn("token", null);
-            new RainierClientSDK.ClientHandler();
-            var config = new GameObject("Config");
-            config.AddComponent<LocalConfigManager>();
-            Start(config.AddComponent<ConfigManager>());
-            var rulesTask = DeckValidationUtils.GetRulesAsync(DeckFormat.Standard,
-                new SharedLogicUtils.source.DeckValidation.RulesManifestIdProvider(ManagerSingleton<ConfigManager>.instance.GetServicesConfigLoader(), null));
-            Assert.True(Engine.RunUntil(() => rulesTask.IsCompleted, 3000));
-            var rules = ImportRules();
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
-            {
-                ["ui_deck_export_daldedor"] = "Daldedor: {0}", ["ui_deck_export_trainer"] = "Trainer: {0}",
-                ["ui_deck_export_energy"] = "Energy: {0}", ["ui_deck_export_total_cards"] = "Total Cards: {0}"
-            });
-            var deck = new DeckInfo { cards = { ["st1_1"] = 4, ["st1_9"] = 2, ["st1_5"] = 10, ["st9_1"] = 1 } };
-
-            string text = rules.ExportDeckToText(deck);
-            Assert.Equal("Daldedor: 1\n4 Sparkfox ST1 1\n\nTrainer: 1\n2 Field Kit ST1 9\n\nEnergy: 1\n10 Basic Lightning Energy ST1 5\n\nTotal Cards: 16\n", text);
-
-            var imported = rules.TryImportDeck(text, () => new DeckInfo { id = "new" });
-            Assert.Equal(Import.VALID_IMPORTED, imported.deckImportState);
-            Assert.Equal("new", imported.deckInfo.id);
-            Assert.Equal(new Dictionary<string, int> { ["st1_1"] = 4, ["st1_9"] = 2, ["st1_5"] = 10 }, imported.deckInfo.cards);
         }
 
         [Fact]

@@ -74,14 +74,14 @@ namespace Player
         /// button opens the add-friend overlay, which the hub holds among its overlays: its name field and its send button,
         /// reaching the friends service through the tab's service provider.
         /// </summary>
-        private static void BuildFriendsScreens(MainMenuController menu, IList<MonoBehaviour> scene)
+        private static void BuildFriendsScreens(MainMenuController menu, List<MonoBehaviour> scene)
         {
             var friends = menu.friendsScreenController;
             if (!friends) return;
             var row = (LANNOLIX.UI.Screens.FriendsScreen.FriendButtonRowCellView)Field(friends, "friendButtonPrefab");
             Own<HorizontalLayoutGroup>(row.gameObject);
             var cell = Part<LANNOLIX.UI.Screens.FriendsScreen.FriendButtonEnhancedCellView>(Originals(row), "buttonPrefab");
-            FillSerializedFields(cell, scene);
+            FillPart(cell, scene, null, 1);
             SetField(row, "buttonPrefab", cell.gameObject);
 
             var overlay = new GameObject("AddFriendOverlay", typeof(RectTransform));

@@ -16,7 +16,7 @@ namespace Player
         /// search field filters the list; the create button's drawer offers a new deck and an import from the clipboard; the
         /// deck panel's buttons (edit, favourite, delete, rename, export, test) show.
         /// </summary>
-        private static void BuildDeckScreens(MainMenuController menu)
+        private static void BuildDeckScreens(MainMenuController menu, List<MonoBehaviour> scene)
         {
             var decks = menu.deckSelectController;
             if (!decks) return;
@@ -55,6 +55,24 @@ namespace Player
             // The deck panels' card stubs are clicked to open the add-card overlay, whose add and remove buttons its prefab wires.
             foreach (var deckPanel in menu.GetComponentsInChildren<ModifiedDeckPanel>(true))
                 if (Field(deckPanel, "cardStackPrefab") is CardStubParts stub && stub.CardButton) stub.CardButton.gameObject.SetActive(true);
+            // The editor's collection drawer lists the category its category selector picks, in its content window, searched by
+            // its search field.
+            var editor = menu.editDeckController;
+            if (editor && editor.CollectionDrawer)
+            {
+                SetField(editor.CollectionDrawer, "cardCategorySelector", Field(editor, "categorySelector"));
+                // A row of the collection's grid holds its card stubs, four to a row.
+                var grid = (ScrollerController)Field(editor.CollectionDrawer, "contentWindow");
+                if (grid && grid.cellViewPrefab && grid.cellViewPrefab.images.Count == 0)
+                    for (int i = 0; i < 4; i++)
+                    {
+                        var stub = Part<CardStubParts>(grid.cellViewPrefab.transform, "images_" + i);
+                        FillPart(stub, scene, null, 1);
+                        grid.cellViewPrefab.images.Add(stub);
+                    }
+                foreach (var part in new[] { (Component)Field(editor.CollectionDrawer, "contentWindow"), editor.CollectionDrawer.textSearchField })
+                    if (part) part.gameObject.SetActive(true);
+            }
             // A validity drawer shows its title and its rows' container.
             foreach (var drawer in menu.GetComponentsInChildren<DeckValidityDrawer>(true))
                 foreach (var part in new[] { "title", "validationRowContainer" })

@@ -76,7 +76,7 @@ namespace Player
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
             WireNavigation(menu, landscape);
-            BuildDeckScreens(menu);
+            BuildDeckScreens(menu, scene);
             BuildFriendsScreens(menu, scene);
             BuildCategoryTabs(root.transform);
             WireToggles(root.transform);

@@ -51,37 +51,34 @@ namespace Game.Tests
         private static string[] Run(string query) =>
             CardDatabaseManager.instance.Select(query).Select(c => c.CardID.ToUpperInvariant()).OrderBy(id => int.Parse(id.Substring(4))).ToArray();
 
-        // The collection drawer's query (PopulateCollectionDrawer.BuildQueryByCategory) for category, filter toggles and search text, run on the card database.
+        // Job 36, from a returning player's hub, by clicks: the starter deck opened in the deck editor, whose collection drawer
+        // lists the category its tab picks (four creatures, then four trainers), narrowed by the search text typed; a text no
+        // card has lists none.
         [Fact]
-        public void FiltersFromTheConfigDocumentNarrowTheCollectionQuery()
+        public void EditorCollectionListsTheTabsCategoryNarrowedBySearch()
         {
-            var filters = StartFilters().CardFilters;
-            var options = filters.GetAllOptions();
-            Assert.Equal(new[] { "type_l", "type_r", "hp_high" }, options.Select(o => o.optionId));
-            // The deck editor sets a standard deck's defaults (lightning). (The manager's own Start never gets there: its
-            // TimeGatedRequest waits forever when the config fetch completes at once, src/ProfileServiceManager.cs:104-110.)
-            Assert.False(filters.IsSetToDefaultOptionState());
-            filters.SetDefaultOptionStates(MatchLogic.GameMode.Standard);
-            Assert.True(filters.IsSetToDefaultOptionState());
-            Assert.Equal(new[] { "ST1_1", "ST1_2" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Daldedor, "")));
-            filters.HasFilterStateChanged();
+            LocalServer.Instance.ReadNews.Add("news_1");
+            var hub = Hub();
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + stack); };
+            var decks = hub.deckSelectController;
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == decks).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+            Click(decks.GetDeckList().ActiveDeckEntries.Single(e => e.storedDeck.id == "starter-deck").GetComponent<UnityEngine.UI.Button>());
+            Click(decks.GetDeckPanel().editDeckButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.editDeckController && !hub.navBusy, 60));
+            var drawer = hub.editDeckController.CollectionDrawer;
+            string[] Listed() { Engine.RunFrames(30); return drawer.GetComponentsInChildren<CardStubParts>().Select(c => c.cardId).OrderBy(id => id).ToArray(); }
 
-            options[1].SetOptionState(true);
-            options[2].SetOptionState(true);
-            Assert.True(filters.HasFilterStateChanged());
-            Assert.False(filters.HasFilterStateChanged());
-            Assert.Equal(new[] { "ST1_2" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Daldedor, "")));
-            // The hp group does not apply to energy; the type group does.
-            Assert.Equal(new[] { "ST1_5", "ST1_6" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Energy, "")));
-            // No group applies to trainers: the category alone, then the search text.
-            Assert.Equal(new[] { "ST1_9", "ST1_10", "ST1_11", "ST1_12" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Trainer, "")));
-            Assert.Equal(new[] { "ST1_10" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Trainer, "guide")));
-
-            options[2].SetOptionState(false);
-            options[1].SetOptionState(false);
-            options[0].SetOptionState(false);
-            // Nothing selected: the whole category.
-            Assert.Equal(new[] { "ST1_1", "ST1_2", "ST1_3", "ST1_4" }, Run(filters.BuildCardFilterQueryForCategoryAndTextSearch(CardCategory.Daldedor, "")));
+            Assert.Equal(new[] { "st1_1", "st1_2", "st1_3", "st1_4" }, Listed());
+            Click(hub.editDeckController.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Trainer"));
+            Assert.Equal(new[] { "st1_10", "st1_11", "st1_12", "st1_9" }, Listed());
+            drawer.textSearchField.text = "guide";
+            Assert.Equal(new[] { "st1_10" }, Listed());
+            drawer.textSearchField.text = "zzz";
+            Assert.Empty(Listed());
+            Assert.Equal(0, drawer.GetCurrentCollectionAmount());
+            Assert.Empty(errors);
         }
 
         // Search text is taken literally: quotes and wildcard characters are escaped.

@@ -31,6 +31,8 @@ namespace Game.Tests
             ((System.Collections.Generic.Queue<Action>)typeof(UnityMainThreadDispatcher).GetField("_queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
             // So is the matchmaking's match-created callback (a tutorial's or versus screen's would start the next test's match).
             typeof(NetworkMatchController).GetField("onMatchCreated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // And the collection drawers' pending query (a query of one test's drawer would run in the next's, with no deck).
+            typeof(PopulateCollectionDrawer).GetField("queryNeedsUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             Engine.Reset();
             StandInServer.LocalServer.Reset();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }

@@ -480,7 +480,7 @@ namespace Game.Tests
             Assert.Equal(2, page.featuredCollection.productDisplays.Length);
             Assert.Equal(("bundle_1", 1), (page.featuredCollection.productDisplays[0].itemSet.itemSetId, page.featuredCollection.productDisplays[0].gridCellWidth));
             Assert.Null(page.featuredCollection.productDisplays[1].itemSet.itemSetId);
-            Assert.Null(page.specialsCollection);
+            Assert.Empty(page.specialsCollection.productDisplays);
         }
 
         private static T Field<T>(object target, string field) =>

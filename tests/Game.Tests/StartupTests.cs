@@ -74,7 +74,8 @@ namespace Game.Tests
         }
 
         // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
-        // out once the start-up scene is left. A deck-import event is dropped under the default verbosity bar.
+        // out once the start-up scene is left. A deck-import event, under the default verbosity bar, goes out as the server's
+        // telemetry settings ask.
         [Fact]
         public void LaunchTelemetryIsSentAndLaterEventsWaitForTheConfigDocument()
         {
@@ -100,9 +101,6 @@ namespace Game.Tests
             Assert.Equal(true, sent[2].Data["is_first_launch_on_this_changelist"]);
 
             var noCards = new DeckImportData.ImportedDeckInfo { deckImportState = DeckImportData.ImportedDeckInfo.DeckImportState.NO_CARDS };
-            wrapper.manager.Send(new DeckImportEvent(noCards));
-            Assert.Equal(3, sent.Count);
-            wrapper.manager.EventVerbosityBar = LANNOLIX.Telemetry.Verbosity.REGULAR;
             wrapper.manager.Send(new DeckImportEvent(noCards));
             Assert.Equal(("deck-import", "NO_CARDS", "No cards"), (sent[3].Name, sent[3].Data["status"], sent[3].Data["fail_reason"]));
         }

@@ -111,7 +111,6 @@ namespace Player
             UnityEventTools.AddPersistentListener(send.onClick, addFriend.AddFriend);
             SetField(addFriend, "sendRequestButton", send);
             SetField(addFriend, "serviceReferenceProvider", Field(friends, "serviceReferenceProvider"));
-            addFriend.parentTarget = overlay.transform.parent;
             overlay.SetActive(true);
             UnityEventTools.AddPersistentListener(friends.OnOpenAddFriend, addFriend.Activate);
             UnityEventTools.AddPersistentListener(Part<Button>(friends.transform, "AddFriendButton").onClick, friends.OpenAddFriendOverlay);

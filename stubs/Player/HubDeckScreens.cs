@@ -14,7 +14,9 @@ namespace Player
         /// The deck list's buttons and toggles as the scene shows them, wired as the scene and the entry prefab wire them:
         /// an entry's click selects its deck and its star reports the favourite; the format button switches the format; the
         /// search field filters the list; the create button's drawer offers a new deck and an import from the clipboard; the
-        /// deck panel's buttons (edit, favourite, delete, rename, export, test) show.
+        /// deck panel's buttons (edit, favourite, delete, rename, export, test) show. In the editor, the card stubs open the
+        /// add-card overlay (add and remove buttons), the collection drawer follows the editor's category selector and lists
+        /// its cards in its grid, and the validity drawers show their rows.
         /// </summary>
         private static void BuildDeckScreens(MainMenuController menu, List<MonoBehaviour> scene)
         {
@@ -36,7 +38,7 @@ namespace Player
                 UnityEventTools.AddPersistentListener(create.buttonAction, decks.CreateEmptyStandardDeck);
                 var import = new IconDynamicButtonModalOption.IconDynamicSetupData { headerTextId = "ui_import_deck", closeSettingsOnClick = true, buttonAction = new UnityEngine.Events.UnityEvent() };
                 UnityEventTools.AddPersistentListener(import.buttonAction, decks.BeginImportDeckFromClipboard);
-                SetField(decks, options, new System.Collections.Generic.List<IconDynamicButtonModalOption.IconDynamicSetupData> { create, import });
+                SetField(decks, options, new List<IconDynamicButtonModalOption.IconDynamicSetupData> { create, import });
             }
             var panel = decks.GetDeckPanel();
             // The deck panel exports through the list's settings drawer, which holds the selected deck.

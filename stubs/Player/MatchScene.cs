@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -137,14 +139,72 @@ namespace Player
                 SetField(overlay, "headsLocTextID", "coin_heads");
                 SetField(overlay, "tailsLocTextID", "coin_tails");
             }
+            WireControls(root, players[(int)PlayerID.LOCAL]);
             root.SetActive(true);
             return manager;
+        }
+
+        /// <summary>
+        /// What the scene and its prefabs wire: the local side's zones a card from the hand is dropped on, each with its
+        /// drop target; each card menu option's button (the option's click); the end-turn button, the avatar panel's emote
+        /// button and the card menu's close hitbox; and the in-match settings (volumes, resolution, card hover, concede,
+        /// back), closed until the scene's settings button opens them.
+        /// </summary>
+        private static void WireControls(GameObject root, PlayerController local)
+        {
+            foreach (var zone in new PlayerCardOwner[] { local.active, local.bench, local.pendingCard, local.stadium })
+            {
+                var target = (PlayerCardDropTarget)Part(zone is StadiumController ? typeof(StadiumCardDropTarget) : typeof(PlayerCardDropTarget), zone.transform, "DropTarget");
+                SetField(target, "associatedOwners", new List<BaseCardOwner> { zone });
+                SetField(zone, "myDropTargets", new[] { target });
+            }
+            foreach (var option in root.GetComponentsInChildren<CardActionOption>(true))
+                UnityEventTools.AddPersistentListener(GetField<Button>(option, "btnMain").onClick, option.OnClick);
+            foreach (var endTurn in root.GetComponentsInChildren<BIO_EndTurnButton>(true))
+                UnityEventTools.AddPersistentListener(GetField<Button>(endTurn, "button").onClick, endTurn.OnClick);
+            foreach (var avatars in root.GetComponentsInChildren<BIO_HUD_AvatarDisplay>(true))
+                UnityEventTools.AddPersistentListener(GetField<Button>(avatars, "button").onClick, avatars.EmoteButtonClicked);
+            foreach (var menu in root.GetComponentsInChildren<AttackOverlay>(true))
+                UnityEventTools.AddPersistentListener(GetField<GameObject>(menu, "closeHitbox").AddComponent<Button>().onClick, menu.Close);
+
+            var panel = new GameObject("BattleSettings", typeof(RectTransform));
+            panel.transform.SetParent(root.transform, false);
+            panel.SetActive(false);
+            var settings = panel.AddComponent<BattleSettings>();
+            var toggles = panel.AddComponent<MatchToggleSettings>();
+            SetField(settings, "overlayCanvas", panel.AddComponent<Canvas>());
+            var music = Part<Slider>(panel.transform, "MusicVolume");
+            UnityEventTools.AddPersistentListener(music.onValueChanged, settings.SetMusicVolume);
+            var sfx = Part<Slider>(panel.transform, "SFXVolume");
+            UnityEventTools.AddPersistentListener(sfx.onValueChanged, settings.SetSFXVolume);
+            var resolutions = Part<TMPro.TMP_Dropdown>(panel.transform, "Resolution");
+            UnityEventTools.AddPersistentListener(resolutions.onValueChanged, settings.OnResolutionDropdownChanged);
+            var fullScreen = Part<Toggle>(panel.transform, "FullScreen");
+            UnityEventTools.AddPersistentListener(fullScreen.onValueChanged, settings.OnWindowedToggleChanged);
+            toggles.hoverToggle = Part<Toggle>(panel.transform, "CardHover");
+            UnityEventTools.AddVoidPersistentListener(toggles.hoverToggle.onValueChanged, toggles.ToggleHoverToggleButton);
+            var concede = Part<Button>(panel.transform, "Concede");
+            UnityEventTools.AddPersistentListener(concede.onClick, settings.OnClickConcede);
+            var back = Part<Button>(panel.transform, "Back");
+            UnityEventTools.AddPersistentListener(back.onClick, settings.OnClickBackButton);
+            foreach (var (field, value) in new (string, object)[] { ("_musicSlider", music), ("_sfxSlider", sfx), ("_resolutionsSelector", resolutions), ("_fullScreenToggle", fullScreen), ("hoverEnabledToggle", toggles.hoverToggle), ("_concedeButton", concede.gameObject) })
+                SetField(settings, field, value);
+            UnityEventTools.AddPersistentListener(Part<Button>(root.transform, "SettingsButton").onClick, settings.Toggle);
+        }
+
+        private static T GetField<T>(object target, string field) where T : class
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+                if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo info) return (T)info.GetValue(target);
+            return null;
         }
 
         /// <summary>The results scene: the results overlay, its return button wired to Continue as the prefab holds it.</summary>
         public static MatchResultsScreenOverlay BuildMatchResultsScene()
         {
+            // The scene's own part (the overlay) is shared; every other part (the outro banner's done button) is each field's own.
             Shared.Clear();
+            Shared.Add(typeof(MatchResultsScreenOverlay));
             var root = new GameObject("MatchResults", typeof(RectTransform));
             root.SetActive(false);
             var overlay = root.AddComponent<MatchResultsScreenOverlay>();

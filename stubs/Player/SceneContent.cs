@@ -157,6 +157,8 @@ namespace Player
             { "ContentItemRewardController_Booster.assetTemplate", null },
             // A reference provider's fallback is another scene's provider, which the scene does not hold.
             { "ComponentReferenceProvider.fallbackProvider", null },
+            // A drop target's intermediate mover is optional: a dropped card goes straight to its receiver.
+            { "PlayerCardDropTarget.optionalIntermediateMover", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
         };
@@ -300,7 +302,8 @@ namespace Player
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {
-            var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            // A place a UI part lays out its own parts in stands on the canvas too.
+            var go = new GameObject(name, IsUi(type) || type == typeof(Transform) && parent is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));

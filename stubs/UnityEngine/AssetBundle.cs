@@ -18,7 +18,15 @@ namespace UnityEngine
         }
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name, Type type) => Resources.LoadFrom(m_Folder, name, type);
+        public Object LoadAsset(string name, Type type) => Resources.LoadFrom(m_Folder, AssetFileName(name), type);
+
+        /// <summary>A bundle's asset names are matched ignoring case, as the engine matches them.</summary>
+        string AssetFileName(string name)
+        {
+            foreach (var file in Directory.GetFiles(m_Folder))
+                if (string.Equals(Path.GetFileNameWithoutExtension(file), name, StringComparison.OrdinalIgnoreCase)) return Path.GetFileNameWithoutExtension(file);
+            return name;
+        }
 
         public T[] LoadAllAssets<T>() where T : Object
         {

@@ -605,9 +605,13 @@ namespace StandInServer
                 MoveTo(match, draw, top, HandOf(player1));
                 Reindex(player1 ? board.p1Deck : board.p2Deck);
                 result.actionModifications.Add(draw);
-                RaiseCardCount(match);
             }
             Send(match, result);
+            // The deck counts go out after the draw they count.
+            if (top != null)
+            {
+                RaiseCardCount(match);
+            }
             if (!player1 && match.botAutoplay)
             {
                 Server.Later(() => BotTurn(match));

@@ -12,6 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (var call in GetCalls())
                 ((UnityAction)call)();
         }
@@ -26,6 +27,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (var call in GetCalls())
                 ((UnityAction<T0>)call)(arg0);
         }
@@ -40,6 +42,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistent(arg0, arg1);
             foreach (var call in GetCalls())
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
         }

@@ -298,7 +298,7 @@ namespace Player
         private static bool IsUi(Type type) => type == typeof(GameObject) || typeof(RectTransform).IsAssignableFrom(type) || IsUiType(type)
             || typeof(MonoBehaviour).IsAssignableFrom(type) && SerializedFields(type).Any(f => f.FieldType == typeof(RectTransform) || IsUiType(f.FieldType));
 
-        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup) || type == typeof(Canvas);
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {

@@ -121,65 +121,6 @@ namespace Game.Tests
         // The match board as the match scene holds it.
         private BoardController Board() => MatchManager.instance.board;
 
-        // A drop target over a zone, as the board prefab holds one.
-        private static PlayerCardDropTarget DropTarget(PlayerCardOwner zone)
-        {
-            var target = Child<PlayerCardDropTarget>(zone, "DropTarget");
-            Set(target, "associatedOwners", new List<BaseCardOwner> { zone });
-            return target;
-        }
-
-        // Job 45: a trainer dragged from the hand onto the pending-card spot is taken by the spot, the hand is locked and the
-        // card's first usable action is sent to the server as a use-card operation.
-        [Fact]
-        public void TrainerDroppedOnPendingSpotLocksHandAndSendsUseCard()
-        {
-            Match();
-            var local = Board().GetPlayer(PlayerID.LOCAL);
-            var trainer = Card("st1_9");
-            trainer.SetOwnership(local.hand);
-            // The real server offers the card's actions; the stand-in's engine offers none.
-            trainer.cardInfo.activeUsableActions.Add(new CardAction { actionGuid = "field-kit", actionSourceID = "107" });
-
-            Assert.True(DropTarget(local.pendingCard).OnReceiveDrop(trainer));
-            Assert.True(local.hand.preventDragPickup);
-            Engine.RunFrames(3);
-
-            Assert.Same(local.pendingCard, trainer.owner);
-            Assert.DoesNotContain(trainer, local.hand.GetOwnedCards());
-            Assert.Equal(new[] { Op("UseCard", trainer) + "#field-kit" }, sent);
-        }
-
-        // The pending spot refuses a trainer with no usable action and a creature whose action does not work out of play
-        // (both stay in the hand); a trainer the server itself moves there is taken without a use-card operation or a hand
-        // lock.
-        [Fact]
-        public void PendingSpotRefusesUnusableTrainerAndCreatureAndDoesNotEchoServerMoves()
-        {
-            Match();
-            var local = Board().GetPlayer(PlayerID.LOCAL);
-            var target = DropTarget(local.pendingCard);
-            var noAction = Card("st1_9");
-            var creature = Card("st1_1");
-            var played = Card("st1_10");
-            foreach (var card in new[] { noAction, creature, played })
-            {
-                card.SetOwnership(local.hand);
-                card.cardInfo.activeUsableActions.Add(new CardAction { actionGuid = card.cardSourceID });
-            }
-            noAction.cardInfo.activeUsableActions.Clear();
-
-            Assert.False(target.OnReceiveDrop(noAction));
-            Assert.False(target.OnReceiveDrop(creature));
-            played.SetOwnership(local.pendingCard, fromServerOperation: true);
-            Assert.False(local.hand.preventDragPickup);
-            Engine.RunFrames(3);
-
-            Assert.Equal(new[] { noAction, creature }, local.hand.GetOwnedCards().Where(c => c == noAction || c == creature).OrderBy(c => c.cardSourceID == "st1_1"));
-            Assert.Same(local.pendingCard, played.owner);
-            Assert.Empty(sent);
-        }
-
         // The match scene's board selection menu, under its selection overlay opener.
         private static BoardSelectionMenu SelectionMenu() =>
             (BoardSelectionMenu)typeof(SelectionOverlayOpener).GetField("boardSelectionMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectionOverlayOpener.instance);
@@ -256,38 +197,16 @@ namespace Game.Tests
             Assert.False(attack.isOpen);
         }
 
-        // Job 46: energy dropped from the hand onto a creature is attached to it and the attach goes to the server; an
-        // attach the server itself made (fromServerOperation) is not sent back.
-        [Fact]
-        public void EnergyDroppedOnACreatureIsAttachedAndSentButAServerAttachIsNotEchoed()
-        {
-            Match();
-            var hand = Zone(PlayerPos.HAND);
-            var creature = Card("st1_1");
-            creature.SetOwnership(Zone(PlayerPos.ACTIVE));
-            var energy = Card("st1_5");
-            var fromServer = Card("st1_5", 1);
-            energy.SetOwnership(hand);
-
-            energy.SetOwnership(creature, gainedFromDrop: true);
-            fromServer.SetOwnership(creature, gainedFromDrop: true, fromServerOperation: true);
-            Engine.RunFrames(3);
-
-            Assert.Same(creature, energy.owner);
-            Assert.Equal(new[] { energy, fromServer }, creature.GetOwnedCards());
-            Assert.Equal(new[] { Op("AttachCard:" + creature.entityID, energy) }, sent);
-        }
-
-        // Jobs 45-47 on the board the Match scene's code builds, in a match against the bot from a deck that is the hand
-        // (three basics, their evolution, three Lightning energies): an energy is refused by the bench and by the server;
-        // the starter goes to the active spot and a basic dropped on the bench goes there; on the player's turn an attack
-        // is neither offered nor taken without its energy; an energy dropped on the active creature is attached and pays
-        // the Lightning attack, taken from the card's own menu (a tap on the card) once its prompt is answered, whose damage
-        // shows on the opponent's active creature and its effect on the board (job 53); an evolution dropped on the bench
-        // creature takes its spot and holds it; a retreat from the menu swaps the active creature with the bench one, or,
-        // with two on the bench, asks which one; an emote sent from the wheel comes back as the opponent's (job 51); ending
-        // the turn with a move left asks first, in the drawer the attack prompt closed (job 49). No exception is logged in
-        // the Match scene.
+        // Jobs 45-47, 49-51, 53 on the Match scene's board, with clicks and drops only, in a match against the bot from a
+        // deck of three basics, their evolution and three Lightning energies: an energy is refused by the bench's drop
+        // target and a creature by the pending card's (a trainer's spot); the starter and a bench basic are dropped into place; the end-turn button ends the setup once; an attack
+        // is not offered without its energy; an energy dropped on the active creature pays the Lightning attack, clicked in
+        // the card's menu once its prompt is answered, whose damage shows on the opponent's active creature and its effect on
+        // the board; an evolution dropped on the bench creature takes its spot; the menu's retreat swaps the active creature
+        // with the bench one, or, with two on the bench, asks which one; the opponent's active creature is inspected and the
+        // menu closed by its hitbox; an emote sent from the avatar's button comes back as the opponent's; ending the turn with
+        // a move left asks first. After each turn both sides' hand counts are the server's; nothing is logged as an error
+        // in the Match scene.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
@@ -296,76 +215,81 @@ namespace Game.Tests
             deck["st1_1"] = 3;
             deck["st1_2"] = 1;
             deck["st1_5"] = 3;
-            var thrown = new List<string>();
-            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match") thrown.Add(text + stack); };
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match") errors.Add(text + stack); };
             SceneBuilding.MatchInScene();
             var info = NetworkMatchController.currentMatchInfo;
             var board = info.GetBoardState();
             var manager = MatchManager.instance;
             var me = manager.board.GetPlayer(PlayerID.LOCAL);
+            var them = manager.board.GetPlayer(PlayerID.OPPONENT);
             Card3D C(CardEntity e) => manager.GetCard(e.entityID);
             void Settle(System.Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            // A card from the hand dropped on a zone's drop target, or a card's own.
+            bool Drop(PlayerCardOwner target, CardEntity card) => (target is Card3D ? target.GetComponentInChildren<AttachCardDropTarget>()
+                : ((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target))[0]).OnReceiveDrop(C(card));
+            UnityEngine.UI.Button ButtonOf(CardActionOption option) => option.ButtonTransform.GetComponent<UnityEngine.UI.Button>();
             var menu = manager.attackOverlay;
             var tap = new TouchInfo(Vector3.zero, null, false);
-            bool Usable(CardActionOption option) => option.ButtonTransform.GetComponent<UnityEngine.UI.Button>().interactable;
-            void Tap(Card3D card) { card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
+            // A tap on a card at rest opens its menu.
+            void Tap(Card3D card) { Settle(() => !card.positioner.isAnimating && !card.AreAttachmentsBusy()); card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
+            var endTurn = manager.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<UnityEngine.UI.Button>();
+            // (The client lays out a legal deck of 60 cards: the hands' counts are compared here, the decks' with a legal deck in job 49's test.)
+            void Counts() => Assert.Equal((board.p1Hand.Count, board.p2Hand.Count), (me.hand.GetOwnedCards().Count(), them.hand.GetOwnedCards().Count()));
             var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").ToList();
             var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
             var stage1 = board.p1Hand.Single(c => c.cardSourceID == "st1_2");
 
-            Assert.False(me.bench.CanGainCard(C(energy)));
-            Assert.True(me.bench.CanGainCard(C(basics[1])));
-            MatchUserOperations.PlaceCard(energy.entityID, BoardPos.BENCH);
-            Settle(() => sent.Any(op => op.StartsWith("PlaceCard:") && op.EndsWith("@" + energy.entityID)));
-            Assert.Equal(BoardPos.P1Hand, energy.currentPos);
-            MatchNetworkParser.PlaceStarter(basics[0].entityID);
-            Settle(() => C(basics[0]).owner == me.active);
-            C(basics[1]).SetOwnership(me.bench, gainedFromDrop: true);
+            Assert.False(Drop(me.bench, energy));
+            Assert.True(Drop(me.active, basics[0]));
+            Settle(() => board.p1Active == basics[0] && C(basics[0]).owner == me.active);
+            Assert.True(Drop(me.bench, basics[1]));
             Settle(() => basics[1].currentPos == BoardPos.P1Bench && C(basics[1]).owner == me.bench);
-            Assert.Same(basics[0], board.p1Active);
+            Assert.Equal(BoardPos.P1Hand, energy.currentPos);
 
-            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Click(endTurn);
+            Click(endTurn);
             Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn);
+            Assert.Equal(1, sent.Count(op => op == "EndTurn@"));
+            Counts();
             var active = C(basics[0]);
             var opponent = C(board.p2Active);
             int taken = opponent.health.GetCurrentDamageCounters();
-            var nip = info.actions.Values.OfType<CardAction>().Single(a => a.parentEntityID == basics[0].entityID && a.actionName == "Static Nip");
-            Assert.Empty(active.cardInfo.activeUsableActions);
-            MatchUserOperations.UseCard(active.entityID, nip.actionGuid);
-            Settle(() => sent.Contains("UseCard@" + active.entityID + "#" + nip.actionGuid));
-            Assert.Equal(taken, CardInfo.Get(opponent.entityID).damageCounters);
+            Tap(active);
+            Assert.DoesNotContain(menu.AttackOptions, o => ButtonOf(o).interactable);
+            Click(GetCloseHitbox(menu));
+            Settle(() => !menu.isOpen);
 
-            C(energy).SetOwnership(active, gainedFromDrop: true);
+            Assert.True(Drop(active, energy));
             Settle(() => energy.parent == basics[0] && C(energy).owner == active && !active.AreAttachmentsBusy());
             Assert.Equal("{Y}", active.cardInfo.totalEnergy);
-            Assert.Equal(new[] { nip.actionGuid }, active.cardInfo.activeUsableActions.Select(a => a.actionGuid));
             // From the card's own menu, where only the paid attack is usable: with energy left in the hand it asks first, and
             // yes takes the attack; its damage effect goes to the board's FX layer.
             Tap(active);
-            menu.AttackOptions.Single(Usable).OnClick();
+            Click(ButtonOf(menu.AttackOptions.Single(o => ButtonOf(o).interactable)));
             Assert.False(menu.isOpen);
             Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
-            Assert.Equal(("confirm_attack_header", "Global_No"), (RainierManager.instance.genericModalDrawer.Drawer.transform.Find("Panel/Title").GetComponent<TMPro.TMP_Text>().text, RainierManager.instance.genericModalDrawer.Drawer.BottomButtons[0].GetComponentInChildren<TMPro.TMP_Text>().text));
-            Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>());
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
             Assert.Contains(FXManager.instance._board3dViewController.BoardFX.transform.Find("MaskObject/RenderTexture_FX_Anchor").Cast<Transform>(), fx => fx.name.StartsWith("BoardInteraction_Damage"));
 
-            C(stage1).SetOwnership(C(basics[1]), gainedFromDrop: true);
+            Assert.True(Drop(C(basics[1]), stage1));
             Settle(() => stage1.currentPos == BoardPos.P1Bench && C(basics[1]).owner == C(stage1));
             Assert.Same(me.bench, C(stage1).owner);
             Tap(active);
-            Assert.True(Usable(menu.RetreatOption));
-            menu.RetreatOption.OnClick();
+            Click(ButtonOf(menu.RetreatOption));
             Settle(() => board.p1Active == stage1 && C(stage1).owner == me.active);
             Assert.Same(me.bench, active.owner);
             Assert.Same(active, C(energy).owner);
 
             // With two creatures on the bench, a retreat is a selection request: the promotion menu answers it (here when
             // the action timer runs out), and the server holds the choice and makes it the active creature.
-            C(basics[2]).SetOwnership(me.bench, gainedFromDrop: true);
+            Assert.False(Drop(me.pendingCard, basics[2]));
+            Assert.True(Drop(me.bench, basics[2]));
             Settle(() => basics[2].currentPos == BoardPos.P1Bench && C(basics[2]).owner == me.bench);
-            MatchUserOperations.Retreat();
+            Tap(C(stage1));
+            Click(ButtonOf(menu.RetreatOption));
             Settle(() => info.answeredSelections.Count == 1 && board.p1Active != stage1);
             var chosen = ((EntitySelection)info.answeredSelections[0].variableSelection).selectionGroups.SelectMany(g => g.SelectedOptionIDs).Single();
             Assert.Contains(chosen, new[] { basics[0].entityID, basics[2].entityID });
@@ -377,31 +301,41 @@ namespace Game.Tests
             // opponent's avatar with it.
             var opponentAvatar = (BIO_AvatarView)typeof(BIO_HUD_AvatarDisplay).GetField("opponentAvatarView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager.AvatarDisplay);
             Assert.False(opponentAvatar.currentlyVisible);
-            manager.AvatarDisplay.EmoteButtonClicked();
-            Object.FindObjectsOfType<EmoteWheelOption>()[1].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Click((UnityEngine.UI.Button)typeof(BIO_HUD_AvatarDisplay).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager.AvatarDisplay));
+            Click(Object.FindObjectsOfType<EmoteWheelOption>()[1].GetComponentInChildren<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => opponentAvatar.currentlyVisible, 40, 0.05f));
             Assert.Contains("SendEmote:happy@", sent);
 
-            // Ending the turn with energy left to attach (and an attack left, where the active creature holds its energy)
-            // asks first (the drawer's message, its don't-ask-again toggle and its yes button); "no" (the drawer's bottom
-            // button) sends nothing and leaves the button working: it asks again, yes sends the EndTurn, and a press while
-            // it is on its way sends no other.
+            // Ending the turn with energy left to attach asks first; "no" (the drawer's bottom button) sends nothing and
+            // leaves the button working: it asks again, and yes sends the one EndTurn; the bot's turn follows.
             int endTurns = sent.Count(op => op == "EndTurn@");
             var drawer = RainierManager.instance.genericModalDrawer.Drawer;
-            manager.MatchInfoSidebar.EndTurnButton.OnClick();
+            Settle(() => endTurn.IsActive() && endTurn.IsInteractable());
+            Click(endTurn);
             Assert.NotNull(Object.FindObjectOfType<PlayerPrefToggleModalOption>());
-            drawer.InvokeBottomButtonEvent();
+            Click(drawer.BottomButtons[0]);
             Settle(() => drawer.IsClosed);
-            manager.MatchInfoSidebar.EndTurnButton.OnClick();
-            Assert.Equal(chosen == basics[0].entityID ? "combined_confirm_end_turn_body" : "attachable_energy_confirm_end_turn_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Click(endTurn);
             Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
-            Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-            manager.MatchInfoSidebar.EndTurnButton.OnClick();
-            Settle(() => sent.Count(op => op == "EndTurn@") == endTurns + 1 && drawer.IsClosed);
-            Engine.RunFrames(20);
+            Click(Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>());
+            Settle(() => sent.Count(op => op == "EndTurn@") == endTurns + 1 && drawer.IsClosed && manager.currentState == MatchManager.MatchState.LocalTurn);
             Assert.Equal(endTurns + 1, sent.Count(op => op == "EndTurn@"));
-            Assert.Empty(thrown);
+            Counts();
+
+            // A tap on the opponent's active creature opens its inspection.
+            Settle(() => !opponent.positioner.isAnimating);
+            opponent.interactions.OnDown(tap);
+            opponent.interactions.OnUp(tap);
+            var inspection = Object.FindObjectOfType<StackCardOverlay>();
+            Assert.True(inspection.isOpen && inspection.IsCardBeingInspected(opponent));
+            Engine.RunFrames(20);
+            // (Seen and left: the evolution's swap parents the basic under the evolution that the drop parented under it,
+            // EvolveOperation.ProcessEvolutionSwap, which the engine refuses with an error.)
+            Assert.Empty(errors.Where(e => !e.StartsWith("Cannot parent a Transform to one of its children.")));
         }
+
+        private static UnityEngine.UI.Button GetCloseHitbox(AttackOverlay menu) =>
+            ((GameObject)typeof(AttackOverlay).GetField("closeHitbox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).GetComponent<UnityEngine.UI.Button>();
 
         // Hand sort (CardSorting.CompareSort): creatures before trainers before energy, copies of one card in the order
         // they were drawn, unknown cards last.

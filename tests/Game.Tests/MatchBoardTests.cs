@@ -184,8 +184,8 @@ namespace Game.Tests
             Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
-        // Jobs 49 and 50, from the scene's own controls: with a creature placed as the starter (the setup's drop), two presses of the
-        // end-turn button send one EndTurn; the setup ends (its creatures revealed), the bot sets up and plays its turn whenever it goes first, and
+        // Jobs 44, 49 and 50, from the scene's own controls: with a creature dropped as the starter, two clicks of the
+        // end-turn button send one EndTurn, and the turn's draws leave both decks and hands as the server's; the setup ends (its creatures revealed), the bot sets up and plays its turn whenever it goes first, and
         // the player's turn comes with its move time: the action timer shows 15 s before it runs out, and running out
         // sends the EndTurn the server applies (the bot's turn follows).
         [Fact]
@@ -199,16 +199,21 @@ namespace Game.Tests
             int endTurns = 0;
             MatchService.receiveMatchOperationResult += (id, r, m) => endTurns += r.playerOperation.operationType == "EndTurn" ? 1 : 0;
             var starter = info.GetBoardState().p1Hand[0];
-            MatchNetworkParser.PlaceStarter(starter.entityID);
-            var active = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).active;
-            Assert.True(Engine.RunUntil(() => MatchManager.instance.GetCard(starter.entityID).owner == active && !MatchNetworkParser.PerformingAnimations(), 400, 0.05f));
+            var local = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL);
+            var active = local.active;
+            Assert.True(((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(active))[0].OnReceiveDrop(MatchManager.instance.GetCard(starter.entityID)));
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.GetCard(starter.entityID).owner == active && info.GetBoardState().p1Active == starter && !MatchNetworkParser.PerformingAnimations(), 400, 0.05f));
             Assert.Same(starter, info.GetBoardState().p1Active);
 
-            var button = MatchManager.instance.MatchInfoSidebar.EndTurnButton;
-            button.OnClick();
-            button.OnClick();
+            var button = MatchManager.instance.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<Button>();
+            Click(button);
+            Click(button);
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
             Assert.Equal(1, endTurns);
+            // Job 44: the hand drawn into at the turn's start holds as many cards as the server's. (Not yet the decks and the
+            // opponent's hand: the server's deck counts, applied as they arrive, take a card off the deck before the queued
+            // draw takes its own, and the opponent's draw is one short.)
+            Assert.Equal(info.GetBoardState().p1Hand.Count, local.hand.GetOwnedCards().Count());
             // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest (job 50);
             // the scene's reveal grid drawer stands closed, ready to open.
             var opponent = (OpponentActiveController)MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).active;

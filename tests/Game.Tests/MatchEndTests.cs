@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LANNOLIX.Localization;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -15,30 +16,39 @@ namespace Game.Tests
     // Jobs 54-55: match end and league.
     public class MatchEndTests : EngineTest
     {
-        // Job 54: the player concedes a match against the bot (with the start-up's managers and the Match scene as the player
-        // builds them; the server answers with the end-game result): the results scene loads and its overlay shows the result;
-        // past the stats page, the return button (wired to Continue as in its prefab) fades out through the transition
-        // manager and loads the main menu once; later presses are ignored.
+        // Jobs 52 and 54: in a match against the bot, the Match scene's settings button opens the in-match settings, whose
+        // sliders set the music and effects volumes; its concede asks first and yes concedes (the server answers with the
+        // end-game result): the results scene shows the result, and past the stats page its return button fades out through
+        // the transition manager and loads the main menu once; a second click is not taken.
         [Fact]
-        public void EndGameResultShowsTheResultsAndContinueReturnsToTheMainMenuOnce()
+        public void SettingsSetTheVolumesAndConcedeShowsTheResultsWhoseButtonReturnsToTheMainMenuOnce()
         {
             SceneBuilding.MatchInScene();
-            MatchManager.instance.ConcedeMatch();
+            var settings = UnityEngine.Object.FindObjectOfType<BattleSettings>(true);
+            Assert.False(settings.gameObject.activeSelf);
+            Click(UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.name == "SettingsButton"));
+            Assert.True(settings.gameObject.activeSelf);
+            Slider Part(string name) => settings.transform.Find(name).GetComponent<Slider>();
+            Part("MusicVolume").value = 0.3f;
+            Part("SFXVolume").value = 0.6f;
+            Assert.Equal((0.3f, 0.6f), (RainierAudio.GlobalMusicVolume_Static, RainierAudio.GlobalSFXVolume_Static));
+            Click(settings.transform.Find("Concede").GetComponent<Button>());
+            Assert.False(settings.gameObject.activeSelf);
+            Button yes = null;
+            Assert.True(Engine.RunUntil(() => (yes = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentInChildren<TMP_Text>()?.text == "i_give_up")) != null, 100, 0.05f));
+            Click(yes);
             MatchResultsScreenOverlay overlay = null;
-            AnimatedSetActive Part(string field) => (AnimatedSetActive)typeof(MatchResultsScreenOverlay).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
-            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>()) && Part("screenAnim").GetComponent<Animator>().GetBool("Visible"), 400, 0.05f));
-            var button = (Button)typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            T Field<T>(string field) => (T)typeof(MatchResultsScreenOverlay).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>()) && Field<AnimatedSetActive>("screenAnim").GetComponent<Animator>().GetBool("Visible"), 400, 0.05f));
+            var button = Field<Button>("returnToMainMenuButton");
             var transitions = TransitionManager.instance;
             int loads = 0;
             UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => loads++;
             SceneManager.sceneLoaded += onLoaded;
-            overlay.SetButtonTappedFlag();
-            Engine.RunFrames(40, 0.05f);
-
-            button.onClick.Invoke();
-            Assert.False(button.interactable);
+            Assert.True(Engine.RunUntil(() => button.IsActive() && button.IsInteractable(), 400, 0.05f));
+            Click(button);
             Assert.True(transitions.InTransition());
-            overlay.Continue();
+            Assert.False(button.interactable);
             Assert.True(Engine.RunUntil(() => !transitions.InTransition(), 100, 0.02f));
             Assert.Equal(GameManager.instance.GetMainMenuSceneName(), SceneManager.GetActiveScene().name);
             Assert.Equal(1, loads);

@@ -250,6 +250,8 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // An overlay's own parent target is left empty in the scene: over another overlay's close it returns under the overlay manager's.
             { "OverlayScreenGroup.parentTarget", null },
+            // A drop target's intermediate mover is optional: a dropped card goes straight to its receiver.
+            { "PlayerCardDropTarget.optionalIntermediateMover", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
             // The shop overlay shows the currency page.
@@ -412,11 +414,12 @@ namespace Player
         private static bool IsUi(Type type) => type == typeof(GameObject) || typeof(RectTransform).IsAssignableFrom(type) || IsUiType(type)
             || typeof(MonoBehaviour).IsAssignableFrom(type) && SerializedFields(type).Any(f => f.FieldType == typeof(RectTransform) || IsUiType(f.FieldType));
 
-        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup) || type == typeof(Canvas);
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent, string key = null)
         {
-            var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            // A place a UI part lays out its own parts in stands on the canvas too.
+            var go = new GameObject(name, IsUi(type) || type == typeof(Transform) && parent is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));

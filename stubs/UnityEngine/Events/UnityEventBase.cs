@@ -61,7 +61,8 @@ namespace UnityEngine.Events
                 if (call.m_CallState == UnityEventCallState.Off || !Object.IsAlive(call.m_Target)) continue;
                 var method = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
-                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
+                try { method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args); }
+                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
         }
     }
@@ -76,6 +77,10 @@ namespace UnityEditor.Events
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
 
         public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
+
+        /// <summary>A listener that takes none of the event's arguments.</summary>
+        public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
     }
 }

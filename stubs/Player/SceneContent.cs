@@ -168,7 +168,7 @@ namespace Player
             { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
             // Indexed by entry type: the options a confirmation uses (message, preference toggle, button), a server message's long text, the mulligans' page and a purchase's cost.
             { "ModalDrawerBuilder.optionPrefabs", Slots((ModalDrawerEntryType.StandardMessage, "Prefabs/DrawerMessageOption"), (ModalDrawerEntryType.PlayerPrefToggle, "Prefabs/DrawerToggleOption"), (ModalDrawerEntryType.BasicButton, "Prefabs/DrawerButtonOption"), (ModalDrawerEntryType.LongMessage, "Prefabs/DrawerLongTextOption"), (ModalDrawerEntryType.LandscapeMulligan, "Prefabs/DrawerMulliganOption"),
-                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption")) },
+                (ModalDrawerEntryType.ItemCost, "Prefabs/DrawerItemCostOption"), (ModalDrawerEntryType.IconDynamicButton, "Prefabs/DrawerIconDynamicOption")) },
             // Parts of the main menu scene: the profile's outfit editor (colour drawer panels) and the avatar view parts.
             { "MainMenuController.profileScreenController", "Prefabs/ProfileScreen" },
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
@@ -262,10 +262,21 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // An overlay's own parent target is left empty in the scene: over another overlay's close it returns under the overlay manager's.
             { "OverlayScreenGroup.parentTarget", null },
+            // A drop target's intermediate mover is optional: a dropped card goes straight to its receiver.
+            { "PlayerCardDropTarget.optionalIntermediateMover", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
             // The shop overlay shows the currency page.
             { "ShopPageOverlay.shopPage", typeof(ShopPageCurrencyScreen) },
+            // The deck list's draggable drawer is the portrait screen's; the landscape deck panel stands beside the list.
+            { "HUBDeckSelectController.draggableDrawer", null },
+            // The swiped category tab bar is the portrait deck editor's; the landscape editor has its category selector's tabs.
+            { "HUBEditDeckController.dragSelectScrollRect", null },
+            // A deck panel renames its deck in the landscape rename popup.
+            { "DeckPanel_L.editDeckNamePopup", typeof(LandscapeEditDeckNamePopupGroup) },
+            // The deck list's entries can be favourited, with their star.
+            { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
+            { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>
@@ -341,6 +352,7 @@ namespace Player
                     continue;
                 }
                 if (field.GetValue(target) as UnityEngine.Object || (type = FieldKind(target, field)) == null) continue;
+                if (OwnRequired(target, type) is Component own) { field.SetValue(target, own); continue; }
                 var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
                 // A part never points at itself (a placeholder filled again among a prefab's parts would be its own fallback).
                 if (value && value != (object)target) field.SetValue(target, value);
@@ -385,6 +397,11 @@ namespace Player
                 .OrderByDescending(t => words.Count(w => t.Name.ToLowerInvariant().Contains(w))).ThenBy(t => t != type).ThenBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
         }
 
+        /// <summary>A part that a script requires on its own object (a toggle wrapper's toggle) is the one its field points at.</summary>
+        private static Component OwnRequired(object target, Type type) =>
+            target is Component holder && holder.GetType().GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>()
+                .Any(r => new[] { r.m_Type0, r.m_Type1 }.Any(t => t != null && type.IsAssignableFrom(t))) ? holder.GetComponent(type) : null;
+
         /// <summary>A field named as a prefab or a template holds the original that the code copies.</summary>
         private static bool IsOriginal(string field) => field.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
 
@@ -412,11 +429,12 @@ namespace Player
         private static bool IsUi(Type type) => type == typeof(GameObject) || typeof(RectTransform).IsAssignableFrom(type) || IsUiType(type)
             || typeof(MonoBehaviour).IsAssignableFrom(type) && SerializedFields(type).Any(f => f.FieldType == typeof(RectTransform) || IsUiType(f.FieldType));
 
-        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+        private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup) || type == typeof(Canvas);
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent, string key = null)
         {
-            var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            // A place a UI part lays out its own parts in stands on the canvas too.
+            var go = new GameObject(name, IsUi(type) || type == typeof(Transform) && parent is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));

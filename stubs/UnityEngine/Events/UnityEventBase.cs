@@ -84,7 +84,8 @@ namespace UnityEngine.Events
                 }
                 var method = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
-                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
+                try { method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args); }
+                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
         }
     }
@@ -95,10 +96,14 @@ namespace UnityEditor.Events
     /// <summary>Stand-in for the editor's tool that saves a listener into a scene or prefab (a persistent call).</summary>
     public static class UnityEventTools
     {
-        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
 
-        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
+
+        /// <summary>A listener that takes none of the event's arguments.</summary>
+        public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
 
         public static void AddBoolPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<bool> call, bool argument) =>

@@ -76,15 +76,11 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.m_CallState == UnityEventCallState.Off || !Object.IsAlive(call.m_Target)) continue;
-                if (call.m_Mode == PersistentListenerMode.Bool)
-                {
-                    call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null)
-                        .Invoke(call.m_Target, new object[] { call.m_BoolArgument });
-                    continue;
-                }
-                var method = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
-                try { method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args); }
+                var method = call.m_Mode == PersistentListenerMode.Bool
+                    ? call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null)
+                    : call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
+                try { method.Invoke(call.m_Target, call.m_Mode == PersistentListenerMode.Bool ? new object[] { call.m_BoolArgument } : method.GetParameters().Length == 0 ? null : args); }
                 catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
         }

@@ -101,6 +101,7 @@ namespace Player
             ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
             if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
             BuildDeckScreens(menu, scene);
+            WireDeckCustomization(menu, landscape);
             BuildFriendsScreens(menu, scene);
             BuildCategoryTabs(root.transform);
             WireToggles(root.transform);
@@ -147,6 +148,55 @@ namespace Player
             pass.passPlusButton.onClick.AddListener(pass.OnClickPassPlus);
             Part<UnityEngine.UI.Button>(pass.passScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(false));
             Part<UnityEngine.UI.Button>(pass.passPlusScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(true));
+        }
+
+        /// <summary>
+        /// The deck customization's way in and its parts, as the scene holds and wires them: the decks screen's options button
+        /// opens the deck options popup, the deck panel's (not the editor's), whose customize button opens the customization
+        /// screen; the screen, one of the hub's, shows its item grid (its items call the screen themselves), its purchase
+        /// button, its animation's category objects and the loaders of the deck's box, sleeve and coin.
+        /// </summary>
+        private static void WireDeckCustomization(MainMenuController menu, bool landscape)
+        {
+            var decks = menu.deckSelectController;
+            if (!decks) return;
+            Part<UnityEngine.UI.Button>(decks.transform, "OptionsButton").onClick.AddListener(decks.OpenLandscapeDeckOptions);
+            var options = (LandscapeDeckOptions)Field(decks, "landscapeDeckOptions");
+            // The popup holds one of its two references (the editor's own popup holds the editor): here the deck panel.
+            SetField(options, "editDeckController", null);
+            SetField(options, "deckPanel", decks.GetDeckPanel());
+            Part<UnityEngine.UI.Button>(options.transform, "Customize").onClick.AddListener(options.Settings_OpenCustomizationWindow);
+            // The customization screen stands with the hub's other screens (not under the overlay whose editor first pointed at
+            // it, which closes itself at its start and stopped the screen's loading of its offerings).
+            var customizer = (HUBDeckCustomizationController)Field(decks, "deckCustomizer");
+            customizer.transform.SetParent(decks.transform.parent, false);
+            // The landscape scene's screen is set for its orientation.
+            SetField(customizer, "targetOrientation", landscape ? ScreenOrientation.Landscape : ScreenOrientation.Portrait);
+            // Its categories' titles (loc ids), in category order: box, sleeve, coin.
+            if ((customizer.categoryTitles?.Length ?? 0) == 0) customizer.categoryTitles = new[] { "deck_box", "deck_sleeve", "deck_coin" };
+            // Its item grid's scroll view is as wide as the screen (no layout sizes it), which sets how many items a row holds.
+            var grid = (EnhancedUI.EnhancedScroller.EnhancedScroller)Field(customizer, "myScroller");
+            ((RectTransform)grid.ScrollRect.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            grid.gameObject.SetActive(true);
+            // The landscape purchase button shows; its buy button stands in the part it shows for an unowned item.
+            var purchase = (PurchaseButton)Field(customizer, "purchaseButtonLandscape");
+            var buy = (UnityEngine.UI.Button)Field(purchase, "buyButton");
+            buy.transform.SetParent(((GameObject)Field(purchase, "buttonObj")).transform, false);
+            buy.gameObject.SetActive(true);
+            purchase.gameObject.SetActive(true);
+            // Its animation (shown) moves the three category objects (box, sleeve, coin); a loader shows each of the deck's (no art).
+            var animation = (DeckCustomizationObjectAnimation)Field(customizer, "objectAnimations");
+            animation.gameObject.SetActive(true);
+            if ((animation.categoryObjTransforms?.Length ?? 0) == 0)
+                animation.categoryObjTransforms = new[] { "Box", "Sleeve", "Coin" }.Select(name => (Transform)Part<RectTransform>(animation.transform, name)).ToArray();
+            var loaders = (AssetBundleGraphicLoader[])Field(customizer, "customizationLoaders");
+            for (int i = 0; i < loaders.Length; i++)
+                if (!loaders[i])
+                {
+                    var loader = Part<ImageAssetBundleLoader>(customizer.transform, "Loader" + i);
+                    loader.image = loader.gameObject.AddComponent<UnityEngine.UI.Image>();
+                    loaders[i] = loader;
+                }
         }
 
         /// <summary>

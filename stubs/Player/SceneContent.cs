@@ -199,8 +199,10 @@ namespace Player
             { "OverlayManager.rewardsOverlay", "Prefabs/RewardsOverlay" },
             { "ContentItemRewardOverlay.rewardTemplate", "Prefabs/ShopProductItem" },
             { "ContentItemRewardOverlay.deckRewardTemplate", "Prefabs/ShopProductItem" },
-            // The deck customization screen's grid row.
+            // The deck customization screen's grid row and its items (each orientation's).
             { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
+            { "ResourceManager._itemLandscapeCustomizationPrefab", "Prefabs/CustomizationItem" },
+            { "ResourceManager._itemPortraitCustomizationPrefab", "Prefabs/CustomizationItem" },
         };
 
         /// <summary>

@@ -1,15 +1,8 @@
-using System;
-using System.IO;
-using System.Reflection;
-using EnhancedUI.EnhancedScroller;
-using LANNOLIX.AssetBundleSystem;
-using LANNOLIX.Localization;
-using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+using System.Linq;
 using SharedLogicUtils.source.DataTypes;
 using SharedSDKUtils;
-using LANNOLIX.UI.Screens.ShopScreen;
 using StandInServer;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,145 +12,64 @@ namespace Game.Tests
 {
     public class DeckCosmeticsTests : EngineTest
     {
-
-        // Three deck boxes in the config's compendium and item sets; the managers, overlays and hub navigation of the scene.
-        private void StartServices()
-        {
-            string folder = Path.Combine(DataFolder, "ServerConfig");
-            Directory.CreateDirectory(folder);
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            void Doc(string id, string key, JObject content) => File.WriteAllText(Path.Combine(folder, id + ".json"),
-                new JObject { ["id"] = id, ["values"] = new JArray(new JObject { ["keyName"] = key, ["content"] = content }) }.ToString());
-            var compendium = new JObject();
-            var sets = new JObject();
-            foreach (var id in new[] { "db_cash", "db_gold", "db_red" })
-            {
-                compendium[id] = id;
-                sets[id] = new JObject { ["itemSetId"] = id, ["itemSet"] = new JArray(new JObject { ["itemType"] = "DECK_CUSTOMIZATION_BOX", ["clientId"] = id }) };
-            }
-            Doc("deck-customization-compendium_0.0", "compendium", compendium);
-            Doc("item-set-database-deck-customization_0.0", "itemsets", sets);
-            LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
-
-            if (RainierClientSDK.ClientHandler.instance == null) new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            foreach (ManagerBase manager in new ManagerBase[] { new GameObject("Config").AddComponent<ConfigManager>(), new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>() })
-            {
-                if (manager is ConfigManager) manager.gameObject.AddComponent<LocalConfigManager>();
-                manager.StartCoroutine(manager.InitializeManager());
-                Assert.True(Engine.RunUntil(() => manager.isInitialized, 3000), manager.GetType().Name);
-            }
-            new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
-            new GameObject("Resources").AddComponent<ResourceManager>();
-            new GameObject("Inventory").AddComponent<PlayerInventoryManager>();
-            new GameObject("NewRelic").AddComponent<LANNOLIX.NewRelic.NewRelicManager>();
-            var overlays = new GameObject("Overlays").AddComponent<OverlayManager>();
-            overlays.pendingPopupOverlay = Make<PurchaseRequestOverlay>("Pending", null);
-            Set(overlays.pendingPopupOverlay, "text", Text("PendingText", overlays.pendingPopupOverlay.transform));
-            Set(overlays.pendingPopupOverlay, "closeButton", Make<Button>("Close", overlays.pendingPopupOverlay.transform));
-            overlays.errorOverlay = Make<ErrorOverlay>("Error", null);
-            Set(overlays.errorOverlay, "errorLocText", Text("ErrorText", overlays.errorOverlay.transform));
-        }
-
-        // The portrait customization screen as the scene holds it: item grid, preview rig, loaders, headers and purchase drawer.
-        private static (HUBDeckCustomizationController, CanvasGroup drawer, LocText cost) CustomizationScreen()
-        {
-            var menu = new GameObject("MainMenu").AddComponent<MainMenuController>();
-            menu.enabled = false;
-            menu.navigation = Make<MainMenuNavigation_P>("Navigation", null);
-            Set(menu.navigation, "screenHolderA", Make<MainMenuNavigationScreenHolder>("HolderA", null));
-            Set(menu.navigation, "screenHolderB", Make<MainMenuNavigationScreenHolder>("HolderB", null));
-            var references = new GameObject("References").AddComponent<_Rainier.Scripts.Utils.ReferenceProvider.ComponentReferenceProvider>();
-            references.RegisterReference(menu);
-
-            var prefabs = new GameObject("Prefabs").transform;
-            prefabs.gameObject.SetActive(false);
-            var row = Make<CustomizationRowView>("Row", prefabs);
-            var grid = row.gameObject.AddComponent<GridLayoutGroup>();
-            grid.cellSize = new Vector2(200, 200);
-            Set(row, "gridLayoutGroup", grid);
-
-            var go = new GameObject("Customization", typeof(RectTransform));
-            go.SetActive(false);
-            var screen = go.AddComponent<HUBDeckCustomizationController>();
-            var root = go.transform;
-            var scroller = Make<EnhancedScroller>("Scroller", root);
-            ((RectTransform)scroller.gameObject.AddComponent<ScrollRect>().transform).sizeDelta = new Vector2(600, 400);
-            var anim = Make<DeckCustomizationObjectAnimation>("Rig", root);
-            Set(anim, "customizationMngr", screen);
-            anim.categoryObjTransforms = new[] { Make<RectTransform>("Box", root), Make<RectTransform>("Sleeve", root), Make<RectTransform>("Coin", root) };
-            foreach (var field in new[] { "groupedTransDeck", "groupedTransSleeve", "groupedTransCoin", "focusedTransDeck", "focusedTransSleeve", "focusedTransCoin", "renderTextureObj", "itemsMenu" })
-                Set(anim, field, Make<RectTransform>(field, root));
-            Set(anim, "categoryObjAnim", anim.gameObject.AddComponent<Animator>());
-            Set(anim, "modelButtons", new Image[0]);
-            var loaders = new AssetBundleGraphicLoader[3];
-            for (int i = 0; i < 3; i++)
-            {
-                var loader = Make<ImageAssetBundleLoader>("Loader" + i, root);
-                loader.image = loader.gameObject.AddComponent<Image>();
-                loaders[i] = loader;
-            }
-            var toggle = Make<CustomizationOverviewToggle>("OverviewToggle", root);
-            foreach (var field in new[] { "buttonActiveSetter", "overviewIconGroup", "categoryIconGroup" }) Set(toggle, field, Make<AnimatedSetActive>(field, root));
-            var drawer = Make<CanvasGroup>("PurchaseDrawer", root);
-            var cost = Make<CostDisplay>("Cost", root);
-            Set(cost, "costAmountDisplay", Text("CostText", cost.transform));
-            foreach (var (field, value) in new (string, object)[]
-            {
-                ("myScroller", scroller), ("rowPrefab", row), ("objectAnimations", anim), ("customizationLoaders", loaders),
-                ("categoryTitle", Text("Title", root)), ("selectedItemNameDisplay", Text("ItemName", root)), ("deckNameHeader", Text("DeckName", root)),
-                ("sortOrderTypeDisplay", Text("Sort", root)), ("backButton", Make<Button>("Back", root)), ("overviewToggleButton", toggle),
-                ("overviewHeaderEnabler", Make<AnimatedSetActive>("OverviewHeader", root)), ("categorySpecificHeaderEnabler", Make<AnimatedSetActive>("CategoryHeader", root)),
-                ("gridCloseButton", Make<AnimatedSetActive>("GridClose", root)), ("categorySelectionIcons", Make<DeckCustomizationTrio>("Trio", root)),
-                ("purchaseConfirmDrawer", drawer.transform), ("purchaseCostDisplay", cost), ("referenceProvider", references)
-            }) Set(screen, field, value);
-            screen.categoryTitles = new[] { "deck_box", "deck_sleeve", "deck_coin" };
-            go.SetActive(true);
-            return (screen, drawer, Assert.IsType<LocText>(cost.GetComponentInChildren<LocText>()));
-        }
-
-        // Job 35: opening the box category selects the equipped box; picking an unowned one shows its soft-currency price in
-        // the purchase drawer (declining goes back to the equipped box); buying it on the server puts it on the deck, and a
-        // store-priced box is refused as unpaid with the error overlay and nothing spent.
+        // Job 35, from the hub of a returning player whose starter deck comes in the red box, with the three shipped deck boxes
+        // on the server (red owned, gold for 300 coins, blue for 200 crystals the player lacks): the decks screen's options
+        // button opens the deck options, whose customize button opens the customization screen on the box category, the red
+        // box selected; a click on the gold box shows the purchase button, which asks to confirm; bought, the coins are taken
+        // and the box is selected for the deck. The blue box is refused short of crystals with nothing charged; back on the
+        // decks screen the deck is saved in the gold box.
         [Fact]
-        public void UnownedDeckBoxShowsItsPriceAndIsBoughtWithCoinsButRefusedUnpaid()
+        public void DeckBoxIsBoughtAndAppliedAndOneShortOfCrystalsIsRefused()
         {
             var server = LocalServer.Instance;
-            server.DeckCustomizations["db_red"] = 1;
-            server.ShopOfferings["db_gold"] = new RainierShopOffering { shopOfferingId = "db_gold", PriceEntry = { [CurrencyType.Soft] = "300" }, Entry = { items = { ["db_gold"] = 1 } } };
-            server.ShopOfferings["db_cash"] = new RainierShopOffering { shopOfferingId = "db_cash", PriceEntry = { [CurrencyType.Iap] = "199" }, Entry = { items = { ["db_cash"] = 1 } } };
-            StartServices();
-            LocalizationManager.Instance.SetLocalizationTable(new System.Collections.Generic.Dictionary<string, string> { ["global_hc_num"] = "{0} coins" });
-            var (screen, drawer, cost) = CustomizationScreen();
-            screen.Initialize();
-            Engine.RunFrames(5);
-            var deck = new DeckInfo { id = "d1", deckName = "Fire", deckBox = "db_red", sleeve = "", coin = "" };
-            screen.SetupForDeck(deck);
-            screen.SelectCategory(0);
-            Assert.Equal(2, screen.SelectedItem);
-
-            screen.SelectItemByID(1);
+            server.ReadNews.Add("news_1");
+            var deck = server.Decks.Values.Single();
+            server.ShopOfferings["db_gold_001"] = new RainierShopOffering { shopOfferingId = "db_gold_001", PriceEntry = { [CurrencyType.Soft] = "300" }, Entry = { items = { ["db_gold_001"] = 1 } } };
+            server.ShopOfferings["db_blue_001"] = new RainierShopOffering { shopOfferingId = "db_blue_001", PriceEntry = { [CurrencyType.Hard] = "200" }, Entry = { items = { ["db_blue_001"] = 1 } } };
+            long soft = server.Currencies[CurrencyType.Soft];
+            var hub = Hub();
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text + stack); };
+            var decks = hub.deckSelectController;
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == decks).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+            Click(decks.GetDeckList().ActiveDeckEntries.Single(e => e.storedDeck.id == deck.id).GetComponent<Button>());
+            Click(decks.transform.Find("OptionsButton").GetComponent<Button>());
+            var options = decks.GetComponentInChildren<LandscapeDeckOptions>();
+            Click(options.transform.Find("Customize").GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen is HUBDeckCustomizationController && !hub.navBusy, 60));
+            var customizer = (HUBDeckCustomizationController)hub.navigation.currentScreen;
             Engine.RunFrames(30);
-            Assert.Equal(1f, drawer.alpha);
-            Assert.Equal("300 coins", cost.GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("db_red", deck.deckBox);
-            screen.DeclinePurchase();
-            Engine.RunFrames(30);
-            Assert.Equal((2, 0f), (screen.SelectedItem, drawer.alpha));
+            var items = customizer.GetComponentsInChildren<CustomizationItem>().Where(i => i.CanvasGroup.interactable).ToList();
+            // Blue, gold (unowned, with their prices' currencies: crystals, coins), then the red box the deck holds, selected.
+            Assert.Equal(new[] { (false, "global_sc_num"), (false, "global_hc_num"), (true, "") }, items.Select(i => (i.isOwned, i.costTxt.GetComponent<TMPro.TMP_Text>().text)));
+            Assert.Equal((0, 2), (customizer.SelectedCategory, customizer.SelectedItem));
+            var popup = RainierManager.instance.genericModalPopup;
+            Button Buy() => customizer.GetComponentsInChildren<PurchaseButton>().Single().GetComponentInChildren<Button>();
+            Click(items[1].mBtn);
+            Click(Buy());
+            Engine.RunFrames(10);
+            Click(popup.GetComponentsInChildren<Button>().Single(b => b.name == "Confirm"));
+            // The success shows for a second (real time) before it closes.
+            bool Bought() { System.Threading.Thread.Sleep(2); return server.DeckCustomizations.ContainsKey("db_gold_001") && !hub.overlays.currentOverlay; }
+            Assert.True(Engine.RunUntil(Bought, 2000));
+            Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], customizer.SelectedItem));
+            Assert.True(items[1].isOwned);
 
-            screen.SelectItemByID(1);
-            screen.AttemptPurchase();
-            Engine.RunFrames(90);
-            Assert.Equal(700L, server.Currencies[CurrencyType.Soft]);
-            Assert.Equal("db_gold", deck.deckBox);
+            Click(items[0].mBtn);
+            Click(Buy());
+            Engine.RunFrames(10);
+            Click(popup.GetComponentsInChildren<Button>().Single(b => b.name == "Confirm"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.errorOverlay, 300));
+            Assert.Equal(("shop_insufficient_funds", 0L, soft - 300), (hub.overlays.errorOverlay.GetComponentInChildren<TMPro.TMP_Text>().text, server.Currencies[CurrencyType.Hard], server.Currencies[CurrencyType.Soft]));
+            Assert.False(server.DeckCustomizations.ContainsKey("db_blue_001") || server.OwnedOutfitItems.ContainsKey("db_blue_001"));
+            hub.overlays.CloseAllOverlays();
 
-            screen.SelectItemByID(0);
-            screen.AttemptPurchase();
-            Engine.RunFrames(30);
-            Assert.True(OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay));
-            Assert.Equal(700L, server.Currencies[CurrencyType.Soft]);
-            Assert.Equal("db_gold", deck.deckBox);
+            // Back on the decks screen, the deck is saved in the gold box.
+            Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+            Assert.True(Engine.RunUntil(() => server.Decks[deck.id].deckBox == "db_gold_001", 60));
+            Assert.Empty(exceptions);
         }
     }
 }

@@ -113,7 +113,9 @@ namespace StandInServer
             Currencies[CurrencyType.Hard] = 0;
             Currencies[CurrencyType.Trader] = 0;
             LoadCards();
-            var starter = new DeckInfo { id = "starter-deck", collectionID = "starter-deck", deckName = "Starter Deck", coin = "coin_basic", valid = true };
+            // The starter deck comes in the red box (a shipped deck box, owned with it) and names no sleeve.
+            var starter = new DeckInfo { id = "starter-deck", collectionID = "starter-deck", deckName = "Starter Deck", deckBox = "db_red_001", sleeve = "", coin = "coin_basic", valid = true };
+            DeckCustomizations[starter.deckBox] = 1;
             var energies = Cards.Values.Where(c => c.category == "Energy").ToList();
             foreach (var card in Cards.Values.Where(c => c.category != "Energy"))
             {
@@ -246,7 +248,9 @@ namespace StandInServer
 
         public void AddItem(string itemId, int quantity)
         {
-            var store = Cards.ContainsKey(itemId) ? OwnedCards : OwnedOutfitItems;
+            // A deck customization (one of the shipped compendium's) is held with the deck customizations.
+            var customizations = ConfigLoader.GetCachedValue<Dictionary<string, string>>("deck-customization-compendium_0.0", "compendium", null);
+            var store = Cards.ContainsKey(itemId) ? OwnedCards : customizations != null && customizations.ContainsKey(itemId) ? DeckCustomizations : OwnedOutfitItems;
             store.TryGetValue(itemId, out int have);
             store[itemId] = have + quantity;
         }

@@ -10,7 +10,8 @@ namespace Player
         /// <summary>
         /// The hub: the MainMenuController with its navigation (the landscape one in the _Landscape scene) and its
         /// play screen, the one it shows first, as its active child, the MainMenuManager, and the
-        /// objects the main menu's code finds in its scene (among them the restart prompt's subscriber with its message box); their fields filled as for the start-up scene, where a
+        /// objects the main menu's code finds in its scene (among them the restart prompt's subscriber with its message box, and the invokers that
+        /// grant the pending match currency and experience); their fields filled as for the start-up scene, where a
         /// start-up manager (kept across scenes) is the object a field of its type points at.
         /// </summary>
         public static MainMenuController BuildMainMenuScene(bool landscape)
@@ -38,7 +39,7 @@ namespace Player
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
             var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
-                    typeof(CardFiltersDataManager) }
+                    typeof(CardFiltersDataManager), typeof(PlayerStatsCurrencyGrantInvoker), typeof(PlayerExperienceGrantInvoker) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 

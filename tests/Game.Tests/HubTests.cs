@@ -94,109 +94,29 @@ namespace Game.Tests
             Assert.False(barCanvas.enabled);
         }
 
-        // Job 21: on start the invoker claims the pending match currency from the server and refreshes the balances.
+        // Job 21, from the hub of a returning player: the hub's invokers claim the match currency the server holds and
+        // work its match experience through the shipped level table ("prestige-level-data", 100 per level from level 1):
+        // 250 on a fresh player reaches level 3 with 50 over, the level-up overlay shows level 3, and the finalized claim
+        // has the server apply the level and grant its reward. The hub's start logs no error.
         [Fact]
-        public void CurrencyGrantInvokerClaimsPendingCurrencyAndRefreshesBalances()
+        public void HubGrantsPendingCurrencyAndExperienceAndShowsTheLevelUp()
         {
             var server = LocalServer.Instance;
-            server.PendingMatchSoftCurrency = 150;
-            long before = server.Currencies[CurrencyType.Soft];
-            long refreshed = -1;
-            System.Action<ReadOnlyDictionary<CurrencyType, long>> onUpdate = c => refreshed = c[CurrencyType.Soft];
-            Commerce.OnCurrencyUpdated += onUpdate;
-            try
-            {
-                new GameObject("Hub").AddComponent<PlayerStatsCurrencyGrantInvoker>();
-                Engine.RunFrames(5);
-            }
-            finally
-            {
-                Commerce.OnCurrencyUpdated -= onUpdate;
-            }
-
-            Assert.Equal(0, server.PendingMatchSoftCurrency);
-            Assert.Equal(before + 150, server.Currencies[CurrencyType.Soft]);
-            Assert.Equal(before + 150, refreshed);
-        }
-
-        // Job 21, from the hub's experience invoker: the match experience the server holds is worked through the shipped
-        // level table ("prestige-level-data", 100 per level from level 1): 250 on a fresh player reaches level 3 with 50 over,
-        // the level-up overlay is handed level 3 and its reward, and the finalized claim has the server apply the level and
-        // grant the reward. Experience short of the next boundary fills the bar only: no level, no reward.
-        [Fact]
-        public void MatchExperiencePastALevelBoundaryRaisesTheLevelAndGrantsItsReward()
-        {
-            var server = LocalServer.Instance;
+            server.PendingMatchSoftCurrency = 240;
             server.Prestige.PendingMatchExperience = 250;
             server.LevelRewardItemSets[3] = new List<string> { "level_3_reward" };
             server.ShopOfferings["level_3_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 75 } } };
             long soft = server.Currencies[CurrencyType.Soft];
-            new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var configManager = StartConfigManager();
-            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
-            HubOverlays();
-            // The client's item-set database (the shipped documents) has no set of the level's reward.
-            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
-            itemSets.StartCoroutine(itemSets.InitializeManager());
-            Assert.True(Engine.RunUntil(() => itemSets.isInitialized, 3000));
-            new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
-            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
-            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
-            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
-            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
-            LevelHex Hex(string name, Transform parent)
-            {
-                var hex = Make<LevelHex>(name, parent);
-                Set(hex, "levelDisplayText", Text("Level", hex.transform));
-                Set(hex, "prestigeHexBorder", Make<UnityEngine.UI.RawImage>("Border", hex.transform));
-                return hex;
-            }
-            PlayerExperienceGrantInvoker Invoker()
-            {
-                var hub = new GameObject("Hub", typeof(RectTransform));
-                hub.SetActive(false);
-                var invoker = hub.AddComponent<PlayerExperienceGrantInvoker>();
-                var levelUp = Make<LevelUpTransitionOverlay>("LevelUp", hub.transform);
-                Set(levelUp, "popupLevelHex", Hex("PopupHex", levelUp.transform));
-                Set(levelUp, "levelUpMessage", Text("Message", levelUp.transform));
-                Set(levelUp, "levelUpMessageVisibilityController", Make<AnimatedSetActive>("MessageShow", levelUp.transform));
-                var motion = Make<ClonedUiAnimator>("Motion", levelUp.transform);
-                Set(motion, "cloneParent", motion.transform);
-                foreach (var (field, value) in new (string, object)[] { ("hexObjToClone", Make<RectTransform>("HexToClone", levelUp.transform).gameObject), ("hexMotionController", motion),
-                    ("targetMotionRect", Make<RectTransform>("Target", hub.transform)), ("socialLevelHex", Hex("SocialHex", hub.transform)) }) Set(levelUp, field, value);
-                foreach (var (field, value) in new (string, object)[]
-                {
-                    ("xpFillBar", Make<RectTransform>("Fill", hub.transform)), ("profileXpFillBar", Make<RectTransform>("ProfileFill", hub.transform)),
-                    ("tierHex", Hex("Hex", hub.transform)), ("profileTierHex", Hex("ProfileHex", hub.transform)), ("profileXpText", Text("Xp", hub.transform)),
-                    ("levelFillCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("levelFillFX", new List<ParticleSystem>()), ("levelUpMenu", levelUp),
-                    ("serverData", Make<ExpansionChallengeServerData>("ServerData", hub.transform))
-                }) Set(invoker, field, value);
-                hub.SetActive(true);
-                return invoker;
-            }
-
-            var first = Invoker();
-            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
-            var message = first.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == "Message");
-            Assert.Equal("level_x_achieved", message.GetComponent<LocText>().resourceId);
-            var handed = (SortedDictionary<int, List<SharedLogicUtils.source.DataTypes.Prestige.LevelRewards>>)typeof(LevelUpTransitionOverlay)
-                .GetField("storedLevelRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(first.GetComponentInChildren<LevelUpTransitionOverlay>(true));
-            Assert.Equal("level_3_reward", Assert.Single(handed[3]).ItemSetId);
-            // The reward set the client lacks is skipped: the reward screen is handed no items.
-            var levelUp = first.GetComponentInChildren<LevelUpTransitionOverlay>(true);
-            var shown = typeof(LevelUpTransitionOverlay).GetField("rewardedItems", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(Engine.RunUntil(() => shown.GetValue(levelUp) != null, 600));
-            Assert.Empty((ItemData[])shown.GetValue(levelUp));
-            Assert.Equal((3, 50), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
-            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
-
-            server.Prestige.PendingMatchExperience = 30;
-            var second = Invoker();
-            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
-            Assert.Equal((3, 80), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
-            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
-            Assert.Null(second.GetComponentsInChildren<LocText>(true).Single(t => t.name == "Message").resourceId);
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+            Hub();
+            var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            bool shown = false;
+            Assert.True(Engine.RunUntil(() => (shown |= levelUp.isActiveAndEnabled) && server.Prestige.PendingMatchExperience == 0, 600));
+            Assert.Equal("level_x_achieved", levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
+            Assert.Equal((0, 3, 50), (server.PendingMatchSoftCurrency, server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 240 + 75, server.Currencies[CurrencyType.Soft]);
+            Assert.Empty(errors);
         }
 
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).

@@ -71,6 +71,10 @@ namespace Player
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+            // The news overlay's page and close buttons call the overlay, as the scene wires them.
+            if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
+                foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })
+                    ((UnityEngine.UI.Button)typeof(LANNOLIX.UI.News.NewsOverlay).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(news)).onClick.AddListener(handler);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

@@ -135,6 +135,8 @@ namespace Player
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
             { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
             { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
+            // A map's entry is keyed by the map's field and the entry's kind: the news page's title and body option.
+            { "NewsPage.newsOptionPrefabs_TitleBody", "Prefabs/NewsTitleBodyOption" },
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
@@ -197,7 +199,7 @@ namespace Player
         /// field, with the field's component type (for an abstract type, the kind named most like the field). A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
         /// "key" field is keyed by its field's name, as each is named in a scene file, and an empty map from an enum
-        /// to objects holds an entry for each of the enum's values.
+        /// to objects holds an entry for each of the enum's values (a prefab that ships, keyed by the map's field and the value).
         /// </summary>
         public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects) => Fill(target, target.transform, sceneObjects, 0);
 
@@ -224,7 +226,7 @@ namespace Player
                         && mapType.GetGenericArguments() is var kv && kv.Length >= 2 && kv[0].IsEnum && typeof(UnityEngine.Object).IsAssignableFrom(kv[1]))
                         // A map from a kind to its object holds one entry for every kind.
                         foreach (var kind in Enum.GetValues(kv[0]))
-                            map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, null, owner, sceneObjects, depth) : null;
+                            map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, field.DeclaringType.Name + "." + field.Name + "_" + kind, owner, sceneObjects, depth) : null;
                     if (part is System.Collections.IEnumerable) continue;
                     if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
                     Fill(part, owner, sceneObjects, depth + 1);

@@ -69,7 +69,7 @@ namespace UnityEngine
                 Object asset;
                 if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && JToken.Parse(text) is JObject node && (node["components"] != null || node["children"] != null))
                 {
-                    var paths = new List<(Component, FieldInfo, string)>();
+                    var paths = new List<(object, FieldInfo, string)>();
                     var prefab = BuildPrefab(node, Path.GetFileName(path), null, paths);
                     foreach (var (component, field, partPath) in paths)
                     {
@@ -120,8 +120,9 @@ namespace UnityEngine
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
         // the prefab's own references would; a GameObject or component field given as a string is the part at that path
-        // from the prefab's root (its component of the field's type), a list of components given as strings those parts. Only what the code looks up is written: no art.
-        static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(Component, FieldInfo, string)> paths)
+        // from the prefab's root (its component of the field's type), a list of components given as strings those parts, and so
+        // is such a field of the items of a list of serializable objects (e.g. pairs of a value and a part). Only what the code looks up is written: no art.
+        static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(object, FieldInfo, string)> paths)
         {
             var go = new GameObject((string)node["name"] ?? name, (bool?)node["rect"] ?? false, false) { m_IsAsset = parent == null };
             if (node["active"] != null) go.m_ActiveSelf = (bool)node["active"];
@@ -145,11 +146,34 @@ namespace UnityEngine
                             foreach (var item in field.Value) paths.Add((component, f, (string)item));
                             field.Remove();
                         }
+                    foreach (var field in fields.Properties().Where(p => p.Value is JArray items && items.Count > 0 && items.All(v => v.Type == JTokenType.Object)).ToList())
+                        if (FieldOf(componentType, field.Name) is FieldInfo f && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)
+                            && !typeof(Object).IsAssignableFrom(f.FieldType.GetGenericArguments()[0]))
+                        {
+                            var list = (System.Collections.IList)Activator.CreateInstance(f.FieldType);
+                            foreach (JObject item in field.Value) list.Add(Serializable(f.FieldType.GetGenericArguments()[0], item, paths));
+                            f.SetValue(component, list);
+                            field.Remove();
+                        }
                     JsonConvert.PopulateObject(fields.ToString(), component, UnityJson.Settings);
                 }
             if (node["children"] is JArray children)
                 foreach (JObject child in children) BuildPrefab(child, "GameObject", go.m_Transform, paths);
             return go;
+        }
+
+        // An item of a list of serializable objects (pairs of a value and a part): its part fields given as strings are the parts at those paths.
+        static object Serializable(Type type, JObject fields, List<(object, FieldInfo, string)> paths)
+        {
+            var item = Activator.CreateInstance(type, true);
+            foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String).ToList())
+                if (FieldOf(type, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                {
+                    paths.Add((item, f, (string)field.Value));
+                    field.Remove();
+                }
+            JsonConvert.PopulateObject(fields.ToString(), item, UnityJson.Settings);
+            return item;
         }
 
         // The component type a list field of parts holds (none for any other field).

@@ -137,8 +137,12 @@ namespace MatchLogic
         REMOVE_ALL_NEGATIVE
     }
 
+    // The stats the server keeps for each gameplay type and mode.
     public enum TrackedStatType
     {
-        Invalid = 0
+        Invalid = 0,
+        GamesPlayed,
+        Wins,
+        Losses
     }
 }

@@ -75,6 +75,14 @@ namespace Player
             if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
                 foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })
                     ((UnityEngine.UI.Button)typeof(LANNOLIX.UI.News.NewsOverlay).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(news)).onClick.AddListener(handler);
+            // The profile's tabs show its outfit editor or its stats.
+            if (menu.profileScreenController && menu.profileScreenController.transform.Find("Tabs") is Transform tabs)
+            {
+                tabs.Find("CustomizeTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowCustomizations());
+                tabs.Find("StatsTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowStats());
+            }
+            // The play screen's Play button queues the match.
+            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;

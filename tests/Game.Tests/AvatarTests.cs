@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SharedLogicUtils.source.DataTypes;
 using SharedSDKUtils;
@@ -7,29 +8,18 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, with the shipped outfit data
-    // (hair and the first hat owned by every player, a hat priced in soft and one in hard currency).
+    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, opened by the top bar's nav button,
+    // with the shipped outfit data (hair and the first hat owned by every player, a hat priced in soft and one in hard currency).
     public class AvatarTests : EngineTest
     {
         [Fact]
         public void OutfitItemsArePickedBoughtOrRefusedAndTheGenderSwitchReloadsTheLists()
         {
             var server = LocalServer.Instance;
-            Player.SceneContent.StartGame();
-            Engine.Step();
-            GameManager.instance.GetComponentInChildren<LoginManager>(true).SkipDebug();
-            Assert.True(Engine.RunUntil(() => RainierManager.instance?._mainMenuController is MainMenuController hub && hub.isInitialized, 5000));
-            var hub = RainierManager.instance._mainMenuController;
+            var hub = SceneBuilding.Hub();
             var (screen, profile) = (hub.profileScreenController, hub.profileController);
-            Engine.RunFrames(30);
-            hub.navigation.GoToScreen(screen);
-            Engine.RunFrames(30);
-            Assert.Same(screen, hub.navigation.currentScreen);
-            var groups = new[] { "Customize", "Stats" }.Select(n => screen.transform.Find(n).GetComponent<AnimatedSetActive>()).ToArray();
-            screen.ShowStats();
-            Assert.Equal((false, true), (groups[0].currentlyVisible, groups[1].currentlyVisible));
-            screen.ShowCustomizations();
-            Assert.Equal((true, false), (groups[0].currentlyVisible, groups[1].currentlyVisible));
+            SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == screen).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == screen && !hub.navBusy, 120));
             string outfitId = RainierClientSDK.Inventory.InventoryService.currentOutfit.id;
             string Worn(AvatarCustomizationType type) => server.Outfits[outfitId].customizations[type];
             int Pick(AvatarCustomizationType type, string id)
@@ -61,43 +51,26 @@ namespace Game.Tests
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));
 
-            screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female").isOn = true;
+            SceneBuilding.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female"));
             Engine.RunFrames(30);
             Assert.Equal(AvatarLookType.Female, server.CurrentLook);
             Assert.Equal(new[] { "hat_f_none", "hat_f_001-001", "hat_f_002-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
         }
 
-        // Job 59, at AvatarManager.LoadLighting after the manager has placed its avatar groups (InstantiateNecessaryObjects,
-        // with the prefabs its Initialize loads from Resources handed in): the match lighting rig is spawned from the lighting
-        // pool under the player's lighting holder, and the holder goes back under the player avatar's model.
+        // Job 59, from the hub of a returning player: Play pairs the player with the bot, which has no outfit of its own; the
+        // versus screen loads the opponent in the client's default outfit (its avatar, hair, top, legs and shoes, each in its
+        // slot; no art ships, so the outfit is read from what the opponent's avatar is loading).
         [Fact]
-        public void MatchLightingIsSpawnedUnderThePlayersLightingHolder()
+        public void AnOpponentWithNoOutfitIsDressedInTheDefaultOutfit()
         {
-            Transform Group(string name)
-            {
-                var root = new GameObject(name);
-                root.AddComponent<AvatarBaseController>();
-                new GameObject("Model").transform.SetParent(root.transform, false);
-                new GameObject("LightingHolder").transform.SetParent(root.transform, false);
-                return root.transform;
-            }
-            var avatars = new GameObject("AvatarManager").AddComponent<AvatarManager>();
-            var fields = new[] { ("_playerAvatarGroup", Group("PlayerGroup")), ("_opponentAvatarGroup", Group("OpponentGroup")),
-                ("_globalPlayerAvatarDirectionalLighting", new GameObject("PlayerLight").transform), ("_globalOpponentAvatarDirectionalLighting", new GameObject("OpponentLight").transform) };
-            foreach (var (field, value) in fields)
-                typeof(AvatarManager).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(avatars, value);
-            typeof(AvatarManager).GetMethod("InstantiateNecessaryObjects", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(avatars, null);
-            var resources = new GameObject("ResourceManager").AddComponent<ResourceManager>();
-            resources._matchLighting = new GameObject("MatchLighting").transform;
-            PathologicalGames.PoolManager.Pools.Create("AvatarLighting");
-
-            avatars.LoadLighting(true, AvatarLighting.Match);
-
-            var player = avatars.transform.GetComponentsInChildren<AvatarBaseController>()[0].transform;
-            var holder = player.Find("Model/LightingHolder");
-            Assert.NotNull(holder);
-            Assert.NotNull(holder.Find("PlayerLight(Clone)"));
-            Assert.Contains(holder.Cast<Transform>(), t => t.name.StartsWith("MatchLighting"));
+            var hub = SceneBuilding.Hub();
+            T Field<T>(object holder, string name, System.Type type = null) => (T)(type ?? holder.GetType()).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(holder);
+            SceneBuilding.Click(Field<UnityEngine.UI.Button>(hub.rankedController, "playButton"));
+            var opponent = Field<AvatarBaseController>(AvatarManager.instance, "_opponentAvatarController");
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() && opponent.IsLoaded, 900));
+            var worn = Field<Dictionary<AvatarCustomizationType, string>>(opponent, "_currentLoadedObjects", typeof(AvatarBaseController));
+            Assert.Equal(new[] { "avatar_m_001-001", "hair_m_015-001", "upper_m_001-001", "lower_m_001-001", "shoe_m_004-001" },
+                new[] { AvatarCustomizationType.Gender, AvatarCustomizationType.Hair, AvatarCustomizationType.Top, AvatarCustomizationType.Bottom, AvatarCustomizationType.Shoes }.Select(t => worn.GetValueOrDefault(t)));
         }
     }
 }

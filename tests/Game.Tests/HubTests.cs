@@ -368,40 +368,29 @@ namespace Game.Tests
             return label;
         }
 
-        // Job 20: the profile's stats view shows the server's stats for its gameplay type and mode (a stat the server
-        // lacks as 0) and redraws when the stats are refreshed. (The stand-in's TrackedStatType names no stat, so the
-        // view's stat strings are numbers, which its enum parse accepts.)
+        // Job 20, from the hub of a returning player whose server keeps ranked standard stats: the top bar's nav button opens
+        // the profile; picking Female switches Male off and the server's look to female (Male again, tapped while on, stays
+        // on); the stats tab shows each stat the server keeps with its text (one it lacks as 0).
         [Fact]
-        public void ProfileStatsViewShowsServerStatsAndRedrawsOnRefresh()
+        public void ProfileGenderTogglesSwitchOneAnotherOffAndTheStatsTabShowsTheServersStats()
         {
             var server = LocalServer.Instance;
-            string key = TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard);
-            server.Stats[key] = new TrackedStats { stats = { [(TrackedStatType)1] = 12 } };
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["stat_wins"] = "{0} wins", ["stat_losses"] = "{0} losses" });
-            var manager = new GameObject("PlayerStats").AddComponent<PlayerStatsManager>();
-            manager.StartCoroutine(manager.InitializeManager());
-            Engine.RunFrames(2);
+            server.Stats[TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard)] = new TrackedStats { stats = { [TrackedStatType.GamesPlayed] = 12, [TrackedStatType.Wins] = 7 } };
+            var menu = Hub();
+            var profile = menu.profileScreenController;
+            Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == profile).navButton);
+            Assert.True(Engine.RunUntil(() => menu.navigation.currentScreen == profile && !menu.navBusy, 120));
+            UnityEngine.UI.Toggle Toggle(string name) => profile.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == name);
+            Assert.Equal((true, false), (Toggle("Male").isOn, Toggle("Female").isOn));
+            Click(Toggle("Female"));
+            Engine.RunFrames(30);
+            Assert.Equal((false, true, SharedSDKUtils.AvatarLookType.Female), (Toggle("Male").isOn, Toggle("Female").isOn, server.CurrentLook));
+            Click(Toggle("Female"));
+            Assert.Equal((false, true), (Toggle("Male").isOn, Toggle("Female").isOn));
 
-            var go = new GameObject("StatsView");
-            go.SetActive(false);
-            var view = go.AddComponent<PlayerStatsGameplayStatsView>();
-            var wins = Label("stat_wins", go);
-            var losses = Label("stat_losses", go);
-            Set(view, "gameplayTypeString", "Ranked");
-            Set(view, "gameModeString", "Standard");
-            Set(view, "statList", new List<PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair>
-            {
-                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "1", ValueDisplayer = wins },
-                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "2", ValueDisplayer = losses }
-            });
-            go.SetActive(true);
-            Engine.Step();
-            Assert.Equal(("12 wins", "0 losses"), (wins.GetComponent<TMP_Text>().text, losses.GetComponent<TMP_Text>().text));
-
-            server.Stats[key].stats[(TrackedStatType)1] = 13;
-            manager.UpdateStats(GameplayType.Ranked, GameMode.Standard);
-            Engine.RunFrames(2);
-            Assert.Equal("13 wins", wins.GetComponent<TMP_Text>().text);
+            Click(Toggle("StatsTab"));
+            Engine.RunFrames(30);
+            Assert.Equal(new[] { "Games played: 12", "Wins: 7", "Losses: 0" }, profile.transform.Find("Stats/GameplayStats").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
         }
 
         // Job 14: the inbox screen shows each unseen message from the server (newest first) and marks it received there;

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using LANNOLIX.UI.News;
+using Newtonsoft.Json.Linq;
+using SharedLogicUtils.Config;
 using StandInServer;
 using TMPro;
 using UnityEngine;
@@ -12,35 +15,41 @@ namespace Game.Tests
 {
     public class NewsTests : EngineTest
     {
-        // Job 22, in the hub the start reaches (NewsDataManager loaded the shipped news document, one page, and asked the
-        // user service whether it was read; the news page set up its entry pools): the news overlay opens with the
-        // page's header, entries and banner (close only on the last page), and CloseClicked marks the news read on the
-        // server so it does not open again.
+        // Job 22, from the hub of a returning player whose server holds two pages of news, unread: the hub's season check
+        // opens the news overlay with the first page's header and title; next pages on (close only on the last page),
+        // previous back; close marks the news read on the server, so it does not open again.
         [Fact]
-        public void NewsOverlayShowsUnreadNewsAndClosingMarksItReadOnTheServer()
+        public void NewsOverlayPagesWithItsButtonsAndClosingMarksItReadOnTheServer()
         {
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            string Page(int n) => $"{{ headerLocId: 'news_header_{n}', entriesInPage: [ {{ NewsContentType: 'TitleBody', titleLocId: 'news_title_{n}', bodyLocId: 'news_body_{n}', bannerAsset: 'news_banner_{n}' }} ] }}";
+            File.WriteAllText(Path.Combine(folder, "news_0.0.json"), new JObject { ["id"] = "news_0.0", ["values"] = new JArray(new JObject { ["keyName"] = "news",
+                ["content"] = JToken.Parse($"{{ news_id: 'news_2', overflow_banner_id: 'news_banner_1', overflow_label_id: 'news_label_1', news_pages: [ {Page(1)}, {Page(2)} ] }}") }) }.ToString());
             var server = LocalServer.Instance;
+            server.ConfigLoader = new LocalConfigLoader(folder, false);
+            SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var (overlays, news) = (menu.overlays, menu.overlays.newsOverlay);
-            Assert.False(NewsDataManager.IsRead);
-            news.CheckForUnreadNews(); // as the hub's season check (SeasonEndRewardsSetter) does
-            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == news, 10));
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == news, 3000));
             Engine.RunFrames(2);
-            var content = (RectTransform)typeof(NewsPage).GetField("pageContentParent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(news.GetComponentInChildren<NewsPage>());
-            // The shown entries (the pool keeps its spare ones inactive) and their texts.
-            string Shown(string name) => content.GetComponentsInChildren<ModalDrawerOption>().SelectMany(o => o.GetComponentsInChildren<TMP_Text>(true)).Where(t => t.name == name).Select(t => t.text).SingleOrDefault();
-            bool Showing(string name) => news.GetComponentsInChildren<Button>().Any(b => b.name == name);
-            Assert.Equal("News", news.GetComponentsInChildren<TMP_Text>().Single(t => t.name == "headerLoc").text);
-            Assert.Equal(("Welcome", "Thanks for playing."), (Shown("babyHeaderLoc"), Shown("bodyLoc")));
-            Assert.Equal((false, false, true), (Showing("prevButton"), Showing("nextButton"), Showing("closeButton")));
-            Assert.Equal(1, news.transform.Find("pipParent").childCount);
+            string Shown(string name) => news.GetComponentsInChildren<TMP_Text>().Where(t => t.name == name).Select(t => t.text).SingleOrDefault();
+            Button Button(string name) => news.GetComponentsInChildren<Button>(true).Single(b => b.name == name);
+            Assert.Equal(("News", "Welcome", "Thanks for playing."), (Shown("headerLoc"), Shown("babyHeaderLoc"), Shown("bodyLoc")));
+            Assert.False(Button("closeButton").gameObject.activeSelf);
             Assert.False(menu.topController.gameObject.activeSelf);
-            Assert.Equal("news_banner_1-t", news.transform.Find("bannerArtImageLoader").GetComponent<ThumbnailAssetBundleLoader>().LoadedBundleName);
-            Assert.Empty(server.ReadNews);
 
-            news.CloseClicked();
+            SceneBuilding.Click(Button("nextButton"));
+            Assert.Equal(("news_header_2", "news_title_2"), (Shown("headerLoc"), Shown("babyHeaderLoc")));
+            SceneBuilding.Click(Button("prevButton"));
+            Assert.Equal("Welcome", Shown("babyHeaderLoc"));
+            SceneBuilding.Click(Button("nextButton"));
+            Assert.Empty(server.ReadNews);
+            SceneBuilding.Click(Button("closeButton"));
             Assert.True(NewsDataManager.IsRead);
-            Assert.Equal(new[] { "news_1" }, server.ReadNews);
+            Assert.Equal(new[] { "news_2" }, server.ReadNews);
             Assert.Null(overlays.currentOverlay);
             Assert.True(menu.topController.gameObject.activeSelf);
             news.CheckForUnreadNews();

@@ -60,8 +60,8 @@ namespace StandInServer
             return deckId != null && Server.Decks.ContainsKey(deckId) || IsOffline(gameplayType) && OfflineSetup.player?.deckInfo != null;
         }
 
-        // Sets up a match of the player's deck against the bot (a copy of the same deck, or the offline setup's decks); the
-        // decks are the board it starts with.
+        // Sets up a match of the player's deck against the bot (a copy of the same deck, or the offline setup's decks; the
+        // player's outfit, or offline the one the client set for the opponent, if any); the decks are the board it starts with.
         public MatchCreated Create(string deckId, string gameplayType, string gameMode)
         {
             bool offline = IsOffline(gameplayType);
@@ -79,7 +79,7 @@ namespace StandInServer
             AddDeck(match, deck, true);
             AddDeck(match, botDeck, false);
             var me = new PlayerDetails { playerId = Server.AccountId, playerName = mySettings?.name ?? Server.PlayerName, deckInfo = deck, outfit = mySettings?.outfit ?? RainierClientSDK.Inventory.InventoryService.currentOutfit };
-            var bot = new PlayerDetails { playerId = "bot", playerName = botSettings?.name ?? "Bot", deckInfo = botDeck, outfit = botSettings?.outfit ?? me.outfit };
+            var bot = new PlayerDetails { playerId = "bot", playerName = botSettings?.name ?? "Bot", deckInfo = botDeck, outfit = offline ? botSettings?.outfit : me.outfit };
             match.myPlayerInfo = new PlayerInfo { details = me, isPlayer1 = true, matchRemainingTime = MatchService.matchTime };
             match.opPlayerInfo = new PlayerInfo { details = bot, isPlayer1 = false, matchRemainingTime = MatchService.matchTime };
             Lookup[match.matchID] = match;

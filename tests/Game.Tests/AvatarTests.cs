@@ -16,6 +16,7 @@ namespace Game.Tests
         public void OutfitItemsArePickedBoughtOrRefusedAndTheGenderSwitchReloadsTheLists()
         {
             var server = LocalServer.Instance;
+            server.ReadNews.Add("news_1");
             var hub = SceneBuilding.Hub();
             var (screen, profile) = (hub.profileScreenController, hub.profileController);
             SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == screen).navButton);
@@ -57,20 +58,26 @@ namespace Game.Tests
             Assert.Equal(new[] { "hat_f_none", "hat_f_001-001", "hat_f_002-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
         }
 
-        // Job 59, from the hub of a returning player: Play pairs the player with the bot, which has no outfit of its own; the
-        // versus screen loads the opponent in the client's default outfit (its avatar, hair, top, legs and shoes, each in its
-        // slot; no art ships, so the outfit is read from what the opponent's avatar is loading).
+        // Job 59, from the hub of a returning player: the deck screen's test button starts an offline test match of the
+        // selected deck against the bot, for which the client set no outfit; the opponent is loaded in the client's default
+        // outfit (its avatar, hair, top, legs and shoes, each in its slot; no art ships, so the outfit is read from what the
+        // opponent's avatar is loading).
         [Fact]
         public void AnOpponentWithNoOutfitIsDressedInTheDefaultOutfit()
         {
+            LocalServer.Instance.ReadNews.Add("news_1");
             var hub = SceneBuilding.Hub();
-            T Field<T>(object holder, string name, System.Type type = null) => (T)(type ?? holder.GetType()).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(holder);
-            SceneBuilding.Click(Field<UnityEngine.UI.Button>(hub.rankedController, "playButton"));
+            var decks = hub.deckSelectController;
+            SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == decks).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 120));
+            SceneBuilding.Click(decks.GetDeckPanel().testDeckButton);
+            T Field<T>(object holder, string name) => (T)holder.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(holder);
             var opponent = Field<AvatarBaseController>(AvatarManager.instance, "_opponentAvatarController");
-            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<VersusScreenController>() && opponent.IsLoaded, 900));
-            var worn = Field<Dictionary<AvatarCustomizationType, string>>(opponent, "_currentLoadedObjects", typeof(AvatarBaseController));
+            var outfit = Field<Dictionary<AvatarCustomizationType, string>>(AvatarManager.instance, "_opponentCustomizationDictionary");
+            Assert.True(Engine.RunUntil(() => outfit.Count > 0 && opponent.IsLoaded, 900));
+            Assert.Null(NetworkMatchController.playerDetails[1].outfit);
             Assert.Equal(new[] { "avatar_m_001-001", "hair_m_015-001", "upper_m_001-001", "lower_m_001-001", "shoe_m_004-001" },
-                new[] { AvatarCustomizationType.Gender, AvatarCustomizationType.Hair, AvatarCustomizationType.Top, AvatarCustomizationType.Bottom, AvatarCustomizationType.Shoes }.Select(t => worn.GetValueOrDefault(t)));
+                new[] { AvatarCustomizationType.Gender, AvatarCustomizationType.Hair, AvatarCustomizationType.Top, AvatarCustomizationType.Bottom, AvatarCustomizationType.Shoes }.Select(t => outfit[t]));
         }
     }
 }

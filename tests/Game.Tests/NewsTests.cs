@@ -33,6 +33,8 @@ namespace Game.Tests
             SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var (overlays, news) = (menu.overlays, menu.overlays.newsOverlay);
+            Assert.False(NewsDataManager.IsRead);
+            // The hub's season check (SeasonEndRewardsSetter) opens the unread news for the returning player.
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == news, 3000));
             Engine.RunFrames(2);
             string Shown(string name) => news.GetComponentsInChildren<TMP_Text>().Where(t => t.name == name).Select(t => t.text).SingleOrDefault();

@@ -98,6 +98,20 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
+        // Job 21, refused: match experience short of the next level fills the bar only; no level-up shows, no level or reward.
+        [Fact]
+        public void HubExperienceShortOfTheNextLevelRaisesNoLevel()
+        {
+            var server = LocalServer.Instance;
+            server.Prestige.PendingMatchExperience = 30;
+            long soft = server.Currencies[CurrencyType.Soft];
+            Hub();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            Assert.Null(levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
+            Assert.Equal((1, 30, soft), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience, server.Currencies[CurrencyType.Soft]));
+        }
+
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).
         private static HashSet<string> OpenedUrls()
         {

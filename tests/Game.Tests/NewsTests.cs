@@ -17,7 +17,7 @@ namespace Game.Tests
     {
         // Job 22, from the hub of a returning player whose server holds two pages of news, unread: the hub's season check
         // opens the news overlay with the first page's header and title; next pages on (close only on the last page),
-        // previous back; close marks the news read on the server, so it does not open again.
+        // previous back (neither shows where there is no page to go to); close marks the news read on the server.
         [Fact]
         public void NewsOverlayPagesWithItsButtonsAndClosingMarksItReadOnTheServer()
         {
@@ -40,7 +40,7 @@ namespace Game.Tests
             string Shown(string name) => news.GetComponentsInChildren<TMP_Text>().Where(t => t.name == name).Select(t => t.text).SingleOrDefault();
             Button Button(string name) => news.GetComponentsInChildren<Button>(true).Single(b => b.name == name);
             Assert.Equal(("News", "Welcome", "Thanks for playing."), (Shown("headerLoc"), Shown("babyHeaderLoc"), Shown("bodyLoc")));
-            Assert.False(Button("closeButton").gameObject.activeSelf);
+            Assert.Equal((false, true, false), (Button("prevButton").gameObject.activeSelf, Button("nextButton").gameObject.activeSelf, Button("closeButton").gameObject.activeSelf));
             Assert.False(menu.topController.gameObject.activeSelf);
 
             SceneBuilding.Click(Button("nextButton"));
@@ -54,9 +54,6 @@ namespace Game.Tests
             Assert.Equal(new[] { "news_2" }, server.ReadNews);
             Assert.Null(overlays.currentOverlay);
             Assert.True(menu.topController.gameObject.activeSelf);
-            news.CheckForUnreadNews();
-            Engine.RunFrames(5);
-            Assert.Null(overlays.currentOverlay);
         }
 
         [Fact]

@@ -656,7 +656,7 @@ public class HUBLeagueTowerController : HUBScreenController
 
     public void SetLeagueProgress()
     {
-        if (ranksInOrder == null || ranksInOrder.Count == 0)
+        if (ranksInOrder == null || ranksInOrder.Count == 0 || rankThresholdsInOrder.Count == 0)
         {
             return;
         }

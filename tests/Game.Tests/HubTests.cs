@@ -363,11 +363,14 @@ namespace Game.Tests
 
         // Job 20, from the hub of a returning player whose server keeps ranked standard stats: the top bar's nav button opens
         // the profile; picking Female switches Male off and the server's look to female (Male again, tapped while on, stays
-        // on); the stats tab shows each stat the server keeps with its text (one it lacks as 0).
+        // on); the stats tab shows each stat the server keeps with its text (one it lacks as 0). The hub's start (nothing
+        // pending) logs no error.
         [Fact]
         public void ProfileGenderTogglesSwitchOneAnotherOffAndTheStatsTabShowsTheServersStats()
         {
             var server = LocalServer.Instance;
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
             server.ReadNews.Add("news_1");
             server.Stats[TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard)] = new TrackedStats { stats = { [TrackedStatType.GamesPlayed] = 12, [TrackedStatType.Wins] = 7 } };
             var menu = Hub();
@@ -385,6 +388,7 @@ namespace Game.Tests
             Click(Toggle("StatsTab"));
             Engine.RunFrames(30);
             Assert.Equal(new[] { "Games played: 12", "Wins: 7", "Losses: 0" }, profile.transform.Find("Stats/GameplayStats").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+            Assert.Empty(errors);
         }
 
         // Job 14: the inbox screen shows each unseen message from the server (newest first) and marks it received there;

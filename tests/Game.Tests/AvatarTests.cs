@@ -17,6 +17,7 @@ namespace Game.Tests
         {
             var server = LocalServer.Instance;
             server.ReadNews.Add("news_1");
+            SceneBuilding.PastTimeGates();
             var hub = SceneBuilding.Hub();
             var (screen, profile) = (hub.profileScreenController, hub.profileController);
             SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == screen).navButton);
@@ -66,6 +67,7 @@ namespace Game.Tests
         public void AnOpponentWithNoOutfitIsDressedInTheDefaultOutfit()
         {
             LocalServer.Instance.ReadNews.Add("news_1");
+            SceneBuilding.PastTimeGates();
             var hub = SceneBuilding.Hub();
             var decks = hub.deckSelectController;
             SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == decks).navButton);

@@ -372,6 +372,7 @@ namespace Game.Tests
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
             server.ReadNews.Add("news_1");
+            PastTimeGates();
             server.Stats[TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard)] = new TrackedStats { stats = { [TrackedStatType.GamesPlayed] = 12, [TrackedStatType.Wins] = 7 } };
             var menu = Hub();
             var profile = menu.profileScreenController;

@@ -86,9 +86,10 @@ namespace Player
                 tabs.Find("CustomizeTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowCustomizations());
                 tabs.Find("StatsTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowStats());
             }
-            // The play screen's Play button queues the match.
-            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
             WireNavigation(menu, landscape);
+            // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
+            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
+            if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;
@@ -115,6 +116,8 @@ namespace Player
                     return nav;
                 }).ToList();
             SetField(menu.topController, "persistentNavButtons", buttons);
+            // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
+            SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
         }
 
         /// <summary>

@@ -19,6 +19,8 @@ namespace Game.Tests
             server.ReadNews.Add("news_1");
             SceneBuilding.PastTimeGates();
             var hub = SceneBuilding.Hub();
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
             var (screen, profile) = (hub.profileScreenController, hub.profileController);
             SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == screen).navButton);
             Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == screen && !hub.navBusy, 120));
@@ -52,6 +54,8 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));
+            // The purchase's pending popup, opened over another overlay and closed, logged no error.
+            Assert.Empty(errors);
 
             SceneBuilding.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female"));
             Engine.RunFrames(30);

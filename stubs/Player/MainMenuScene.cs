@@ -65,6 +65,7 @@ namespace Player
                 overlays.gameObject.SetActive(true);
             }
             foreach (var part in named) FillPart(part, scene, null, HubPartDepth);
+            if (overlays) BuildOverflowMenu(menu, overlays, root.transform.Find("Overlays"), landscape);
             // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.

@@ -159,6 +159,9 @@ namespace Player
             { "ComponentReferenceProvider.fallbackProvider", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+            // The hub's overflow menu is built with its pages (BuildOverflowMenu).
+            { "OverlayManager.overflowMenu", null },
+            { "HUBTopController_L.overflowMenu", null },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>

@@ -210,32 +210,56 @@ namespace Game.Tests
             return urls;
         }
 
-        // Job 12: the overflow menu's support link opens only for a signed-in player whose consent age is "over".
+        // Job 12, from the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
+        // a player of age, as the sign-in has it), whose terms and privacy buttons open their pages (each closed by its back
+        // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu.
         [Fact]
-        public void OverflowSupportLinkOpensOnlyForPlayersOfAge()
+        public void OverflowMenuOpensItsLinksAndPagesAndQuitsOnlyWhenConfirmed()
         {
             var urls = OpenedUrls();
-            var login = new GameObject("Login").AddComponent<LoginManager>();
-            new GameObject("Settings").AddComponent<GameSettingsEndpoint>();
-            var menu = new GameObject("Overflow").AddComponent<HUBOverflowMenuController>();
-
-            menu.OnClickSupport();
-            login.loginData = new PTCSUtils.LoginData { UserData = { consent_age = "under" } };
-            menu.OnClickSupport();
-            menu.OnClickForums();
-            Assert.Empty(urls);
-
-            login.loginData.UserData.consent_age = "over";
-            menu.OnClickSupport();
-            Assert.Equal(new[] { "https://support.example/hc/en-us/categories/card-game-live" }, urls);
+            Hub();
+            var overlays = OverlayManager.instance;
+            var menu = OpenOverflowMenu();
+            foreach (string link in new[] { "News", "Support", "Forums", "Login" }) Click(ButtonOf(menu, link));
+            Assert.Equal(new[] { "https://www.news.example/us/news/", "https://support.example/hc/en-us/categories/card-game-live",
+                "http://www.customer-service.example/us/customer-service/", "https://sso.login.example/sso/login" }, urls);
+            foreach (var (button, page) in new[] { ("Terms", "TermsOfUse"), ("Privacy", "PrivacyPolicy") })
+            {
+                Click(ButtonOf(menu, button));
+                Engine.RunFrames(20);
+                Assert.Equal(page, overlays.currentOverlay.name);
+                Click(ButtonOf(overlays.currentOverlay, "Back"));
+                Engine.RunFrames(20);
+                Assert.Same(menu.MyOverlayScreenGroup, overlays.currentOverlay);
+            }
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
+            foreach (int answer in new[] { 0, 1 })
+            {
+                Click(ButtonOf(menu, "Quit"));
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                Click(popup.BottomButtons[answer]);
+                Engine.RunFrames(20);
+                Assert.Equal(answer == 1, Engine.QuitRequested);
+            }
+            Click(ButtonOf(menu, "Close"));
+            Engine.RunFrames(20);
+            Assert.False(overlays.hasOverlayOpen);
+            Assert.False(menu.gameObject.activeSelf);
         }
 
-        // Job 13: the about page's publisher button opens the publisher's site.
+        // Job 13, from the hub: the overflow menu's about button opens the about page, whose publisher button opens the
+        // publisher's site; credits and sharing open nothing.
         [Fact]
-        public void AboutPagePublisherButtonOpensTheSite()
+        public void AboutPageFromTheOverflowMenuOpensThePublishersSite()
         {
             var urls = OpenedUrls();
-            new GameObject("About").AddComponent<HUBOverflowAboutController>().OnClickDaldedorCom();
+            Hub();
+            Click(ButtonOf(OpenOverflowMenu(), "About"));
+            Engine.RunFrames(20);
+            var about = OverlayManager.instance.currentOverlay;
+            Assert.NotNull(about.GetComponent<HUBOverflowAboutController>());
+            foreach (string button in new[] { "Credits", "SharingInfo", "Publisher" }) Click(ButtonOf(about, button));
             Assert.Equal(new[] { "https://www.publisher.example" }, urls);
         }
 
@@ -484,45 +508,37 @@ namespace Game.Tests
             Assert.Equal("13 wins", wins.GetComponent<TMP_Text>().text);
         }
 
-        // Job 14: the inbox screen shows each unseen message from the server (newest first) and marks it received there;
-        // a message already seen stays hidden.
+        // Job 14, from the hub: the overflow menu's inbox page lists the server's unseen messages (newest first) and marks them
+        // received, the menu's unread dot showing that some are not (it follows the inbox cache's refresh); a message already seen stays hidden and unmarked. Claiming the
+        // gift's reward grants its card on the server, which drops the message, and shows it in the granting overlay.
         [Fact]
-        public void InboxScreenShowsUnseenMessagesAndMarksThemReceived()
+        public void InboxPageListsUnseenMessagesMarksThemReceivedAndClaimsAReward()
         {
             var server = LocalServer.Instance;
-            string Payload(string header) => JsonConvert.SerializeObject(new InboxDataPayload { headerTextId = header, bodyTextId = header + "_body" });
+            string Payload(string header, string reward = null) => JsonConvert.SerializeObject(new InboxDataPayload { headerTextId = header, bodyTextId = header + "_body",
+                action = reward == null ? null : new InboxDataPayloadAction { action = InboxDataPayloadAction.Action.SINGLE_ITEM, metadata = reward } });
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "old", createdOn = 1, data = { ["payload"] = Payload("inbox_old") } });
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "seen", createdOn = 3, seenOn = 4, data = { ["payload"] = Payload("inbox_seen") } });
-            server.InboxMessages.Add(new InboxMessageInfo { messageId = "new", createdOn = 2, data = { ["payload"] = Payload("inbox_new") } });
-            var inbox = new GameObject("Inbox").AddComponent<InboxManager>();
-            inbox.StartCoroutine(inbox.InitializeManager());
+            server.InboxMessages.Add(new InboxMessageInfo { messageId = "gift", createdOn = 2, data = { ["payload"] = Payload("inbox_gift", "{\"itemSetId\":\"gift\",\"itemSet\":[{\"clientId\":\"st1_3\",\"amount\":1}]}") } });
+            int owned = server.OwnedCards.GetValueOrDefault("st1_3");
+            Hub();
+            var menu = OpenOverflowMenu();
+            // The inbox manager's cache, refreshed every ten seconds, shows the dot.
+            Assert.True(Engine.RunUntil(() => menu.transform.Find("Inbox/UnreadDot").gameObject.activeSelf, 700));
 
-            var prefab = new GameObject("InboxItem");
-            prefab.SetActive(false);
-            var view = prefab.AddComponent<InboxMessageView>();
-            foreach (string part in new[] { "_header", "_body" })
-            {
-                var text = new GameObject(part).AddComponent<TextMeshProUGUI>();
-                text.transform.SetParent(prefab.transform);
-                Set(view, part, text);
-            }
-            var go = new GameObject("InboxScreen");
-            go.SetActive(false);
-            var screen = go.AddComponent<HUBOverflowInboxController>();
-            var content = new GameObject("Content").transform;
-            var empty = new GameObject("Empty");
-            Set(screen, "_inboxItemPrefab", prefab);
-            Set(screen, "_inboxMessageScrollViewContent", content);
-            Set(screen, "emptyInboxMessage", empty);
-            go.SetActive(true);
-
-            Assert.True(Engine.RunUntil(() => server.InboxMessages.All(m => m.receivedOn != 0 || m.seenOn != 0), 60));
+            Click(ButtonOf(menu, "Inbox"));
+            Assert.True(Engine.RunUntil(() => server.InboxMessages.All(m => m.receivedOn != 0 || m.seenOn != 0), 120));
             Engine.RunFrames(2);
-            var shown = content.GetComponentsInChildren<InboxMessageView>();
-            Assert.Equal(new[] { "new", "old" }, shown.Select(v => v.myInfo.messageId));
-            Assert.Equal(new[] { "inbox_new", "inbox_new_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => v.GetComponentsInChildren<TMP_Text>()).Select(t => t.text));
+            var inbox = OverlayManager.instance.currentOverlay;
+            var shown = inbox.GetComponentsInChildren<InboxMessageView>();
+            Assert.Equal(new[] { "gift", "old" }, shown.Select(v => v.myInfo.messageId));
+            Assert.Equal(new[] { "inbox_gift", "inbox_gift_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => new[] { "Header", "Body" }.Select(t => v.transform.Find(t).GetComponent<TMP_Text>().text)));
             Assert.Equal(0, server.InboxMessages.Single(m => m.messageId == "seen").receivedOn);
-            Assert.False(empty.activeSelf);
+
+            Click(ButtonOf(shown[0], "Reward/Claim"));
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.contentItemGrantingOverlay.gameObject.activeInHierarchy, 120));
+            Assert.Equal(owned + 1, server.OwnedCards["st1_3"]);
+            Assert.DoesNotContain(server.InboxMessages, m => m.messageId == "gift");
         }
 
         // The hub's generic modal drawer as its prefab has it: a ModalDrawer with a close button, and the builder with the

@@ -12,6 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (var call in GetCalls())
                 ((UnityAction)call)();
         }

@@ -16,10 +16,30 @@ namespace UnityEngine.Events
     {
         private readonly List<Delegate> calls = new List<Delegate>();
 
-        // Persistent (inspector-made) listeners don't exist here: no scene or prefab files are read.
-        public int GetPersistentEventCount() => 0;
+        // The persistent listeners a scene or prefab wires (the player's builders add them as the editor does): a target object
+        // and its method, serialized with the event, so that a copy made by Instantiate calls its own copy of the target.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public Object GetPersistentTarget(int index) => null;
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+        }
+
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
+
+        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
+
+        internal void AddPersistentCall(Object target, string methodName) => m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+
+        // Persistent listeners are called first, each on a target that still exists.
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+                if (Object.IsAlive(call.target))
+                    call.target.GetType().GetMethod(call.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(call.target, args);
+        }
 
         public void SetPersistentListenerState(int index, UnityEventCallState state)
         {

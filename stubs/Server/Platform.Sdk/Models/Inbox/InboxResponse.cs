@@ -10,8 +10,9 @@ namespace Platform.Sdk.Models.Inbox
         GetInboxMessageById,
         MarkMessageReceived,
         MarkMessageSeen,
-        HUB_MESSAGES,
-        UnRead
+        // The hub's unread dots (the overflow menu's, the play screen's) read the pages of latest messages under these names.
+        HUB_MESSAGES = GetLatestInboxMessages,
+        UnRead = GetLatestInboxMessages
     }
 
     public enum InboxMessageType

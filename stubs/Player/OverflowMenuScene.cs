@@ -1,0 +1,107 @@
+// Stand-in for the engine's player: builds the hub's overflow menu and its pages, as the main menu scenes hold them.
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class SceneContent
+    {
+        /// <summary>
+        /// The hub's overflow menu (the landscape kind in the _Landscape scene), an overlay of the overlay manager, and its
+        /// pages, each an overlay of its own built from its data file under Prefabs: the settings page (the new and the legacy
+        /// one), the terms and privacy pages, the about page and the inbox page (its message prefab an original of the
+        /// scene); the menu's and the pages' buttons are wired to the methods they name, each page's back button closes it, and
+        /// the hub's overflow button (the top bar's settings button in landscape) opens the menu.
+        /// </summary>
+        private static void BuildOverflowMenu(MainMenuController hub, OverlayManager overlays, Transform holder, bool landscape)
+        {
+            var pages = new System.Collections.Generic.List<OverlayScreenGroup>();
+            OverlayScreenGroup Page(string file, string name)
+            {
+                var page = Object.Instantiate(Resources.Load<OverlayScreenGroup>("Prefabs/" + file), holder);
+                page.name = name;
+                pages.Add(page);
+                if (page.transform.Find("Back")) Wire(page, "Back", () => overlays.CloseOverlay(page));
+                return page;
+            }
+            var group = Page("OverflowMenu", "OverflowMenu");
+            var menu = (HUBOverflowMenuController)group.gameObject.AddComponent(landscape ? typeof(HUBOverflowMenuController_L) : typeof(HUBOverflowMenuController));
+            var inbox = Page("OverflowInbox", "Inbox");
+            var item = Object.Instantiate(Resources.Load<InboxMessageView>("Prefabs/InboxMessage"), Originals(holder));
+            // The message's buttons are the prefab's own wiring, which its copies keep.
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(item.transform.Find("Delete").GetComponent<Button>().onClick, item.OnDeleteButtonClicked);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(item.transform.Find("Reward/Claim").GetComponent<Button>().onClick, item.GetComponentInChildren<InboxRewardIcon>(true).OnClickActionButton);
+            SetField(inbox.GetComponent<HUBOverflowInboxController>(), "_inboxItemPrefab", item.gameObject);
+            var about = Page("OverflowAbout", "About").GetComponent<HUBOverflowAboutController>();
+            Wire(about, "Publisher", about.OnClickDaldedorCom);
+            Wire(about, "Credits", about.OnClickCredits);
+            Wire(about, "SharingInfo", about.OnClickSharingInfo);
+            foreach (var (field, page) in new[] { ("_newSettingsController", Page("OverflowSettings", "Settings")), ("_oldSettingsController", Page("OverflowSettings", "LegacySettings")),
+                         ("_tosController", Page("OverflowPage", "TermsOfUse")), ("_privacyController", Page("OverflowPage", "PrivacyPolicy")), ("_aboutController", about.GetComponent<OverlayScreenGroup>()) })
+            {
+                SetField(menu, field, page);
+                if (page.GetComponent<HUBOverflowSettingsController>()) WireSettings(page.GetComponent<HUBOverflowSettingsController>(), overlays);
+            }
+            SetField(menu, "_myOverlayScreenGroup", group);
+            SetField(menu, "overlayManager", overlays);
+            SetField(menu, "_notificationDotInbox", group.transform.Find("Inbox/UnreadDot").gameObject);
+            Wire(group, "Settings", () => menu.OnClickSettings(overlays));
+            Wire(group, "Inbox", () => overlays.OpenOverlay(inbox));
+            Wire(group, "News", menu.OnClickNews);
+            Wire(group, "Support", menu.OnClickSupport);
+            Wire(group, "Forums", menu.OnClickForums);
+            Wire(group, "Terms", menu.OnClickTOS);
+            Wire(group, "Privacy", menu.OnClickPrivacyPolicy);
+            Wire(group, "About", menu.OnClickAbout);
+            Wire(group, "Login", menu.OnClickLoginLogout);
+            Wire(group, "Close", menu.Dismiss);
+            if (menu is HUBOverflowMenuController_L landscapeMenu) Wire(group, "Quit", landscapeMenu.OnClickQuitGame);
+            else group.transform.Find("Quit").gameObject.SetActive(false);
+            // What the menu and its pages show and hide (the pages, the delete-account popup's window) runs the canvas group's controller.
+            var visibility = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+            foreach (var page in pages)
+                foreach (var shown in page.GetComponentsInChildren<AnimatedSetActive>(true)) shown.GetComponent<Animator>().runtimeAnimatorController = visibility;
+
+            // The menu's overflow button: the top bar's settings button in landscape, else the overlay manager's own.
+            overlays.overflowMenu = menu;
+            var top = landscape ? hub.topController : null;
+            if (top) SetField(top, "overflowMenu", menu);
+            var button = top ? ((Transform)typeof(HUBTopController_L).GetField("settingsButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(top)).gameObject
+                : (GameObject)typeof(OverlayManager).GetField("overflowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlays);
+            var click = button.GetComponent<Button>();
+            if (!click) click = button.AddComponent<Button>();
+            click.onClick.AddListener(top ? top.ShowOverflowMenu : menu.Show);
+            SetField(overlays, "overflowButton", button);
+        }
+
+        /// <summary>
+        /// A settings page's parts wired as the page holds them: the volume sliders, the display size list (its caption) and the
+        /// windowed, card hover, reduced effects and mute toggles; the log-out button, the delete-account confirmation (the
+        /// page's own copy of the generic popup) and the language buttons, whose blur is the overlay manager's.
+        /// </summary>
+        private static void WireSettings(HUBOverflowSettingsController settings, OverlayManager overlays)
+        {
+            T Find<T>(string path) where T : Component => settings.transform.Find(path).GetComponent<T>();
+            Find<Slider>("Music").onValueChanged.AddListener(settings.SetMusicVolume);
+            Find<Slider>("Effects").onValueChanged.AddListener(settings.SetSFXVolume);
+            var resolution = Find<TMPro.TMP_Dropdown>("Resolution");
+            resolution.captionText = Find<TMPro.TMP_Text>("Resolution/Caption");
+            resolution.onValueChanged.AddListener(settings.OnResolutionDropdownChanged);
+            Find<Toggle>("Windowed").onValueChanged.AddListener(settings.OnWindowedToggleChanged);
+            Find<Toggle>("CardHover").onValueChanged.AddListener(on => settings.cardHoverToggleValue = on);
+            Find<Toggle>("ReducedFX").onValueChanged.AddListener(on => settings.UseReducedBoardFX = on);
+            Find<Toggle>("MuteMusic").onValueChanged.AddListener(_ => Find<MuteMusicToggleActions>("MuteMusic").MuteMusic());
+            Find<Toggle>("MuteEffects").onValueChanged.AddListener(_ => Find<MuteSoundEffectsToggleActions>("MuteEffects").MuteSoundEffects());
+            SetField(Find<LogOutHelper>("Account"), "LoggedInOutButtons", new[] { Find<Button>("Account/LoggedIn/LogOut") });
+            var delete = Find<DeleteAccountHelper>("DeleteAccount");
+            SetField(delete, "deleteAccountMessage", Object.Instantiate((ModalDrawerBuilder)LoadPrefab("Prefabs/ModalPopup", typeof(ModalDrawerBuilder), 0), settings.transform));
+            delete.OverlayAnimationsProvider = Find<LanguageSelectionGroup>("Languages").OverlayAnimationsProvider = overlays.GetComponent<OverlayAnimations>();
+            foreach (var language in settings.GetComponentsInChildren<LanguageSelectionButton>(true))
+                language.GetComponent<Button>().onClick.AddListener(language.OnClickedButton);
+        }
+
+        private static void Wire(Component part, string button, UnityAction call) => part.transform.Find(button).GetComponent<Button>().onClick.AddListener(call);
+    }
+}

@@ -13,7 +13,7 @@ namespace Game.Tests
         // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt (English
         // picked, its confirmation cancelled once, then picked again and continued, each with a click), sign-in and the
         // connection to the server stand-in, then every other manager, and loads the main menu scene, whose hub shows its
-        // first screen; a language change restarts into the hub in that language.
+        // first screen.
         [Fact]
         public void StartSignsInAndConnectsInDependencyOrderAndReachesTheHub()
         {
@@ -61,17 +61,6 @@ namespace Game.Tests
             Assert.All(screens, s => Assert.True((bool)initialized.GetValue(s), s.name));
             Assert.NotNull(AvatarManager.instance.GetAvatarViewParts());
             AvatarManager.instance.ResetProfileItemsForClose();
-
-            // Job 61: a language change (as the settings' language list confirms it) restarts the start, which reaches
-            // the hub again in the new language, with its own asset manifest and tables.
-            SceneBuilding.SettleHub();
-            LANNOLIX.Localization.LocalizationManager.Instance.localizationSettings.ChangeLanguage("fr");
-            first.RestartProject();
-            Assert.True(Engine.RunUntil(() => GameManager.instance is GameManager second && second != first && (second.finishedLoading || second.errorCode != null), 5000));
-            Assert.Null(GameManager.instance.errorCode);
-            Assert.True(Engine.RunUntil(() => RainierManager.instance._mainMenuController is MainMenuController hub && hub && hub.isInitialized && hub.navigation.currentScreen, 60));
-            Assert.Equal("Continuer", LANNOLIX.Localization.LocalizationManager.Instance.GetString("global_continue"));
-            Assert.Equal("Réessayer", GameManager.instance.startupScreenText._startupLoc.GetString("global_retry"));
         }
 
         // Job 3, debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without

@@ -110,9 +110,10 @@ namespace Game.Tests
             Assert.Equal(("deck-import", "NO_CARDS", "No cards"), (sent[3].Name, sent[3].Data["status"], sent[3].Data["fail_reason"]));
         }
 
-        // Job 9, from the hub the start reaches: the settings log-out button (LogOutHelper calls LogOutLogIn with its
-        // dialogue) asks first, in the start-up's message box kept across scenes; confirming forgets the player and the
-        // sign-in, then restarts, and the new start asks the language again and signs the player back in.
+        // Job 9, from the hub's settings page (opened from the overflow menu), which shows the signed-in player's name: its
+        // log-out button asks first, in the start-up's message box kept across scenes; cancel keeps the player signed in,
+        // confirm forgets the player and the sign-in, then restarts, and the new start asks the language again and signs the
+        // player back in.
         [Fact]
         public void LogOutFromTheHubConfirmsThenRestartsAndSignsInAgain()
         {
@@ -120,11 +121,15 @@ namespace Game.Tests
             LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
             var login = LoginManager.instance;
             string tokenKey = PTCSUtils.TokenPrefKey + "." + login.loginWebView.clientData.clientId;
-            login.LogOutLogIn(true, OverlayManager.instance.CloseOverlay);
-            var message = OpenMessage();
-            Assert.True(login.loggedIn);
-            Click(Player.SceneContent.MessageButton(message, "confirmButton"));
-            Engine.Step();
+            var settings = OpenSettingsPage();
+            Assert.Equal(login.loginData.UserData.screen_name, settings.transform.Find("Account/LoggedIn/PlayerName").GetComponent<TMPro.TMP_Text>().text);
+            foreach (string answer in new[] { "cancelButton", "confirmButton" })
+            {
+                Click(ButtonOf(settings, "Account/LoggedIn/LogOut"));
+                Assert.True(login.loggedIn);
+                Click(Player.SceneContent.MessageButton(OpenMessage(), answer));
+                Engine.Step();
+            }
 
             Assert.False(login.loggedIn);
             Assert.False(PlayerPrefs.HasKey(LoginManager.lastPlayer) || PlayerPrefs.HasKey(tokenKey));
@@ -133,9 +138,9 @@ namespace Game.Tests
             Assert.Equal(("local-player", 4321), (LocalServer.Instance.AccountId, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]));
         }
 
-        // Job 9: confirming the account deletion (the delete popup's confirm button calls LoginManager.ConfirmDeleteAccount)
-        // in the hub deletes the account on the server with all it holds; its notice, confirmed, logs out and restarts,
-        // and the new start signs in a new account.
+        // Job 9, from the hub's settings page: its delete-account button asks in the page's popup; cancel deletes nothing,
+        // confirm deletes the account on the server with all it holds; its notice, confirmed, logs out and restarts, and the
+        // new start signs in a new account.
         [Fact]
         public void DeletedAccountNoticeRestartsAndSignsInANewAccount()
         {
@@ -143,7 +148,19 @@ namespace Game.Tests
             var server = LocalServer.Instance;
             server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
-            LoginManager.instance.ConfirmDeleteAccount();
+            var settings = OpenSettingsPage();
+            var popup = settings.GetComponentInChildren<ModalDrawerBuilder>().Drawer;
+            foreach (int answer in new[] { 0, 1 })
+            {
+                Click(ButtonOf(settings, "DeleteAccount/Button"));
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                Assert.Equal("local-player", LocalServer.Instance.AccountId);
+                Click(popup.BottomButtons[answer]);
+                Engine.RunFrames(20);
+                Assert.True(popup.IsClosed);
+            }
+            Assert.NotEqual("local-player", LocalServer.Instance.AccountId);
             Click(Player.SceneContent.MessageButton(OpenMessage(), "confirmButton"));
             Engine.Step();
             Assert.Equal(GameManager.RestartSceneName, SceneManager.GetActiveScene().name);

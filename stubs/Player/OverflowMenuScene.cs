@@ -50,6 +50,7 @@ namespace Player
             Wire(group, "Settings", () => menu.OnClickSettings(overlays));
             Wire(group, "Inbox", () => overlays.OpenOverlay(inbox));
             Wire(group, "News", menu.OnClickNews);
+            Wire(group, "RecentNews", group.GetComponentInChildren<LANNOLIX.UI.News.NewsOverflowButton>(true).OnClickRecentNews);
             Wire(group, "Support", menu.OnClickSupport);
             Wire(group, "Forums", menu.OnClickForums);
             Wire(group, "Terms", menu.OnClickTOS);

@@ -212,12 +212,13 @@ namespace Game.Tests
 
         // Job 12, from the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
         // a player of age, as the sign-in has it), whose terms and privacy buttons open their pages (each closed by its back
-        // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu.
+        // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu; its recent news
+        // button opens the news.
         [Fact]
         public void OverflowMenuOpensItsLinksAndPagesAndQuitsOnlyWhenConfirmed()
         {
             var urls = OpenedUrls();
-            Hub();
+            HubNewsRead();
             var overlays = OverlayManager.instance;
             var menu = OpenOverflowMenu();
             foreach (string link in new[] { "News", "Support", "Forums", "Login" }) Click(ButtonOf(menu, link));
@@ -246,6 +247,12 @@ namespace Game.Tests
             Engine.RunFrames(20);
             Assert.False(overlays.hasOverlayOpen);
             Assert.False(menu.gameObject.activeSelf);
+
+            // The recent news button, labelled from the news document, opens the news the player has read.
+            menu = OpenOverflowMenu();
+            Assert.Equal("News", menu.transform.Find("RecentNews/Label").GetComponent<TMP_Text>().text);
+            Click(ButtonOf(menu, "RecentNews"));
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.newsOverlay, 60));
         }
 
         // Job 13, from the hub: the overflow menu's about button opens the about page, whose publisher button opens the
@@ -254,7 +261,7 @@ namespace Game.Tests
         public void AboutPageFromTheOverflowMenuOpensThePublishersSite()
         {
             var urls = OpenedUrls();
-            Hub();
+            HubNewsRead();
             Click(ButtonOf(OpenOverflowMenu(), "About"));
             Engine.RunFrames(20);
             var about = OverlayManager.instance.currentOverlay;
@@ -521,7 +528,7 @@ namespace Game.Tests
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "seen", createdOn = 3, seenOn = 4, data = { ["payload"] = Payload("inbox_seen") } });
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "gift", createdOn = 2, data = { ["payload"] = Payload("inbox_gift", "{\"itemSetId\":\"gift\",\"itemSet\":[{\"clientId\":\"st1_3\",\"amount\":1}]}") } });
             int owned = server.OwnedCards.GetValueOrDefault("st1_3");
-            Hub();
+            HubNewsRead();
             var menu = OpenOverflowMenu();
             // The inbox manager's cache, refreshed every ten seconds, shows the dot.
             Assert.True(Engine.RunUntil(() => menu.transform.Find("Inbox/UnreadDot").gameObject.activeSelf, 700));

@@ -21,7 +21,7 @@ namespace Game.Tests
         [Fact]
         public void SettingsPageSetsDisplaySizeVolumesAndMutes()
         {
-            Hub();
+            HubNewsRead();
             var resolution = ResolutionManager.instance;
             var audio = RainierAudio.instance;
             var popup = RainierManager.instance.genericModalPopup.Drawer;
@@ -79,7 +79,7 @@ namespace Game.Tests
         [Fact]
         public void PickedLanguageIsConfirmedThenSavedAndTheGameRestarts()
         {
-            Hub();
+            HubNewsRead();
             var popup = RainierManager.instance.genericModalPopup.Drawer;
             var languages = OpenSettingsPage().transform.Find("Languages");
             Click(ButtonOf(languages, "Locale_en"));

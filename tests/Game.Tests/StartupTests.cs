@@ -117,7 +117,7 @@ namespace Game.Tests
         [Fact]
         public void LogOutFromTheHubConfirmsThenRestartsAndSignsInAgain()
         {
-            Hub();
+            HubNewsRead();
             LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;
             var login = LoginManager.instance;
             string tokenKey = PTCSUtils.TokenPrefKey + "." + login.loginWebView.clientData.clientId;
@@ -144,7 +144,7 @@ namespace Game.Tests
         [Fact]
         public void DeletedAccountNoticeRestartsAndSignsInANewAccount()
         {
-            Hub();
+            HubNewsRead();
             var server = LocalServer.Instance;
             server.Decks["d1"] = new SharedSDKUtils.DeckInfo { id = "d1" };
             server.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft] = 4321;

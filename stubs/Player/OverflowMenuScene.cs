@@ -23,7 +23,7 @@ namespace Player
                 var page = Object.Instantiate(Resources.Load<OverlayScreenGroup>("Prefabs/" + file), holder);
                 page.name = name;
                 pages.Add(page);
-                if (page.transform.Find("Back")) Wire(page, "Back", () => overlays.CloseOverlay(page));
+                if (page.transform.Find("Back")) WireClick(page, "Back", () => overlays.CloseOverlay(page));
                 return page;
             }
             var group = Page("OverflowMenu", "OverflowMenu");
@@ -35,9 +35,9 @@ namespace Player
             UnityEditor.Events.UnityEventTools.AddPersistentListener(item.transform.Find("Reward/Claim").GetComponent<Button>().onClick, item.GetComponentInChildren<InboxRewardIcon>(true).OnClickActionButton);
             SetField(inbox.GetComponent<HUBOverflowInboxController>(), "_inboxItemPrefab", item.gameObject);
             var about = Page("OverflowAbout", "About").GetComponent<HUBOverflowAboutController>();
-            Wire(about, "Publisher", about.OnClickDaldedorCom);
-            Wire(about, "Credits", about.OnClickCredits);
-            Wire(about, "SharingInfo", about.OnClickSharingInfo);
+            WireClick(about, "Publisher", about.OnClickDaldedorCom);
+            WireClick(about, "Credits", about.OnClickCredits);
+            WireClick(about, "SharingInfo", about.OnClickSharingInfo);
             foreach (var (field, page) in new[] { ("_newSettingsController", Page("OverflowSettings", "Settings")), ("_oldSettingsController", Page("OverflowSettings", "LegacySettings")),
                          ("_tosController", Page("OverflowPage", "TermsOfUse")), ("_privacyController", Page("OverflowPage", "PrivacyPolicy")), ("_aboutController", about.GetComponent<OverlayScreenGroup>()) })
             {
@@ -47,18 +47,18 @@ namespace Player
             SetField(menu, "_myOverlayScreenGroup", group);
             SetField(menu, "overlayManager", overlays);
             SetField(menu, "_notificationDotInbox", group.transform.Find("Inbox/UnreadDot").gameObject);
-            Wire(group, "Settings", () => menu.OnClickSettings(overlays));
-            Wire(group, "Inbox", () => overlays.OpenOverlay(inbox));
-            Wire(group, "News", menu.OnClickNews);
-            Wire(group, "RecentNews", group.GetComponentInChildren<LANNOLIX.UI.News.NewsOverflowButton>(true).OnClickRecentNews);
-            Wire(group, "Support", menu.OnClickSupport);
-            Wire(group, "Forums", menu.OnClickForums);
-            Wire(group, "Terms", menu.OnClickTOS);
-            Wire(group, "Privacy", menu.OnClickPrivacyPolicy);
-            Wire(group, "About", menu.OnClickAbout);
-            Wire(group, "Login", menu.OnClickLoginLogout);
-            Wire(group, "Close", menu.Dismiss);
-            if (menu is HUBOverflowMenuController_L landscapeMenu) Wire(group, "Quit", landscapeMenu.OnClickQuitGame);
+            WireClick(group, "Settings", () => menu.OnClickSettings(overlays));
+            WireClick(group, "Inbox", () => overlays.OpenOverlay(inbox));
+            WireClick(group, "News", menu.OnClickNews);
+            WireClick(group, "RecentNews", group.GetComponentInChildren<LANNOLIX.UI.News.NewsOverflowButton>(true).OnClickRecentNews);
+            WireClick(group, "Support", menu.OnClickSupport);
+            WireClick(group, "Forums", menu.OnClickForums);
+            WireClick(group, "Terms", menu.OnClickTOS);
+            WireClick(group, "Privacy", menu.OnClickPrivacyPolicy);
+            WireClick(group, "About", menu.OnClickAbout);
+            WireClick(group, "Login", menu.OnClickLoginLogout);
+            WireClick(group, "Close", menu.Dismiss);
+            if (menu is HUBOverflowMenuController_L landscapeMenu) WireClick(group, "Quit", landscapeMenu.OnClickQuitGame);
             else group.transform.Find("Quit").gameObject.SetActive(false);
             // What the menu and its pages show and hide (the pages, the delete-account popup's window) runs the canvas group's controller.
             var visibility = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
@@ -103,6 +103,6 @@ namespace Player
                 language.GetComponent<Button>().onClick.AddListener(language.OnClickedButton);
         }
 
-        private static void Wire(Component part, string button, UnityAction call) => part.transform.Find(button).GetComponent<Button>().onClick.AddListener(call);
+        private static void WireClick(Component part, string button, UnityAction call) => part.transform.Find(button).GetComponent<Button>().onClick.AddListener(call);
     }
 }

@@ -213,12 +213,14 @@ namespace Game.Tests
         // Job 12, from the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
         // a player of age, as the sign-in has it), whose terms and privacy buttons open their pages (each closed by its back
         // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu; its recent news
-        // button opens the news.
+        // button opens the news. Nothing of it throws.
         [Fact]
         public void OverflowMenuOpensItsLinksAndPagesAndQuitsOnlyWhenConfirmed()
         {
             var urls = OpenedUrls();
             HubNewsRead();
+            var thrown = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception || text.StartsWith("Cannot parent")) thrown.Add(text + stack); };
             var overlays = OverlayManager.instance;
             var menu = OpenOverflowMenu();
             foreach (string link in new[] { "News", "Support", "Forums", "Login" }) Click(ButtonOf(menu, link));
@@ -253,6 +255,7 @@ namespace Game.Tests
             Assert.Equal("News", menu.transform.Find("RecentNews/Label").GetComponent<TMP_Text>().text);
             Click(ButtonOf(menu, "RecentNews"));
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.newsOverlay, 60));
+            Assert.Empty(thrown);
         }
 
         // Job 13, from the hub: the overflow menu's about button opens the about page, whose publisher button opens the

@@ -25,24 +25,27 @@ namespace UnityEngine.Events
         {
             public Object target;
             public string methodName;
+            public UnityEventCallState callState = UnityEventCallState.RuntimeOnly;
         }
 
         public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-
-        internal void AddPersistentCall(Object target, string methodName) => m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
-
-        // Persistent listeners are called first, each on a target that still exists.
-        protected void InvokePersistent(params object[] args)
-        {
-            foreach (var call in m_PersistentCalls.ToArray())
-                if (Object.IsAlive(call.target))
-                    call.target.GetType().GetMethod(call.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(call.target, args);
-        }
+        public Object GetPersistentTarget(int index) => index < m_PersistentCalls.Count ? m_PersistentCalls[index].target : null;
 
         public void SetPersistentListenerState(int index, UnityEventCallState state)
         {
+            if (index < m_PersistentCalls.Count)
+                m_PersistentCalls[index].callState = state;
+        }
+
+        internal void AddPersistentCall(Object target, string methodName) => m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+
+        // Persistent listeners (with no argument) that are on are called first, each on a target that still exists.
+        protected void InvokePersistent()
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+                if (call.callState != UnityEventCallState.Off && Object.IsAlive(call.target))
+                    call.target.GetType().GetMethod(call.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(call.target, null);
         }
 
         public void RemoveAllListeners() => calls.Clear();

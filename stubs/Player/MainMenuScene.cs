@@ -1,5 +1,6 @@
 // Stand-in for the engine's player: builds what the main menu scenes (MainMenu_3, MainMenu_3_Landscape) would hold.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -38,20 +39,29 @@ namespace Player
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
             var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
-                    typeof(CardFiltersDataManager) }
+                    typeof(CardFiltersDataManager), typeof(ItemSetGraphicTemplates) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 
             var named = root.GetComponentsInChildren<MonoBehaviour>(true).Concat(others.SelectMany(o => o.GetComponentsInChildren<MonoBehaviour>(true))).ToList();
             var managers = GameManager.instance ? GameManager.instance.GetComponentsInChildren<ManagerBase>(true) : Array.Empty<ManagerBase>();
             var overlays = managers.OfType<OverlayManager>().FirstOrDefault();
-            // The scene's own parts (the named ones, the kept managers and the game's scripts that the hub's controller and its
-            // overlay manager hold) are shared by every field of their type; any other part (a text, a button) is each field's own.
+            // The scene's own parts (the named ones, the kept managers, the game's scripts that the hub's controller and its
+            // overlay manager hold, and the hub's screens, one of each) are shared by every field of their type; any other part
+            // (a text, a button) is each field's own.
             Shared.Clear();
             Shared.UnionWith(named.Concat<MonoBehaviour>(managers).Select(c => c.GetType()));
             Shared.UnionWith(new[] { typeof(MainMenuController), typeof(OverlayManager) }.SelectMany(SerializedFields).Select(f => Kind(f.FieldType, f.Name))
                 .Where(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly == typeof(MainMenuController).Assembly));
+            Shared.UnionWith(typeof(HUBScreenController).Assembly.GetTypes().Where(t => typeof(HUBScreenController).IsAssignableFrom(t) && !t.IsAbstract));
             var scene = named.Concat<MonoBehaviour>(managers).ToList();
+            // The hub's screens that ship as data files are built first, so that the overlays' fields of their type point at them.
+            foreach (var field in SerializedFields(typeof(MainMenuController)).Where(f => SceneParts.Contains(nameof(MainMenuController) + "." + f.Name)))
+            {
+                var screen = (MonoBehaviour)Value(field.Name, field.FieldType, nameof(MainMenuController) + "." + field.Name, root.transform, scene, 0);
+                field.SetValue(menu, screen);
+                scene.Add(screen);
+            }
             // The overlay manager is kept across scenes; its overlays and other parts are the hub's (they start once the hub's
             // controller is there and go with the hub's scene), built with the hub under its own overlay holder.
             if (overlays)
@@ -65,16 +75,61 @@ namespace Player
                 overlays.gameObject.SetActive(true);
             }
             foreach (var part in named) FillPart(part, scene, null, HubPartDepth);
+            // The parts the scene holds switched off until the code opens them.
+            foreach (var holder in root.GetComponentsInChildren<MonoBehaviour>(true))
+                foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name)))
+                    ((Component)field.GetValue(holder))?.gameObject.SetActive(false);
             if (overlays) BuildOverflowMenu(menu, overlays, root.transform.Find("Overlays"), landscape);
             // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
                 ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+            // The challenge screen's buttons call it as the scene wires them: a quest panel's button (a finished quest is
+            // collected, any other rerolled) and the get-pass button that the header shows while the pass is locked.
+            foreach (var panel in root.GetComponentsInChildren<DailyQuestPanelParts>(true))
+                ((UnityEngine.UI.Button)typeof(DailyQuestPanelParts).GetField("_fullPanelButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).onClick.AddListener(panel.OnQuestPartsClicked);
+            if (menu.expansionChallengeScreen.header.passLocked)
+                Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
+            WireNavigation(menu, landscape);
+            // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
+            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
+            if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;
         }
+
+        /// <summary>
+        /// The hub's navigation buttons, as the scene wires them: the nav bar's back arrow (in its back button's holder) goes to
+        /// the previous screen; the landscape top bar holds one persistent nav button for each screen it switches to (home, the
+        /// play screen shown first, then decks, social (the profile in landscape), shop, league tower and challenge), which the
+        /// bar wires itself; each button's Animator runs the nav button's on/off controller.
+        /// </summary>
+        private static void WireNavigation(MainMenuController menu, bool landscape)
+        {
+            Part<UnityEngine.UI.Button>(menu.globalObjects.navBar.backBtnHolder.transform, "BackButton").onClick.AddListener(menu.navigation.GoToPreviousScreen);
+            if (!landscape) return;
+            var onOff = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/PersistentNavButton");
+            var buttons = new HUBScreenController[] { menu.playScreenController, menu.deckSelectController, menu.profileScreenController, menu.shopScreenController, menu.leagueTowerController, menu.expansionChallengeScreen }
+                .Select(screen =>
+                {
+                    var nav = Part<PersistentNavButtonGroup>(menu.topController.transform, "Nav_" + screen.name);
+                    nav.gameObject.AddComponent<Animator>().runtimeAnimatorController = onOff;
+                    nav.navButton = Part<UnityEngine.UI.Button>(nav.transform, "NavButton");
+                    nav.navDestination = screen;
+                    return nav;
+                }).ToList();
+            SetField(menu.topController, "persistentNavButtons", buttons);
+            // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
+            SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
+        }
+
+        /// <summary>
+        /// Hub parts (by holder type and field) that the scene holds switched off: the league tower's season reset overlay,
+        /// which the season check opens, and whose being on tells the check that it opened (the top bar stays hidden).
+        /// </summary>
+        private static readonly HashSet<string> ClosedParts = new HashSet<string> { "LeagueTowerScreenOverlays.seasonResetOverlay" };
 
         private static MainMenuController s_Hub, s_HubReported;
 

@@ -173,16 +173,18 @@ namespace Player
         /// <summary>
         /// What a match scene part's object holds beside it (by the part's type, or by the field that names it), which the
         /// code gets with GetComponent: a localized text's text, the coin flip overlay's own animator, and the show/hide
-        /// controller of its counters; an expandable filter group's header button.
+        /// controller of its counters; an expandable filter group's header button; the hub's nav bar's canvas, which shows and hides it.
         /// </summary>
         private static readonly Dictionary<string, Type[]> PartCompanions = new Dictionary<string, Type[]>
         {
             { nameof(LANNOLIX.Localization.LocText), new[] { typeof(TMPro.TextMeshProUGUI) } },
             { nameof(CoinFlipOverlay), new[] { typeof(Animator) } },
             { nameof(ExpandableFilterGroupParts), new[] { typeof(UnityEngine.UI.Button) } },
+            { nameof(MainMenuNavBar), new[] { typeof(Canvas) } },
             { "CoinFlipOverlay.tailsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
+            { "HUBDeckCustomizationController.purchaseConfirmDrawer", new[] { typeof(CanvasGroup) } },
         };
 
         private static readonly HashSet<Type> Shared = new HashSet<Type>();
@@ -298,9 +300,15 @@ namespace Player
                     go.AddComponent(required.Assembly.GetTypes().Where(t => required.IsAssignableFrom(t) && !t.IsAbstract)
                         .OrderByDescending(t => t.Name.Zip(type.Name, (a, b) => a == b).TakeWhile(same => same).Count()).First());
             var component = go.GetComponent(type) ?? go.AddComponent(type);
-            // A scroll view holds its viewport and, in it, its content.
-            if (component is UnityEngine.UI.ScrollRect scroll) scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
+            ScrollView(go);
             return component;
+        }
+
+        /// <summary>A scroll view (a part's own or the one it requires, as a scroller does) holds its viewport and, in it, its content.</summary>
+        private static void ScrollView(GameObject go)
+        {
+            if (go.GetComponent<UnityEngine.UI.ScrollRect>() is UnityEngine.UI.ScrollRect scroll && !scroll.viewport)
+                scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
         }
 
     }

@@ -11,8 +11,7 @@ namespace Player
         /// <summary>
         /// The hub's overflow menu (the landscape kind in the _Landscape scene), an overlay of the overlay manager, and its
         /// pages, each an overlay of its own built from its data file under Prefabs: the settings page (the new and the legacy
-        /// one), the terms and privacy pages, the about page and the inbox page (its message prefab an original of the
-        /// scene); the menu's and the pages' buttons are wired to the methods they name, each page's back button closes it, and
+        /// one), the terms and privacy pages, the about page and the inbox page (with its message prefab); the menu's and the pages' buttons are wired to the methods they name, each page's back button closes it, and
         /// the hub's overflow button (the top bar's settings button in landscape) opens the menu.
         /// </summary>
         private static void BuildOverflowMenu(MainMenuController hub, OverlayManager overlays, Transform holder, bool landscape)
@@ -29,11 +28,8 @@ namespace Player
             var group = Page("OverflowMenu", "OverflowMenu");
             var menu = (HUBOverflowMenuController)group.gameObject.AddComponent(landscape ? typeof(HUBOverflowMenuController_L) : typeof(HUBOverflowMenuController));
             var inbox = Page("OverflowInbox", "Inbox");
-            var item = Object.Instantiate(Resources.Load<InboxMessageView>("Prefabs/InboxMessage"), Originals(holder));
-            // The message's buttons are the prefab's own wiring, which its copies keep.
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(item.transform.Find("Delete").GetComponent<Button>().onClick, item.OnDeleteButtonClicked);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(item.transform.Find("Reward/Claim").GetComponent<Button>().onClick, item.GetComponentInChildren<InboxRewardIcon>(true).OnClickActionButton);
-            SetField(inbox.GetComponent<HUBOverflowInboxController>(), "_inboxItemPrefab", item.gameObject);
+            // The message prefab, whose delete and claim buttons are its own wiring (PrefabButtons), kept by its copies.
+            SetField(inbox.GetComponent<HUBOverflowInboxController>(), "_inboxItemPrefab", ((InboxMessageView)LoadPrefab("Prefabs/InboxMessage", typeof(InboxMessageView), 0)).gameObject);
             var about = Page("OverflowAbout", "About").GetComponent<HUBOverflowAboutController>();
             WireClick(about, "Publisher", about.OnClickDaldedorCom);
             WireClick(about, "Credits", about.OnClickCredits);

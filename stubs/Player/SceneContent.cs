@@ -174,12 +174,65 @@ namespace Player
             { "MainMenuController.profileController", "Prefabs/ProfileCustomization" },
             { "HUBProfileController._avatarViewParts", "Prefabs/AvatarViewParts" },
             { "AvatarGroupObjectsController._togglePrefab", "Prefabs/ColorSwatchToggle" },
+            // The shop's pooled prefabs, in the order the code indexes them: the product; the item-set graphics by template
+            // index (0-8 a single item's type, 9-13 the bundle kinds), one blank kind for all; a drop-rate row, then its rate.
+            { "ResourceManager.shopProductResources", "Prefabs/ShopProduct" },
+            { "ResourceManager.shopLayoutResources", string.Join(";", Enumerable.Repeat("Prefabs/ShopItemSetGraphics", 14)) },
+            { "ResourceManager.offeringRatesResources", "Prefabs/DropRateCardRow;Prefabs/DropRate" },
+            // The hub's shop screen and product overlay, built from their data files in place; the shop's page templates
+            // (the currency page is also the shop overlay's page) and the product overlay's item slot.
+            { "MainMenuController.shopScreenController", "Prefabs/ShopScreen" },
+            { "OverlayManager.productOverlay", "Prefabs/ShopProductOverlay" },
+            { "ShopBuilder.bundleSubScreenTemplate", "Prefabs/ShopBundlesPage" },
+            { "ShopBuilder.currencySubScreenTemplate", "Prefabs/ShopCurrencyPage" },
+            { "ShopBuilder.codeCardRedemptionScreenTemplate", "Prefabs/ShopCodeCardPage" },
+            { "ShopPageOverlay.shopPage", "Prefabs/ShopCurrencyPage" },
+            { "ShopProductOverlay.productItemTemplate", "Prefabs/ShopProductItem" },
+            { "ShopProductOverlay.deckItemTemplate", "Prefabs/ShopProductItem" },
+            // The expansion challenge screen's tier list, its tier cells and its two quest panels.
+            { "HUBExpansionChallengeScreenController.tiers", "Prefabs/ExpansionChallengeTiers" },
+            { "ExpansionChallengeTiersController.tierZeroPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "ExpansionChallengeTiersController.tierOneAndUpPrefab", "Prefabs/ExpansionChallengeTier" },
+            { "DailyQuestsController.questPanelA", "Prefabs/DailyQuestPanel" },
+            { "DailyQuestsController.questPanelB", "Prefabs/DailyQuestPanel" },
+            // The deck customization screen's grid row.
+            { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
+        };
+
+        /// <summary>
+        /// The buttons of a prefab data file, each calling a method of the script at or above it, as the prefab file
+        /// holds them (persistent listeners, which its copies keep): (file, button's path, script type, method).
+        /// </summary>
+        private static readonly (string file, string button, Type script, string method)[] PrefabButtons =
+        {
+            ("Prefabs/ShopProduct", "", typeof(ShopProductController), nameof(ShopProductController.OnClick)),
+            ("Prefabs/ShopBundlesPage", "Scroll/Content/ViewAll", typeof(ShopPageBundlesScreen), nameof(ShopPageBundlesScreen.OnClickViewAll)),
+            ("Prefabs/ShopProductOverlay", "Purchase", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickPurchase)),
+            ("Prefabs/ShopProductOverlay", "BoosterOdds", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickBoosterOdds)),
+            ("Prefabs/ShopProductOverlay", "Close", typeof(ShopProductOverlay), nameof(ShopProductOverlay.Deactivate)),
+            ("Prefabs/ShopProductItem", "", typeof(ProductItemSummarySlot), nameof(ProductItemSummarySlot.OnClickProduct)),
+            ("Prefabs/ShopCodeCardPage", "Submit", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickSubmitButton)),
+            ("Prefabs/ShopCodeCardPage", "Clear", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickClearInputField)),
+            ("Prefabs/ShopCodeCardPage", "CollectAll", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickCollectAllButton)),
+            ("Prefabs/ShopCodeCardPage", "List/Row0/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row1/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row2/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row3/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row4/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row5/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row6/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row7/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row8/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/InboxMessage", "Delete", typeof(InboxMessageView), nameof(InboxMessageView.OnDeleteButtonClicked)),
+            ("Prefabs/InboxMessage", "Reward/Claim", typeof(InboxRewardIcon), nameof(InboxRewardIcon.OnClickActionButton)),
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
         private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
-            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts",
-            "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts" };
+            "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts", "MainMenuController.shopScreenController", "OverlayManager.productOverlay",
+            "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts",
+            "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB" };
 
         /// <summary>
         /// The kind a scene holds in a field (by the holder's type or a base type, and the field) where the field's own type,
@@ -197,8 +250,12 @@ namespace Player
             { "ContentItemRewardController_Booster.assetTemplate", null },
             // A reference provider's fallback is another scene's provider, which the scene does not hold.
             { "ComponentReferenceProvider.fallbackProvider", null },
+            // An overlay's own parent target is left empty in the scene: over another overlay's close it returns under the overlay manager's.
+            { "OverlayScreenGroup.parentTarget", null },
             // The collection filters' card group (the energy group has its own prefab).
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
+            // The shop overlay shows the currency page.
+            { "ShopPageOverlay.shopPage", typeof(ShopPageCurrencyScreen) },
             // The hub's overflow menu is built with its pages (BuildOverflowMenu).
             { "OverlayManager.overflowMenu", null },
             { "HUBTopController_L.overflowMenu", null },
@@ -269,6 +326,9 @@ namespace Player
                         foreach (var kind in Enum.GetValues(kv[0]))
                             map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, null, owner, sceneObjects, depth) : null;
                     if (part is System.Collections.IEnumerable) continue;
+                    // A pool's prefab list that ships as data files (ScenePrefabs) holds them, in their order.
+                    if (part is ResourceItem pool && (pool.prefabs?.Length ?? 0) == 0 && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var pooled))
+                        pool.prefabs = pooled.Split(';').Select(file => new ResourcePrefab { friendlyName = file, prefabTemplate = (Transform)LoadPrefab(file, typeof(Transform), depth) }).ToArray();
                     if (type.GetField("key") is FieldInfo key && key.FieldType == typeof(string)) key.SetValue(part, field.Name);
                     Fill(part, owner, sceneObjects, depth + 1);
                     continue;
@@ -292,7 +352,7 @@ namespace Player
                 value = SceneParts.Contains(prefabKey) ? UnityEngine.Object.Instantiate(shipped, owner) : shipped;
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                value = Placeholder(name, type, owner);
+                value = Placeholder(name, type, owner, prefabKey);
                 // The placeholder and the scripts its object holds with it (those it requires).
                 if (value is MonoBehaviour placeholder && depth < FillDepth)
                     foreach (var held in placeholder.GetComponents<MonoBehaviour>()) Fill(held, placeholder.transform, sceneObjects, depth + 1);
@@ -327,6 +387,9 @@ namespace Player
             var shipped = Resources.Load(file, type);
             if (!shipped) return null;
             var root = shipped is GameObject go ? go : ((Component)shipped).gameObject;
+            foreach (var (_, path, script, method) in PrefabButtons.Where(b => b.file == file))
+                if (root.transform.Find(path).GetComponent<UnityEngine.UI.Button>() is var button && button.onClick.GetPersistentEventCount() == 0)
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), button.gameObject.GetComponentInParent(script, true), method));
             var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
             foreach (var part in parts) Fill(part, part.transform, parts, depth + 1);
             return shipped;
@@ -341,14 +404,15 @@ namespace Player
 
         private static bool IsUiType(Type type) => type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
 
-        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
+        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent, string key = null)
         {
             var go = new GameObject(name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.SetActive(false);
             go.transform.SetParent(IsOriginal(name) ? Originals(parent) : parent, false);
             go.SetActive(IsOriginal(name));
             var component = type == typeof(GameObject) ? null : go.GetComponent(type) ?? go.AddComponent(type);
-            if (PartCompanions.TryGetValue(type.Name, out var companions)) foreach (var companion in companions) go.AddComponent(companion);
+            ScrollView(go);
+            if (PartCompanions.TryGetValue(type.Name, out var companions) || key != null && PartCompanions.TryGetValue(key, out companions)) foreach (var companion in companions) go.AddComponent(companion);
             return component ? component : go;
         }
 

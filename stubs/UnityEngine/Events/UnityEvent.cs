@@ -27,6 +27,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (var call in GetCalls())
                 ((UnityAction<T0>)call)(arg0);
         }
@@ -41,6 +42,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistent(arg0, arg1);
             foreach (var call in GetCalls())
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
         }

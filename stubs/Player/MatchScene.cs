@@ -185,6 +185,7 @@ namespace Player
             { "CoinFlipOverlay.headsCountAnim", new[] { typeof(AnimatedSetActive) } },
             { "CoinFlipOverlay.textAnim", new[] { typeof(AnimatedSetActive) } },
             { "HUBDeckCustomizationController.purchaseConfirmDrawer", new[] { typeof(CanvasGroup) } },
+            { nameof(LandscapeEditDeckNamePopupGroup), new[] { typeof(AnimatedSetActive) } },
         };
 
         private static readonly HashSet<Type> Shared = new HashSet<Type>();
@@ -222,6 +223,7 @@ namespace Player
                     continue;
                 }
                 if (ScenePrefabs.ContainsKey(key) || (type = FieldKind(target, field)) == null) continue;
+                if (OwnRequired(target, type) is Component own) { field.SetValue(target, own); continue; }
                 if (!(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || type.IsAbstract) continue;
                 bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
                 bool original = IsOriginal(field.Name);
@@ -304,11 +306,17 @@ namespace Player
             return component;
         }
 
-        /// <summary>A scroll view (a part's own or the one it requires, as a scroller does) holds its viewport and, in it, its content.</summary>
+        /// <summary>
+        /// A scroll view (a part's own or the one it requires, as a scroller does) holds its viewport, as large as the screen
+        /// (no layout here sizes it), and, in it, its content.
+        /// </summary>
         private static void ScrollView(GameObject go)
         {
             if (go.GetComponent<UnityEngine.UI.ScrollRect>() is UnityEngine.UI.ScrollRect scroll && !scroll.viewport)
+            {
                 scroll.content = Part<RectTransform>(scroll.viewport = Part<RectTransform>(go.transform, "Viewport"), "Content");
+                scroll.viewport.sizeDelta = new Vector2(Screen.width, Screen.height);
+            }
         }
 
     }

@@ -72,10 +72,10 @@ namespace UnityEditor.Events
     /// <summary>Stand-in for the editor's tool that saves a listener into a scene or prefab (a persistent call).</summary>
     public static class UnityEventTools
     {
-        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
 
-        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
     }
 }

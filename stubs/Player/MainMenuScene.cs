@@ -80,6 +80,7 @@ namespace Player
             foreach (var holder in root.GetComponentsInChildren<MonoBehaviour>(true))
                 foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name) || OpenParts.Contains(f.DeclaringType.Name + "." + f.Name)))
                     ((Component)field.GetValue(holder))?.gameObject.SetActive(OpenParts.Contains(field.DeclaringType.Name + "." + field.Name));
+            if (overlays) BuildOverflowMenu(menu, overlays, root.transform.Find("Overlays"), landscape);
             // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.

@@ -226,6 +226,8 @@ namespace Player
             ("Prefabs/ShopCodeCardPage", "List/Row7/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
             ("Prefabs/ShopCodeCardPage", "List/Row8/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
             ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/InboxMessage", "Delete", typeof(InboxMessageView), nameof(InboxMessageView.OnDeleteButtonClicked)),
+            ("Prefabs/InboxMessage", "Reward/Claim", typeof(InboxRewardIcon), nameof(InboxRewardIcon.OnClickActionButton)),
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
@@ -267,6 +269,9 @@ namespace Player
             // The deck list's entries can be favourited, with their star.
             { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
             { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },
+            // The hub's overflow menu is built with its pages (BuildOverflowMenu).
+            { "OverlayManager.overflowMenu", null },
+            { "HUBTopController_L.overflowMenu", null },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>

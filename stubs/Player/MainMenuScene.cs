@@ -11,7 +11,8 @@ namespace Player
         /// <summary>
         /// The hub: the MainMenuController with its navigation (the landscape one in the _Landscape scene) and its
         /// play screen, the one it shows first, as its active child, the MainMenuManager, and the
-        /// objects the main menu's code finds in its scene (among them the restart prompt's subscriber with its message box); their fields filled as for the start-up scene, where a
+        /// objects the main menu's code finds in its scene (among them the restart prompt's subscriber with its message box, and the invokers that
+        /// grant the pending match currency and experience); their fields filled as for the start-up scene, where a
         /// start-up manager (kept across scenes) is the object a field of its type points at.
         /// </summary>
         public static MainMenuController BuildMainMenuScene(bool landscape)
@@ -39,7 +40,7 @@ namespace Player
             playScreen.transform.SetParent(root.transform, false);
             menu.playScreenController = playScreen.AddComponent<HUBPlayScreenController>();
             var others = new[] { typeof(MainMenuManager), typeof(MainMenuLoadOpenBoosters), typeof(GlobalMusicBootstrap), typeof(_Rainier.Scripts.Managers.StartUp.SimpleMessageEventSubscriber),
-                    typeof(CardFiltersDataManager), typeof(ItemSetGraphicTemplates), typeof(DeckImportDataManager) }
+                    typeof(CardFiltersDataManager), typeof(ItemSetGraphicTemplates), typeof(DeckImportDataManager), typeof(PlayerStatsCurrencyGrantInvoker), typeof(PlayerExperienceGrantInvoker) }
                 .Select(type => new GameObject(type.Name, typeof(RectTransform)).AddComponent(type)).Append(consent).ToList();
             foreach (var other in others) other.gameObject.SetActive(false);
 
@@ -75,10 +76,11 @@ namespace Player
                 overlays.gameObject.SetActive(true);
             }
             foreach (var part in named) FillPart(part, scene, null, HubPartDepth);
-            // The parts the scene holds switched off until the code opens them.
+            // The parts the scene holds switched off until the code opens them, and those it holds switched on.
             foreach (var holder in root.GetComponentsInChildren<MonoBehaviour>(true))
-                foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name)))
-                    ((Component)field.GetValue(holder))?.gameObject.SetActive(false);
+                foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name) || OpenParts.Contains(f.DeclaringType.Name + "." + f.Name)))
+                    ((Component)field.GetValue(holder))?.gameObject.SetActive(OpenParts.Contains(field.DeclaringType.Name + "." + field.Name));
+            if (overlays) BuildOverflowMenu(menu, overlays, root.transform.Find("Overlays"), landscape);
             // The landscape hub's friends tab offers a friend's options in its overlay, not in a drawer.
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.
@@ -91,11 +93,18 @@ namespace Player
             if (menu.expansionChallengeScreen.header.passLocked)
                 Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
             menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
-            // The overflow menu opens and closes with its own overlay group, on its object (the scene's first overlay is another's:
-            // the challenge's welcome waited on it for ever).
-            if (overlays) SetField(overlays.overflowMenu, "_myOverlayScreenGroup", overlays.overflowMenu.gameObject.AddComponent<OverlayScreenGroup>());
             if (overlays) WireChallengePass(overlays.challengePassOverlay);
             if (overlays) WireRewards(overlays.rewardsOverlay);
+            // The news overlay's page and close buttons call the overlay, as the scene wires them.
+            if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
+                foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })
+                    ((UnityEngine.UI.Button)typeof(LANNOLIX.UI.News.NewsOverlay).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(news)).onClick.AddListener(handler);
+            // The profile's tabs show its outfit editor or its stats.
+            if (menu.profileScreenController && menu.profileScreenController.transform.Find("Tabs") is Transform tabs)
+            {
+                tabs.Find("CustomizeTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowCustomizations());
+                tabs.Find("StatsTab").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(_ => menu.profileScreenController.ShowStats());
+            }
             WireNavigation(menu, landscape);
             // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
             ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
@@ -216,6 +225,9 @@ namespace Player
         /// which the season check opens, and whose being on tells the check that it opened (the top bar stays hidden).
         /// </summary>
         private static readonly HashSet<string> ClosedParts = new HashSet<string> { "LeagueTowerScreenOverlays.seasonResetOverlay" };
+
+        /// <summary>Hub parts (by holder type and field) that the scene holds switched on: the deck panel's test deck button.</summary>
+        private static readonly HashSet<string> OpenParts = new HashSet<string> { "DeckPanel_L.testDeckButton" };
 
         private static MainMenuController s_Hub, s_HubReported;
 

@@ -203,6 +203,8 @@ namespace Player
             { "HUBDeckCustomizationController.rowPrefab", "Prefabs/CustomizationRow" },
             { "ResourceManager._itemLandscapeCustomizationPrefab", "Prefabs/CustomizationItem" },
             { "ResourceManager._itemPortraitCustomizationPrefab", "Prefabs/CustomizationItem" },
+            // A map's entry is keyed by the map's field and the entry's kind: the news page's title and body option.
+            { "NewsPage.newsOptionPrefabs_TitleBody", "Prefabs/NewsTitleBodyOption" },
         };
 
         /// <summary>
@@ -230,6 +232,8 @@ namespace Player
             ("Prefabs/ShopCodeCardPage", "List/Row7/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
             ("Prefabs/ShopCodeCardPage", "List/Row8/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
             ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
+            ("Prefabs/InboxMessage", "Delete", typeof(InboxMessageView), nameof(InboxMessageView.OnDeleteButtonClicked)),
+            ("Prefabs/InboxMessage", "Reward/Claim", typeof(InboxRewardIcon), nameof(InboxRewardIcon.OnClickActionButton)),
         };
 
         /// <summary>The buttons of a prefab data file that call their script's method with a bool, as the prefab file holds them.</summary>
@@ -279,6 +283,9 @@ namespace Player
             // The deck list's entries can be favourited, with their star.
             { "DeckSelectList.deckEntryPrefab", typeof(FavoritableDeckSelectEntry) },
             { "FavoritableDeckSelectEntry.starredDeckToggle", typeof(SilencableToggle) },
+            // The hub's overflow menu is built with its pages (BuildOverflowMenu).
+            { "OverlayManager.overflowMenu", null },
+            { "HUBTopController_L.overflowMenu", null },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>
@@ -317,7 +324,7 @@ namespace Player
         /// field, with the field's component type (for an abstract type, the kind named most like the field). A placeholder's own fields, and the object fields of a serializable
         /// class the component holds, are filled the same way, to FillDepth levels; a serializable class with a
         /// "key" field is keyed by its field's name, as each is named in a scene file, and an empty map from an enum
-        /// to objects holds an entry for each of the enum's values.
+        /// to objects holds an entry for each of the enum's values (a prefab that ships, keyed by the map's field and the value).
         /// </summary>
         public static void FillSerializedFields(Component target, IList<MonoBehaviour> sceneObjects) => Fill(target, target.transform, sceneObjects, 0);
 
@@ -344,7 +351,7 @@ namespace Player
                         && mapType.GetGenericArguments() is var kv && kv.Length >= 2 && kv[0].IsEnum && typeof(UnityEngine.Object).IsAssignableFrom(kv[1]))
                         // A map from a kind to its object holds one entry for every kind.
                         foreach (var kind in Enum.GetValues(kv[0]))
-                            map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, null, owner, sceneObjects, depth) : null;
+                            map[kind] = Kind(kv[1], field.Name + "_" + kind) is Type entry ? Value(field.Name + "_" + kind, entry, field.DeclaringType.Name + "." + field.Name + "_" + kind, owner, sceneObjects, depth) : null;
                     if (part is System.Collections.IEnumerable) continue;
                     // A pool's prefab list that ships as data files (ScenePrefabs) holds them, in their order.
                     if (part is ResourceItem pool && (pool.prefabs?.Length ?? 0) == 0 && ScenePrefabs.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var pooled))

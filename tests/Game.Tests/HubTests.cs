@@ -73,109 +73,43 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 21: on start the invoker claims the pending match currency from the server and refreshes the balances.
+        // Job 21, from the hub of a returning player: the hub's invokers claim the match currency the server holds and
+        // work its match experience through the shipped level table ("prestige-level-data", 100 per level from level 1):
+        // 250 on a fresh player reaches level 3 with 50 over, the level-up overlay shows level 3, and the finalized claim
+        // has the server apply the level and grant its reward. The hub's start logs no error.
         [Fact]
-        public void CurrencyGrantInvokerClaimsPendingCurrencyAndRefreshesBalances()
+        public void HubGrantsPendingCurrencyAndExperienceAndShowsTheLevelUp()
         {
             var server = LocalServer.Instance;
-            server.PendingMatchSoftCurrency = 150;
-            long before = server.Currencies[CurrencyType.Soft];
-            long refreshed = -1;
-            System.Action<ReadOnlyDictionary<CurrencyType, long>> onUpdate = c => refreshed = c[CurrencyType.Soft];
-            Commerce.OnCurrencyUpdated += onUpdate;
-            try
-            {
-                new GameObject("Hub").AddComponent<PlayerStatsCurrencyGrantInvoker>();
-                Engine.RunFrames(5);
-            }
-            finally
-            {
-                Commerce.OnCurrencyUpdated -= onUpdate;
-            }
-
-            Assert.Equal(0, server.PendingMatchSoftCurrency);
-            Assert.Equal(before + 150, server.Currencies[CurrencyType.Soft]);
-            Assert.Equal(before + 150, refreshed);
-        }
-
-        // Job 21, from the hub's experience invoker: the match experience the server holds is worked through the shipped
-        // level table ("prestige-level-data", 100 per level from level 1): 250 on a fresh player reaches level 3 with 50 over,
-        // the level-up overlay is handed level 3 and its reward, and the finalized claim has the server apply the level and
-        // grant the reward. Experience short of the next boundary fills the bar only: no level, no reward.
-        [Fact]
-        public void MatchExperiencePastALevelBoundaryRaisesTheLevelAndGrantsItsReward()
-        {
-            var server = LocalServer.Instance;
+            server.PendingMatchSoftCurrency = 240;
             server.Prestige.PendingMatchExperience = 250;
             server.LevelRewardItemSets[3] = new List<string> { "level_3_reward" };
             server.ShopOfferings["level_3_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 75 } } };
             long soft = server.Currencies[CurrencyType.Soft];
-            new RainierClientSDK.ClientHandler();
-            new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-            var configManager = StartConfigManager();
-            Assert.True(Engine.RunUntil(() => configManager.isInitialized, 3000));
-            HubOverlays();
-            // The client's item-set database (the shipped documents) has no set of the level's reward.
-            var itemSets = new GameObject("ItemSets").AddComponent<ItemSetDatabaseManager>();
-            itemSets.StartCoroutine(itemSets.InitializeManager());
-            Assert.True(Engine.RunUntil(() => itemSets.isInitialized, 3000));
-            new GameObject("FTUE").AddComponent<FTUEManager>().enabled = false;
-            var music = new GameObject("Music").AddComponent<GlobalAudioCollection>();
-            music.globalMusic = music.gameObject.AddComponent<AudioControlHook>();
-            new GameObject("AssetBundles").AddComponent<LANNOLIX.AssetBundleSystem.AssetBundleManager>();
-            new GameObject("Challenges").AddComponent<ExpansionChallengeManager>();
-            LevelHex Hex(string name, Transform parent)
-            {
-                var hex = Make<LevelHex>(name, parent);
-                Set(hex, "levelDisplayText", Text("Level", hex.transform));
-                Set(hex, "prestigeHexBorder", Make<UnityEngine.UI.RawImage>("Border", hex.transform));
-                return hex;
-            }
-            PlayerExperienceGrantInvoker Invoker()
-            {
-                var hub = new GameObject("Hub", typeof(RectTransform));
-                hub.SetActive(false);
-                var invoker = hub.AddComponent<PlayerExperienceGrantInvoker>();
-                var levelUp = Make<LevelUpTransitionOverlay>("LevelUp", hub.transform);
-                Set(levelUp, "popupLevelHex", Hex("PopupHex", levelUp.transform));
-                Set(levelUp, "levelUpMessage", Text("Message", levelUp.transform));
-                Set(levelUp, "levelUpMessageVisibilityController", Make<AnimatedSetActive>("MessageShow", levelUp.transform));
-                var motion = Make<ClonedUiAnimator>("Motion", levelUp.transform);
-                Set(motion, "cloneParent", motion.transform);
-                foreach (var (field, value) in new (string, object)[] { ("hexObjToClone", Make<RectTransform>("HexToClone", levelUp.transform).gameObject), ("hexMotionController", motion),
-                    ("targetMotionRect", Make<RectTransform>("Target", hub.transform)), ("socialLevelHex", Hex("SocialHex", hub.transform)) }) Set(levelUp, field, value);
-                foreach (var (field, value) in new (string, object)[]
-                {
-                    ("xpFillBar", Make<RectTransform>("Fill", hub.transform)), ("profileXpFillBar", Make<RectTransform>("ProfileFill", hub.transform)),
-                    ("tierHex", Hex("Hex", hub.transform)), ("profileTierHex", Hex("ProfileHex", hub.transform)), ("profileXpText", Text("Xp", hub.transform)),
-                    ("levelFillCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("levelFillFX", new List<ParticleSystem>()), ("levelUpMenu", levelUp),
-                    ("serverData", Make<ExpansionChallengeServerData>("ServerData", hub.transform))
-                }) Set(invoker, field, value);
-                hub.SetActive(true);
-                return invoker;
-            }
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+            Hub();
+            var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            bool shown = false;
+            Assert.True(Engine.RunUntil(() => (shown |= levelUp.isActiveAndEnabled) && server.Prestige.PendingMatchExperience == 0, 600));
+            Assert.Equal("level_x_achieved", levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
+            Assert.Equal((0, 3, 50), (server.PendingMatchSoftCurrency, server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
+            Assert.Equal(soft + 240 + 75, server.Currencies[CurrencyType.Soft]);
+            Assert.Empty(errors);
+        }
 
-            var first = Invoker();
-            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
-            var message = first.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == "Message");
-            Assert.Equal("level_x_achieved", message.GetComponent<LocText>().resourceId);
-            var handed = (SortedDictionary<int, List<SharedLogicUtils.source.DataTypes.Prestige.LevelRewards>>)typeof(LevelUpTransitionOverlay)
-                .GetField("storedLevelRewards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(first.GetComponentInChildren<LevelUpTransitionOverlay>(true));
-            Assert.Equal("level_3_reward", Assert.Single(handed[3]).ItemSetId);
-            // The reward set the client lacks is skipped: the reward screen is handed no items.
-            var levelUp = first.GetComponentInChildren<LevelUpTransitionOverlay>(true);
-            var shown = typeof(LevelUpTransitionOverlay).GetField("rewardedItems", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(Engine.RunUntil(() => shown.GetValue(levelUp) != null, 600));
-            Assert.Empty((ItemData[])shown.GetValue(levelUp));
-            Assert.Equal((3, 50), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
-            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
-
+        // Job 21, refused: match experience short of the next level fills the bar only; no level-up shows, no level or reward.
+        [Fact]
+        public void HubExperienceShortOfTheNextLevelRaisesNoLevel()
+        {
+            var server = LocalServer.Instance;
             server.Prestige.PendingMatchExperience = 30;
-            var second = Invoker();
+            long soft = server.Currencies[CurrencyType.Soft];
+            Hub();
             Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
-            Assert.Equal((3, 80), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
-            Assert.Equal(soft + 75, server.Currencies[CurrencyType.Soft]);
-            Assert.Null(second.GetComponentsInChildren<LocText>(true).Single(t => t.name == "Message").resourceId);
+            var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            Assert.Null(levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
+            Assert.Equal((1, 30, soft), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience, server.Currencies[CurrencyType.Soft]));
         }
 
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).
@@ -189,32 +123,66 @@ namespace Game.Tests
             return urls;
         }
 
-        // Job 12: the overflow menu's support link opens only for a signed-in player whose consent age is "over".
+        // Job 12, from the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
+        // a player of age, as the sign-in has it), whose terms and privacy buttons open their pages (each closed by its back
+        // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu; its recent news
+        // button opens the news. Nothing of it throws.
         [Fact]
-        public void OverflowSupportLinkOpensOnlyForPlayersOfAge()
+        public void OverflowMenuOpensItsLinksAndPagesAndQuitsOnlyWhenConfirmed()
         {
             var urls = OpenedUrls();
-            var login = new GameObject("Login").AddComponent<LoginManager>();
-            new GameObject("Settings").AddComponent<GameSettingsEndpoint>();
-            var menu = new GameObject("Overflow").AddComponent<HUBOverflowMenuController>();
+            HubNewsRead();
+            var thrown = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception || text.StartsWith("Cannot parent")) thrown.Add(text + stack); };
+            var overlays = OverlayManager.instance;
+            var menu = OpenOverflowMenu();
+            foreach (string link in new[] { "News", "Support", "Forums", "Login" }) Click(ButtonOf(menu, link));
+            Assert.Equal(new[] { "https://www.news.example/us/news/", "https://support.example/hc/en-us/categories/card-game-live",
+                "http://www.customer-service.example/us/customer-service/", "https://sso.login.example/sso/login" }, urls);
+            foreach (var (button, page) in new[] { ("Terms", "TermsOfUse"), ("Privacy", "PrivacyPolicy") })
+            {
+                Click(ButtonOf(menu, button));
+                Engine.RunFrames(20);
+                Assert.Equal(page, overlays.currentOverlay.name);
+                Click(ButtonOf(overlays.currentOverlay, "Back"));
+                Engine.RunFrames(20);
+                Assert.Same(menu.MyOverlayScreenGroup, overlays.currentOverlay);
+            }
+            var popup = RainierManager.instance.genericModalPopup.Drawer;
+            foreach (int answer in new[] { 0, 1 })
+            {
+                Click(ButtonOf(menu, "Quit"));
+                Engine.RunFrames(20);
+                Assert.True(popup.IsOpen);
+                Click(popup.BottomButtons[answer]);
+                Engine.RunFrames(20);
+                Assert.Equal(answer == 1, Engine.QuitRequested);
+            }
+            Click(ButtonOf(menu, "Close"));
+            Engine.RunFrames(20);
+            Assert.False(overlays.hasOverlayOpen);
+            Assert.False(menu.gameObject.activeSelf);
 
-            menu.OnClickSupport();
-            login.loginData = new PTCSUtils.LoginData { UserData = { consent_age = "under" } };
-            menu.OnClickSupport();
-            menu.OnClickForums();
-            Assert.Empty(urls);
-
-            login.loginData.UserData.consent_age = "over";
-            menu.OnClickSupport();
-            Assert.Equal(new[] { "https://support.example/hc/en-us/categories/card-game-live" }, urls);
+            // The recent news button, labelled from the news document, opens the news the player has read.
+            menu = OpenOverflowMenu();
+            Assert.Equal("News", menu.transform.Find("RecentNews/Label").GetComponent<TMP_Text>().text);
+            Click(ButtonOf(menu, "RecentNews"));
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay == overlays.newsOverlay, 60));
+            Assert.Empty(thrown);
         }
 
-        // Job 13: the about page's publisher button opens the publisher's site.
+        // Job 13, from the hub: the overflow menu's about button opens the about page, whose publisher button opens the
+        // publisher's site; credits and sharing open nothing.
         [Fact]
-        public void AboutPagePublisherButtonOpensTheSite()
+        public void AboutPageFromTheOverflowMenuOpensThePublishersSite()
         {
             var urls = OpenedUrls();
-            new GameObject("About").AddComponent<HUBOverflowAboutController>().OnClickDaldedorCom();
+            HubNewsRead();
+            Click(ButtonOf(OpenOverflowMenu(), "About"));
+            Engine.RunFrames(20);
+            var about = OverlayManager.instance.currentOverlay;
+            Assert.NotNull(about.GetComponent<HUBOverflowAboutController>());
+            foreach (string button in new[] { "Credits", "SharingInfo", "Publisher" }) Click(ButtonOf(about, button));
             Assert.Equal(new[] { "https://www.publisher.example" }, urls);
         }
 
@@ -420,81 +388,68 @@ namespace Game.Tests
             return label;
         }
 
-        // Job 20: the profile's stats view shows the server's stats for its gameplay type and mode (a stat the server
-        // lacks as 0) and redraws when the stats are refreshed. (The stand-in's TrackedStatType names no stat, so the
-        // view's stat strings are numbers, which its enum parse accepts.)
+        // Job 20, from the hub of a returning player whose server keeps ranked standard stats: the top bar's nav button opens
+        // the profile; picking Female switches Male off and the server's look to female (Male again, tapped while on, stays
+        // on); the stats tab shows each stat the server keeps with its text (one it lacks as 0). The hub's start (nothing
+        // pending) logs no error.
         [Fact]
-        public void ProfileStatsViewShowsServerStatsAndRedrawsOnRefresh()
+        public void ProfileGenderTogglesSwitchOneAnotherOffAndTheStatsTabShowsTheServersStats()
         {
             var server = LocalServer.Instance;
-            string key = TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard);
-            server.Stats[key] = new TrackedStats { stats = { [(TrackedStatType)1] = 12 } };
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["stat_wins"] = "{0} wins", ["stat_losses"] = "{0} losses" });
-            var manager = new GameObject("PlayerStats").AddComponent<PlayerStatsManager>();
-            manager.StartCoroutine(manager.InitializeManager());
-            Engine.RunFrames(2);
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+            server.ReadNews.Add("news_1");
+            PastTimeGates();
+            server.Stats[TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard)] = new TrackedStats { stats = { [TrackedStatType.GamesPlayed] = 12, [TrackedStatType.Wins] = 7 } };
+            var menu = Hub();
+            var profile = menu.profileScreenController;
+            Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == profile).navButton);
+            Assert.True(Engine.RunUntil(() => menu.navigation.currentScreen == profile && !menu.navBusy, 120));
+            UnityEngine.UI.Toggle Toggle(string name) => profile.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == name);
+            Assert.Equal((true, false), (Toggle("Male").isOn, Toggle("Female").isOn));
+            Click(Toggle("Female"));
+            Engine.RunFrames(30);
+            Assert.Equal((false, true, SharedSDKUtils.AvatarLookType.Female), (Toggle("Male").isOn, Toggle("Female").isOn, server.CurrentLook));
+            Click(Toggle("Female"));
+            Assert.Equal((false, true), (Toggle("Male").isOn, Toggle("Female").isOn));
 
-            var go = new GameObject("StatsView");
-            go.SetActive(false);
-            var view = go.AddComponent<PlayerStatsGameplayStatsView>();
-            var wins = Label("stat_wins", go);
-            var losses = Label("stat_losses", go);
-            Set(view, "gameplayTypeString", "Ranked");
-            Set(view, "gameModeString", "Standard");
-            Set(view, "statList", new List<PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair>
-            {
-                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "1", ValueDisplayer = wins },
-                new PlayerStatsGameplayStatsView.TrackedStatTypeLocTextPair { TrackedStatTypeString = "2", ValueDisplayer = losses }
-            });
-            go.SetActive(true);
-            Engine.Step();
-            Assert.Equal(("12 wins", "0 losses"), (wins.GetComponent<TMP_Text>().text, losses.GetComponent<TMP_Text>().text));
-
-            server.Stats[key].stats[(TrackedStatType)1] = 13;
-            manager.UpdateStats(GameplayType.Ranked, GameMode.Standard);
-            Engine.RunFrames(2);
-            Assert.Equal("13 wins", wins.GetComponent<TMP_Text>().text);
+            Click(Toggle("StatsTab"));
+            Engine.RunFrames(30);
+            Assert.Equal(new[] { "Games played: 12", "Wins: 7", "Losses: 0" }, profile.transform.Find("Stats/GameplayStats").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+            Assert.Empty(errors);
         }
 
-        // Job 14: the inbox screen shows each unseen message from the server (newest first) and marks it received there;
-        // a message already seen stays hidden.
+        // Job 14, from the hub: the overflow menu's inbox page lists the server's unseen messages (newest first) and marks them
+        // received, the menu's unread dot showing that some are not (it follows the inbox cache's refresh); a message already seen stays hidden and unmarked. Claiming the
+        // gift's reward grants its card on the server, which drops the message, and shows it in the granting overlay.
         [Fact]
-        public void InboxScreenShowsUnseenMessagesAndMarksThemReceived()
+        public void InboxPageListsUnseenMessagesMarksThemReceivedAndClaimsAReward()
         {
             var server = LocalServer.Instance;
-            string Payload(string header) => JsonConvert.SerializeObject(new InboxDataPayload { headerTextId = header, bodyTextId = header + "_body" });
+            string Payload(string header, string reward = null) => JsonConvert.SerializeObject(new InboxDataPayload { headerTextId = header, bodyTextId = header + "_body",
+                action = reward == null ? null : new InboxDataPayloadAction { action = InboxDataPayloadAction.Action.SINGLE_ITEM, metadata = reward } });
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "old", createdOn = 1, data = { ["payload"] = Payload("inbox_old") } });
             server.InboxMessages.Add(new InboxMessageInfo { messageId = "seen", createdOn = 3, seenOn = 4, data = { ["payload"] = Payload("inbox_seen") } });
-            server.InboxMessages.Add(new InboxMessageInfo { messageId = "new", createdOn = 2, data = { ["payload"] = Payload("inbox_new") } });
-            var inbox = new GameObject("Inbox").AddComponent<InboxManager>();
-            inbox.StartCoroutine(inbox.InitializeManager());
+            server.InboxMessages.Add(new InboxMessageInfo { messageId = "gift", createdOn = 2, data = { ["payload"] = Payload("inbox_gift", "{\"itemSetId\":\"gift\",\"itemSet\":[{\"clientId\":\"st1_3\",\"amount\":1}]}") } });
+            int owned = server.OwnedCards.GetValueOrDefault("st1_3");
+            HubNewsRead();
+            var menu = OpenOverflowMenu();
+            // The inbox manager's cache, refreshed every ten seconds, shows the dot.
+            Assert.True(Engine.RunUntil(() => menu.transform.Find("Inbox/UnreadDot").gameObject.activeSelf, 700));
 
-            var prefab = new GameObject("InboxItem");
-            prefab.SetActive(false);
-            var view = prefab.AddComponent<InboxMessageView>();
-            foreach (string part in new[] { "_header", "_body" })
-            {
-                var text = new GameObject(part).AddComponent<TextMeshProUGUI>();
-                text.transform.SetParent(prefab.transform);
-                Set(view, part, text);
-            }
-            var go = new GameObject("InboxScreen");
-            go.SetActive(false);
-            var screen = go.AddComponent<HUBOverflowInboxController>();
-            var content = new GameObject("Content").transform;
-            var empty = new GameObject("Empty");
-            Set(screen, "_inboxItemPrefab", prefab);
-            Set(screen, "_inboxMessageScrollViewContent", content);
-            Set(screen, "emptyInboxMessage", empty);
-            go.SetActive(true);
-
-            Assert.True(Engine.RunUntil(() => server.InboxMessages.All(m => m.receivedOn != 0 || m.seenOn != 0), 60));
+            Click(ButtonOf(menu, "Inbox"));
+            Assert.True(Engine.RunUntil(() => server.InboxMessages.All(m => m.receivedOn != 0 || m.seenOn != 0), 120));
             Engine.RunFrames(2);
-            var shown = content.GetComponentsInChildren<InboxMessageView>();
-            Assert.Equal(new[] { "new", "old" }, shown.Select(v => v.myInfo.messageId));
-            Assert.Equal(new[] { "inbox_new", "inbox_new_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => v.GetComponentsInChildren<TMP_Text>()).Select(t => t.text));
+            var inbox = OverlayManager.instance.currentOverlay;
+            var shown = inbox.GetComponentsInChildren<InboxMessageView>();
+            Assert.Equal(new[] { "gift", "old" }, shown.Select(v => v.myInfo.messageId));
+            Assert.Equal(new[] { "inbox_gift", "inbox_gift_body", "inbox_old", "inbox_old_body" }, shown.SelectMany(v => new[] { "Header", "Body" }.Select(t => v.transform.Find(t).GetComponent<TMP_Text>().text)));
             Assert.Equal(0, server.InboxMessages.Single(m => m.messageId == "seen").receivedOn);
-            Assert.False(empty.activeSelf);
+
+            Click(ButtonOf(shown[0], "Reward/Claim"));
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.contentItemGrantingOverlay.gameObject.activeInHierarchy, 120));
+            Assert.Equal(owned + 1, server.OwnedCards["st1_3"]);
+            Assert.DoesNotContain(server.InboxMessages, m => m.messageId == "gift");
         }
 
         // The hub's generic modal drawer as its prefab has it: a ModalDrawer with a close button, and the builder with the

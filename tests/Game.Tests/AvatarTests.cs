@@ -17,7 +17,6 @@ namespace Game.Tests
         {
             var server = LocalServer.Instance;
             server.ReadNews.Add("news_1");
-            SceneBuilding.PastTimeGates();
             var hub = SceneBuilding.Hub();
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
@@ -71,7 +70,6 @@ namespace Game.Tests
         public void AnOpponentWithNoOutfitIsDressedInTheDefaultOutfit()
         {
             LocalServer.Instance.ReadNews.Add("news_1");
-            SceneBuilding.PastTimeGates();
             var hub = SceneBuilding.Hub();
             var decks = hub.deckSelectController;
             SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == decks).navButton);

@@ -399,7 +399,6 @@ namespace Game.Tests
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
             server.ReadNews.Add("news_1");
-            PastTimeGates();
             server.Stats[TrackedStats.GetKey(GameplayType.Ranked, GameMode.Standard)] = new TrackedStats { stats = { [TrackedStatType.GamesPlayed] = 12, [TrackedStatType.Wins] = 7 } };
             var menu = Hub();
             var profile = menu.profileScreenController;
@@ -599,7 +598,6 @@ namespace Game.Tests
             server.ClaimedGifts.Add("old_gift");
             server.ShopOfferings["welcome_gift"] = new RainierShopOffering { Entry = { items = { ["welcome_badge"] = 1 } } };
             server.ShopOfferings["bonus_gift"] = new RainierShopOffering { Entry = { items = { ["bonus_badge"] = 1 } } };
-            PastTimeGates();
             var menu = Hub();
             var (overlays, gifts) = (menu.overlays, menu.overlays.giftsOverlay);
             var holder = (MainMenuNavigationScreenHolder)typeof(MainMenuNavigation_P).GetField("screenHolderB", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu.navigation);

@@ -82,7 +82,6 @@ namespace Game.Tests
         public void LeagueTowerOpensFromTheTopBarWithItsSeasonCountdownInWeeksAndDays()
         {
             StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
-            SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var tower = menu.leagueTowerController;
             Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == tower).navButton);
@@ -99,7 +98,6 @@ namespace Game.Tests
         {
             StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
             StandInServer.LocalServer.Instance.Season.seasonIndex = 2;
-            SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var tower = menu.leagueTowerController;
             var popup = RainierManager.instance.genericModalPopup.Drawer;

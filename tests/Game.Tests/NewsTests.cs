@@ -30,7 +30,6 @@ namespace Game.Tests
                 ["content"] = JToken.Parse($"{{ news_id: 'news_2', overflow_banner_id: 'news_banner_1', overflow_label_id: 'news_label_1', news_pages: [ {Page(1)}, {Page(2)} ] }}") }) }.ToString());
             var server = LocalServer.Instance;
             server.ConfigLoader = new LocalConfigLoader(folder, false);
-            SceneBuilding.PastTimeGates();
             var menu = SceneBuilding.Hub();
             var (overlays, news) = (menu.overlays, menu.overlays.newsOverlay);
             Assert.False(NewsDataManager.IsRead);

@@ -42,7 +42,7 @@ namespace Game.Tests
             Engine.RunFrames(30);
             var items = customizer.GetComponentsInChildren<CustomizationItem>().Where(i => i.CanvasGroup.interactable).ToList();
             // Blue, gold (unowned, with their prices' currencies: crystals, coins), then the red box the deck holds, selected.
-            Assert.Equal(new[] { (false, "global_sc_num"), (false, "global_hc_num"), (true, "") }, items.Select(i => (i.isOwned, i.costTxt.GetComponent<TMPro.TMP_Text>().text)));
+            Assert.Equal(new[] { (false, "global_hc_num"), (false, "global_sc_num"), (true, "") }, items.Select(i => (i.isOwned, i.costTxt.GetComponent<TMPro.TMP_Text>().text)));
             Assert.Equal((0, 2), (customizer.SelectedCategory, customizer.SelectedItem));
             var popup = RainierManager.instance.genericModalPopup;
             Button Buy() => customizer.GetComponentsInChildren<PurchaseButton>().Single().GetComponentInChildren<Button>();

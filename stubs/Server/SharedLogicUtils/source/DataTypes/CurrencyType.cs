@@ -1,4 +1,4 @@
-// Stand-in for the shared logic library: currencies; the several names of one currency share its value.
+// Stand-in for the shared logic library: currencies; the several names of one currency share its value (GOLD the hard one, SPHERES the soft one, as the client shows them).
 namespace SharedLogicUtils.source.DataTypes
 {
     public enum CurrencyType
@@ -12,14 +12,14 @@ namespace SharedLogicUtils.source.DataTypes
         SoftCurrency = Soft,
         Coins = Soft,
         COINS = Soft,
-        GOLD = Soft,
+        SPHERES = Soft,
         Hard = 2,
         HARD = Hard,
         hardCurrency = Hard,
         HardCurrency = Hard,
         Crystals = Hard,
         CRYSTALS = Hard,
-        SPHERES = Hard,
+        GOLD = Hard,
         Trader = 3,
         TRADER = Trader,
         tradeCurrency = Trader,

@@ -209,9 +209,9 @@ namespace Player
 
         /// <summary>
         /// The buttons of a prefab data file, each calling a method of the script at or above it, as the prefab file
-        /// holds them (persistent listeners, which its copies keep): (file, button's path, script type, method).
+        /// holds them (persistent listeners, which its copies keep): (file, button's path, script type, method); the code-card page's ten list rows each delete their code.
         /// </summary>
-        private static readonly (string file, string button, Type script, string method)[] PrefabButtons =
+        private static readonly (string file, string button, Type script, string method)[] PrefabButtons = new (string file, string button, Type script, string method)[]
         {
             ("Prefabs/ShopProduct", "", typeof(ShopProductController), nameof(ShopProductController.OnClick)),
             ("Prefabs/ShopBundlesPage", "Scroll/Content/ViewAll", typeof(ShopPageBundlesScreen), nameof(ShopPageBundlesScreen.OnClickViewAll)),
@@ -222,19 +222,9 @@ namespace Player
             ("Prefabs/ShopCodeCardPage", "Submit", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickSubmitButton)),
             ("Prefabs/ShopCodeCardPage", "Clear", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickClearInputField)),
             ("Prefabs/ShopCodeCardPage", "CollectAll", typeof(ShopPageCodeCardScreen), nameof(ShopPageCodeCardScreen.OnClickCollectAllButton)),
-            ("Prefabs/ShopCodeCardPage", "List/Row0/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row1/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row2/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row3/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row4/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row5/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row6/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row7/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row8/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
-            ("Prefabs/ShopCodeCardPage", "List/Row9/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)),
             ("Prefabs/InboxMessage", "Delete", typeof(InboxMessageView), nameof(InboxMessageView.OnDeleteButtonClicked)),
             ("Prefabs/InboxMessage", "Reward/Claim", typeof(InboxRewardIcon), nameof(InboxRewardIcon.OnClickActionButton)),
-        };
+        }.Concat(Enumerable.Range(0, 10).Select(row => ("Prefabs/ShopCodeCardPage", $"List/Row{row}/Delete", typeof(ScannedCardListViewItem), nameof(ScannedCardListViewItem.OnClickDeleteIcon)))).ToArray();
 
         /// <summary>The buttons of a prefab data file that call their script's method with a bool, as the prefab file holds them.</summary>
         private static readonly (string file, string button, Type script, string method, bool argument)[] PrefabBoolButtons =

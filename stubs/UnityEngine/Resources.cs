@@ -73,6 +73,7 @@ namespace UnityEngine
                     var prefab = BuildPrefab(node, Path.GetFileName(path), null, paths);
                     foreach (var (component, field, partPath) in paths)
                     {
+                        if (partPath == null) continue;
                         var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
                         if (ListOf(field.FieldType) is Type item)
                         {
@@ -82,7 +83,7 @@ namespace UnityEngine
                         }
                         else field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(field.FieldType));
                     }
-                    LinkParts(prefab);
+                    LinkParts(prefab, paths.Where(p => p.Item3 == null).Select(p => (p.Item1, p.Item2)).ToList());
                     return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
                 }
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -120,7 +121,7 @@ namespace UnityEngine
         // each child a node of the same form ("size": [w, h] sizes a UI part's rect). "name" defaults to the file's name, a component's type is named by its
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
-        // the prefab's own references would; a GameObject or component field given as a string is the part at that path
+        // the prefab's own references would (one the file sets to null stays empty); a GameObject or component field given as a string is the part at that path
         // from the prefab's root (its component of the field's type), a list of components given as strings those parts, and so
         // is such a field of the items of a list of serializable objects (e.g. pairs of a value and a part). Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(object, FieldInfo, string)> paths)
@@ -135,10 +136,10 @@ namespace UnityEngine
                     var componentType = FindType(pair.Key) ?? throw new InvalidDataException($"no component type '{pair.Key}'");
                     var component = go.GetComponent(componentType) ?? go.AddComponent(componentType);
                     if (!(pair.Value is JObject fields) || fields.Count == 0) continue;
-                    foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String).ToList())
+                    foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String || p.Value.Type == JTokenType.Null).ToList())
                         if (FieldOf(componentType, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
                         {
-                            paths.Add((component, f, (string)field.Value));
+                            paths.Add((component, f, field.Value.Type == JTokenType.Null ? null : (string)field.Value));
                             field.Remove();
                         }
                     foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.Array && p.Value.All(v => v.Type == JTokenType.String)).ToList())
@@ -187,13 +188,13 @@ namespace UnityEngine
             return null;
         }
 
-        static void LinkParts(GameObject root)
+        static void LinkParts(GameObject root, List<(object, FieldInfo)> empty)
         {
             var parts = root.GetComponentsInChildren<MonoBehaviour>(true);
             foreach (var part in parts)
                 for (var t = part.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && !Object.IsAlive(f.GetValue(part) as Object)
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && !Object.IsAlive(f.GetValue(part) as Object) && !empty.Contains((part, f))
                             && parts.FirstOrDefault(f.FieldType.IsInstanceOfType) is MonoBehaviour linked)
                             f.SetValue(part, linked);
         }

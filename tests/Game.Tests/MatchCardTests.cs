@@ -329,9 +329,7 @@ namespace Game.Tests
             var inspection = Object.FindObjectOfType<StackCardOverlay>();
             Assert.True(inspection.isOpen && inspection.IsCardBeingInspected(opponent));
             Engine.RunFrames(20);
-            // (Seen and left: the evolution's swap parents the basic under the evolution that the drop parented under it,
-            // EvolveOperation.ProcessEvolutionSwap, which the engine refuses with an error.)
-            Assert.Empty(errors.Where(e => !e.StartsWith("Cannot parent a Transform to one of its children.")));
+            Assert.Empty(errors);
         }
 
         private static UnityEngine.UI.Button GetCloseHitbox(AttackOverlay menu) =>

@@ -606,12 +606,10 @@ namespace StandInServer
                 Reindex(player1 ? board.p1Deck : board.p2Deck);
                 result.actionModifications.Add(draw);
             }
+            // No deck count goes with the draw: the client's deck gives up the drawn card as it plays the move, and a count
+            // is applied as it arrives, before the queued moves (it stands for the deck before them, as the client's board
+            // rebuild sets it).
             Send(match, result);
-            // The deck counts go out after the draw they count.
-            if (top != null)
-            {
-                RaiseCardCount(match);
-            }
             if (!player1 && match.botAutoplay)
             {
                 Server.Later(() => BotTurn(match));
@@ -774,13 +772,6 @@ namespace StandInServer
         {
             Recompute(match);
             Server.Later(() => MatchService.RaiseOperationResult(match.matchID, result));
-        }
-
-        private void RaiseCardCount(MatchInfo match)
-        {
-            var board = match.GetBoardState();
-            var counts = new[] { board.p1Deck.Count, board.p2Deck.Count };
-            Server.Later(() => MatchService.RaiseUpdateCardCount(match.matchID, counts));
         }
 
         public void End(string matchId)

@@ -197,24 +197,28 @@ namespace Game.Tests
             Assert.False(attack.isOpen);
         }
 
-        // Jobs 45-47, 49-51, 53 on the Match scene's board, with clicks and drops only, in a match against the bot from a
-        // deck of three basics, their evolution and three Lightning energies: an energy is refused by the bench's drop
+        // Jobs 45-47, 49-51, 53 on the Match scene's board, with clicks and drops only, in a match against the bot started by
+        // the hub's Play with the player's legal deck (two kinds of basics, an evolution, Lightning energies): an energy is refused by the bench's drop
         // target and a creature by the pending card's (a trainer's spot); the starter and a bench basic are dropped into place; the end-turn button ends the setup once; an attack
         // is not offered without its energy; an energy dropped on the active creature pays the Lightning attack, clicked in
         // the card's menu once its prompt is answered, whose damage shows on the opponent's active creature and its effect on
         // the board; an evolution dropped on the bench creature takes its spot; the menu's retreat swaps the active creature
         // with the bench one, or, with two on the bench, asks which one; the opponent's active creature is inspected and the
         // menu closed by its hitbox; an emote sent from the avatar's button comes back as the opponent's; ending the turn with
-        // a move left asks first. After each turn both sides' hand counts are the server's; nothing is logged as an error
-        // in the Match scene.
+        // a move left asks first. After each turn both sides' deck and hand counts are the server's; nothing is logged as an
+        // error in the Match scene.
         [Fact]
         public void AMatchPlaysFromTheHandOnTheScenesBoard()
         {
             var deck = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
             deck.Clear();
-            deck["st1_1"] = 3;
-            deck["st1_2"] = 1;
-            deck["st1_5"] = 3;
+            deck["st1_1"] = 4;
+            deck["st1_2"] = 4;
+            deck["st1_3"] = 4;
+            deck["st1_5"] = 48;
+            StandInServer.LocalServer.Instance.OwnedCards["st1_5"] = 48;
+            // (A shuffle that deals the player two of its basics, another basic, the evolution and energy.)
+            StandInServer.LocalServer.Instance.Matches.Random = new System.Random(39);
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match") errors.Add(text + stack); };
             SceneBuilding.MatchInScene();
@@ -233,12 +237,15 @@ namespace Game.Tests
             var tap = new TouchInfo(Vector3.zero, null, false);
             // A tap on a card at rest opens its menu.
             void Tap(Card3D card) { Settle(() => !card.positioner.isAnimating && !card.AreAttachmentsBusy()); card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
+            // The button of the open popup or drawer that reads the text.
+            UnityEngine.UI.Button Labelled(string text) => Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.IsActive() && b.GetComponentInChildren<TMPro.TMP_Text>()?.text == text)
+                ?? throw new System.Exception(string.Join(",", Object.FindObjectsOfType<UnityEngine.UI.Button>().Where(b => b.IsActive()).Select(b => b.name + ":" + b.GetComponentInChildren<TMPro.TMP_Text>()?.text)));
             var endTurn = manager.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<UnityEngine.UI.Button>();
-            // (The client lays out a legal deck of 60 cards: the hands' counts are compared here, the decks' with a legal deck in job 49's test.)
-            void Counts() => Assert.Equal((board.p1Hand.Count, board.p2Hand.Count), (me.hand.GetOwnedCards().Count(), them.hand.GetOwnedCards().Count()));
-            var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").ToList();
+            void Counts() => Assert.Equal((board.p1Deck.Count, board.p2Deck.Count, board.p1Hand.Count, board.p2Hand.Count),
+                (me.deck.GetOwnedCards().Count(), them.deck.GetOwnedCards().Count(), me.hand.GetOwnedCards().Count(), them.hand.GetOwnedCards().Count()));
+            var basics = board.p1Hand.Where(c => c.cardSourceID == "st1_1").Take(2).Append(board.p1Hand.First(c => c.cardSourceID == "st1_3")).ToList();
             var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
-            var stage1 = board.p1Hand.Single(c => c.cardSourceID == "st1_2");
+            var stage1 = board.p1Hand.First(c => c.cardSourceID == "st1_2");
 
             Assert.False(Drop(me.bench, energy));
             Assert.True(Drop(me.active, basics[0]));
@@ -269,7 +276,7 @@ namespace Game.Tests
             Click(ButtonOf(menu.AttackOptions.Single(o => ButtonOf(o).interactable)));
             Assert.False(menu.isOpen);
             Assert.Equal("attachable_energy_confirm_attack_body", Object.FindObjectOfType<SimpleMessageModalOption>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
-            Click(Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>());
+            Click(Labelled("Global_Yes"));
             Settle(() => opponent.health.GetCurrentDamageCounters() == taken + 1 && RainierManager.instance.genericModalDrawer.Drawer.IsClosed);
             Assert.Equal(taken + 1, CardInfo.Get(opponent.entityID).damageCounters);
             Assert.Contains(FXManager.instance._board3dViewController.BoardFX.transform.Find("MaskObject/RenderTexture_FX_Anchor").Cast<Transform>(), fx => fx.name.StartsWith("BoardInteraction_Damage"));
@@ -316,9 +323,11 @@ namespace Game.Tests
             Click(drawer.BottomButtons[0]);
             Settle(() => drawer.IsClosed);
             Click(endTurn);
+            Engine.RunFrames(20);
             Assert.Equal(endTurns, sent.Count(op => op == "EndTurn@"));
-            Click(Object.FindObjectOfType<SimpleButtonModalOption>().GetComponentInChildren<UnityEngine.UI.Button>());
-            Settle(() => sent.Count(op => op == "EndTurn@") == endTurns + 1 && drawer.IsClosed && manager.currentState == MatchManager.MatchState.LocalTurn);
+            Click(Labelled("Global_Yes"));
+            int turns = sent.Count(op => op == "StartTurn@");
+            Settle(() => sent.Count(op => op == "StartTurn@") == turns + 2 && drawer.IsClosed && manager.currentState == MatchManager.MatchState.LocalTurn);
             Assert.Equal(endTurns + 1, sent.Count(op => op == "EndTurn@"));
             Counts();
 

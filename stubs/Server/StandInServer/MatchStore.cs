@@ -601,7 +601,7 @@ namespace StandInServer
             var top = (player1 ? board.p1Deck : board.p2Deck).FirstOrDefault();
             if (top != null)
             {
-                var draw = new MoveCardsModification { revealToP1 = player1, revealToP2 = !player1, actionOriginEntityID = top.entityID };
+                var draw = new MoveCardsModification { revealToP1 = player1, revealToP2 = !player1 };
                 MoveTo(match, draw, top, HandOf(player1));
                 Reindex(player1 ? board.p1Deck : board.p2Deck);
                 result.actionModifications.Add(draw);

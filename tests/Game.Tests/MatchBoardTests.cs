@@ -160,6 +160,7 @@ namespace Game.Tests
             cards.Clear();
             cards["st1_1"] = 4;
             cards["st1_5"] = 56;
+            LocalServer.Instance.OwnedCards["st1_5"] = 56;
             LocalServer.Instance.Matches.Random = new System.Random(2);
             var mulligans = new List<int>();
             int redeals = 0;
@@ -193,12 +194,14 @@ namespace Game.Tests
         {
             var deck = LocalServer.Instance.Decks["starter-deck"].cards;
             deck.Clear();
-            deck["st1_1"] = 60;
+            deck["st1_1"] = 4;
+            deck["st1_5"] = 56;
+            LocalServer.Instance.OwnedCards["st1_5"] = 56;
             MatchInScene();
             var info = NetworkMatchController.currentMatchInfo;
             int endTurns = 0;
             MatchService.receiveMatchOperationResult += (id, r, m) => endTurns += r.playerOperation.operationType == "EndTurn" ? 1 : 0;
-            var starter = info.GetBoardState().p1Hand[0];
+            var starter = info.GetBoardState().p1Hand.First(c => c.cardSourceID == "st1_1");
             var local = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL);
             var active = local.active;
             Assert.True(((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(active))[0].OnReceiveDrop(MatchManager.instance.GetCard(starter.entityID)));
@@ -210,10 +213,11 @@ namespace Game.Tests
             Click(button);
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
             Assert.Equal(1, endTurns);
-            // Job 44: the hand drawn into at the turn's start holds as many cards as the server's. (Not yet the decks and the
-            // opponent's hand: the server's deck counts, applied as they arrive, take a card off the deck before the queued
-            // draw takes its own, and the opponent's draw is one short.)
-            Assert.Equal(info.GetBoardState().p1Hand.Count, local.hand.GetOwnedCards().Count());
+            // Job 44: the turn's draws leave both sides' decks and hands as the server's.
+            var board = info.GetBoardState();
+            var them = MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT);
+            Assert.Equal((board.p1Deck.Count, board.p2Deck.Count, board.p1Hand.Count, board.p2Hand.Count),
+                (local.deck.GetOwnedCards().Count(), them.deck.GetOwnedCards().Count(), local.hand.GetOwnedCards().Count(), them.hand.GetOwnedCards().Count()));
             // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest (job 50);
             // the scene's reveal grid drawer stands closed, ready to open.
             var opponent = (OpponentActiveController)MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).active;

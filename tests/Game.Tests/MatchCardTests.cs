@@ -44,9 +44,8 @@ namespace Game.Tests
         // moves the tests look for are the ones sent after it.
         private void Match()
         {
-            // Enough copies of the cards the tests take that some are always left in the deck after the deal.
-            foreach (var id in new[] { "st1_1", "st1_2", "st1_5", "st1_9", "st1_10" })
-                StandInServer.LocalServer.Instance.Decks["starter-deck"].cards[id] = 10;
+            // A shuffle (seeded) that leaves in the deck after the deal the copies of the cards the tests take.
+            StandInServer.LocalServer.Instance.Matches.Random = new System.Random(1);
             MatchInScene();
             match = NetworkMatchController.currentMatchInfo;
             sent.Clear();

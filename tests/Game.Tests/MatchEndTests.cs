@@ -53,6 +53,69 @@ namespace Game.Tests
             Assert.Equal(1, loads);
         }
 
+        // Job 54 by play: in a match from the hub's Play, each side with one creature (a legal deck of one basic and its
+        // energies), the player's active creature is given an energy each turn and attacks from its menu until the bot's
+        // only creature is knocked out: the server ends the match, the results show, and Continue returns to the hub; no
+        // error is logged in the match.
+        [Fact]
+        public void AKnockOutOfTheLastCreatureShowsTheResultsAndContinueReturnsToTheHub()
+        {
+            var server = StandInServer.LocalServer.Instance;
+            var deck = server.Decks["starter-deck"].cards;
+            deck.Clear();
+            deck["st1_1"] = 1;
+            deck["st1_5"] = 59;
+            server.OwnedCards["st1_5"] = 59;
+            var errors = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning && SceneManager.GetActiveScene().name.StartsWith("Match")) errors.Add(text); };
+            SceneBuilding.MatchInScene();
+            var match = server.Matches.Lookup[NetworkMatchController.currentMatchID];
+            var board = match.GetBoardState();
+            var manager = MatchManager.instance;
+            var menu = manager.attackOverlay;
+            void Settle(Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+            var basic = board.p1Hand.Single(c => c.cardSourceID == "st1_1");
+            var active = manager.GetCard(basic.entityID);
+            var zone = manager.board.GetPlayer(PlayerID.LOCAL).active;
+            Assert.True(((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(zone))[0].OnReceiveDrop(active));
+            Settle(() => board.p1Active == basic && active.owner == zone);
+            var endTurn = manager.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<Button>();
+            var tap = new TouchInfo(Vector3.zero, null, false);
+            Button Yes() => UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.IsActive() && b.GetComponentInChildren<TMP_Text>()?.text == "Global_Yes");
+            int attacks = 0;
+            RainierClientSDK.MatchService.receiveMatchOperationResult += (id, r, m) => attacks += r.playerOperation.operationType == "UseCard" ? 1 : 0;
+            Click(endTurn);
+            for (int turn = 0; turn < 4 && match.matchState != RainierClientSDK.MatchInfo.MatchState.Ended; turn++)
+            {
+                Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn && endTurn.IsActive() && endTurn.IsInteractable());
+                var energy = board.p1Hand.First(c => c.cardSourceID == "st1_5");
+                Assert.True(active.GetComponentInChildren<AttachCardDropTarget>().OnReceiveDrop(manager.GetCard(energy.entityID)));
+                Settle(() => energy.parent == basic && !active.AreAttachmentsBusy() && !active.positioner.isAnimating);
+                active.interactions.OnDown(tap);
+                active.interactions.OnUp(tap);
+                Assert.True(menu.isOpen && menu.currentCard == active);
+                var attack = menu.AttackOptions.Last(o => o.ButtonTransform.GetComponent<Button>().interactable).ButtonTransform.GetComponent<Button>();
+                Click(attack);
+                // With energy left in the hand the attack asks first: yes.
+                Click(Yes());
+                Settle(() => attacks == turn + 1);
+                if (match.matchState == RainierClientSDK.MatchInfo.MatchState.Ended) break;
+                // Ending the turn with moves left asks first: yes.
+                Click(endTurn);
+                Click(Yes());
+                Assert.True(Engine.RunUntil(() => manager.currentState == MatchManager.MatchState.OpponentTurn, 4000, 0.05f));
+            }
+            Assert.Equal(RainierClientSDK.MatchInfo.MatchState.Ended, match.matchState);
+            Assert.Empty(board.GetMatchEntities(MatchLogic.BoardPos.P2FocusA));
+            MatchResultsScreenOverlay overlay = null;
+            Button button = null;
+            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>())
+                && (button = (Button)typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay)).IsActive() && button.IsInteractable(), 2000, 0.05f));
+            Click(button);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.instance.GetMainMenuSceneName() && RainierManager.instance._mainMenuController is MainMenuController hub && hub.isInitialized, 2000, 0.05f));
+            Assert.Empty(errors);
+        }
+
         // Job 54 rule: a reward icon handed to its counter flies to the counter and shrinks along its curve.
         [Fact]
         public void RewardIconFliesToItsNewParentOnce()

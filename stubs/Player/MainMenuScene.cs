@@ -92,6 +92,9 @@ namespace Player
                 ((UnityEngine.UI.Button)typeof(DailyQuestPanelParts).GetField("_fullPanelButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).onClick.AddListener(panel.OnQuestPartsClicked);
             if (menu.expansionChallengeScreen.header.passLocked)
                 Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
+            menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
+            if (overlays) WireChallengePass(overlays.challengePassOverlay);
+            if (overlays) WireRewards(overlays.rewardsOverlay);
             // The news overlay's page and close buttons call the overlay, as the scene wires them.
             if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
                 foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })
@@ -107,6 +110,7 @@ namespace Player
             ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
             if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
             BuildDeckScreens(menu, scene);
+            WireDeckCustomization(menu, landscape);
             BuildFriendsScreens(menu, scene);
             BuildCategoryTabs(root.transform);
             WireToggles(root.transform);
@@ -138,6 +142,82 @@ namespace Player
             SetField(menu.topController, "persistentNavButtons", buttons);
             // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
             SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
+        }
+
+        /// <summary>
+        /// The challenge pass overlay's buttons, as the scene wires them: its back button; on the main page the pass and info
+        /// buttons and the pass-plus button, each opening its page; on the pass and pass-plus pages the buy button.
+        /// </summary>
+        private static void WireChallengePass(ChallengePassOverlay pass)
+        {
+            Part<UnityEngine.UI.Button>(pass.transform, "Back").onClick.AddListener(pass.OnClickBack);
+            Part<UnityEngine.UI.Button>(pass.mainScreenHolder.transform, "Pass").onClick.AddListener(pass.OnClickPass);
+            Part<UnityEngine.UI.Button>(pass.mainScreenHolder.transform, "Info").onClick.AddListener(pass.OnClickInfo);
+            pass.passPlusButton.transform.SetParent(pass.mainScreenHolder.transform, false);
+            pass.passPlusButton.onClick.AddListener(pass.OnClickPassPlus);
+            Part<UnityEngine.UI.Button>(pass.passScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(false));
+            Part<UnityEngine.UI.Button>(pass.passPlusScreenHolder.transform, "Buy").onClick.AddListener(() => pass.OnClickPurchasePass(true));
+        }
+
+        /// <summary>
+        /// The deck customization's way in and its parts, as the scene holds and wires them: the decks screen's options button
+        /// opens the deck options popup, the deck panel's (not the editor's), whose customize button opens the customization
+        /// screen; the screen, one of the hub's, shows its item grid (its items call the screen themselves), its purchase
+        /// button, its animation's category objects and the loaders of the deck's box, sleeve and coin.
+        /// </summary>
+        private static void WireDeckCustomization(MainMenuController menu, bool landscape)
+        {
+            var decks = menu.deckSelectController;
+            if (!decks) return;
+            Part<UnityEngine.UI.Button>(decks.transform, "OptionsButton").onClick.AddListener(decks.OpenLandscapeDeckOptions);
+            var options = (LandscapeDeckOptions)Field(decks, "landscapeDeckOptions");
+            // The popup holds one of its two references (the editor's own popup holds the editor): here the deck panel.
+            SetField(options, "editDeckController", null);
+            SetField(options, "deckPanel", decks.GetDeckPanel());
+            Part<UnityEngine.UI.Button>(options.transform, "Customize").onClick.AddListener(options.Settings_OpenCustomizationWindow);
+            // The customization screen stands with the hub's other screens (not under the overlay whose editor first pointed at
+            // it, which closes itself at its start and stopped the screen's loading of its offerings).
+            var customizer = (HUBDeckCustomizationController)Field(decks, "deckCustomizer");
+            customizer.transform.SetParent(decks.transform.parent, false);
+            // The landscape scene's screen is set for its orientation.
+            SetField(customizer, "targetOrientation", landscape ? ScreenOrientation.Landscape : ScreenOrientation.Portrait);
+            // Its categories' titles (loc ids), in category order: box, sleeve, coin.
+            if ((customizer.categoryTitles?.Length ?? 0) == 0) customizer.categoryTitles = new[] { "deck_box", "deck_sleeve", "deck_coin" };
+            // Its item grid's scroll view is as wide as the screen (no layout sizes it), which sets how many items a row holds.
+            var grid = (EnhancedUI.EnhancedScroller.EnhancedScroller)Field(customizer, "myScroller");
+            ((RectTransform)grid.ScrollRect.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            grid.gameObject.SetActive(true);
+            // The landscape purchase button shows; its buy button stands in the part it shows for an unowned item.
+            var purchase = (PurchaseButton)Field(customizer, "purchaseButtonLandscape");
+            var buy = (UnityEngine.UI.Button)Field(purchase, "buyButton");
+            buy.transform.SetParent(((GameObject)Field(purchase, "buttonObj")).transform, false);
+            buy.gameObject.SetActive(true);
+            purchase.gameObject.SetActive(true);
+            // Its animation (shown) moves the three category objects (box, sleeve, coin); a loader shows each of the deck's (no art).
+            var animation = (DeckCustomizationObjectAnimation)Field(customizer, "objectAnimations");
+            animation.gameObject.SetActive(true);
+            if ((animation.categoryObjTransforms?.Length ?? 0) == 0)
+                animation.categoryObjTransforms = new[] { "Box", "Sleeve", "Coin" }.Select(name => (Transform)Part<RectTransform>(animation.transform, name)).ToArray();
+            var loaders = (AssetBundleGraphicLoader[])Field(customizer, "customizationLoaders");
+            for (int i = 0; i < loaders.Length; i++)
+                if (!loaders[i])
+                {
+                    var loader = Part<ImageAssetBundleLoader>(customizer.transform, "Loader" + i);
+                    loader.image = loader.gameObject.AddComponent<UnityEngine.UI.Image>();
+                    loaders[i] = loader;
+                }
+        }
+
+        /// <summary>
+        /// The rewards overlay's buttons, as its prefab wires them: the default button and the custom views' own bottom buttons
+        /// submit the screen (the view's call to action), the close button closes it, the odds button opens the odds.
+        /// </summary>
+        private static void WireRewards(RewardOverlaysController rewards)
+        {
+            foreach (var button in new[] { "Generic/DefaultButton", "Generic/SingleTier/Button", "Generic/UnlockTier/Button" })
+                rewards.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(true));
+            rewards.transform.Find("Generic/Close").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(false));
+            rewards.transform.Find("Generic/BoosterOdds").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(rewards.OnClickBoosterOdds);
         }
 
         /// <summary>

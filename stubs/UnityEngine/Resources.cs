@@ -77,6 +77,15 @@ namespace UnityEngine
                         var part = prefab.m_Transform.Find(partPath) ?? throw new InvalidDataException($"no part '{partPath}' in {path}");
                         if (ListOf(field.FieldType) is Type item)
                         {
+                            if (field.FieldType.IsArray)
+                            {
+                                var parts = (Array)field.GetValue(component) ?? Array.CreateInstance(item, 0);
+                                var array = Array.CreateInstance(item, parts.Length + 1);
+                                parts.CopyTo(array, 0);
+                                array.SetValue(part.GetComponent(item), parts.Length);
+                                field.SetValue(component, array);
+                                continue;
+                            }
                             var list = (System.Collections.IList)field.GetValue(component) ?? (System.Collections.IList)Activator.CreateInstance(field.FieldType);
                             list.Add(part.GetComponent(item));
                             field.SetValue(component, list);
@@ -122,7 +131,7 @@ namespace UnityEngine
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
         // the prefab's own references would (one the file sets to null stays empty); a GameObject or component field given as a string is the part at that path
-        // from the prefab's root (its component of the field's type), a list of components given as strings those parts, and so
+        // from the prefab's root (its component of the field's type), a list or array of components given as strings those parts, and so
         // is such a field of the items of a list of serializable objects (e.g. pairs of a value and a part). Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(object, FieldInfo, string)> paths)
         {
@@ -178,8 +187,8 @@ namespace UnityEngine
             return item;
         }
 
-        // The component type a list field of parts holds (none for any other field).
-        static Type ListOf(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
+        // The component type a list or array field of parts holds (none for any other field).
+        static Type ListOf(Type type) => type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
 
         static FieldInfo FieldOf(Type type, string name)
         {

@@ -48,8 +48,6 @@ namespace RainierClientSDK
 
         internal static void RaiseReadyUp(string matchID) => receiveMatchReadyUp?.Invoke(matchID, matchID);
 
-        internal static void RaiseUpdateCardCount(string matchID, int[] deckCounts) => receiveUpdateCardCount?.Invoke(matchID, deckCounts);
-
         internal static void RaisePlayerSelection(string matchID, PlayerSelection selection) => receivePlayerSelection?.Invoke(matchID, selection);
 
         internal static void RaiseOpponentSelection(string matchID, OpponentSelectionInfo info) => receiveOpponentSelection?.Invoke(matchID, info);

@@ -95,6 +95,12 @@ namespace Player
             menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
             if (overlays) WireChallengePass(overlays.challengePassOverlay);
             if (overlays) WireRewards(overlays.rewardsOverlay);
+            // The reward-granting overlay's collect-all button, and a tap on the summary it ends with, as its prefab wires them.
+            if (overlays && overlays.contentItemGrantingOverlay is ContentItemGrantingOverlay granting)
+            {
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(granting.collectAllButton.onClick, granting.OnClickCollectAll);
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(Own<UnityEngine.UI.Button>(GetField<ContentItemResultsDisplay>(granting, "resultsDisplay").gameObject).onClick, granting.OnFinalDisplayClick);
+            }
             // The news overlay's page and close buttons call the overlay, as the scene wires them.
             if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
                 foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })

@@ -322,13 +322,17 @@ namespace Player
 
         /// <summary>
         /// The rows of parts a part holds (by the part's type and field): how many, and the region they stand in (none: the
-        /// part itself). A row of icons holds its first, which the code copies to show more; the emote wheel holds its slots.
+        /// part itself). A row of icons holds its first, which the code copies to show more; the emote wheel holds its slots;
+        /// the hub's currency effect one blank particle template for each of its tiers (0 to 2), per currency.
         /// </summary>
         private static readonly Dictionary<string, (int count, string region)> Rows = new Dictionary<string, (int, string)>
         {
             { "WeakResistRetreatBar.weaknessIcons", (1, "weaknessRegion") },
             { "WeakResistRetreatBar.resistIcons", (1, "resistRegion") },
             { "LandscapeEmoteWheel.options", (4, null) },
+            { "CurrencyRewardVFX.softCurrencyTierTemplates", (3, null) },
+            { "CurrencyRewardVFX.hardCurrencyTierTemplates", (3, null) },
+            { "CurrencyRewardVFX.traderCurrencyTierTemplates", (3, null) },
         };
 
         /// <summary>

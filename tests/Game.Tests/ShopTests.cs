@@ -76,7 +76,8 @@ namespace Game.Tests
         }
 
         // Job 24: a product opened from the shop lists its items (two boosters in one slot); bought for its coin price, the
-        // server takes the coins and holds the boosters, and the granting overlay shows what was bought. Job 25: a product
+        // server takes the coins and holds the boosters, and the granting overlay shows what was bought until its collect-all
+        // and summary are clicked, which bring the hub's top bar back. Job 25: a product
         // priced in crystals the player lacks is refused by the server with nothing taken, and the shop overlay opens the
         // currency page saying what is missing (the page is made once and reused on the next refusal).
         [Fact]
@@ -97,7 +98,11 @@ namespace Game.Tests
             var granted = Field<List<GrantedItem>>(granting, "allGrantedItems");
             Assert.Equal(new[] { 6, 6 }, granted.Select(g => g.additionalItems.Count));
             Assert.False(server.OwnedOutfitItems.ContainsKey("st1_booster") || server.Boosters.ContainsKey("st1_booster"));
-            hub.overlays.CloseAllOverlays();
+            // Collect all shows the summary, whose tap closes the granting and brings the top bar back.
+            Click(granting.collectAllButton);
+            Assert.True(Engine.RunUntil(() => granting.GetComponentInChildren<ContentItemResultsDisplay>(), 120));
+            Click(granting.GetComponentInChildren<ContentItemResultsDisplay>().GetComponent<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => !hub.overlays.currentOverlay && hub.topController.gameObject.activeInHierarchy, 120));
 
             for (int i = 0; i < 2; i++)
             {

@@ -101,6 +101,21 @@ namespace Player
                 UnityEditor.Events.UnityEventTools.AddPersistentListener(granting.collectAllButton.onClick, granting.OnClickCollectAll);
                 UnityEditor.Events.UnityEventTools.AddPersistentListener(Own<UnityEngine.UI.Button>(GetField<ContentItemResultsDisplay>(granting, "resultsDisplay").gameObject).onClick, granting.OnFinalDisplayClick);
             }
+            // The top bar's coin and crystal counters: the hub's main currency displays, which a grant or redemption refreshes.
+            foreach (var currency in new[] { SharedLogicUtils.source.DataTypes.CurrencyType.Soft, SharedLogicUtils.source.DataTypes.CurrencyType.Hard })
+            {
+                var display = Part<CurrencyDisplay>(menu.topController.transform, currency + "Display");
+                SetField(display, "showCurrencyType", currency);
+                SetField(display, "currencyText", Part<TMPro.TextMeshProUGUI>(display.transform, "Amount").gameObject.AddComponent<LANNOLIX.Localization.LocText>());
+                display.groupName = CurrencyDisplay.GROUP_NAME_MAIN_HUB;
+            }
+            // The shop's currency overlay closes with its Close; the error and bundle list overlays with their own close buttons.
+            if (overlays)
+            {
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(overlays.shopOverlay.transform, "Close").onClick, overlays.shopOverlay.Close);
+                foreach (var overlay in new OverlayScreenGroup[] { overlays.errorOverlay, overlays.bundlesOverlay })
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(overlay.transform, "Close").onClick, overlay.Deactivate);
+            }
             // The news overlay's page and close buttons call the overlay, as the scene wires them.
             if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
                 foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })

@@ -63,7 +63,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.errorOverlay, 300));
             Assert.Equal(("shop_insufficient_funds", 0L, soft - 300), (hub.overlays.errorOverlay.GetComponentInChildren<TMPro.TMP_Text>().text, server.Currencies[CurrencyType.Hard], server.Currencies[CurrencyType.Soft]));
             Assert.False(server.DeckCustomizations.ContainsKey("db_blue_001") || server.OwnedOutfitItems.ContainsKey("db_blue_001"));
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
 
             // Back on the decks screen, the deck is saved in the gold box.
             Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());

@@ -111,7 +111,7 @@ namespace Game.Tests
                 Assert.Equal("You need 30 more crystals.", hub.overlays.shopOverlay.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.text.StartsWith("You")).text);
                 Assert.Equal("shop_currency", hub.overlays.shopOverlay.GetComponentsInChildren<ShopPageCurrencyScreen>().Single().data.titleLocID);
                 Assert.Equal((850L, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
-                hub.overlays.CloseAllOverlays();
+                CloseOverlays();
             }
             Assert.Empty(exceptions);
         }
@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.Equal(3, bundles.GetNumberOfCells(bundles.scrollView));
             var rows = bundles.GetComponentsInChildren<ProductCollectionCellRow>().OrderBy(row => row.dataIndex).ToList();
             Assert.Equal(new[] { "bundle_st1_double", "bundle_st1_triple", "st1_booster" }.Take(rows.Count), rows.Select(row => Products(row).Single().GetItemSetID()));
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
 
             var slot = OpenProduct(shop, "st1_booster").productItemHolder.GetComponentsInChildren<ProductItemSummarySlot>().Single();
             Click(slot.GetComponent<UnityEngine.UI.Button>());
@@ -177,11 +177,11 @@ namespace Game.Tests
             Assert.Equal(0, list.count);
             // 500 coins; 50 credits, and the three card copies dusted (1 credit each: the starter deck holds the cap of 4 already).
             Assert.Equal((1500L, 53L, 4), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Trader], server.OwnedCards["st1_1"]));
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
 
             Assert.Equal("code already redeemed", Submit("WELCOME-COINS-01"));
             Assert.Equal(1500L, server.Currencies[CurrencyType.Soft]);
-            Assert.Empty(exceptions);
+            Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
         // Job 30, from a returning player's hub with a live challenge (four tiers; tier 0's paid reward, coins and crystals on
@@ -247,7 +247,7 @@ namespace Game.Tests
             Assert.Equal(("shop_insufficient_funds", "buy_more_crystals\n"), (Field<LANNOLIX.Localization.LocText>(hub.overlays.errorOverlay, "errorLocText").resourceId,
                 Field<LANNOLIX.Localization.LocText>(hub.overlays.errorOverlay, "userActionLocText").GetComponent<TMPro.TMP_Text>().text.Replace("\r", "")));
             Assert.Equal((300L, false), (server.Currencies[CurrencyType.Hard], server.ExpansionProfile.hasChallengePass));
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
             Engine.RunFrames(30);
             var rewards = hub.overlays.rewardsOverlay;
             ExpansionChallengeRewardController Reward(int rank) => screen.tiers.myScroller.GetComponentsInChildren<ExpansionChallengeTierView>().Single(t => t.rank == rank).freeProductReward;
@@ -269,7 +269,7 @@ namespace Game.Tests
             Click(Button(rewards, "Generic/SingleTier/Button"));
             Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
             Assert.Equal(soft + 40, server.Currencies[CurrencyType.Soft]);
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
             Engine.RunFrames(60);
 
             Click(screen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>());
@@ -277,7 +277,7 @@ namespace Game.Tests
             Click(Button(rewards, "Generic/DefaultButton"));
             Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
             Assert.Equal((soft + 100, 500L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
-            hub.overlays.CloseAllOverlays();
+            CloseOverlays();
             Engine.RunFrames(60);
 
             Click(screen.header.passLocked.GetComponentInChildren<UnityEngine.UI.Button>());

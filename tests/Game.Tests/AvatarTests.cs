@@ -44,12 +44,12 @@ namespace Game.Tests
             long soft = server.Currencies[CurrencyType.Soft];
             profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_002-001"));
             Assert.True(profile._purchaseConfirmIsOpen);
-            popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last().onClick.Invoke();
+            SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => Worn(AvatarCustomizationType.Hat) == "hat_m_002-001", 300));
             Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["hat_m_002-001"]));
             // One priced in hard currency, which the player lacks: refused, nothing charged or granted.
             profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_003-001"));
-            popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last().onClick.Invoke();
+            SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));

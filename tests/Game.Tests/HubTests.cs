@@ -507,7 +507,7 @@ namespace Game.Tests
                 Assert.Equal("banner_art", options[2].GetComponent<RawImageGraphicLoader>().LoadedBundleName);
 
                 var shortText = options[1];
-                drawer.BottomButtons[0].onClick.Invoke();
+                Click(drawer.BottomButtons[0]);
                 Assert.True(Engine.RunUntil(() => drawer.IsClosed, 200, 0.1f));
                 Assert.Single(queue);
                 Engine.RunFrames(12, 0.1f);
@@ -620,7 +620,7 @@ namespace Game.Tests
             int pendingShown = 0;
             overlays.pendingPopupOverlay.OnActivateListeners.Add(_ => pendingShown++);
             var claim = gifts.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "claimButton");
-            claim.onClick.Invoke();
+            Click(claim);
             var granting = overlays.contentItemGrantingOverlay;
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay == granting, 60));
             Engine.Step();

@@ -104,7 +104,7 @@ namespace Game.Tests
                 Assert.True(popup.IsOpen);
                 Assert.Equal(new[] { "never_mind", "i_give_up" }, popup.BottomButtons.Select(b => b.gameObject.activeInHierarchy ? b.GetComponentInChildren<TMP_Text>().text : null));
                 Assert.Equal("concede_message", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TMP_Text>().text);
-                popup.BottomButtons[answer].onClick.Invoke();
+                Click(popup.BottomButtons[answer]);
                 Engine.RunFrames(20);
                 Assert.True(popup.IsClosed);
                 Assert.True(answer == 1 || UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Match_Landscape");
@@ -236,7 +236,7 @@ namespace Game.Tests
             panel.UpdatePanelWithDeckInfo(deck);
             Engine.Step();
 
-            panel.testDeckButton.onClick.Invoke();
+            Click(panel.testDeckButton);
             Engine.Step();
             Assert.True(blocker.gameObject.activeSelf);
             Assert.Equal(ClickBlocker.Style.PROGRESS_INDETERMINANT, blocker.style);

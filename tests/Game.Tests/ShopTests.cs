@@ -433,7 +433,7 @@ namespace Game.Tests
             item.AttemptPurchase();
             Assert.True(Engine.RunUntil(() => drawer.IsOpen, 600));
             var button = confirm ? Field<UnityEngine.UI.Button>(drawer.GetFirstDrawerOptionOfType<SimpleButtonModalOption>(), "SettingButton") : drawer.BottomButtons[0];
-            button.onClick.Invoke();
+            Click(button);
             Engine.RunFrames(2);
         }
 

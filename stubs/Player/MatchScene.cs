@@ -192,12 +192,7 @@ namespace Player
             UnityEventTools.AddPersistentListener(Part<Button>(root.transform, "SettingsButton").onClick, settings.Toggle);
         }
 
-        private static T GetField<T>(object target, string field) where T : class
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-                if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo info) return (T)info.GetValue(target);
-            return null;
-        }
+        private static T GetField<T>(object target, string field) where T : class => (T)Field(target, field);
 
         /// <summary>The results scene: the results overlay, its return button wired to Continue as the prefab holds it.</summary>
         public static MatchResultsScreenOverlay BuildMatchResultsScene()

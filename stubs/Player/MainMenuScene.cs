@@ -85,11 +85,11 @@ namespace Player
             SetField(menu.friendsScreenController, "usePopupOptions", landscape);
             // The consent steps' buttons call the flow, as the scene file wires them.
             foreach (var (button, answer) in new (string, UnityEngine.Events.UnityAction)[] { ("tosConfirm", consent.AcceptTos), ("acceptAnalytics", consent.AcceptAnalyicsAll), ("denyAnalytics", consent.DenyAnalytics), ("migrate", consent.SelectMigrationConfirmation) })
-                ((UnityEngine.UI.Button)typeof(ConsentFlow).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(consent)).onClick.AddListener(answer);
+                GetField<UnityEngine.UI.Button>(consent, button).onClick.AddListener(answer);
             // The challenge screen's buttons call it as the scene wires them: a quest panel's button (a finished quest is
             // collected, any other rerolled) and the get-pass button that the header shows while the pass is locked.
             foreach (var panel in root.GetComponentsInChildren<DailyQuestPanelParts>(true))
-                ((UnityEngine.UI.Button)typeof(DailyQuestPanelParts).GetField("_fullPanelButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).onClick.AddListener(panel.OnQuestPartsClicked);
+                GetField<UnityEngine.UI.Button>(panel, "_fullPanelButton").onClick.AddListener(panel.OnQuestPartsClicked);
             if (menu.expansionChallengeScreen.header.passLocked)
                 Part<UnityEngine.UI.Button>(menu.expansionChallengeScreen.header.passLocked.transform, "GetPass").onClick.AddListener(menu.expansionChallengeScreen.OpenChallengePass);
             menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
@@ -119,7 +119,7 @@ namespace Player
             // The news overlay's page and close buttons call the overlay, as the scene wires them.
             if (overlays && overlays.newsOverlay is LANNOLIX.UI.News.NewsOverlay news)
                 foreach (var (button, handler) in new (string, UnityEngine.Events.UnityAction)[] { ("prevButton", news.PreviousClicked), ("nextButton", news.NextClicked), ("closeButton", news.CloseClicked) })
-                    ((UnityEngine.UI.Button)typeof(LANNOLIX.UI.News.NewsOverlay).GetField(button, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(news)).onClick.AddListener(handler);
+                    GetField<UnityEngine.UI.Button>(news, button).onClick.AddListener(handler);
             // The profile's tabs show its outfit editor or its stats.
             if (menu.profileScreenController && menu.profileScreenController.transform.Find("Tabs") is Transform tabs)
             {
@@ -128,8 +128,8 @@ namespace Player
             }
             WireNavigation(menu, landscape);
             // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
-            ((UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu.rankedController)).onClick.AddListener(menu.rankedController.Play);
-            if (overlays) overlays.matchmakingOverlay.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(overlays.matchmakingOverlay.CancelMatchmaking);
+            GetField<UnityEngine.UI.Button>(menu.rankedController, "playButton").onClick.AddListener(menu.rankedController.Play);
+            if (overlays) WireClick(overlays.matchmakingOverlay, "Cancel", overlays.matchmakingOverlay.CancelMatchmaking);
             BuildDeckScreens(menu, scene);
             WireDeckCustomization(menu, landscape);
             BuildFriendsScreens(menu, scene);
@@ -236,9 +236,9 @@ namespace Player
         private static void WireRewards(RewardOverlaysController rewards)
         {
             foreach (var button in new[] { "Generic/DefaultButton", "Generic/SingleTier/Button", "Generic/UnlockTier/Button" })
-                rewards.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(true));
-            rewards.transform.Find("Generic/Close").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewards.CloseScreen(false));
-            rewards.transform.Find("Generic/BoosterOdds").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(rewards.OnClickBoosterOdds);
+                WireClick(rewards, button, () => rewards.CloseScreen(true));
+            WireClick(rewards, "Generic/Close", () => rewards.CloseScreen(false));
+            WireClick(rewards, "Generic/BoosterOdds", rewards.OnClickBoosterOdds);
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Player
                 var layout = player.hand.GetComponent<PlayerHandLayoutController>();
                 layout.handController = player.hand;
                 layout.slotParent = layout.transform;
-                var assets = (HandState2HandLayoutAssetMap)typeof(PlayerHandLayoutController).GetField("layoutAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layout);
+                var assets = GetField<HandState2HandLayoutAssetMap>(layout, "layoutAssets");
                 foreach (var state in new[] { HandFanController.HandState.EXPANDED, HandFanController.HandState.SELECTION, HandFanController.HandState.HIDDEN })
                     assets[state] = ScriptableObject.CreateInstance<HandFanExpandedLayoutAsset>();
                 typeof(HandController).GetField("_layoutController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(player.hand, layout);
@@ -118,7 +118,7 @@ namespace Player
             // The stack overlay's card carousel holds its cards in carousel slots that move them.
             foreach (var view in root.GetComponentsInChildren<StackCardOverlayCustomView_H>(true))
             {
-                var carousel = (Component)typeof(StackCardOverlayCustomView_H).GetField("cardCarousel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                var carousel = GetField<Component>(view, "cardCarousel");
                 var slot = Part<CarouselSlotMover>(Originals(carousel), "slotPrefab");
                 FillPart(slot, named, players, PartDepth - 1);
                 SetField(carousel, "slotPrefab", slot);
@@ -129,11 +129,11 @@ namespace Player
                     if (field.GetValue(component) is AnimationClip clip && clip.events.Length == 0) clip.events = new[] { new AnimationEvent() };
             // The coin model's renderer has two material slots: its back and its front.
             foreach (var coin in root.GetComponentsInChildren<CoinAssetBundleLoader>(true))
-                ((MeshRenderer)typeof(CoinAssetBundleLoader).GetField("coinMesh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(coin)).sharedMaterials = new[] { new Material((Shader)null) { name = "Back" }, new Material((Shader)null) { name = "Front" } };
+                GetField<MeshRenderer>(coin, "coinMesh").sharedMaterials = new[] { new Material((Shader)null) { name = "Back" }, new Material((Shader)null) { name = "Front" } };
             // The coin, shown with its overlay, runs the coin's controller, which reports when the coin has landed; the result's text ids.
             foreach (var overlay in root.GetComponentsInChildren<CoinFlipOverlay>(true))
             {
-                var coinAnim = (Animator)typeof(CoinFlipOverlay).GetField("coinAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlay);
+                var coinAnim = GetField<Animator>(overlay, "coinAnim");
                 coinAnim.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CoinFlip");
                 coinAnim.gameObject.SetActive(true);
                 SetField(overlay, "headsLocTextID", "coin_heads");
@@ -214,7 +214,7 @@ namespace Player
         /// <summary>The bench layouts the scene holds, in their plainest form: for the bench limit of 5, one row of up to five cards.</summary>
         private static void SetBenchLayouts(BenchController bench)
         {
-            var layouts = (System.Collections.IDictionary)typeof(BenchController).GetField("benchParametersPerCap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bench);
+            var layouts = GetField<System.Collections.IDictionary>(bench, "benchParametersPerCap");
             var type = typeof(BenchController).GetNestedType("BenchParameters", BindingFlags.NonPublic);
             var layout = Activator.CreateInstance(type, true);
             type.GetField("countRange", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(layout, new Vector2Int(0, 5));

@@ -1,5 +1,4 @@
 // Stand-in for the engine's player: builds the hub's overflow menu and its pages, as the main menu scenes hold them.
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -65,8 +64,8 @@ namespace Player
             overlays.overflowMenu = menu;
             var top = landscape ? hub.topController : null;
             if (top) SetField(top, "overflowMenu", menu);
-            var button = top ? ((Transform)typeof(HUBTopController_L).GetField("settingsButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(top)).gameObject
-                : (GameObject)typeof(OverlayManager).GetField("overflowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(overlays);
+            var button = top ? GetField<Transform>(top, "settingsButton").gameObject
+                : GetField<GameObject>(overlays, "overflowButton");
             var click = button.GetComponent<Button>();
             if (!click) click = button.AddComponent<Button>();
             click.onClick.AddListener(top ? top.ShowOverflowMenu : menu.Show);

@@ -111,7 +111,7 @@ namespace Player
             // The overlay manager's overlays are the hub's: they are built with the hub (BuildMainMenuScene).
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => !(c is OverlayManager)).ToList()) FillSerializedFields(component, sceneObjects);
             var login = root.GetComponentInChildren<LoginManager>(true);
-            var languagePanel = (Component)typeof(LoginManager).GetField("_languageAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
+            var languagePanel = GetField<Component>(login, "_languageAnimation");
             // One button for each language whose data ships.
             foreach (var language in new[] { "en", "fr" })
             {
@@ -478,7 +478,7 @@ namespace Player
 
         /// <summary>A message box's confirm or cancel button.</summary>
         public static UnityEngine.UI.Button MessageButton(SimpleMessage message, string button) =>
-            (UnityEngine.UI.Button)typeof(SimpleMessage).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(message);
+            GetField<UnityEngine.UI.Button>(message, button);
 
         /// <summary>The user's click on a button: its own pointer click, which answers only an active, interactable button.</summary>
         private static void Click(UnityEngine.UI.Selectable target) =>

@@ -1,7 +1,6 @@
 // Stand-in for the engine's player: the tutorial's battle window and dialogue tap target in the start-up scene, and the console's user who accepts the consent and plays the tutorial.
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -28,18 +27,18 @@ namespace Player
             var dialogue = root.GetComponentInChildren<DialogueManager>(true);
             foreach (var field in OrientationParts)
             {
-                var parts = (DialogueManagerParts)typeof(DialogueManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialogue);
+                var parts = GetField<DialogueManagerParts>(dialogue, field);
                 parts.invisibleTarget.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(dialogue.NextSpeaker);
             }
         }
 
         private static FTUEManagerParts BattleWindow(FTUEManager ftue, string field) =>
-            (FTUEManagerParts)typeof(FTUEManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ftue);
+            GetField<FTUEManagerParts>(ftue, field);
 
         private static int s_NextTutorialTap;
 
-        private static T ConsentPart<T>(ConsentFlow flow, string field) =>
-            (T)typeof(ConsentFlow).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(flow);
+        private static T ConsentPart<T>(ConsentFlow flow, string field) where T : class =>
+            GetField<T>(flow, field);
 
         /// <summary>The console's user on a first run's consent flow (the tutorial waits for it): ticks both terms and confirms, then accepts all analytics.</summary>
         private static void AnswerConsent()

@@ -145,12 +145,7 @@ namespace UnityEngine
                     var componentType = FindType(pair.Key) ?? throw new InvalidDataException($"no component type '{pair.Key}'");
                     var component = go.GetComponent(componentType) ?? go.AddComponent(componentType);
                     if (!(pair.Value is JObject fields) || fields.Count == 0) continue;
-                    foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String || p.Value.Type == JTokenType.Null).ToList())
-                        if (FieldOf(componentType, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
-                        {
-                            paths.Add((component, f, field.Value.Type == JTokenType.Null ? null : (string)field.Value));
-                            field.Remove();
-                        }
+                    PartFields(componentType, component, fields, paths);
                     foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.Array && p.Value.All(v => v.Type == JTokenType.String)).ToList())
                         if (FieldOf(componentType, field.Name) is FieldInfo f && ListOf(f.FieldType) != null)
                         {
@@ -177,14 +172,21 @@ namespace UnityEngine
         static object Serializable(Type type, JObject fields, List<(object, FieldInfo, string)> paths)
         {
             var item = Activator.CreateInstance(type, true);
-            foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String).ToList())
-                if (FieldOf(type, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
-                {
-                    paths.Add((item, f, (string)field.Value));
-                    field.Remove();
-                }
+            PartFields(type, item, fields, paths);
             JsonConvert.PopulateObject(fields.ToString(), item, UnityJson.Settings);
             return item;
+        }
+
+        // The part fields (a GameObject or a component) of an object that the file gives as paths from the prefab's root, or as
+        // null for none: taken out of its fields, to be linked once the prefab stands.
+        static void PartFields(Type type, object target, JObject fields, List<(object, FieldInfo, string)> paths)
+        {
+            foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String || p.Value.Type == JTokenType.Null).ToList())
+                if (FieldOf(type, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                {
+                    paths.Add((target, f, field.Value.Type == JTokenType.Null ? null : (string)field.Value));
+                    field.Remove();
+                }
         }
 
         // The component type a list or array field of parts holds (none for any other field).

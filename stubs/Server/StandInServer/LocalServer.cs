@@ -148,13 +148,13 @@ namespace StandInServer
                 string id = "outfit-" + look.ToString().ToLowerInvariant();
                 Outfits[id] = new Outfit { id = id, collectionID = id, look = look };
             }
-            LoadOutfitItemSets();
+            LoadItemSetOfferings();
         }
 
         // The item sets of the shipped item-set databases (the shop's, the card set's and the outfits'): a set priced in soft or
         // hard currency is sold as a shop offering of that id (a currency item grants that currency); an unpriced one is
         // owned by every player from the start.
-        private void LoadOutfitItemSets()
+        private void LoadItemSetOfferings()
         {
             var sets = new[] { "item-set-database_0.0", "item-set-database-st1_0.0", "item-set-database-avatar_0.0" }
                 .SelectMany(doc => ConfigLoader.GetCachedValue<Dictionary<string, JObject>>(doc, "itemsets", null) ?? new Dictionary<string, JObject>());

@@ -30,6 +30,8 @@ public class GameSettingsEndpoint : ManagerSingleton<GameSettingsEndpoint>
             return new List<Type> { typeof(LocalizationBootstrapper) };
         }
     }
+    // The connection, forced-update and notice popups wait for the player; the downloads time out on their own.
+    public override bool IgnoreTimeout => true;
     [NonSerialized]
     public bool waitingForPopup = false;
     private Dictionary<string, string> settingsEntries = new Dictionary<string, string>();

@@ -114,6 +114,41 @@ namespace Game.Tests
             }
         }
 
+        // Job 2: a forced update (the settings' "forceupdate", with a store link) stops the start at its prompt, which waits
+        // for the player past the loader's 60 s time-out; its Update button (clicked) opens the store link and the prompt
+        // stays, the start going no further.
+        [Fact]
+        public void AForcedUpdatePromptWaitsForThePlayerAndOpensTheStoreLink()
+        {
+            var settings = GameSettingsEndpointSettings.instance;
+            string version = LANNOLIX.Build.GameVersionInfo.instance.appDisplayVersion, host = System.IO.Path.Combine(DataFolder, "settings-host");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(host, version));
+            string shipped = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets/content/rainier/GameSettings", version, "GameSettings.json"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(host, version, "GameSettings.json"), shipped.Replace("\"forceupdate\": \"false\"", "\"forceupdate\": \"true\", \"storelink\": \"https://store.example/game\""));
+            settings.configPathOverride = new Uri(host).AbsoluteUri + "/";
+            var opened = new HashSet<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Application.OpenURL: ")) opened.Add(text); };
+            try
+            {
+                var first = StartProgram();
+                Assert.True(Engine.RunUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen), 600));
+                Engine.RunFrames(3700);
+                var prompt = OpenMessage();
+                var update = SceneContent.MessageButton(prompt, "confirmButton");
+                Assert.Equal(("Update", null), (update.GetComponentInChildren<TMPro.TMP_Text>().text, first.errorCode));
+                Assert.Empty(opened);
+                Click(update);
+                Engine.RunFrames(200);
+                Assert.Equal(new[] { "Application.OpenURL: https://store.example/game" }, opened);
+                Assert.True(prompt.IsOpen);
+                Assert.False(first.finishedLoading || first.errorCode != null || SceneContent.AnswerLanguagePrompt(0));
+            }
+            finally
+            {
+                settings.configPathOverride = "";
+            }
+        }
+
         private static SimpleMessage OpenMessage() => Assert.Single(UnityEngine.Object.FindObjectsOfType<SimpleMessage>(), m => m.IsOpen);
     }
 }

@@ -19,22 +19,38 @@ namespace Game.Tests
         [Fact]
         public void DebugStartArgumentsAreReadAtStartUpAndTurnTheMatchTimersOff()
         {
-            var player = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(System.AppContext.BaseDirectory, "Player.dll")}\" 120 TurnOffTimers")
-            {
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-            player.Environment["GAME_PERSISTENT_DATA"] = DataFolder;
-            using (var process = System.Diagnostics.Process.Start(player))
-            {
-                string log = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-                Assert.Contains("initializing CommandLineOptionsProvider", log);
-            }
+            Assert.Contains("initializing CommandLineOptionsProvider", RunPlayer("dotnet", PlayerDll, "120", "TurnOffTimers"));
 
             Assert.Equal(0, PlayerPrefs.GetInt("prefsActionTimer", 5));
             Assert.Equal(1, PlayerPrefs.GetInt("prefsAutoSelect", 5));
             Assert.Equal(-1, PlayerPrefs.GetInt("prefsMatchTimer", 5));
+        }
+
+        // Job 2: the player started on a machine with no network (a namespace whose only interface is a loopback that is
+        // down) stops at the settings manager behind the connection popup, which stays past the loader's 60 s time-out
+        // (4000 frames); no later manager starts. With the machine's network up the start goes on (GameManagerStartTests).
+        [Fact]
+        public void AStartWithNoNetworkHaltsBehindTheConnectionPopup()
+        {
+            var log = RunPlayer("unshare", "-rn", "dotnet", PlayerDll, "4000").Split('\n').Where(l => l.Contains("GameManager: ") || l.Contains("SimpleMessage: ")).ToList();
+            Assert.StartsWith("GameManager: initializing GameSettingsEndpoint", log[^2]);
+            Assert.Equal("SimpleMessage: Error | Could not connect to the server. [Retry]", log[^1].Trim());
+        }
+
+        private static string PlayerDll => System.IO.Path.Combine(System.AppContext.BaseDirectory, "Player.dll");
+
+        // Runs the command (the player, by itself or under a launcher) in this test's data folder; the player's log.
+        private string RunPlayer(params string[] command)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo(command[0]) { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (string argument in command.Skip(1)) start.ArgumentList.Add(argument);
+            start.Environment["GAME_PERSISTENT_DATA"] = DataFolder;
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                string log = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                return log;
+            }
         }
 
         // Job 1: the program starts at its splash scene, "Preload", whose EndPreload loads the start-up scene over it,

@@ -1,5 +1,6 @@
-// Replacement for the maker's network library: connectivity checks (here always connected) and queued REST workers.
+// Replacement for the maker's network library: connectivity checks (this machine's network state) and queued REST workers.
 using System.Collections;
+using System.Net.NetworkInformation;
 
 namespace LANNOLIX.NetworkSystem
 {
@@ -10,10 +11,11 @@ namespace LANNOLIX.NetworkSystem
 
         public static NetworkHandler instance => _instance ?? (_instance = new NetworkHandler());
 
-        /// <summary>Every address the game uses points at this machine, so the check always finds a connection.</summary>
+        /// <summary>Every address the game uses points at this machine, so the check asks the machine whether a network is
+        /// up (an interface other than loopback); with none, there is no connection.</summary>
         public IEnumerator CheckInternetConnection()
         {
-            connected = true;
+            connected = NetworkInterface.GetIsNetworkAvailable();
             yield break;
         }
 

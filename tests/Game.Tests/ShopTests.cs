@@ -79,7 +79,7 @@ namespace Game.Tests
         // server takes the coins and holds the boosters, and the granting overlay shows what was bought until its collect-all
         // and summary are clicked, which bring the hub's top bar back. Job 25: a product
         // priced in crystals the player lacks is refused by the server with nothing taken, and the shop overlay opens the
-        // currency page saying what is missing (the page is made once and reused on the next refusal).
+        // currency page saying what is missing, with its offers (the page is made once and reused on the next refusal).
         [Fact]
         public void ProductIsBoughtAndOneShortOfCrystalsOpensTheCurrencyPage()
         {
@@ -109,7 +109,10 @@ namespace Game.Tests
                 Click(Button(OpenProduct(shop, "bundle_st1_triple"), "Purchase"));
                 Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.shopOverlay, 60));
                 Assert.Equal("You need 30 more crystals.", hub.overlays.shopOverlay.GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.text.StartsWith("You")).text);
-                Assert.Equal("shop_currency", hub.overlays.shopOverlay.GetComponentsInChildren<ShopPageCurrencyScreen>().Single().data.titleLocID);
+                var page = hub.overlays.shopOverlay.GetComponentsInChildren<ShopPageCurrencyScreen>().Single();
+                Assert.Equal("shop_currency", page.data.titleLocID);
+                // The page lists its offers.
+                Assert.True(Engine.RunUntil(() => Products(page).Select(p => p.GetItemSetID()).SequenceEqual(new[] { "coins_500" }), 60));
                 Assert.Equal((850L, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
                 CloseOverlays();
             }

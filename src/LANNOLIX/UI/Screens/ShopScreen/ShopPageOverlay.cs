@@ -73,6 +73,7 @@ namespace LANNOLIX.UI.Screens.ShopScreen
                 screen.Initialize(controller, currencyPageData);
             }
             screen.Initialize(controller, currencyPageData);
+            AnywhereCoroutine.Instance.unmanaged.StartCoroutine(screen.LoadContent());
         }
 
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, opened by the top bar's nav button,
+    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, opened by the top bar's nav button (its category buttons and item buttons clicked),
     // with the shipped outfit data (hair and the first hat owned by every player, a hat priced in soft and one in hard currency).
     public class AvatarTests : EngineTest
     {
@@ -25,36 +25,46 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == screen && !hub.navBusy, 120));
             string outfitId = RainierClientSDK.Inventory.InventoryService.currentOutfit.id;
             string Worn(AvatarCustomizationType type) => server.Outfits[outfitId].customizations[type];
+            CustomizationItem[] Shown() => profile.GetComponentsInChildren<CustomizationItem>();
+            // A category's button shows its items in the grid; an item is picked by its own button.
             int Pick(AvatarCustomizationType type, string id)
             {
-                profile.SelectCategory((int)type);
+                SceneBuilding.Click(profile.GetComponentsInChildren<AvatarCustomizationGridItem>().Single(c => c.name == type.ToString()).GetComponent<UnityEngine.UI.Button>());
                 int index = profile.GetSortedCustomizationsForType(type).FindIndex(d => d.ID == id);
-                profile.SelectItemByID(index);
+                SceneBuilding.Click(Shown().Single(i => i.Index == index).mBtn);
                 return index;
             }
             Pick(AvatarCustomizationType.Hat, "hat_m_001-001");
             Assert.Equal(new[] { "hat_m_none", "hat_m_001-001", "hat_m_002-001", "hat_m_003-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
+            Assert.Equal(4, Shown().Length);
             Pick(AvatarCustomizationType.Hair, "hair_m_002-001");
-            profile.SaveCustomizations();
-            Engine.RunFrames(10);
-            Assert.Equal(("hat_m_001-001", "hair_m_002-001"), (Worn(AvatarCustomizationType.Hat), Worn(AvatarCustomizationType.Hair)));
+            Assert.Equal(3, Shown().Length);
 
-            // A priced hat: the first tap previews it, the second asks; purchase buys it for its soft price and wears it.
+            // A priced item: the first tap previews it, the second asks; purchase buys it for its soft price and wears it.
             var popup = RainierManager.instance.genericModalPopup;
             long soft = server.Currencies[CurrencyType.Soft];
-            profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_002-001"));
+            SceneBuilding.Click(Shown()[Pick(AvatarCustomizationType.Hat, "hat_m_002-001")].mBtn);
             Assert.True(profile._purchaseConfirmIsOpen);
             SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => Worn(AvatarCustomizationType.Hat) == "hat_m_002-001", 300));
             Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["hat_m_002-001"]));
             // One priced in hard currency, which the player lacks: refused, nothing charged or granted.
-            profile.SelectItemByID(Pick(AvatarCustomizationType.Hat, "hat_m_003-001"));
+            SceneBuilding.Click(Shown()[Pick(AvatarCustomizationType.Hat, "hat_m_003-001")].mBtn);
             SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             Assert.False(server.OwnedOutfitItems.ContainsKey("hat_m_003-001"));
             // The purchase's pending popup, opened over another overlay and closed, logged no error.
             Assert.Empty(errors);
+            SceneBuilding.CloseOverlays();
+            // The top category shows its one top; leaving the profile saves the outfit picked.
+            SceneBuilding.Click(profile.GetComponentsInChildren<AvatarCustomizationGridItem>().Single(c => c.name == "Torso").GetComponent<UnityEngine.UI.Button>());
+            Assert.Single(Shown());
+            SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == hub.deckSelectController).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.deckSelectController && !hub.navBusy, 120));
+            Assert.Equal(("hat_m_002-001", "hair_m_002-001"), (Worn(AvatarCustomizationType.Hat), Worn(AvatarCustomizationType.Hair)));
+            SceneBuilding.Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(n => n.navDestination == screen).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == screen && !hub.navBusy, 120));
 
             SceneBuilding.Click(screen.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Female"));
             Engine.RunFrames(30);

@@ -183,7 +183,9 @@ namespace Player
             // (the currency page is also the shop overlay's page) and the product overlay's item slot.
             { "MainMenuController.shopScreenController", "Prefabs/ShopScreen" },
             { "OverlayManager.productOverlay", "Prefabs/ShopProductOverlay" },
+            { "ShopBuilder.featuredSubScreenTemplate", "Prefabs/ShopFeaturedPage" },
             { "ShopBuilder.bundleSubScreenTemplate", "Prefabs/ShopBundlesPage" },
+            { "ShopBuilder.expansionsSubScreenTemplate", "Prefabs/ShopExpansionsPage" },
             { "ShopBuilder.currencySubScreenTemplate", "Prefabs/ShopCurrencyPage" },
             { "ShopBuilder.codeCardRedemptionScreenTemplate", "Prefabs/ShopCodeCardPage" },
             { "ShopPageOverlay.shopPage", "Prefabs/ShopCurrencyPage" },
@@ -215,6 +217,7 @@ namespace Player
         {
             ("Prefabs/ShopProduct", "", typeof(ShopProductController), nameof(ShopProductController.OnClick)),
             ("Prefabs/ShopBundlesPage", "Scroll/Content/ViewAll", typeof(ShopPageBundlesScreen), nameof(ShopPageBundlesScreen.OnClickViewAll)),
+            ("Prefabs/ShopExpansionsPage", "Templates/Expansion/Select", typeof(ExpansionSelection), nameof(ExpansionSelection.SelectExpansion)),
             ("Prefabs/ShopProductOverlay", "Purchase", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickPurchase)),
             ("Prefabs/ShopProductOverlay", "BoosterOdds", typeof(ShopProductOverlay), nameof(ShopProductOverlay.OnClickBoosterOdds)),
             ("Prefabs/ShopProductOverlay", "Close", typeof(ShopProductOverlay), nameof(ShopProductOverlay.Deactivate)),
@@ -264,6 +267,9 @@ namespace Player
             { "FilterSettingsPage.filterGroupPrefab", typeof(ExpandableFilterGroupParts) },
             // The shop overlay shows the currency page.
             { "ShopPageOverlay.shopPage", typeof(ShopPageCurrencyScreen) },
+            // The shop's expansion menu is the landscape page's, opened by its animator: the draggable drawer is the portrait page's.
+            { "ShopPageExpansionsScreen.expansionDrawer", null },
+            { "ExpansionMenuController.drawer", null },
             // The deck list's draggable drawer is the portrait screen's; the landscape deck panel stands beside the list.
             { "HUBDeckSelectController.draggableDrawer", null },
             // The swiped category tab bar is the portrait deck editor's; the landscape editor has its category selector's tabs.

@@ -75,6 +75,46 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
+        // Job 23, from a manifest the server serves with a featured page first and an expansion page last: the featured page
+        // shows the products of its featured and specials collections (its empty challenge pass collection stays hidden),
+        // and the expansion tab switches to the expansion's page with its booster and the expansion in its selection list.
+        [Fact]
+        public void FeaturedAndExpansionPagesShowTheirProducts()
+        {
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            JObject Key(string key, string content) => new JObject { ["keyName"] = key, ["content"] = JObject.Parse(content) };
+            JObject Offered(params string[] ids) => new JObject { ["products"] = new JArray(ids.Select(id => new JObject { ["itemSetId"] = id, ["gridCellWidth"] = 1 })) };
+            void Page(string name, string pageData, params (string key, string[] ids)[] collections) => File.WriteAllText(Path.Combine(folder, name + "_0.0.json"),
+                new JObject { ["values"] = new JArray(collections.Select(c => new JObject { ["keyName"] = c.key, ["content"] = Offered(c.ids) }).Prepend(Key("pageData", pageData))) }.ToString());
+            Page("shop-page-featured", "{ typeKey: 'featured', titleLocId: 'shop_featured', color: 'FFFFFFFF', collections: [ { keyName: 'pass' }, { keyName: 'featured' }, { keyName: 'specials' } ] }",
+                ("pass", new string[0]), ("featured", new[] { "bundle_st1_double" }), ("specials", new[] { "coins_500" }));
+            Page("shop-page-expansion", "{ typeKey: 'expansion', titleLocId: 'shop_expansions', color: 'FFFFFFFF', setId: 'st1', seriesId: 32, maxCards: 6, collections: [ { keyName: 'decks' }, { keyName: 'boosters' } ] }",
+                ("decks", new string[0]), ("boosters", new[] { "st1_booster" }));
+            var manifest = JObject.Parse(File.ReadAllText(Path.Combine(folder, "shop-pages-manifest_0.0.json")));
+            var pages = (JArray)manifest["values"][0]["content"]["pageIds"];
+            pages.Insert(0, new JObject { ["pageName"] = "shop-page-featured", ["pageVersion"] = "0.0" });
+            pages.Add(new JObject { ["pageName"] = "shop-page-expansion", ["pageVersion"] = "0.0" });
+            File.WriteAllText(Path.Combine(folder, "shop-pages-manifest_0.0.json"), manifest.ToString());
+            LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+
+            var shop = OpenShop();
+            var tabs = shop.GetComponentsInChildren<PageDragTab>();
+            Assert.Equal(new[] { "shop_featured", "shop_bundles", "shop_currency", "shop_redeem_codes", "shop_expansions" }, tabs.Select(t => t.GetLocTextID()));
+            Assert.Equal(new[] { ("Featured", "bundle_st1_double"), ("Specials", "coins_500") },
+                Products(shop).Select(p => (p.GetComponentInParent<ShopProductCollection>().name, p.GetItemSetID())));
+
+            Click(tabs[4].toggle);
+            Assert.True(Engine.RunUntil(() => shop.builder.GetExpansionScreen() is ShopPageExpansionsScreen page && shop.builder.GetPageDragManager().GetCurrentScreen() == page.gameObject
+                && Products(page).Length == 1, 120));
+            var expansion = shop.builder.GetExpansionScreen();
+            Assert.Equal(("Boosters", "st1_booster"), (Products(expansion).Single().GetComponentInParent<ShopProductCollection>().name, Products(expansion).Single().GetItemSetID()));
+            Assert.Equal("st1", expansion.transform.Find("Menu/List/SV").GetComponentInChildren<ExpansionSelection>().expansionId);
+            Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        }
+
         // Job 24: a product opened from the shop lists its items (two boosters in one slot); bought for its coin price, the
         // server takes the coins and holds the boosters, and the granting overlay shows what was bought until its collect-all
         // and summary are clicked, which bring the hub's top bar back. Job 25: a product

@@ -115,6 +115,15 @@ namespace Player
                 }
                 SetField(info, "optionalSidebarElements", optional);
             }
+            // Each sidebar's clock runs in its own player's turns (the local player's, the opponent's).
+            foreach (var sidebar in root.GetComponentsInChildren<BIO_HUD_MatchInfoSidebar>(true))
+            {
+                SetField(sidebar.Local.PlayerClock, "whichPlayer", MatchManager.MatchState.LocalTurn);
+                SetField(sidebar.Oppo.PlayerClock, "whichPlayer", MatchManager.MatchState.OpponentTurn);
+            }
+            // A message bar's text is localized where it shows: its localized text sits on its text.
+            foreach (var bar in root.GetComponentsInChildren<CentralMessageBar>(true))
+                SetField(bar, "messageLocText", GetField<TMPro.TextMeshProUGUI>(bar, "messageText").gameObject.AddComponent<LANNOLIX.Localization.LocText>());
             // The stack overlay's card carousel holds its cards in carousel slots that move them.
             foreach (var view in root.GetComponentsInChildren<StackCardOverlayCustomView_H>(true))
             {

@@ -235,6 +235,54 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.OpponentTurn, 4000, 0.05f));
         }
 
+        // Job 43: the setup's banner asks for the active creature, with no done button (the setup can't end yet), and its
+        // starter timer places a creature when the player's move time runs out; the banner then offers done, whose click ends
+        // the setup (one EndTurn) and closes it.
+        [Fact]
+        public void SetupBannersAskForTheStarterThenTheirDoneButtonEndsTheSetup()
+        {
+            MatchInScene();
+            var info = NetworkMatchController.currentMatchInfo;
+            var bar = MatchManager.instance.MessageBarScreenSpace;
+            var done = bar.DoneButtonTransform.GetComponent<Button>();
+            int endTurns = 0;
+            MatchService.receiveMatchOperationResult += (id, r, m) => endTurns += r.playerOperation.operationType == "EndTurn" ? 1 : 0;
+            Assert.Equal("battle_setup_place_active", bar.CurrText);
+            Assert.False(done.gameObject.activeSelf);
+
+            float start = Time.time;
+            Assert.True(Engine.RunUntil(() => done.IsActive() && done.IsInteractable(), 4000, 0.05f));
+            Assert.InRange(Time.time - start, 85f, 100f);
+            Assert.NotNull(info.GetBoardState().p1Active);
+            Assert.Equal("battle_setup_place_bench", bar.CurrText);
+            Click(done);
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState != MatchManager.MatchState.Setup, 4000, 0.05f));
+            Assert.Equal(1, endTurns);
+            Assert.False(done.gameObject.activeSelf);
+        }
+
+        // Job 49: in the player's turn the player's match clock (from the 25 minutes of the player's default settings) runs
+        // down; the opponent's stands.
+        [Fact]
+        public void ThePlayersClockRunsDownInTheirTurn()
+        {
+            MatchInScene();
+            var info = NetworkMatchController.currentMatchInfo;
+            var sidebar = MatchManager.instance.MatchInfoSidebar;
+            var starter = info.GetBoardState().p1Hand.First(c => MatchManager.instance.GetCard(c.entityID).cardInfo.placeableBoardPos.Count > 0);
+            var active = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).active;
+            Assert.True(((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(active))[0].OnReceiveDrop(MatchManager.instance.GetCard(starter.entityID)));
+            Assert.True(Engine.RunUntil(() => info.GetBoardState().p1Active != null && !MatchNetworkParser.PerformingAnimations(), 400, 0.05f));
+            Click(sidebar.EndTurnButton.EndButtonTransform.GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+
+            var (mine, theirs) = (sidebar.Local.PlayerClock.RemainingTime, sidebar.Oppo.PlayerClock.RemainingTime);
+            Assert.InRange(mine.TotalSeconds, 1400, 1500);
+            Engine.RunFrames(100, 0.05f);
+            Assert.InRange((mine - sidebar.Local.PlayerClock.RemainingTime).TotalSeconds, 4.9, 5.1);
+            Assert.Equal(theirs, sidebar.Oppo.PlayerClock.RemainingTime);
+        }
+
         // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
         [Fact]
         public void DamageCounterShowsDamageWithImpactAndHealingWithout()

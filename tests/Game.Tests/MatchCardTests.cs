@@ -340,6 +340,82 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
+        // A card from the hand dropped on a zone's drop target, or on a card's own.
+        private static bool Drop(PlayerCardOwner target, CardEntity card) => (target is Card3D ? target.GetComponentInChildren<AttachCardDropTarget>()
+            : ((PlayerCardDropTarget[])typeof(PlayerCardOwner).GetField("myDropTargets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target))[0]).OnReceiveDrop(MatchManager.instance.GetCard(card.entityID));
+
+        private static void Settle(System.Func<bool> until) => Assert.True(Engine.RunUntil(() => until() && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
+
+        // A match from the hub's Play with a legal deck of Sparkfox, its evolution, an item trainer and Lightning energy (a
+        // shuffle that deals the player one of each), its Sparkfox dropped as the starter and the setup ended with the
+        // end-turn button, to the player's turn (what is given is done in the setup). Returns the player's side of the board.
+        private PlayerController FirstTurn(System.Action<PlayerController> inSetup = null)
+        {
+            var deck = StandInServer.LocalServer.Instance.Decks["starter-deck"].cards;
+            deck.Clear();
+            deck["st1_1"] = deck["st1_2"] = deck["st1_9"] = 4;
+            deck["st1_5"] = 48;
+            StandInServer.LocalServer.Instance.OwnedCards["st1_5"] = 48;
+            StandInServer.LocalServer.Instance.Matches.Random = new System.Random(11);
+            MatchInScene();
+            match = NetworkMatchController.currentMatchInfo;
+            var me = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL);
+            inSetup?.Invoke(me);
+            var starter = match.GetBoardState().p1Hand.First(c => c.cardSourceID == "st1_1");
+            Assert.True(Drop(me.active, starter));
+            Settle(() => match.GetBoardState().p1Active == starter);
+            Click(MatchManager.instance.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<UnityEngine.UI.Button>());
+            Settle(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn);
+            sent.Clear();
+            return me;
+        }
+
+        // Job 45: a trainer (an item) in the hand is refused by the pending card's drop target in the setup; in the player's
+        // turn it is dropped there, sent as its action's use, and goes through the pending spot to the discard (on the
+        // server's board and the scene's).
+        [Fact]
+        public void ATrainerDroppedOnThePendingSpotIsPlayedToTheDiscard()
+        {
+            CardEntity trainer = null;
+            var me = FirstTurn(side => Assert.False(Drop(side.pendingCard, trainer = match.GetBoardState().p1Hand.First(c => c.cardSourceID == "st1_9"))));
+            var moves = new List<(BoardPos, BoardPos)>();
+            MatchService.receiveMatchOperationResult += (id, r, m) => moves.AddRange(m.OfType<MoveCardsModification>().Where(x => x.actionOriginEntityID == trainer.entityID).SelectMany(x => x.moveCardDeltas).Select(d => (d.fromCardAddress.pos, d.toCardAddress.pos)));
+
+            Assert.True(Drop(me.pendingCard, trainer));
+            Settle(() => MatchManager.instance.GetCard(trainer.entityID).owner == me.discard);
+            Assert.Equal(new[] { $"UseCard@{trainer.entityID}#{CardInfo.Get(trainer.entityID).allPossibleUsable[0].actionGuid}" }, sent.Where(op => op.StartsWith("UseCard")));
+            Assert.Equal(new[] { (BoardPos.P1Hand, BoardPos.PENDING_LOCAL), (BoardPos.PENDING_LOCAL, BoardPos.P1Discard) }, moves);
+            Assert.Equal(BoardPos.P1Discard, trainer.currentPos);
+            Assert.DoesNotContain(me.hand.GetOwnedCards(), c => c.entityID == trainer.entityID);
+        }
+
+        // Job 47: the evolved creature's ability, usable in the player's turn, is taken from its card menu and shown as the
+        // creature's action; used, it is no longer usable this turn (its option off).
+        [Fact]
+        public void ACreaturesAbilityIsUsedFromItsMenuOnceATurn()
+        {
+            var me = FirstTurn();
+            var manager = MatchManager.instance;
+            var board = match.GetBoardState();
+            var evolution = board.p1Hand.First(c => c.cardSourceID == "st1_2");
+            var active = manager.GetCard(board.p1Active.entityID);
+            Assert.True(Drop(active, evolution));
+            Settle(() => board.p1Active == evolution && manager.GetCard(evolution.entityID).owner == me.active);
+            var card = manager.GetCard(evolution.entityID);
+            var menu = manager.attackOverlay;
+            var tap = new TouchInfo(Vector3.zero, null, false);
+            UnityEngine.UI.Button Ability() => menu.AbilityOptions.Single(o => o.gameObject.activeSelf).ButtonTransform.GetComponent<UnityEngine.UI.Button>();
+            void Tap() { Settle(() => !card.positioner.isAnimating); card.interactions.OnDown(tap); card.interactions.OnUp(tap); Assert.True(menu.isOpen && menu.currentCard == card); }
+
+            Tap();
+            Click(Ability());
+            var ability = CardInfo.Get(evolution.entityID).allPossibleUsable.Single(a => a.actionType == ActionType.ACTION_TYPE_ABILITY);
+            Settle(() => sent.Contains($"UseCard@{evolution.entityID}#{ability.actionGuid}") && card.IsInOwnerSlot());
+            Assert.Equal(" Charged Fur", manager.MessageBarScreenSpace.CurrText);
+            Tap();
+            Assert.False(Ability().interactable);
+        }
+
         private static UnityEngine.UI.Button GetCloseHitbox(AttackOverlay menu) =>
             ((GameObject)typeof(AttackOverlay).GetField("closeHitbox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).GetComponent<UnityEngine.UI.Button>();
 

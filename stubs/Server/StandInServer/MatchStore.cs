@@ -26,8 +26,11 @@ namespace StandInServer
     // The rules engine offers and applies only these moves: a basic creature from the hand to an empty active spot or a
     // bench with room; an energy or tool from the hand onto one's creature in play; an evolution onto the creature it
     // evolves from; an attack of the active creature whose cost its energy pays (its damage to the opposing active
-    // creature, a knock-out at its HP, the match won when the other side has no creature left); a retreat to the bench;
-    // the end of a turn (the next player draws). A move the rules do not allow changes nothing and is answered empty.
+    // creature, a knock-out at its HP, the match won when the other side has no creature left); a trainer (not a tool or
+    // stadium) played from the hand, which goes through the pending spot to the discard (its effect is not played); an
+    // ability of a creature in play, once a turn (marked used, no effect); a retreat to the bench; the end of a turn (the
+    // next player draws). A move the rules do not allow changes nothing and is answered empty. The setup's status shows
+    // the player's banners: place the active creature (the client's starter timer), then done (which ends the setup).
     public class MatchStore
     {
         public readonly Dictionary<string, MatchInfo> Lookup = new Dictionary<string, MatchInfo>();
@@ -74,6 +77,9 @@ namespace StandInServer
             match.matchDetails.gameMode = gameMode;
             match.scripted = gameplayType == nameof(GameplayType.PVE) && OfflineSetup.tutorial;
             match.botAutoplay = !match.scripted;
+            // The timers are the player's match settings (an offline match's are the ones the client set for it).
+            match.matchTimer = mySettings?.useMatchTimer ?? MatchService.useMatchTimer;
+            match.operationTimer = mySettings?.useOperationTimer ?? MatchService.useOperationTimer;
             var board = new MatchBoard();
             match.UpdateMatchBoard(board);
             AddDeck(match, deck, true);
@@ -130,7 +136,6 @@ namespace StandInServer
             match.matchStarted = true;
             match.matchState = MatchInfo.MatchState.Active;
             match.canEndTurn = true;
-            match.myPlayerInfo.timeActive = MatchService.useMatchTimer;
             var board = match.GetBoardState();
             var deal = Result(match, "Deal", null, null);
             bool mulligan = false;
@@ -170,6 +175,7 @@ namespace StandInServer
             {
                 deal.actionModifications.Add(new CreateUITriggerModification { uiTriggerDelta = { triggerKey = ClientTrigger.MULLIGAN_SHOW_HAND }, revealToP1 = true, revealToP2 = true });
             }
+            deal.actionModifications.Add(SetupStatus(0, "battle_setup_place_active"));
             SetTurn(match, 0);
             Recompute(match);
 
@@ -296,8 +302,19 @@ namespace StandInServer
                 var move = new MoveCardsModification { revealToP1 = true, revealToP2 = true, actionOriginEntityID = card.entityID, actionOriginBoardPos = card.currentPos };
                 MoveTo(match, move, card, pos);
                 result.actionModifications.Add(move);
+                // The player's active creature is set up: the banner now offers done.
+                if (player1 && match.turnPlayer == 0 && pos == BoardPos.P1FocusA)
+                {
+                    result.actionModifications.Add(SetupStatus(1, "battle_setup_place_bench"));
+                }
             }
             Send(match, result);
+        }
+
+        // The player's setup banner (SETUP_STATUS): its stage (-1 hides it, 0 shows it, 1 with its done button) and text id.
+        private static CreateUITriggerModification SetupStatus(int stage, string body)
+        {
+            return new CreateUITriggerModification { uiTriggerDelta = { triggerKey = ClientTrigger.SETUP_STATUS, value = stage, body = body }, revealToP1 = true };
         }
 
         // Energy and tools attach to one's creatures in play; an evolution onto the creature one stage below it of its line.
@@ -402,9 +419,37 @@ namespace StandInServer
                 : Enumerable.Empty<CardAction>();
         }
 
+        // A trainer's actions, played from the hand (a tool attaches, a stadium has its own spot).
+        private static IEnumerable<CardAction> TrainerActions(MatchInfo match, CardEntity card)
+        {
+            var record = Record(card);
+            bool played = record.category == "Trainer" && !record.formats.Contains("SplitTTrainerTool") && !record.formats.Contains("SplitTTrainerStadium");
+            return played && match.cardActions.TryGetValue(card.entityID, out var printed) ? printed : Enumerable.Empty<CardAction>();
+        }
+
+        // A creature's abilities not yet used this turn.
+        private static IEnumerable<CardAction> Abilities(MatchInfo match, CardEntity creature)
+        {
+            return match.cardActions.TryGetValue(creature.entityID, out var printed)
+                ? printed.Where(a => a.actionType == ActionType.ACTION_TYPE_ABILITY && !match.usedAbilities.Contains(a.actionGuid))
+                : Enumerable.Empty<CardAction>();
+        }
+
         private void DoUseCard(MatchInfo match, bool player1, string entityID, string actionGuid, string label)
         {
             var board = match.GetBoardState();
+            var trainer = Card(match, player1, entityID, HandOf(player1));
+            if (trainer != null && CanMove(match, player1) && TrainerActions(match, trainer).Any(a => a.actionGuid == actionGuid))
+            {
+                PlayTrainer(match, player1, trainer, actionGuid, label);
+                return;
+            }
+            var user = InPlay(board, player1).FirstOrDefault(c => c.entityID == entityID);
+            if (user != null && CanMove(match, player1) && Abilities(match, user).Any(a => a.actionGuid == actionGuid))
+            {
+                UseAbility(match, user, actionGuid, label);
+                return;
+            }
             var attacker = Active(board, player1);
             var result = Result(match, label, entityID, actionGuid);
             var attack = attacker != null && attacker.entityID == entityID ? PaidAttacks(match, attacker).FirstOrDefault(a => a.actionGuid == actionGuid) : null;
@@ -425,6 +470,31 @@ namespace StandInServer
             {
                 AskPromotion(match, !player1, "promote");
             }
+        }
+
+        // The trainer goes from the hand to its side's pending spot, then to the discard.
+        private void PlayTrainer(MatchInfo match, bool player1, CardEntity trainer, string actionGuid, string label)
+        {
+            var result = Result(match, label, trainer.entityID, actionGuid);
+            var hand = trainer.currentPos;
+            foreach (var pos in new[] { player1 ? BoardPos.PENDING_LOCAL : BoardPos.PENDING_OPPONENT, player1 ? BoardPos.P1Discard : BoardPos.P2Discard })
+            {
+                var move = new MoveCardsModification { revealToP1 = true, revealToP2 = true, actionGUID = actionGuid, actionOriginEntityID = trainer.entityID, actionOriginBoardPos = hand };
+                MoveTo(match, move, trainer, pos);
+                result.actionModifications.Add(move);
+            }
+            Reindex(match.GetBoardState().GetMatchEntities(hand).OfType<CardEntity>().ToList());
+            Send(match, result);
+        }
+
+        // The ability is marked used for the turn: a trigger of the creature's action, which the client shows as the
+        // creature's action.
+        private void UseAbility(MatchInfo match, CardEntity user, string actionGuid, string label)
+        {
+            match.usedAbilities.Add(actionGuid);
+            var result = Result(match, label, user.entityID, actionGuid);
+            result.actionModifications.Add(new CreateTriggerModification { actionGUID = actionGuid, actionOriginEntityID = user.entityID, actionOriginBoardPos = user.currentPos, actionOriginIndex = user.index });
+            Send(match, result);
         }
 
         // A knocked-out creature goes to its owner's discard with its cards. With no creature left its owner loses; with a
@@ -558,6 +628,7 @@ namespace StandInServer
                 {
                     // A scripted tutorial goes first as its board says.
                     match.firstPlayer = match.scripted ? (OfflineSetup.goFirst ? 1 : 2) : match.firstPlayer;
+                    result.actionModifications.Add(SetupStatus(-1, ""));
                     Send(match, result);
                     BotSetup(match);
                     RevealSetup(match);
@@ -596,6 +667,7 @@ namespace StandInServer
             SetTurn(match, side);
             match.canEndTurn = player1;
             match.endTurnRequested = false;
+            match.usedAbilities.Clear();
             var result = Result(match, "StartTurn", null, null);
             result.actionModifications.Add(TurnModification(side));
             var top = (player1 ? board.p1Deck : board.p2Deck).FirstOrDefault();
@@ -691,9 +763,17 @@ namespace StandInServer
                 if (!setup)
                 {
                     offers.attachable.AddRange(AttachTargets(match, true, card).Select(c => c.entityID));
+                    offers.usable.AddRange(TrainerActions(match, card));
                 }
             }
             var active = board.p1Active;
+            if (!setup)
+            {
+                foreach (var creature in InPlay(board, true))
+                {
+                    match.OffersFor(creature.entityID).usable.AddRange(Abilities(match, creature));
+                }
+            }
             if (!setup && active != null)
             {
                 match.OffersFor(active.entityID).usable.AddRange(PaidAttacks(match, active));
@@ -725,11 +805,21 @@ namespace StandInServer
         // The time the player has for a move on its turn (and in the setup turn), when the match runs the operation timer.
         private const float OperationTime = 90f;
 
+        // The match clock runs for the side whose turn it is (the player's in the setup); a side's turn time comes off its
+        // match time as the turn passes.
         private static void SetTurn(MatchInfo match, int side)
         {
             var board = match.GetBoardState();
             match.turnPlayer = side;
-            match.myPlayerInfo.operationRemainingTime = MatchService.useOperationTimer && side != 2 ? OperationTime : 0f;
+            match.myPlayerInfo.operationRemainingTime = match.operationTimer && side != 2 ? OperationTime : 0f;
+            float now = UnityEngine.Time.unscaledTime;
+            foreach (var info in new[] { match.myPlayerInfo, match.opPlayerInfo }.Where(p => p.timeActive))
+            {
+                info.matchRemainingTime = Math.Max(0f, info.matchRemainingTime - (now - match.clockStarted));
+            }
+            match.clockStarted = now;
+            match.myPlayerInfo.timeActive = match.matchTimer && side != 2;
+            match.opPlayerInfo.timeActive = match.matchTimer && side == 2;
             board.boardEntity.SetMetaData(MetaDataKey.TurnPlayer, side);
             board.boardEntity.SetMetaData(MetaDataKey.currentTurnPlayerIndex, side);
             board.boardEntity.SetMetaData(MetaDataKey.TurnPhase, side == 0 ? 0 : 1);

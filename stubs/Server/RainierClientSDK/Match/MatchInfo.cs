@@ -65,6 +65,12 @@ namespace RainierClientSDK
         internal readonly Dictionary<string, List<CardAction>> cardActions = new Dictionary<string, List<CardAction>>();
         internal readonly Dictionary<string, CardOffers> offers = new Dictionary<string, CardOffers>();
         internal PlayerSelection pendingSelection;
+        // The match's timers, as the match was set up (the player's settings, or an offline match's own); when the running
+        // clock last started; the abilities used this turn.
+        internal bool matchTimer;
+        internal bool operationTimer;
+        internal float clockStarted;
+        internal readonly HashSet<string> usedAbilities = new HashSet<string>();
         public readonly List<PlayerSelection> answeredSelections = new List<PlayerSelection>();
 
         internal CardOffers OffersFor(string entityID)

@@ -9,7 +9,9 @@ namespace RainierClientSDK
 {
     public static class MatchService
     {
-        public static bool useMatchTimer;
+        // The match settings, as the player's settings have them until the client sets them: a 25-minute match clock, the
+        // action timer and auto-select on.
+        public static bool useMatchTimer = true;
         public static float matchTime = 1500f;
         public static bool useAutoSelect = true;
         public static bool useOperationTimer = true;

@@ -91,8 +91,10 @@ namespace Player
 
         /// <summary>
         /// The friends tab's rows hold their friend buttons (the cell prefab, its parts filled as the scene's are); the tab's add
-        /// button opens the add-friend overlay, which the hub holds among its overlays: its name field and its send button,
-        /// reaching the friends service through the tab's service provider.
+        /// button opens the add-friend overlay, which the hub holds among its overlays (shown and hidden by the canvas group's
+        /// controller): its name field and its send button, reaching the friends service through the tab's service provider;
+        /// a request's answer shows in its answer text while its answer clip plays, whose event at its end tells the overlay
+        /// (which then closes after a sent request, else takes a new name); its close button closes it.
         /// </summary>
         private static void BuildFriendsScreens(MainMenuController menu, List<MonoBehaviour> scene)
         {
@@ -113,6 +115,17 @@ namespace Player
             UnityEventTools.AddPersistentListener(send.onClick, addFriend.AddFriend);
             SetField(addFriend, "sendRequestButton", send);
             SetField(addFriend, "serviceReferenceProvider", Field(friends, "serviceReferenceProvider"));
+            overlay.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+            var answer = Part<TMPro.TextMeshProUGUI>(overlay.transform, "Answer").gameObject.AddComponent<LANNOLIX.Localization.LocText>();
+            var clip = overlay.AddComponent<Animation>();
+            clip.AddClip(new AnimationClip { name = "RequestAnswer", length = 1f, events = new[] { new AnimationEvent { functionName = nameof(addFriend.OnRequestAnimationComplete) } } }, "RequestAnswer");
+            foreach (var answered in new[] { addFriend.OnAddFriendSuccess, addFriend.OnAddFriendFail })
+            {
+                UnityEventTools.AddPersistentListener(answered, answer.SetTextByID);
+                answered.AddListener(_ => clip.Play("RequestAnswer"));
+            }
+            UnityEventTools.AddPersistentListener(addFriend.OnClose, addFriend.Deactivate);
+            UnityEventTools.AddPersistentListener(Part<Button>(overlay.transform, "Close").onClick, addFriend.Close);
             overlay.SetActive(true);
             UnityEventTools.AddPersistentListener(friends.OnOpenAddFriend, addFriend.Activate);
             UnityEventTools.AddPersistentListener(Part<Button>(friends.transform, "AddFriendButton").onClick, friends.OpenAddFriendOverlay);

@@ -84,7 +84,8 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => m_Parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => m_Parameters[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => m_Parameters.TryGetValue(id, out var v) && v is bool b && b;
+        // An Animator playing a controller resets on disable, as the engine's does: while its object is off it answers no set value.
+        public bool GetBool(int id) => (m_Controller == null || isActiveAndEnabled) && m_Parameters.TryGetValue(id, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => m_Parameters[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => m_Parameters[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));

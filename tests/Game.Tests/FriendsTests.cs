@@ -15,8 +15,9 @@ namespace Game.Tests
     {
         // Job 40, from the hub of a returning player with two friends and a pending request on the server, by clicks: the
         // social screen opened, the friends tab lists the request, then the online friend, then the offline one; its add
-        // button opens the add-friend overlay, where an existing friend's name is refused and another name is sent to the
-        // server as a request.
+        // button opens the add-friend overlay (hidden until then), where each typed name's answer shows while its clip plays,
+        // then the name can be typed again: an existing friend's name is refused, a name the server knows no player by is
+        // refused by the server, and a known player's name is sent as a request, after which the overlay closes.
         [Fact]
         public void FriendsTabListsServerFriendsAndAddingByNameSendsARequest()
         {
@@ -27,6 +28,7 @@ namespace Game.Tests
             gary.online = true;
             server.Friends.Friends["gary"] = gary;
             server.Friends.ReceiveRequest("brock", "Brock");
+            server.Friends.Players["erika"] = "Erika";
             var hub = Hub();
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text + stack); };
@@ -38,20 +40,25 @@ namespace Game.Tests
                 .Select(c => c.GetComponentsInChildren<TextMeshProUGUI>(true).Single(t => t.name == "friendNameLoc").text);
             Assert.Equal(new[] { "Brock", "Gary", "Misty" }, names);
 
-            Click(friends.GetComponentsInChildren<Button>().Single(b => b.name == "AddFriendButton"));
-            var overlay = Object.FindObjectOfType<AddFriendOverlayScreenGroup>();
-            Assert.True(overlay.isActiveAndEnabled);
-            var results = new List<string>();
-            overlay.OnAddFriendSuccess.AddListener(results.Add);
-            overlay.OnAddFriendFail.AddListener(results.Add);
-            var input = overlay.GetComponentInChildren<TMP_InputField>();
-            var send = overlay.GetComponentsInChildren<Button>().Single(b => b.name == "Send");
-            input.text = "misty";
-            Click(send);
-            input.text = "Erika";
-            Click(send);
-            Engine.RunFrames(10);
-            Assert.Equal(new[] { "friend_add_friend_already_friends", "friend_add_friend_success" }, results);
+            var overlay = Object.FindObjectOfType<AddFriendOverlayScreenGroup>(true);
+            Assert.False(overlay.gameObject.activeInHierarchy);
+            var input = overlay.GetComponentInChildren<TMP_InputField>(true);
+            var answer = overlay.transform.Find("Answer").GetComponent<TMP_Text>();
+            foreach (var (typed, answered) in new[] { ("erika", "friend_add_friend_success"), ("Nobody", "friend_add_friend_fail"), ("misty", "friend_add_friend_already_friends") })
+            {
+                if (!overlay.gameObject.activeSelf) Click(friends.GetComponentsInChildren<Button>().Single(b => b.name == "AddFriendButton"));
+                Assert.True(overlay.isActiveAndEnabled && input.interactable);
+                foreach (char c in typed) input.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+                Click(overlay.GetComponentsInChildren<Button>().Single(b => b.name == "Send"));
+                Engine.RunFrames(10);
+                Assert.Equal(answered, answer.text);
+                Assert.False(input.interactable);
+                Engine.RunFrames(60);
+                Assert.Equal(typed == "erika", !overlay.gameObject.activeSelf && OverlayManager.instance.currentOverlay == null);
+            }
+            Assert.True(input.interactable);
+            Click(overlay.GetComponentsInChildren<Button>().Single(b => b.name == "Close"));
+            Assert.True(Engine.RunUntil(() => !overlay.gameObject.activeSelf && OverlayManager.instance.currentOverlay == null, 60));
             Assert.Equal(FriendRequestType.OUTBOUND, Assert.Single(server.Friends.Requests.Values, r => r.screenName == "Erika").requestType);
             Assert.Equal(2, server.Friends.Requests.Count);
             Assert.Empty(errors);

@@ -10,6 +10,9 @@ namespace StandInServer
         public readonly Dictionary<string, FriendInfo> Friends = new Dictionary<string, FriendInfo>();
         public readonly Dictionary<string, FriendInfo> Requests = new Dictionary<string, FriendInfo>();
         public readonly Dictionary<string, FriendInfo> Blocked = new Dictionary<string, FriendInfo>();
+        // The other players' accounts the server knows, by account id with their screen names (none on this machine but those
+        // a test adds): a friend request names one of them.
+        public readonly Dictionary<string, string> Players = new Dictionary<string, string>();
         public string AuthToken;
 
         public static FriendInfo NewInfo(string accountId, string screenName, FriendRequestType requestType)

@@ -102,13 +102,19 @@ namespace RainierClientSDK.source.Friend
             {
                 return Task.FromResult(false);
             }
-            string id = string.IsNullOrEmpty(accountId) ? "account-" + screenName : accountId;
             var s = store();
+            // A request by screen name goes to the known player of that name (the name's case aside); an unknown one is refused.
+            string id = string.IsNullOrEmpty(accountId) ? s.Players.FirstOrDefault(p => string.Equals(p.Value, screenName, StringComparison.OrdinalIgnoreCase)).Key : accountId;
+            if (id == null)
+            {
+                onError?.Invoke(new ErrorResponse(42070, "no player of that name"));
+                return Task.FromResult(false);
+            }
             if (s.Friends.ContainsKey(id) || s.Requests.ContainsKey(id))
             {
                 return Task.FromResult(false);
             }
-            s.Requests[id] = FriendStore.NewInfo(id, screenName ?? id, FriendRequestType.OUTBOUND);
+            s.Requests[id] = FriendStore.NewInfo(id, s.Players.TryGetValue(id, out var name) ? name : screenName ?? id, FriendRequestType.OUTBOUND);
             return Task.FromResult(true);
         }
 

@@ -130,6 +130,7 @@ namespace Player
             // The hub's Play button starts matchmaking, whose overlay's cancel leaves the queue, as the scene and prefab wire them.
             GetField<UnityEngine.UI.Button>(menu.rankedController, "playButton").onClick.AddListener(menu.rankedController.Play);
             if (overlays) WireClick(overlays.matchmakingOverlay, "Cancel", overlays.matchmakingOverlay.CancelMatchmaking);
+            if (overlays) WireGameModes(menu, overlays);
             BuildDeckScreens(menu, scene);
             WireDeckCustomization(menu, landscape);
             BuildFriendsScreens(menu, scene);
@@ -163,6 +164,39 @@ namespace Player
             SetField(menu.topController, "persistentNavButtons", buttons);
             // The play screen's social button, which the ranked controller presses to open the outfit editor, is the bar's social one.
             SetField(menu.rankedController, "socialButton", buttons.Single(b => b.navDestination == menu.profileScreenController).navButton);
+        }
+
+        /// <summary>
+        /// The play screen's game mode tabs, ranked and casual, in one tab group on its tab bar: a tab turned on changes the
+        /// gameplay type; the casual mode's info popup (shown and hidden by the canvas group's controller) closes with its close
+        /// button. The legacy settings page holds the debug match settings: the action timer and auto-select toggles, the match
+        /// timer toggles and the lobby code field, whose code the ranked controller's Play sends for a private match.
+        /// </summary>
+        private static void WireGameModes(MainMenuController menu, OverlayManager overlays)
+        {
+            var modes = GetField<HUBGameModeController>(menu.playScreenController, "gameModeController");
+            var bar = GetField<UnityEngine.UI.ScrollRect>(modes, "tabScrollRect").content;
+            var group = bar.gameObject.AddComponent<ImprovedToggleGroup>();
+            SetField(group, "toggleParent", bar);
+            foreach (var (type, change) in new (MatchLogic.GameplayType, UnityEngine.Events.UnityAction)[] { (MatchLogic.GameplayType.Ranked, modes.ChangeToRanked), (MatchLogic.GameplayType.Casual, modes.ChangeToCasual) })
+            {
+                var tab = GetField<HUBGameModeController.GameplayType2TabMap>(modes, "options")[type];
+                tab.transform.SetParent(bar, false);
+                tab.gameObject.SetActive(true);
+                tab.SetParentGroup(group);
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(tab.onToggleChangedEvent, change);
+            }
+            var popup = GetField<CasualModeInfoPopup>(modes, "casualModePopup");
+            popup.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(popup.transform, "Close").onClick, popup.Deactivate);
+
+            var debug = Part<DebugMatchToggleSettings>(GetField<OverlayScreenGroup>(overlays.overflowMenu, "_oldSettingsController").transform, "DebugMatchSettings");
+            foreach (var toggle in new[] { "actionTimerToggle", "autoSelectToggle", "minute2MatchTimer", "minute15MatchTimer", "minute25MatchTimer", "minuteNoneMatchTimer" })
+                SetField(debug, toggle, Part<UnityEngine.UI.Toggle>(debug.transform, toggle));
+            debug.lobbyField = Part<TMPro.TMP_InputField>(debug.transform, "LobbyCode");
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(debug.actionTimerToggle.onValueChanged, debug.ToggleActionTimerButton);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(debug.autoSelectToggle.onValueChanged, debug.ToggleAutoSelectButton);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(debug.lobbyField.onValueChanged, debug.UpdateLobbyCode);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using LANNOLIX.PTCS;
+using MatchLogic;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -10,16 +11,50 @@ namespace Game.Tests
     // Jobs 39-42: matchmaking and the legacy lobby front end.
     public class MatchmakingTests : EngineTest
     {
-        // Job 39: private-lobby matchmaking, at the lobby field's input filter LobbyCodeValidator (HUBRankedController.Play
-        // needs the hub scene's AvatarManager, OverlayManager and audio collection).
+        // Job 39, private lobby, by clicks and keys: a player who keeps the legacy settings on (a saved preference) types a
+        // lobby code into the settings page's match settings, which keep letters and digits, upper-cased; Play then queues
+        // with the code and the server pairs a private match.
         [Fact]
-        public void LobbyCodeInputKeepsLettersAndDigitsUpperCasedAndRejectsTheRest()
+        public void LobbyCodeTypedInTheSettingsQueuesAPrivateMatch()
         {
-            Assert.Equal("AZQ09", new string("aZq09".Select(c => LobbyCodeValidator.Validate("", 0, c)).ToArray()));
-            foreach (char c in new[] { '-', ' ', '_', 'é', 'ß', '{' })
-            {
-                Assert.Equal('\0', LobbyCodeValidator.Validate("AB", 2, c));
-            }
+            PlayerPrefs.SetInt("Rainier::HubOverflowMenuController.ShowLegacySettings", 1);
+            var hub = HubNewsRead();
+            var menu = OpenOverflowMenu();
+            Click(ButtonOf(menu, "Settings"));
+            Engine.RunFrames(20);
+            var page = OverlayManager.instance.currentOverlay;
+            var field = page.GetComponentInChildren<TMP_InputField>();
+            foreach (char c in "ab-1 2é") field.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+            Assert.Equal("AB12", field.text);
+            Click(ButtonOf(page, "Back"));
+            Click(ButtonOf(menu, "Close"));
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.currentOverlay == null, 60));
+
+            Click(PlayButton(hub));
+            var overlay = OverlayManager.instance.matchmakingOverlay;
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(overlay), 30));
+            Assert.Equal((GameplayType.Private, "AB12"), (NetworkMatchController.gameplayType, NetworkMatchController.lobbyCode));
+            Assert.True(Engine.RunUntil(() => StandInServer.LocalServer.Instance.Matches.Lookup.Count > 0, 600));
+            Assert.Equal("Private", StandInServer.LocalServer.Instance.Matches.Lookup.Values.Single().matchDetails.gameplayType);
+        }
+
+        // Job 39, casual, by clicks: the play screen's casual tab switches to casual play and, the first time, opens the
+        // casual info popup, which its close button closes; Play then queues a casual match.
+        [Fact]
+        public void CasualTabQueuesACasualMatchAfterItsPopupCloses()
+        {
+            var hub = HubNewsRead();
+            var modes = Object.FindObjectOfType<HUBGameModeController>();
+            Click(modes.GetComponentsInChildren<PageDragTab>().Single(t => t.name == "options_Casual").MyToggle);
+            Engine.RunFrames(30);
+            var popup = Assert.IsType<CasualModeInfoPopup>(OverlayManager.instance.currentOverlay);
+            Assert.Equal("casual_welcome_standard", popup.headerText.GetComponent<TMP_Text>().text);
+            Click(popup.transform.Find("Close").GetComponent<UnityEngine.UI.Button>());
+            Assert.True(Engine.RunUntil(() => OverlayManager.instance.currentOverlay == null && !popup.gameObject.activeSelf, 60));
+
+            Click(PlayButton(hub));
+            Assert.True(Engine.RunUntil(() => StandInServer.LocalServer.Instance.Matches.Lookup.Count > 0, 600));
+            Assert.Equal("Casual", StandInServer.LocalServer.Instance.Matches.Lookup.Values.Single().matchDetails.gameplayType);
         }
 
         // Job 42: the legacy name entry restores the saved name and server addresses, shows the address fields only for

@@ -159,6 +159,9 @@ namespace Player
             { "DialogueManager.portraitParts", "Prefabs/DialogueParts" },
             { "DialogueManager.landscapeParts", "Prefabs/DialogueParts" },
             { "ContentItemGrantingOverlay.boosterRewardTemplate", "Prefabs/BoosterReward" },
+            { "ContentItemGrantingOverlay.softCurrencyRewardTemplate", "Prefabs/CurrencyReward" },
+            { "ContentItemGrantingOverlay.hardCurrencyRewardTemplate", "Prefabs/CurrencyReward" },
+            { "ContentItemGrantingOverlay.traderCurrencyRewardTemplate", "Prefabs/CurrencyReward" },
             // The hub's own modal drawers, built as the generic one, and the match scene's reveal grid drawer.
             { "ConsentFlow.noMigrationConfirmation", "Prefabs/ModalDrawer" },
             { "HUBProfileController._modalDrawer", "Prefabs/ModalDrawer" },

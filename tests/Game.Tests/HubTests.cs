@@ -76,7 +76,8 @@ namespace Game.Tests
         // Job 21, from the hub of a returning player: the hub's invokers claim the match currency the server holds and
         // work its match experience through the shipped level table ("prestige-level-data", 100 per level from level 1):
         // 250 on a fresh player reaches level 3 with 50 over, the level-up overlay shows level 3, and the finalized claim
-        // has the server apply the level and grant its reward. The hub's start logs no error.
+        // has the server apply the level and grant its reward; the level's rewards screen then shows the reward's coins, and
+        // its Collect goes on to the granting overlay and the currency effect. The hub's start logs no error.
         [Fact]
         public void HubGrantsPendingCurrencyAndExperienceAndShowsTheLevelUp()
         {
@@ -85,16 +86,32 @@ namespace Game.Tests
             server.Prestige.PendingMatchExperience = 250;
             server.LevelRewardItemSets[3] = new List<string> { "level_3_reward" };
             server.ShopOfferings["level_3_reward"] = new RainierShopOffering { Entry = { currencies = { [CurrencyType.Soft] = 75 } } };
+            // The reward's item set as the client reads it: its coins.
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var sets = JObject.Parse(File.ReadAllText(Path.Combine(folder, "item-set-database_0.0.json")));
+            sets["values"][0]["content"]["level_3_reward"] = JObject.FromObject(new { itemSetId = "level_3_reward", itemSet = new[] { new { itemType = "SoftCurrency", clientId = "soft", amount = 75 } } });
+            File.WriteAllText(Path.Combine(folder, "item-set-database_0.0.json"), sets.ToString());
+            server.ConfigLoader = new LocalConfigLoader(folder, false);
             long soft = server.Currencies[CurrencyType.Soft];
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-            Hub();
+            var hub = HubNewsRead();
             var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
             bool shown = false;
             Assert.True(Engine.RunUntil(() => (shown |= levelUp.isActiveAndEnabled) && server.Prestige.PendingMatchExperience == 0, 600));
             Assert.Equal("level_x_achieved", levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
             Assert.Equal((0, 3, 50), (server.PendingMatchSoftCurrency, server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience));
             Assert.Equal(soft + 240 + 75, server.Currencies[CurrencyType.Soft]);
+            // Two currency effects: the granting overlay's as it closes, and the level-up's own.
+            var rewards = hub.overlays.rewardsOverlay;
+            Assert.True(Engine.RunUntil(() => rewards.activeCustomView is LevelUpCustomView && hub.overlays.currentOverlay == rewards.activeOverlay, 600));
+            Click(ButtonOf(rewards, "Generic/DefaultButton"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
+            CloseOverlays();
+            Assert.True(Engine.RunUntil(() => hub.globalObjects.currencyEffect.GetComponentsInChildren<MoveToWithCurveAnim>().Length == 2, 120));
             Assert.Empty(errors);
         }
 

@@ -15,7 +15,7 @@ namespace Player
         /// an entry's click selects its deck and its star reports the favourite; the format button switches the format; the
         /// search field filters the list; the create button's drawer offers a new deck and an import from the clipboard; the
         /// deck panel's buttons (edit, favourite, delete, rename, export, test) show. In the editor, the card stubs open the
-        /// add-card overlay (add and remove buttons), the collection drawer follows the editor's category selector and lists
+        /// add-card overlay (add, remove and close buttons), the collection drawer follows the editor's category selector and lists
         /// its cards in its grid, and the validity drawers show their rows.
         /// </summary>
         private static void BuildDeckScreens(MainMenuController menu, List<MonoBehaviour> scene)
@@ -87,6 +87,8 @@ namespace Player
                     part.gameObject.SetActive(true);
                     UnityEventTools.AddPersistentListener(part.onClick, action);
                 }
+            // The add-card overlay's close button closes it, as its prefab wires it.
+            if (addCard) UnityEventTools.AddPersistentListener(Part<Button>(addCard.transform, "Close").onClick, addCard.CloseAddCardOverlay);
         }
 
         /// <summary>

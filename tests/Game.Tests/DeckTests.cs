@@ -110,7 +110,7 @@ namespace Game.Tests
 
         // Job 32, by clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
         // adds a copy and its remove button removes it (the validity drawer listing the too-small deck's error); a card held
-        // four times in a full deck can't be added again.
+        // four times in a full deck can't be added again; the overlay's close button closes it, its input blocker with it.
         [Fact]
         public void EditorAddsAndRemovesCardsAndShowsValidity()
         {
@@ -129,7 +129,8 @@ namespace Game.Tests
             }
             Edit("fire");
             Assert.False(Add().interactable);
-            OverlayManager.instance.CloseOverlay();
+            CloseOverlays();
+            Assert.False(OverlayManager.instance.GetComponent<InvisibleUIRaycastTarget>().raycastTarget);
             Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());
             Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
 

@@ -109,11 +109,11 @@ namespace Player
                 SetField(display, "currencyText", Part<TMPro.TextMeshProUGUI>(display.transform, "Amount").gameObject.AddComponent<LANNOLIX.Localization.LocText>());
                 display.groupName = CurrencyDisplay.GROUP_NAME_MAIN_HUB;
             }
-            // The shop's currency overlay closes with its Close; the error and bundle list overlays with their own close buttons.
+            // The shop's currency overlay closes with its Close; the error, bundle list and drop rates overlays with their own close buttons.
             if (overlays)
             {
                 UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(overlays.shopOverlay.transform, "Close").onClick, overlays.shopOverlay.Close);
-                foreach (var overlay in new OverlayScreenGroup[] { overlays.errorOverlay, overlays.bundlesOverlay })
+                foreach (var overlay in new OverlayScreenGroup[] { overlays.errorOverlay, overlays.bundlesOverlay, overlays.boosterDropRatesOverlay })
                     UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(overlay.transform, "Close").onClick, overlay.Deactivate);
             }
             // The news overlay's page and close buttons call the overlay, as the scene wires them.

@@ -118,7 +118,7 @@ namespace Game.Tests
 
         // Job 28: the bundles page's "view all" lists every product of the page by release month, newest month first, one
         // month a row (those in view); a booster's item in its product overlay opens the booster's drop rates: one row for each of its six
-        // cards, the first three folding their small chances into the extra message.
+        // cards, the first three folding their small chances into the extra message; its close button closes it (and the product overlay under it).
         [Fact]
         public void ViewAllListsBundlesByMonthAndABoosterShowsItsDropRates()
         {
@@ -138,6 +138,8 @@ namespace Game.Tests
             var cardRows = rates.cardRowHolder.GetComponentsInChildren<DropRateCardRowController>();
             Assert.Equal(new[] { 1, 1, 1, 2, 2, 2 }, cardRows.Select(r => r.dropRateHolder.childCount));
             Assert.Equal(new[] { true, true, true, false, false, false }, cardRows.Select(r => r.additionalRarityMessage.activeSelf));
+            CloseOverlays();
+            Assert.Equal(0, rates.cardRowHolder.childCount);
             Assert.Empty(exceptions);
         }
 

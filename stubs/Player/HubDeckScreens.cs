@@ -87,8 +87,12 @@ namespace Player
                     part.gameObject.SetActive(true);
                     UnityEventTools.AddPersistentListener(part.onClick, action);
                 }
-            // The add-card overlay's close button closes it, as its prefab wires it.
-            if (addCard) UnityEventTools.AddPersistentListener(Part<Button>(addCard.transform, "Close").onClick, addCard.CloseAddCardOverlay);
+            // The add-card overlay's close button closes it, as its prefab wires it; it hides through the canvas group's controller.
+            if (addCard)
+            {
+                UnityEventTools.AddPersistentListener(Part<Button>(addCard.transform, "Close").onClick, addCard.CloseAddCardOverlay);
+                addCard.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+            }
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace Game.Tests
 
         // Job 32, by clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
         // adds a copy and its remove button removes it (the validity drawer listing the too-small deck's error); a card held
-        // four times in a full deck can't be added again; the overlay's close button closes it, its input blocker with it.
+        // four times in a full deck can't be added again; the overlay's close button hides it, its input blocker with it.
         [Fact]
         public void EditorAddsAndRemovesCardsAndShowsValidity()
         {
@@ -130,7 +130,7 @@ namespace Game.Tests
             Edit("fire");
             Assert.False(Add().interactable);
             CloseOverlays();
-            Assert.False(OverlayManager.instance.GetComponent<InvisibleUIRaycastTarget>().raycastTarget);
+            Assert.True(Engine.RunUntil(() => !overlay.isActiveAndEnabled && !OverlayManager.instance.GetComponent<InvisibleUIRaycastTarget>().raycastTarget, 60));
             Click(hub.globalObjects.navBar.backBtnHolder.GetComponentInChildren<Button>());
             Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
 

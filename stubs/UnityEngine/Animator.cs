@@ -40,6 +40,8 @@ namespace UnityEngine
         [NonSerialized] RuntimeAnimatorController.State m_Pending;
         [NonSerialized] float m_Time;
         [NonSerialized] float m_PendingTime;
+        [NonSerialized] bool m_Live;
+        [NonSerialized] int m_Binds;
 
         public Animator() { s_Running.Add(this); }
 
@@ -57,11 +59,22 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Switched off, an Animator playing a controller resets, as the engine's does: its parameters and state go back
+        /// to the controller's defaults (while off it answers none that was set).</summary>
+        internal void Refresh()
+        {
+            bool live = isActiveAndEnabled;
+            if (m_Live && !live && m_Controller != null) { m_Bound = null; Bind(); }
+            m_Live = live;
+        }
+
         void Bind()
         {
             if (ReferenceEquals(m_Bound, m_Controller)) return;
             m_Bound = m_Controller;
+            m_Binds++;
             m_Current = m_Pending = null;
+            m_Time = 0f;
             m_Behaviours.Clear();
             if (m_Controller == null) return;
             foreach (var p in m_Controller.parameters)
@@ -128,13 +141,15 @@ namespace UnityEngine
         {
             if (m_Controller == null)
                 return new AnimatorStateInfo { m_Hash = m_States.TryGetValue(layerIndex, out var h) ? h : 0, m_Length = 0f, m_NormalizedTime = 1f };
-            if (m_Current == null) return default;
+            // An enabled Animator is in its controller's default state from the start, before the update that enters it.
+            var current = m_Current ?? (isActiveAndEnabled ? m_Controller.Find(StringToHash(m_Controller.defaultState)) : null);
+            if (current == null) return default;
             return new AnimatorStateInfo
             {
-                m_Hash = StringToHash(m_Current.name),
-                m_FullHash = StringToHash("Base Layer." + m_Current.name),
-                m_Length = m_Current.length,
-                m_NormalizedTime = m_Current.length > 0f ? m_Time / m_Current.length : (m_Time > 0f ? 1f : 0f)
+                m_Hash = StringToHash(current.name),
+                m_FullHash = StringToHash("Base Layer." + current.name),
+                m_Length = current.length,
+                m_NormalizedTime = current.length > 0f ? m_Time / current.length : (m_Time > 0f ? 1f : 0f)
             };
         }
 
@@ -186,19 +201,19 @@ namespace UnityEngine
 
         void Switch(RuntimeAnimatorController.State target, float time)
         {
-            var controller = m_Controller;
+            int binds = m_Binds;
             if (m_Current != null)
             {
                 var exitInfo = GetCurrentAnimatorStateInfo(0);
                 foreach (var b in m_Behaviours[m_Current.name]) Send(() => b.OnStateExit(this, exitInfo, 0), b);
-                if (!ReferenceEquals(m_Bound, controller)) return;
+                if (binds != m_Binds) return;
             }
             m_Current = target;
             m_Time = time;
             var info = GetCurrentAnimatorStateInfo(0);
             foreach (var b in m_Behaviours[target.name])
             {
-                if (m_Current != target || !ReferenceEquals(m_Bound, controller)) return;
+                if (m_Current != target || binds != m_Binds) return;
                 Send(() => b.OnStateEnter(this, info, 0), b);
             }
         }

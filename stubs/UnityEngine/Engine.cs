@@ -198,6 +198,7 @@ namespace UnityEngine
 
         internal static void RefreshComponent(Component c)
         {
+            if (c is Animator animator) animator.Refresh();
             if (!(c is MonoBehaviour mb) || mb.m_Destroyed || mb.m_GameObject == null) return;
             bool goActive = mb.m_GameObject.activeInHierarchy;
             if (goActive && !mb.m_Awoken)

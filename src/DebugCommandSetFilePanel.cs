@@ -1,13 +1,13 @@
 public class DebugCommandSetFilePanel : DebugCommandSetDisplayPanel
 {
     /// <summary>
-    /// Null until a file is loaded; GetDisplayedCommandList would throw if asked before then.
+    /// Null until a file is loaded; until then no command is listed.
     /// </summary>
     private DebugCommandSet lo;
 
     protected override System.Collections.Generic.IReadOnlyList<string> GetDisplayedCommandList()
     {
-        return lo.Commands;
+        return lo?.Commands ?? System.Array.Empty<string>();
     }
 
     protected override DebugCommandSet GetCommandSetForModification()

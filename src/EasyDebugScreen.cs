@@ -89,6 +89,7 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
 
         public void SetAsActiveDirectory()
         {
+            parentScreen.ChangeDirectory(this);
         }
 
         public override string GetDescription()
@@ -279,7 +280,10 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
 
     public void GoBack()
     {
-        
+        if (activeDirectory.ParentDir != null)
+        {
+            ChangeDirectory(activeDirectory.ParentDir);
+        }
     }
 
     protected override void Initialize_Custom(DebugLayover parentLayover, DebugUiElementPool uiPool, DebugLayoverUiGroup parentGroup)
@@ -311,6 +315,8 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
     protected override void Refresh_Custom()
     {
         base.Refresh_Custom();
+        // Shows the active directory's subdirectories and entries again.
+        ChangeDirectory(activeDirectory);
     }
 
     [System.Diagnostics.Conditional("ENABLE_DEBUG")]

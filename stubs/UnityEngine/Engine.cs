@@ -37,6 +37,7 @@ namespace UnityEngine
         static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Input.BeginFrame();
             SceneManager.ProcessPending();
             foreach (var mb in s_Behaviours.ToArray())
             {
@@ -104,6 +105,7 @@ namespace UnityEngine
             Screen.width = 1920;
             Screen.height = 1080;
             Time.ResetTime();
+            Input.ResetState();
             PlayerPrefs.ResetCache();
             Resources.ClearCache();
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Player;
 
@@ -14,53 +15,86 @@ namespace Game.Tests
     {
 
         // Job 67 (and job 4's environment switch): in the development build the DebugManager creates its layover from
-        // the prefab and registers its commands as the start initializes it. The layover starts hidden and opens; its
-        // console answers typed commands (the built-in ones, the manager's, an unknown one), and an environment command
-        // switches the server environment and restarts the game.
+        // the prefab and registers its commands as the start initializes it. The layover starts hidden; the backquote key
+        // opens it on its directories, a directory's button shows its commands and Back returns. Its console tab runs
+        // commands typed and submitted with Enter (a built-in one; an environment the version info does not list is not
+        // found; the local environment's switch restarts the game).
         [Fact]
-        public void StartCreatesTheLayoverWhoseConsoleRunsCommandsAndSwitchesTheEnvironment()
+        public void TheKeyOpensTheLayoverWhoseConsoleRunsTypedCommandsOnEnter()
         {
-            var versions = LANNOLIX.Build.GameVersionInfo.instance;
-            versions.serverEnvs.Add(new LANNOLIX.Build.ServerEnv { envName = "STAGE", apiPath = "http://localhost:8081/" });
-            try
-            {
-                SceneContent.StartGame();
-                Assert.True(Engine.RunUntil(() => DebugManager.instance && DebugManager.instance.isInitialized, 600));
-                Engine.Step();
-                var first = GameManager.instance;
-                var layover = DebugLayover.instance;
-                Assert.NotNull(layover);
-                Assert.False(layover.IsOpen);
+            SceneContent.StartGame();
+            Assert.True(Engine.RunUntil(() => DebugManager.instance && DebugManager.instance.isInitialized, 600));
+            Engine.Step();
+            var first = GameManager.instance;
+            var layover = DebugLayover.instance;
+            Assert.False(layover.IsOpen);
 
-                layover.Toggle();
-                Assert.True(layover.IsOpen && layover.EasyDebug.IsVisible);
-                var console = layover.DebugConsole;
-                var input = console.GetComponentInChildren<TMPro.TMP_InputField>(true);
-                foreach (var command in new[] { "ListCommands ShowParamInfo=false", "PrintHierarchy PrintCommands=false", "Nope" })
-                {
-                    input.text = command;
-                    console.SubmitConsoleInput();
-                }
-                var lines = console.consoleTMP.text.Split('\n').Select(l => l.Replace("<color=white>LOG: </color>", "")).ToList();
-                int listed = lines.IndexOf("Running: ListCommands ShowParamInfo=false");
-                Assert.Equal(new[] { "ListCommands", "ListVars", "Set", "RunLegacyCommand", "Clear", "PrintHierarchy", "SetVar",
-                    "PrintResolution", "SwitchEnv_LOCAL", "SwitchEnv_STAGE", "PrintSpecs", "PrintMetrics", "ReloadScene" }, lines.Skip(listed + 1).Take(13));
-                int hierarchy = lines.IndexOf("Running: PrintHierarchy PrintCommands=false");
-                Assert.Equal(new[] { "Root", "    Settings", "    Environment", "    Performance", "    SceneUtils" }, lines.Skip(hierarchy + 1).Take(5));
-                Assert.Equal(2, lines.Count(l => l == "Command completed with result: SUCCESS"));
-                Assert.Contains("<color=red>ERROR: </color>Command completed with result: FAILURE_COMMAND_NOT_FOUND", lines);
-                Assert.Equal("", input.text);
+            SceneBuilding.Key(KeyCode.BackQuote);
+            Assert.True(layover.IsOpen && layover.EasyDebug.IsVisible);
+            string[] Shown() => layover.EasyDebug.GetComponentsInChildren<DebugLayoverUiElement>().Select(e => e.DisplayName).ToArray();
+            Assert.Equal(new[] { "Settings", "Environment", "Performance", "SceneUtils" }, Shown());
+            SceneBuilding.Click(layover.EasyDebug.GetComponentsInChildren<DebugLayoverDirectoryButton>()[1].GetComponent<Button>());
+            Assert.Equal(new[] { "SwitchEnv_LOCAL" }, Shown());
+            SceneBuilding.Click(layover.EasyDebug.transform.Find("Canvas/Back").GetComponent<Button>());
+            Assert.Equal(4, Shown().Length);
 
-                input.text = "SwitchEnv_STAGE";
-                console.SubmitConsoleInput();
-                Assert.Equal("STAGE", versions.activeServerEnv.envName);
-                Assert.True(Engine.RunUntil(() => GameManager.instance && GameManager.instance != first, 120));
-                Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            }
-            finally
+            SceneBuilding.Click(layover.Navigation.Screens.transform.Find("Tabs/Console").GetComponent<Button>());
+            var console = layover.DebugConsole;
+            Assert.True(console.IsVisible && !layover.EasyDebug.IsVisible);
+            var input = console.GetComponentInChildren<TMPro.TMP_InputField>();
+            SceneBuilding.Click(input);
+            foreach (var command in new[] { "PrintHierarchy PrintCommands=false", "SwitchEnv_PROD" })
             {
-                versions.serverEnvs.RemoveAll(e => e.envName == "STAGE");
+                SceneBuilding.Type(input, command);
+                SceneBuilding.Key(KeyCode.Return);
             }
+            var lines = console.consoleTMP.text.Split('\n').Select(l => l.Replace("<color=white>LOG: </color>", "")).ToList();
+            int hierarchy = lines.IndexOf("Running: PrintHierarchy PrintCommands=false");
+            Assert.Equal(new[] { "Root", "    Settings", "    Environment", "    Performance", "    SceneUtils" }, lines.Skip(hierarchy + 1).Take(5));
+            Assert.Equal(1, lines.Count(l => l == "Command completed with result: SUCCESS"));
+            int prod = lines.IndexOf("Running: SwitchEnv_PROD");
+            Assert.True(prod > hierarchy && lines.IndexOf("<color=red>ERROR: </color>Command completed with result: FAILURE_COMMAND_NOT_FOUND", prod) > prod);
+            Assert.Equal("", input.text);
+
+            SceneBuilding.Type(input, "SwitchEnv_LOCAL");
+            SceneBuilding.Key(KeyCode.Return);
+            Assert.Equal("LOCAL", LANNOLIX.Build.GameVersionInfo.instance.activeServerEnv.envName);
+            Assert.True(Engine.RunUntil(() => GameManager.instance && GameManager.instance != first, 120));
+            Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        // Jobs 67 and 63: the on-screen toggle opens the layover (and is hidden while it is open); the panel buttons open
+        // the favourites (listing a favourite saved earlier), the command sets (none loaded yet) and the bundle viewer
+        // (no bundle picked in the bundle explorer); the panels' close button closes them.
+        [Fact]
+        public void TheOnScreenToggleOpensTheLayoverAndItsPanels()
+        {
+            var saved = DebugCommandSet.LoadOrCreate("favorites", false);
+            saved.Add("ListCommands");
+            saved.SaveToDefaultDirectory("favorites");
+            SceneContent.StartGame();
+            Assert.True(Engine.RunUntil(() => DebugManager.instance && DebugManager.instance.isInitialized, 600));
+            Engine.Step();
+            var layover = DebugLayover.instance;
+            var toggle = layover.GetComponentInChildren<DebugToggleButtonController>();
+            SceneBuilding.Click(toggle.GetComponent<Button>());
+            Assert.True(layover.IsOpen);
+            Assert.False(toggle.gameObject.activeInHierarchy);
+
+            var panels = layover.Navigation.Panels;
+            string[] Open(string panel)
+            {
+                SceneBuilding.Click(panels.transform.Find("PanelButtons/" + panel).GetComponent<Button>());
+                var shown = panels.transform.Find("PanelContainer/" + panel);
+                Assert.True(shown.gameObject.activeInHierarchy);
+                return shown.GetComponentsInChildren<DebugLayoverUiElement>().Select(e => e is DebugMessage m ? m.transform.Find("Message").GetComponent<TMPro.TMP_Text>().text : e.DisplayName).ToArray();
+            }
+            Assert.Equal(new[] { "ListCommands" }, Open("Favorites"));
+            Assert.Empty(Open("CommandSets"));
+            Assert.Equal(new[] { "No bundle was selected from Asset Bundle Explorer." }, Open("BundleViewer"));
+            Assert.Single(panels.AllActive);
+            SceneBuilding.Click(panels.transform.Find("PanelContainer/Close").GetComponent<Button>());
+            Assert.False(panels.transform.Find("PanelContainer").gameObject.activeSelf);
         }
 
         [Fact]

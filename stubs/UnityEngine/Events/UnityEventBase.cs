@@ -20,9 +20,10 @@ namespace UnityEngine.Events
         public Object m_Target;
         public string m_MethodName;
         public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
-        // A call saved with a bool argument (the editor's Bool mode) passes it instead of the event's arguments.
+        // A call saved with a bool or object argument (the editor's Bool or Object mode) passes it instead of the event's arguments.
         public PersistentListenerMode m_Mode = PersistentListenerMode.EventDefined;
         public bool m_BoolArgument;
+        public Object m_ObjectArgument;
     }
 
     public enum PersistentListenerMode
@@ -60,6 +61,9 @@ namespace UnityEngine.Events
         internal void AddPersistentCall(Object target, string method, bool argument) =>
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method, m_Mode = PersistentListenerMode.Bool, m_BoolArgument = argument });
 
+        internal void AddPersistentCall(Object target, string method, Object argument) =>
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = method, m_Mode = PersistentListenerMode.Object, m_ObjectArgument = argument });
+
         protected void AddCall(Delegate call)
         {
             if (call != null)
@@ -76,11 +80,16 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.m_CallState == UnityEventCallState.Off || !Object.IsAlive(call.m_Target)) continue;
+                var methods = call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == call.m_MethodName);
                 var method = call.m_Mode == PersistentListenerMode.Bool
                     ? call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null)
-                    : call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .Where(m => m.Name == call.m_MethodName).OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
-                try { method.Invoke(call.m_Target, call.m_Mode == PersistentListenerMode.Bool ? new object[] { call.m_BoolArgument } : method.GetParameters().Length == 0 ? null : args); }
+                    : call.m_Mode == PersistentListenerMode.Object
+                        ? methods.First(m => m.GetParameters().Length == 1 && typeof(Object).IsAssignableFrom(m.GetParameters()[0].ParameterType))
+                        : methods.OrderByDescending(m => m.GetParameters().Length).First(m => m.GetParameters().Length == 0 || m.GetParameters().Length == args.Length);
+                object[] arguments = call.m_Mode == PersistentListenerMode.Bool ? new object[] { call.m_BoolArgument }
+                    : call.m_Mode == PersistentListenerMode.Object ? new object[] { call.m_ObjectArgument ? call.m_ObjectArgument : null }
+                    : method.GetParameters().Length == 0 ? null : args;
+                try { method.Invoke(call.m_Target, arguments); }
                 catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
         }
@@ -101,6 +110,9 @@ namespace UnityEditor.Events
         /// <summary>A listener that takes none of the event's arguments.</summary>
         public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name);
+
+        public static void AddObjectPersistentListener<T>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T> call, T argument) where T : UnityEngine.Object =>
+            unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name, argument);
 
         public static void AddBoolPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<bool> call, bool argument) =>
             unityEvent.AddPersistentCall((UnityEngine.Object)call.Target, call.Method.Name, argument);

@@ -1,4 +1,4 @@
-// Stand-in for the TextMesh Pro package: TMP_InputField, whose text setter raises onValueChanged, with typed key presses (through onValidateInput), focus and submit events.
+// Stand-in for the TextMesh Pro package: TMP_InputField, whose text setter raises onValueChanged, with typed key presses (through onValidateInput), focus (a click or Select) and submit (the keyboard's Return while focused) events.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -60,6 +60,23 @@ namespace TMPro
             int at = caretPosition;
             text = m_Text.Insert(at, input.ToString());
             caretPosition = at + 1;
+        }
+
+        /// <summary>A click focuses the field, as selecting it does.</summary>
+        public void OnPointerClick(PointerEventData eventData) => ActivateInputField();
+
+        public override void Select()
+        {
+            base.Select();
+            if (IsActive() && IsInteractable())
+                isFocused = true;
+        }
+
+        /// <summary>The keyboard's Return submits a focused (single-line) field's text.</summary>
+        private void Update()
+        {
+            if (isFocused && UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Return))
+                onSubmit.Invoke(m_Text);
         }
 
         public void ActivateInputField()

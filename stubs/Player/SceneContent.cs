@@ -159,6 +159,9 @@ namespace Player
             { "DialogueManager.portraitParts", "Prefabs/DialogueParts" },
             { "DialogueManager.landscapeParts", "Prefabs/DialogueParts" },
             { "ContentItemGrantingOverlay.boosterRewardTemplate", "Prefabs/BoosterReward" },
+            // The booster reward's 3D pack and the cards it holds (no art).
+            { "ContentItemRewardController_Booster.assetTemplate", "Prefabs/BoosterPack" },
+            { "ContentItem3DAsset_Booster.cardTemplate", "Prefabs/BoosterPackCard" },
             // The hub's own modal drawers, built as the generic one, and the match scene's reveal grid drawer.
             { "ConsentFlow.noMigrationConfirmation", "Prefabs/ModalDrawer" },
             { "HUBProfileController._modalDrawer", "Prefabs/ModalDrawer" },
@@ -252,8 +255,6 @@ namespace Player
             { "FriendsHUBScreenController.sceneReferenceProvider", null }, // the friend notification monitor is not in the main menu
             // A category selector's default tab is one of its own category tabs.
             { "BasicCategorySelector.defaultTab", typeof(CardCategoryOption) },
-            // The booster reward's 3D pack is art, which does not ship.
-            { "ContentItemRewardController_Booster.assetTemplate", null },
             // A reference provider's fallback is another scene's provider, which the scene does not hold.
             { "ComponentReferenceProvider.fallbackProvider", null },
             // An overlay's own parent target is left empty in the scene: over another overlay's close it returns under the overlay manager's.
@@ -284,6 +285,14 @@ namespace Player
             for (var type = holder.GetType(); type != null; type = type.BaseType)
                 if (FieldKinds.TryGetValue(type.Name + "." + field.Name, out var kind)) return kind;
             return Kind(field.FieldType, field.Name);
+        }
+
+        /// <summary>The ScenePrefabs key of the field on this holder: its own type's (or a base type's) where one is listed, else the declaring type's.</summary>
+        private static string PrefabKey(object holder, FieldInfo field)
+        {
+            for (var type = holder.GetType(); type != null; type = type.BaseType)
+                if (ScenePrefabs.ContainsKey(type.Name + "." + field.Name)) return type.Name + "." + field.Name;
+            return field.DeclaringType.Name + "." + field.Name;
         }
 
         /// <summary>A list of prefab files by entry type, a slot with none left empty.</summary>
@@ -352,7 +361,7 @@ namespace Player
                 }
                 if (field.GetValue(target) as UnityEngine.Object || (type = FieldKind(target, field)) == null) continue;
                 if (OwnRequired(target, type) is Component own) { field.SetValue(target, own); continue; }
-                var value = Value(field.Name, type, field.DeclaringType.Name + "." + field.Name, owner, sceneObjects, depth);
+                var value = Value(field.Name, type, PrefabKey(target, field), owner, sceneObjects, depth);
                 // A part never points at itself (a placeholder filled again among a prefab's parts would be its own fallback).
                 if (value && value != (object)target) field.SetValue(target, value);
             }

@@ -309,6 +309,29 @@ namespace Game.Tests
             Assert.True(server.Currencies[CurrencyType.Trader] > 0);
         }
 
+        // Job 17: a held booster shown in the hub's granting overlay is opened by mouse taps on it: the first tap opens the
+        // pack on its first card, each later tap reveals the next card (its name in the reward's title), and the tap after
+        // the last card sends the pack away.
+        [Fact]
+        public void MouseTapsRevealAHeldBoostersCardsOneByOne()
+        {
+            LocalServer.Instance.Boosters["st1_booster"] = 1;
+            var granting = Hub().overlays.contentItemGrantingOverlay;
+            Assert.True(Engine.RunUntil(() => granting.currentItem is ContentItemRewardController_Booster { canInteract: true }, 3000, 0.1f));
+            var pack = (ContentItemRewardController_Booster)granting.currentItem;
+            var cards = ((List<GrantedItem>)typeof(ContentItemGrantingOverlay).GetField("allGrantedItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(granting))[0].additionalItems;
+            var title = pack.transform.Find("RewardUi/Title").GetComponent<TMP_Text>();
+            foreach (var card in cards)
+            {
+                Tap(new Vector2(960, 540));
+                Engine.RunFrames(90);
+                Assert.Equal(card.clientId, title.text);
+            }
+            Assert.Equal(ContentItemRewardController.STATE.IDLE, pack.currentState);
+            Tap(new Vector2(960, 540));
+            Assert.True(Engine.RunUntil(() => !pack, 120));
+        }
+
         // Job 17 rule: the server refuses a pack id that names no card set; the granting's pack opening gives that pack's
         // entry no cards (the error is logged) and the pack stays held, while a known pack beside it opens.
         [Fact]

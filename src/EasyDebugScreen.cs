@@ -280,10 +280,8 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
 
     public void GoBack()
     {
-        if (activeDirectory.ParentDir != null)
-        {
-            ChangeDirectory(activeDirectory.ParentDir);
-        }
+        // The back button is only interactable below the root.
+        ChangeDirectory(activeDirectory.ParentDir);
     }
 
     protected override void Initialize_Custom(DebugLayover parentLayover, DebugUiElementPool uiPool, DebugLayoverUiGroup parentGroup)

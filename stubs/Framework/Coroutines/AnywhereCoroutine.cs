@@ -15,10 +15,25 @@ namespace LANNOLIX.Coroutines
     {
     }
 
-    /// <summary>The component the hidden host object carries; every coroutine of AnywhereCoroutine runs on it.</summary>
+    /// <summary>
+    /// The component the hidden host object carries; every coroutine of AnywhereCoroutine runs on it. A routine runs up to
+    /// its first yield at once, as the engine's do; one that ends there gives no handle (as a command keeps none), so a
+    /// caller that keeps the handle in the field the routine clears at its end finds the field clear.
+    /// </summary>
     public class CoroutineCommandRunner : MonoBehaviour, IUnmanagedCoroutineRunner
     {
-        public new Coroutine StartCoroutine(IEnumerator routine) => base.StartCoroutine(routine);
+        public new Coroutine StartCoroutine(IEnumerator routine)
+        {
+            bool ended = false;
+            Coroutine started = base.StartCoroutine(Ending(routine, () => ended = true));
+            return ended ? null : started;
+        }
+
+        private static IEnumerator Ending(IEnumerator routine, Action ended)
+        {
+            yield return routine;
+            ended();
+        }
 
         public new void StopCoroutine(Coroutine routine)
         {

@@ -16,7 +16,7 @@ namespace Player
         /// search field filters the list; the create button's drawer offers a new deck and an import from the clipboard; the
         /// deck panel's buttons (edit, favourite, delete, rename, export, test) show. In the editor, the card stubs open the
         /// add-card overlay (add and remove buttons), the collection drawer follows the editor's category selector and lists
-        /// its cards in its grid, and the validity drawers show their rows.
+        /// its cards in its grid, its filter buttons open the editor's filter overlay, and the validity drawers show their rows.
         /// </summary>
         private static void BuildDeckScreens(MainMenuController menu, List<MonoBehaviour> scene)
         {
@@ -74,6 +74,22 @@ namespace Player
                     }
                 foreach (var part in new[] { (Component)Field(editor.CollectionDrawer, "contentWindow"), editor.CollectionDrawer.textSearchField })
                     if (part) part.gameObject.SetActive(true);
+                // The collection's filter buttons open the editor's filter overlay (its data file), shown and hidden by the canvas
+                // group's controller; it and its filter page follow the editor's category selector. It has no sorting page (the
+                // landscape editor sorts in its other overlay), and its page's clear-filter button is not the overlay itself (the
+                // collection holds it, not built here). An option toggle's wrapper hears its toggle, as the prefab wires it.
+                var selector = (GlobalCategorySelector)Field(editor, "categorySelector");
+                var filters = ((Component)Field(editor, "landscapeFilterOverlay")).GetComponent<SortingFilterOverlay>();
+                filters.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
+                SetField(filters, "categorySelector", selector);
+                SetField(filters, "sortingPage", null);
+                var page = (FilterSettingsPage)Field(filters, "filterPage");
+                SetField(page, "cardCategorySelector", selector);
+                SetField(page, "collectionClearFilterButton", null);
+                SetField(selector, "setupLandscapeFilterOverlay", filters);
+                WireToggles(((ExpandableFilterGroupParts)Field(page, "filterGroupPrefab")).togglePrefab.transform);
+                foreach (var button in new[] { editor.CollectionDrawer.filterButton, editor.CollectionDrawer.filterButtonApplied })
+                    UnityEventTools.AddPersistentListener(button.onClick, editor.ToggleLandscapeFilterOverlay);
             }
             // A validity drawer shows its title and its rows' container.
             foreach (var drawer in menu.GetComponentsInChildren<DeckValidityDrawer>(true))
@@ -120,7 +136,8 @@ namespace Player
 
         /// <summary>
         /// A card category selector's tabs, one for each category it counts (their counts are indexed by category), under
-        /// the parent it finds them in; its default tab is one of them. A tab's toggle reports its category when turned on.
+        /// the parent it finds them in; its default tab is one of them. A tab's toggle reports its category when turned on;
+        /// the tabs are one toggle group on their parent (one on at a time, the one on not clicked off).
         /// </summary>
         private static void BuildCategoryTabs(Transform root)
         {
@@ -129,12 +146,16 @@ namespace Player
                 var parent = (Transform)Field(selector, "tabParent") ?? selector.transform;
                 if (parent.GetComponentsInChildren<CardCategoryOption>(true).Any()) continue;
                 parent.gameObject.SetActive(true);
+                var group = parent is RectTransform ? Own<ImprovedToggleGroup>(parent.gameObject) : null;
+                if (group) SetField(group, "toggleParent", parent);
                 var tabs = new[] { CardCategory.Daldedor, CardCategory.Trainer, CardCategory.Energy, CardCategory.All }.Select(category =>
                 {
                     var tab = Part<CardCategoryOption>(parent, category.ToString());
                     SetField(tab, "reportedData", category);
                     SetField(tab, "categoryName", "category_" + category.ToString().ToLowerInvariant());
-                    UnityEventTools.AddPersistentListener(tab.gameObject.AddComponent<SilencableToggle>().onToggleChangedEvent, tab.OnCategoryToggleChanged);
+                    var toggle = tab.gameObject.AddComponent<SilencableToggle>();
+                    UnityEventTools.AddPersistentListener(toggle.onToggleChangedEvent, tab.OnCategoryToggleChanged);
+                    toggle.SetParentGroup(group);
                     return tab;
                 }).ToList();
                 var placeholder = (CardCategoryOption)Field(selector, "defaultTab");

@@ -269,12 +269,12 @@ namespace Player
                 if (field.GetValue(target) as UnityEngine.Object || !typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
                 // Where a menu waits while closed is the place the scene holds it in.
                 if (field.Name == "parentWhileClosed") { field.SetValue(target, target.transform.parent); continue; }
-                // A part built from a prefab data file (the reveal grid's drawer) is its own copy of it; a prefab that ships is
-                // filled in below, as the start-up scene's are.
+                // A part built from a prefab data file (the reveal grid's drawer) is its own copy of it, not another part of its type
+                // that the scene holds; a prefab that ships is filled in below, as the start-up scene's are.
                 var key = field.DeclaringType.Name + "." + field.Name;
                 if (SceneParts.Contains(key))
                 {
-                    field.SetValue(target, Value(field.Name, type, key, target.transform, scene, 0));
+                    field.SetValue(target, Value(field.Name, type, key, target.transform, new List<MonoBehaviour>(), 0));
                     continue;
                 }
                 if (ScenePrefabs.ContainsKey(key) || (type = FieldKind(target, field)) == null) continue;

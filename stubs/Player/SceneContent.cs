@@ -163,6 +163,10 @@ namespace Player
             { "ConsentFlow.noMigrationConfirmation", "Prefabs/ModalDrawer" },
             { "HUBProfileController._modalDrawer", "Prefabs/ModalDrawer" },
             { "HUBEditDeckController.modalDrawer", "Prefabs/ModalDrawer" },
+            // The landscape deck editor's filter overlay, built from its data file in place; its page's filter group and option toggle.
+            { "HUBEditDeckController.landscapeFilterOverlay", "Prefabs/CollectionFilterOverlay" },
+            { "FilterSettingsPage.filterGroupPrefab", "Prefabs/CollectionFilterGroup" },
+            { "ExpandableFilterGroupParts.togglePrefab", "Prefabs/CollectionFilterToggle" },
             { "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "Prefabs/ModalDrawer" },
             { "LostZoneDisplayCustomView_H.sideDrawerBuilder", "Prefabs/ModalDrawer" },
             { "CardRevealGridMenu.drawerBuilder", "Prefabs/ModalDrawer" },
@@ -235,7 +239,7 @@ namespace Player
         };
 
         /// <summary>The ScenePrefabs entries that are parts of the scene rather than prefabs: each holds its own copy.</summary>
-        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
+        private static readonly HashSet<string> SceneParts = new HashSet<string> { "RainierManager.genericModalDrawer", "RainierManager.genericModalPopup", "CardRevealGridMenu.drawerBuilder", "OverlayManager.matchmakingOverlay", "ConsentFlow.noMigrationConfirmation", "HUBProfileController._modalDrawer", "HUBEditDeckController.modalDrawer", "HUBEditDeckController.landscapeFilterOverlay", "GlobalStatusConditionOverlayCustomView_H.sideDrawer", "LostZoneDisplayCustomView_H.sideDrawerBuilder",
             "MainMenuController.profileScreenController", "MainMenuController.profileController", "HUBProfileController._avatarViewParts", "MainMenuController.shopScreenController", "OverlayManager.productOverlay",
             "FTUEManager.portraitParts", "FTUEManager.landscapeParts", "DialogueManager.portraitParts", "DialogueManager.landscapeParts",
             "HUBExpansionChallengeScreenController.tiers", "DailyQuestsController.questPanelA", "DailyQuestsController.questPanelB", "OverlayManager.rewardsOverlay" };

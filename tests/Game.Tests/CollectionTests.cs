@@ -52,10 +52,12 @@ namespace Game.Tests
             CardDatabaseManager.instance.Select(query).Select(c => c.CardID.ToUpperInvariant()).OrderBy(id => int.Parse(id.Substring(4))).ToArray();
 
         // Job 36, from a returning player's hub, by clicks: the starter deck opened in the deck editor, whose collection drawer
-        // lists the category its tab picks (four creatures, then four trainers), narrowed by the search text typed; a text no
-        // card has lists none.
+        // lists the category its tab picks (four creatures, then four trainers; one tab on at a time, the one on not clicked
+        // off; the creatures again when their tab is picked again), narrowed by the filter picked in the overlay the filter button
+        // opens (lightning creatures; the type filter does not cover trainers) and by the search text typed; a text no card has
+        // lists none.
         [Fact]
-        public void EditorCollectionListsTheTabsCategoryNarrowedBySearch()
+        public void EditorCollectionListsTheTabsCategoryNarrowedByFilterAndSearch()
         {
             LocalServer.Instance.ReadNews.Add("news_1");
             var hub = Hub();
@@ -70,9 +72,26 @@ namespace Game.Tests
             var drawer = hub.editDeckController.CollectionDrawer;
             string[] Listed() { Engine.RunFrames(30); return drawer.GetComponentsInChildren<CardStubParts>().Select(c => c.cardId).OrderBy(id => id).ToArray(); }
 
-            Assert.Equal(new[] { "st1_1", "st1_2", "st1_3", "st1_4" }, Listed());
-            Click(hub.editDeckController.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == "Trainer"));
-            Assert.Equal(new[] { "st1_10", "st1_11", "st1_12", "st1_9" }, Listed());
+            UnityEngine.UI.Toggle Tab(string name) => hub.editDeckController.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name == name);
+            var creatures = new[] { "st1_1", "st1_2", "st1_3", "st1_4" };
+            var trainers = new[] { "st1_10", "st1_11", "st1_12", "st1_9" };
+
+            Assert.Equal(creatures, Listed());
+            Click(Tab("Trainer"));
+            Assert.Equal(trainers, Listed());
+            Assert.Equal((false, true, false), (Tab("Daldedor").isOn, Tab("Trainer").isOn, Tab("Trainer").interactable));
+            Click(Tab("Daldedor"));
+            Assert.Equal(creatures, Listed());
+            Click(drawer.filterButton);
+            Engine.RunFrames(30);
+            var overlay = hub.editDeckController.GetComponentInChildren<SortingFilterOverlay>();
+            Click(overlay.GetComponentsInChildren<FilterToggleParts>().Single(t => t.GetCardFilterOption().optionId == "filter_type_l").improvedToggle.MyToggle);
+            Assert.Equal(new[] { "st1_1", "st1_2" }, Listed());
+            Click(drawer.filterButtonApplied);
+            Engine.RunFrames(30);
+            Assert.False(overlay.gameObject.activeSelf);
+            Click(Tab("Trainer"));
+            Assert.Equal(trainers, Listed());
             drawer.textSearchField.text = "guide";
             Assert.Equal(new[] { "st1_10" }, Listed());
             drawer.textSearchField.text = "zzz";

@@ -95,6 +95,7 @@ namespace Player
             menu.expansionChallengeScreen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(menu.expansionChallengeScreen.OnClickCollectAll);
             if (overlays) WireChallengePass(overlays.challengePassOverlay);
             if (overlays) WireRewards(overlays.rewardsOverlay);
+            WireLeagueTower(menu.leagueTowerController);
             // The reward-granting overlay's collect-all button, and a tap on the summary it ends with, as its prefab wires them.
             if (overlays && overlays.contentItemGrantingOverlay is ContentItemGrantingOverlay granting)
             {
@@ -231,7 +232,7 @@ namespace Player
 
         /// <summary>
         /// The rewards overlay's buttons, as its prefab wires them: the default button and the custom views' own bottom buttons
-        /// submit the screen (the view's call to action), the close button closes it, the odds button opens the odds.
+        /// (a league's claim button) submit the screen (the view's call to action), the close button closes it, the odds button opens the odds.
         /// </summary>
         private static void WireRewards(RewardOverlaysController rewards)
         {
@@ -239,6 +240,19 @@ namespace Player
                 WireClick(rewards, button, () => rewards.CloseScreen(true));
             WireClick(rewards, "Generic/Close", () => rewards.CloseScreen(false));
             WireClick(rewards, "Generic/BoosterOdds", rewards.OnClickBoosterOdds);
+            WireClick(rewards, "Generic/League/Claim", () => rewards.CloseScreen(true));
+        }
+
+        /// <summary>
+        /// The league tower's parts, as the scene holds and wires them: its season points text has its format string, and its
+        /// season info and season rewards buttons open the season's info and its rewards.
+        /// </summary>
+        private static void WireLeagueTower(HUBLeagueTowerController tower)
+        {
+            if (!tower) return;
+            tower.rankPointsText.startResourceId = "pvp_season_points";
+            Part<UnityEngine.UI.Button>(tower.transform, "SeasonInfo").onClick.AddListener(tower.OpenSeasonInfo);
+            Part<UnityEngine.UI.Button>(tower.transform, "SeasonRewards").onClick.AddListener(tower.OpenSeasonRewardsOverlay);
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace Player
         /// <summary>
         /// What the scene and its prefabs wire: the local side's zones a card from the hand is dropped on, each with its
         /// drop target; each card menu option's button (the option's click); the end-turn button, the avatar panel's emote
-        /// button and the card menu's close hitbox; and the in-match settings (volumes, resolution, card hover, concede,
+        /// button, the card menu's close hitbox and the inspected card's close button; and the in-match settings (volumes, resolution, card hover, concede,
         /// back), closed until the scene's settings button opens them.
         /// </summary>
         private static void WireControls(GameObject root, PlayerController local)
@@ -166,6 +166,8 @@ namespace Player
                 UnityEventTools.AddPersistentListener(GetField<Button>(avatars, "button").onClick, avatars.EmoteButtonClicked);
             foreach (var menu in root.GetComponentsInChildren<AttackOverlay>(true))
                 UnityEventTools.AddPersistentListener(GetField<GameObject>(menu, "closeHitbox").AddComponent<Button>().onClick, menu.Close);
+            foreach (var inspection in root.GetComponentsInChildren<StackCardOverlay>(true))
+                UnityEventTools.AddPersistentListener(GetField<Button>(inspection, "closeButton").onClick, inspection.Close);
 
             var panel = new GameObject("BattleSettings", typeof(RectTransform));
             panel.transform.SetParent(root.transform, false);
@@ -194,7 +196,10 @@ namespace Player
 
         private static T GetField<T>(object target, string field) where T : class => (T)Field(target, field);
 
-        /// <summary>The results scene: the results overlay, its return button wired to Continue as the prefab holds it.</summary>
+        /// <summary>
+        /// The results scene: the results overlay, its return button wired to Continue and its stats page's tap target to
+        /// SetButtonTappedFlag, as the prefab holds them; a stat's count text has its format string.
+        /// </summary>
         public static MatchResultsScreenOverlay BuildMatchResultsScene()
         {
             // The scene's own part (the overlay) is shared; every other part (the outro banner's done button) is each field's own.
@@ -207,6 +212,11 @@ namespace Player
             button.onClick.AddListener(overlay.Continue);
             SetField(overlay, "returnToMainMenuButton", button);
             FillPart(overlay, root.GetComponentsInChildren<MonoBehaviour>(true).ToList(), null, PartDepth);
+            // A stat's count is shown in its text's own format string; the stats page's tap target moves the results on.
+            foreach (var stat in root.GetComponentsInChildren<StatPageEntry>(true))
+                GetField<LANNOLIX.Localization.LocText>(stat, "statCountDisplay").startResourceId = "match_results_stat_count";
+            var stats = GetField<MatchResultsStats>(overlay, "matchStatsScreen");
+            UnityEventTools.AddPersistentListener(Part<Button>(GetField<AnimatedSetActive>(stats, "visibilityController").transform, "Tap").onClick, overlay.SetButtonTappedFlag);
             root.SetActive(true);
             return overlay;
         }

@@ -44,7 +44,7 @@ namespace Player
             else if (scene.name.StartsWith("MainMenu_3")) BuildMainMenuScene(scene.name.EndsWith("_Landscape"));
             else if (scene.name.StartsWith("VersusScreenGroup")) BuildVersusScene(scene);
             else if (IsMatchScene(scene.name)) BuildMatchScene();
-            else if (IsMatchResultsScene(scene.name)) BuildMatchResultsScene();
+            else if (IsMatchResultsScene(scene.name)) BuildInScene(scene, () => BuildMatchResultsScene());
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LANNOLIX.Localization;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -85,6 +86,16 @@ namespace Game.Tests
             int attacks = 0;
             RainierClientSDK.MatchService.receiveMatchOperationResult += (id, r, m) => attacks += r.playerOperation.operationType == "UseCard" ? 1 : 0;
             Click(endTurn);
+            // Job 50: a tap on the opponent's creature opens its inspection, whose close button closes it.
+            Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn);
+            var opponent = manager.GetCard(board.p2Active.entityID);
+            opponent.interactions.OnDown(tap);
+            opponent.interactions.OnUp(tap);
+            var inspection = UnityEngine.Object.FindObjectOfType<StackCardOverlay>();
+            Assert.True(inspection.isOpen && inspection.IsCardBeingInspected(opponent));
+            Settle(() => !opponent.positioner.isAnimating);
+            Click(F<Button>(inspection, "closeButton"));
+            Assert.False(inspection.isOpen);
             for (int turn = 0; turn < 4 && match.matchState != RainierClientSDK.MatchInfo.MatchState.Ended; turn++)
             {
                 Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn && endTurn.IsActive() && endTurn.IsInteractable());
@@ -107,14 +118,24 @@ namespace Game.Tests
             }
             Assert.Equal(RainierClientSDK.MatchInfo.MatchState.Ended, match.matchState);
             Assert.Empty(board.GetMatchEntities(MatchLogic.BoardPos.P2FocusA));
+            // The results stay up once the outro has unloaded the match: the stats page shows each stat's count, a tap on
+            // it moves on to the reward counters, and Continue returns to the hub.
             MatchResultsScreenOverlay overlay = null;
-            Button button = null;
-            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>())
-                && (button = (Button)typeof(MatchResultsScreenOverlay).GetField("returnToMainMenuButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay)).IsActive() && button.IsInteractable(), 2000, 0.05f));
-            Click(button);
+            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>()) && !SceneManager.GetSceneByName("Match_Landscape").isLoaded, 400, 0.05f));
+            Engine.RunFrames(60, 0.05f);
+            var stats = F<MatchResultsStats>(overlay, "matchStatsScreen");
+            var statsPage = F<AnimatedSetActive>(stats, "visibilityController");
+            Assert.True(overlay && statsPage.GetComponent<Animator>().GetBool("Visible"));
+            Assert.Equal("0", F<LocText>(F<StatPageEntry>(F<MatchResultsStatsPage>(stats, "playerStats"), "totalDamageStat"), "statCountDisplay").GetComponent<TMP_Text>().text);
+            Click(statsPage.transform.Find("Tap").GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => !statsPage.GetComponent<Animator>().GetBool("Visible"), 40, 0.05f));
+            Assert.NotEqual("", F<LocText>(overlay.rewards, "coinCount").GetComponent<TMP_Text>().text);
+            Click(F<Button>(overlay, "returnToMainMenuButton"));
             Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.instance.GetMainMenuSceneName() && RainierManager.instance._mainMenuController is MainMenuController hub && hub.isInitialized, 2000, 0.05f));
             Assert.Empty(errors);
         }
+
+        private static T F<T>(object holder, string field) => (T)holder.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(holder);
 
         // Job 54 rule: a reward icon handed to its counter flies to the counter and shrinks along its curve.
         [Fact]
@@ -137,21 +158,67 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55, from a returning player's hub, by clicks: the league tower (its season requested and populated as the hub
-        // starts) opens from the top bar; the hub's season check has set the season's countdown, shown in weeks and days to
-        // the shipped season's end (2099-12-31) as the shipped English table words them; the play menu's small timer shows
-        // only in the season's last week.
+        // Job 55, from a returning player's hub, by clicks, with a season (the server's config) ending in three days, league 1
+        // reached (150 points) with a medal (500 coins) and league 2 not, keeping boosters for the season: the league tower
+        // opens from the top bar with its countdown in days and hours as the shipped English table words them (the play menu's
+        // small timer shows in the last week) and its season points. League 1's rewards show its name, the slot's amount and
+        // the claim button, whose claim goes through the granting overlay; league 2's tell what to reach, with no claim. The
+        // season rewards and the season info open from their buttons.
         [Fact]
-        public void LeagueTowerOpensFromTheTopBarWithItsSeasonCountdownInWeeksAndDays()
+        public void LeagueTowerShowsItsCountdownAndEachLeaguesRewardsWithTheirClaimAndOpensTheSeasonsRewardsAndInfo()
         {
-            StandInServer.LocalServer.Instance.ReadNews.Add("news_1");
-            var menu = SceneBuilding.Hub();
+            var server = StandInServer.LocalServer.Instance;
+            string folder = Path.Combine(DataFolder, "ServerConfig");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var end = DateTime.UtcNow.Date.AddDays(3);
+            var season = JObject.Parse(File.ReadAllText(Path.Combine(folder, "season_1_1.0.json")));
+            var content = season["values"][0]["content"];
+            content["endDate"] = end.ToString("yyyy-MM-dd");
+            JObject Prize(string id, int type) => new JObject { ["prizeID"] = id, ["prizeType"] = type };
+            content["seasonEndRewardsContent"]["seasonRewards"] = new JObject { ["league_1"] = new JArray(Prize("coins_500", 1), Prize("bundle_st1_triple", 0)), ["league_2"] = new JArray(Prize("bundle_st1_double", 1)) };
+            File.WriteAllText(Path.Combine(folder, "season_1_1.0.json"), season.ToString());
+            server.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+            server.Season.exp = server.Season.highestExp = 150;
+            var menu = SceneBuilding.HubNewsRead();
             var tower = menu.leagueTowerController;
             Click(menu.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == tower).navButton);
             Assert.True(Engine.RunUntil(() => menu.navigation.currentScreen == tower, 120));
-            var left = new DateTime(2099, 12, 31, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow;
-            Assert.Equal($"{left.Days / 7}w {left.Days % 7}d", tower.seasonTimer.timeLeftText.GetComponent<TextMeshProUGUI>().text);
-            Assert.False(tower.playMenuTimer.gameObject.activeSelf);
+            var left = end - DateTime.UtcNow;
+            Assert.Equal($"{left.Days}d {left.Hours}h", tower.seasonTimer.timeLeftText.GetComponent<TextMeshProUGUI>().text);
+            Assert.True(tower.playMenuTimer.gameObject.activeSelf);
+            Assert.Equal("150 Season Points", tower.rankPointsText.GetComponent<TMP_Text>().text);
+
+            var overlays = menu.overlays;
+            var rewards = overlays.rewardsOverlay;
+            var league = rewards.GetComponentInChildren<LeagueRewardsCustomView>(true);
+            string Text(string path) => rewards.transform.Find(path).GetComponent<TMP_Text>().text;
+            var leagueButtons = tower.leagueTowerLayout.GetComponentsInChildren<LeagueRankGroupParts>().Where(r => r.leagueRewardsButton && r.leagueRewardsButton.IsActive()).Select(r => r.leagueRewardsButton).ToList();
+            Assert.Equal(2, leagueButtons.Count);
+            Click(leagueButtons[0]);
+            Engine.RunFrames(20);
+            Assert.True(league.gameObject.activeInHierarchy);
+            Assert.Equal("League 1 Rewards", Text("Generic/League/Name"));
+            Assert.Equal("x500", rewards.GetComponentInChildren<ProductItemSummarySlot>().GetComponentInChildren<TMP_Text>().text);
+            Click(ButtonOf(rewards, "Generic/League/Claim"));
+            Assert.True(Engine.RunUntil(() => overlays.currentOverlay is ContentItemGrantingOverlay, 300));
+            CloseOverlays();
+
+            Click(leagueButtons[1]);
+            Engine.RunFrames(20);
+            Assert.Equal(("League 2 Rewards", "Reach League 2 to collect"), (Text("Generic/League/Name"), Text("Generic/League/Status")));
+            Assert.False(ButtonOf(rewards, "Generic/League/Claim").IsActive());
+            CloseOverlays();
+
+            Click(ButtonOf(tower, "SeasonRewards"));
+            Engine.RunFrames(20);
+            Assert.Equal("x3", rewards.GetComponentInChildren<ProductItemSummarySlot>().GetComponentInChildren<TMP_Text>().text);
+            CloseOverlays();
+            Click(ButtonOf(tower, "SeasonInfo"));
+            Engine.RunFrames(20);
+            Assert.True(overlays.IsCurrentOverlay(overlays.infoPopup));
+            Assert.Equal("Ranked", overlays.infoPopup.headerText.GetComponent<TMP_Text>().text);
         }
 
         // Job 55, refused: the player's season on the server (2) is past the current season of the config (1), so the
@@ -172,23 +239,19 @@ namespace Game.Tests
             Assert.Equal("feature_not_available", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TextMeshProUGUI>().text);
         }
 
-        // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, and nothing below zero.
+        // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, as the shipped English table words
+        // them, and nothing below zero.
         [Fact]
         public void SeasonCountdownShowsTheLargestUnitsLeft()
         {
-            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string>
-            {
-                ["global_countdown_timer_wd"] = "{0}w {1}d",
-                ["global_countdown_timer_dh"] = "{0}d {1}h",
-                ["global_countdown_timer_hm"] = "{0}h {1}m",
-                ["global_countdown_timer_s"] = "{0}s",
-            });
+            using (var table = new StreamReader(new System.IO.Compression.GZipStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "content", "base", "en.gzip")), System.IO.Compression.CompressionMode.Decompress)))
+                LocalizationManager.Instance.SetLocalizationTable(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(table.ReadToEnd()));
             var go = new GameObject("SeasonTimer");
             var text = go.AddComponent<TextMeshProUGUI>();
             var timer = go.AddComponent<TimeLeftDisplay>();
             timer.timeLeftText = go.AddComponent<LocText>();
 
-            var cases = new[] { (TimeSpan.FromHours(9 * 24 + 1), "1w 2d"), (new TimeSpan(2, 3, 10, 0), "2d 3h"), (new TimeSpan(0, 1, 30, 30), "1h 30m"), (TimeSpan.FromMinutes(-5), "0s") };
+            var cases = new[] { (TimeSpan.FromHours(9 * 24 + 1), "1w 2d"), (new TimeSpan(2, 3, 10, 0), "2d 3h"), (new TimeSpan(0, 1, 30, 30), "1h 30m"), (TimeSpan.FromSeconds(270.5), "4m 30s"), (TimeSpan.FromMinutes(-5), "0s") };
             foreach (var (left, shown) in cases)
             {
                 timer.SetEndTime(DateTime.UtcNow + left);

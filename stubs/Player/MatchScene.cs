@@ -212,11 +212,13 @@ namespace Player
             button.onClick.AddListener(overlay.Continue);
             SetField(overlay, "returnToMainMenuButton", button);
             FillPart(overlay, root.GetComponentsInChildren<MonoBehaviour>(true).ToList(), null, PartDepth);
-            // A stat's count is shown in its text's own format string; the stats page's tap target moves the results on.
+            // A stat's count is shown in its text's own format string; the stats page (closed until the results show it) holds
+            // the tap target that moves the results on.
             foreach (var stat in root.GetComponentsInChildren<StatPageEntry>(true))
                 GetField<LANNOLIX.Localization.LocText>(stat, "statCountDisplay").startResourceId = "match_results_stat_count";
-            var stats = GetField<MatchResultsStats>(overlay, "matchStatsScreen");
-            UnityEventTools.AddPersistentListener(Part<Button>(GetField<AnimatedSetActive>(stats, "visibilityController").transform, "Tap").onClick, overlay.SetButtonTappedFlag);
+            var statsPage = GetField<AnimatedSetActive>(GetField<MatchResultsStats>(overlay, "matchStatsScreen"), "visibilityController");
+            UnityEventTools.AddPersistentListener(Part<Button>(statsPage.transform, "Tap").onClick, overlay.SetButtonTappedFlag);
+            statsPage.gameObject.SetActive(false);
             root.SetActive(true);
             return overlay;
         }

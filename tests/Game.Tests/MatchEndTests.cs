@@ -118,13 +118,15 @@ namespace Game.Tests
             }
             Assert.Equal(RainierClientSDK.MatchInfo.MatchState.Ended, match.matchState);
             Assert.Empty(board.GetMatchEntities(MatchLogic.BoardPos.P2FocusA));
-            // The results stay up once the outro has unloaded the match: the stats page shows each stat's count, a tap on
-            // it moves on to the reward counters, and Continue returns to the hub.
+            // The results stay up once the outro has unloaded the match: the stats page (not tappable before it shows) shows
+            // each stat's count, a tap on it moves on to the reward counters, and Continue returns to the hub.
             MatchResultsScreenOverlay overlay = null;
-            Assert.True(Engine.RunUntil(() => (overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>()) && !SceneManager.GetSceneByName("Match_Landscape").isLoaded, 400, 0.05f));
-            Engine.RunFrames(60, 0.05f);
+            Assert.True(Engine.RunUntil(() => overlay = UnityEngine.Object.FindObjectOfType<MatchResultsScreenOverlay>(), 400, 0.05f));
             var stats = F<MatchResultsStats>(overlay, "matchStatsScreen");
             var statsPage = F<AnimatedSetActive>(stats, "visibilityController");
+            Assert.False(statsPage.transform.Find("Tap").GetComponent<Button>().IsActive());
+            Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("Match_Landscape").isLoaded, 400, 0.05f));
+            Engine.RunFrames(60, 0.05f);
             Assert.True(overlay && statsPage.GetComponent<Animator>().GetBool("Visible"));
             Assert.Equal("0", F<LocText>(F<StatPageEntry>(F<MatchResultsStatsPage>(stats, "playerStats"), "totalDamageStat"), "statCountDisplay").GetComponent<TMP_Text>().text);
             Click(statsPage.transform.Find("Tap").GetComponent<Button>());

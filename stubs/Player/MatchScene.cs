@@ -147,8 +147,8 @@ namespace Player
         /// <summary>
         /// What the scene and its prefabs wire: the local side's zones a card from the hand is dropped on, each with its
         /// drop target; each card menu option's button (the option's click); the end-turn button, the avatar panel's emote
-        /// button, the card menu's close hitbox and the inspected card's close button; and the in-match settings (volumes, resolution, card hover, concede,
-        /// back), closed until the scene's settings button opens them.
+        /// button, the card menu's close hitbox and the inspected card's close button; and the in-match settings (volumes,
+        /// resolution, card hover, concede, back), closed until the scene's settings button opens them.
         /// </summary>
         private static void WireControls(GameObject root, PlayerController local)
         {

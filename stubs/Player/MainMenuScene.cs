@@ -76,6 +76,8 @@ namespace Player
                 overlays.gameObject.SetActive(true);
             }
             foreach (var part in named) FillPart(part, scene, null, HubPartDepth);
+            // The deck editor, made a part of the add-card overlay by its field, stands with the hub's other screens.
+            if (menu.editDeckController && menu.deckSelectController) menu.editDeckController.transform.SetParent(menu.deckSelectController.transform.parent, false);
             // The parts the scene holds switched off until the code opens them, and those it holds switched on.
             foreach (var holder in root.GetComponentsInChildren<MonoBehaviour>(true))
                 foreach (var field in SerializedFields(holder.GetType()).Where(f => ClosedParts.Contains(f.DeclaringType.Name + "." + f.Name) || OpenParts.Contains(f.DeclaringType.Name + "." + f.Name)))

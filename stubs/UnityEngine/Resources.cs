@@ -82,15 +82,15 @@ namespace UnityEngine
                                 var parts = (Array)field.GetValue(component) ?? Array.CreateInstance(item, 0);
                                 var array = Array.CreateInstance(item, parts.Length + 1);
                                 parts.CopyTo(array, 0);
-                                array.SetValue(part.GetComponent(item), parts.Length);
+                                array.SetValue(PartOf(part, item), parts.Length);
                                 field.SetValue(component, array);
                                 continue;
                             }
                             var list = (System.Collections.IList)field.GetValue(component) ?? (System.Collections.IList)Activator.CreateInstance(field.FieldType);
-                            list.Add(part.GetComponent(item));
+                            list.Add(PartOf(part, item));
                             field.SetValue(component, list);
                         }
-                        else field.SetValue(component, field.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(field.FieldType));
+                        else field.SetValue(component, PartOf(part, field.FieldType));
                     }
                     LinkParts(prefab, paths.Where(p => p.Item3 == null).Select(p => (p.Item1, p.Item2)).ToList());
                     return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
@@ -131,7 +131,7 @@ namespace UnityEngine
         // class name (or full name), its fields as JSON; the engine's required components come with it. A script's
         // field of a script type that the file leaves unset points at the first part of that type in the prefab, as
         // the prefab's own references would (one the file sets to null stays empty); a GameObject or component field given as a string is the part at that path
-        // from the prefab's root (its component of the field's type), a list or array of components given as strings those parts, and so
+        // from the prefab's root (its component of the field's type), a list or array of them given as strings those parts, and so
         // is such a field of the items of a list of serializable objects (e.g. pairs of a value and a part). Only what the code looks up is written: no art.
         static GameObject BuildPrefab(JObject node, string name, Transform parent, List<(object, FieldInfo, string)> paths)
         {
@@ -182,15 +182,19 @@ namespace UnityEngine
         static void PartFields(Type type, object target, JObject fields, List<(object, FieldInfo, string)> paths)
         {
             foreach (var field in fields.Properties().Where(p => p.Value.Type == JTokenType.String || p.Value.Type == JTokenType.Null).ToList())
-                if (FieldOf(type, field.Name) is FieldInfo f && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                if (FieldOf(type, field.Name) is FieldInfo f && IsPart(f.FieldType))
                 {
                     paths.Add((target, f, field.Value.Type == JTokenType.Null ? null : (string)field.Value));
                     field.Remove();
                 }
         }
 
-        // The component type a list or array field of parts holds (none for any other field).
-        static Type ListOf(Type type) => type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
+        // The component type (or GameObject) a list or array field of parts holds (none for any other field).
+        static Type ListOf(Type type) => type.IsArray && IsPart(type.GetElementType()) ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && IsPart(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
+
+        static bool IsPart(Type type) => type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+
+        static object PartOf(Transform part, Type type) => type == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(type);
 
         static FieldInfo FieldOf(Type type, string name)
         {

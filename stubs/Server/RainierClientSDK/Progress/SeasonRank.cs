@@ -4,9 +4,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using APIs.source.DataTypes;
+using SharedLogicUtils.Config;
 using SharedLogicUtils.DataTypes;
 using SharedLogicUtils.source.DataTypes;
 using SharedLogicUtils.source.DataTypes.Analytics;
+using SharedLogicUtils.source.DataTypes.Season;
 using StandInServer;
 
 namespace RainierClientSDK.source.SeasonRank
@@ -43,11 +45,24 @@ namespace RainierClientSDK.source.SeasonRank
             return true;
         }
 
-        // The stand-in has no prize table of its own: there is nothing new to claim.
+        // Grants the once-only medals, in the season's config, of the leagues up to the one of the player's highest points that
+        // are not claimed yet, marks them claimed (a later claim grants nothing of them) and answers with the granted items.
         public static Task<ReadOnlyCollection<ItemData>> ClaimPrizesAsync(ActionGroupType actionGroup, Action<ErrorResponse> onError)
         {
+            var server = LocalServer.Instance;
+            var season = server.ConfigLoader.GetCachedValue<SeasonConfigContent>(ConfigUtils.GetSeasonDocID_V_1_0(State.seasonIndex), ConfigUtils.GetSeasonKey(State.seasonIndex), onError);
+            var granted = new List<ItemData>();
             State.previouslyClaimedPrizes.Clear();
-            return Task.FromResult(new List<ItemData>().AsReadOnly());
+            uint reached = season?.leagueRankContent.GetMinEXPForLeague(State.highestExp) ?? 0;
+            foreach (var league in season?.seasonEndRewardsContent.seasonRewards ?? new Dictionary<string, List<PrizeInfo>>())
+                foreach (var prize in league.Value)
+                    if (prize.prizeType == PrizeInfo.PRIZETYPE.SEASON_ONCEONLY_MEDAL && !State.claimedPrizes.Contains(prize.prizeID) && season.leagueRankContent.GetLeagueMinExp(league.Key) <= reached)
+                    {
+                        granted.AddRange(server.GrantItemSet(prize.prizeID));
+                        State.claimedPrizes.Add(prize.prizeID);
+                        State.previouslyClaimedPrizes.Add(prize);
+                    }
+            return Task.FromResult(granted.AsReadOnly());
         }
 
         // The stand-in's season does not end by itself, so no end rewards are granted.

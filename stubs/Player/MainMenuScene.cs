@@ -280,13 +280,16 @@ namespace Player
         }
 
         /// <summary>
-        /// The league tower's parts, as the scene holds and wires them: its season points text has its format string, and its
-        /// season info and season rewards buttons open the season's info and its rewards.
+        /// The league tower's parts, as the scene holds and wires them: its season points text and its progress bar's current and
+        /// best points texts have their format strings, and its season info and season rewards buttons open the season's info and
+        /// its rewards.
         /// </summary>
         private static void WireLeagueTower(HUBLeagueTowerController tower)
         {
             if (!tower) return;
             tower.rankPointsText.startResourceId = "pvp_season_points";
+            tower.leagueTowerProgressBar.currentProgressText.startResourceId = "pvp_progress_current";
+            tower.leagueTowerProgressBar.bestProgressText.startResourceId = "pvp_progress_best";
             Part<UnityEngine.UI.Button>(tower.transform, "SeasonInfo").onClick.AddListener(tower.OpenSeasonInfo);
             Part<UnityEngine.UI.Button>(tower.transform, "SeasonRewards").onClick.AddListener(tower.OpenSeasonRewardsOverlay);
         }

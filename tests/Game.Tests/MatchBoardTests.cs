@@ -235,9 +235,9 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.OpponentTurn, 4000, 0.05f));
         }
 
-        // Job 43: the setup's banner asks for the active creature, with no done button (the setup can't end yet), and its
-        // starter timer places a creature when the player's move time runs out; the banner then offers done, whose click ends
-        // the setup (one EndTurn) and closes it.
+        // Job 43: the setup's banner asks for the active creature (as the shipped English table words it), with no done button
+        // (the setup can't end yet), and its starter timer places a creature when the player's move time runs out; the banner
+        // then offers done, whose click ends the setup (one EndTurn) and closes it.
         [Fact]
         public void SetupBannersAskForTheStarterThenTheirDoneButtonEndsTheSetup()
         {
@@ -247,14 +247,14 @@ namespace Game.Tests
             var done = bar.DoneButtonTransform.GetComponent<Button>();
             int endTurns = 0;
             MatchService.receiveMatchOperationResult += (id, r, m) => endTurns += r.playerOperation.operationType == "EndTurn" ? 1 : 0;
-            Assert.Equal("battle_setup_place_active", bar.CurrText);
+            Assert.Equal("Choose your Active creature.", bar.CurrText);
             Assert.False(done.gameObject.activeSelf);
 
             float start = Time.time;
             Assert.True(Engine.RunUntil(() => done.IsActive() && done.IsInteractable(), 4000, 0.05f));
             Assert.InRange(Time.time - start, 85f, 100f);
             Assert.NotNull(info.GetBoardState().p1Active);
-            Assert.Equal("battle_setup_place_bench", bar.CurrText);
+            Assert.Equal("Place creatures on your Bench, then press Done.", bar.CurrText);
             Click(done);
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState != MatchManager.MatchState.Setup, 4000, 0.05f));
             Assert.Equal(1, endTurns);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using LANNOLIX.Localization;
 using Newtonsoft.Json.Linq;
+using SharedLogicUtils.source.DataTypes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -163,9 +164,11 @@ namespace Game.Tests
         // Job 55, from a returning player's hub, by clicks, with a season (the server's config) ending in three days, league 1
         // reached (150 points) with a medal (500 coins) and league 2 not, keeping boosters for the season: the league tower
         // opens from the top bar with its countdown in days and hours as the shipped English table words them (the play menu's
-        // small timer shows in the last week) and its season points. League 1's rewards show its name, the slot's amount and
-        // the claim button, whose claim goes through the granting overlay; league 2's tell what to reach, with no claim. The
-        // season rewards and the season info open from their buttons.
+        // small timer shows in the last week), its season points and its progress bar's current and best points. League 1's
+        // rewards show its name, the slot's amount and the claim button, whose claim the server grants (shown in the granting
+        // overlay, held on the server); the rebuilt tower's league 1 then shows them collected, with no claim; league 2's tell
+        // what to reach, with no claim. The season rewards (in their own view, not the league's) and the season info open from
+        // their buttons.
         [Fact]
         public void LeagueTowerShowsItsCountdownAndEachLeaguesRewardsWithTheirClaimAndOpensTheSeasonsRewardsAndInfo()
         {
@@ -191,20 +194,33 @@ namespace Game.Tests
             Assert.Equal($"{left.Days}d {left.Hours}h", tower.seasonTimer.timeLeftText.GetComponent<TextMeshProUGUI>().text);
             Assert.True(tower.playMenuTimer.gameObject.activeSelf);
             Assert.Equal("150 Season Points", tower.rankPointsText.GetComponent<TMP_Text>().text);
+            var bar = tower.leagueTowerLayout.GetComponentInChildren<LeagueTowerProgressBarParts>();
+            Assert.Equal(("150 Points", "Best: 150"), (bar.currentProgressText.GetComponent<TMP_Text>().text, bar.bestProgressText.GetComponent<TMP_Text>().text));
 
             var overlays = menu.overlays;
             var rewards = overlays.rewardsOverlay;
             var league = rewards.GetComponentInChildren<LeagueRewardsCustomView>(true);
             string Text(string path) => rewards.transform.Find(path).GetComponent<TMP_Text>().text;
-            var leagueButtons = tower.leagueTowerLayout.GetComponentsInChildren<LeagueRankGroupParts>().Where(r => r.leagueRewardsButton && r.leagueRewardsButton.IsActive()).Select(r => r.leagueRewardsButton).ToList();
+            List<Button> LeagueButtons() => tower.leagueTowerLayout.GetComponentsInChildren<LeagueRankGroupParts>().Where(r => r.leagueRewardsButton && r.leagueRewardsButton.IsActive()).Select(r => r.leagueRewardsButton).ToList();
+            var leagueButtons = LeagueButtons();
             Assert.Equal(2, leagueButtons.Count);
             Click(leagueButtons[0]);
             Engine.RunFrames(20);
             Assert.True(league.gameObject.activeInHierarchy);
             Assert.Equal("League 1 Rewards", Text("Generic/League/Name"));
             Assert.Equal("x500", rewards.GetComponentInChildren<ProductItemSummarySlot>().GetComponentInChildren<TMP_Text>().text);
+            long soft = server.Currencies[CurrencyType.Soft];
             Click(ButtonOf(rewards, "Generic/League/Claim"));
             Assert.True(Engine.RunUntil(() => overlays.currentOverlay is ContentItemGrantingOverlay, 300));
+            Assert.True(Engine.RunUntil(() => overlays.contentItemGrantingOverlay.currentItem is ContentItemRewardController_Currency, 300));
+            Assert.Equal((soft + 500, "coins_500"), (server.Currencies[CurrencyType.Soft], server.Season.claimedPrizes.Single()));
+            CloseOverlays();
+            Assert.True(Engine.RunUntil(() => !leagueButtons[0], 60));
+            leagueButtons = LeagueButtons();
+            Click(leagueButtons[0]);
+            Engine.RunFrames(20);
+            Assert.Equal("Rewards collected", Text("Generic/League/Status"));
+            Assert.False(ButtonOf(rewards, "Generic/League/Claim").IsActive());
             CloseOverlays();
 
             Click(leagueButtons[1]);
@@ -215,6 +231,8 @@ namespace Game.Tests
 
             Click(ButtonOf(tower, "SeasonRewards"));
             Engine.RunFrames(20);
+            Assert.True(rewards.GetComponentInChildren<SeasonRewardsCustomView>(true).gameObject.activeInHierarchy);
+            Assert.False(league.gameObject.activeInHierarchy);
             Assert.Equal("x3", rewards.GetComponentInChildren<ProductItemSummarySlot>().GetComponentInChildren<TMP_Text>().text);
             CloseOverlays();
             Click(ButtonOf(tower, "SeasonInfo"));

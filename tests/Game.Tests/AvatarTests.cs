@@ -50,6 +50,8 @@ namespace Game.Tests
             Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["hat_m_002-001"]));
             // One priced in hard currency, which the player lacks: refused, nothing charged or granted.
             SceneBuilding.Click(Shown()[Pick(AvatarCustomizationType.Hat, "hat_m_003-001")].mBtn);
+            // The player answers once the confirmation is up (the last one's closing may still run).
+            Assert.True(Engine.RunUntil(() => popup.Drawer.OpenState == ModalElementContainer.State.Open, 120));
             SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.errorOverlay), 300));
             Assert.Equal((soft - 300, 0L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));

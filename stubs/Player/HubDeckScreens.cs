@@ -74,13 +74,12 @@ namespace Player
                     }
                 foreach (var part in new[] { (Component)Field(editor.CollectionDrawer, "contentWindow"), editor.CollectionDrawer.textSearchField })
                     if (part) part.gameObject.SetActive(true);
-                // The collection's filter buttons open the editor's filter overlay (its data file), shown and hidden by the canvas
-                // group's controller; it and its filter page follow the editor's category selector. It has no sorting page (the
+                // The collection's filter buttons open the editor's filter overlay (its data file); it and its filter page follow the
+                // editor's category selector. It has no sorting page (the
                 // landscape editor sorts in its other overlay), and its page's clear-filter button is not the overlay itself (the
                 // collection holds it, not built here). An option toggle's wrapper hears its toggle, as the prefab wires it.
                 var selector = (GlobalCategorySelector)Field(editor, "categorySelector");
                 var filters = ((Component)Field(editor, "landscapeFilterOverlay")).GetComponent<SortingFilterOverlay>();
-                filters.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
                 SetField(filters, "categorySelector", selector);
                 SetField(filters, "sortingPage", null);
                 var page = (FilterSettingsPage)Field(filters, "filterPage");
@@ -103,12 +102,8 @@ namespace Player
                     part.gameObject.SetActive(true);
                     UnityEventTools.AddPersistentListener(part.onClick, action);
                 }
-            // The add-card overlay's close button closes it, as its prefab wires it; it hides through the canvas group's controller.
-            if (addCard)
-            {
-                UnityEventTools.AddPersistentListener(Part<Button>(addCard.transform, "Close").onClick, addCard.CloseAddCardOverlay);
-                addCard.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
-            }
+            // The add-card overlay's close button closes it, as its prefab wires it.
+            if (addCard) UnityEventTools.AddPersistentListener(Part<Button>(addCard.transform, "Close").onClick, addCard.CloseAddCardOverlay);
         }
 
         /// <summary>
@@ -137,7 +132,6 @@ namespace Player
             UnityEventTools.AddPersistentListener(send.onClick, addFriend.AddFriend);
             SetField(addFriend, "sendRequestButton", send);
             SetField(addFriend, "serviceReferenceProvider", Field(friends, "serviceReferenceProvider"));
-            overlay.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
             var answer = Part<TMPro.TextMeshProUGUI>(overlay.transform, "Answer").gameObject.AddComponent<LANNOLIX.Localization.LocText>();
             var clip = overlay.AddComponent<Animation>();
             clip.AddClip(new AnimationClip { name = "RequestAnswer", length = 1f, events = new[] { new AnimationEvent { functionName = nameof(addFriend.OnRequestAnimationComplete) } } }, "RequestAnswer");

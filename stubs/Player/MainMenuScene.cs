@@ -139,6 +139,7 @@ namespace Player
             BuildFriendsScreens(menu, scene);
             BuildCategoryTabs(root.transform);
             WireToggles(root.transform);
+            SetUpShowHide(root);
             root.SetActive(true);
             foreach (var other in others) other.gameObject.SetActive(true);
             return s_Hub = menu;
@@ -190,7 +191,6 @@ namespace Player
                 UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(tab.onToggleChangedEvent, change);
             }
             var popup = GetField<CasualModeInfoPopup>(modes, "casualModePopup");
-            popup.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
             UnityEditor.Events.UnityEventTools.AddPersistentListener(Part<UnityEngine.UI.Button>(popup.transform, "Close").onClick, popup.Deactivate);
 
             var debug = Part<DebugMatchToggleSettings>(GetField<OverlayScreenGroup>(overlays.overflowMenu, "_oldSettingsController").transform, "DebugMatchSettings");

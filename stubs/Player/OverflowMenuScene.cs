@@ -15,12 +15,10 @@ namespace Player
         /// </summary>
         private static void BuildOverflowMenu(MainMenuController hub, OverlayManager overlays, Transform holder, bool landscape)
         {
-            var pages = new System.Collections.Generic.List<OverlayScreenGroup>();
             OverlayScreenGroup Page(string file, string name)
             {
                 var page = Object.Instantiate(Resources.Load<OverlayScreenGroup>("Prefabs/" + file), holder);
                 page.name = name;
-                pages.Add(page);
                 if (page.transform.Find("Back")) WireClick(page, "Back", () => overlays.CloseOverlay(page));
                 return page;
             }
@@ -55,10 +53,6 @@ namespace Player
             WireClick(group, "Close", menu.Dismiss);
             if (menu is HUBOverflowMenuController_L landscapeMenu) WireClick(group, "Quit", landscapeMenu.OnClickQuitGame);
             else group.transform.Find("Quit").gameObject.SetActive(false);
-            // What the menu and its pages show and hide (the pages, the delete-account popup's window) runs the canvas group's controller.
-            var visibility = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
-            foreach (var page in pages)
-                foreach (var shown in page.GetComponentsInChildren<AnimatedSetActive>(true)) shown.GetComponent<Animator>().runtimeAnimatorController = visibility;
 
             // The menu's overflow button: the top bar's settings button in landscape, else the overlay manager's own.
             overlays.overflowMenu = menu;

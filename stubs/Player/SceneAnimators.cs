@@ -12,10 +12,16 @@ namespace Player
         /// </summary>
         private static void SetUpAnimators(GameObject root)
         {
+            SetUpShowHide(root);
+            root.GetComponentInChildren<FTUEManager>(true).GetComponent<Animator>().enabled = false;
+        }
+
+        /// <summary>What the scene shows and hides through AnimatedSetActive runs the canvas group's show/hide controller.</summary>
+        private static void SetUpShowHide(GameObject root)
+        {
             var visibility = Resources.Load<RuntimeAnimatorController>("AnimatorControllers/CanvasGroupVisibility");
             foreach (var shown in root.GetComponentsInChildren<AnimatedSetActive>(true))
                 shown.GetComponent<Animator>().runtimeAnimatorController = visibility;
-            root.GetComponentInChildren<FTUEManager>(true).GetComponent<Animator>().enabled = false;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Game.Tests
             {
                 if (!overlay.gameObject.activeSelf) Click(friends.GetComponentsInChildren<Button>().Single(b => b.name == "AddFriendButton"));
                 Assert.True(overlay.isActiveAndEnabled && input.interactable);
-                foreach (char c in typed) input.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+                Type(input, typed);
                 Click(overlay.GetComponentsInChildren<Button>().Single(b => b.name == "Send"));
                 Engine.RunFrames(10);
                 Assert.Equal(answered, answer.text);

@@ -24,7 +24,7 @@ namespace Game.Tests
             Engine.RunFrames(20);
             var page = OverlayManager.instance.currentOverlay;
             var field = page.GetComponentInChildren<TMP_InputField>();
-            foreach (char c in "ab-1 2é") field.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+            Type(field, "ab-1 2é");
             Assert.Equal("AB12", field.text);
             Click(ButtonOf(page, "Back"));
             Click(ButtonOf(menu, "Close"));

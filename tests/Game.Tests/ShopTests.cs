@@ -203,7 +203,7 @@ namespace Game.Tests
             string Submit(string typed)
             {
                 input.text = "";
-                foreach (char c in typed) input.ProcessEvent(Event.KeyboardEvent(c.ToString()));
+                Type(input, typed);
                 Click(Button(page, "Submit"));
                 Engine.RunFrames(30, 0.1f);
                 return Shown(page, "Status");

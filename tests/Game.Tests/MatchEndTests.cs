@@ -57,8 +57,8 @@ namespace Game.Tests
 
         // Job 54 by play: in a match from the hub's Play, each side with one creature (a legal deck of one basic and its
         // energies), the player's active creature is given an energy each turn and attacks from its menu until the bot's
-        // only creature is knocked out: the server ends the match, the results show, and Continue returns to the hub; no
-        // error is logged in the match.
+        // only creature is knocked out: the server ends the match, the results show (each side's stats as played), and
+        // Continue returns to the hub; no error is logged in the match.
         [Fact]
         public void AKnockOutOfTheLastCreatureShowsTheResultsAndContinueReturnsToTheHub()
         {
@@ -70,6 +70,20 @@ namespace Game.Tests
             server.OwnedCards["st1_5"] = 59;
             var errors = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log && type != LogType.Warning && SceneManager.GetActiveScene().name.StartsWith("Match")) errors.Add(text); };
+            // What each side's attacks dealt and the coin flips it won (the opening flip is the player's coin), the player's first.
+            int attacks = 0;
+            var dealt = new int[2];
+            var won = new int[2];
+            RainierClientSDK.MatchService.receiveMatchOperationResult += (id, r, m) =>
+            {
+                attacks += r.playerOperation.operationType == "UseCard" ? 1 : 0;
+                dealt[r.playerOperation.operationType == "UseCard" ? 0 : 1] += r.actionModifications.OfType<MatchLogic.ApplyDamageModification>().SelectMany(d => d.appliedDamageDeltas).Sum(d => d.damageAmount);
+                foreach (var flip in r.actionModifications.OfType<MatchLogic.CoinFlipModification>())
+                {
+                    won[0] += flip.headsCount;
+                    won[1] += flip.flipResults.Length - flip.headsCount;
+                }
+            };
             SceneBuilding.MatchInScene();
             var match = server.Matches.Lookup[NetworkMatchController.currentMatchID];
             var board = match.GetBoardState();
@@ -84,8 +98,6 @@ namespace Game.Tests
             var endTurn = manager.MatchInfoSidebar.EndTurnButton.EndButtonTransform.GetComponent<Button>();
             var tap = new TouchInfo(Vector3.zero, null, false);
             Button Yes() => UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.IsActive() && b.GetComponentInChildren<TMP_Text>()?.text == "Global_Yes");
-            int attacks = 0;
-            RainierClientSDK.MatchService.receiveMatchOperationResult += (id, r, m) => attacks += r.playerOperation.operationType == "UseCard" ? 1 : 0;
             Click(endTurn);
             // Job 50: a tap on the opponent's creature opens its inspection, whose close button closes it.
             Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn);
@@ -129,7 +141,15 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("Match_Landscape").isLoaded, 400, 0.05f));
             Engine.RunFrames(60, 0.05f);
             Assert.True(overlay && statsPage.GetComponent<Animator>().GetBool("Visible"));
-            Assert.Equal("0", F<LocText>(F<StatPageEntry>(F<MatchResultsStatsPage>(stats, "playerStats"), "totalDamageStat"), "statCountDisplay").GetComponent<TMP_Text>().text);
+            // Each side's page shows the damage its attacks dealt, its coin flips won and its card that dealt the most.
+            Assert.True(dealt[0] >= 60 && won.Sum() == 1);
+            string mvp = ManagerSingleton<CardDatabaseManager>.instance.TryGetCardFromDatabase("st1_1").GetImageAssetBundleName();
+            foreach (var (page, side) in new[] { ("playerStats", 0), ("opponentStats", 1) })
+            {
+                var shown = F<MatchResultsStatsPage>(stats, page);
+                string Count(string entry) => F<LocText>(F<StatPageEntry>(shown, entry), "statCountDisplay").GetComponent<TMP_Text>().text;
+                Assert.Equal((dealt[side].ToString(), won[side].ToString(), dealt[side] > 0 ? mvp : null), (Count("totalDamageStat"), Count("coinFlipStat"), F<CardBasicGraphicLoader>(shown, "mvpCardGraphic").LoadedBundleName));
+            }
             Click(statsPage.transform.Find("Tap").GetComponent<Button>());
             Assert.True(Engine.RunUntil(() => !statsPage.GetComponent<Animator>().GetBool("Visible"), 40, 0.05f));
             Assert.NotEqual("", F<LocText>(overlay.rewards, "coinCount").GetComponent<TMP_Text>().text);

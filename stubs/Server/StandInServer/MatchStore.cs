@@ -181,6 +181,8 @@ namespace StandInServer
 
             bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : Random.Next(2) == 0;
             match.firstPlayer = heads ? 1 : 2;
+            // The flip is the player's coin: heads the player wins it, tails the bot.
+            match.coinFlipsWon[heads ? 0 : 1]++;
             var result = Result(match, "CoinFlip", null, null);
             result.actionModifications.Add(new CoinFlipModification { flipResults = heads ? "1" : "0", headsCount = heads ? 1 : 0, useP1Coin = true });
             result.actionModifications.Add(TurnModification(0));
@@ -460,6 +462,8 @@ namespace StandInServer
                 match.damage.TryGetValue(defender.entityID, out int taken);
                 int dealt = ActionRecord(attack).damage;
                 match.damage[defender.entityID] = taken + dealt;
+                match.dealt.TryGetValue(attacker, out int before);
+                match.dealt[attacker] = before + dealt;
                 var damage = new ApplyDamageModification { actionType = ActionType.ACTION_TYPE_ATTACK, isFinal = true, actionGUID = attack.actionGuid, actionOriginEntityID = attacker.entityID, actionOriginBoardPos = attacker.currentPos };
                 damage.appliedDamageDeltas.Add(new ApplyDamageModification.AppliedDamageDelta { cardAddress = new CardAddress(defender.entityID, defender.currentPos, defender.index), damageAmount = dealt, finalDamageAmount = taken + dealt, applyEffects = true });
                 result.actionModifications.Add(damage);
@@ -832,11 +836,18 @@ namespace StandInServer
             return mod;
         }
 
+        // The match ends with each side's statistics as it was played: the damage its attacks dealt, the coin flips it won
+        // and its card whose attacks dealt the most.
         private EndGameModification EndGame(MatchInfo match, int winner, string reason)
         {
             End(match.matchID);
             match.pendingSelection = null;
-            return new EndGameModification { winner = winner, gameEndReason = reason, player1Stats = new EndGameModification.PlayerEndGameStats(), player2Stats = new EndGameModification.PlayerEndGameStats() };
+            EndGameModification.PlayerEndGameStats Stats(bool player1)
+            {
+                var dealt = match.dealt.Where(d => d.Key.isPlayer1 == player1).OrderByDescending(d => d.Value).ToList();
+                return new EndGameModification.PlayerEndGameStats { damageDealt = dealt.Sum(d => d.Value), coinFlipsWon = match.coinFlipsWon[player1 ? 0 : 1], mvpCardSourceID = dealt.FirstOrDefault().Key?.cardSourceID };
+            }
+            return new EndGameModification { winner = winner, gameEndReason = reason, player1Stats = Stats(true), player2Stats = Stats(false) };
         }
 
         private MatchOperationResult Result(MatchInfo match, string operationType, string originEntityID, string actionGuid)

@@ -53,8 +53,9 @@ namespace RainierClientSDK
         private MatchBoard board = new MatchBoard();
 
         // The rules stand-in's state of the match: whose turn it is (0 while both set up, then 1 or 2), the damage each
-        // card has taken, the actions printed on each card, what each card may do now, the open selection request and the
-        // answers the server has taken.
+        // card has taken and each card's attacks have dealt, the coin flips each side has won (player 1's first), the
+        // actions printed on each card, what each card may do now, the open selection request and the answers the server
+        // has taken.
         internal int turnPlayer;
         internal int firstPlayer = 1;
         // A scripted (tutorial) match keeps its deck order and its bot moves only as the tutorial's steps say, until
@@ -62,6 +63,8 @@ namespace RainierClientSDK
         internal bool scripted;
         internal bool botAutoplay;
         internal readonly Dictionary<string, int> damage = new Dictionary<string, int>();
+        internal readonly Dictionary<CardEntity, int> dealt = new Dictionary<CardEntity, int>();
+        internal readonly int[] coinFlipsWon = new int[2];
         internal readonly Dictionary<string, List<CardAction>> cardActions = new Dictionary<string, List<CardAction>>();
         internal readonly Dictionary<string, CardOffers> offers = new Dictionary<string, CardOffers>();
         internal PlayerSelection pendingSelection;

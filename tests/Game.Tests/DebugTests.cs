@@ -15,16 +15,15 @@ namespace Game.Tests
     {
 
         // Job 67 (and job 4's environment switch): in the development build the DebugManager creates its layover from
-        // the prefab and registers its commands as the start initializes it. The layover starts hidden; the backquote key
-        // opens it on its directories, a directory's button shows its commands and Back returns. Its console tab runs
+        // the prefab and registers its commands as the start initializes it. The layover starts hidden; once the hub is up
+        // (the start-up scene unloaded: the prefab's rows outlive it) the backquote key opens it on its directories, a
+        // directory's button shows its commands and Back returns. Its console tab runs
         // commands typed and submitted with Enter (a built-in one; an environment the version info does not list is not
         // found; the local environment's switch restarts the game).
         [Fact]
         public void TheKeyOpensTheLayoverWhoseConsoleRunsTypedCommandsOnEnter()
         {
-            SceneContent.StartGame();
-            Assert.True(Engine.RunUntil(() => DebugManager.instance && DebugManager.instance.isInitialized, 600));
-            Engine.Step();
+            SceneBuilding.Hub();
             var first = GameManager.instance;
             var layover = DebugLayover.instance;
             Assert.False(layover.IsOpen);

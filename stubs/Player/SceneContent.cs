@@ -290,6 +290,8 @@ namespace Player
             // The hub's overflow menu is built with its pages (BuildOverflowMenu).
             { "OverlayManager.overflowMenu", null },
             { "HUBTopController_L.overflowMenu", null },
+            // A carousel lays out copies of its own slot mover (a part of its prefab, as in the Match scene's stack carousel).
+            { "CarouselLayout.slotPrefab", typeof(CarouselSlotMover) },
         };
 
         /// <summary>The kind of object the field holds on this holder: the scene's choice (FieldKinds), else <see cref="Kind"/>.</summary>

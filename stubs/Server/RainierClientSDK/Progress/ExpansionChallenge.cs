@@ -80,7 +80,7 @@ namespace RainierClientSDK.source.ExpansionChallenge
         }
 
         // The pass price lives in the game's item-set config, which the client checks before calling.
-        /// <summary>The pass is paid in hard currency at the price the server holds for it; with no price, or short funds, it is refused.</summary>
+        /// <summary>The pass is paid in hard currency at the price the server holds for it, and the current challenge's progress keeps it; with no price, or short funds, it is refused.</summary>
         public static Task<PurchaseProExpansionResult> PurchaseProExpansionPass(Action<ErrorResponse> onError, bool withPlus, ActionGroupType actionGroup)
         {
             var server = LocalServer.Instance;
@@ -98,6 +98,9 @@ namespace RainierClientSDK.source.ExpansionChallenge
                 });
             server.Currencies[CurrencyType.Hard] = balance - cost;
             Profile.hasChallengePass = true;
+            var progress = Profile.GetCurrentRewardsProgress();
+            if (progress != null)
+                progress.hasProExpansion = true;
             return Task.FromResult(new PurchaseProExpansionResult { status = PurchaseProExpansionResult.Status.Success });
         }
 

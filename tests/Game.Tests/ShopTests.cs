@@ -229,12 +229,12 @@ namespace Game.Tests
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
-        // Job 30, from a returning player's hub with a live challenge (four tiers; tier 0's paid reward, coins and crystals on
-        // the later free tiers, each reward set in the client's item sets and on the server): the top bar's challenge button
-        // opens the screen; the get-pass button opens the pass overlay, whose pass page shows tier 0's paid reward; buying the
-        // pass short of crystals is refused with what is missing and nothing charged. A click on tier 3's locked reward
-        // unlocks tiers 1-3 at the tier price; tier 1's reward is collected by its own click, the others by collect all, and
-        // the crystals they grant buy the pass.
+        // Job 30, from a returning player's hub with a live challenge (four tiers; tiers 0 and 1's paid rewards, coins and
+        // crystals on the free tiers 1-3, each reward set in the client's item sets and on the server): the top bar's challenge
+        // button opens the screen; the get-pass button opens the pass overlay, whose pass page shows tier 0's paid reward;
+        // buying the pass short of crystals is refused with what is missing and nothing charged. A click on tier 3's locked
+        // reward unlocks tiers 1-3 at the tier price; tier 1's free reward is collected by its own click, the others by collect
+        // all, and the crystals they grant buy the pass; then collect all takes the two paid rewards.
         [Fact]
         public void ChallengePassRefusedShortThenTiersUnlockedRewardsCollectedAndPassBought()
         {
@@ -248,7 +248,7 @@ namespace Game.Tests
             var sets = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(folder, "item-set-database_0.0.json")))["values"][0]["content"];
             foreach (var (id, cost) in new[] { ("pass", 500), ("pass_plus", 900), ("tier_unlock", 100) })
                 sets[id] = new JObject { ["itemSetId"] = id, ["costs"] = new JObject { ["hard"] = cost } };
-            foreach (var (id, currency, amount) in new[] { ("tier0_paid", "soft", 100), ("tier1_coins", "soft", 40), ("tier2_crystals", "hard", 500), ("tier3_coins", "soft", 60) })
+            foreach (var (id, currency, amount) in new[] { ("tier0_paid", "soft", 100), ("tier1_coins", "soft", 40), ("tier1_paid", "soft", 1000), ("tier2_crystals", "hard", 500), ("tier3_coins", "soft", 60) })
             {
                 sets[id] = new JObject { ["itemSetId"] = id, ["itemSet"] = new JArray(new JObject { ["itemType"] = "Currency", ["clientId"] = currency, ["serviceId"] = currency, ["amount"] = amount }) };
                 server.ShopOfferings[id] = new RainierShopOffering { shopOfferingId = id, Entry = { currencies = { [currency == "soft" ? CurrencyType.Soft : CurrencyType.Hard] = amount } } };
@@ -256,7 +256,7 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(folder, "item-set-database_0.0.json"), Doc("itemsets", sets).ToString());
             File.WriteAllText(Path.Combine(folder, "challenge-1_0.0.json"), Doc("data", new JObject { ["serverId"] = "challenge-1_0.0", ["expansionPassItemId"] = "pass",
                 ["expansionPassPlusItemId"] = "pass_plus", ["tierUnlockItemId"] = "tier_unlock", ["maxFreeTierLevel"] = 3,
-                ["expansionTiers"] = new JArray(Tier("-", "tier0_paid"), Tier("tier1_coins", "-"), Tier("tier2_crystals", "-"), Tier("tier3_coins", "-")) }).ToString());
+                ["expansionTiers"] = new JArray(Tier("-", "tier0_paid"), Tier("tier1_coins", "tier1_paid"), Tier("tier2_crystals", "-"), Tier("tier3_coins", "-")) }).ToString());
             server.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
             server.ExpansionProfile.currentExpansionChallengeId = "challenge-1_0.0";
             server.ExpansionProfile.xpPerLevel = 100;
@@ -324,6 +324,8 @@ namespace Game.Tests
             Assert.Equal((soft + 100, 500L), (server.Currencies[CurrencyType.Soft], server.Currencies[CurrencyType.Hard]));
             CloseOverlays();
             Engine.RunFrames(60);
+            // Nothing left to collect without the pass.
+            Assert.False(screen.tiers.collectAllHolder.activeSelf);
 
             Click(screen.header.passLocked.GetComponentInChildren<UnityEngine.UI.Button>());
             Engine.RunFrames(30);
@@ -331,7 +333,13 @@ namespace Game.Tests
             Click(Button(pass, "passScreenHolder/Buy"));
             Assert.True(Engine.RunUntil(() => screen.serverData.challengePassActive, 120));
             Assert.Equal((0L, true), (server.Currencies[CurrencyType.Hard], server.ExpansionProfile.hasChallengePass));
-            Engine.RunFrames(60);
+            // The pass's animation plays and closes; then tiers 0 and 1's paid rewards are collected together.
+            Assert.True(Engine.RunUntil(() => !hub.overlays.IsOpenOverlay(animations) && screen.tiers.collectAllHolder.activeInHierarchy, 100, 0.1f));
+            Click(screen.tiers.collectAllHolder.GetComponent<UnityEngine.UI.Button>());
+            Engine.RunFrames(10);
+            Click(Button(rewards, "Generic/DefaultButton"));
+            Assert.True(Engine.RunUntil(() => hub.overlays.currentOverlay == hub.overlays.contentItemGrantingOverlay, 120));
+            Assert.Equal(soft + 1200, server.Currencies[CurrencyType.Soft]);
             Assert.Empty(exceptions);
         }
 

@@ -32,7 +32,7 @@ public static class ActionListUtils {
 		foreach (PassiveAction passiveAction in card.cardInfo.allPassives) {
 			if (passiveAction != null && passiveAction.actionType == ActionType.ACTION_TYPE_ABILITY && !string.IsNullOrEmpty(passiveAction.actionSourceID)) {
 				CardActionDataRow actionInfo = CardDatabaseManager.instance.TryGetActionFromDatabase(int.Parse(passiveAction.actionSourceID));
-				if (allPassivesAndActivedAbilities.All(x => x.Key != actionInfo)) {
+				if (actionInfo != null && allPassivesAndActivedAbilities.All(x => x.Key != actionInfo)) {
 					allPassivesAndActivedAbilities.Add(new KeyValuePair<CardActionDataRow, MatchAction>(actionInfo, null));
 				}
 			}
@@ -41,7 +41,7 @@ public static class ActionListUtils {
 		foreach (TriggeredAction triggeredAction in card.cardInfo.allTriggered) {
 			if (triggeredAction != null && triggeredAction.actionType == ActionType.ACTION_TYPE_ABILITY && !string.IsNullOrEmpty(triggeredAction.actionSourceID)) {
 				CardActionDataRow actionInfo = CardDatabaseManager.instance.TryGetActionFromDatabase(int.Parse(triggeredAction.actionSourceID));
-				if (allPassivesAndActivedAbilities.All(x => x.Key != actionInfo)) {
+				if (actionInfo != null && allPassivesAndActivedAbilities.All(x => x.Key != actionInfo)) {
 					allPassivesAndActivedAbilities.Add(new KeyValuePair<CardActionDataRow, MatchAction>(actionInfo, null));
 				}
 			}

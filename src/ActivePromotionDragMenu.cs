@@ -85,6 +85,7 @@ public class ActivePromotionDragMenu : BattleMenu, ICardDropListener, ISelection
 
         currMessageBarText = "";
         currMessageBarTextLocID = "";
+        initialActiveCard = null;
         IsAwaitingDrop = true;
         entitySelection = (EntitySelection)selectionRequest.variableSelection;
         playerSelection = selectionRequest;
@@ -267,7 +268,7 @@ public class ActivePromotionDragMenu : BattleMenu, ICardDropListener, ISelection
         {
             initialActiveCard.ReturnToOwner();
         }
-        else
+        else if (initialActiveCard)
         {
             initialActiveCard.SetOwnership(requestActiveSlot);
         }

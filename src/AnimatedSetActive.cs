@@ -101,7 +101,7 @@ public class AnimatedSetActive : MonoBehaviour
 
             // If the object was disabled while still meant to be visible, it is re-enabled next
             // frame when the bool is still set.
-            if (anim.GetBool(enabler.animKeyHash))
+            if (anim && anim.GetBool(enabler.animKeyHash))
             {
                 AnywhereCoroutine.Instance.YieldForFrame()
                     .ThenExecute(Command.Obtain<GameObject, Animator, int>(gameObject, anim, enabler.animKeyHash, (thisObj, animator, visibilityKeyHash) =>

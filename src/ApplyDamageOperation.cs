@@ -121,9 +121,10 @@ public class ApplyDamageOperation : MatchOperation
             numFxCompleteCallbacksHit = numExpectedFxCompleteCallbacks; 
         }
 
-        // actionOriginCard is dereferenced here without a check. cardTyping.First() needs at least
+        // actionOriginCard is only dereferenced when it was found. cardTyping.First() needs at least
         // one typing entry.
-        MatchAudioCollection.instance?.PlayAttackSfx(actionOriginCard.cardInfo.cardTyping.First(), ManagerSingleton<FXManager>.instance.GetAttackVariationFromDamage(maxDamageOfHit));
+        if (actionOriginCard)
+            MatchAudioCollection.instance?.PlayAttackSfx(actionOriginCard.cardInfo.cardTyping.First(), ManagerSingleton<FXManager>.instance.GetAttackVariationFromDamage(maxDamageOfHit));
 
         // Wait until the damage numbers have been updated on all cards and then snap them back to the regular spot, restoring controls
         while (WaitingForDamageApplicationFX && (cardsToDamage.Count > 0 || hasPlayedSfx))

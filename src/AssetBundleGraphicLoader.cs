@@ -75,7 +75,7 @@ public abstract class AssetBundleGraphicLoader : MonoBehaviour {
 
 		// A load already in flight is stopped and its callbacks dropped, so only the newest
 		// request reports back.
-		if( this.loadedBundleName != null ) {
+		if( this.loadedBundleName != null || this.ownLoaderCoroutine != null ) {
 			EndLoaderCoroutines();
 		}
 
@@ -213,19 +213,18 @@ public abstract class AssetBundleGraphicLoader : MonoBehaviour {
 
     protected virtual bool IsLoaded()
     {
-        return AssetBundleManager.instance.IsAssetBundleLoaded(loadedBundleName);
+        return AssetBundleManager.instance.IsAssetBundleLoaded(this.ParseBundleName(loadedBundleName));
     }
 
     public void UnloadBundle(bool clearKeepAlive = false, bool forceUnload = false, bool removeInstances = true) {
 		// The Unity null check on this keeps a destroyed component from touching its graphics.
 		if(this && !string.IsNullOrEmpty(loadedBundleName)) {
 			if (AssetBundleManager.instance) {
-				AssetBundleManager.instance.UnloadAssetBundle(loadedBundleName, bundleKey: bundleKey, clearKeepAlive: clearKeepAlive, forceUnload: forceUnload, removeInstances: removeInstances);
+				AssetBundleManager.instance.UnloadAssetBundle(this.ParseBundleName(loadedBundleName), bundleKey: bundleKey, clearKeepAlive: clearKeepAlive, forceUnload: forceUnload, removeInstances: removeInstances);
 			}
 
 			CleanUpGraphic( loadedBundleName );
-			// Clearing the name makes the next StartLoad skip EndLoaderCoroutines and forces a
-			// full load of the same bundle.
+			// Clearing the name forces the next StartLoad to do a full load of the same bundle.
 			this.loadedBundleName = null;
 		}
 	}

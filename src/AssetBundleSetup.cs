@@ -78,13 +78,14 @@ public class AssetBundleSetup : ManagerBase {
 				else
 					throw new Exception("Failed to get dated manifests.\nCannot load asset bundles.");
 			}
+			didLoad = true;
 		} else {
 			// Attempt to Load ALL the asset bundles
 			foreach (var bucket in task.Result) {
 				var bucketedManifest = GetDateBucketedManifestName(endPoint, LocaleForManifest, dateBucket: bucket, pathOverride: manifestPathOverride);
 				yield return AssetBundleManager.instance.LoadAssetManifest(bucketedManifest);
-				// One good bucket is enough to go on; later failures do not clear the flag. In the
-				// fallback branch the flag is never set, so shaders are not loaded there.
+				// One good bucket is enough to go on; later failures do not clear the flag. The
+				// fallback branch sets the flag once its manifest loads.
 				didLoad |= !AssetBundleManager.instance.HasRemoteManifestError();
 			}
 		}

@@ -22,15 +22,15 @@ namespace Assets.AltUnityTester.AltUnityServer.Commands
             AltUnityRunner._altUnityRunner.LogMessage("HightlightObject with id: " + id);
 
             // Expected format is "r!!g!!b!!a!-!width"; for example "1!!0!!0!!1!-!2" gives opaque
-            // red with width 2. float.Parse follows the current culture's decimal separator.
+            // red with width 2. Numbers are parsed with the invariant culture's decimal separator.
             var splittedColorAndWidth = ColorAndWidth.Split(new string[] { "!-!" }, System.StringSplitOptions.None);
             var colorString = splittedColorAndWidth[0].Split(new string[] { "!!" }, System.StringSplitOptions.None);
-            var r = float.Parse(colorString[0]);
-            var g = float.Parse(colorString[1]);
-            var b = float.Parse(colorString[2]);
-            var a = float.Parse(colorString[3]);
+            var r = float.Parse(colorString[0], System.Globalization.CultureInfo.InvariantCulture);
+            var g = float.Parse(colorString[1], System.Globalization.CultureInfo.InvariantCulture);
+            var b = float.Parse(colorString[2], System.Globalization.CultureInfo.InvariantCulture);
+            var a = float.Parse(colorString[3], System.Globalization.CultureInfo.InvariantCulture);
             Color color = new Color(r, g, b, a);
-            var width = float.Parse(splittedColorAndWidth[1]);
+            var width = float.Parse(splittedColorAndWidth[1], System.Globalization.CultureInfo.InvariantCulture);
             var gameObject = AltUnityRunner.GetGameObject(id);
             // An unknown id falls back to a plain screenshot using the same size and handler.
             if (gameObject != null)

@@ -152,9 +152,14 @@ namespace AtlasManager
             // slots.
             nextFreeIndex = currentElements = currentRow = currentColumn = 0;
             maxElements = maxNumElements;
-            // Rows and columns both come from the width, so the grid is always treated as square
-            // even when aSize.y differs.
-            numRows = numColumns = (int)aSize.x / (int)spriteSize.x;
+            // Caps the requested size before the grid, capacity and UV scale are derived from it.
+            if (aSize.x > 4096 || aSize.y > 4096)
+            {
+                aSize.x = aSize.y = 4096;
+            }
+            // The grid is always treated as square, sized by the smaller axis so every cell fits
+            // in the texture.
+            numRows = numColumns = Math.Min((int)aSize.x / (int)spriteSize.x, (int)aSize.y / (int)spriteSize.y);
             atlasName = aName;
             atlasSize = aSize;
             atlasCellSize = cellSize;
@@ -162,12 +167,6 @@ namespace AtlasManager
             pixelFormat = pixelFmt;
             maxElements = numRows * numColumns;
 
-            // Caps only the texture built here; atlasSize and the grid counts keep the uncapped
-            // size, so UV math is based on the requested size.
-            if (aSize.x > 4096 || aSize.y > 4096)
-            {
-                aSize.x = aSize.y = 4096;
-            }
             atlasTexture = new Texture2D((int)aSize.x, (int)aSize.y, pixelFormat, false) { name = aName };
 
             // Pre-creates every slot so FindOpenStorageSlot and SpriteInitialize can index any
@@ -402,8 +401,9 @@ namespace AtlasManager
                 }
                 else
                 {
-                    // On failure the slot and name claimed in SpriteInitialize stay marked as
-                    // used.
+                    // On failure the slot and name claimed in SpriteInitialize are released.
+                    atlasStorageInformation[atlasSpriteReferences[spriteName]] = false;
+                    atlasSpriteReferences.Remove(spriteName);
                     return null;
                 }
 

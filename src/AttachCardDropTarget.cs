@@ -72,7 +72,7 @@ public class AttachCardDropTarget : PlayerCardDropTarget
 
     /// <summary>
     /// Re-resolves the parent after it has been destroyed. If no Card3D owner remains, parentCard
-    /// stays null and the owner access below throws.
+    /// stays null and the parent is not treated as in play.
     /// </summary>
     private bool IsParentCardADaldedorInPlay()
     {
@@ -80,6 +80,8 @@ public class AttachCardDropTarget : PlayerCardDropTarget
         if (!parentCard)
         {
             AssignParentCardReference();
+            if (!parentCard)
+                return false;
         }
 
         return parentCard.owner is ActiveController 

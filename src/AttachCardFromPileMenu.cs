@@ -662,6 +662,8 @@ public class AttachCardFromPileMenu : BattleMenu, IBoardSelectionListener, ICard
                             {
                                 to[s]++;
                                 op.newParentEntityID = s;
+                                if (!String.IsNullOrEmpty(op.parentEntityID) && from.ContainsKey(op.parentEntityID))
+                                    from[op.parentEntityID]++;
                                 break;
                             }
                         }
@@ -689,6 +691,10 @@ public class AttachCardFromPileMenu : BattleMenu, IBoardSelectionListener, ICard
         }
         
         MatchNetworkParser.matchOperationInterrupt -= MatchInterrupt;
+        if (this.reparentSelection.unlimitedReparent || this.canInterrupt)
+        {
+            MatchNetworkParser.unlimitedInputUpdate -= UnlimitedConfirm;
+        }
         tempHand.HoldDown = false;
         
         ReturnCardsToBoard();

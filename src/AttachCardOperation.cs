@@ -307,12 +307,11 @@ public class AttachCardOperation : MatchOperation
 
         MonoSingleton<MatchManager>.instance.CardCombiner.SnapCardToCoverFragments(fragment0);
 
-        // This starts at index 1 and looks children up in local play, not at their recorded
-        // position. It differs from the animated path, which takes every delta and uses its
+        // Like the animated path, this takes every delta and looks each child up at its recorded
         // fromCardAddress.
-        for (int i = 1; i < mod.attachCardDeltas.Count; ++i)
+        for (int i = 0; i < mod.attachCardDeltas.Count; ++i)
         {
-            Card3D child = MonoSingleton<MatchManager>.instance.GetCard(mod.attachCardDeltas[i].fromCardAddress.entityID, MatchLogic.BoardPos.LOCAL_PLAY, -1, true);
+            Card3D child = MonoSingleton<MatchManager>.instance.GetCard(mod.attachCardDeltas[i].fromCardAddress.entityID, mod.attachCardDeltas[i].fromCardAddress.pos, mod.attachCardDeltas[i].fromCardAddress.index, true);
             child.SetOwnership(fragment0);
             child.positioner.StopAllAnimations();
             child.view.TransitionToHidden();

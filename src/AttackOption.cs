@@ -213,9 +213,9 @@ public class AttackOption : CardActionOption
             // is never shown.
             int damageBeforeWR = int.MaxValue;
             int minDamageAmount = int.MaxValue;
-            // Seeded with the printed damage rather than 0, so the shown maximum is never below
-            // the printed base even if every outcome deals less.
-            int maxDamageAmount = int.Parse(Regex.Match(attackSetup.ActionInfo.Damage, @"\d+").Value);
+            // Starts at int.MinValue so the first finished outcome always wins Mathf.Max, and the
+            // shown maximum comes only from finished outcomes.
+            int maxDamageAmount = int.MinValue;
             bool damageFormulaMultiplication = attackSetup.ActionInfo.Damage.Contains("×") || attackSetup.ActionInfo.Damage.Contains("x");
             bool damageFormulaPlus = attackSetup.ActionInfo.Damage.Contains("+");
             bool damageFormulaMinus = attackSetup.ActionInfo.Damage.Contains("-");

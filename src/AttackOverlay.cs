@@ -760,8 +760,9 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			}
 
 
-			// This uses the action name from the last overlay click; this handler does not update
-			// lastClickedActionName.
+			// Stored so that the union formation action can keep the card where it is instead of
+			// returning it to focus.
+			lastClickedActionName = action?.actionName ?? "";
 			if (!ShouldSuppressReturnToOwner(lastClickedActionName))
 			{
 				sourceCard.positioner.StopAllAnimations();

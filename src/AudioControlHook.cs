@@ -144,6 +144,12 @@ public class AudioControlHook : AbstractAudioControlHook
     /// </summary>
     private void UpdateEventName(string evtName)
     {
+        if (_isEventInstanceSet)
+        {
+            _eventInstance.stop(STOP_MODE.IMMEDIATE);
+            _eventInstance.release();
+        }
+
         //raise flag that event instantiation request is made
         _isEventInstanceSet = true;
         
@@ -239,8 +245,9 @@ public class AudioControlHook : AbstractAudioControlHook
         try
         {
             eventInstance.stop(STOP_MODE.IMMEDIATE);
+            eventInstance.release();
             // Drops the emitter reference and clears the instance flag, so the next Play creates a
-            // new EventInstance. The stopped instance is not released here.
+            // new EventInstance. The stopped instance is released here.
             studioEventEmitter = null;
         }
         catch (Exception)

@@ -19,6 +19,7 @@ namespace FMOD.Studio
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         public float volume = 1f;
         public int cues;
+        public bool released;
         public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
     }
 
@@ -26,9 +27,10 @@ namespace FMOD.Studio
     {
         internal EventState s;
 
-        public bool isValid() => s != null;
+        public bool isValid() => s != null && !s.released;
         public RESULT start() => Do(e => e.state = PLAYBACK_STATE.PLAYING);
         public RESULT stop(STOP_MODE mode) => Do(e => e.state = PLAYBACK_STATE.STOPPED);
+        public RESULT release() => Do(e => e.released = true);
         public RESULT triggerCue() => Do(e => e.cues++);
         public RESULT setVolume(float volume) => Do(e => e.volume = volume);
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => Do(e => e.parameters[name] = value);
@@ -53,11 +55,11 @@ namespace FMOD.Studio
             return Result;
         }
 
-        RESULT Result => s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        RESULT Result => s == null || s.released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 
         RESULT Do(Action<EventState> change)
         {
-            if (s == null) return RESULT.ERR_INVALID_HANDLE;
+            if (s == null || s.released) return RESULT.ERR_INVALID_HANDLE;
             change(s);
             return RESULT.OK;
         }

@@ -53,7 +53,7 @@ public class AuxiliaryButton : MonoBehaviour
 
 		// The event object is replaced rather than listeners being added, so a Setup call discards
 		// every earlier handler.
-		button.onClick = setupData.OnClick;
+		button.onClick = setupData.OnClick ?? new Button.ButtonClickedEvent();
 		button.gameObject.RefreshAttachedListeners();
 
 		// A LocText treats Label as a localization ID. Without one, Label is shown as literal

@@ -1064,9 +1064,11 @@ public class AvatarBaseController : MonoBehaviour
 		{
 			foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
 			{
-				// Entries are not null-checked here, unlike the other loops over this dictionary.
-				val.Value.runtimeAnimatorController = _currentMainAnimator.runtimeAnimatorController;
-				val.Value.Play(0, 0, _currentAnimatorTime);
+				if (val.Value)
+				{
+					val.Value.runtimeAnimatorController = _currentMainAnimator.runtimeAnimatorController;
+					val.Value.Play(0, 0, _currentAnimatorTime);
+				}
 			}
 		}
 	}

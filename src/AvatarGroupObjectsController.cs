@@ -1193,7 +1193,7 @@ public class AvatarGroupObjectsController : MonoBehaviour
     /// </summary>
     private void InitializeTogglesFromGenderSwap(SharedSDKUtils.AvatarCustomizationType aType, ColorGroupID cID, UnityEngine.Events.UnityAction<Toggle> onAction) 
     {
-        var availableFaceGoToggles = _colorGroupObjectDict[GetGenderColorID(cID)]._localScrollRect.GetComponentsInChildren<Toggle>();
+        var availableFaceGoToggles = _colorGroupObjectDict[GetGenderColorID(cID)]._localScrollRect.GetComponentsInChildren<Toggle>(true);
 
         ToggleGroup availableTogGroup = _colorGroupObjectDict[GetGenderColorID(cID)]._localGameObject.GetComponent<ToggleGroup>();
         var currentItem = CheckedManager.instance.GetPlayerAvatarEquippedItem(aType);

@@ -404,7 +404,11 @@ public class AvatarProfileCameraController : AvatarBaseCameraController {
 
         _thisTransform.SetParent(_originalParent, true);
         // After the timed reset, control returns to this class's focal-point logic.
-        MoveToFocalPoint(_currentFocalPoint);
+        AssignMoveParameters(_currentFocalPoint);
+        if (_moveToFocalPointCoroutine != null) {
+            StopCoroutine(_moveToFocalPointCoroutine);
+        }
+        _moveToFocalPointCoroutine = StartCoroutine(IE_MoveToFocalPoint(false));
 
         _currentTimeResetCoroutine = null;
     }

@@ -115,7 +115,7 @@ public class BIO_Group_PlayerInfo : MonoBehaviour
         {
             if(element)
             {
-                element.SetElementVisibility(visibleElementKeys.Contains(element.OptionKey));
+                element.SetElementVisibility(visibleElementKeys.Contains(element.OptionKey) || element.OptionKey == SidebarConfigHelper.MatchTimerKey);
             }
         }
     }

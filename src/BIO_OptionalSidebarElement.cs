@@ -20,6 +20,7 @@ public abstract class BIO_OptionalSidebarElement : BIO_SidebarElement {
     
     public bool IsInUse { get; private set; }
     private RectTransform myRect;
+    private int animationVersion;
 
     public override void Initialize() {
         myRect = transform as RectTransform;
@@ -27,6 +28,7 @@ public abstract class BIO_OptionalSidebarElement : BIO_SidebarElement {
 
     public void SetElementVisibility(bool isVisible) {
         IsInUse = isVisible;
+        animationVersion++;
         if (isVisible) {
             // Runs on the shared coroutine runner, so the grow animation is not tied to this
             // object's own coroutines.
@@ -45,10 +47,12 @@ public abstract class BIO_OptionalSidebarElement : BIO_SidebarElement {
     IEnumerator InitializeAnimation() {
         float startPos = 0;
         float endPos = elementHeight;
+        int version = animationVersion;
         for (float t = 0; t < openDuration; t+=Time.smoothDeltaTime) {
             SetElementHeight(Mathf.Lerp(startPos, endPos, openCurve.Evaluate(t/openDuration)));
             
             yield return null;
+            if (version != animationVersion) yield break;
         }
         SetElementHeight(endPos);
     }

@@ -156,8 +156,8 @@ public class BattleMenuNavigation : MonoBehaviour
     public void CloseUntilOnTriggeringMenu(BattleMenu TriggeringMenu)
     {
         // If TriggeringMenu is not in the stack, every menu is closed. While close is paused
-        // GoBack does nothing and this loop never ends.
-        while (MenuHistory.Count > 0)
+        // nothing is closed.
+        while (MenuHistory.Count > 0 && !pauseClose)
         {
             //check if we have reached the menu that triggered this call
             if (TriggeringMenu == MenuHistory.Peek())
@@ -170,8 +170,8 @@ public class BattleMenuNavigation : MonoBehaviour
 
     public void CloseAll()
     {
-        // Same as above: a paused close keeps this loop running forever.
-        while (MenuHistory.Count > 0)
+        // Same as above: while close is paused nothing is closed.
+        while (MenuHistory.Count > 0 && !pauseClose)
         {
             GoBack();
         }

@@ -91,8 +91,9 @@ public class BigCardHoverMenu : MonoBehaviour {
         // already finished.
         openCardHover = null;
         
-        // A menu opened during the delay cancels the hover without making it visible.
-        if (MonoSingleton<MatchManager>.instance.MenuNavigation.IsAnyMenuOpen()) {
+        // A menu opened during the delay that does not allow hover inspection cancels the hover
+        // without making it visible.
+        if (MonoSingleton<MatchManager>.instance.MenuNavigation.IsAnyMenuOpen() && !MonoSingleton<MatchManager>.instance.MenuNavigation.CurrentMenu.AllowHoverInspectionWhileOpen) {
             yield break;
         }
 

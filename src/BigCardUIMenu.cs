@@ -15,6 +15,8 @@ public class BigCardUIMenu: BattleMenu
     public float speed = 0.25f;
     private CardUI currentCard;
     private TransformData savedTransform;
+    private Transform savedParent;
+    private int savedSiblingIndex;
     private System.Action onClose;
 
     public void Show(CardUI card, Vector2 edgeOffsets, bool showBG = true, System.Action onClose = null)
@@ -22,6 +24,8 @@ public class BigCardUIMenu: BattleMenu
         MatchAudioCollection.instance?.Play(MatchAudioCollection.instance?.cardFromHandAudio);
         // Saved in local space before reparenting; OnClose restores these local values.
         savedTransform = new TransformData(card.transform, Space.Self);
+        savedParent = card.transform.parent;
+        savedSiblingIndex = card.transform.GetSiblingIndex();
         currentCard = card;
         this.onClose = onClose;
         backgroundImage.enabled = showBG;
@@ -63,6 +67,8 @@ public class BigCardUIMenu: BattleMenu
         {
             // Running tweens are stopped first so they cannot override the restored transform.
             currentCard.transform.DOKill();
+            currentCard.transform.SetParent(savedParent, false);
+            currentCard.transform.SetSiblingIndex(savedSiblingIndex);
             currentCard.transform.SetTransform(savedTransform, Space.Self);
             currentCard = null;
         }

@@ -82,6 +82,7 @@ public class BoardInspectionMenu : BattleMenu
 
 		// Highlights were cleared and locked on open, so possible actions are re-evaluated here to
 		// restore them.
+		MatchManager.instance.LockHighlights(HighlightView.HighlightState.OFF);
 		MatchManager.instance.ReEvaluateCardsForPossibleActions();
 
 		if (personalBackButton_optional)

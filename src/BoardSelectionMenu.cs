@@ -172,6 +172,7 @@ public class BoardSelectionMenu : BattleMenu, ISelectionRequestHandler, IBoardSe
 		{
 			var manualClick = new UnityEngine.UI.Button.ButtonClickedEvent();
 			manualClick.AddListener(ManualSubmit);
+			currentClickEvent = manualClick;
 
 			if (string.IsNullOrEmpty(entitySelection.variableSelectionSettings.plLocID))
 				messageBar.Setup("match_select_highlighted_card_board", null, manualClick, this.messageBarYPositionPct, true);
@@ -282,7 +283,7 @@ public class BoardSelectionMenu : BattleMenu, ISelectionRequestHandler, IBoardSe
 		// option. Otherwise it adds options not yet chosen and stops once none remain.
 		while (selectedCardIDs.Count < minAmount)
 		{
-			if ((entitySelection.variableSelectionSettings as MatchLogic.EntitySelectionSettings).allowReselect)
+			if (entitySelection.variableSelectionSettings is MatchLogic.EntitySelectionSettings timeoutSettings && timeoutSettings.allowReselect)
 			{
 				selectedCardIDs.Add(entitySelection.selectionGroups[0].validOptions[0].entityID);
 				continue;
@@ -308,7 +309,11 @@ public class BoardSelectionMenu : BattleMenu, ISelectionRequestHandler, IBoardSe
 	void MatchInterrupt(bool shouldNotDismissSelection)
 	{
 		MatchNetworkParser.matchOperationInterrupt -= MatchInterrupt;
+		hand.UnlockHand();
 
+		if (sourceCard != null) sourceCard.ReturnToOwner();
+
+		IsAwaitingSelection = false;
 		currentClickEvent = null;
 		messageBar.Close();
 		selectedCardIDs.Clear();

@@ -963,6 +963,7 @@ public class Card3D : PlayerCardOwner, IComparable<Card3D>
         SetInOperation(false);
         isDamage = false;
         isComboParent = false;
+        ResetCardCategoryOverride();
         owner = null;
         previousOwner = null;
         lastKnownPersistentOwner = null;

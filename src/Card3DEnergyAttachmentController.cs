@@ -378,10 +378,10 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
     public override Vector3 GetPositionFromOffset(Card3DAttachmentObject attachmentObject)
     {
         int number = 0;
-        // In condensed mode the position counts every card before this one, including earlier
-        // cards of its own type; in expanded mode it counts non-empty types before it, so one
+        // In expanded mode the position counts every card before this one, including earlier
+        // cards of its own type; in condensed mode it counts non-empty types before it, so one
         // column is used per type.
-        if (_currentAttachmentState == AttachmentCurrentState.Condensed)
+        if (_currentAttachmentState != AttachmentCurrentState.Condensed)
         {
             for (int i = 0; i < _energyAuxiliaryList.Count; i++)
             {

@@ -30,6 +30,8 @@ public class Card3DGraphic : Card
 
 	private bool forcePH;
 
+	private int loadVersion;
+
 	protected override IEnumerator OnLoadComplete(string loadedBundleName)
 	{
 		yield return base.OnLoadComplete(loadedBundleName);
@@ -109,6 +111,7 @@ public class Card3DGraphic : Card
 	public override void Unload()
 	{
 		base.Unload();
+		loadVersion++;
 		SetGraphicToAppearUnloaded();
 		// Clearing the name makes later condensed requests queue until the next load.
 		loadedBundleName = "";
@@ -168,6 +171,7 @@ public class Card3DGraphic : Card
 		{
 			yield break;
 		}
+		int version = loadVersion;
 		// Low-res uses the "_t" thumbnail bundle; high-res gets a 10 second timeout, low-res 5.
 		string targetBundleName = (useHighRes ? AssetBundleName : (AssetBundleName + "_t"));
 		yield return AssetBundleManager.instance.LoadAssetBundle(new AssetBundleManager.LoadParams
@@ -177,6 +181,10 @@ public class Card3DGraphic : Card
 			keepAlive = true,
 			timeoutInSeconds = (useHighRes ? 10 : 5)
 		});
+		if (version != loadVersion)
+		{
+			yield break;
+		}
 		AssetBundle loadedAssetBundle = AssetBundleManager.instance.GetLoadedAssetBundle(targetBundleName);
 		MaterialManager.MaterialUpdateRequest materialUpdateRequest = new MaterialManager.MaterialUpdateRequest
 		{

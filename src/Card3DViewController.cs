@@ -512,7 +512,6 @@ public class Card3DViewController : MonoBehaviour
         {
             return;
         }
-        brightnessLevel = 1f;
 
         MaterialPropertyBlock material = new MaterialPropertyBlock();
         _mainCardRenderer.GetPropertyBlock(material);

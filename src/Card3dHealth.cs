@@ -57,7 +57,7 @@ public class Card3DHealth : MonoBehaviour
 		}
 
 		var isNormalHealth = true;
-		foreach (var status in card.cardInfo.posStatusEffects)
+		foreach (var status in card.cardInfo.negsStatusEffects)
 		{
 			// One AutodamageNeg effect is enough to show the health as not normal.
 			if (status.statusEffect.statusEffectType == StatusEffectKey.AutodamageNeg)

@@ -88,8 +88,9 @@ public class CardActionOperation: MatchOperation
             // If not action card (possibly viable for other card types in the future) don't go through card focus
             if (!ShouldFocusCardOnActionStart())
             {
-                // This exit leaves the card flagged as in operation and the sidebar hidden if it
-                // was hidden above.
+                // This exit releases the card; the sidebar stays hidden if it was hidden above,
+                // as on the focus path.
+                movingCard.SetInOperation(false);
                 operationCompletedNormally = true;
                 yield break;
             }

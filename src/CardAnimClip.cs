@@ -80,7 +80,9 @@ public class CardAnimClip : CardTransformAnimation
             // The clip's first event is renamed to Complete so it calls
             // CardAnimClipTrigger.Complete on the holder; the clip must contain at least one
             // event.
-            animClip.events[0].functionName = "Complete";
+            AnimationEvent[] clipEvents = animClip.events;
+            clipEvents[0].functionName = "Complete";
+            animClip.events = clipEvents;
             anim.Play("CardAnim");
 
             if (getOffsetFromMover)
@@ -143,12 +145,12 @@ public class CardAnimClip : CardTransformAnimation
         // holder is set exactly to the end value if it still exists.
         for (float f = 0, duration = animClip.length; f < duration; f += Time.smoothDeltaTime)
         {
-            animHolder.transform.position = Vector3.Lerp(startPos, endPos, f / duration);
+            animHolder.transform.localPosition = Vector3.Lerp(startPos, endPos, f / duration);
             yield return null;
         }
 
         if(animHolder)
-            animHolder.transform.position = endPos;
+            animHolder.transform.localPosition = endPos;
     }
 
     IEnumerator MoveScale(Vector3 endScale)

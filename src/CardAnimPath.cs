@@ -267,7 +267,10 @@ public class CardAnimPath : CardTransformAnimation
 	{
 		base.Stop();
 
-		DestroyPath();
+		if (currentPath != null)
+		{
+			DestroyPath();
+		}
 	}
 
 	/// <summary>

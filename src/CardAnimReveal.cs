@@ -31,9 +31,9 @@ public class CardAnimReveal : CardAnimClip
         // Multiply by totalNumberOfReveals so that each card revealed later gets a larger offset.
         // The Y offset is limited by the max number of cards we can stack.
         Vector3 offsetAsPerCard = endPosOffset * totalNumberOfReveals;
-        // Max keeps the Y offset at least endPosOffset.y * maxCardsToStack; for example with y =
-        // 0.1 and 3 prior reveals, 0.3 is raised to 0.7.
-        offsetAsPerCard.y = Mathf.Max(offsetAsPerCard.y, endPosOffset.y * maxCardsToStack);
+        // Min caps the Y offset at endPosOffset.y * maxCardsToStack; for example with y =
+        // 0.1 and 9 prior reveals, 0.9 is lowered to 0.7.
+        offsetAsPerCard.y = Mathf.Min(offsetAsPerCard.y, endPosOffset.y * maxCardsToStack);
         
         if (posOffsetDuration > 0 && endPosOffset != Vector3.zero)
         {
@@ -43,8 +43,8 @@ public class CardAnimReveal : CardAnimClip
         }
         // Counters are static, so they are shared by every reveal in play.
         currentNumberOfReveals++;
-        // The total follows the live count, so it drops back only when all reveals clear.
-        totalNumberOfReveals = currentNumberOfReveals;
+        // The total keeps counting up, so it drops back only when all reveals clear.
+        totalNumberOfReveals++;
     }
 
     protected override void Clear()

@@ -65,11 +65,11 @@ public class CardAnimTimedVelocity : CardAnimTimed
 
         // Apply the angle to the selected rotation axis
         if (rotationAxis == UnityEngine.Animations.Axis.X)
-            existingRotation.x = angle;
+            existingRotation.x += angle;
         else if (rotationAxis == UnityEngine.Animations.Axis.Y)
-            existingRotation.y = angle;
+            existingRotation.y += angle;
         else if (rotationAxis == UnityEngine.Animations.Axis.Z)
-            existingRotation.z = angle;
+            existingRotation.z += angle;
 
         // set the new rotation from the computed rotation values
         this.startRot = Quaternion.Euler(existingRotation);

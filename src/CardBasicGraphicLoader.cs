@@ -161,7 +161,8 @@ public class CardBasicGraphicLoader : AssetBundleGraphicLoader
     }
 
     /// <summary>
-    /// Copies the card's material properties onto the shared material. Without properties the
+    /// Copies the card's material properties onto the material, or onto this card's own copy of it
+    /// when a texture is given. Without properties the
     /// defaults are 0, with metallic 0.8 and brightness and shadow limit 1.
     /// </summary>
     private void UpdateCardFrontMaterial(Material cardMat, Texture2D optTexture=null, string label="default")
@@ -171,11 +172,12 @@ public class CardBasicGraphicLoader : AssetBundleGraphicLoader
 
         if (cardMat && cardMat.shader && cardFrontMesh)
         {
-            // The material is shared by every renderer that uses it, so these values change all
-            // cards drawn with it.
+            // Without a texture the material is shared by every renderer that uses it, so these
+            // values change all cards drawn with it; with a texture this card gets its own copy.
             cardMat.enableInstancing = true;
             if (optTexture)
             {
+                cardMat = new Material(cardMat);
                 cardMat.SetTexture("_MainTex", optTexture);
             }
 

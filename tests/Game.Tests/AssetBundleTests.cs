@@ -93,7 +93,7 @@ namespace Game.Tests
         }
 
         // Job 63: the card graphic preview tool loads its card bundle on start. With the card's thumbnail bundle already in
-        // memory the card front shows the default material with the thumbnail; the full material (from the bundle's
+        // memory the card front shows its own copy of the default material with the thumbnail; the full material (from the bundle's
         // manifest) leaves it there when it can't be applied.
         [Fact]
         public void CardGraphicPreviewLoadsItsCardBundleAndShowsTheThumbnail()
@@ -117,8 +117,9 @@ namespace Game.Tests
 
             Assert.True(Engine.RunUntil(() => manager.IsAssetBundleLoaded(card), 30));
             Engine.RunFrames(5);
-            Assert.Same(defaultMaterial, loader.cardFrontMesh.sharedMaterial);
-            Assert.Equal(thumb, defaultMaterial.GetTexture("_MainTex").name);
+            Assert.NotSame(defaultMaterial, loader.cardFrontMesh.sharedMaterial);
+            Assert.Equal(thumb, loader.cardFrontMesh.sharedMaterial.GetTexture("_MainTex").name);
+            Assert.Null(defaultMaterial.GetTexture("_MainTex"));
         }
         // Job 63: the streaming-bundle test tool loads its "meowth" bundle on start and shows the bundle's "image" texture.
         [Fact]

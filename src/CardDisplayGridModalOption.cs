@@ -344,7 +344,11 @@ public class CardDisplayGridModalOption : ModalDrawerOption
 		for (; i < numCards; i++)
 		{
 			if (cards[i] != null)
+			{
+				if(!isFaceUp)
+					SetStackFacing(cards[i].visuallyRevealed, i);
 				cards[i].positioner.SetMover(movers[i]);
+			}
 		}
 		
 		RebuildGridLayout();

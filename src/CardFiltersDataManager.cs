@@ -35,9 +35,9 @@ public class CardFiltersDataManager: MonoSingleton<CardFiltersDataManager> {
 
     public IEnumerator Start() {
         // Start waits for the first request before setting default option states; if the request
-        // fails, CardFilters is still null and the next line throws.
+        // fails, CardFilters is still null and the default option states are skipped.
         yield return RequestCardFiltersData(null);
-        CardFilters.SetDefaultOptionStates((GameMode) 2);
+        CardFilters?.SetDefaultOptionStates((GameMode) 2);
     }
 
     public IEnumerator RequestCardFiltersData(Action onCardFiltersDataRefreshed) {

@@ -86,7 +86,7 @@ public static class CardGridHelper
         {
             return maxNumColumns;
         }
-        else if (rowIndex == maxNumRows - 1 && maxNumRows > 1)
+        else if (rowIndex == maxNumRows - 1)
         {
             return numCards % maxNumColumns;
         }

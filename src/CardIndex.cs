@@ -104,12 +104,11 @@ public class CardIndex
 	}
 
 	/// <summary>
-	/// Uses reference hash while Equals compares by value, so equal instances can hash differently
-	/// in hashed collections.
+	/// Hashes by value from setI and cardI, consistent with Equals.
 	/// </summary>
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return unchecked((setI?.GetHashCode() ?? 0) * 31 + (cardI?.GetHashCode() ?? 0));
 	}
 
 	public override bool Equals(object obj)

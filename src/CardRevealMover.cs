@@ -44,7 +44,7 @@ public class CardRevealMover : MultiCardDelayMover, IEndpointPositionOffsetProvi
         var delayAnim = new CardAnimDelay(baseCardDelay + numProcessingCards * subsequentCardDelay);
         positioner.QueueAnimation(new CardReparentAnimation(fitRect, true), this);
         positioner.QueueAnimation(delayAnim, this);
-        positioner.QueueAnimation(new CardAnimEventTrigger(ReleaseRevealOperationLock), this);
+        positioner.QueueAnimation(new CardAnimEventTrigger(ReleaseRevealOperationLock, triggerOnCancel: true), this);
     }
 
     /// <summary>

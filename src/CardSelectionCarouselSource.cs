@@ -796,7 +796,7 @@ public class CardSelectionCarouselSource : SelectionCardOwner, ICardDropTarget, 
                     // AddLock and RemoveLock calls stays balanced.
                     MatchManager.instance.OpLock.AddLock(null);
 
-                    card.SetOwnership(originalOwners[index], false);
+                    card.SetOwnership(index >= 0 ? originalOwners[index] : card.lastKnownPersistentOwner, false);
                     if (card.positioner != null)
                     {
                         card.positioner.QueueAnimation(new CardAnimEventTrigger(CardFinishedReturningToOwner, true), null);

@@ -76,8 +76,8 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         // logic.
         if (PreviousMenu is CardInspectionMenu)
         {
-            StartCoroutine(CardViewTransition(true));
             SetSlotVisibility(true);
+            StartCoroutine(CardViewTransition(true));
             return;
         }
 
@@ -97,8 +97,8 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         // logic.
         if (NextMenu is CardInspectionMenu)
         {
-            StartCoroutine(CardViewTransition(false));
             SetSlotVisibility(false);
+            StartCoroutine(CardViewTransition(false));
             return;
         }
         base.OnLeave(NextMenu);
@@ -134,15 +134,15 @@ public class CardSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
     }
 
     /// <summary>
-    /// turnOff true grows the initiating card from zero to full scale and fades the drawer from 1
-    /// to the off target; false does the reverse.
+    /// turnOff true shrinks the initiating card from full scale to zero and fades the drawer from the
+    /// off target back to 1; false does the reverse.
     /// </summary>
     private IEnumerator CardViewTransition(bool turnOff)
     {
         float duration = MatchManager.instance.paths.durationToBC;
         float offTarget = MatchManager.instance.paths.prevMenuAlphaOffTarget;
-        float startAlpha = turnOff ? 1 : offTarget;
-        float endAlpha = turnOff ? offTarget : 1;
+        float startAlpha = turnOff ? offTarget : 1;
+        float endAlpha = turnOff ? 1 : offTarget;
         Vector3 startScale = turnOff ? Vector3.one : Vector3.zero;
         Vector3 endScale = turnOff ? Vector3.zero : Vector3.one;
         // The drawer stays interactable only while it is being shown again.

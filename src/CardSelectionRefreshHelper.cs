@@ -30,9 +30,10 @@ public static class CardSelectionRefreshHelper {
 	}
 
 	public static void Cleanup() {
-		// The darken and exclusive flags and the address list keep their last values. The
-		// address-based update still runs after cleanup and reads the nulled maps.
+		// The darken and exclusive flags keep their last values. The
+		// address-based update returns early after cleanup.
 		cardSourceIdList = null;
+		cardSourceAddressList = null;
 		groupedValidOptions = null;
 		stacks = null;
 		uniqueDataMap = null;

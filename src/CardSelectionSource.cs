@@ -387,8 +387,9 @@ public class CardSelectionSource : SelectionCardOwner, ICardDropTarget, ISortedS
             AddCardToValidStack(slotForCard);
         }
 
-        // slotForCard is dereferenced even when the check above found no slot.
-        data.card.view.SetForcedDraggableHighlight(slotForCard.IsValid);
+        // The draggable highlight is only updated when the check above found a slot.
+        if (slotForCard != null)
+            data.card.view.SetForcedDraggableHighlight(slotForCard.IsValid);
         LayoutRebuilder.ForceRebuildLayoutImmediate(slotParent);
         if (gainedFromDrop)
         {

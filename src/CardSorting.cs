@@ -135,12 +135,16 @@ public static class CardSorting
 
         if (thisCard.cardIndex.setI == otherCard.cardIndex.setI)
         {
-            // cardI must be numeric, or int.Parse throws. Equal numbers return 1 and not 0, so
-            // equal pairs are not symmetric.
-            if (int.Parse(thisCard.cardIndex.cardI) >= int.Parse(otherCard.cardIndex.cardI))
-                return 1;
+            // Numeric card numbers compare as numbers and come before non-numeric ones, which
+            // compare in ordinal string order.
+            bool thisIsNum = int.TryParse(thisCard.cardIndex.cardI, out int thisNum);
+            bool otherIsNum = int.TryParse(otherCard.cardIndex.cardI, out int otherNum);
+            if (thisIsNum && otherIsNum)
+                return thisNum.CompareTo(otherNum);
+            else if (thisIsNum != otherIsNum)
+                return thisIsNum ? -1 : 1;
             else
-                return -1;
+                return string.Compare(thisCard.cardIndex.cardI, otherCard.cardIndex.cardI, StringComparison.Ordinal);
         }
         else
         {

@@ -65,11 +65,11 @@ public class CardUIGraphicLoader : RawImageGraphicLoader
             bundleName = lowerCaseBundleName,
             assetName = "MaterialManifest"
         };
-        // This request is never sent to the manager, so its error field holds only its initial
-        // value.
-        if (cardMaterialManifest.error == AssetBundleManager.ErrorCodes.None)
+        // The manifest names the color texture used as a fallback.
+        yield return AssetBundleManager.instance.LoadAssetFromAssetBundleAsync(cardMaterialManifest);
+        if (cardMaterialManifest.error != AssetBundleManager.ErrorCodes.None)
         {
-            yield break; //abort if the card uses the new system.
+            yield break; //abort if the card has no material manifest.
         }
         
         cardTexture = new AssetBundleManager.AssetRequest<Texture2D>

@@ -192,9 +192,14 @@ public class CentralMessageBar : MonoBehaviour {
     public void SetMessageBarVisibility(bool isOn)
     {
         IsOpen = isOn;
+        if (mAnim == null)
+        {
+            mAnim = activeSetter.GetComponent<Animator>();
+        }
         if (isOn)
         {
             gameObject.SetActive(true);
+            mAnim.SetBool("Visible", isOn);
         }
         else
         {

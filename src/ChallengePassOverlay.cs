@@ -375,7 +375,7 @@ public class ChallengePassOverlay : OverlayScreenGroup
 
         // The same spawned reward graphics are moved between the pass and pass plus holders
         // instead of spawning a second set.
-        itemSetGraphics!.transform.SetParent(passItemGraphicsHolder, false);
+        itemSetGraphics?.transform.SetParent(passItemGraphicsHolder, false);
     }
 
     public void OnClickPassPlus()
@@ -383,7 +383,7 @@ public class ChallengePassOverlay : OverlayScreenGroup
         mainScreenHolder!.SetActive(false);
         passPlusScreenHolder!.SetActive(true);
 
-        itemSetGraphics!.transform.SetParent(passPlusItemGraphicsHolder,false);
+        itemSetGraphics?.transform.SetParent(passPlusItemGraphicsHolder,false);
     }
 
     public void OnClickInfo()

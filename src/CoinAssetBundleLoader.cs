@@ -118,7 +118,10 @@ public class CoinAssetBundleLoader : AssetBundleGraphicLoader {
 
 	protected override void CleanUpGraphic( string unloadedBundleName ) {
         // Darkens the current front material rather than removing it.
-        this.coinMesh.materials[1].color = Color.black;
+        Material front = this.coinMesh.materials[1];
+        if( front != null ) {
+            front.color = Color.black;
+        }
 	}
 
     /// <summary>

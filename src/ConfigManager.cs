@@ -409,7 +409,7 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
         currentRev = docServ.revision;
         
         var task = GetDocumentAsync(GetConfigDocumentName(documentType), GetConfigVersion(documentType), (error) => {});
-        await task;
+        await Task.WhenAny(task);
         if (task.IsFaulted)
         {
             return false;

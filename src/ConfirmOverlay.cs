@@ -9,6 +9,8 @@ public class ConfirmOverlay : OverlayScreenGroup
     [SerializeField] private LocText userActionLocText;
     public UnityEvent OnConfirm;
     public UnityEvent OnCancel;
+    private System.Action pendingConfirm;
+    private System.Action pendingCancel;
 
     /// <summary>
     /// Lets this overlay show alongside other overlays.
@@ -25,6 +27,9 @@ public class ConfirmOverlay : OverlayScreenGroup
     /// </summary>
     public void SetConfirmText(string titleLocId, string messageLocId, string userActionLocId, System.Action onConfirm = null, System.Action onCancel = null)
     {
+        pendingConfirm = onConfirm;
+        pendingCancel = onCancel;
+
         if (titleLocText)
         {
             titleLocText.SetTextByID(titleLocId);
@@ -43,12 +48,14 @@ public class ConfirmOverlay : OverlayScreenGroup
 
     public void Confirm()
     {
-        // Runs only the listeners on the UnityEvent. Nothing here closes the overlay.
+        // Runs the listeners on the UnityEvent and the callback given to SetConfirmText. Nothing here closes the overlay.
         OnConfirm?.Invoke();
+        pendingConfirm?.Invoke();
     }
 
     public void Cancel()
     {
         OnCancel?.Invoke();
+        pendingCancel?.Invoke();
     }
 }

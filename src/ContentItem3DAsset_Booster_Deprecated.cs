@@ -50,11 +50,12 @@ public class ContentItem3DAsset_Booster_Deprecated : ContentItem3DAsset
         int cardI = 0;
         // Unused slots count as already loaded. For example, 5 slots with 3 items start the count
         // at 2.
-        int dummyCardCount = cards.Length - cardsInfo.Count;
+        int dummyCardCount = Mathf.Max(0, cards.Length - cardsInfo.Count);
         cardLoadedCount = dummyCardCount;
 
         // After cards loaded, init stuff
         errorLoadingCard = false;
+        CheckLoadComplete();
         foreach (GrantedItem itemData in cardsInfo)
         {
             if (cardI >= cards.Length)

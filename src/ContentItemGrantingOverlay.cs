@@ -134,9 +134,9 @@ public class ContentItemGrantingOverlay : OverlayScreenGroup
         
     public void ShowTestRewards(SharedLogicUtils.source.DataTypes.ItemData[] fakeDataSet)
     {
-        // Blocks on the async call; the server awaits inside must be able to finish without this
-        // thread.
-        ActivateAsync(fakeDataSet, ActionGroupType.GRANTING_SCREEN, null, null).Wait();
+        // Starts the async call without blocking this thread, so the server awaits inside can
+        // resume on it.
+        _ = ActivateAsync(fakeDataSet, ActionGroupType.GRANTING_SCREEN, null, null);
     }
     
     /// <summary>
@@ -376,7 +376,8 @@ public class ContentItemGrantingOverlay : OverlayScreenGroup
         // are counted too.
         await ContentItemGrantingServerUtils.DustAllItems(new _CoreUtils.Ref<List<GrantedItem>>(allGrantedItems), actionGroupType);
 
-        ManagerSingleton<RainierManager>.instance._mainMenuController.SetTopController(false);
+        if (ManagerSingleton<RainierManager>.instance != null)
+            ManagerSingleton<RainierManager>.instance._mainMenuController.SetTopController(false);
         // If we have any pop ups going, we will kill the pop up and allow the reward objects to show up
         // For example, when we have an sleeve / playmat / deckbox / coin that was removed from reward selection because we already own it
         if (ManagerSingleton<OverlayManager>.instance != null)

@@ -19,9 +19,8 @@ public class ContentItemSorting : MonoBehaviour
 
             if (xCard == null || yCard == null)
             {
-                // When both cards are missing this returns 1 both ways, so the order between them
-                // is inconsistent.
-                return (xCard != null ? -1 : 1);
+                // When both cards are missing this returns 0, so they tie with each other.
+                return (xCard != null ? -1 : (yCard != null ? 1 : 0));
             }
 
             return xCard.Compare(yCard);

@@ -146,7 +146,7 @@ public class CyclicStackMover : CardRectTransformMover
 
     public override void MoverEnd(CardPositioner positioner)
     {
-        moverActive = false;
+        moverActive = positioners.Any(p => p != positioner);
 
         base.MoverEnd(positioner);
 

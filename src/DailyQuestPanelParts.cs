@@ -197,7 +197,7 @@ public class DailyQuestPanelParts : MonoBehaviour, IOverlayBlurProvider
     }
     /// <summary>
     /// Ticks once a second until endDate (UTC) passes, then stops, leaving the last shown value.
-    /// Hours is the hours component only, so whole days are not counted.
+    /// Hours shown are total hours, so whole days are counted in them.
     /// </summary>
     private IEnumerator UpdateSetComeBackTimer(DateTime endDate)
     {
@@ -210,9 +210,9 @@ public class DailyQuestPanelParts : MonoBehaviour, IOverlayBlurProvider
                 yield break;
             }
             
-            if (timeLeft.Hours > 0)
+            if (timeLeft.TotalHours >= 1)
             {
-                comeBackLaterTimerLocText.SetTextByIDFormat("global_countdown_timer_hm", timeLeft.Hours, timeLeft.Minutes);
+                comeBackLaterTimerLocText.SetTextByIDFormat("global_countdown_timer_hm", (int)timeLeft.TotalHours, timeLeft.Minutes);
             }
             else if (timeLeft.Minutes > 0)
             {

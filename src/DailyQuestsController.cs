@@ -51,7 +51,7 @@ public class DailyQuestsController : MonoBehaviour
 
     public void RefreshQuestData()
     {
-        StartCoroutine(LoadQuests());
+        AnywhereCoroutine.Instance.unmanaged.StartCoroutine(LoadQuests());
     }
     
     public void RefreshQuestData(List<BaseQuestData> quests)
@@ -114,8 +114,8 @@ public class DailyQuestsController : MonoBehaviour
 
         DateTime nextQuestExpiration = DateTime.MaxValue;
 
-        // A null list would throw here even though the panels handle it above.
-        foreach (var quest in quests!)
+        // A null list is treated as empty, as the panels handle it above.
+        foreach (var quest in quests ?? new List<BaseQuestData>())
         {
             var updateTime = quest.GetUpdateTime();
             if (updateTime < nextQuestExpiration)

@@ -57,12 +57,16 @@ public class DamageBadge : Card3DBadge
 
     private IEnumerator DespawnFxAfterDelay(float time_s)
     {
+        Transform fx = spawnedDamageFX;
         yield return new WaitForSeconds(time_s);
         
-        if(spawnedDamageFX)
+        if(fx)
         {
-            ManagerSingleton<FXManager>.instance._FXPool.Despawn(spawnedDamageFX, ManagerSingleton<FXManager>.instance._FXPool.transform);
-            spawnedDamageFX = null;
+            ManagerSingleton<FXManager>.instance._FXPool.Despawn(fx, ManagerSingleton<FXManager>.instance._FXPool.transform);
+            if (spawnedDamageFX == fx)
+            {
+                spawnedDamageFX = null;
+            }
         }
     }
 

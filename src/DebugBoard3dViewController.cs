@@ -176,7 +176,7 @@ public class DebugBoard3dViewController : MonoBehaviour
         string energyTypeStr = EnergyType.Energy.ToString();
         if (prefabParts.Length > 1)
         {
-            energyTypeStr = prefabParts[1];
+            energyTypeStr = prefabParts.Length > 2 && prefabParts[1].Equals("Energy", StringComparison.OrdinalIgnoreCase) ? prefabParts[2] : prefabParts[1];
             if (energyTypeStr.Equals("Dark", StringComparison.OrdinalIgnoreCase))
                 return EnergyType.Darkness;
         }

@@ -177,11 +177,17 @@ public class DebugBundleContentViewerPanel : DebugLayoverPanel
     }
 
     /// <summary>
-    /// Assumes currentBundle is set; the header buttons call this directly, without the null checks
-    /// in RenderPanelContents.
+    /// The header buttons call this directly; a missing bundle rebuilds the panel through
+    /// RenderPanelContents, which shows the matching message.
     /// </summary>
     private void ShowContentsForMode(DisplayMode mode)
     {
+        if (!currentBundle)
+        {
+            ClearAndRebuildPanel();
+            return;
+        }
+
         switch (mode)
         {
             case DisplayMode.Textures:

@@ -200,11 +200,15 @@ public abstract class DebugCommandSetDisplayPanel : DebugLayoverPanel
     }
 
     /// <summary>
-    /// Only *.dcs files are listed. Directory.GetFiles throws when the save folder has not been
+    /// Only *.dcs files are listed. Nothing is listed when the save folder has not been
     /// created yet.
     /// </summary>
     private static IEnumerable<string> GetSaveFilesInPersistentDataPath()
     {
+        if (!Directory.Exists(DebugCommandSet.DefaultSavePath))
+        {
+            yield break;
+        }
         var filesInDir = Directory.GetFiles(DebugCommandSet.DefaultSavePath, string.Format(DebugCommandSet.FileNamePathFormat, "*"));
 
         foreach (var filePath in filesInDir)

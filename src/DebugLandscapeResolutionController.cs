@@ -112,12 +112,12 @@ public class DebugLandscapeResolutionController : IResolutionController {
 
     public void SetResolution(int selection, bool windowed, bool portrait = false, bool requireConfirmation = true, LANNOLIX.Commands.IParamCommand<int> onRevert = null) {
         var oldResolution = selectedResolution;
-        // This is the new windowed value, not the stored one, so a revert goes back to the
-        // requested windowed state.
-        var oldWindowable = windowed;
+        // This is the stored windowed value, so a revert goes back to the previous windowed
+        // state.
+        var oldWindowable = isWindowed;
         var oldPortrait = isPortrait;
 
-        var selectedIndex = Mathf.Clamp(selection, 0, supportedResolutions.Length - 1);
+        var selectedIndex = Mathf.Clamp(selection, 0, (portrait ? _supportedPortraitResolutionsForDesktop : _supportedLandscapeResolutions).Length - 1);
         var originalPortrait = isPortrait;
         // The orientation is written before the index so the clamp in selectedResolution uses the
         // list for the new orientation.

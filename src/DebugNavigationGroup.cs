@@ -88,7 +88,7 @@ public abstract class DebugNavigationGroup<TGroup> : DebugLayoverUiGroup where T
 
         if (AreGroupsMutuallyExclusive) {
             // Every other group is hidden and dropped before the new one is added. If shownGroup
-            // was already active it stays in the list and is added again, creating a duplicate.
+            // was already active it stays in the list and is not added again.
             activeGroups.RemoveAll((group) => {
                 if (group == shownGroup) {
                     return false;
@@ -99,7 +99,9 @@ public abstract class DebugNavigationGroup<TGroup> : DebugLayoverUiGroup where T
             });
         }
 
-        activeGroups.Add(shownGroup);
+        if (!activeGroups.Contains(shownGroup)) {
+            activeGroups.Add(shownGroup);
+        }
         shownGroup.Show();
         RespondToShownGroup(shownGroup);
     }

@@ -167,9 +167,9 @@ public class DeckCustomizationObjectAnimation : MonoBehaviour
             case 2:
                categoryObjTransforms[2].localPosition = new Vector3(0, groupedTransCoin.localPosition.y, groupedTransCoin.localPosition.z);
                item0anim = StartCoroutine(ReturnItemToDefaultAnim(categoryObjTransforms[0], groupedTransDeck.localPosition,
-                  groupedTransDeck.eulerAngles, groupedTransDeck.localScale));
+                  groupedTransDeck.localEulerAngles, groupedTransDeck.localScale));
                item1anim = StartCoroutine(ReturnItemToDefaultAnim(categoryObjTransforms[1], groupedTransSleeve.localPosition,
-                  groupedTransSleeve.eulerAngles, groupedTransSleeve.localScale));
+                  groupedTransSleeve.localEulerAngles, groupedTransSleeve.localScale));
                item2anim = StartCoroutine(SelectedAnim(categoryObjTransforms[2], groupedTransCoin.localPosition,
                   groupedTransCoin.localEulerAngles, groupedTransCoin.localScale));
                break;

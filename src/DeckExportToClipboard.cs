@@ -28,7 +28,15 @@ public class DeckExportToClipboard : MonoBehaviour
         // The import data must be loaded before the deck can be turned into text, so the copy
         // waits on this request.
         yield return DeckImportDataManager.instance.RequestDeckImportData();
-        LannoLixExtensions.CopyToClipboard(DeckImportDataManager.instance.DeckImportInfo.ExportDeckToText(currentDeck));
+        try
+        {
+            LannoLixExtensions.CopyToClipboard(DeckImportDataManager.instance.DeckImportInfo.ExportDeckToText(currentDeck));
+        }
+        catch
+        {
+            exportDeckCo = null;
+            throw;
+        }
         var infoOverlay = OverlayManager.instance.pendingPopupOverlay;
         OverlayManager.instance.OpenOverlay(infoOverlay);
         infoOverlay.SetDisplayText("ui_deck_export_success");

@@ -34,6 +34,7 @@ public class DeckGridModalOption : ModalDrawerOption
     {
         if (setupData is DeckGridOptionSetupData uiSetupData)
         {
+            SetLocText(babyHeaderLoc, uiSetupData.TitleText);
             PopulateDeckGrid(uiSetupData.DeckIDs);
         }
     }

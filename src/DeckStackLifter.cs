@@ -86,6 +86,11 @@ public class DeckStackLifter : CardMover
         {
             liftedCards[c].ReturnToOwner();
         }
+        if (liftedCards.Count == 0)
+        {
+            InvokeLiftReturnedCallback(null);
+            return;
+        }
         // This requirement to not merge is confusing; might be another way to trigger taking action
         // once the lift is fully returned, but this seems convenient with certain limitations
         liftedCards[0].positioner.QueueAnimation(new CardAnimEventTrigger(InvokeLiftReturnedCallback, false), null);

@@ -230,12 +230,14 @@ public class DialogueManager : ManagerSingleton<DialogueManager>
                 break;
             case Chatbox.AvatarUp:
                 avatarDownBox.SetActive(false);
+                floatingChatbox.SetActive(false);
                 chatbox = avatarUpBox;
                 chatText = avatarUpText;
                 tapArrow = avatarUpArrow;
                 break;
             case Chatbox.AvatarDown:
                 avatarUpBox.SetActive(false);
+                floatingChatbox.SetActive(false);
                 chatbox = avatarDownBox;
                 chatText = avatarDownText;
                 tapArrow = avatarDownArrow;
@@ -435,6 +437,10 @@ public class DialogueManager : ManagerSingleton<DialogueManager>
         {
             currentDialogue = pausedDialogue;
             pausedDialogue = null;
+            if (!hasExitCondition)
+            {
+                SceneLoad.Instance.AddOnSceneLoad(OnSceneLoaded);
+            }
             canClick = true;
             SetSpeaker();
         }
@@ -505,7 +511,7 @@ public class DialogueManager : ManagerSingleton<DialogueManager>
             yield return new WaitForSeconds(0.5f);
         }
 
-        if (currentDialogue.emote != Emote.None)
+        if (currentDialogue != null && currentDialogue.emote != Emote.None)
         {
             // The emote's enum name is the string passed, so renaming a member changes what is
             // requested.

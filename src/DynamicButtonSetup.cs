@@ -8,6 +8,7 @@ using TMPro;
 /// </summary>
 [RequireComponent(typeof(Button))]
 [RequireComponent(typeof(DynamicButtonAnimStates))]
+[ExecuteInEditMode]
 public class DynamicButtonSetup : MonoBehaviour {
 
 	/// <summary>
@@ -88,6 +89,9 @@ public class DynamicButtonSetup : MonoBehaviour {
 	/// this component.
 	/// </summary>
 	void Start() {
+		if (!Application.isPlaying) {
+			return;
+		}
 		mButton = GetComponent<Button>();
 		anim = GetComponent<DynamicButtonAnimStates>();
 		SetupDynamicButtonAnimStates();

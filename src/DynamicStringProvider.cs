@@ -199,7 +199,11 @@ public class DynamicStringProvider : IDynamicStringProvider, IRainierDynamicStri
                     }
                     // Attacks and abilities use the action's own name; every other action type
                     // uses the parent card's localized name.
-                    if (matchAction.actionType != MatchLogic.ActionType.ability && matchAction.actionType != MatchLogic.ActionType.attack)
+                    if (actionInfo == null)
+                    {
+                        actionName = statusEffectActionName;
+                    }
+                    else if (matchAction.actionType != MatchLogic.ActionType.ability && matchAction.actionType != MatchLogic.ActionType.attack)
                     {
                         actionName = actionInfo.ParentCard.LocalizedCardName;
                     }

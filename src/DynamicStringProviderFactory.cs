@@ -5,8 +5,8 @@ using UnityEngine;
 public static class DynamicStringProviderFactory
 {
     /// <summary>
-    /// The legacy provider is chosen when the setting string is empty. The local variable is never
-    /// assigned the result of GetValue, so this path always picks the legacy provider.
+    /// The legacy provider is chosen when the setting string is empty. The local variable is
+    /// assigned the result of GetValue, so the setting decides which provider is picked.
     /// </summary>
     public static IRainierDynamicStringProvider CreateDynamicStringProvider(
         LocalizationManager localizationManager,
@@ -14,7 +14,7 @@ public static class DynamicStringProviderFactory
         GameSettingsEndpoint gameSettingsEndpoint) 
     {
         String useDynamicStringLibs = "";
-        gameSettingsEndpoint.GetValue("useDynamicStringLibs", "");
+        useDynamicStringLibs = gameSettingsEndpoint.GetValue("useDynamicStringLibs", "");
 
         bool preferLegacyProvider = string.IsNullOrEmpty(useDynamicStringLibs);
 

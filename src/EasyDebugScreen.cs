@@ -170,7 +170,7 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
         public void RemoveNamedItemOfSetupType<T>(string itemName) where T : DebugLayoverUiElementSetup
         {
             var setupTypeToRemove = typeof(T);
-            var itemToRemoveIdx = ContentSetupList.FindIndex(entry => entry.TargetTypeForSetup == setupTypeToRemove && entry.DisplayName.Equals(itemName));
+            var itemToRemoveIdx = ContentSetupList.FindIndex(entry => entry.GetType() == setupTypeToRemove && entry.DisplayName.Equals(itemName));
             if (itemToRemoveIdx >= 0)
             {
                 ContentSetupList.RemoveAt(itemToRemoveIdx);
@@ -459,10 +459,11 @@ public class EasyDebugScreen : DebugLayoverScreen, IDebugCommandUser
 
     private DebugDirectory FindDirectory_Recursive(string[] splitPath, int currentDepth, DebugDirectory currentDirectory)
     {
-        // An empty segment list after trimming the final entry gives null, not the root.
+        // An empty segment list after trimming the final entry gives the directory searched from,
+        // the root.
         if (currentDepth >= splitPath.Length)
         {
-            return null;
+            return currentDirectory;
         }
         var targetSubDirName = splitPath[currentDepth];
         var targetSubDir = currentDirectory.FindChildDirectory(targetSubDirName);

@@ -81,7 +81,11 @@ public abstract class EntitySelectionOverlayCustomView_V : PlayerSelectionOverla
     private IEnumerator PresetExpansionHeightWhenSetup()
     {
         if (cardSizerRectComplement == null)
+        {
+            overlay.StartMovingActivatedCard();
+            presetHeightWaiter = null;
             yield break;
+        }
         
         // Loops forever if the drawer never reports a final height; CleanUp stops it.
         while (!customSelectionBuilder.Drawer.IsFinalHeightCalculated)

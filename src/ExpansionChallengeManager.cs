@@ -166,7 +166,7 @@ public class ExpansionChallengeManager : ManagerSingleton<ExpansionChallengeMana
     }
 
     /// <summary>
-    /// Update profile and archive data, and expansion data if the current challenge ID changes.
+    /// Update profile and archive data, and expansion data if the current challenge ID changes or none is loaded.
     /// </summary>
     public IEnumerator UpdateArchiveProfileAndChallengeData()
     {
@@ -174,9 +174,9 @@ public class ExpansionChallengeManager : ManagerSingleton<ExpansionChallengeMana
         // differs and triggers a config fetch.
         var previousExpansionChallengeId = ProfileData != null ? ProfileData.currentExpansionChallengeId : "";
         yield return GetUpdatedArchiveAndProfileData();
-        // Challenge config is refetched only when the current challenge ID changes, which avoids
-        // reloading settings on every profile refresh.
-        if (ProfileData != null && !previousExpansionChallengeId.Equals(ProfileData.currentExpansionChallengeId))
+        // Challenge config is refetched only when the current challenge ID changes or no config is
+        // loaded yet, which avoids reloading settings on every profile refresh.
+        if (ProfileData != null && (!string.Equals(previousExpansionChallengeId, ProfileData.currentExpansionChallengeId) || LoadedChallengeData == null))
         {
             yield return GetCurrentExpansionChallengeData();
         }

@@ -77,6 +77,17 @@ public class ExpansionChallengeRankDisplay : MonoBehaviour
         {
             ManagerSingleton<QuestManager>.instance.OnQuestsUpdated -= OnQuestsUpdated;
         }
+        if (animateValueChangeTween != null)
+        {
+            animateValueChangeTween.Kill();
+            animateValueChangeTween = null;
+        }
+        if (animateExpBarCoroutine != null)
+        {
+            StopCoroutine(animateExpBarCoroutine);
+            animateExpBarCoroutine = null;
+            _CoreUtils.StopParticleSystems(barFillingFX);
+        }
     }
 
     private void OnUpdateProfile()

@@ -9,8 +9,8 @@ public class ExpansionGalleryCard : MonoBehaviour
 
     public void Init(string cardId)
     {
-        // The cardId argument is not used; an empty name is passed to the loader.
-        graphicLoader.StartLoad("", OnLoadSuccess);
+        // The cardId argument is passed to the loader as the graphic name.
+        graphicLoader.StartLoad(cardId, OnLoadSuccess);
     }
 
     IEnumerator OnLoadSuccess(string obj)

@@ -228,7 +228,7 @@ public class ExpansionGalleryView : MonoBehaviour, IAdjacentArchetypeCardStackPr
 
                 break;
             // After ordering by stage, each stage block is re-sorted by name. This relies on the
-            // blocks being contiguous and on both FindIndex results being found.
+            // blocks being contiguous; a stage that FindIndex does not find leaves its block empty.
             case SortingMethod.stage:
                 if (reverseSort == false) {
                     curCollection.Sort((A, B) =>
@@ -316,11 +316,13 @@ public class ExpansionGalleryView : MonoBehaviour, IAdjacentArchetypeCardStackPr
 
     /// <summary>
     /// Splits curCollection at ind1 and ind2 into three ranges, sorts each by name, and joins them
-    /// in the same order. It needs 0 &lt;= ind1 &lt;= ind2 &lt;= Count, or GetRange throws, so a
-    /// missing stage (index -1) fails here. With Count 10, ind1 3 and ind2 7, the ranges are 0..2,
-    /// 3..6 and 7..9.
+    /// in the same order. A missing stage (index -1) takes Count for ind2 and ind2 for ind1;
+    /// otherwise it needs 0 &lt;= ind1 &lt;= ind2 &lt;= Count, or GetRange throws. With Count 10,
+    /// ind1 3 and ind2 7, the ranges are 0..2, 3..6 and 7..9.
     /// </summary>
     private void SortStagesAlphabetically(int ind1, int ind2) {
+        if (ind2 < 0) ind2 = curCollection.Count;
+        if (ind1 < 0) ind1 = ind2;
         List<ArchetypeDBCards> galleryStage1 = curCollection.GetRange(0, ind1).ToList();
         List<ArchetypeDBCards> galleryStage1EX = curCollection.GetRange(ind1, ind2 - ind1).ToList();
         List<ArchetypeDBCards> galleryBasic =

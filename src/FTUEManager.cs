@@ -849,6 +849,10 @@ public class FTUEManager : ManagerSingleton<FTUEManager>
     private void AddRequiredDeckToInventory()
     {
         DeckInfo requiredFTUESetupDeck = GetRequiredFTUESetupDeck();
+        if (requiredFTUESetupDeck == null)
+        {
+            return;
+        }
         var existingDeck = RetrieveExistingFTUEDeck(requiredFTUESetupDeck.deckDefinitionID);
 
         // Matching is by deckDefinitionID, so a repeat setup updates the cards of the stored deck

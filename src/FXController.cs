@@ -35,6 +35,7 @@ public class FXController : MonoBehaviour {
                     fxEvent._curveHeight = cuveHeight;
                     fxEvent._boardType = boardType;
                     fxEvent._curveType = curveType;
+                    fxEvent._fxMovementType = movementType;
                     fxEvent._fxObject = fxObject;
                     fxEvent._fxAttackInfo = attackInfo;
                     

@@ -33,8 +33,10 @@ public class FXEventObject {
 			_fxObject = null;
 		}
 		
-		// Assumes _fxAttackInfo is set; an event created without attack info throws here.
-		_fxAttackInfo._card = null;
+		// An event created without attack info has no card reference to drop.
+		if (_fxAttackInfo != null) {
+			_fxAttackInfo._card = null;
+		}
 		_eventSystem = null;
 	}
 }
@@ -97,7 +99,7 @@ public class FXEvent : MonoBehaviour {
 	public IEnumerator IE_ProcessEventObject(Action onFxComplete) {
 		var elapsedTime = 0f;
 		var startPos = _thisTransform.position;
-		var card = _fxEventObject._fxAttackInfo._card;
+		var card = _fxEventObject._fxAttackInfo != null ? _fxEventObject._fxAttackInfo._card : null;
 		bool didInvokeFxComplete = false;
 		// Melee hits apply damage at once, before the movement loop.
 		if (_fxEventObject._fxMovementType == FXEventMovementType.Melee && card) {
@@ -132,8 +134,8 @@ public class FXEvent : MonoBehaviour {
 
 		// Projectiles apply damage only on arrival; health modification is given the completion
 		// callback, so it is not invoked a second time below.
-		if ((_fxEventObject._fxAttackInfo._attackAmount != KOActionOperation.KODamageIndicator) &&
-			(card) &&
+		if ((card) &&
+			(_fxEventObject._fxAttackInfo._attackAmount != KOActionOperation.KODamageIndicator) &&
 			(_fxEventObject._fxMovementType == FXEventMovementType.Projectile) &&
 			(card.health)) {
 			card.health.ModifyDamageTotal(_fxEventObject._fxAttackInfo._attackAmount, true, onFxComplete);

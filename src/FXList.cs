@@ -18,10 +18,12 @@ public class FXList : MonoBehaviour
 
 	public void WriteFXNamesToJSON()
 	{
+		List<string> _quotedNames = new List<string>();
 		foreach ( string _fxName in authoredFXNames )
 		{
-			File.WriteAllText(listName, _fxName);
+			_quotedNames.Add("\"" + _fxName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
 		}
+		File.WriteAllText(listName, "{\"strings\":[" + string.Join(",", _quotedNames.ToArray()) + "]}");
 
 	}
 }

@@ -104,7 +104,7 @@ public class FilteredCardGridModalOption : ModalDrawerOption {
       extraFilter(currentSetup.Cards, out var passing, out var failing);
       categorySelector.RefreshCategoryCounts(passing);
 
-      noResultsMsg.SetActiveState(passing.Count == 0);
+      if(noResultsMsg != null) { noResultsMsg.SetActiveState(passing.Count == 0); }
       // Cached so the All category can show the no-results message from the filtered count without
       // filtering again.
       allCardsPassingExtraFilter = passing;

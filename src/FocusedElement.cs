@@ -70,16 +70,16 @@ public class FocusedElement
 		position = transform.GetSiblingIndex();
 		mbc = menu;
 		// Disabled selectables drop their pressed or highlight tint, so the graphic is set to the
-		// normal color by hand. Colors are only stored for tinted ones, yet ReturnElement indexes
-		// them by element position, so the two lists line up only when every element is tinted.
+		// normal color by hand. A color is stored for every element so ReturnElement can index
+		// them by element position.
 		if (focusOnly)//just focus on selectable, dont unblock, and also change colors of button and remove colors
 		{
 			foreach (Selectable selectable in elements)
 			{
 				selectable.enabled = false;
+				originalColors.Add(selectable.targetGraphic ? selectable.targetGraphic.color : Color.clear);
 				if (selectable.transition == Selectable.Transition.ColorTint && selectable.targetGraphic)
 				{
-					originalColors.Add(selectable.targetGraphic.color);
 					selectable.targetGraphic.color = selectable.colors.normalColor;
 					tinted = true;
 				}
@@ -173,7 +173,7 @@ public class FocusedElement
 		{
 			for (int i = 0; i < elements.Count; i++)//restore colors individually as mutliple elements are focused
 			{
-				if (elements[i] && tinted)
+				if (elements[i] && tinted && elements[i].transition == Selectable.Transition.ColorTint && elements[i].targetGraphic)
 				{
 					elements[i].targetGraphic.color = originalColors[i];
 				}

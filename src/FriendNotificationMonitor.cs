@@ -61,9 +61,8 @@ public class FriendNotificationMonitor : MonoBehaviour
     {
         get
         {
-            // True only when both coroutines run, so monitoring with one option reads as not
-            // monitoring.
-            return requestCoroutineHandle != null && getFriendsCoroutineHandle != null;
+            // True when either coroutine runs.
+            return requestCoroutineHandle != null || getFriendsCoroutineHandle != null;
         }
     }
     private RequestOptions requestOptions;
@@ -125,7 +124,7 @@ public class FriendNotificationMonitor : MonoBehaviour
             getFriendsCoroutineHandle = StartCoroutine(MakeGetFriendRequestQueryOnInterval());
         }
 
-        // Subscribed every call, but removed only when both loops run.
+        // Subscribed every call, and removed when monitoring stops.
         MatchMaker.onDirectMatchInvitation += OnDirectMatchInvitation;
     }
 

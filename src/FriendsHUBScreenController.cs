@@ -267,13 +267,13 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
             return;
         }
 
-        // The loop runs seasonID times but passes the current seasonID on every pass rather than
-        // i. When seasonID is 0 or negative nothing is requested.
+        // The loop runs seasonID times and requests seasons 1 through the current seasonID. When
+        // seasonID is 0 or negative nothing is requested.
         for (int i = 0; i < currentSeasonData.seasonID; ++i)
         {
             await configLoader.GetValueAsync<SeasonConfigContent>(
-                ConfigUtils.GetSeasonDocID_V_1_0(currentSeasonData.seasonID),
-                ConfigUtils.GetSeasonKey(currentSeasonData.seasonID),
+                ConfigUtils.GetSeasonDocID_V_1_0((uint)i + 1),
+                ConfigUtils.GetSeasonKey((uint)i + 1),
                 response => { });
         }
 

@@ -228,8 +228,8 @@ public class FrontEndMenuManager : MonoSingleton<FrontEndMenuManager>
     }
 
     /// <summary>
-    /// Picking a button clears any warning on screen; every button is then sent Normal and then
-    /// Highlighted triggers.
+    /// Picking a button clears any warning on screen; the selected button is then sent the
+    /// Highlighted trigger and every other button the Normal trigger.
     /// </summary>
     public void UpdateLobbyButtonSelection(LobbyButtonParts selected)
     {
@@ -244,8 +244,7 @@ public class FrontEndMenuManager : MonoSingleton<FrontEndMenuManager>
 
         foreach (LobbyButtonParts button in lobbyPlayerButtons)
         {
-            button.buttonStateAnimator.SetTrigger(normalAnim);
-            button.buttonStateAnimator.SetTrigger(highlightedAnim);
+            button.buttonStateAnimator.SetTrigger(button == selected ? highlightedAnim : normalAnim);
         }
     }
 

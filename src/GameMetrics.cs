@@ -139,9 +139,9 @@ public class GameMetricsTaskStartTime : GameMetricsTaskBase
 
             if (result)
             {
-                // The stopwatch is never reset, so a second run after a new Initialize would add
-                // to the earlier elapsed time.
-                _stopwatch.Start();
+                // The stopwatch is reset on start, so a second run after a new Initialize times
+                // only its own span.
+                _stopwatch.Restart();
                 _hasBeenAttempted = true;
             }
         }

@@ -236,6 +236,7 @@ public class GameSettingsEndpoint : ManagerSingleton<GameSettingsEndpoint>
         if (localLegalData < webLegalDate || tlcount <= 1 || plcount <= 1)
         {
             String content = GetValue("legal_path", "");
+            bool touSaved = false, privacySaved = false;
             string touWebPath = GetValue("legal_path", "") + "tou_" + languageOverride + ".txt";
             string privacyWebPath = GetValue("legal_path", "") + "privacy_" + languageOverride + ".txt";
 
@@ -258,6 +259,7 @@ public class GameSettingsEndpoint : ManagerSingleton<GameSettingsEndpoint>
                 else
                 {
                     File.WriteAllText(touLocalPath, www.downloadHandler.text);
+                    touSaved = true;
                     www.Dispose();
                     break;
                 }
@@ -279,14 +281,15 @@ public class GameSettingsEndpoint : ManagerSingleton<GameSettingsEndpoint>
                 else
                 {
                     File.WriteAllText(privacyLocalPath, www.downloadHandler.text);
+                    privacySaved = true;
                     www.Dispose();
                     break;
                 }
             }
 
-            // The date is stored even if every attempt failed. The line-count check still forces a
+            // The date is stored only when both files were saved. The line-count check also forces a
             // retry when a file is missing or has at most one line.
-            PlayerPrefs.SetString("legalDate", webLegalDateText);
+            if (touSaved && privacySaved) PlayerPrefs.SetString("legalDate", webLegalDateText);
         }
 
     }

@@ -55,6 +55,7 @@ public abstract class GenericFilterGroup<T> : MonoBehaviour
     [SerializeField] private Transform tabParent;
     [SerializeField] private GenericFilterTabBase tabPrefab;
     private Action<T> OnCategoryChanged;
+    private bool hasBroadcast;
     protected GenericFilterTab<T>[] staticTabs;
 
     public void OverwriteDefaultTab(GenericFilterTab<T> newDefaultTab)
@@ -136,10 +137,12 @@ public abstract class GenericFilterGroup<T> : MonoBehaviour
     /// </summary>
     public virtual void BroadcastReportedSelectionData(T selectedOption)
     {
-        // Reselecting the current value is ignored unless AllowSameSelection is set.
-        if(CurrentVal.Equals(selectedOption) && !AllowSameSelection) 
+        // Reselecting the current value is ignored unless AllowSameSelection is set; the first
+        // broadcast always goes out, so listeners get the initial category at startup.
+        if(hasBroadcast && CurrentVal.Equals(selectedOption) && !AllowSameSelection) 
             return;
         
+        hasBroadcast = true;
         CurrentVal = selectedOption;
         OnCategoryChanged?.Invoke(selectedOption);
     }

@@ -112,14 +112,12 @@ public class GraphicColorChangeToggle : ImprovedToggle
 			}
 
 			// Font materials change only when both styles are set.
-			if (toggledTextStyle == null || notToggledTextStyle == null)
+			if (toggledTextStyle != null && notToggledTextStyle != null)
 			{
-				return;
-			}
-
-			for (int i = 0; i < colorChangeLabels.Length; i++)
-			{
-				colorChangeLabels[i].fontMaterial = isOn ? toggledTextStyle : notToggledTextStyle;
+				for (int i = 0; i < colorChangeLabels.Length; i++)
+				{
+					colorChangeLabels[i].fontMaterial = isOn ? toggledTextStyle : notToggledTextStyle;
+				}
 			}
 
 		}

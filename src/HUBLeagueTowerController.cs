@@ -164,6 +164,10 @@ public class HUBLeagueTowerController : HUBScreenController
             !SeasonIsValid)
         {
             ManagerSingleton<RainierManager>.instance.DisplayMessage(featureUnavailableTitle, featureUnavailableMessage, null);
+            if (!receivedSeasonRankInfo)
+            {
+                AnywhereCoroutine.Instance.unmanaged.StartCoroutine(SeasonRankInfoRequest());
+            }
             return false;
         }
 
@@ -314,8 +318,9 @@ public class HUBLeagueTowerController : HUBScreenController
     {
         if (_seasonCurrentData != null)
         {
-            seasonConfigContent = await ConfigManager.GetDataFromConfigAsync<SeasonConfigContent>(SharedLogicUtils.Config.ConfigUtils.GetSeasonDocID_V_1_0(_seasonCurrentData.seasonID), SharedLogicUtils.Config.ConfigUtils.GetSeasonKey(_seasonCurrentData.seasonID), error => {});
-            return true;
+            bool success = true;
+            seasonConfigContent = await ConfigManager.GetDataFromConfigAsync<SeasonConfigContent>(SharedLogicUtils.Config.ConfigUtils.GetSeasonDocID_V_1_0(_seasonCurrentData.seasonID), SharedLogicUtils.Config.ConfigUtils.GetSeasonKey(_seasonCurrentData.seasonID), error => { success = false; });
+            return success;
         }
 
         return false;
@@ -328,9 +333,10 @@ public class HUBLeagueTowerController : HUBScreenController
     {
         // A player season index of 0 falls back to the current season ID. This loads the season
         // the player's rank belongs to, which can be earlier than the current one.
-        seasonEndConfigContent = await ConfigManager.GetDataFromConfigAsync<SeasonConfigContent>(SharedLogicUtils.Config.ConfigUtils.GetSeasonDocID_V_1_0(SeasonRank.seasonIndex > 0 ? SeasonRank.seasonIndex : _seasonCurrentData.seasonID), SharedLogicUtils.Config.ConfigUtils.GetSeasonKey(SeasonRank.seasonIndex > 0 ? SeasonRank.seasonIndex : _seasonCurrentData.seasonID), error => { });
+        bool success = true;
+        seasonEndConfigContent = await ConfigManager.GetDataFromConfigAsync<SeasonConfigContent>(SharedLogicUtils.Config.ConfigUtils.GetSeasonDocID_V_1_0(SeasonRank.seasonIndex > 0 ? SeasonRank.seasonIndex : _seasonCurrentData.seasonID), SharedLogicUtils.Config.ConfigUtils.GetSeasonKey(SeasonRank.seasonIndex > 0 ? SeasonRank.seasonIndex : _seasonCurrentData.seasonID), error => { success = false; });
 
-        return true;
+        return success;
     }
 
     /// <summary>
@@ -1285,8 +1291,9 @@ public class HUBLeagueTowerController : HUBScreenController
                 case ProfileServiceManager.TimeGatedRequest.ResultCode.REQUEST_BLOCKED_ALREADY_REQUESTING:
                     break;
                 case ProfileServiceManager.TimeGatedRequest.ResultCode.REQUEST_FAILED:
-                    // A failed load of the season-end config ends the check without clearing
-                    // ie_CheckSeasonEnded, so later calls do nothing.
+                    // A failed load of the season-end config ends the check and clears
+                    // ie_CheckSeasonEnded, so a later call checks again.
+                    ie_CheckSeasonEnded = null;
                     yield break;
                 case ProfileServiceManager.TimeGatedRequest.ResultCode.REQUEST_SUCCESS:
 					SetSeasonTimer();
@@ -1340,7 +1347,8 @@ public class HUBLeagueTowerController : HUBScreenController
             if(!seasonEndConfigContent.seasonEndRewardsContent.seasonRewards.ContainsKey(currentLeague))
             {
                 // No keep-rewards entry for the player's league ends the check, and
-                // ie_CheckSeasonEnded is left set.
+                // ie_CheckSeasonEnded is cleared.
+                ie_CheckSeasonEnded = null;
                 yield break;
             }
 
@@ -1359,7 +1367,11 @@ public class HUBLeagueTowerController : HUBScreenController
 
     public void SetSeasonTimer()
     {       
-		// The end date is read before the null check on seasonConfigContent that follows.
+		// The end date is read only when seasonConfigContent is set.
+		if (seasonConfigContent == null)
+		{
+			return;
+		}
 		DateTime dateTimeEnd = new DateValue(seasonConfigContent.endDate).ToDateTime();
         if (seasonTimer && seasonConfigContent != null)
         {

@@ -33,7 +33,7 @@ public abstract class HandController : PlayerCardOwner, IRequiresInsertPreparati
 
     [SerializeField] protected AudioControlHook postqueueSFX, moverEndSFX, multiMoverEndSFX;
 
-    [FormerlySerializedAs("enforceHorizontalDragThreshold")]
+    [field: FormerlySerializedAs("enforceHorizontalDragThreshold")]
     [field: SerializeField]
     protected bool enforceHorizontalDragThreshold { get; private set; } = true;
 

@@ -74,10 +74,10 @@ public class HandFanExpandedInteractions : IHandFanInteraction, ICardInteraction
 
 	protected virtual bool CanDragCard(Card3D card)
 	{
-		// A card can be dragged only if it has actions, the hand isn't locked, and tutorial input
-		// blocking allows it (a focused card without blockDrag is still allowed). On the local
-		// turn, dragging also stops once end turn has been pressed.
-		if (card.hasPossibleActions && (!FTUEMatchManager.Instance.blockInputs || (card.cardFocused && !card.blockDrag)) && !handController.preventDragPickup)
+		// A card can be dragged only if dragging is enabled, it has actions, the hand isn't locked,
+		// and tutorial input blocking allows it (a focused card without blockDrag is still allowed).
+		// On the local turn, dragging also stops once end turn has been pressed.
+		if (areCardsDraggable && card.hasPossibleActions && (!FTUEMatchManager.Instance.blockInputs || (card.cardFocused && !card.blockDrag)) && !handController.preventDragPickup)
 		{
 			if (MonoSingleton<MatchManager>.instance.currentState == MatchManager.MatchState.LocalTurn)
 			{

@@ -209,7 +209,7 @@ public class HandFanExpandedLayoutAsset : HandLayoutAsset {
 		if (numberOfSlots < threshold) {
 			rotationClampMin = 0;
 			rotationClampMax = 0;
-			ScrollTo(numberOfSlots / 2);
+			ScrollTo(0);
 			return;
 		}
 		

@@ -215,8 +215,10 @@ public abstract class HandLayoutAsset : ScriptableObject
     protected void StartHandScrollUpdateRoutine(MonoBehaviour dragRoutineRunner)
     {
 	    // Any earlier scroll routine is stopped so only one runs at a time. This also clears
-	    // IsDragging, which is why OnDragStart sets IsDragging before calling here.
+	    // IsDragging, so its value is kept and restored around the stop.
+	    var wasDragging = IsDragging;
 	    StopScrollResponseRoutine();
+	    IsDragging = wasDragging;
 	    currentDragRoutineRunner = dragRoutineRunner;
 	    dragResponseRoutine = dragRoutineRunner.StartCoroutine(UpdateHandScrollPosition());
     }

@@ -167,7 +167,7 @@ public abstract class HandLayoutController : MonoBehaviour
         }
         if (prohibitStacking)
         {
-	        return slots.Find( slot => !slot.IsSlotEmpty() && slot.DoesSlotContainCard( card )) != null;
+	        return slots.Find( slot => !slot.IsSlotEmpty() && slot.DoesSlotContainCard( card )) == null;
         }
         return true;
     }

@@ -55,11 +55,11 @@ public class HealOperation : MatchOperation
 
             UnityEngine.Debug.LogException(e);
 
-            // When the effect fails to spawn, the heal is applied directly instead. Negating the
-            // stored negative amount again yields a damage change of minus the heal amount.
+            // When the effect fails to spawn, the heal is applied directly instead. Applying the
+            // stored negative amount as is yields a damage change of minus the heal amount.
             foreach (Card3DAttackInfo info in HealingList)
             {
-                info._card.health.ModifyDamageTotal(-1 * info._attackAmount);
+                info._card.health.ModifyDamageTotal(info._attackAmount);
             }
         }
 

@@ -118,7 +118,7 @@ public class ImprovedToggle : MonoBehaviour
     public void SetInteractability(bool isInteractable)
     {
         // Skips when unchanged, so OnInteractableChanged only fires on a real change.
-        if(isInteractable == myToggle.interactable)
+        if(isInteractable == MyToggle.interactable)
         {
             return;
         }
@@ -133,7 +133,7 @@ public class ImprovedToggle : MonoBehaviour
         // silent change. It is cleared afterwards.
         silenceCallback = true;
         // The Toggle's own event is not raised, so ToggleChanged is called by hand.
-        myToggle.SetIsOnWithoutNotify(newState);
+        MyToggle.SetIsOnWithoutNotify(newState);
         ToggleChanged(newState);
 
         if (parentGroup != null)
@@ -154,7 +154,7 @@ public class ImprovedToggle : MonoBehaviour
     /// </summary>
     public void SetState_Reinvoke(bool isOn)
     {
-        if (myToggle.isOn)
+        if (MyToggle.isOn)
         {
             myToggle.onValueChanged.Invoke(isOn);
         }

@@ -195,9 +195,9 @@ public class ImprovedToggleGroup : MonoBehaviour
     public void SetGroupInteractability(bool isInteractable)
     {
         // Goes through SetInteractability so subclass visuals follow.
-        for (int i = 0; i < toggleElements.Length; i++)
+        for (int i = 0; i < ToggleElements.Length; i++)
         {
-            toggleElements[i].SetInteractability(isInteractable);
+            ToggleElements[i].SetInteractability(isInteractable);
         }
     }
 

@@ -80,6 +80,7 @@ public class InboxMessageView : MonoBehaviour
         // epoch values and is flagged for conversion.
         if (myInfo.data.ContainsKey("payload"))
         {
+            _convertDatesFromEpochToTicks = false;
             dataPayload = JsonConvert.DeserializeObject<InboxDataPayload>(myInfo.data["payload"]);
         }
         else
@@ -91,11 +92,12 @@ public class InboxMessageView : MonoBehaviour
             if (data != null)
             {
                 string serializedString = JsonConvert.SerializeObject(data);
+                string actionString = null;
+                bool hasAction = false;
                 try
                 {
-                    string actionString = null;
                     InboxDataPayloadAction actionData = null;
-                    bool hasAction = data.TryGetValue("action", out actionString);
+                    hasAction = data.TryGetValue("action", out actionString);
                     if (hasAction)
                     {
                         actionData = JsonConvert.DeserializeObject<InboxDataPayloadAction>(actionString);
@@ -123,14 +125,19 @@ public class InboxMessageView : MonoBehaviour
                     }
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    if (hasAction)
+                    {
+                        data["action"] = actionString;
+                    }
+                    Debug.LogException(e);
+                    return;
                 }
             }
         }
 
-        // If deserialisation failed above, dataPayload is null here and this access throws.
+        // A failed flat-form deserialisation returns above, so dataPayload is set here.
         if (_headerLoc)
             _headerLoc.SetTextByID(dataPayload.headerTextId);
         else

@@ -74,6 +74,10 @@ public class InboxRewardIcon : MonoBehaviour
 			// SINGLE_ITEM metadata is an ItemSet in JSON; only its itemSetId is used here, and the
 			// graphic is shown only if the database knows that id.
 			case InboxDataPayloadAction.Action.SINGLE_ITEM:
+				if (string.IsNullOrEmpty(metadata))
+				{
+					break;
+				}
 				ItemSet itemSet = JsonConvert.DeserializeObject<ItemSet>(metadata);
 				string itemSetId = itemSet.itemSetId;
 				if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(itemSetId, out ItemSet val))
@@ -86,7 +90,7 @@ public class InboxRewardIcon : MonoBehaviour
 			case InboxDataPayloadAction.Action.ITEMSET:
 				{
 					string id = metadata;
-					if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val2))
+					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val2))
 					{
 						ItemSet itemSet2 = val2;
 						SetupItemSetGraphics(itemSet2);
@@ -118,7 +122,7 @@ public class InboxRewardIcon : MonoBehaviour
 			case InboxDataPayloadAction.Action.ITEMSET:
 				{
 					string id = metadata;
-					if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val))
+					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val))
 					{
 						ItemSet itemSet2 = val;
 						AnywhereCoroutine.Instance.unmanaged.StartCoroutine(ClaimActionCoroutine(itemSet2.itemSet.ToArray()));

@@ -26,10 +26,9 @@ public class InfiniteWheelWedge : MonoBehaviour {
     /// </summary>
     public int WrappedIndex{
         get{
-            // Equal bounds mean a single-value range, and the raw index is passed through
-            // unwrapped.
+            // Equal bounds mean a single-value range, and that one value is always returned.
             if(this.rangeMin == this.rangeMax){
-                return this.RealIndex;
+                return this.rangeMin;
             } else {
                 int size = this.rangeMax - this.rangeMin;
                 int relativeIdx = this.RealIndex % size;

@@ -102,6 +102,8 @@ public class Inner3dController : MonoBehaviour
 
 	List<GameObject> spawnedElements = new List<GameObject>();
 
+	int _attachmentGeneration;
+
 	[SerializeField]
 	CondensedArtGroup fullArtGroup;
 
@@ -123,6 +125,8 @@ public class Inner3dController : MonoBehaviour
 		// Must run before the background and frame steps, which all read _activeArtGroup.
 		this.SetupAppropriateArtGroup(isFullArt);
 
+		this.DisableAllOptionalFrameElements();
+
 		this.SetupBackground(isFullArt, cardProperties, energyType, cardFormat);
 
 		this.SetupOuterFrame(cardProperties, cardFormat, cardSeries);
@@ -134,6 +138,7 @@ public class Inner3dController : MonoBehaviour
 
 	public void DespawnCondensedFrameElements()
 	{
+		this._attachmentGeneration++;
 		foreach(var propertyAttachment in this.spawnedElements)
 		{
 			this.DespawnPropertyTag(propertyAttachment);
@@ -318,6 +323,7 @@ public class Inner3dController : MonoBehaviour
 
 	IEnumerator SpawnCondensedAttachment(string tagBundleName, string prefabAssetName, CondensedCardConfig.AnchorPoint tagAnchor, bool isAtlased = false, string atlasAssetName = null, string atlasedSpriteAssetName = null)
 	{
+		int generation = this._attachmentGeneration;
 		var prefabRequest = new AssetBundleManager.AssetRequest<GameObject>
 		{
 			bundleName = tagBundleName,
@@ -352,6 +358,11 @@ public class Inner3dController : MonoBehaviour
 		}
 
 		yield return AssetBundleManager.instance.LoadAssetFromAssetBundleAsync(prefabRequest);
+
+		if(generation != this._attachmentGeneration)
+		{
+			yield break;
+		}
 
 		var anchorForTag = this.GetAnchor(tagAnchor);
 		var spawnedTag = UnityEngine.Object.Instantiate(prefabRequest.asset, anchorForTag);

@@ -42,6 +42,9 @@ public abstract class InteractableButton : MonoBehaviour, IInteractable
         {
             OnClick();
         }
+
+        clickStartedOnButton = false;
+        eligibleForClick = false;
     }
 
     public void OnDrag(TouchInfo info) {}
@@ -49,8 +52,8 @@ public abstract class InteractableButton : MonoBehaviour, IInteractable
     public void OnEnter(TouchInfo info)
     {
         // Leaving and coming back over the button restores eligibility only for a press that
-        // started on it. clickStartedOnButton is never reset, so later enters can make the button
-        // eligible again.
+        // started on it. clickStartedOnButton is reset on release, so later enters cannot make the
+        // button eligible again.
         if (clickStartedOnButton)
         {
             eligibleForClick = true;

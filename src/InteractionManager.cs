@@ -506,6 +506,7 @@ public class InteractionManager : ManagerSingleton<InteractionManager>
                 }
 
                 currentInteraction = new Interaction(interactable, true, true);
+                currentInteraction.lastTouchPosScreen = target.screenPosition;
                 currentInteraction.interactable.OnEnter(new TouchInfo(target.screenPosition, this, false));
                 
                 if (isFirstLeftClick)

@@ -55,7 +55,7 @@ public class ItemSetDatabaseManager : ManagerSingleton<ItemSetDatabaseManager>
 	public static bool TryGetItemSet(string id, out ItemSet itemSet)
 	{
 		itemSet = new ItemSet();
-		if (instance == null)
+		if (instance == null || instance.ItemSets == null)
 		{
 			return false;
 		}

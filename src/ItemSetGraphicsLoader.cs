@@ -173,6 +173,7 @@ public class ItemSetGraphicsLoader : MonoBehaviour
                     if (defaultItemSlot.itemType == ItemType.BOOSTER_STACK)
                     {
                         boosterStacks = defaultItemSlot;
+                        boosterStacks.itemIndex = 0;
                     }
                 }
             }
@@ -512,6 +513,7 @@ public class ItemSetGraphicsLoader : MonoBehaviour
             } else if (boosterStacks.itemIndex == 1) {
                 // Slot 1 is assumed to exist whenever BOOSTER_STACK is used.
                 boosterStacks.itemSlots[1].manualQuantity = numberOfBoosterStacks;
+                boosterStacks.itemIndex++;
                 return boosterStacks.itemSlots[1];
             }
             return null;

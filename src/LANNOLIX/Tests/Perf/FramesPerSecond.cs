@@ -22,6 +22,7 @@ namespace LANNOLIX.Tests.Perf
         double currentFPS = 0.0f;
         double totalFPS = 0;
         int framesTracked = 0;
+        int windowsTracked = 0;
 
         double updateRate = 0.015;
 
@@ -44,8 +45,8 @@ namespace LANNOLIX.Tests.Perf
 
         public double AverageFPS
         {
-            // Divides by frames rather than by windows, and with no frames tracked it gives NaN.
-            get { return (totalFPS / framesTracked); }
+            // Mean of the completed window rates, or zero before any window has completed.
+            get { return windowsTracked > 0 ? (totalFPS / windowsTracked) : 0.0; }
         }
 
         public double HighFPS
@@ -93,6 +94,7 @@ namespace LANNOLIX.Tests.Perf
             if (dt > updateRate)
             {
                 totalFPS += fps;
+                ++windowsTracked;
                 frameCount = 0;
                 dt -= updateRate;
             }
@@ -115,6 +117,7 @@ namespace LANNOLIX.Tests.Perf
             fps = 0.0;
             totalFPS = 0;
             framesTracked = 0;
+            windowsTracked = 0;
             highFPS = 0.0f;
             lowFPS = 0.0f;
             lowFPSFrame = 0;

@@ -52,8 +52,8 @@ namespace LANNOLIX.UI.Screens.FriendsScreen
         /// <param name="newEntryCount"></param>
         public void Refresh(int newEntryCount = -1)
         {
-            // A negative count keeps the current entries value. Calling this again adds buttons
-            // without removing existing ones, so _buttonViews grows.
+            // A negative count keeps the current entries value. Calling this again replaces the
+            // existing buttons, so _buttonViews matches entries.
             if (newEntryCount >= 0)
             {
                 entries = newEntryCount;
@@ -63,6 +63,11 @@ namespace LANNOLIX.UI.Screens.FriendsScreen
             {
                 layoutGroup.enabled = true;
             }
+            foreach (FriendButtonEnhancedCellView view in _buttonViews)
+            {
+                Destroy(view.gameObject);
+            }
+            _buttonViews.Clear();
             for (int i = 0; i < entries; i++)
             {
                 GameObject buttonGO = Instantiate(buttonPrefab, transform);

@@ -72,9 +72,9 @@ public class LandscapeResolutionController : IResolutionController {
 
     public void SetResolution(int selection, bool windowed, bool portrait = false, bool requireConfirmation = true, LANNOLIX.Commands.IParamCommand<int> onRevert = null) {
         var oldResolution = selectedResolution;
-        // This is the new windowed value, not the stored one, so a revert goes back to the
-        // requested windowed state.
-        var oldWindowable = windowed;
+        // This is the stored windowed value, so a revert goes back to the
+        // previous windowed state.
+        var oldWindowable = isWindowed;
         var oldPortrait = isPortrait;
 
         var selectedIndex = Mathf.Clamp(selection, 0, supportedResolutions.Length - 1);

@@ -83,8 +83,8 @@ public class LeagueRankGroupParts : MonoBehaviour, LeagueTowerElement
             if (buttonAction != null)
             {
                 leagueRewardsButton.gameObject.SetActive(true);
-                // Listeners are added without removing old ones, so each Setup call with an action
-                // stacks one more handler.
+                // Old listeners are removed first, so only the newest action runs on click.
+                leagueRewardsButton.onClick.RemoveAllListeners();
                 leagueRewardsButton.onClick.AddListener(buttonAction);
             }
             else

@@ -85,10 +85,17 @@ public class LeagueRewardsCustomView : RewardOverlayCustomView
         ManagerSingleton<OverlayManager>.instance.OpenOverlay(ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay);
         ManagerSingleton<OverlayManager>.instance.pendingPopupOverlay.SetDisplayText("ec_receiving_rewards");
         button.interactable = false;
+        bool claimFailed = false;
         ReadOnlyCollection<ItemData> items = await SeasonRank.ClaimPrizesAsync(ActionGroupType.SEASON, delegate (ErrorResponse response) {
+            claimFailed = true;
             return;
         });
         button.interactable = true;
+        if (claimFailed || items == null)
+        {
+            ManagerSingleton<OverlayManager>.instance.CloseOverlay();
+            return;
+        }
         // Claimed prizes and experience are copied back into options from SeasonRank after the
         // call returns.
         options.claimedPrizes = SeasonRank.claimedPrizes_V_1_0;     

@@ -113,7 +113,7 @@ public class LevelUpTransitionOverlay : OverlayScreenGroup
     public override void OnActivate()
     {
         base.OnActivate();
-        // Set busy here and cleared in ClaimAndShowRewards or PrestigeMotionEnded, so a level-up
+        // Set busy here and cleared in ClaimAndShowRewards, so a level-up
         // or prestige flow must reach its end for the menu to be usable again.
         RainierManager.instance._mainMenuController.SetBusy(true, PRESTIGE_ID);
 
@@ -259,14 +259,19 @@ public class LevelUpTransitionOverlay : OverlayScreenGroup
     }
 
     /// <summary>
-    /// The prestige path ends here, with no rewards screen and no grant.
+    /// The prestige path continues here to the rewards screen and the grant, as the level-up path does.
     /// </summary>
     private void PrestigeMotionEnded(GameObject clone)
     {
         socialLevelHex.SetupHex(_newLevel, _currPrestige);
         socialLevelHex.PlayImpactEffect();
         Destroy(clone);
-        ManagerSingleton<RainierManager>.instance._mainMenuController.SetBusy(false, PRESTIGE_ID);
+        AnywhereCoroutine.Instance.YieldForSeconds(levelRewardsDelay).ThenExecute(Command.Obtain(this,
+            scope =>
+            {
+                scope.ClaimAndShowRewards();
+            })
+        );
     }
 
     private IEnumerator PrestigeUpSequence()

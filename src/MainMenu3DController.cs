@@ -183,6 +183,7 @@ public class MainMenu3DController : MonoBehaviour
             // behind and the loop never reaches exactly endValue.
             float newCurrentPathDelta = Mathf.Lerp(startValue, endValue, elapsedTime/timeToFinish);
             elapsedTime = Time.time - initialTime;
+            currentPath.CurrentPos = newCurrentPathDelta;
 
             // With wipe times 0.2 and 0.8, a path value of 0.5 gives offset 0.5 and 0.2 gives 0;
             // the wipe only moves across the middle of the path.

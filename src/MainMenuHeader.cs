@@ -27,7 +27,8 @@ public class MainMenuHeader : HUBGroupController
     {              
         // Reads the current height, which may be partway through a tween, before shrinking to
         // zero.
-        lastKnownHeight = rectTransform.sizeDelta.y;
+        if (rectTransform.sizeDelta.y > 0)
+            lastKnownHeight = rectTransform.sizeDelta.y;
         SetHeight(0);
     }
 

@@ -29,6 +29,7 @@ public class MatchBoardFXController : IBoardFXController
     private Coroutine _reducedBoardEffectCoroutine;
     private Coroutine _dissolveBoardCoroutine;
     private Coroutine _queueBoardCoroutine;
+    private int _queueGeneration;
     private EnergyType _currentEnergyType;
     private EnergyType _localEnergyType;
     private EnergyType _opponentEnergyType;
@@ -110,7 +111,7 @@ public class MatchBoardFXController : IBoardFXController
 
     /// <summary>
     /// Waits until no one-shot and no persistent overlap is running. A second call replaces the
-    /// stored handle, and then only the newest queued play can be stopped by ClearBoard.
+    /// stored handle, and ClearBoard still cancels every queued play that has not started.
     /// </summary>
     public void QueueCenterBoardEffect(Transform mainEffect, Transform mask, bool localPlayer, EnergyType energyType = EnergyType.Energy)
     {
@@ -119,7 +120,9 @@ public class MatchBoardFXController : IBoardFXController
 
     private IEnumerator WaitToPlayCenterBoardEffect(Transform mainEffect, Transform mask, bool localPlayer, EnergyType energyType)
     {
+        int generation = _queueGeneration;
         while (_oneshotBoardCoroutine != null || _persistentBoardCoroutine != null) yield return null;
+        if (generation != _queueGeneration) yield break;
         PlayCenterBoardEffect(mainEffect, mask, localPlayer, energyType);
         _queueBoardCoroutine = null;
     }
@@ -574,6 +577,7 @@ public class MatchBoardFXController : IBoardFXController
             _dissolveBoardCoroutine = null;
         }
 
+        _queueGeneration++;
         if (_queueBoardCoroutine != null)
         {
             _anywhereCoroutine.StopCoroutine(_queueBoardCoroutine);

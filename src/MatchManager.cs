@@ -498,7 +498,8 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
 			// Cache each dynamic substitution bundle
 			string thumbnailName = GetThumbnailNameForID (kvp.Key);
 
-			bundlesToCache.Add (thumbnailName);
+			if (thumbnailName != null)
+				bundlesToCache.Add (thumbnailName);
     }
 
     // Add my coins and the enemy coins
@@ -520,7 +521,7 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
   private string GetThumbnailNameForID(string cardID)
   {
     CardDataRow row = ManagerSingleton<CardDatabaseManager>.instance.TryGetCardFromDatabase(cardID);
-    return row.GetThumbnailAssetBundleName();
+    return row?.GetThumbnailAssetBundleName();
   }
 
   void SetupPhaseAudio()
@@ -1294,8 +1295,8 @@ public class MatchManager : MonoSingleton<MatchManager>, ICardProvider
       foreach (var entityID in draggedAttachableItem.cardInfo.attachableEntities)
       {
         Card3D card = GetCard(entityID);
-        // GetCard can return null for an entity it cannot resolve, which would throw here.
-        if (card.CanAttach(draggedAttachableItem))
+        // GetCard can return null for an entity it cannot resolve, so such entities are skipped.
+        if (card != null && card.CanAttach(draggedAttachableItem))
           card.view.SetHighlight(HighlightView.HighlightState.DROPPABLE);
       }
     }

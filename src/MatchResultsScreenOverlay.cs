@@ -432,7 +432,7 @@ public class MatchResultsScreenOverlay : MonoBehaviour
             if (matchGameplayType != MatchLogic.GameplayType.tutorial) {
                 rewards.SetupAndShow(new MatchRewardInfo(
                     pendingCurrency,
-                    (int)cachedPrestigeInfo.PendingMatchExperience,
+                    (int)(cachedPrestigeInfo?.PendingMatchExperience ?? 0),
                     SeasonRank.previousMatchExpDelta,
                     challengeXP));
 

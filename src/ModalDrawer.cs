@@ -218,7 +218,7 @@ public class ModalDrawer : UIDrawer
         yield return new WaitForSeconds(collapseDelay);
         for (float t = startTime; t < hideDuration; t += Time.smoothDeltaTime)
         {
-            float normalizedTime = (t / revealDuration);
+            float normalizedTime = (t / hideDuration);
             controlledRect.SetPivotY(normalizedTime); //Lerp Pivot + AnchoredPos would take too long, so just set it unilaterally
             controlledRect.SetAnchoredPosY(Mathf.Lerp(startAnchoredPosY, endAnchoredPosY, normalizedTime));
             yield return null;

@@ -101,7 +101,7 @@ public abstract class ModalElementContainer : MonoBehaviour
 		OpenState = State.Closing;
 		CustomCloseImmediate();
 		OpenState = State.Closed;
-		// onClose runs here as well as in Close. When Close leads here, it runs twice.
+		// onClose runs here; Close invokes it itself only when it animates the close.
 		onClose?.Invoke();
 
 		OnWindowClosureCleanup?.Invoke();
@@ -157,9 +157,9 @@ public abstract class ModalElementContainer : MonoBehaviour
 
 	public void Open(ModalContainerSetupData drawerSetupData, List<ModalDrawerOption> newChildOptions, bool performShowOnlyIfWasClosed = false)
 	{
-		// Read before the state is set to Opening, otherwise the check for a closed drawer would
+		// Read before the state is set to Opening, otherwise the check for an open drawer would
 		// always fail.
-		bool wasClosed = IsClosed;
+		bool wasOpen = IsOpen;
 		OpenState = State.Opening;
 
 		StopRunningCoroutines();
@@ -186,12 +186,10 @@ public abstract class ModalElementContainer : MonoBehaviour
 		// Each open starts scrolled to the top, with the content at its starting position.
 		scroller.verticalNormalizedPosition = 1f;
 		((RectTransform)layoutGroup.transform).SetAnchoredPosY(0f);
-		if (performShowOnlyIfWasClosed)
+		if (performShowOnlyIfWasClosed && wasOpen)
 		{
-			if (wasClosed)
-			{
-				Show();
-			}
+			// An open drawer stays open without replaying the show; an interrupted motion is rerun.
+			OpenState = State.Open;
 		}
 		else
 		{
@@ -227,8 +225,10 @@ public abstract class ModalElementContainer : MonoBehaviour
 				}
 			}
 
-			// The portrait button's listeners are never reset by ResetBottomButtonBehavior, so
-			// they add up across opens.
+			// The portrait button's listeners are not reset by ResetBottomButtonBehavior, so
+			// they are cleared here before new ones are added.
+			portraitButton.onClick.RemoveAllListeners();
+			RefreshableListenerUtility.RefreshAttachedListeners(portraitButton.gameObject);
 			SetupBottomButtonBehavior(portraitButton, buttonSetupData.OnClick, buttonSetupData.Close);
 		}
 	}
@@ -297,7 +297,10 @@ public abstract class ModalElementContainer : MonoBehaviour
 		StopRunningCoroutines();
 		SetBackgroundInteractionMode(BlockerState.CLICKTHROUGH);
 
-		onClose?.Invoke();
+		if (gameObject.activeSelf)
+		{
+			onClose?.Invoke();
+		}
 
 		// Coroutines cannot start on an inactive object, so the drawer closes at once instead.
 		if(!gameObject.activeSelf)

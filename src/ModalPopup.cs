@@ -127,7 +127,7 @@ public class ModalPopup : ModalElementContainer
 
         // When unclamped, the bar height is taken off and the extra padding added back, e.g. 15 -
         // 60 = -45; when clamped no adjustment is made.
-        float paddingToUse = shouldClampHeight ? 0.0f : extraBottomContentPadding - BottomBarHeight(true);
+        float paddingToUse = shouldClampHeight ? 0.0f : extraBottomContentPadding - BottomBarHeight(showingBottomBar);
 
         controlledRect.SetSizeDeltaY(heightNeeded + paddingToUse);
     }

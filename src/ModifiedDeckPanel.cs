@@ -288,13 +288,11 @@ public class ModifiedDeckPanel : MonoBehaviour, IAdjacentArchetypeCardStackProvi
 			var daldedorOrganized = new SortedList<string, SortedList<string, ArchetypeDBCards>>();
 			foreach (ArchetypeDBCards daldedorCard in daldedorCards)
 			{
-				// Pokémon are grouped by the part of BaseEvolution before the first '_'. This
-				// assumes the value contains '_'; without one, Substring gets a length of -1 and
-				// throws.
+				// Pokémon are grouped by the part of BaseEvolution before the first '_'. A value
+				// without '_' is used whole.
 				string baseEvolution = string.IsNullOrEmpty(daldedorCard.BaseEvolution())
 					? daldedorCard.LocalizedCardName()
-					: daldedorCard.BaseEvolution().Substring(0,
-						daldedorCard.BaseEvolution().IndexOf('_'));
+					: daldedorCard.BaseEvolution().Split('_')[0];
 				if (daldedorOrganized.ContainsKey(baseEvolution))
 				{
 					// Later members of a family are keyed by BaseEvolution plus archetypeId. The

@@ -63,6 +63,10 @@ public class MoveToWithCurveAnim : MonoBehaviour
 		}
         this.onCompleteCommand = onCompleteCB;
 
+        if (_tweener != null)
+        {
+            _tweener.Kill();
+        }
         // The start point is taken fresh on every play, and OnDisable and OnDestroy snap back to
         // it.
         _originalPos = this.transform.position;

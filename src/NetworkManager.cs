@@ -856,7 +856,8 @@ public class NetworkManager : ManagerSingleton<NetworkManager>
 
         // A missing manager or platform client gives an empty set.
         if (NetworkManager.instance != null &&
-            NetworkManager.instance.client?.PlatformClient != null)
+            NetworkManager.instance.client?.PlatformClient != null &&
+            NetworkManager.instance.client.PlatformClient.StudioAccessToken?.Flags?.Roles != null)
         {
             foreach (var role in NetworkManager.instance.client.PlatformClient.StudioAccessToken.Flags.Roles)
             {

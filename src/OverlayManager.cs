@@ -132,10 +132,16 @@ public class OverlayManager : ManagerSingleton<OverlayManager>
     }
 
     /// <summary>
-    /// The argument is ignored: this always closes the top overlay, whichever one is passed.
+    /// An open overlay below the top is hidden and removed from the list; otherwise the top overlay is closed.
     /// </summary>
     public void CloseOverlay(OverlayScreenGroup overlay)
     {
+        if (overlay != null && overlay != currentOverlay && openOverlays.Contains(overlay))
+        {
+            overlay.OnDeActivate();
+            openOverlays.Remove(overlay);
+            return;
+        }
         CloseOverlay();
     }
 
@@ -166,11 +172,11 @@ public class OverlayManager : ManagerSingleton<OverlayManager>
             {
                 CloseOverlay(currentOverlay);
             }
-            else
+            else if (openOverlays.Contains(overlay))
             {
                 // An overlay below the top leaves the list directly, so the layers above it keep
                 // their place.
-                openOverlays.RemoveAt(index);
+                openOverlays.Remove(overlay);
             }
         }
     }

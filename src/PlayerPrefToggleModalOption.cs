@@ -30,9 +30,9 @@ public class PlayerPrefToggleModalOption : ModalDrawerOption {
         if(setupData is PlayerPrefToggleSetupData playerPrefSetupData) {
             this.prefKey = playerPrefSetupData.PlayerPrefKey;
             this.updateImmediately = playerPrefSetupData.WriteImmediately;
-            // Set silently so that showing the default value does not run the change handler or
+            // Set silently so that showing the stored value does not run the change handler or
             // write it.
-            this.targetToggle.SetState_Silent(playerPrefSetupData.DefaultValue);
+            this.targetToggle.SetState_Silent(PlayerPrefs.GetInt(this.prefKey, playerPrefSetupData.DefaultValue ? 1 : 0) == 1);
             this.descriptionText.SetTextByID(playerPrefSetupData.ToggleDescriptionLocID);
         }
     }

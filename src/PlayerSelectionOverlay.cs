@@ -202,6 +202,7 @@ public class PlayerSelectionOverlay : BattleMenu, IBoardSelectionListener, ISele
 
     public virtual void OnTimeExpired()
     {
+        MatchNetworkParser.matchOperationInterrupt -= MatchInterrupt;
         CloseUntilOnTriggeringMenu();
         
         customViewProvider.OnTimerExpired();

@@ -119,7 +119,11 @@ public class PlayerStatsGameplayStatsView : MonoBehaviour
 			return;
 		}
 
-		// This call needs PlayerStatsManager.instance, even though OnEnable allows it to be null.
+		// This call needs PlayerStatsManager.instance, which OnEnable allows to be null.
+		if (PlayerStatsManager.instance == null)
+		{
+			return;
+		}
 		object statValue = PlayerStatsManager.instance.GetStat(GameplayType, GameMode, myStatType);
 		if (statValue != null)
 		{

@@ -49,7 +49,7 @@ public class PlayerStatsManager : ManagerSingleton<PlayerStatsManager>
         
         // On failure or a null result, the cached stats are kept and no update event fires. The
         // turn is still released.
-        if (!getAllPlayerStatTask.IsFaulted && getAllPlayerStatTask.Result != null) {
+        if (getAllPlayerStatTask.Status == TaskStatus.RanToCompletion && getAllPlayerStatTask.Result != null) {
             gameplayTypeAndModeToStatsMap = getAllPlayerStatTask.Result.gameTypeAndModeStats;
             OnStatsUpdated?.Invoke();
         }
@@ -81,7 +81,7 @@ public class PlayerStatsManager : ManagerSingleton<PlayerStatsManager>
             yield return null;
         }
         
-        if (!getPlayerStatsTask.IsFaulted && getPlayerStatsTask.Result != null) {
+        if (getPlayerStatsTask.Status == TaskStatus.RanToCompletion && getPlayerStatsTask.Result != null) {
             string gameTypeAndModeKey   = TrackedStats.GetKey(gameplayType, gameMode);
             gameplayTypeAndModeToStatsMap[gameTypeAndModeKey]  = getPlayerStatsTask.Result;
             OnStatsUpdated?.Invoke();

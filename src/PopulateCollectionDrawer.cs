@@ -213,6 +213,7 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
         {
             curCollection = cards;
             UpdateCurrCollectionCounts();
+            yield return null;
         }
         else
         {
@@ -315,15 +316,18 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
 
                             releaseDatesBySet.Add(defaultSetID, dateTime);
                         }
+                        else
+                        {
+                            releaseDatesBySet.Add(defaultSetID, DateTime.MinValue);
+                        }
                     }
                 }
 
                 if (!sortingInfo.IsSortingDirectionReversed())
                 {
                     // Parameters are swapped here, so the unreversed setting shows the newest sets
-                    // first and, within a set, the highest card number first. The comparer's
-                    // dictionary lookup throws KeyNotFoundException for any set whose "_1" card
-                    // wasn't found above.
+                    // first and, within a set, the highest card number first. A set whose "_1"
+                    // card wasn't found above is treated as DateTime.MinValue.
                     curCollection.Sort((B, A) =>
                     {
                         DateTime bestNameA = releaseDatesBySet[A.GetPreferredDisplayCard().CardID.Split('_').First()];
@@ -365,9 +369,13 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                     });
                     // After sorting by stage, these indices mark where each stage block starts so
                     // that every block can be sorted by name. FindIndex returns -1 when a stage is
-                    // absent, and GetRange in SortStagesAlphabetically throws on a negative count.
+                    // absent, so an absent stage becomes an empty block at the neighbouring boundary.
                     int baseStageInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
                     int stage1Ind = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.STAGE1));
+                    if (stage1Ind < 0)
+                        stage1Ind = curCollection.FindLastIndex(e => e.Stage().HasFlag(FormatFlags.BASIC)) + 1;
+                    if (baseStageInd < 0)
+                        baseStageInd = stage1Ind;
                     SortStagesAlphabetically(baseStageInd, stage1Ind);
                 }
                 else
@@ -378,6 +386,10 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                     });
                     int baseStageInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2));
                     int stage2Ind = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
+                    if (stage2Ind < 0)
+                        stage2Ind = curCollection.FindLastIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2) || e.Stage().HasFlag(FormatFlags.STAGE1)) + 1;
+                    if (baseStageInd < 0)
+                        baseStageInd = stage2Ind;
                     SortStagesAlphabetically(baseStageInd, stage2Ind);
                 }
 

@@ -103,7 +103,7 @@ public class PrizeCardMover : MultiCardDelayMover, IEndpointPositionOffsetProvid
             anim.easeType = Ease.OutCubic;
             anim.durationInSeconds = durationInSeconds;
 
-            anim.targetTransform.position = GetSlotPosition(positioner.CardOrder, IsCardRevealed(positioner));
+            anim.targetTransform.position = GetCardPositionOffset(positioner);
             anim.targetTransform.rotation = GetCardRotationOffset(positioner);
             anim.endingLayer = 10;
             positioner.QueueAnimation(GetParentingAnim(), this);

@@ -451,8 +451,8 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
 
     /// <summary>
     /// Plays the outcome after the server answers: a reveal-only flip in place, or moving the
-    /// picked cards out through the reveal mover. A second lock is added here and
-    /// CloseOnPrizeSelectionComplete removes it after one second.
+    /// picked cards out through the reveal mover. A second lock is added here when picked cards
+    /// animate non-instantly, and CloseOnPrizeSelectionComplete removes it after one second.
     /// </summary>
     public void AnimateSelection(IEnumerable<(string cardId, BoardPos pos, int index)> cardLocations = null, bool immediate = false, CardAnimEventTrigger onFinishEvent = null)
     {
@@ -466,7 +466,11 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
             }
         }
 
-        MonoSingleton<MatchManager>.instance.OpLock.AddLock(null);
+        int lastIndex = selectedPrizes.Count - 1; // the index of the last card to animate
+        if (lastIndex >= 0 && !(options.revealOnly && immediate))
+        {
+            MonoSingleton<MatchManager>.instance.OpLock.AddLock(null);
+        }
         if (options.revealOnly)
         {
             // Iterating from the end lets RemoveAt(i) run safely inside the loop; the highest
@@ -532,7 +536,7 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
                     selectedPrizes[i].positioner.QueueAnimation(flipAnim);
                     selectedPrizes[i].positioner.QueueAnimation(placeAnim);
                     selectedPrizes[i].positioner.QueueAnimation(new CardAnimDelay(MonoSingleton<MatchManager>.instance.paths.opponentRevealWaitDuration));
-                    if (i == (selectedPrizes.Count - 1)) // the index of the last card to animate
+                    if (i == lastIndex) // the index of the last card to animate
                     {
                         selectedPrizes[i].positioner.QueueAnimation(new CardAnimEventTrigger((pos) =>
                         {
@@ -582,7 +586,7 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
                 float holdTime = options.keepHidden ? 0 : MonoSingleton<MatchManager>.instance.paths.opponentRevealWaitDuration;
                 selectedPrizes[i].positioner.QueueAnimation(new CardAnimDelay(holdTime));
 
-                if (i == (selectedPrizes.Count - 1)) // the index of the last card to animate
+                if (i == lastIndex) // the index of the last card to animate
                 {
                     selectedPrizes[i].positioner.QueueAnimation(new CardAnimEventTrigger((pos) =>
                     {

@@ -381,10 +381,12 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
         awaitingShuffle = true;
 
         List<Card3D> availableCards = GetAvailablePrizes();
-        // Nothing is left to shuffle when every card is excluded; the completion callback is not
-        // invoked on this path.
-        if (availableCards.Count == excludedIndices.Count)
+        // Nothing is left to shuffle when every card is excluded; the shuffle completes at once.
+        if (excludedIndices != null && availableCards.Count == excludedIndices.Count)
         {
+            awaitingShuffle = false;
+            if (onShuffleComplete != null)
+                onShuffleComplete();
             yield break;
         }
 
@@ -415,7 +417,7 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
             card.positioner.SetMover(shuffler);
         }
 
-        SortIndexedPrizesToFrontAndCondenseSlots(excludedIndices);
+        SortIndexedPrizesToFrontAndCondenseSlots(excludedIndices ?? new List<int>());
 
         if (baseSlotMover is PrizeCardMover prizeMover)
         {
@@ -483,7 +485,7 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
     }
 
     /// <summary>
-    /// Moves the listed slots to the front in list order, drops all nulls, then pads with nulls
+    /// Moves the cards at the listed condensed positions to the front in list order, drops all nulls, then pads with nulls
     /// back to the original length so the slot count is unchanged.
     /// </summary>
     private void SortIndexedPrizesToFrontAndCondenseSlots(List<int> indexes)
@@ -493,10 +495,11 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
 
         foreach (var index in indexes)
         {
-            Card3D removedPrize = SlottedPrizes[index];
+            int sparseIndex = ConvertCondensedIndexToSparseIndex(index);
+            Card3D removedPrize = SlottedPrizes[sparseIndex];
             // Each move changes later positions, so later indices are read from the already
             // reordered list.
-            SlottedPrizes.RemoveAt(index);
+            SlottedPrizes.RemoveAt(sparseIndex);
             SlottedPrizes.Insert(newIndex, removedPrize);
             ++newIndex;
         }
@@ -532,9 +535,8 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
     }
 
     /// <summary>
-    /// Despite its name, this counts non-null slots up to the target and returns that count, not a
-    /// slot index. With [A, null, C], input 1 returns 1; an out-of-range input returns the number
-    /// of cards minus one.
+    /// Returns the slot index of the card at the given position among non-null slots. With
+    /// [A, null, C], input 1 returns 2; an out-of-range input returns the number of cards minus one.
     /// </summary>
     public int ConvertCondensedIndexToSparseIndex(int condensedIndex)
     {
@@ -543,7 +545,7 @@ public class PrizeController : CardSetOwner, IShuffleable, IPrivateCardProvider,
         {
             if (SlottedPrizes[i] == null) { continue; }
             ++sparseIndex;
-            if (condensedIndex == sparseIndex) { break; }
+            if (condensedIndex == sparseIndex) { return i; }
         }
 
         return sparseIndex;

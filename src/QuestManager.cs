@@ -140,14 +140,14 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        // A faulted call is reported through responseReference with UNKNOWN_STATUS_CODE and the
-        // exception text.
-        if (asyncTask.IsFaulted)
+        // A faulted or cancelled call is reported through responseReference with
+        // UNKNOWN_STATUS_CODE and the exception text.
+        if (asyncTask.Status != TaskStatus.RanToCompletion)
         {
             if (responseReference != null)
             {
                 responseReference.status    = CompleteQuestResponse.Status.UNKNOWN_STATUS_CODE;
-                responseReference.message   = asyncTask.Exception.ToString();
+                responseReference.message   = asyncTask.Exception?.ToString();
             }
         }
         else
@@ -248,7 +248,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
         results.Clear();
 
         // The early exit also dequeues here, because the dequeue at the end is not reached.
-        if (asyncTask.IsFaulted)
+        if (asyncTask.Status != TaskStatus.RanToCompletion)
         {
             _requestQueue.Dequeue();
             yield break;
@@ -282,7 +282,7 @@ public class QuestManager : ManagerSingleton<QuestManager>
             yield return null;
         }
 
-        if (asyncTask.Result.success)
+        if (asyncTask.Status == TaskStatus.RanToCompletion && asyncTask.Result.success)
         {
             // Exactly the first two entries of both lists are written, so both need at least two
             // elements.

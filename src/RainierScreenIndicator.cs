@@ -27,6 +27,7 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
     private bool transition = false;//do you need to wait for transition in nav
     private bool yieldFocus = false;
     private UnityEngine.Coroutine enterStateCoroutine;
+    private bool unblockPending;
     private Button drawerButton;
     private AnimatedSetActive _animatedSetActive;
     private bool focusOnly;
@@ -46,6 +47,7 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
     /// </summary>
     protected override void EnterState()
     {
+        unblockPending = false;
         enterStateCoroutine = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(EnterStateWait());
     }
 
@@ -165,6 +167,11 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
     /// </summary>
     protected override void ExitState()
     {
+        if (enterStateCoroutine != null)
+        {
+            AnywhereCoroutine.Instance.unmanaged.StopCoroutine(enterStateCoroutine);
+            enterStateCoroutine = null;
+        }
         if (focusOnly && menuButtonController)//shut down non blocking focus elements if no click
         {
             menuButtonController.Unfocus();
@@ -195,6 +202,11 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
 	//at the start of end of the ftue wait for something to happen, await important element to come back on screen or play with existing nav data  
     public void Unblock()
     {
+        if (unblockPending)
+        {
+            return;
+        }
+        unblockPending = true;
         ManagerSingleton<OverlayManager>.instance.BlockInput(true);
         ManagerSingleton<RainierManager>.instance._mainMenuController.AllowTopController(false);
 

@@ -58,7 +58,7 @@ public class RankedAnimController : MonoBehaviour
     {
         if (rankDetailsAnimationCoroutine != null)
         {
-            StopCoroutine(rankDetailsAnimationCoroutine);
+            AnywhereCoroutine.Instance.unmanaged.StopCoroutine(rankDetailsAnimationCoroutine);
             rankDetailsAnimationCoroutine = null;
         }
 
@@ -176,6 +176,12 @@ public class RankedAnimController : MonoBehaviour
             }
         }
 
+        if (leagueIndex >= leagues.Count)
+        {
+            leagueIndex = leagues.Count - 1;
+            rankIndex = newLeagueData.rankData.Count - 1;
+        }
+
         // When skipping, the loop runs once with curExp set to endExp and then exits through the
         // endExp check.
         bool skipToEnd = animateDurationInSeconds <= 0 || startExp == endExp;
@@ -201,9 +207,8 @@ public class RankedAnimController : MonoBehaviour
                 time += Time.deltaTime;
                 float t = Mathf.Clamp01(time / animateDurationInSeconds);
                 // Linear interpolation; with start 100, end 300 and t 0.5 this gives 200. The
-                // subtraction is unsigned, so an endExp below startExp wraps and gives a very
-                // large value.
-                curExp = startExp + (uint)(t * (endExp - startExp));
+                // subtraction is signed, so an endExp below startExp moves the value down.
+                curExp = (uint)((long)startExp + (long)(t * ((long)endExp - startExp)));
             }
 
             // Check to see if we've hit the limit for our rank

@@ -23,9 +23,9 @@ public class RectResizeScaler : MonoBehaviour {
         // Width ratio counts the current x scale, so calling Resize again gives a factor of 1;
         // e.g. source 200, rect 100 at scale 1 gives 2.
         float widthRatio = sourceRect.rect.width / (rectTransform.rect.width * rectTransform.localScale.x);
-        float heightRatio = sourceRect.rect.height / (rectTransform.rect.height);
-        // Only the width ratio is applied, whatever widthOrHeight is set to.
-        float ratioToUse = widthRatio;
+        float heightRatio = sourceRect.rect.height / (rectTransform.rect.height * rectTransform.localScale.y);
+        // The width and height ratios are blended by widthOrHeight.
+        float ratioToUse = Mathf.Lerp(widthRatio, heightRatio, widthOrHeight);
         // The factor multiplies all three scale axes, so the aspect ratio is kept.
         rectTransform.localScale *= ratioToUse;
     }

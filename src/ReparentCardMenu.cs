@@ -73,7 +73,8 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
 
   
         isWaitingForUpdate = false;
-        // Each open adds one confirm handler, and no shown code removes it.
+        // Each open adds one confirm handler after dropping any left from an earlier open.
+        RemoveConfirmHandlers();
         if (reparentSelection.unlimitedReparent || canInterrupt)
         {
             MatchNetworkParser.unlimitedInputUpdate = (UnityEngine.Events.UnityAction)Delegate.Combine(MatchNetworkParser.unlimitedInputUpdate, new UnityEngine.Events.UnityAction(UnlimitedConfirm));
@@ -545,6 +546,7 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
     public void CompleteReparentingAction()
     {
         tempHand.HoldDown = false;
+        RemoveConfirmHandlers();
         MatchNetworkParser.matchOperationInterrupt = (UnityEngine.Events.UnityAction<bool>)Delegate.Remove(MatchNetworkParser.matchOperationInterrupt, new UnityEngine.Events.UnityAction<bool>(MatchInterrupt));
         if (currentSelectedParent != null)
         {
@@ -601,9 +603,14 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
         // maxRecvPerTarget. That count is never reset, so after the first target each later target
         // takes only one card. Example: with min 3 and max per target 2, options 0 and 1 go to
         // target 0 and option 2 goes to target 1.
-        for (int j = 0; num < reparentSelection.minReparentedOptions && j < reparentSelection.toParents.Count(); num++)
+        for (int j = 0, k = 0; num < reparentSelection.minReparentedOptions && j < reparentSelection.toParents.Count() && k < reparentSelection.reparentOptions.Count(); k++)
         {
-            reparentSelection.reparentOptions[num].newParentEntityID = reparentSelection.toParents[j];
+            if (!string.IsNullOrEmpty(reparentSelection.reparentOptions[k].newParentEntityID))
+            {
+                continue;
+            }
+            reparentSelection.reparentOptions[k].newParentEntityID = reparentSelection.toParents[j];
+            num++;
             num2++;
             if (num2 >= reparentSelection.maxRecvPerTarget)
             {
@@ -618,6 +625,7 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
     /// </summary>
     private void MatchInterrupt(bool shouldNotDismissSelection)
     {
+        RemoveConfirmHandlers();
         MatchNetworkParser.matchOperationInterrupt = (UnityEngine.Events.UnityAction<bool>)Delegate.Remove(MatchNetworkParser.matchOperationInterrupt, new UnityEngine.Events.UnityAction<bool>(MatchInterrupt));
         if (currentSelectedParent != null)
         {
@@ -655,6 +663,12 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
     {
         tempHand.ReEvaluateSelectionHighlightsOfOwnedCards();
         SetupSelectableCards();
+    }
+
+    private void RemoveConfirmHandlers()
+    {
+        MatchNetworkParser.unlimitedInputUpdate = (UnityEngine.Events.UnityAction)Delegate.Remove(MatchNetworkParser.unlimitedInputUpdate, new UnityEngine.Events.UnityAction(UnlimitedConfirm));
+        MatchNetworkParser.unlimitedInputUpdate = (UnityEngine.Events.UnityAction)Delegate.Remove(MatchNetworkParser.unlimitedInputUpdate, new UnityEngine.Events.UnityAction(NonUnlimitedConfirm));
     }
 
     private class TargetDetail

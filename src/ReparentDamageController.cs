@@ -131,7 +131,7 @@ public class ReparentDamageController : HandController
 			{
 				nextVal -= minDenom;
 			}
-			if( nextVal < 0 )
+			if( nextVal <= 0 )
 			{
 				nextVal = 1;
 			}

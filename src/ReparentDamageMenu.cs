@@ -462,8 +462,8 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 
 	private bool ShouldAutoSubmitFromExhaustedSource()
 	{
-		// Dereferences currentSelectedParent, which is null when placing new damage.
-		return !moveDamageMessage.isUnlimited && moveDamageMessage.maxSourceSelectionCount == 1 && currentSelectedParent.health.GetCurrentDamageCounters() == 0;
+		// currentSelectedParent is null when placing new damage, so no source can be exhausted then.
+		return !moveDamageMessage.isUnlimited && moveDamageMessage.maxSourceSelectionCount == 1 && currentSelectedParent != null && currentSelectedParent.health.GetCurrentDamageCounters() == 0;
 	}
 
 	private bool ShouldAutoSubmitFromPlacementLimitReached()
@@ -851,7 +851,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 			MatchLogic.DamageSelectionFinal damageStateForEntity = GetDamageStateForEntity(damageSources[i].entityID);
 			// Drop a source if one more increment would exceed its send cap, or if it has too few
 			// counters left to give an increment.
-			if (damageStateForEntity != null && (damageStateForEntity.currentDamageCounters - damageStateForEntity.newDamageCounters + minDamageIncrement > maxSendDamageSingle || damageStateForEntity.newDamageCounters < minDamageIncrement))
+			if (damageStateForEntity != null && ((maxSendDamageSingle != -1 && damageStateForEntity.currentDamageCounters - damageStateForEntity.newDamageCounters + minDamageIncrement > maxSendDamageSingle) || damageStateForEntity.newDamageCounters < minDamageIncrement))
 			{
 				damageSources.RemoveAt(i);
 				i--;
@@ -865,7 +865,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		{
 			MatchLogic.DamageSelectionFinal damageStateForEntity = GetDamageStateForEntity(damageTargets[i].entityID);
 			// Drop a target if one more increment would exceed its receive cap.
-			if (damageStateForEntity != null && damageStateForEntity.newDamageCounters - damageStateForEntity.currentDamageCounters + minDamageIncrement > maxRecvDamageSingle)
+			if (damageStateForEntity != null && maxRecvDamageSingle != -1 && damageStateForEntity.newDamageCounters - damageStateForEntity.currentDamageCounters + minDamageIncrement > maxRecvDamageSingle)
 			{
 				damageTargets.RemoveAt(i);
 				i--;

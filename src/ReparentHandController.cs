@@ -251,8 +251,12 @@ public class ReparentHandController : HandController, IBoardSelectionListener
 	{
 		foreach( var nonDraggableCard in nonDraggableCards )
 		{
-			nonDraggableCard.positioner.GoToPreviousMover();
+			if( nonDraggableCard.owner is Card3D )
+			{
+				nonDraggableCard.positioner.GoToPreviousMover();
+			}
 		}
+		nonDraggableCards.Clear();
 	}
 
 	public override bool IsPickupAllowed()

@@ -210,7 +210,9 @@ public class ResolutionManager : ManagerSingleton<ResolutionManager> {
 
 	public void GetResolution(out int selection, out bool windowed)
 	{
-		this.resolutionController.GetResolution(out selection, out windowed);
+		selection = 0;
+		windowed = false;
+		this.resolutionController?.GetResolution(out selection, out windowed);
 	}
 
 	protected override IEnumerator Initialize()

@@ -182,7 +182,7 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
         _TextObjectPool = SetupNewPool("TextObjects", _textItemCounterPrefab, 20);
         // This pool has no prefab and no preload. Prefabs are added to it later, at spawn time.
         _TimelineFXPool = SetupNewPool("TimelineFX");
-        _CustomizationPool = SetupNewPool("ItemCustomization", _innerCardPrefab.transform, 20);
+        _CustomizationPool = SetupNewPool("ItemCustomization", _itemCustomizationPrefab.transform, 20);
         _CardBasicPool = SetupNewPool("CardBasic", _cardBasicPrefab, 20);
         _CardUIPool = SetupNewPool("CardUI", _cardUIPrefab, 50);
                

@@ -129,6 +129,23 @@ namespace Game.Tests
             Assert.Equal((1, 30, soft), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience, server.Currencies[CurrencyType.Soft]));
         }
 
+        // Job 21, a prestige: experience past the tier's level cap (50) starts the next prestige tier at level 1; the
+        // prestige-up overlay then goes on, as a level-up does, to the level's rewards screen.
+        [Fact]
+        public void HubExperiencePastTheLevelCapPrestigesAndShowsTheRewards()
+        {
+            var server = LocalServer.Instance;
+            server.Prestige.CurrentLevel = 50;
+            server.Prestige.PendingMatchExperience = 400;
+            var hub = HubNewsRead();
+            Assert.True(Engine.RunUntil(() => server.Prestige.PendingMatchExperience == 0, 600));
+            var levelUp = Object.FindObjectOfType<PlayerExperienceGrantInvoker>().GetComponentInChildren<LevelUpTransitionOverlay>(true);
+            Assert.Equal("prestige_x_achieved", levelUp.GetComponentsInChildren<LocText>(true).Single(t => t.name == "levelUpMessage").resourceId);
+            Assert.Equal((1, 1), (server.Prestige.CurrentLevel, server.Prestige.CurrentPrestigeTier));
+            var rewards = hub.overlays.rewardsOverlay;
+            Assert.True(Engine.RunUntil(() => rewards.activeCustomView is LevelUpCustomView && hub.overlays.currentOverlay == rewards.activeOverlay, 600));
+        }
+
         // Opened addresses, each once (a log handler left by an earlier test may pass a message on twice).
         private static HashSet<string> OpenedUrls()
         {

@@ -371,7 +371,8 @@ public class DeckScreenButtonController : MenuButtonController
         DeckSelectList deckList = ManagerSingleton<RainierManager>.instance._mainMenuController.deckSelectController.GetDeckList();
         // If the deck the tutorial requires is not among the active entries, the coroutine stops.
         // The blocker stays shown with no element and no pointer.
-        DeckSelectEntry deckSelect = deckList.ActiveDeckEntries.FirstOrDefault((deck) => { return deck.storedDeck.deckDefinitionID == ManagerSingleton<FTUEManager>.instance.GetRequiredFTUESetupDeck().deckDefinitionID; });
+        var requiredDeck = ManagerSingleton<FTUEManager>.instance.GetRequiredFTUESetupDeck();
+        DeckSelectEntry deckSelect = requiredDeck == null ? null : deckList.ActiveDeckEntries.FirstOrDefault((deck) => { return deck.storedDeck.deckDefinitionID == requiredDeck.deckDefinitionID; });
 
         if (deckSelect == null)
         {

@@ -163,6 +163,35 @@ namespace Game.Tests
             Assert.False(menu.isOpen || bench.AwaitingSelection);
         }
 
+        // Job 48: a server result that comes while the board selection is open ends it; the card that asked for it goes
+        // back from the focus spot to its place on the bench.
+        [Fact]
+        public void BoardSelectionEndedByAServerResultReturnsItsSourceCard()
+        {
+            Match();
+            var local = Board().GetPlayer(PlayerID.LOCAL);
+            var source = Card("st1_1");
+            var target = Card("st1_3");
+            source.SetOwnership(local.bench);
+            target.SetOwnership(local.bench);
+            Engine.RunFrames(5);
+            var group = new SelectionGroup { minAmount = 1, maxAmount = 1 };
+            group.validOptions.Add(new EntityOption { entityID = target.entityID });
+            var request = new EntitySelection { totalMinAmount = 1, totalMaxAmount = 1 };
+            request.variableSelectionSettings.selectionMethod = VariableSelectionSettings.SelectionMethod.FIELD;
+            request.selectionGroups.Add(group);
+            var selection = new PlayerSelection { selectionID = "pick", originCardEntityID = source.entityID, variableSelection = request };
+            SelectionOverlayOpener.instance.RunSelectionRequest(selection, s => { }, null);
+            Assert.False(source.IsInOwnerSlot());
+
+            var result = new MatchOperationResult { operationStatus = OperationStatus.OPERATION_SUCCESS, playerOperation = new PlayerOperation() };
+            MatchNetworkParser.QueueNetworkOperation(result, result.actionModifications);
+            Assert.True(Engine.RunUntil(() => !MatchNetworkParser.PerformingAnimations(), 150, 1f / 30));
+
+            Assert.False(SelectionMenu().isOpen || SelectionMenu().IsAwaitingSelection);
+            Assert.True(source.IsInOwnerSlot());
+        }
+
         // Job 50: a card tapped in the discard pile's card grid opens the big card inspection with that card on the large-card
         // mover; tapping another grid card while it is open swaps the inspected card and sends the first back to the pile.
         // (Deepest point built: DiscardDisplayOverlay.ReportSelection, which a tap on a grid card reaches through the card's

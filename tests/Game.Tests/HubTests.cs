@@ -252,7 +252,8 @@ namespace Game.Tests
         // Job 15, from a returning player's hub with a live challenge (three tiers, two quests): the top bar's challenge
         // button opens the screen, which lists its tiers and opens the pass from its get-pass button; a click on the unfinished
         // quest asks with the popup, whose replace has the server draw a quest from its pool into that slot (the panels show
-        // it); a click on the finished quest claims it and pays its reward. Nothing is logged as an exception.
+        // it); a click on the finished quest claims it and pays its reward, and its come-back countdown counts whole days in
+        // its hours. Nothing is logged as an exception.
         [Fact]
         public void ChallengeScreenShowsTiersAndPassRerollsAQuestAndCollectsAFinishedOne()
         {
@@ -306,9 +307,13 @@ namespace Game.Tests
             Assert.Equal(("attack", true), (server.Quests[1].questName, server.Quests[1].isReroll));
             Assert.Equal("quest_attack", Shown(screen.quests.questPanelB));
 
+            LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["global_countdown_timer_hm"] = "{0}h {1}m", ["global_countdown_timer_ms"] = "{0}m {1}s" });
+            server.Quests[0].updateTime = System.DateTime.UtcNow.AddDays(2).AddMinutes(30);
             Click(screen.quests.questPanelA.GetComponentInChildren<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => server.Quests[0].isClaimed, 60));
             Assert.Equal(soft + 50, server.Currencies[CurrencyType.Soft]);
+            Engine.RunFrames(5);
+            Assert.StartsWith("48h ", screen.quests.questPanelA.transform.Find("ComeBackLater/Timer").GetComponent<TMP_Text>().text);
             Assert.Empty(exceptions);
         }
 

@@ -64,7 +64,8 @@ namespace Game.Tests
 
         // Jobs 67 and 63: the on-screen toggle opens the layover (and is hidden while it is open); the panel buttons open
         // the favourites (listing a favourite saved earlier), the command sets (none loaded yet) and the bundle viewer
-        // (no bundle picked in the bundle explorer); the panels' close button closes them.
+        // (no bundle picked in the bundle explorer, also after its Textures header button); the panels' close button closes
+        // them.
         [Fact]
         public void TheOnScreenToggleOpensTheLayoverAndItsPanels()
         {
@@ -90,6 +91,8 @@ namespace Game.Tests
             }
             Assert.Equal(new[] { "ListCommands" }, Open("Favorites"));
             Assert.Empty(Open("CommandSets"));
+            Assert.Equal(new[] { "No bundle was selected from Asset Bundle Explorer." }, Open("BundleViewer"));
+            SceneBuilding.Click(panels.transform.Find("PanelUtils").GetComponentsInChildren<DebugUtilityButton>().Single(b => b.DisplayName == "Textures").GetComponentInChildren<Button>());
             Assert.Equal(new[] { "No bundle was selected from Asset Bundle Explorer." }, Open("BundleViewer"));
             Assert.Single(panels.AllActive);
             SceneBuilding.Click(panels.transform.Find("PanelContainer/Close").GetComponent<Button>());

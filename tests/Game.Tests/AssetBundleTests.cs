@@ -37,8 +37,11 @@ namespace Game.Tests
             new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
         }
 
-        [Fact]
-        public void ImageLoaderShowsTheBundlesTextureAndReportsOnlyTheNewestRequest()
+        // Also when the loader is unloaded while its load is in flight (a reused cell) before the newer request.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ImageLoaderShowsTheBundlesTextureAndReportsOnlyTheNewestRequest(bool unloadedMidway)
         {
             string first = Bundle(), second = Bundle(128, 16);
             var loader = new GameObject("Thumbnail").AddComponent<ImageAssetBundleLoader>();
@@ -48,6 +51,8 @@ namespace Game.Tests
             IEnumerator Loaded(string bundle) { reported.Add("ok " + bundle); yield break; }
 
             loader.StartLoad(first, Loaded, b => reported.Add("fail " + b));
+            if (unloadedMidway)
+                loader.UnloadBundle();
             loader.StartLoad(second, Loaded, b => reported.Add("fail " + b));
             Engine.RunUntil(() => reported.Count > 0, 30);
             Engine.RunFrames(5);
@@ -56,27 +61,6 @@ namespace Game.Tests
             Assert.Equal(second, loader.image.sprite.texture.name);
             Assert.Equal(new Rect(0, 0, 128, 16), loader.image.sprite.rect);
             Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(first));
-        }
-
-        // A loader unloaded while its load is in flight (a reused cell) and given a new bundle reports and shows that one.
-        [Fact]
-        public void ImageLoaderUnloadedDuringALoadReportsItsNextRequest()
-        {
-            string first = Bundle(), second = Bundle(128, 16);
-            var loader = new GameObject("Thumbnail").AddComponent<ImageAssetBundleLoader>();
-            loader.image = loader.gameObject.AddComponent<Image>();
-            Engine.Step();
-            var reported = new List<string>();
-            IEnumerator Loaded(string bundle) { reported.Add("ok " + bundle); yield break; }
-
-            loader.StartLoad(first, Loaded, b => reported.Add("fail " + b));
-            loader.UnloadBundle();
-            loader.StartLoad(second, Loaded, b => reported.Add("fail " + b));
-            Engine.RunUntil(() => reported.Count > 0, 30);
-            Engine.RunFrames(5);
-
-            Assert.Equal(new[] { "ok " + second }, reported);
-            Assert.Equal(second, loader.image.sprite.texture.name);
         }
 
         [Fact]

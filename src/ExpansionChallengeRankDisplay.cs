@@ -77,17 +77,11 @@ public class ExpansionChallengeRankDisplay : MonoBehaviour
         {
             ManagerSingleton<QuestManager>.instance.OnQuestsUpdated -= OnQuestsUpdated;
         }
-        if (animateValueChangeTween != null)
-        {
-            animateValueChangeTween.Kill();
-            animateValueChangeTween = null;
-        }
         if (animateExpBarCoroutine != null)
         {
-            StopCoroutine(animateExpBarCoroutine);
-            animateExpBarCoroutine = null;
             _CoreUtils.StopParticleSystems(barFillingFX);
         }
+        StopValueChangeAnimation();
     }
 
     private void OnUpdateProfile()
@@ -130,17 +124,22 @@ public class ExpansionChallengeRankDisplay : MonoBehaviour
         {
             // A running tween and coroutine are stopped before a new one starts, so two animations
             // never write currentExp at once.
-            if (animateValueChangeTween != null)
-            {
-                animateValueChangeTween.Kill();
-                animateValueChangeTween = null;
-            }
-            if (animateExpBarCoroutine != null)
-            {
-                StopCoroutine(animateExpBarCoroutine);
-                animateExpBarCoroutine = null;
-            }
+            StopValueChangeAnimation();
             animateExpBarCoroutine = StartCoroutine(AnimateValueChange(exp));
+        }
+    }
+
+    private void StopValueChangeAnimation()
+    {
+        if (animateValueChangeTween != null)
+        {
+            animateValueChangeTween.Kill();
+            animateValueChangeTween = null;
+        }
+        if (animateExpBarCoroutine != null)
+        {
+            StopCoroutine(animateExpBarCoroutine);
+            animateExpBarCoroutine = null;
         }
     }
 

@@ -73,6 +73,7 @@ public class RewardOverlaysController : MonoBehaviour
     {
         // Exactly one view is active; all the others are deactivated. An index of -1 matches none
         // and deactivates every view.
+        activeCustomView = null;
         for (int i = 0; i < customViews.Length; i++)
         {
             if (customViewI == i)
@@ -155,8 +156,8 @@ public class RewardOverlaysController : MonoBehaviour
             customViewI = -1;
             if (!optionsToViewMap.TryGetValue(type, out var viewType))
             {
-                // When no view matches, the previous custom view is left as it was, with no
-                // deactivation.
+                // When no view matches, every custom view is deactivated.
+                ActivateCustomView(-1, rewardData, options);
                 return;
             }
 
@@ -172,6 +173,7 @@ public class RewardOverlaysController : MonoBehaviour
 
             if (customViewI == -1)
             {
+                ActivateCustomView(-1, rewardData, options);
                 return;
             }
         }

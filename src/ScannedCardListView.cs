@@ -85,7 +85,7 @@ public class ScannedCardItemData
             return sanitizedVal;
         }
 
-        sanitizedVal = value.ToUpper();
+        value = value.ToUpper();
 
         foreach (char charInCode in value)
         {

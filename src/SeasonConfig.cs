@@ -10,8 +10,9 @@ public class ConfigDocumentSeasonData : ConfigData
 }
 
 /// <summary>
-/// Unlike the quest and prestige entries, this entry type carries no [Serializable] attribute.
+/// Like the quest and prestige entries, this entry type carries the [Serializable] attribute.
 /// </summary>
+[System.Serializable]
 public class ConfigEntryBaseSeasonData : ConfigEntry<SeasonConfigContent>
 {
 	public ConfigEntryBaseSeasonData()

@@ -157,6 +157,10 @@ public class SelectionOverlayOpener : MonoSingleton<SelectionOverlayOpener>
 				return reparentCardMenu;
 			}
 		}
+		else if (variableSelection is EntitySelection && !selectionRequestHandlers.ContainsKey(variableSelection.selectionMethod))
+		{
+			return GetBattleMenu(VariableSelectionSettings.SelectionMethod.GRID);
+		}
 		else
 		{
 			return GetBattleMenu(variableSelection.selectionMethod);

@@ -158,7 +158,7 @@ public class ShopDataManager : ManagerSingleton<ShopDataManager>
         // Each entry in the page's collections array names another key in the same config
         // document; that key's JSON is merged in under its own name, so a collection named
         // "pageData" would collide with the page itself.
-        foreach (var collectionJSON in ((IEnumerable<JToken>)pageDataJSON[collectionsConfigKey]).ToArray().ToList())
+        foreach (var collectionJSON in ((IEnumerable<JToken>)pageDataJSON[collectionsConfigKey] ?? new JArray()).ToArray().ToList())
         {
             string collectionName = ((JToken)collectionJSON).Value<string>(keyNameConfigKey);
             // A collection listed in pageData but absent from the document is skipped, so the page

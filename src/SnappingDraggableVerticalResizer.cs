@@ -179,9 +179,9 @@ public class SnappingDraggableVerticalResizer : DraggableVerticalResizer, IPoint
         // Converts pixel deltas into the fraction-of-height units of anchorMax.
         float normalizer = 1.0f / boundaryRect.rect.height;
         float currentSpeed = normalizer * lastFrameYDelta;
-        float targetSpeed = AutoMoveSpeedY;
-        // This comes from v² = 2ad. It is computed from AutoMoveSpeedY without the normalizer,
-        // while currentSpeed is normalized.
+        float targetSpeed = normalizer * AutoMoveSpeedY;
+        // This comes from v² = 2ad. It is computed from the normalized target speed, matching
+        // currentSpeed.
         float decelerationRate = -Mathf.Pow(targetSpeed, 2) / (2 * slowdownDist);
         float accelerationRate = normalizer * AccelerationToAutoMoveSpeed;
 

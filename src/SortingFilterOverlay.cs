@@ -241,16 +241,22 @@ public class SortingFilterOverlay : MonoBehaviour
         UpdateCategoryNameDisplay();
 
         // Update configurable filter sub menus to current category
+        bool wasFilterShown = filterPage && filterPage.gameObject.activeSelf;
         if (filterPage)
         {
             // Both pages are passed through SetPage so that each one refreshes for the new
-            // category; the sorting page is set last and so ends up shown.
+            // category; the page that was shown before is set again last so it stays shown.
             SetPage(filterPage);
         }
         
         if (sortingPage)
         {
             SetPage(sortingPage);
+        }
+
+        if (wasFilterShown)
+        {
+            SetPage(filterPage);
         }
     }
 

@@ -114,11 +114,11 @@ public class StackCardAttackList : MonoBehaviour
         combinedList.AddRange(usedAbilities);
         combinedList.AddRange(usedAttacks);
         
-        // A different count forces a full rebuild without returning the current entries to the
-        // pool.
+        // A different count returns the current entries to the pool and forces a full rebuild.
         if (attackSetupList.Count != combinedCount)
         {
             //Something changed so need to just rebuild the whole list
+            CleanupActionList();
             SetupActionOptions(attackSetupList);
             return;
         }

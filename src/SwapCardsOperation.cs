@@ -300,6 +300,8 @@ public class SwapCardsOperation : MoveCardOperation
             mod.swapCardDeltas[0].toCardAddress.index = card.positioner.CardOrder;
         }
 
+        CollateMovementInfoByBoardPos(mod.swapCardDeltas, out _, out cardNextPosInfo);
+
         if (player.prize.prizeDisplayMenu.IsAwaitingSelection)
         {
             player.prize.prizeDisplayMenu.AnimateSelection();
@@ -332,6 +334,10 @@ public class SwapCardsOperation : MoveCardOperation
             {
                 prevMover.ForceMovedCardIntoPosition(activeCard.positioner);
             }
+        }
+        else
+        {
+            onMoveToFocusComplete(null);
         }
     }
 

@@ -123,13 +123,14 @@ public class TelemetryComponent : MonoBehaviour
             // does not block the main thread.
             if (configDocTask.IsCompleted)
             {
-                IDictionary<string, string> endpoints = GetEndpointsFromConfigDoc(configDocTask.Result);
+                ConfigDocument configDoc = configDocTask.Status == TaskStatus.RanToCompletion ? configDocTask.Result : null;
+                IDictionary<string, string> endpoints = configDoc != null ? GetEndpointsFromConfigDoc(configDoc) : new Dictionary<string, string>();
                 foreach (var e in endpoints)
                 {
                     manager.AddEndpoint(new Endpoint_ProdPipeline(e.Key, e.Value));
                 }
 
-                IDictionary<string, bool> verbosityOverrides = GetVerbosityOverrideFromConfigDoc(configDocTask.Result);
+                IDictionary<string, bool> verbosityOverrides = configDoc != null ? GetVerbosityOverrideFromConfigDoc(configDoc) : new Dictionary<string, bool>();
                 foreach (var eventName in verbosityOverrides)
                 {
                     // Add throws on a key already in ConfigVerbosityOverride.

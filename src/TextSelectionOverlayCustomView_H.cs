@@ -294,12 +294,13 @@ public class TextSelectionOverlayCustomView_H : PlayerSelectionOverlayCustomView
 
     public override void CleanUp()
     {
-        // The list is not cleared here, so calling CleanUp a second time would recycle the same
+        // The list is cleared here, so calling CleanUp a second time does not recycle the same
         // commands again.
         foreach (var cmd in buttonCommands)
         {
             cmd.Recycle();
         }
+        buttonCommands.Clear();
     }
 
     void CloseModalPopup()

@@ -43,11 +43,11 @@ public class TextSelectionOverlayCustomView_V : PlayerSelectionOverlayCustomView
         // Stays UNKNOWN except for the number wheel, which addresses the local player.
         PlayerID speakingTo = PlayerID.UNKNOWN;
 
-        MatchLogic.TextSelection textSelection = selection.variableSelection as MatchLogic.TextSelection;
+        MatchLogic.TextSelection textSelection = selection?.variableSelection as MatchLogic.TextSelection;
         
         string selectionDescription;
         
-        if (selection.variableSelection.variableSelectionSettings.selectionMethod == MatchLogic.VariableSelectionSettings.SelectionMethod.INFINITE_SCROLL)
+        if (selection != null && selection.variableSelection.variableSelectionSettings.selectionMethod == MatchLogic.VariableSelectionSettings.SelectionMethod.INFINITE_SCROLL)
         {
             // For the number wheel, the header falls back to the localized pick-number title when
             // no card name can be found.
@@ -73,12 +73,12 @@ public class TextSelectionOverlayCustomView_V : PlayerSelectionOverlayCustomView
         else
         {
             // Plain options use the selection's own description as the header.
-            selectionDescription = PlayerSelectionOverlay.GetSelectionDescription(selection);
+            selectionDescription = selection != null ? PlayerSelectionOverlay.GetSelectionDescription(selection) : string.Empty;
             entries = GetDefaultTextSelectionSetupList(options);
         }
         
         //Header String comes from selection;
-        string plLocID = PlayerSelectionOverlay.GetSelectionDescription(selection);
+        string plLocID = selection != null ? PlayerSelectionOverlay.GetSelectionDescription(selection) : string.Empty;
         
         ModalDrawerSetupData setupData = new ModalDrawerSetupData(
             selectionDescription,

@@ -170,15 +170,15 @@ public class UIUtility : MonoBehaviour
         {
             return string.Empty;
         }
-        if (rank.Contains("1"))
+        if (rank.EndsWith("1") && !rank.EndsWith("11"))
         {
             return rank + "st";
         }
-        if (rank.Contains("2"))
+        if (rank.EndsWith("2") && !rank.EndsWith("12"))
         {
             return rank + "nd";
         }
-        if (rank.Contains("3"))
+        if (rank.EndsWith("3") && !rank.EndsWith("13"))
         {
             return rank + "rd";
         }
@@ -203,6 +203,6 @@ public class UIUtility : MonoBehaviour
 
     public static Rect NativeImage(Sprite sprite)
     {
-        return new Rect(sprite.textureRect.size.x, sprite.textureRect.y, sprite.textureRect.width, sprite.textureRect.height);
+        return new Rect(sprite.textureRect.x, sprite.textureRect.y, sprite.textureRect.width, sprite.textureRect.height);
     }
 }

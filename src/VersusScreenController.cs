@@ -235,8 +235,9 @@ public class VersusScreenController : MonoBehaviour
                 }
             }
 
-            // opponentPlayer.outfit is dereferenced without a null check here.
-            if (!opponentPlayer.outfit.customizations.TryGetValue(AvatarCustomizationType.IntroAnimation, out string opponentPlayerPoseAnim) ||
+            // A missing opponent outfit falls back to a random intro animation.
+            if (opponentPlayer.outfit?.customizations == null ||
+                !opponentPlayer.outfit.customizations.TryGetValue(AvatarCustomizationType.IntroAnimation, out string opponentPlayerPoseAnim) ||
                 string.IsNullOrEmpty(opponentPlayerPoseAnim) ||
                 opponentPlayerPoseAnim.Equals("none"))
             {

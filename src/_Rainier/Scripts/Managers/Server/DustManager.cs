@@ -163,7 +163,10 @@ namespace _Rainier.Scripts.Managers.Server
             foreach (var entry in ownedCards)
             {
                 // add the entries, converting the guid to clientID
-                cardCompendium.TryGetGuid(entry.Key, out var guid);
+                if (!cardCompendium.TryGetGuid(entry.Key, out var guid))
+                {
+                    continue;
+                }
                 // Dictionary.Add throws on a duplicate guid, so two owned keys mapping to the same
                 // guid, across or within the three sources, would abort the whole dust check.
                 ownedItemsByGuid.Add(guid, entry.Value);
@@ -176,7 +179,10 @@ namespace _Rainier.Scripts.Managers.Server
             foreach (var entry in ownedCustomizationItems)
             {
                 // add the entries, converting the guid to clientID
-                itemCompendium.TryGetGuid(entry.Key, out var guid);
+                if (!itemCompendium.TryGetGuid(entry.Key, out var guid))
+                {
+                    continue;
+                }
                 ownedItemsByGuid.Add(guid, entry.Value);
                 allOwnedItems.Add(entry.Key);
             }
@@ -187,7 +193,10 @@ namespace _Rainier.Scripts.Managers.Server
             foreach (var entry in ownedDeckCustomizationItems)
             {
                 // add the entries, converting the guid to clientID
-                itemCompendium.TryGetGuid(entry.Key, out var guid);
+                if (!itemCompendium.TryGetGuid(entry.Key, out var guid))
+                {
+                    continue;
+                }
                 ownedItemsByGuid.Add(guid, entry.Value);
                 allOwnedItems.Add(entry.Key);
             }
@@ -238,7 +247,7 @@ namespace _Rainier.Scripts.Managers.Server
             {
                 var selectTask = CardDatabaseManager.instance.SelectAsync(dustTable.filter, true);
                 // Tables are queried one at a time, in array order.
-                await selectTask;
+                await Task.WhenAny(selectTask);
 
                 // A faulted query contributes no cards instead of stopping the remaining tables.
                 var cards = selectTask.IsFaulted ? new CardDataRow[0] : selectTask.Result;

@@ -24,10 +24,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CallOnAKeyNobodySubscribedThrows()
+        public void CallOnAKeyNobodySubscribedDeliversToNobody()
         {
             var bus = new PubSubMessageBus<string, int>();
-            Assert.Throws<KeyNotFoundException>(() => bus.Call("nobody", 0));
+            var got = new List<int>();
+            bus.Subscribe("other", got.Add);
+            bus.Call("nobody", 0);
+            Assert.Empty(got);
         }
     }
 }

@@ -63,9 +63,13 @@ namespace _Rainier.Scripts.MessageBus
         /// <param name="context">Context to be passed in to methods. </param>
         public void Call(TKey endpoint, TContext context)
         {
-            // Throws if the endpoint has never had a subscriber; an endpoint whose subscribers all
+            // Does nothing if the endpoint has never had a subscriber; an endpoint whose subscribers all
             // left has an empty list and is fine.
-            var indices = messageMap[endpoint];
+            List<int> indices;
+            if (!messageMap.TryGetValue(endpoint, out indices))
+            {
+                return;
+            }
             // Subscribing or unsubscribing on this endpoint from inside a callback changes the
             // list mid-loop and throws.
             foreach (var index in indices)

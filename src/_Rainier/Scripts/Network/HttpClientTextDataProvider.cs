@@ -58,7 +58,7 @@ namespace _Rainier.Scripts.Network
         }
         
         /// <summary>
-        /// Every successful fetch, including relative ones, overwrites the cached base text.
+        /// Only a successful fetch of the base URL overwrites the cached base text.
         /// </summary>
         private async Task<string> GetTextAsync(string url, CancellationToken ctx)
         {
@@ -86,8 +86,11 @@ namespace _Rainier.Scripts.Network
             {
                 throw stringResponse.Exception;
             }
-            this.text = stringResponse.Result;
-            return this.text;
+            if (url == baseURL)
+            {
+                this.text = stringResponse.Result;
+            }
+            return stringResponse.Result;
         }
     }
 }

@@ -10,27 +10,27 @@ namespace _Rainier.Scripts.Utils.ReferenceProvider
             //anything singleton related that needs to prewarm should be done here.
             bool set = true;
             
-            set |= RainierManager.instance.genericModalPopup != null;
+            set &= RainierManager.instance.genericModalPopup != null;
             // The modal popup and drawer are fetched through the main manager; if either is
             // missing this throws before later entries register.
             RegisterReference(RainierManager.instance.genericModalPopup.GetComponent<ModalPopup>());
             
-            set |= OverlayManager.instance != null;
+            set &= OverlayManager.instance != null;
             RegisterReference(RainierManager.instance.genericModalDrawer.GetComponent<ModalDrawer>());
 
-            set |= OverlayManager.instance != null;
+            set &= OverlayManager.instance != null;
             RegisterReference(OverlayManager.instance);
             
-            set |= LANNOLIX.Localization.LocalizationManager.Instance != null;
+            set &= LANNOLIX.Localization.LocalizationManager.Instance != null;
             RegisterReference(LANNOLIX.Localization.LocalizationManager.Instance);
 
-            set |= RainierManager.instance._mainMenuController != null;
+            set &= RainierManager.instance._mainMenuController != null;
             RegisterReference(RainierManager.instance._mainMenuController);
             
-            set |= GameSettingsEndpoint.instance != null;
+            set &= GameSettingsEndpoint.instance != null;
             RegisterReference(GameSettingsEndpoint.instance);
 
-            set |= FTUEManager.instance != null;
+            set &= FTUEManager.instance != null;
             RegisterReference(FTUEManager.instance);
             return set;
         }

@@ -36,7 +36,7 @@ public class ShopPageSerialization<T> : JsonConverter<T> where T : ShopPageData
         // set even if a collection is missing.
         ReadAdditionalPageData(ref newPageInfo, pageData);
 
-        JArray collections = pageData.Value<JArray>("collections");
+        JArray collections = pageData.Value<JArray>("collections") ?? new JArray();
         // The array position i, not the keyName, decides which field a collection fills in
         // FillProductData.
         for (int i = 0; i < collections.Count; i++)

@@ -56,9 +56,23 @@ namespace Game.Tests
         // the bundles page shows the products of its popular, latest and leaving collections with their prices, and the
         // currency tab switches to the currency page with its coin offer; the crystal collection, which the page leaves out,
         // stays hidden.
-        [Fact]
-        public void ShopShowsThePagesAndProductsOfTheManifest()
+        // Also when the server's code redemption page lists no collections at all (no "collections" key).
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ShopShowsThePagesAndProductsOfTheManifest(bool redemptionWithoutCollections)
         {
+            if (redemptionWithoutCollections)
+            {
+                string folder = Path.Combine(DataFolder, "ServerConfig");
+                Directory.CreateDirectory(folder);
+                foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "ServerConfig")))
+                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+                var redemption = JObject.Parse(File.ReadAllText(Path.Combine(folder, "shop-page-redemption_0.0.json")));
+                ((JObject)redemption["values"][0]["content"]).Remove("collections");
+                File.WriteAllText(Path.Combine(folder, "shop-page-redemption_0.0.json"), redemption.ToString());
+                LocalServer.Instance.ConfigLoader = new SharedLogicUtils.Config.LocalConfigLoader(folder, false);
+            }
             var shop = OpenShop();
             var tabs = shop.GetComponentsInChildren<PageDragTab>();
             Assert.Equal(new[] { "shop_bundles", "shop_currency", "shop_redeem_codes" }, tabs.Select(t => t.GetLocTextID()));

@@ -123,13 +123,20 @@ namespace Game.Tests
             Assert.Equal("", QueryBuilder.GetQueryBySet(""));
         }
             // Job 37: at start-up the dust manager reads the shipped dust tables and has the server dust only the cards held
-        // beyond their table's cap (energy's cap is 60); the cap is then known per card.
-        [Fact]
-        public void StartUpDustsOnlyCardsHeldBeyondTheirCap()
+        // beyond their table's cap (energy's cap is 60); the cap is then known per card. A held card the client's card
+        // compendium does not know (a newer set's) is left alone and does not stop the check.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("st2_1")]
+        public void StartUpDustsOnlyCardsHeldBeyondTheirCap(string unknownCard)
         {
             var server = LocalServer.Instance;
             server.OwnedCards["st1_1"] = 6;
             server.OwnedCards["st1_5"] = 30;
+            if (unknownCard != null)
+            {
+                server.OwnedCards[unknownCard] = 6;
+            }
             server.SignIn("token", null);
             new RainierClientSDK.ClientHandler();
             new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
@@ -155,6 +162,10 @@ namespace Game.Tests
             Assert.Equal(4, server.OwnedCards["st1_2"]);
             Assert.Equal(4, _Rainier.Scripts.Managers.Server.DustManager.GetMaxCountForCard("st1_1"));
             Assert.Equal(60, _Rainier.Scripts.Managers.Server.DustManager.GetMaxCountForCard("st1_5"));
+            if (unknownCard != null)
+            {
+                Assert.Equal(6, server.OwnedCards[unknownCard]);
+            }
         }
 
         // Rules: granted items are listed cards in database order (known before unknown), then other types by fixed rank

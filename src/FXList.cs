@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 using UnityEditor;
 using UnityEngine;
 
@@ -18,12 +19,8 @@ public class FXList : MonoBehaviour
 
 	public void WriteFXNamesToJSON()
 	{
-		List<string> _quotedNames = new List<string>();
-		foreach ( string _fxName in authoredFXNames )
-		{
-			_quotedNames.Add("\"" + _fxName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
-		}
-		File.WriteAllText(listName, "{\"strings\":[" + string.Join(",", _quotedNames.ToArray()) + "]}");
+		// Written in the form FXManager reads back.
+		File.WriteAllText(listName, JsonConvert.SerializeObject(new FXManager.JSONStringArray { strings = authoredFXNames }));
 
 	}
 }

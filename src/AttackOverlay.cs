@@ -351,36 +351,36 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 	public static List<ModalDrawerOption.ModalOptionSetupData> GetCombinedSetupDataForUiActionDisplay(Card3D targetCard, Action<Card3D, MatchAction> onActionSelected, AttackEntryAssetRegistry attackAssetRegistry)
 	{
 		IEnumerable<KeyValuePair<CardActionDataRow, MatchAction>> allActions = ActionListUtils.CompileAllActions(targetCard);
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list = ActionListUtils.CompilePassiveAndActiveAbilities(targetCard);
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list2 = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list3 = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
+		List<KeyValuePair<CardActionDataRow, MatchAction>> passiveAndTriggered = ActionListUtils.CompilePassiveAndActiveAbilities(targetCard);
+		List<KeyValuePair<CardActionDataRow, MatchAction>> attacks = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
+		List<KeyValuePair<CardActionDataRow, MatchAction>> abilities = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
 
-		ActionListUtils.ExtractAttacksAndAbilities(allActions, list3, out var numAbilities, list2, out var numAttacks);
+		ActionListUtils.ExtractAttacksAndAbilities(allActions, abilities, out var numAbilities, attacks, out var numAttacks);
 
-		list3.AddRange(list);
-		List<ModalDrawerOption.ModalOptionSetupData> list4 = new List<ModalDrawerOption.ModalOptionSetupData>();
+		abilities.AddRange(passiveAndTriggered);
+		List<ModalDrawerOption.ModalOptionSetupData> setupData = new List<ModalDrawerOption.ModalOptionSetupData>();
 		int optionIndex = 0;
-		foreach (KeyValuePair<CardActionDataRow, MatchAction> item in list3)
+		foreach (KeyValuePair<CardActionDataRow, MatchAction> ability in abilities)
 		{
 			// The index counts every ability row, including the passive ones appended after the
 			// extracted abilities.
-			bool canUseAbility = CanUseAbility(targetCard, item.Value, optionIndex);
-			bool flag = !string.IsNullOrEmpty(item.Key?.Text);
-			bool hasPassiveAspect = DoesAbilityHavePassiveAspect(item.Key, targetCard);
-			list4.Add(GetUiAbilitySetup(targetCard, canUseAbility, hasPassiveAspect, flag, item, onActionSelected, attackAssetRegistry));
+			bool canUseAbility = CanUseAbility(targetCard, ability.Value, optionIndex);
+			bool hasDescText = !string.IsNullOrEmpty(ability.Key?.Text);
+			bool hasPassiveAspect = DoesAbilityHavePassiveAspect(ability.Key, targetCard);
+			setupData.Add(GetUiAbilitySetup(targetCard, canUseAbility, hasPassiveAspect, hasDescText, ability, onActionSelected, attackAssetRegistry));
 			optionIndex++;
 		}
 
 		int attackIndex = 0;
-		foreach (KeyValuePair<CardActionDataRow, MatchAction> item2 in list2)
+		foreach (KeyValuePair<CardActionDataRow, MatchAction> attack in attacks)
 		{
-			bool canUseAttack = CanUseAttack(targetCard, item2.Value, attackIndex);
-			bool flag2 = !string.IsNullOrEmpty(item2.Key?.Text);
-			list4.Add(GetUiAttackSetup(targetCard, item2, canUseAttack, flag2, onActionSelected, attackAssetRegistry));
+			bool canUseAttack = CanUseAttack(targetCard, attack.Value, attackIndex);
+			bool hasDescText = !string.IsNullOrEmpty(attack.Key?.Text);
+			setupData.Add(GetUiAttackSetup(targetCard, attack, canUseAttack, hasDescText, onActionSelected, attackAssetRegistry));
 			attackIndex++;
 		}
 
-		return list4;
+		return setupData;
 	}
 
 	private static AttackOption.AttackOptionSetupData GetUiAttackSetup(Card3D targetCard, KeyValuePair<CardActionDataRow, MatchAction> attack, bool canUse, bool hasDescText, Action<Card3D, MatchAction> attackSelectedCallback, AttackEntryAssetRegistry attackAssetRegistry)
@@ -419,20 +419,20 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		}
 		else
 		{
-			int num = 0;
+			int setupIndex = 0;
 			ModalElementContainer drawer = ManagerSingleton<RainierManager>.instance.genericModalDrawer.Drawer;
 			foreach (ModalDrawerOption spawnedActionListContent in spawnedActionListContents)
 			{
-				// On a type mismatch, num does not advance, so the next row is matched against
+				// On a type mismatch, setupIndex does not advance, so the next row is matched against
 				// this same setup entry.
-				if (!SanityCheckType(spawnedActionListContent, combinedSetupDataForUiActionDisplay[num]))
+				if (!SanityCheckType(spawnedActionListContent, combinedSetupDataForUiActionDisplay[setupIndex]))
 				{
-					Debug.LogError($"There's a mismatch of modal option and modal setup data! Content is type {spawnedActionListContent.GetType()} and setup is type {combinedSetupDataForUiActionDisplay[num].GetType()}");
+					Debug.LogError($"There's a mismatch of modal option and modal setup data! Content is type {spawnedActionListContent.GetType()} and setup is type {combinedSetupDataForUiActionDisplay[setupIndex].GetType()}");
 					continue;
 				}
 
-				spawnedActionListContent.Setup(drawer, combinedSetupDataForUiActionDisplay[num]);
-				num++;
+				spawnedActionListContent.Setup(drawer, combinedSetupDataForUiActionDisplay[setupIndex]);
+				setupIndex++;
 			}
 
 			SetupUiRetreatHeader();
@@ -499,27 +499,27 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private void PopulateOptions(Card3D card)
 	{
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list = ActionListUtils.CompilePassiveAndActiveAbilities(card);
+		List<KeyValuePair<CardActionDataRow, MatchAction>> passiveAndTriggered = ActionListUtils.CompilePassiveAndActiveAbilities(card);
 		IEnumerable<KeyValuePair<CardActionDataRow, MatchAction>> allActions = ActionListUtils.CompileAllActions(card);
-		PopulateAttackOverlay(card, list, allActions, card.cardInfo.allPossibleUsable);
+		PopulateAttackOverlay(card, passiveAndTriggered, allActions, card.cardInfo.allPossibleUsable);
 	}
 
 	private void PopulateAttackOverlay(Card3D card, List<KeyValuePair<CardActionDataRow, MatchAction>> passiveAndTriggered, IEnumerable<KeyValuePair<CardActionDataRow, MatchAction>> allActions, IEnumerable<MatchAction> usableActions)
 	{
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
-		List<KeyValuePair<CardActionDataRow, MatchAction>> list2 = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
+		List<KeyValuePair<CardActionDataRow, MatchAction>> abilities = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
+		List<KeyValuePair<CardActionDataRow, MatchAction>> attacks = new List<KeyValuePair<CardActionDataRow, MatchAction>>();
 		// The same ordering as the drawer: extracted abilities, then passive and triggered
 		// abilities, then attacks.
-		ActionListUtils.ExtractAttacksAndAbilities(allActions, list, out var numAbilities, list2, out var numAttacks);
-		list.AddRange(passiveAndTriggered);
+		ActionListUtils.ExtractAttacksAndAbilities(allActions, abilities, out var numAbilities, attacks, out var numAttacks);
+		abilities.AddRange(passiveAndTriggered);
 		// Pooled rows are only added, never destroyed; spare rows are hidden by SetupAbilities and
 		// SetupAttacks.
 		SpawnAbilityEntries(abilityOptions.Count, numAbilities + passiveAndTriggered.Count);
-		int index = SetupAbilities(0, list, card);
+		int index = SetupAbilities(0, abilities, card);
 		SpawnAttackEntries(attackOptions.Count, numAttacks);
 		// Attacks take sibling positions after the abilities, continuing from the returned index.
-		index = SetupAttacks(index, list2, card);
-		ReparentVStarAbilities(index, list);
+		index = SetupAttacks(index, attacks, card);
+		ReparentVStarAbilities(index, abilities);
 		weakResistRetreatInfoDisplay.SetupRetreatEntry(card, RetreatClicked, attackAssets);
 		HideAttacksForBenchedDaldedor(card);
 		SetupTopPaddingSpacer(attackListTopPadding);
@@ -569,7 +569,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private int SetupAbilities(int startSiblingIndex, List<KeyValuePair<CardActionDataRow, MatchAction>> abilities, Card3D card)
 	{
-		int num = startSiblingIndex;
+		int siblingIndex = startSiblingIndex;
 		int count = abilities.Count;
 		int i;
 		for (i = 0; i < count; i++)
@@ -577,22 +577,22 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			MatchAction matchAction = abilities[i].Value;
 			bool canUseAbility = CanUseAbility(card, matchAction, i);
 			PassiveAction passiveAction = null;
-			bool flag = DoesAbilityHavePassiveAspect(abilities[i].Key, card);
+			bool isPassiveOnly = DoesAbilityHavePassiveAspect(abilities[i].Key, card);
 			// A passive entry that also has a match action is styled as usable, not as
 			// passive-only.
-			if (flag)
+			if (isPassiveOnly)
 			{
 				passiveAction = FindPassiveActionOnCard(card.cardInfo, abilities[i].Key);
 				if (matchAction != null)
 				{
-					flag = false;
+					isPassiveOnly = false;
 				}
 			}
 
-			bool flag2 = !string.IsNullOrEmpty(abilities[i].Key.Text);
-			abilityOptions[i].Setup(setupData: new AbilityOption.AbilityOptionSetupData(card, canUseAbility, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAbilityEntry(abilities[i].Value, canUseAbility, flag, card.cardInfo.cardTyping, flag2), flag2, abilities[i].Key, abilities[i].Value, passiveAction, true), parentDrawer: null);
+			bool hasDescText = !string.IsNullOrEmpty(abilities[i].Key.Text);
+			abilityOptions[i].Setup(setupData: new AbilityOption.AbilityOptionSetupData(card, canUseAbility, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAbilityEntry(abilities[i].Value, canUseAbility, isPassiveOnly, card.cardInfo.cardTyping, hasDescText), hasDescText, abilities[i].Key, abilities[i].Value, passiveAction, true), parentDrawer: null);
 			abilityOptions[i].gameObject.SetActive(value: true);
-			abilityOptions[i].transform.SetSiblingIndex(num);
+			abilityOptions[i].transform.SetSiblingIndex(siblingIndex);
 			// A focused index (used with FTUEMatchManager) also points the focus marker at this
 			// row.
 			if (card.abilityFocused == i)
@@ -600,7 +600,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 				FTUEMatchManager.Instance.SetFocusPos(abilityOptions[i].ButtonTransform);
 			}
 
-			num++;
+			siblingIndex++;
 		}
 
 		// Rows left over from a card with more abilities are hidden rather than removed.
@@ -609,7 +609,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			abilityOptions[i].gameObject.SetActive(value: false);
 		}
 
-		return num;
+		return siblingIndex;
 	}
 
 	private static PassiveAction FindPassiveActionOnCard(CardInfo cardInfo, CardActionDataRow cardActionDataRow)
@@ -633,24 +633,24 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private int SetupAttacks(int startSiblingIndex, List<KeyValuePair<CardActionDataRow, MatchAction>> attacks, Card3D card)
 	{
-		int num = startSiblingIndex;
+		int siblingIndex = startSiblingIndex;
 		int count = attacks.Count;
 		int i;
 		for (i = 0; i < count; i++)
 		{
 			MatchAction matchAction = attacks[i].Value;
 			bool canUseAttack = CanUseAttack(card, matchAction, i);
-			bool flag = !string.IsNullOrEmpty(attacks[i].Key.Text);
-			attackOptions[i].Setup(setupData: new AttackOption.AttackOptionSetupData(attacks[i].Key, attacks[i].Value as CardAction, card, canUseAttack, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAttackEntry(matchAction, canUseAttack, card.cardInfo.cardTyping, flag), true, true), parentDrawer: null);
+			bool hasDescText = !string.IsNullOrEmpty(attacks[i].Key.Text);
+			attackOptions[i].Setup(setupData: new AttackOption.AttackOptionSetupData(attacks[i].Key, attacks[i].Value as CardAction, card, canUseAttack, AttemptActionFromAttackOverlayClick, attackAssets.GetAssetForAttackEntry(matchAction, canUseAttack, card.cardInfo.cardTyping, hasDescText), true, true), parentDrawer: null);
 			attackOptions[i].SetCanInteract((Func<bool>)IsMyTurn);
 			attackOptions[i].gameObject.SetActive(value: true);
-			attackOptions[i].transform.SetSiblingIndex(num);
+			attackOptions[i].transform.SetSiblingIndex(siblingIndex);
 			if (card.attackFocused == i)
 			{
 				FTUEMatchManager.Instance.SetFocusPos(attackOptions[i].ButtonTransform);
 			}
 
-			num++;
+			siblingIndex++;
 		}
 
 		for (; i < attackOptions.Count; i++)
@@ -658,18 +658,18 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 			attackOptions[i].gameObject.SetActive(value: false);
 		}
 
-		return num;
+		return siblingIndex;
 	}
 
 	private void ReparentVStarAbilities(int setupIndex, List<KeyValuePair<CardActionDataRow, MatchAction>> abilities)
 	{
 		// Rows whose action has the VStarPower property are moved to the position after the
 		// attacks.
-		for (int num = 0; num < abilityOptions.Count && num < abilities.Count; num++)
+		for (int i = 0; i < abilityOptions.Count && i < abilities.Count; i++)
 		{
-			if (abilities[num].Value != null && abilities[num].Value.actionProperties.Contains(ActionProperties.VStarPower))
+			if (abilities[i].Value != null && abilities[i].Value.actionProperties.Contains(ActionProperties.VStarPower))
 			{
-				abilityOptions[num].transform.SetSiblingIndex(setupIndex);
+				abilityOptions[i].transform.SetSiblingIndex(setupIndex);
 			}
 		}
 	}
@@ -949,9 +949,9 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		yield return null;
 		float targetHeight = CurrentTargetHeight();
 		// The duration scales with the distance to travel. For example, with closed 0.3, max 800
-		// and travel 400, num is about 0.5, so the open takes about half of maxOpenDuration.
-		float num = Mathf.Abs(startHeight - targetHeight) / (maxWindowHeight - closedWindowHeight);
-		float expandDuration = num * maxOpenDuration;
+		// and travel 400, travelFraction is about 0.5, so the open takes about half of maxOpenDuration.
+		float travelFraction = Mathf.Abs(startHeight - targetHeight) / (maxWindowHeight - closedWindowHeight);
+		float expandDuration = travelFraction * maxOpenDuration;
 		float t = 0.0f;
 		while (t < expandDuration)
 		{
@@ -970,8 +970,8 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		float startHeight = expandingRegion.sizeDelta.y;
 		// A panel that is already closed gets zero duration and snaps to the closed height at
 		// once.
-		float num = Mathf.Abs(startHeight - closedWindowHeight) / (maxWindowHeight - closedWindowHeight);
-		float collapseDuration = num * maxCloseDuration;
+		float travelFraction = Mathf.Abs(startHeight - closedWindowHeight) / (maxWindowHeight - closedWindowHeight);
+		float collapseDuration = travelFraction * maxCloseDuration;
 		float t = 0.0f;
 		while (t < collapseDuration)
 		{

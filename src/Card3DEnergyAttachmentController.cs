@@ -76,10 +76,10 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
             return;
         }
 
-        var obj = FindAttachmentDataForCard(positioner);
-        if (obj != null)
+        var attachmentData = FindAttachmentDataForCard(positioner);
+        if (attachmentData != null)
         {
-            RemoveItem(obj);
+            RemoveItem(attachmentData);
         }
     }
 
@@ -102,7 +102,7 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
         {
             // Fast path: look only in the group named by the card's current icon.
             return _energyDictList[positioner.card.cardInfo.cardEntity.cardEnergyIcon]
-                .Find(obj => obj._localCard == positioner.card);
+                .Find(attachment => attachment._localCard == positioner.card);
         }
 
         return null;
@@ -155,15 +155,15 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
 
             for (int j = 0; j < energyTypeCount; j++)
             {
-                Card3DAttachmentObject obj = _energyDictList[_energyAuxiliaryList[i]][j];
+                Card3DAttachmentObject energyAttachment = _energyDictList[_energyAuxiliaryList[i]][j];
 
-                if (obj != attachmentObject)
+                if (energyAttachment != attachmentObject)
                 {
                     // Objects other than the one being attached slide over 0.35 seconds, or jump
                     // when instant.
-                    obj._timeToAnimateToPosition = (instant) ? 0f : 0.35f;
-                    obj._localCard.positioner.StopAllAnimations();
-                    ApplyAnimation(obj, this._currentParentCard.view.attachments._energyHolderTM, ease, true);
+                    energyAttachment._timeToAnimateToPosition = (instant) ? 0f : 0.35f;
+                    energyAttachment._localCard.positioner.StopAllAnimations();
+                    ApplyAnimation(energyAttachment, this._currentParentCard.view.attachments._energyHolderTM, ease, true);
 
                     if (_currentAttachmentState == AttachmentCurrentState.Condensed)
                     {
@@ -173,34 +173,34 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
                             // queued for hiding.
                             if (totalTypeCount >= maxEnergyTypeCount)
                             {
-                                _pendingDisableList.Add(obj._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
+                                _pendingDisableList.Add(energyAttachment._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
                             }
                             else if (j == 0)
                             {
                                 _pendingTextEnableReferenceList.Add(i);
                                 hasMoreThanOne = true;
-                                TogglePipVisibility(obj, true);
+                                TogglePipVisibility(energyAttachment, true);
                             }
                             else
                             {
-                                _pendingDisableList.Add(obj._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
+                                _pendingDisableList.Add(energyAttachment._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
                             }
                         }
                         else
                         {
                             if (totalTypeCount >= maxEnergyTypeCount)
                             {
-                                _pendingDisableList.Add(obj._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
+                                _pendingDisableList.Add(energyAttachment._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy));
                             }
                             else if (j == 0)
                             {
-                                TogglePipVisibility(obj, true);
+                                TogglePipVisibility(energyAttachment, true);
                             }
                         }
                     }
                     else
                     {
-                        TogglePipVisibility(obj, true);
+                        TogglePipVisibility(energyAttachment, true);
                     }
                 }
                 else
@@ -280,10 +280,10 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
         {
             for (int j = 0; j < _energyDictList[_energyAuxiliaryList[i]].Count; j++)
             {
-                Card3DAttachmentObject obj = _energyDictList[_energyAuxiliaryList[i]][j];
-                obj._timeToAnimateToPosition = 0.35f;
-                obj._localCard.positioner.StopAllAnimations();
-                ApplyAnimation(obj, this._currentParentCard.view.attachments._energyHolderTM, ease);
+                Card3DAttachmentObject energyAttachment = _energyDictList[_energyAuxiliaryList[i]][j];
+                energyAttachment._timeToAnimateToPosition = 0.35f;
+                energyAttachment._localCard.positioner.StopAllAnimations();
+                ApplyAnimation(energyAttachment, this._currentParentCard.view.attachments._energyHolderTM, ease);
             }
         }
     }
@@ -363,8 +363,8 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
             // Goes backwards because RemoveItem takes items out of the list being walked.
             for (int j = _energyDictList[_energyAuxiliaryList[i]].Count - 1; j >= 0; j--)
             {
-                Card3DAttachmentObject obj = _energyDictList[_energyAuxiliaryList[i]][j];
-                RemoveItem(obj, true);
+                Card3DAttachmentObject energyAttachment = _energyDictList[_energyAuxiliaryList[i]][j];
+                RemoveItem(energyAttachment, true);
             }
         }
     }
@@ -504,11 +504,11 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
 
     private void EnableTextForEnergyType(int eType, int count)
     {
-        Card3DAttachmentObject obj = _energyDictList[_energyAuxiliaryList[eType]][0];
+        Card3DAttachmentObject countHolder = _energyDictList[_energyAuxiliaryList[eType]][0];
 
-        if (obj._spawnedText)
+        if (countHolder._spawnedText)
         {
-            TMPro.TextMeshPro text = obj._spawnedText.GetComponentInChildren<TMPro.TextMeshPro>();
+            TMPro.TextMeshPro text = countHolder._spawnedText.GetComponentInChildren<TMPro.TextMeshPro>();
 
             if (text)
             {
@@ -525,10 +525,10 @@ public class Card3DEnergyAttachmentController : Card3DAttachmentController
             {
                 spawnedObject.name = "EnergyTextCountObject";
                 // The text takes the card's layer so it renders with the same camera.
-                spawnedObject.gameObject.SetLayerRecursively(obj._localCard.gameObject.layer);
-                _CoreUtils.ParentAndClear(obj._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy), spawnedObject);
+                spawnedObject.gameObject.SetLayerRecursively(countHolder._localCard.gameObject.layer);
+                _CoreUtils.ParentAndClear(countHolder._localCard.view.attachments.GetCurrentAttachment(Card3DAttachments.AttachmentType.Energy), spawnedObject);
 
-                obj._spawnedText = spawnedObject;
+                countHolder._spawnedText = spawnedObject;
 
                 TMPro.TextMeshPro text = spawnedObject.GetComponentInChildren<TMPro.TextMeshPro>();
 

@@ -2744,12 +2744,12 @@ public class AvatarManager : ManagerSingleton<AvatarManager>
     /// Registers the model under _modelListString, the full id of the latest request, not the
     /// bundle name passed in.
     /// </summary>
-    private IEnumerator OnLoadModelComplete(string obj)
+    private IEnumerator OnLoadModelComplete(string bundleName)
     {
         var modelAsset = new AssetBundleManager.AssetRequest<GameObject>
         {
-            bundleName = obj,
-            assetName = obj
+            bundleName = bundleName,
+            assetName = bundleName
         };
 
         yield return AssetBundleManager.instance.LoadAssetFromAssetBundleAsync(modelAsset);
@@ -2760,12 +2760,12 @@ public class AvatarManager : ManagerSingleton<AvatarManager>
         _finalModelLoaded = _modelListString;
     }
     
-    private IEnumerator OnLoadSecondaryModelComplete(string obj)
+    private IEnumerator OnLoadSecondaryModelComplete(string bundleName)
     {
         var modelAsset = new AssetBundleManager.AssetRequest<GameObject>
         {
-            bundleName = obj,
-            assetName = obj
+            bundleName = bundleName,
+            assetName = bundleName
         };
 
         yield return AssetBundleManager.instance.LoadAssetFromAssetBundleAsync(modelAsset);
@@ -2776,14 +2776,14 @@ public class AvatarManager : ManagerSingleton<AvatarManager>
         _finalSecondaryModelLoaded = _modelSecondaryListString;
     }
 
-    private void OnLoadModelError(string obj)
+    private void OnLoadModelError(string bundleName)
     {
-        AttemptFallbackAsset(obj, _currentModelType);
+        AttemptFallbackAsset(bundleName, _currentModelType);
     }
     
-    private void OnLoadSecondaryModelError(string obj)
+    private void OnLoadSecondaryModelError(string bundleName)
     {
-        AttemptFallbackAssetForSecondary(obj, _currentSecondaryModelType);
+        AttemptFallbackAssetForSecondary(bundleName, _currentSecondaryModelType);
     }
 
     //  Get the Customization Group of the Asset requested, and see if it's in the fallback dictionary

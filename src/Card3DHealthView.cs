@@ -52,23 +52,23 @@ public class Card3DHealthView : MonoBehaviour
 	{
 		healthText.text = data.health.ToString();
 		healthText.color = (data.isNormalHealth ? normalColor : buffedColor);
-		int num = 0;
+		int energyCount = 0;
 		foreach (EnergyType current in data.energyTypes)
 		{
-			if (num < typeIcons.Length)
+			if (energyCount < typeIcons.Length)
 			{
-				typeIcons[num].gameObject.SetActive(value: true);
-				typeIcons[num].CreateSprite(ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(current), 100);
+				typeIcons[energyCount].gameObject.SetActive(value: true);
+				typeIcons[energyCount].CreateSprite(ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(current), 100);
 			}
 			// Counts every energy, not just drawn ones, so the plus-icon test below can see an
 			// overflow.
-			num++;
+			energyCount++;
 		}
-		plusIcon.SetActive(num > typeIcons.Length);
+		plusIcon.SetActive(energyCount > typeIcons.Length);
 		// Hides leftover icons from an earlier, longer energy list.
-		for (; num < typeIcons.Length; num++)
+		for (; energyCount < typeIcons.Length; energyCount++)
 		{
-			typeIcons[num].gameObject.SetActive(value: false);
+			typeIcons[energyCount].gameObject.SetActive(value: false);
 		}
 		// Runs on a shared coroutine host so the resize still happens while this object is
 		// inactive.
@@ -84,21 +84,20 @@ public class Card3DHealthView : MonoBehaviour
 		{
 			return;
 		}
-		List<Transform> list = new List<Transform>();
+		List<Transform> arrowTargets = new List<Transform>();
 		switch (element)
 		{
 		case 0:
-			list.Add(healthText.transform);
+			arrowTargets.Add(healthText.transform);
 			break;
 		case 1:
-			SpriteRenderer[] array = typeIcons;
-			foreach (SpriteRenderer spriteRenderer in array)
+			foreach (SpriteRenderer spriteRenderer in typeIcons)
 			{
-				list.Add(spriteRenderer.transform);
+				arrowTargets.Add(spriteRenderer.transform);
 			}
 			break;
 		}
-		PointArrowAtFirstElement(list);
+		PointArrowAtFirstElement(arrowTargets);
 	}
 
 	private void PointArrowAtFirstElement(List<Transform> elements)
@@ -124,7 +123,6 @@ public class Card3DHealthView : MonoBehaviour
 		// text.
 		LayoutRebuilder.ForceRebuildLayoutImmediate(healthEnergyLayout.transform as RectTransform);
 		LayoutRebuilder.ForceRebuildLayoutImmediate(healthText.rectTransform);
-		float num = healthEnergyLayout.preferredWidth + leftPadding;
-		healthFrame.size = new Vector3(num, healthFrame.size.y);
+		healthFrame.size = new Vector3(healthEnergyLayout.preferredWidth + leftPadding, healthFrame.size.y);
 	}
 }

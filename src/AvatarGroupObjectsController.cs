@@ -524,10 +524,10 @@ public class AvatarGroupObjectsController : MonoBehaviour
         _currentHairColorSliderID = properStructure ? currentItemSplit[3] + "-" + currentItemSplit[4] : "hair_colors_001-001";
         _colorHairSlider.value = properStructure ? Mathf.Clamp01(float.Parse(currentItemSplit[5])) : 0.5f;
 
-        SliderColorGroupObjects obj;
-        if (_hairSliderGradientDictList.TryGetValue(_currentHairColorSliderID, out obj)) 
+        SliderColorGroupObjects hairSliderGroup;
+        if (_hairSliderGradientDictList.TryGetValue(_currentHairColorSliderID, out hairSliderGroup)) 
         {
-            _colorHairBackgroundImage.texture = (Texture)obj._backgroundTexture;
+            _colorHairBackgroundImage.texture = (Texture)hairSliderGroup._backgroundTexture;
         }
 
         // The sample texture is re-read after the swap. If no cached swatch matched, it stays on
@@ -800,9 +800,9 @@ public class AvatarGroupObjectsController : MonoBehaviour
     /// </summary>
     public void DeActivateAll() 
     {
-        foreach (KeyValuePair<ColorGroupID, ColorGroupObjects> obj in _colorGroupObjectDict) 
+        foreach (KeyValuePair<ColorGroupID, ColorGroupObjects> colorGroup in _colorGroupObjectDict) 
         {
-            obj.Value._localGameObject.SetActive(false);
+            colorGroup.Value._localGameObject.SetActive(false);
         }
 
         _faceSelectorGameObject.SetActive(false);

@@ -527,7 +527,7 @@ public class AvatarGroupObjectsController : MonoBehaviour
         SliderColorGroupObjects hairSliderGroup;
         if (_hairSliderGradientDictList.TryGetValue(_currentHairColorSliderID, out hairSliderGroup)) 
         {
-            _colorHairBackgroundImage.texture = (Texture)hairSliderGroup._backgroundTexture;
+            _colorHairBackgroundImage.texture = hairSliderGroup._backgroundTexture;
         }
 
         // The sample texture is re-read after the swap. If no cached swatch matched, it stays on
@@ -1025,7 +1025,7 @@ public class AvatarGroupObjectsController : MonoBehaviour
         }
 
         _currentHairColorSliderID = tog.gameObject.name;
-        _colorHairBackgroundImage.texture = (Texture)_hairSliderGradientDictList[_currentHairColorSliderID]._backgroundTexture;
+        _colorHairBackgroundImage.texture = _hairSliderGradientDictList[_currentHairColorSliderID]._backgroundTexture;
         _colorHairSliderSampleTexture = (Texture2D)_colorHairBackgroundImage.mainTexture;
 
         // Setting the value fires the slider listener, which also updates the outfit and stores
@@ -1179,7 +1179,7 @@ public class AvatarGroupObjectsController : MonoBehaviour
         SliderColorGroupObjects cachedHairObj;
         if (_hairSliderGradientDictList.TryGetValue(_currentHairColorSliderID, out cachedHairObj)) 
         {
-            _colorHairBackgroundImage.texture = (Texture)cachedHairObj._backgroundTexture;
+            _colorHairBackgroundImage.texture = cachedHairObj._backgroundTexture;
             _colorHairSliderSampleTexture = (Texture2D)_colorHairBackgroundImage.mainTexture;
         }
         

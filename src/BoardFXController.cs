@@ -20,10 +20,10 @@ public class BoardFXController : FXController
 
 	public void InitializePlaneBackground(GameObject parentObject)
 	{
-		Transform transform = _CoreUtils.FindTransformChildByName(parentObject, "Plane_Background");
-		if ((bool)transform)
+		Transform planeTransform = _CoreUtils.FindTransformChildByName(parentObject, "Plane_Background");
+		if ((bool)planeTransform)
 		{
-			_planeBackground = transform.GetComponent<Collider>();
+			_planeBackground = planeTransform.GetComponent<Collider>();
 		}
 	}
 
@@ -33,15 +33,15 @@ public class BoardFXController : FXController
 	/// </summary>
 	public Vector3 TranslatePosition(Vector3 hitPoint)
 	{
-		Vector3 zero = Vector3.zero;
-		float num = _boardExtents.z + hitPoint.x;
-		float num2 = _boardExtents.z + hitPoint.z;
-		float num3 = num / (_boardExtents.z * 2f);
-		float num4 = num2 / (_boardExtents.z * 2f);
-		zero.x = _planeBackground.transform.position.x + (_planeBackground.bounds.size.x * num3 - _planeBackground.bounds.extents.x);
-		zero.y = _planeBackground.transform.position.y + (_planeBackground.bounds.size.y * num4 - _planeBackground.bounds.extents.y);
-		zero.z = _planeBackground.transform.position.z;
-		return zero;
+		Vector3 planePosition = Vector3.zero;
+		float offsetX = _boardExtents.z + hitPoint.x;
+		float offsetZ = _boardExtents.z + hitPoint.z;
+		float fractionX = offsetX / (_boardExtents.z * 2f);
+		float fractionZ = offsetZ / (_boardExtents.z * 2f);
+		planePosition.x = _planeBackground.transform.position.x + (_planeBackground.bounds.size.x * fractionX - _planeBackground.bounds.extents.x);
+		planePosition.y = _planeBackground.transform.position.y + (_planeBackground.bounds.size.y * fractionZ - _planeBackground.bounds.extents.y);
+		planePosition.z = _planeBackground.transform.position.z;
+		return planePosition;
 	}
 
 	/// <summary>

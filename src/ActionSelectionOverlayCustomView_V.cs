@@ -24,14 +24,14 @@ public class ActionSelectionOverlayCustomView_V : PlayerSelectionOverlayCustomVi
 	/// </summary>
 	protected override void SetupModalDrawer(PlayerSelection selection, ModalDrawerBuilder drawerBuilder)
 	{
-		ActionSelectionOverlay obj = (ActionSelectionOverlay)overlay;
+		ActionSelectionOverlay actionOverlay = (ActionSelectionOverlay)overlay;
 		// An unknown origin card gives an empty title rather than an error.
 		if (!MonoSingleton<MatchManager>.instance.TryGetCardNameFromEntityID(selection.originCardEntityID, out var cardName))
 		{
 			cardName = "";
 		}
 		ModalDrawerSetupData setupData = new ModalDrawerSetupData(cardName, new BottomButtonSetup(show: false, "global_close", close: true, null), GetBoardInspectionAuxSetup(overlay), ModalElementContainer.BlockerState.BLOCK, UIDrawer.ModalDrawerHeaderType.DEFAULT);
-		List<ModalDrawerOption.ModalOptionSetupData> actionOptionSetupList = obj.GetActionOptionSetupList();
+		List<ModalDrawerOption.ModalOptionSetupData> actionOptionSetupList = actionOverlay.GetActionOptionSetupList();
 		actionOptionSetupList.Insert(0, new SimpleMessageModalOption.SimpleMessageSetupData(PlayerSelectionOverlay.GetSelectionDescription(selection), SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.RawText));
 		drawerBuilder.SetupModalDrawer(setupData, actionOptionSetupList);
 	}

@@ -37,19 +37,19 @@ public class AppLaunchEvent : TelemetryEvent
     {
         // Split on single spaces, so runs of spaces leave empty entries that are dropped below.
         string[] osDataFull = TelemetryComponent.GetOperatingSystem().Split(' ');
-        List<string> list = new List<string>();
-        foreach (string test in osDataFull)
+        List<string> osWords = new List<string>();
+        foreach (string word in osDataFull)
         {
-            if (test != "")
+            if (word != "")
             {
-                list.Add(test);
+                osWords.Add(word);
             }
         }
 
-        if (list.Count == 0) { return new string[] { "", "", "", "" }; }
+        if (osWords.Count == 0) { return new string[] { "", "", "", "" }; }
 
         //The first data entry is always the OS name.
-        var osName = list[0];
+        var osName = osWords[0];
         string osVendor;
         switch (osName)
         {
@@ -72,11 +72,11 @@ public class AppLaunchEvent : TelemetryEvent
         string osType = "";
         // The type is every word without '.' or '-'. For example, "Windows 10 (10.0.19041) 64bit"
         // gives "Windows 10 64bit".
-        foreach (string test in list)
+        foreach (string word in osWords)
         {
-            if (!test.Contains(".") && !test.Contains("-"))
+            if (!word.Contains(".") && !word.Contains("-"))
             {
-                osType += test + " ";
+                osType += word + " ";
             }
         }
         osType = osType.Trim();
@@ -87,7 +87,7 @@ public class AppLaunchEvent : TelemetryEvent
         {
             versionIndex = 3;
         }
-        string osVersion = (list.Count > versionIndex ? list[versionIndex] : "");
+        string osVersion = (osWords.Count > versionIndex ? osWords[versionIndex] : "");
         osVersion = osVersion.Trim('(', ')', ' ');
 
         String[] returnList = { osName, osVendor, osType, osVersion };

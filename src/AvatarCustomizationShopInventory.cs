@@ -14,9 +14,9 @@ public class AvatarCustomizationShopInventory {
     }
 
     public List<AvatarCustomizationData> GetListForType(SharedSDKUtils.AvatarCustomizationType type) {
-        List<AvatarCustomizationData> list;
-        if(customizationsByType.TryGetValue(type, out list)) {
-            return list;
+        List<AvatarCustomizationData> customizations;
+        if(customizationsByType.TryGetValue(type, out customizations)) {
+            return customizations;
         }
 
         // Types missing from the map, such as casted values outside the enum, get a stored list.

@@ -205,16 +205,16 @@ public class BattleDeckSelectionController : MonoBehaviour, IDeckSelectListener
 
    List<DeckInfo> ExtractValidDecks(List<DeckInfo> decks)
    {
-      List<DeckInfo> list = new List<DeckInfo>();
+      List<DeckInfo> validDecks = new List<DeckInfo>();
       for (int index = 0; index < decks.Count; ++index)
       {
          if (decks[index].IsValid(HUBGameModeController.gameMode))
          {
-            list.Add(decks[index]);
+            validDecks.Add(decks[index]);
          }
       }
 
-      return list;
+      return validDecks;
    }
 
    public void OpenSettingsForSelectedDeck()

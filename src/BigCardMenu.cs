@@ -81,9 +81,9 @@ public class BigCardMenu : BattleMenu, ICardInspectionOverlay {
         // Parent cleared and world transform copied, so the copy begins exactly over the source
         // card before moving to the mover.
         currentCard.positioner.SetParent(null, false);
-        var transform1 = card.transform;
-        currentCard.positioner.SetWorldTransform(transform1.position, transform1.rotation);
-        currentCard.positioner.localScale = transform1.lossyScale;
+        var sourceTransform = card.transform;
+        currentCard.positioner.SetWorldTransform(sourceTransform.position, sourceTransform.rotation);
+        currentCard.positioner.localScale = sourceTransform.lossyScale;
         currentCard.SetOwnership(owner, false, false, false, false, -1);
         MatchAudioCollection.instance?.Play(MatchAudioCollection.instance.cardFromHandAudio);
         

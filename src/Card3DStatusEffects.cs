@@ -38,19 +38,19 @@ public class Card3DStatusEffects : MonoBehaviour
 		if (on)
 		{
 			ManagerSingleton<FXManager>.instance.SpawnStatusApplicationFXEvent(StatusApplicationType.Apply, 1f, view ? view.transform : null);
-			var (transform, transform2) = SpawnEffect(tag);
+			var (idleEffect, introEffect) = SpawnEffect(tag);
 			ToggleStatusEffectSFX(tag, playSFX: true);
 			// Only the looping idle effect is tracked; the intro effect is parented and left to a
 			// timed despawn.
-			if ((bool)transform)
+			if ((bool)idleEffect)
 			{
-				_CoreUtils.ParentAndClear(base.transform, transform);
-				currentEffects.Add(tag, transform);
+				_CoreUtils.ParentAndClear(base.transform, idleEffect);
+				currentEffects.Add(tag, idleEffect);
 			}
-			if ((bool)transform2)
+			if ((bool)introEffect)
 			{
-				_CoreUtils.ParentAndClear(base.transform, transform2);
-				ManagerSingleton<FXManager>.instance.SpawnTimedDespawnEvent(specialConditionIntroMaxLifetime, transform2);
+				_CoreUtils.ParentAndClear(base.transform, introEffect);
+				ManagerSingleton<FXManager>.instance.SpawnTimedDespawnEvent(specialConditionIntroMaxLifetime, introEffect);
 			}
 		}
 	}

@@ -45,11 +45,11 @@ public class Card3DToolAttachmentController : Card3DAttachmentController
 
     public override void MoverEnd(CardPositioner positioner)
     {
-        Card3DAttachmentObject obj = _toolList.Find(obj => obj._localCard == positioner.card);
+        Card3DAttachmentObject toolAttachment = _toolList.Find(tool => tool._localCard == positioner.card);
 
-        if (obj != null)
+        if (toolAttachment != null)
         {
-            RemoveItem(obj);
+            RemoveItem(toolAttachment);
         }
     }
 
@@ -108,8 +108,8 @@ public class Card3DToolAttachmentController : Card3DAttachmentController
     {
         for (int i = _toolList.Count - 1; i >= 0; i--)
         {
-            Card3DAttachmentObject obj = _toolList[i];
-            RemoveItem(obj, true);
+            Card3DAttachmentObject toolAttachment = _toolList[i];
+            RemoveItem(toolAttachment, true);
         }
     }
 

@@ -23,9 +23,9 @@ public class CardIndex
 	{
 		try
 		{
-			string[] array = cardSourceId.Split('_');
-			setI = array[0];
-			cardI = array[1];
+			string[] idParts = cardSourceId.Split('_');
+			setI = idParts[0];
+			cardI = idParts[1];
 		}
 		catch
 		{

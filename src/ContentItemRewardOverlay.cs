@@ -111,11 +111,11 @@ public class ContentItemRewardOverlay : OverlayScreenGroup
 
         if (itemData.itemType == ItemData.ItemType.Card)
         {
-            var obj = new ArchetypeDBCards(
+            var rewardCard = new ArchetypeDBCards(
                 ManagerSingleton<CardDatabaseManager>.instance.TryGetCardFromDatabase(itemData.clientId),
                 null
             );
-            cardDataList.Add(obj);
+            cardDataList.Add(rewardCard);
         }
 
         return rewardController;

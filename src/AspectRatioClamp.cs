@@ -25,7 +25,7 @@ public class AspectRatioClamp : MonoBehaviour {
     }
 
     void ConstrainAspectRatio() {
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
 
         if (aspect > maxAspect) {
             Fitter.enabled = true;

@@ -29,7 +29,7 @@ public class AvatarCategoryCellView : EnhancedScrollerCellView
 		icon.texture = categoryData.icon;
 		// The fitter keeps the icon's own proportions, e.g. a 256x128 texture gives ratio 2.0; a
 		// zero-height icon would divide by zero.
-		iconARFitter.aspectRatio = (float)categoryData.icon.width / (float)categoryData.icon.height;
+		iconARFitter.aspectRatio = (float)categoryData.icon.width / categoryData.icon.height;
 
 		storedData = categoryData;
 

@@ -148,7 +148,7 @@ public class BundlesOverlay : OverlayScreenGroup, IEnhancedScrollerDelegate
     public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
     {
         // Example: 7 products at 3 per row is 3 rows, so 200 + 3 × 400 = 1400.
-        int totalRows = Mathf.CeilToInt((float)productGroups[dataIndex].products.Count / (float)itemsPerRow);
+        int totalRows = Mathf.CeilToInt((float)productGroups[dataIndex].products.Count / itemsPerRow);
         return titleHeight + (rowHeight * totalRows);
     }
 

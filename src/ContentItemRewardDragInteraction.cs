@@ -102,7 +102,7 @@ public class ContentItemRewardDragInteraction : MonoBehaviour
     void ApplyVelocity()
     {
         Vector2 diff = targetPos - position;
-        Vector2 dir = (Vector2)diff.normalized;
+        Vector2 dir = diff.normalized;
         Vector3 acc = dir * accForce;
         // Speed falls off linearly with distance: full acceleration at 150 units or more, zero at
         // the target. At 75 units the velocity is half of 100, then scaled by 15 per second.

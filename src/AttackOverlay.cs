@@ -726,7 +726,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 		// Stored so that the union formation action can keep the card where it is instead of
 		// returning it to focus.
 		lastClickedActionName = action?.actionName ?? "";
-		if ((bool)sourceCard)
+		if (sourceCard)
 		{
 			if (sourceCard.TryUseAction(action))
 			{
@@ -752,7 +752,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 	private void AttemptActionFromUiSelection(Card3D sourceCard, MatchAction action)
 	{
 		closedViaActionClick = true;
-		if ((bool)sourceCard)
+		if (sourceCard)
 		{
 			if (sourceCard.TryUseAction(action))
 			{
@@ -811,7 +811,7 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private void CleanupOnActionListClose()
 	{
-		if ((bool)spawnedRetreatHeader)
+		if (spawnedRetreatHeader)
 		{
 			spawnedRetreatHeader.gameObject.SetActive(value: false);
 			spawnedRetreatHeader.transform.SetParent(base.transform);

@@ -21,7 +21,7 @@ public class BoardFXController : FXController
 	public void InitializePlaneBackground(GameObject parentObject)
 	{
 		Transform planeTransform = _CoreUtils.FindTransformChildByName(parentObject, "Plane_Background");
-		if ((bool)planeTransform)
+		if (planeTransform)
 		{
 			_planeBackground = planeTransform.GetComponent<Collider>();
 		}

@@ -118,7 +118,7 @@ public abstract class Card : MonoBehaviour
 	{
 		// Only loaders of the full-card type support alternate illustrations; others ignore the
 		// call.
-		if ((bool)fullCardLoader)
+		if (fullCardLoader)
 		{
 			fullCardLoader.DisplayAlternateIllustration(showAltIllustration);
 		}
@@ -131,7 +131,7 @@ public abstract class Card : MonoBehaviour
 			return;
 		}
 		AssetBundleName = CardDataRowExtensions.GetImageAssetBundleName(dataRow);
-		if ((bool)fullCardLoader)
+		if (fullCardLoader)
 		{
 			// Alternate art is requested for parallel holo cards or when a subclass forces it.
 			fullCardLoader.StartLoad(AssetBundleName, dataRow.IsParallelHolo || ShouldForceRenderAlternateIllustration(), OnLoadComplete, OnAssetBundleLoadError);

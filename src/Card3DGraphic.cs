@@ -42,12 +42,12 @@ public class Card3DGraphic : Card
 			// object being disabled.
 			LANNOLIX.Coroutines.AnywhereCoroutine.Instance.unmanaged.StartCoroutine(UseHighResIllustration(useHighRes: false));
 		}
-		if ((bool)meshHolder)
+		if (meshHolder)
 		{
 			meshHolder.SetActive(true);
 		}
 		// Text stays visible unless the bundle really exists.
-		if (AssetBundleManager.instance.DoesAssetBundleExist(loadedBundleName) && (bool)textVersionHolder)
+		if (AssetBundleManager.instance.DoesAssetBundleExist(loadedBundleName) && textVersionHolder)
 		{
 			textVersionHolder.SetActive(false);
 		}
@@ -63,11 +63,11 @@ public class Card3DGraphic : Card
 	{
 		if (showText)
 		{
-			if ((bool)cardTxt)
+			if (cardTxt)
 			{
 				cardTxt.Setup(base.dataRow);
 			}
-			if ((bool)textVersionHolder)
+			if (textVersionHolder)
 			{
 				textVersionHolder.SetActive(true);
 			}
@@ -115,16 +115,16 @@ public class Card3DGraphic : Card
 		SetGraphicToAppearUnloaded();
 		// Clearing the name makes later condensed requests queue until the next load.
 		loadedBundleName = "";
-		if ((bool)cardTxt)
+		if (cardTxt)
 		{
 			cardTxt.Clear();
 		}
-		if ((bool)textVersionHolder)
+		if (textVersionHolder)
 		{
 			textVersionHolder.SetActive(true);
 		}
 		condensedRenToLoad = null;
-		if ((bool)meshHolder)
+		if (meshHolder)
 		{
 			meshHolder.SetActive(true);
 		}
@@ -135,11 +135,11 @@ public class Card3DGraphic : Card
 
 	public void SetToDamageMode()
 	{
-		if ((bool)cardTxt)
+		if (cardTxt)
 		{
 			cardTxt.Clear();
 		}
-		if ((bool)meshHolder)
+		if (meshHolder)
 		{
 			meshHolder.SetActive(false);
 		}
@@ -148,7 +148,7 @@ public class Card3DGraphic : Card
 	public void HideText()
 	{
 		showText = false;
-		if ((bool)textVersionHolder)
+		if (textVersionHolder)
 		{
 			textVersionHolder.SetActive(false);
 		}
@@ -204,7 +204,7 @@ public class Card3DGraphic : Card
 
 	public void SetGraphicToAppearUnloaded()
 	{
-		if ((bool)fullCardLoader && (bool)fullCardLoader.cardFrontMesh)
+		if (fullCardLoader && fullCardLoader.cardFrontMesh)
 		{
 			MaterialManager.Instance.ApplyTextureWithNonHoloMaterialToRenderer(fullCardLoader.cardFrontMesh, unloadedTexture);
 		}

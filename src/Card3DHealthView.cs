@@ -111,7 +111,7 @@ public class Card3DHealthView : MonoBehaviour
 	/// </summary>
 	private IEnumerator UpdateLayoutWidth()
 	{
-		while ((bool)this && !base.gameObject.activeInHierarchy)
+		while (this && !base.gameObject.activeInHierarchy)
 		{
 			yield return null;
 		}

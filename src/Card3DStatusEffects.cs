@@ -42,12 +42,12 @@ public class Card3DStatusEffects : MonoBehaviour
 			ToggleStatusEffectSFX(tag, playSFX: true);
 			// Only the looping idle effect is tracked; the intro effect is parented and left to a
 			// timed despawn.
-			if ((bool)idleEffect)
+			if (idleEffect)
 			{
 				_CoreUtils.ParentAndClear(base.transform, idleEffect);
 				currentEffects.Add(tag, idleEffect);
 			}
-			if ((bool)introEffect)
+			if (introEffect)
 			{
 				_CoreUtils.ParentAndClear(base.transform, introEffect);
 				ManagerSingleton<FXManager>.instance.SpawnTimedDespawnEvent(specialConditionIntroMaxLifetime, introEffect);

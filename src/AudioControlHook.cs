@@ -387,13 +387,13 @@ public class AudioControlHook : AbstractAudioControlHook
     /// <summary>
     /// Try to set the parameter with a value on the audio with the name specified in parameterName.
     /// <param name="parameterName"> The name of the atrribute on the sound you wish to modify.</param>
-    /// <param name="musicState"> the integer value you'd like to assign to the parameter.</param>
+    /// <param name="value"> the integer value you'd like to assign to the parameter.</param>
     /// </summary>
-    public void SetParameter(string parameterName, float musicState)
+    public void SetParameter(string parameterName, float value)
     {
         try
         {
-            eventInstance.setParameterByName(parameterName, musicState, false);
+            eventInstance.setParameterByName(parameterName, value, false);
         }
         catch (EventNotFoundException)
         {

@@ -513,10 +513,10 @@ public class Card3DViewController : MonoBehaviour
             return;
         }
 
-        MaterialPropertyBlock material = new MaterialPropertyBlock();
-        _mainCardRenderer.GetPropertyBlock(material);
-        material.SetFloat("_OverallBrightness", brightnessLevel);
-        _mainCardRenderer.SetPropertyBlock(material);
+        MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+        _mainCardRenderer.GetPropertyBlock(propertyBlock);
+        propertyBlock.SetFloat("_OverallBrightness", brightnessLevel);
+        _mainCardRenderer.SetPropertyBlock(propertyBlock);
 
         _materialDarkened = true;
     }
@@ -530,10 +530,10 @@ public class Card3DViewController : MonoBehaviour
 
         _materialDarkened = false;
 
-        MaterialPropertyBlock material = new MaterialPropertyBlock();
-        _mainCardRenderer.GetPropertyBlock(material);
-        material.SetFloat("_OverallBrightness", 1f);
-        _mainCardRenderer.SetPropertyBlock(material);
+        MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+        _mainCardRenderer.GetPropertyBlock(propertyBlock);
+        propertyBlock.SetFloat("_OverallBrightness", 1f);
+        _mainCardRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void ClearHighlights(HighlightView.HighlightState dontClear = HighlightView.HighlightState.OFF)

@@ -1062,12 +1062,12 @@ public class AvatarBaseController : MonoBehaviour
 	{
 		if (_currentMainAnimator)
 		{
-			foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+			foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 			{
-				if (val.Value)
+				if (partAnimator.Value)
 				{
-					val.Value.runtimeAnimatorController = _currentMainAnimator.runtimeAnimatorController;
-					val.Value.Play(0, 0, _currentAnimatorTime);
+					partAnimator.Value.runtimeAnimatorController = _currentMainAnimator.runtimeAnimatorController;
+					partAnimator.Value.Play(0, 0, _currentAnimatorTime);
 				}
 			}
 		}
@@ -1075,26 +1075,26 @@ public class AvatarBaseController : MonoBehaviour
 
 	private void SyncronizeAvatar(float timeVal)
 	{
-		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 		{
-			if (val.Value)
+			if (partAnimator.Value)
 			{
 				// Plays layer 0's default state from the normalised time, e.g. 0.5 starts halfway
 				// through, so all parts move as one.
-				val.Value.Play(0, 0, timeVal);
+				partAnimator.Value.Play(0, 0, timeVal);
 			}
 		}
 	}
 
 	private void SwapAvatarAnimations(AvatarCameraViewMode vMode)
 	{
-		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 		{
-			if (val.Value)
+			if (partAnimator.Value)
 			{
 				// avatar_state holds the camera view mode as an int, so each mode's animator
 				// transitions pick the matching idle set.
-				val.Value.SetInteger("avatar_state", (int)vMode);
+				partAnimator.Value.SetInteger("avatar_state", (int)vMode);
 			}
 		}
 	}
@@ -1121,18 +1121,18 @@ public class AvatarBaseController : MonoBehaviour
 
 	private void PlayAnimationFromTrigger(string id, bool forceImmediate = false)
 	{
-		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 		{
-			if (val.Value)
+			if (partAnimator.Value)
 			{
 
 				if (forceImmediate)
 				{
-					val.Value.Play(id);
+					partAnimator.Value.Play(id);
 				}
 				else
 				{
-					val.Value.SetTrigger(id);
+					partAnimator.Value.SetTrigger(id);
 				}
 			}
 		}
@@ -1140,11 +1140,11 @@ public class AvatarBaseController : MonoBehaviour
 
 	private void ResetAnimationFromTrigger(string id)
 	{
-		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 		{
-			if (val.Value)
+			if (partAnimator.Value)
 			{
-				val.Value.ResetTrigger(id);
+				partAnimator.Value.ResetTrigger(id);
 			}
 		}
 
@@ -1155,11 +1155,11 @@ public class AvatarBaseController : MonoBehaviour
 
 	private void PlayAnimation(string id)
 	{
-		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> val in _currentAvatarAnimatorDictionary)
+		foreach (KeyValuePair<SharedSDKUtils.AvatarCustomizationType, Animator> partAnimator in _currentAvatarAnimatorDictionary)
 		{
-			if (val.Value)
+			if (partAnimator.Value)
 			{
-				val.Value.Play(id);
+				partAnimator.Value.Play(id);
 			}
 		}
 	}

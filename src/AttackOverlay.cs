@@ -676,11 +676,11 @@ public class AttackOverlay : BattleMenu, IRefreshableActionDisplay
 
 	private static bool DoesAbilityHavePassiveAspect(CardActionDataRow abilityInfo, Card3D card)
 	{
-		return card.cardInfo.allPassives.Any(delegate (PassiveAction x)
+		return card.cardInfo.allPassives.Any(delegate (PassiveAction passive)
 		{
 			// A non-numeric source id parses to 0, so it matches only an ActionId of 0.
-			int.TryParse(x.actionSourceID, out var result);
-			return result == abilityInfo.ActionId;
+			int.TryParse(passive.actionSourceID, out var sourceActionId);
+			return sourceActionId == abilityInfo.ActionId;
 		});
 	}
 

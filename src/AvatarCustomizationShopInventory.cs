@@ -8,8 +8,8 @@ public class AvatarCustomizationShopInventory {
 
     public AvatarCustomizationShopInventory() {
         // Every enum value gets an empty list up front, so lookups for known types never allocate.
-        foreach (SharedSDKUtils.AvatarCustomizationType val in Enum.GetValues(typeof(SharedSDKUtils.AvatarCustomizationType))) {
-            customizationsByType.Add(val, new List<AvatarCustomizationData>());
+        foreach (SharedSDKUtils.AvatarCustomizationType customizationType in Enum.GetValues(typeof(SharedSDKUtils.AvatarCustomizationType))) {
+            customizationsByType.Add(customizationType, new List<AvatarCustomizationData>());
         }
     }
 

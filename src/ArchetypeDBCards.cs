@@ -39,60 +39,60 @@ public struct ArchetypeDBCards
                 // keep rows with exactly zero.
                 case ArchetypeSortOrder.RARITY_OWNED_ONLY: 
                 result = dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue);
-                foreach (CardDataRow c in result)
-                    if (c.OwnedQuantity > 0)
-                        yield return c;
+                foreach (CardDataRow card in result)
+                    if (card.OwnedQuantity > 0)
+                        yield return card;
                 yield break;
                 case ArchetypeSortOrder.RARITY_UNOWNED_ONLY:
                 result = dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue);
-                foreach (CardDataRow d in result)
-                    if (d.OwnedQuantity == 0)
-                        yield return d;
+                foreach (CardDataRow card in result)
+                    if (card.OwnedQuantity == 0)
+                        yield return card;
                 yield break;
                 case ArchetypeSortOrder.RARITY_REVERSED:
                 result = dbCardsByCardId.Values.OrderByDescending(e => e.RaritySortValue);
-                foreach (CardDataRow e in result)
-                    yield return e;
+                foreach (CardDataRow card in result)
+                    yield return card;
                 yield break;
                 case ArchetypeSortOrder.RARITY_REVERSED_OWNED_ONLY:
                 result = dbCardsByCardId.Values.OrderByDescending(e => e.RaritySortValue);
-                foreach (CardDataRow f in result)
-                    if (f.OwnedQuantity > 0)
-                        yield return f;
+                foreach (CardDataRow card in result)
+                    if (card.OwnedQuantity > 0)
+                        yield return card;
                 yield break;
                 case ArchetypeSortOrder.RARITY_REVERSED_UNOWNED_ONLY:
                 result = dbCardsByCardId.Values.OrderByDescending(e => e.RaritySortValue);
-                foreach (CardDataRow g in result)
-                    if (g.OwnedQuantity == 0)
-                        yield return g;
+                foreach (CardDataRow card in result)
+                    if (card.OwnedQuantity == 0)
+                        yield return card;
                 yield break;
                 // OWNED_RARITY_* put owned cards first (highest quantity first), then rarity.
                 case ArchetypeSortOrder.OWNED_RARITY_UNOWNED:
-                foreach (CardDataRow j in dbCardsByCardId.Values.OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
-                    yield return j;
+                foreach (CardDataRow card in dbCardsByCardId.Values.OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
+                    yield return card;
                 yield break;
                 case ArchetypeSortOrder.OWNED_RARITY_OWNED_ONLY:
-                foreach (CardDataRow k in dbCardsByCardId.Values.Where(e => e.OwnedQuantity > 0).OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
-                    yield return k;
+                foreach (CardDataRow card in dbCardsByCardId.Values.Where(e => e.OwnedQuantity > 0).OrderByDescending(e => e.OwnedQuantity).ThenBy(e => e.RaritySortValue))
+                    yield return card;
                 yield break;
                 case ArchetypeSortOrder.OWNED_RARITY_UNOWNED_ONLY:
-                foreach (CardDataRow l in dbCardsByCardId.Values.Where(e => e.OwnedQuantity == 0).OrderBy(e => e.RaritySortValue))
-                    yield return l;
+                foreach (CardDataRow card in dbCardsByCardId.Values.Where(e => e.OwnedQuantity == 0).OrderBy(e => e.RaritySortValue))
+                    yield return card;
                 yield break;
                 case ArchetypeSortOrder.RARITY_OWNED_UNOWNED:
-                foreach (CardDataRow m in dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue).ThenByDescending(e => e.OwnedQuantity > 0))
-                    yield return m;
+                foreach (CardDataRow card in dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue).ThenByDescending(e => e.OwnedQuantity > 0))
+                    yield return card;
                 yield break;
                 case ArchetypeSortOrder.CARD_NUMBER:
                 result = dbCardsByCardId.Values.OrderBy(e => e.CardNumber);
-                foreach (CardDataRow h in result)
-                    yield return h;
+                foreach (CardDataRow card in result)
+                    yield return card;
                 yield break;
                 // RARITY and any unlisted value fall back to ascending rarity.
                 default:
                 result = dbCardsByCardId.Values.OrderBy(e => e.RaritySortValue);
-                foreach (CardDataRow i in result)
-                    yield return i;
+                foreach (CardDataRow card in result)
+                    yield return card;
                 yield break;
             }
         } 

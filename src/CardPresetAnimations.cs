@@ -327,9 +327,9 @@ public static class CardPresetAnimations
         // The assignment after the loop snaps to the end.
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotTrans.localScale = Vector3.Lerp(startScale, endScale, pressCurve.Evaluate(value));
+            slotTrans.localScale = Vector3.Lerp(startScale, endScale, pressCurve.Evaluate(progress));
 
             yield return null;
         }
@@ -350,9 +350,9 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotTrans.localScale = Vector3.Lerp(startScale, endScale, pressCurve.Evaluate(value));
+            slotTrans.localScale = Vector3.Lerp(startScale, endScale, pressCurve.Evaluate(progress));
 
             yield return null;
         }
@@ -373,10 +373,10 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
             // Unclamped, so curve values above 1 overshoot the rest scale, giving a spring.
-            slotTrans.localScale = Vector3.LerpUnclamped(startScale, endScale, unpressCurve.Evaluate(value));
+            slotTrans.localScale = Vector3.LerpUnclamped(startScale, endScale, unpressCurve.Evaluate(progress));
 
             yield return null;
         }
@@ -397,9 +397,9 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotTrans.localScale = Vector3.LerpUnclamped(startScale, endScale, unpressCurve.Evaluate(value));
+            slotTrans.localScale = Vector3.LerpUnclamped(startScale, endScale, unpressCurve.Evaluate(progress));
 
             yield return null;
         }
@@ -423,10 +423,10 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
             // Resets y and z to 0 and ends at the origin, so this assumes the slot rests at local
             // zero.
-            slotT.localPosition = new Vector3(offset * curve.Evaluate(value) * scaleFactor, 0, 0);
+            slotT.localPosition = new Vector3(offset * curve.Evaluate(progress) * scaleFactor, 0, 0);
 
             yield return null;
         }
@@ -448,8 +448,8 @@ public static class CardPresetAnimations
         const float startXPiv = 0.5f;
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
-            slotT.SetPivotX(startXPiv + offset * curve.Evaluate(value));
+            var progress = t / duration;
+            slotT.SetPivotX(startXPiv + offset * curve.Evaluate(progress));
 
             yield return null;
         }
@@ -470,9 +470,9 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotTrans.localScale = Vector3.Lerp(startScale, endScale, value);
+            slotTrans.localScale = Vector3.Lerp(startScale, endScale, progress);
 
             yield return null;
         }
@@ -490,10 +490,10 @@ public static class CardPresetAnimations
 
         for (float t = 0; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
             slotTrans.localScale = Vector3.LerpUnclamped(startScale, endScale,
-                MatchManager.instance.paths.cardSlotShowCurve.Evaluate(value));
+                MatchManager.instance.paths.cardSlotShowCurve.Evaluate(progress));
 
             yield return null;
         }
@@ -514,9 +514,9 @@ public static class CardPresetAnimations
 
         for (float t = 0f; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotT.localPosition = Vector3.Lerp(startPos, endPos, curve.Evaluate(value));
+            slotT.localPosition = Vector3.Lerp(startPos, endPos, curve.Evaluate(progress));
 
             yield return null;
             
@@ -543,9 +543,9 @@ public static class CardPresetAnimations
 
         for (var t = 0f; t < duration; t += Time.smoothDeltaTime)
         {
-            var value = t / duration;
+            var progress = t / duration;
 
-            slotT.localPosition = Vector3.LerpUnclamped(startPos, endPos, curve.Evaluate(value));
+            slotT.localPosition = Vector3.LerpUnclamped(startPos, endPos, curve.Evaluate(progress));
 
             yield return null;
             

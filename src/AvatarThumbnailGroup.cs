@@ -20,11 +20,11 @@ public class AvatarThumbnailGroup
 	/// </summary>
 	public void Cleanup()
 	{
-		foreach (KeyValuePair<string, Texture> item in _avatarModelThumbnailDictionary)
+		foreach (KeyValuePair<string, Texture> thumbnail in _avatarModelThumbnailDictionary)
 		{
-			if (item.Value != null)
+			if (thumbnail.Value != null)
 			{
-				Resources.UnloadAsset(item.Value);
+				Resources.UnloadAsset(thumbnail.Value);
 			}
 		}
 		_avatarModelThumbnailDictionary.Clear();

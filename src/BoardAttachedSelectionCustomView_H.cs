@@ -206,8 +206,8 @@ public class BoardAttachedSelectionCustomView_H : PlayerSelectionOverlayCustomVi
 		// The error popup is always placed at anchored position zero with the common width, and
 		// clicking the blocker closes it.
 		ModalPopupSetupData setupData = new ModalPopupSetupData(errorTitleLocID, null, new List<BottomButtonSetup> { new BottomButtonSetup(show: true, errorButtonTextLocID, close: true, errorAction) }, new AuxiliaryButtonSetup(show: false), ModalElementContainer.BlockerState.CLOSE, CommonPopupSettings.PopupWidth, Vector2.zero, ModalPopupSetupData.PositionMode.ANCHORED_POS);
-		SimpleMessageModalOption.SimpleMessageSetupData item = new SimpleMessageModalOption.SimpleMessageSetupData(errorBodyLocID, SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.LocId);
-		ManagerSingleton<RainierManager>.instance.genericModalPopup.SetupModalDrawer(setupData, new List<ModalDrawerOption.ModalOptionSetupData> { item });
+		SimpleMessageModalOption.SimpleMessageSetupData errorBody = new SimpleMessageModalOption.SimpleMessageSetupData(errorBodyLocID, SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.LocId);
+		ManagerSingleton<RainierManager>.instance.genericModalPopup.SetupModalDrawer(setupData, new List<ModalDrawerOption.ModalOptionSetupData> { errorBody });
 	}
 
 	public override void OnTimerExpired()

@@ -133,12 +133,12 @@ public class Card3DBadges : MonoBehaviour {
         // Positions follow the showing state before this call, so badges just shown are placed on
         // the next reorder.
         ReorderBadges();
-        foreach(Card3DBadge b in activeBadges) {
-            if (b) {
+        foreach(Card3DBadge badge in activeBadges) {
+            if (badge) {
                 if (show) {
-                    b.Show();
+                    badge.Show();
                 } else {
-                    b.Hide();
+                    badge.Hide();
                 }
             }
         }
@@ -149,10 +149,10 @@ public class Card3DBadges : MonoBehaviour {
         // Badges stack downward from zero in BadgeType order; hidden badges take no room. Heights
         // 1 and 1 place them at 0 and -1.
         float currHeight = 0;
-        foreach(Card3DBadge b in activeBadges) {
-            if(b && b.isShowing) {
-                b.SetPos(currHeight);
-                currHeight -= b.height;
+        foreach(Card3DBadge badge in activeBadges) {
+            if(badge && badge.isShowing) {
+                badge.SetPos(currHeight);
+                currHeight -= badge.height;
             }
         }
     }

@@ -53,12 +53,12 @@ public class Card3DHealthView : MonoBehaviour
 		healthText.text = data.health.ToString();
 		healthText.color = (data.isNormalHealth ? normalColor : buffedColor);
 		int energyCount = 0;
-		foreach (EnergyType current in data.energyTypes)
+		foreach (EnergyType energyType in data.energyTypes)
 		{
 			if (energyCount < typeIcons.Length)
 			{
 				typeIcons[energyCount].gameObject.SetActive(value: true);
-				typeIcons[energyCount].CreateSprite(ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(current), 100);
+				typeIcons[energyCount].CreateSprite(ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(energyType), 100);
 			}
 			// Counts every energy, not just drawn ones, so the plus-icon test below can see an
 			// overflow.

@@ -1971,8 +1971,7 @@ public class AvatarBaseController : MonoBehaviour
 		// The hat's third '_' part goes between the hair base and its '-' suffix. For example,
 		// hair "p_q_r-003" with hat "h_x_red" gives "p_q_r_red-003". Both the hair and hat names
 		// must have those parts, or the indexing throws.
-		string replaceHairID = splitHairID[0] + "_" + splitHatID[2] + "-" + splitHairID[1];
-		return replaceHairID;
+		return splitHairID[0] + "_" + splitHatID[2] + "-" + splitHairID[1];
 	}
 
 	public string GetHairIDForRemovedHat(string currentHair)
@@ -1985,8 +1984,7 @@ public class AvatarBaseController : MonoBehaviour
 		string[] splitHairID = currentHair.Split('_');
 		// Keeps the first three '_' parts only, which removes the hat colour added by
 		// GetHairIDForHat.
-		string replaceHairID = splitHairID[0] + "_" + splitHairID[1] + "_" + splitHairID[2];
-		return replaceHairID;
+		return splitHairID[0] + "_" + splitHairID[1] + "_" + splitHairID[2];
 	}
 
 	private bool CurrentlyWearingHat()

@@ -240,8 +240,7 @@ public class CardDrag : BaseCardDrag
 
     private Vector3 GetWorldPos(Vector2 touchPosScreen, float distance)
     {
-        Vector3 touchPosWorld = MonoSingleton<MatchManager>.instance.cam.cardCamera.ScreenToWorldPoint(new Vector3(touchPosScreen.x, touchPosScreen.y, distance));
-        return touchPosWorld;
+        return MonoSingleton<MatchManager>.instance.cam.cardCamera.ScreenToWorldPoint(new Vector3(touchPosScreen.x, touchPosScreen.y, distance));
     }
 
     /// <summary>

@@ -526,8 +526,7 @@ public class CardFiltersData
             finalStringBuilder.Append(textSearchResult);
         }
 
-        string queryResult = finalStringBuilder.ToString();
-        return queryResult;
+        return finalStringBuilder.ToString();
     }
 
     //Builds a stringified version of the accent designator dictionary in strings.json alongside the stringified user input.
@@ -543,8 +542,7 @@ public class CardFiltersData
         string substitutionLanguage = LocalizationManager.Instance.GetSubstitutionLanguage("cards").ToUpper();
         textSearchQueryBuilder.Clear();
         textSearchQueryBuilder.Append(string.Format(textSearchFormattedQuery, substitutionLanguage, EscapeLikeValue(searchText)));
-        string textSearchQuery = textSearchQueryBuilder.ToString();
-        return textSearchQuery;
+        return textSearchQueryBuilder.ToString();
     }
 
     //Take thed raw user text input and turn ' signs or % symbols into something 

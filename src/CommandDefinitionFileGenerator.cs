@@ -148,7 +148,6 @@ public static class CommandDefinitionFileGenerator
             return $"typeof({parameterInfo.ParameterType})";
         }
 
-        var declaration = ConstraintsConstructorFormat[parameterInfo.ParameterType].Invoke(parameterInfo);
-        return declaration;
+        return ConstraintsConstructorFormat[parameterInfo.ParameterType].Invoke(parameterInfo);
     }
 }

@@ -258,8 +258,7 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
     public static async Task<T> GetDataFromConfigAsync<T>(string documentName, string key, string version) where T : class
     {
         var configLoader = ManagerSingleton<ConfigManager>.instance.GetConfigLoader(ConfigUtils.GetDocumentID(documentName, version));
-        var t = await configLoader.GetValueAsync<T>(documentName, version, key, null);
-        return t;
+        return await configLoader.GetValueAsync<T>(documentName, version, key, null);
     }
 
     /// <summary>
@@ -274,8 +273,7 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
     public static async Task<T> GetDataFromConfigAsync<T>(string id, string key, Action<ErrorResponse> onError) where T : class
     {
         var configLoader = ManagerSingleton<ConfigManager>.instance.GetConfigLoader(id);
-        var t = await configLoader.GetValueAsync<T>(id, key, onError);
-        return t;
+        return await configLoader.GetValueAsync<T>(id, key, onError);
     }
 
     /// <summary>
@@ -341,9 +339,7 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
         }
 
         var configLoader = configInstance.GetConfigLoader(id);
-        var d = await configLoader.GetDocumentAsync(id, onError);
-
-        return d;
+        return await configLoader.GetDocumentAsync(id, onError);
     }
 
     public static async Task<T> GetValueAsync<T>(string id, string keyName, Action<ErrorResponse> onError) where T : class
@@ -355,9 +351,7 @@ public class ConfigManager : ManagerSingleton<ConfigManager>
         }
 
         var configLoader = configInstance.GetConfigLoader(id);
-        var d = await configLoader.GetValueAsync<T>(id, keyName, onError);
-
-        return d;
+        return await configLoader.GetValueAsync<T>(id, keyName, onError);
     }
 
     /// <summary>

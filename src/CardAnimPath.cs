@@ -163,10 +163,10 @@ public class CardAnimPath : CardTransformAnimation
             // gives (1,1,1).
             case WaypointChangeMode.MOVER_OFFSET_MULTIPLIER:
                 Vector3 result;
-                IEndpointScaleOffsetProvider iProvider = dataProvidingMover as IEndpointScaleOffsetProvider;
-                if (iProvider != null)
+                IEndpointScaleOffsetProvider scaleProvider = dataProvidingMover as IEndpointScaleOffsetProvider;
+                if (scaleProvider != null)
                 {
-                    result = iProvider.GetCardScaleOffset(cardPos);
+                    result = scaleProvider.GetCardScaleOffset(cardPos);
                 }
                 else
                 {
@@ -244,11 +244,11 @@ public class CardAnimPath : CardTransformAnimation
             // Per-axis product; for example a provided (4,2,0) with offset (1,0.5,1) gives
             // (4,1,0).
             case WaypointChangeMode.MOVER_OFFSET_MULTIPLIER:
-                IEndpointPositionOffsetProvider iProvider2;
+                IEndpointPositionOffsetProvider positionProvider;
                 Vector3 result;
-                if ((iProvider2 = dataProvidingMover as IEndpointPositionOffsetProvider) != null)
+                if ((positionProvider = dataProvidingMover as IEndpointPositionOffsetProvider) != null)
                 {
-                    result = iProvider2.GetCardPositionOffset(cardPos);
+                    result = positionProvider.GetCardPositionOffset(cardPos);
                 }
                 else
                 {

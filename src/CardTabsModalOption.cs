@@ -58,8 +58,8 @@ public class CardTabsModalOption : ModalDrawerOption
             }
             // The tab arrows call ShowTab with an index into data.tabs, so the titles must stay in
             // the same order as the tabs.
-            var setupData2 = new TabArrowsModalOption.TabArrowsSetupData(tabTitles, ShowTab);
-            tabs.Setup(parentDrawer, setupData2);
+            var arrowsSetupData = new TabArrowsModalOption.TabArrowsSetupData(tabTitles, ShowTab);
+            tabs.Setup(parentDrawer, arrowsSetupData);
         }
     }
 

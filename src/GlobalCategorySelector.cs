@@ -31,16 +31,16 @@ public class GlobalCategorySelector : BasicCategorySelector
     public void RefreshCategoryCounts(IEnumerable<ArchetypeDBCards> deckData)
     {
         int[] counts = new int[4];
-        int num = 0;
+        int totalQuantity = 0;
         foreach (var item in deckData) {
             foreach (var card in item.Cards) {
-                int num2 = item.DeckQuantityForCard(card);
-                counts[(int)card.GetCardCategory()] += num2;
-                num += num2;
+                int quantity = item.DeckQuantityForCard(card);
+                counts[(int)card.GetCardCategory()] += quantity;
+                totalQuantity += quantity;
             }
         }
 
-        counts[3] = num;
+        counts[3] = totalQuantity;
         SetCountsForCategories(counts);
     }
 }

@@ -40,7 +40,7 @@ public class GlobalCategorySelector : BasicCategorySelector
             }
         }
 
-        counts[3] = totalQuantity;
+        counts[(int)Category.All] = totalQuantity;
         SetCountsForCategories(counts);
     }
 }

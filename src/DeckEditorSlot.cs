@@ -114,31 +114,31 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
                 return;
         }
 
-        ScrollerData currentIndexer = null;
+        ScrollerData currentRow = null;
 
         foreach (ArchetypeDBCards cardStack in cardStacks)
         {
-            if (currentIndexer == null)
+            if (currentRow == null)
             {
-                currentIndexer = new ScrollerData()
+                currentRow = new ScrollerData()
                 {
                     cardStackData = new List<ArchetypeDBCards>(),
                     cellSize = cellViewHeight
                 };
             }
-            currentIndexer.cardStackData.Add(cardStack);
+            currentRow.cardStackData.Add(cardStack);
             // Cards are packed into rows of exactly numColumns. For example, 10 cards with 4
             // columns give rows of 4, 4 and 2, and the short last row is added after the loop.
-            if (currentIndexer.cardStackData.Count == numColumns)
+            if (currentRow.cardStackData.Count == numColumns)
             {
-                data.Add(currentIndexer);
-                currentIndexer = null;
+                data.Add(currentRow);
+                currentRow = null;
             }
         }
 
-        if (currentIndexer != null)
+        if (currentRow != null)
         {
-            data.Add(currentIndexer);
+            data.Add(currentRow);
         }
 
         myScroller.ReloadData();
@@ -182,11 +182,11 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
 
         foreach (var cell in cellViews)
         {
-            foreach (var card in cell.GetComponentsInChildren<Animator>())
+            foreach (var cardAnimator in cell.GetComponentsInChildren<Animator>())
             {
-                if (card)
+                if (cardAnimator)
                 {
-                    card.SetBool(cardReveal, false);
+                    cardAnimator.SetBool(cardReveal, false);
                 }
             }
         }
@@ -195,16 +195,16 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
         // earlier in the sequence do not stay visible while the others wait.
         foreach (var cell in cellViews)
         {
-            foreach (var card in cell.GetComponentsInChildren<Animator>())
+            foreach (var cardAnimator in cell.GetComponentsInChildren<Animator>())
             {
                 // The delay comes before each card is shown, so every animator waits one step
                 // (0.01s), and the total reveal time grows with the number of visible cards.
                 yield return cardRevealDelay;
                 // A cell can be recycled or destroyed during the yield, so the animator is checked
                 // again after each wait.
-                if (card)
+                if (cardAnimator)
                 {
-                    card.SetBool(cardReveal, true);
+                    cardAnimator.SetBool(cardReveal, true);
                 }
             }
         }
@@ -267,10 +267,10 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
     private CardStubParts GetCardButton(string id) {
         // Only active (visible) cell views are searched, so this can return null when the card is
         // not in view after the jump, and the callback must handle null.
-        var cell = myScroller.ActiveCellViews;
-        for (int i = 0; i < cell.Count; i++)
+        var activeCellViews = myScroller.ActiveCellViews;
+        for (int i = 0; i < activeCellViews.Count; i++)
         {
-            if (cell.data[i] is CardThumbnailCellView cardCell)
+            if (activeCellViews.data[i] is CardThumbnailCellView cardCell)
             {
                 foreach (var image in cardCell.images)
                 {
@@ -903,9 +903,8 @@ public class ExpandableFilterSettingGroup : FilterSettingGroup
     public void SetPivotToKeepContentInViewport()
     {
         myRect.GetWorldCorners(worldCorners);
-        // Corner index 1 of GetWorldCorners is the top-left corner, even though the variable name
-        // says bottom-left.
-        Vector2 bottomLeftNormalizedPos = helper.NormalizedViewportPos(worldCorners[1]);
+        // Corner index 1 of GetWorldCorners is the top-left corner.
+        Vector2 topLeftNormalizedPos = helper.NormalizedViewportPos(worldCorners[1]);
 
         const float MIN_PROXIMITY_TO_START_MOVING = .3f;
         const float MAX_PROXIMITY_TO_START_MOVING = .8f;
@@ -917,7 +916,7 @@ public class ExpandableFilterSettingGroup : FilterSettingGroup
         // The vertical pivot follows the element's position in the viewport. Below 0.3 it sits at
         // the element's bottom, above 0.8 at its top, and in between it is blended, so the visible
         // part stays in place while the size changes.
-        helper.SetContentPivot(new Vector2(0.5f, Mathf.Lerp(bottom, top, Mathf.InverseLerp(MIN_PROXIMITY_TO_START_MOVING, MAX_PROXIMITY_TO_START_MOVING, bottomLeftNormalizedPos.y))));
+        helper.SetContentPivot(new Vector2(0.5f, Mathf.Lerp(bottom, top, Mathf.InverseLerp(MIN_PROXIMITY_TO_START_MOVING, MAX_PROXIMITY_TO_START_MOVING, topLeftNormalizedPos.y))));
     }
 
     /// <summary>
@@ -934,8 +933,8 @@ public class ExpandableFilterSettingGroup : FilterSettingGroup
         helper = scrHelper;
     }
 
-    public void SetNumDefaultOptions(int num)
+    public void SetNumDefaultOptions(int numShownByDefault)
     {
-        NumItemsShownByDefault = num;
+        NumItemsShownByDefault = numShownByDefault;
     }
 }

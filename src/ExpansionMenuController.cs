@@ -15,12 +15,12 @@ public class ExpansionMenuController : MonoBehaviour {
     /// animator's flag. With neither assigned, the menu always closes.
     /// </summary>
     public void ToggleExpansion() {
-        var open = false;
+        var shouldOpen = false;
         if (anim != null)
-            open = !anim.GetBool(OpenStr);
+            shouldOpen = !anim.GetBool(OpenStr);
         if (drawer != null)
-            open = drawer.isHidden;
-        Toggle(open);
+            shouldOpen = drawer.isHidden;
+        Toggle(shouldOpen);
     }
     
     public void Toggle(bool shouldOpen) {

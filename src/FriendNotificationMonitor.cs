@@ -244,7 +244,7 @@ public class FriendNotificationMonitor : MonoBehaviour
     /// <summary>
     /// Sets the flag right away instead of waiting for the next poll.
     /// </summary>
-    private void OnDirectMatchInvitation(DirectMatchInvitation obj)
+    private void OnDirectMatchInvitation(DirectMatchInvitation invitation)
     {
         friendNotificationStatus = friendNotificationStatus | FriendNotificationStatus.DirectMatchRequest;
     }

@@ -244,7 +244,7 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
         // Maps a card index to its row in the scroller with ceil(index / numColumns) - 1, so index
         // is taken as 1-based: with 4 columns, index 1..4 gives row 0 and index 5 gives row 1. An
         // index of 0 gives -1.
-        int dataId =  Mathf.CeilToInt((float) index / (float)numColumns) - 1;
+        int dataId =  Mathf.CeilToInt((float) index / numColumns) - 1;
         //scroll to appropriate index of card then call getCardAction
         myScroller.JumpToDataIndex(dataId, scrollerOffset: Single.Epsilon, 
         cellOffset: Single.Epsilon, useSpacing: false, tweenType: EnhancedScroller.TweenType.linear, tweenTime: 0.25f, 

@@ -38,28 +38,28 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
     /// </summary>
     public static IEnumerable<string> CompileValidOptions( List<SelectionGroup> groupedOptions )
     {
-        HashSet<string> toReturn = new HashSet<string>();
+        HashSet<string> validEntityIds = new HashSet<string>();
         foreach (var selectionGroup in groupedOptions)
         {
             foreach (var option in selectionGroup.validOptions)
             {
-                toReturn.Add(option.entityID);
+                validEntityIds.Add(option.entityID);
             }
         }
-        return toReturn;
+        return validEntityIds;
     }
 
     public static IEnumerable<CardAddress> CompileValidSelectionEntityAddresses( List<SelectionGroup> groups )
     {
-        HashSet<CardAddress> toReturn = new HashSet<CardAddress>();
+        HashSet<CardAddress> validAddresses = new HashSet<CardAddress>();
         foreach (var selectionGroup in groups)
         {
             foreach (var option in selectionGroup.validOptions)
             {
-                toReturn.Add(option.cardAddress);
+                validAddresses.Add(option.cardAddress);
             }
         }
-        return toReturn.ToList();
+        return validAddresses.ToList();
     }
 
     protected override void StoreCastedSelection(PlayerSelection playerSelection)
@@ -109,9 +109,9 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
             // flag and does not submit, so the player has to finish choosing.
             if (forceSelection_FTUE)
             {
-                var button = new Button.ButtonClickedEvent();
-                button.AddListener(ResetAlreadySubmittedFlag);
-                this.customViewProvider.ShowSubmissionError("global_warning", "still_have_selections", "global_cancel", button);
+                var warningButtonClicked = new Button.ButtonClickedEvent();
+                warningButtonClicked.AddListener(ResetAlreadySubmittedFlag);
+                this.customViewProvider.ShowSubmissionError("global_warning", "still_have_selections", "global_cancel", warningButtonClicked);
             }
             else
             {
@@ -340,7 +340,7 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
             return !allGroups.Any(group =>
             {
                 // Is this option already in any group somewhere?
-                return group.selectedOptions.Exists(ca => ca.entityID == option.entityID);
+                return group.selectedOptions.Exists(selectedAddress => selectedAddress.entityID == option.entityID);
             });
         }).ToList();
     }
@@ -388,10 +388,10 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
     /// Fills the first group that already has picks, so the player's partial choice is kept. If no
     /// group has picks, it uses group 0.
     /// </summary>
-    private SelectionGroup GetExclusiveGroupToAutoFill(List<SelectionGroup> entitySelectionSelectionGroups)
+    private SelectionGroup GetExclusiveGroupToAutoFill(List<SelectionGroup> selectionGroups)
     {
         // If there is a group with actual selections, we should fill THAT group
-        foreach (var group in entitySelectionSelectionGroups)
+        foreach (var group in selectionGroups)
         {
             if (group.selectedOptions.Any())
             {
@@ -400,7 +400,7 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
         }
         
         // else fills the first group
-        return entitySelectionSelectionGroups[0];
+        return selectionGroups[0];
     }
 
     private void AddLeftMostValidOptionsToGroupUntilSatisfied(List<EntityOption> remainingOptions, SelectionGroup groupToFill)

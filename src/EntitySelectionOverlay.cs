@@ -354,8 +354,7 @@ public class EntitySelectionOverlay : PlayerSelectionOverlay
         EntitySelectionSettings entitySettings = (EntitySelectionSettings)entitySelection.variableSelectionSettings;
         int numSelectionGroups = entitySelection.selectionGroups.Count;
         // if we have exclusively one selection group OR we have multiple options, but exclusivity mode
-        bool optionMode = entitySettings.exclusiveGroupings;
-        if (numSelectionGroups == 1 || optionMode)
+        if (numSelectionGroups == 1 || entitySettings.exclusiveGroupings)
         {
             // fill up the last group (or group we defaulted to)
             SelectionGroup groupToFill = GetExclusiveGroupToAutoFill(entitySelection.selectionGroups);

@@ -280,7 +280,7 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
         this.HideLoading();
     }
 
-    private void HandleFriendUpdate(IFriendService obj) => this.RefreshFriendsStatus();
+    private void HandleFriendUpdate(IFriendService friendService) => this.RefreshFriendsStatus();
 
     private void RefreshFriendsStatus()
     {
@@ -542,10 +542,10 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
     /// Matchmaking callbacks may arrive off the Unity main thread, and the rebuild touches scene
     /// objects, so it is queued onto the main thread.
     /// </summary>
-    private void OnDirectMatchInvitation(Platform.Sdk.Models.Matchmaking.DirectMatchInvitation obj) =>
+    private void OnDirectMatchInvitation(Platform.Sdk.Models.Matchmaking.DirectMatchInvitation invitation) =>
         UnityMainThreadDispatcher.Instance().Enqueue(RefreshFriendsStatus);
 
-    private void OnDirectMatchCancellation(Platform.Sdk.Models.Matchmaking.CancellationToken obj) =>
+    private void OnDirectMatchCancellation(Platform.Sdk.Models.Matchmaking.CancellationToken cancellation) =>
         UnityMainThreadDispatcher.Instance().Enqueue(RefreshFriendsStatus);
 
     public void OpenAddFriendOverlay()
@@ -919,13 +919,13 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
         this.matchmakingOverlay.OpenMatchmakingOverlay(ctx);
     }
 
-    private async Task CancelIfFriendOfflineAsync(string id, CancellationToken ctx)
+    private async Task CancelIfFriendOfflineAsync(string id, CancellationToken cancellationToken)
     {
         bool isFriendOnline = true;
 
         // Polls every 5000 ms. The first status check happens only after one full delay, so an
         // offline friend is noticed 5 to 10 seconds late.
-        while (!ctx.IsCancellationRequested)
+        while (!cancellationToken.IsCancellationRequested)
         {
             if (!isFriendOnline)
             {
@@ -935,7 +935,7 @@ public class FriendsHUBScreenController : HUBScreenController, IEnhancedScroller
                 break;
             }
 
-            await Task.Delay(OPPONENT_ONLINE_STATUS_DELAY_MS, ctx);
+            await Task.Delay(OPPONENT_ONLINE_STATUS_DELAY_MS, cancellationToken);
 
             // A failed status lookup is ignored, and the loop waits for the next check, because of
             // HandleFriendOnlineStatusError.

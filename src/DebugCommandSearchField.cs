@@ -78,8 +78,7 @@ public class DebugCommandSearchField : DebugTextField
     private IEnumerable<DebugLayoverUiElementSetup> GetFirstPassSearchResults(string firstSearchString)
     {
         var allUiElements = Debugger.AllDirectoriesAndContent_DepthFirst();
-        var results = RefineSearchWithTerm(firstSearchString, allUiElements);
-        return results;
+        return RefineSearchWithTerm(firstSearchString, allUiElements);
     }
 
     private static IEnumerable<DebugLayoverUiElementSetup> RefineSearchWithTerm(string searchString, 

@@ -736,8 +736,7 @@ public class DeckController : CardSetOwner, IShuffleable, IRequiresInsertPrepara
 
     private bool AreAllCardsAlreadyRemoved(List<KeyValuePair<int, string>> removalIndexes)
     {
-        bool allAreRemoved = removalIndexes.All((KeyValuePair<int, string> cardIndexI) => { return IsCardInPublicRegistryAndNotOwnedBy< DeckController>(cardIndexI.Value); } );
-        return allAreRemoved;
+        return removalIndexes.All((KeyValuePair<int, string> cardIndexI) => { return IsCardInPublicRegistryAndNotOwnedBy< DeckController>(cardIndexI.Value); } );
     }
 
 #region Press/Unpress Deck Visuals

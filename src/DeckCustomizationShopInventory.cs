@@ -26,8 +26,7 @@ public class DeckCustomizationShopInventory
    public string GetReport()
    {
       // The report is the whole inventory serialized to JSON.
-      var serializedObj = JsonConvert.SerializeObject(this);
-      return serializedObj;
+      return JsonConvert.SerializeObject(this);
    }
 
    /// <summary>

@@ -194,8 +194,7 @@ public class DragSelectionScrollRect : ScrollRect {
 		// Matches the scaler's width/height blend: 2160 px wide against a 1080 reference with
 		// match 0 gives a factor of 2.
 		float scaleFactor = Mathf.Lerp(scaleW, scaleH, cScaler.matchWidthOrHeight);
-		float newVec = vec / scaleFactor;
-		return newVec;
+		return vec / scaleFactor;
 	}
 
 	private Vector2 UnscaleEventDelta(Vector2 vec) {
@@ -204,8 +203,7 @@ public class DragSelectionScrollRect : ScrollRect {
 		float scaleW = res.x / refRes.x;
 		float scaleH = res.y / refRes.y;
 		float scaleFactor = Mathf.Lerp(scaleW, scaleH, cScaler.matchWidthOrHeight);
-		Vector2 newVec = vec / scaleFactor;
-		return newVec;
+		return vec / scaleFactor;
 	}
 	#endregion
 }

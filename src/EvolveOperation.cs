@@ -379,8 +379,7 @@ public class EvolveOperation : MatchOperation
 
         foreach (Card3D attachments in childrenOfRemovedCard)
         {
-            bool cardWasRemoved = removedCardIDs.Contains(attachments.entityID);
-            if (cardWasRemoved)
+            if (removedCardIDs.Contains(attachments.entityID))
             {
                 cardsToRemove.Add(attachments);
             }

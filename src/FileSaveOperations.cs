@@ -12,8 +12,7 @@ public static class FileSaveOperations {
 
         BinaryFormatter formatter = new BinaryFormatter();
         using (FileStream fs = new FileStream(loadPath, FileMode.Open)) {
-            var save = (T)formatter.Deserialize(fs);
-            return save;
+            return (T)formatter.Deserialize(fs);
         }
     }
 

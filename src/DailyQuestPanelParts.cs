@@ -457,7 +457,7 @@ public class DailyQuestPanelParts : MonoBehaviour, IOverlayBlurProvider
 
         // With a goal total of zero this gives NaN or infinity; infinity is clamped to 1 and
         // counts as complete, NaN does not. Tracked 7 of goal 5 clamps to 1.
-        questProgressAmount = ((float)trackedAmountTotal / (float)goalAmountTotal);
+        questProgressAmount = ((float)trackedAmountTotal / goalAmountTotal);
         if ((questProgressAmount > 1.0f))
             questProgressAmount = 1.0f;
 

@@ -64,7 +64,7 @@ public class DailyQuestsController : MonoBehaviour
     {
         // The earliest allowed refresh is the last refresh plus 2^retries seconds. With retries 3
         // that is 8 seconds later, so repeated refreshes back off.
-        var timeSinceLastRefresh = _lastRefreshTime + TimeSpan.FromSeconds(Mathf.Pow(2, (float)_retries));
+        var timeSinceLastRefresh = _lastRefreshTime + TimeSpan.FromSeconds(Mathf.Pow(2, _retries));
         updateTime = updateTime > timeSinceLastRefresh ? updateTime : timeSinceLastRefresh;
         
         var waitOneSecond = new WaitForSeconds(1f);

@@ -242,7 +242,7 @@ public class DeckController : CardSetOwner, IShuffleable, IRequiresInsertPrepara
         {
             //spawn effect
             CardParticleGraphicLoader loader = ManagerSingleton<FXManager>.instance.SpawnDeckEffect();
-            loader.StartLoad((int)playerID == (int) PlayerID.PLAYER ?  NetworkMatchController.playerCardBackName :  NetworkMatchController.opponentCardBackName, null, null, true);
+            loader.StartLoad(playerID == PlayerID.PLAYER ?  NetworkMatchController.playerCardBackName :  NetworkMatchController.opponentCardBackName, null, null, true);
             loader.transform.SetParent(transform);
             loader.transform.localPosition = Vector3.zero;
 
@@ -264,7 +264,7 @@ public class DeckController : CardSetOwner, IShuffleable, IRequiresInsertPrepara
         {
             //spawn effect
             CardParticleGraphicLoader loader = ManagerSingleton<FXManager>.instance.SpawnDeckEffect();
-            loader.StartLoad((int)playerID == (int) PlayerID.PLAYER ?  NetworkMatchController.playerCardBackName :  NetworkMatchController.opponentCardBackName, null, null, true);
+            loader.StartLoad(playerID == PlayerID.PLAYER ?  NetworkMatchController.playerCardBackName :  NetworkMatchController.opponentCardBackName, null, null, true);
             loader.transform.SetParent(transform);
             loader.transform.localPosition = Vector3.zero;
             if (shuffleEffect != null) { shuffleEffect.SetActive(true); } //actives and 'deactives' this game obj (so the particle effect activates)

@@ -54,7 +54,7 @@ public class EditorResolutionController : IResolutionController {
 
     bool IsLandscapeAspectRatio() {
         const float landscapeDivisor = 1f;
-        var aspectRatio = (float) _screen.width / (float) _screen.height;
+        var aspectRatio = (float) _screen.width / _screen.height;
         return aspectRatio >= landscapeDivisor;
     }
 

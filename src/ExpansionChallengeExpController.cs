@@ -103,7 +103,7 @@ public class ExpansionChallengeExpController : MonoBehaviour
         int expInThisRank = newAmount % serverData.expPerRank;
         expText!.SetTextByIDFormat(expText.startResourceId, expInThisRank, serverData.expPerRank);
             
-        float progress = (float)expInThisRank / (float)serverData.expPerRank;
+        float progress = (float)expInThisRank / serverData.expPerRank;
 
         // The bar is never shorter than minProgressBarMaxX; progress fills only the rest of the
         // width.

@@ -35,7 +35,7 @@ public class DeckImportDataManager: MonoSingleton<DeckImportDataManager> {
     }
 
     private static async Task<bool> FetchDeckImportDataFromConfigService() {
-        IParamCommand<ErrorResponse> command = (IParamCommand<ErrorResponse>) new JoinCommandName<ErrorResponse>(new []{ (ICommand) new JoinCompleteLocal(), (ICommand) new ParamCommand<ErrorResponse>((ParamCommandDelegate<ErrorResponse, ErrorResponse>) fcFail) });
+        IParamCommand<ErrorResponse> command = new JoinCommandName<ErrorResponse>(new []{ (ICommand) new JoinCompleteLocal(), (ICommand) new ParamCommand<ErrorResponse>((ParamCommandDelegate<ErrorResponse, ErrorResponse>) fcFail) });
         ConfigDocument configDocument = await ConfigManager.Instance.RequestConfigAsync("deck_import_data", "us");
         bool result;
         if (configDocument == null) {

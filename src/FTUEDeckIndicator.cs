@@ -18,7 +18,7 @@ public class FTUEDeckIndicator : RainierScreenIndicator
         this.SetYieldFocus(this.element == DeckScreenButtonController.DeckScreenElement.Deck || this.element == DeckScreenButtonController.DeckScreenElement.MakeActive);
         // Making a deck active moves to the play screen, so the step waits for that screen.
         if (this.element == DeckScreenButtonController.DeckScreenElement.MakeActive)
-            this.SetWaitForScreen((HUBScreenController) ManagerSingleton<RainierManager>.instance._mainMenuController.playScreenController);
+            this.SetWaitForScreen(ManagerSingleton<RainierManager>.instance._mainMenuController.playScreenController);
         return (int) this.element;
     }
 }

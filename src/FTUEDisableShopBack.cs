@@ -40,7 +40,7 @@ public class FTUEDisableShopBack : RainierStateMachineBehaviour
     {
         // Does nothing when the manager, menu controller or social button controller is missing,
         // using Unity's destroyed-object check.
-        if (!((Object) ManagerSingleton<RainierManager>.instance != (Object) null) || !((Object) ManagerSingleton<RainierManager>.instance._mainMenuController != (Object) null) || !((Object) ManagerSingleton<RainierManager>.instance._mainMenuController.socialScreenbuttonController != (Object) null))
+        if (!(ManagerSingleton<RainierManager>.instance != null) || !(ManagerSingleton<RainierManager>.instance._mainMenuController != null) || !(ManagerSingleton<RainierManager>.instance._mainMenuController.socialScreenbuttonController != null))
             return;
         if (this.navState == FTUEDisableShopBack.NavState.DisableNavExceptHome)
             ManagerSingleton<RainierManager>.instance._mainMenuController.socialScreenbuttonController.OnlyAllowHome();

@@ -24,11 +24,11 @@ public class Getter : MonoBehaviour
 		//Find object with the right name
 		Component comp = null;
 		// When names repeat, the first match in hierarchy order wins.
-		foreach (Component obj in components)
+		foreach (Component candidate in components)
 		{
-			if (obj.name == name)
+			if (candidate.name == name)
 			{
-				comp = obj;
+				comp = candidate;
 				break;
 			}
 		}
@@ -63,11 +63,11 @@ public class Getter : MonoBehaviour
         // Includes the transform itself and inactive descendants; the first name match is
         // returned.
         Transform[] transforms = transform.GetComponentsInChildren<Transform>(true);
-        foreach (Transform obj in transforms)
+        foreach (Transform child in transforms)
         {
-            if (obj.name == name)
+            if (child.name == name)
             {
-                return obj;
+                return child;
             }
         }
         return null;
@@ -78,11 +78,11 @@ public class Getter : MonoBehaviour
 		// Collects every match, including the transform itself; an empty array means none.
 		Transform[] transforms = transform.GetComponentsInChildren<Transform>(true);
 		List<Transform> children = new List<Transform>();
-		foreach (Transform obj in transforms)
+		foreach (Transform child in transforms)
 		{
-			if (obj.name == name)
+			if (child.name == name)
 			{
-				children.Add(obj);
+				children.Add(child);
 			}
 		}
 		return children.ToArray();
@@ -97,11 +97,11 @@ public class Getter : MonoBehaviour
     public static T FindComponent<T>(string name = "")
     {
         // GameObject.Find only sees active objects. If nothing is found, the result is default(T).
-        GameObject outlineHolder = GameObject.Find(name);
+        GameObject namedObject = GameObject.Find(name);
 		T t = default(T);
-		if (outlineHolder != null)
+		if (namedObject != null)
 		{
-			t = outlineHolder.GetComponent<T>();
+			t = namedObject.GetComponent<T>();
 		}
         return t;
     }
@@ -121,11 +121,11 @@ public class Getter : MonoBehaviour
 	/// Attach an object t onto a transform, dont change the object's transform values afterwards
 	/// </summary>
 	/// <param name="t">Transform the object will parented to</param>
-	/// <param name="obj">Object to instatiate</param>
+	/// <param name="original">Object to instatiate</param>
 	/// <returns></returns>
-	public static GameObject InstantiateChild(GameObject obj, Transform t)
+	public static GameObject InstantiateChild(GameObject original, Transform t)
 	{
-		GameObject clone = (GameObject) Instantiate(obj, t);
+		GameObject clone = (GameObject) Instantiate(original, t);
 		// Position and scale are reset locally; rotation is kept as instantiated.
 		clone.transform.localPosition = Vector3.zero;
 		clone.transform.localScale = Vector3.one;

@@ -119,7 +119,7 @@ public abstract class DebugLayoverUiGroup : MonoBehaviour
 
     private void ForceRebuildGroupLayout(Transform parentOverride = null)
     {
-        Component parentComp = parentOverride ? (Component) parentOverride : contentParent;
+        Component parentComp = parentOverride ? parentOverride : contentParent;
         
         var layoutGroup = parentComp.GetComponent<LayoutGroup>();
 

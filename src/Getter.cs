@@ -125,7 +125,7 @@ public class Getter : MonoBehaviour
 	/// <returns></returns>
 	public static GameObject InstantiateChild(GameObject original, Transform t)
 	{
-		GameObject clone = (GameObject) Instantiate(original, t);
+		GameObject clone = Instantiate(original, t);
 		// Position and scale are reset locally; rotation is kept as instantiated.
 		clone.transform.localPosition = Vector3.zero;
 		clone.transform.localScale = Vector3.one;

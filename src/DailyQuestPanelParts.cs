@@ -160,12 +160,12 @@ public class DailyQuestPanelParts : MonoBehaviour, IOverlayBlurProvider
 
             if (!String.IsNullOrEmpty(condition.conditionMetadata))
             {
-                int val = 0;
-                int.TryParse(condition.conditionMetadata, out val);
+                int metadataAmount = 0;
+                int.TryParse(condition.conditionMetadata, out metadataAmount);
 
-                if (val > 0)
+                if (metadataAmount > 0)
                 {
-                    questParameters.Add(val);
+                    questParameters.Add(metadataAmount);
                 }
             }
 

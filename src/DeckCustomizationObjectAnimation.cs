@@ -229,38 +229,38 @@ public class DeckCustomizationObjectAnimation : MonoBehaviour
    /// Moves, turns and scales the object over slideObjsDuration, then snaps to the exact end values
    /// so a frame step never leaves it short.
    /// </summary>
-   IEnumerator SelectedAnim(Transform obj, Vector3 endPos, Vector3 endRot, Vector3 endScale)
+   IEnumerator SelectedAnim(Transform item, Vector3 endPos, Vector3 endRot, Vector3 endScale)
    {
-      var startPos = obj.localPosition;
-      var startScale = obj.localScale;
+      var startPos = item.localPosition;
+      var startScale = item.localScale;
 
       // Rotation is blended as quaternions so the turn takes the shortest path between the two
       // angles.
-      var newStartRot = obj.localRotation;
+      var newStartRot = item.localRotation;
       var newEndRot = Quaternion.Euler(endRot);
 
       for (var f = 0f; f < slideObjsDuration; f += Time.smoothDeltaTime)
       {
-         obj.localPosition = Vector3.Lerp(startPos, endPos, f / slideObjsDuration);
-         obj.localRotation = Quaternion.Slerp(newStartRot, newEndRot, f / slideObjsDuration);
-         obj.localScale = Vector3.Lerp(startScale, endScale, f / slideObjsDuration);
+         item.localPosition = Vector3.Lerp(startPos, endPos, f / slideObjsDuration);
+         item.localRotation = Quaternion.Slerp(newStartRot, newEndRot, f / slideObjsDuration);
+         item.localScale = Vector3.Lerp(startScale, endScale, f / slideObjsDuration);
          yield return new WaitForEndOfFrame();
       }
 
-      obj.localPosition = endPos;
-      obj.localEulerAngles = endRot;
-      obj.localScale = endScale;
+      item.localPosition = endPos;
+      item.localEulerAngles = endRot;
+      item.localScale = endScale;
    }
 
    /// <summary>
    /// Shrinks the object to nothing, waits, then places it at its end pose at full size in one
    /// step, so it reappears already in place.
    /// </summary>
-   IEnumerator NotSelectedAnim(Transform obj, Vector3 endPos, Vector3 endRot, Vector3 endScale)
+   IEnumerator NotSelectedAnim(Transform item, Vector3 endPos, Vector3 endRot, Vector3 endScale)
    {
       var durationShort = slideObjsDuration * .25f;
 
-      var startScale = obj.localScale;
+      var startScale = item.localScale;
       var tempEndScale = Vector3.zero;
 
       // scale down first
@@ -268,38 +268,38 @@ public class DeckCustomizationObjectAnimation : MonoBehaviour
       {
          // The fraction can exceed 1 after a quarter of the duration; Vector3.Lerp clamps it, so
          // the scale holds at zero.
-         obj.localScale = Vector3.Lerp(startScale, tempEndScale, f / durationShort);
+         item.localScale = Vector3.Lerp(startScale, tempEndScale, f / durationShort);
          yield return new WaitForEndOfFrame();
       }
 
       // wait for others to move
       yield return new WaitForSeconds(slideObjsDuration - durationShort);
 
-      obj.localPosition = endPos;
-      obj.localEulerAngles = endRot;
-      obj.localScale = endScale;
+      item.localPosition = endPos;
+      item.localEulerAngles = endRot;
+      item.localScale = endScale;
    }
 
    /// <summary>
    /// Snaps the object to its grouped pose at zero scale, waits three quarters of menuOpenDuration,
    /// then grows it over the last quarter.
    /// </summary>
-   IEnumerator ReturnItemToDefaultAnim(Transform obj, Vector3 endPos, Vector3 endRot, Vector3 endScale)
+   IEnumerator ReturnItemToDefaultAnim(Transform item, Vector3 endPos, Vector3 endRot, Vector3 endScale)
    {
-      obj.localPosition = endPos;
-      obj.localEulerAngles = endRot;
-      obj.localScale = Vector3.zero;
+      item.localPosition = endPos;
+      item.localEulerAngles = endRot;
+      item.localScale = Vector3.zero;
 
       var tempDuration = menuOpenDuration * .25f;
       yield return new WaitForSeconds(menuOpenDuration * .75f);
 
       for (var f = 0f; f < tempDuration; f += Time.deltaTime)
       {
-         obj.localScale = Vector3.Lerp(Vector3.zero, endScale, f / tempDuration);
+         item.localScale = Vector3.Lerp(Vector3.zero, endScale, f / tempDuration);
          yield return new WaitForEndOfFrame();
       }
 
-      obj.localScale = endScale;
+      item.localScale = endScale;
    }
 
    /// <summary>

@@ -160,12 +160,12 @@ public class DialogueManager : ManagerSingleton<DialogueManager>
         yield return null;
 
         string[] words = currentText.Split(' ');
-        string result = string.Empty;
+        string shownText = string.Empty;
         bool printWordsImmediately = false;
         foreach (string word in words)
         {
-            result = result + word + dialogueSpacer;
-            chatText.SetTextDirect(result);
+            shownText = shownText + word + dialogueSpacer;
+            chatText.SetTextDirect(shownText);
 
             // Words inside an open rich text tag are printed without waiting a frame
             int index = 0;

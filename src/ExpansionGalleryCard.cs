@@ -13,7 +13,7 @@ public class ExpansionGalleryCard : MonoBehaviour
         graphicLoader.StartLoad(cardId, OnLoadSuccess);
     }
 
-    IEnumerator OnLoadSuccess(string obj)
+    IEnumerator OnLoadSuccess(string bundle)
     {
         yield break;
     }

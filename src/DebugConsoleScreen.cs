@@ -412,8 +412,7 @@ public class DebugConsoleScreen : DebugLayoverScreen, IDebugCommandUser
 
 		protected override ResultCode RunCommand()
 		{
-			string val = GetStr(CommandPathParam);
-			return MonoSingleton<DebugLayover>.instance.RunLegacyCommandAtPath(val);
+			return MonoSingleton<DebugLayover>.instance.RunLegacyCommandAtPath(GetStr(CommandPathParam));
 		}
 	}
 	

@@ -177,9 +177,9 @@ public class DebugManager : ManagerSingleton<DebugManager> {
 				DateTime.Now);
 		}
 
-		var str = "{" + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + "}\n" + logString;
+		var timestampedLog = "{" + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + "}\n" + logString;
 
-		AddToLog(str, stackTrace, type);
+		AddToLog(timestampedLog, stackTrace, type);
 	}
 
 	private object logFileLock = new object();

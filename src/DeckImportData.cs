@@ -124,9 +124,9 @@ public class DeckImportData {
                 importState = CardImportState.INVALID_SET_ID;
             }
             else { // verify named card
-                CardDataRow cardEntry2 = ManagerSingleton<CardDatabaseManager>.instance.TryGetCardFromDatabase(RainierCardID());
+                CardDataRow cardEntry = ManagerSingleton<CardDatabaseManager>.instance.TryGetCardFromDatabase(RainierCardID());
                 // does that card actually exist in DB
-                if (cardEntry2 == null) {
+                if (cardEntry == null) {
                     importState = CardImportState.CARD_NOT_FOUND;
                 } else {
                     if (!int.TryParse(quantity, out _)) {
@@ -134,8 +134,8 @@ public class DeckImportData {
                     } else {
                         // Basic energy cards found through a set line skip the per-name limit, so
                         // any quantity, even 0, is accepted.
-                        if (!cardEntry2.IsSpecialEnergy() 
-                            && cardEntry2.GetCardCategory() == CardCategory.Energy) {
+                        if (!cardEntry.IsSpecialEnergy() 
+                            && cardEntry.GetCardCategory() == CardCategory.Energy) {
                             importState = CardImportState.VALID_CARD;
                         }
                         else if (int.Parse(quantity) 

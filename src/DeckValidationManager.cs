@@ -294,8 +294,8 @@ public class DeckValidationManager : ManagerSingleton<DeckValidationManager>
 
             // Writes the renamed decks back to the service. The task is awaited, but its result is
             // not checked.
-            var stuff = ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync(true);
-            while (!stuff.IsCompleted)
+            var saveDecksTask = ManagerSingleton<PlayerInventoryManager>.instance.SaveDecksToServiceAsync(true);
+            while (!saveDecksTask.IsCompleted)
             {
                 yield return null;
             }

@@ -818,9 +818,9 @@ public class FXManager : ManagerSingleton<FXManager>
         EnergyType energyType = EnergyType.None;
         foreach (var eType in _attackFXIDs)
         {
-            foreach (var attackID2 in eType.Value)
+            foreach (var sizeAndID in eType.Value)
             {
-                if (attackID2.Value.Contains(attackID))
+                if (sizeAndID.Value.Contains(attackID))
                 {
                     energyType = eType.Key;
                     break;
@@ -828,9 +828,9 @@ public class FXManager : ManagerSingleton<FXManager>
             }
         }
 
-        var splitValue = attackID.Split('/');
-        var splitValue2 = splitValue[splitValue.Length - 1].Split('_');
-        int attackIDInt = int.Parse(splitValue2[splitValue2.Length - 1]);
+        var pathSegments = attackID.Split('/');
+        var nameParts = pathSegments[pathSegments.Length - 1].Split('_');
+        int attackIDInt = int.Parse(nameParts[nameParts.Length - 1]);
 
 		AttackSizeType attackType = (AttackSizeType)attackIDInt;
 		return _attackFXTransforms[energyType][attackType];
@@ -844,11 +844,11 @@ public class FXManager : ManagerSingleton<FXManager>
     {
         foreach (var eType in _attackFXIDs)
         {
-            foreach (var attackID2 in eType.Value)
+            foreach (var sizeAndID in eType.Value)
             {
-                if (attackID2.Value == id)
+                if (sizeAndID.Value == id)
                 {
-                    return _attackFXTransforms[eType.Key][attackID2.Key];
+                    return _attackFXTransforms[eType.Key][sizeAndID.Key];
                 }
             }
         }
@@ -1739,9 +1739,9 @@ public class FXManager : ManagerSingleton<FXManager>
 	{
 		foreach (var eType in _attackFXIDs)
 		{
-			foreach (var attackID2 in eType.Value)
+			foreach (var sizeAndID in eType.Value)
 			{
-				if (attackID2.Value == id)
+				if (sizeAndID.Value == id)
                 {
                     return true;
                 }

@@ -344,8 +344,7 @@ public class DeckValidationManager : ManagerSingleton<DeckValidationManager>
     {
         for (var i = 0; i < ((int)DeckFormat.MAX); i++)
         {
-            var task = DeckValidationUtils.GetRulesAsync((DeckFormat)i, rulesDocIdProvider);
-            await task;
+            await DeckValidationUtils.GetRulesAsync((DeckFormat)i, rulesDocIdProvider);
         }
     }
 
@@ -357,8 +356,7 @@ public class DeckValidationManager : ManagerSingleton<DeckValidationManager>
     {
         try
         {
-            var task = LoadDeckRulesConfigsAsync(rulesDocIdProvider);
-            await task;
+            await LoadDeckRulesConfigsAsync(rulesDocIdProvider);
         }
         catch (Exception)
         {

@@ -25,8 +25,7 @@ public class FTUEMulliganIndicator : RainierMatchIndicator
         
         FTUEMatchManager.Instance.BlockAll(true);
 
-        MulliganElement type = element;
-        if (type == MulliganElement.Close)
+        if (element == MulliganElement.Close)
         {
             FTUEMatchManager.Instance.SetPauseClose(false, true);
             while (MonoSingleton<MatchManager>.instance.mulliganOverlay.isOpen)

@@ -1276,9 +1276,7 @@ public class FXManager : ManagerSingleton<FXManager>
     {
         if (_currentAttackingCard != null)
         {
-            bool fxExists = DoesAttackEffectExist(id);
-
-            if (!fxExists)
+            if (!DoesAttackEffectExist(id))
             {
                 LoadFX(id);
             }

@@ -223,7 +223,7 @@ public class DeckController : CardSetOwner, IShuffleable, IRequiresInsertPrepara
             foreach(int index in excludedIndices)
             {
                 //hack to determine pos, won't work if prophecy excludes a nonBase card
-                MatchLogic.BoardPos pos = this.playerID == 0 ? MatchLogic.BoardPos.PLAYER_BASE : MatchLogic.BoardPos.OPPONENT_BASE;
+                MatchLogic.BoardPos pos = this.playerID == PlayerID.PLAYER ? MatchLogic.BoardPos.PLAYER_BASE : MatchLogic.BoardPos.OPPONENT_BASE;
                 MonoSingleton<MatchManager>.instance.ResolveCardAt(pos, index, out Card3D card);
                 if( card != null)
                 {

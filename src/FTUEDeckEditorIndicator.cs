@@ -68,7 +68,7 @@ public class FTUEDeckEditorIndicator : RainierScreenIndicator {
     }
 
     bool WaitTransition() {
-        return (int)element == 0 || element == DeckEditorScreenButtonController.DeckEditorScreenElement.Back
+        return element == DeckEditorScreenButtonController.DeckEditorScreenElement.Home || element == DeckEditorScreenButtonController.DeckEditorScreenElement.Back
                                  || element == DeckEditorScreenButtonController.DeckEditorScreenElement.LibraryCard
                                  || element == DeckEditorScreenButtonController.DeckEditorScreenElement.DeckCard;
     }

@@ -14,7 +14,7 @@ public class FTUEDeckIndicator : RainierScreenIndicator
         if (this.element == DeckScreenButtonController.DeckScreenElement.DeckDrawer || !GameManager.IsLandscapeAspectRatio() && this.element == DeckScreenButtonController.DeckScreenElement.Deck)
             this.SetDrawer(ManagerSingleton<RainierManager>.instance._mainMenuController.deckScreenButtonController.GetDrawer());
         // Enum value 0, Back and EditDeck leave the screen.
-        this.SetTransition((int) this.element == 0 || this.element == DeckScreenButtonController.DeckScreenElement.Back || this.element == DeckScreenButtonController.DeckScreenElement.EditDeck);
+        this.SetTransition(this.element == DeckScreenButtonController.DeckScreenElement.Home || this.element == DeckScreenButtonController.DeckScreenElement.Back || this.element == DeckScreenButtonController.DeckScreenElement.EditDeck);
         this.SetYieldFocus(this.element == DeckScreenButtonController.DeckScreenElement.Deck || this.element == DeckScreenButtonController.DeckScreenElement.MakeActive);
         // Making a deck active moves to the play screen, so the step waits for that screen.
         if (this.element == DeckScreenButtonController.DeckScreenElement.MakeActive)

@@ -68,7 +68,7 @@ public class FTUEShopIndicator : RainierScreenIndicator {
 
     bool IsTransition() {
         // Enum value 0 counts as a transition with Back, CloseError and the purchase buttons.
-        return element == ShopScreenButtonController.ShopScreenElement.Back || (int)element == 0 || element == ShopScreenButtonController.ShopScreenElement.CloseError
+        return element == ShopScreenButtonController.ShopScreenElement.Back || element == ShopScreenButtonController.ShopScreenElement.Home || element == ShopScreenButtonController.ShopScreenElement.CloseError
                || element == ShopScreenButtonController.ShopScreenElement.ConfirmPurchase || element == ShopScreenButtonController.ShopScreenElement.ClosePurchase;
     }
 

@@ -235,19 +235,19 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public List<AvatarCustomizationData> GetSortedCustomizationsForType(SharedSDKUtils.AvatarCustomizationType type)
 	{
-		int num = 0;
-		List<AvatarCustomizationData> list = new List<AvatarCustomizationData>();
-		List<AvatarCustomizationData> sortedCustomizationsForTypeInternal = GetSortedCustomizationsForTypeInternal(type, true);
-		List<AvatarCustomizationData> sortedCustomizationsForTypeInternal2 = GetSortedCustomizationsForTypeInternal(type, false);
+		int ownedStartIndex = 0;
+		List<AvatarCustomizationData> sorted = new List<AvatarCustomizationData>();
+		List<AvatarCustomizationData> ownedItems = GetSortedCustomizationsForTypeInternal(type, true);
+		List<AvatarCustomizationData> unownedItems = GetSortedCustomizationsForTypeInternal(type, false);
 		if (_currentSortType == SortType.Owned)
 		{
-			for (int i = 0; i < sortedCustomizationsForTypeInternal.Count; i++)
+			for (int i = 0; i < ownedItems.Count; i++)
 			{
-				list.Add(sortedCustomizationsForTypeInternal[i]);
+				sorted.Add(ownedItems[i]);
 			}
-			for (int j = 0; j < sortedCustomizationsForTypeInternal2.Count; j++)
+			for (int j = 0; j < unownedItems.Count; j++)
 			{
-				list.Add(sortedCustomizationsForTypeInternal2[j]);
+				sorted.Add(unownedItems[j]);
 			}
 		}
 		else
@@ -258,20 +258,20 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			// registered as default-owned.
 			if (IsCategorySpecialSortCondition((SharedSDKUtils.AvatarCustomizationType)_selectedCategory))
 			{
-				list.Add(sortedCustomizationsForTypeInternal[0]);
-				num = 1;
+				sorted.Add(ownedItems[0]);
+				ownedStartIndex = 1;
 			}
-			for (int k = 0; k < sortedCustomizationsForTypeInternal2.Count; k++)
+			for (int k = 0; k < unownedItems.Count; k++)
 			{
-				list.Add(sortedCustomizationsForTypeInternal2[k]);
+				sorted.Add(unownedItems[k]);
 			}
 			// Starts at 1 when the first owned entry was already placed, so it is not added twice.
-			for (int l = num; l < sortedCustomizationsForTypeInternal.Count; l++)
+			for (int l = ownedStartIndex; l < ownedItems.Count; l++)
 			{
-				list.Add(sortedCustomizationsForTypeInternal[l]);
+				sorted.Add(ownedItems[l]);
 			}
 		}
-		return list;
+		return sorted;
 	}
 
 	public bool IsOwned(AvatarCustomizationData data)
@@ -336,21 +336,21 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			yield return null;
 		}
 		_playerInventory.InitializeCurrentOutfit();
-		bool flag = _playerInventory.IsCurrentLookMale();
+		bool isMale = _playerInventory.IsCurrentLookMale();
 		if ((bool)_itemNameGO)
 		{
 			_itemLocTextName = _itemNameGO.GetComponentInChildren<LocText>();
 		}
-		SetPlatformOffset(flag);
-		_avatarGroupObjectsController.SetGender(flag);
+		SetPlatformOffset(isMale);
+		_avatarGroupObjectsController.SetGender(isMale);
 		_avatarGroupObjectsController.Initialize(this);
-		ManagerSingleton<AvatarManager>.instance.SetGenderLoad(flag);
-		ManagerSingleton<AvatarManager>.instance.SetCurrentGender(flag);
+		ManagerSingleton<AvatarManager>.instance.SetGenderLoad(isMale);
+		ManagerSingleton<AvatarManager>.instance.SetCurrentGender(isMale);
 		if ((bool)_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.Initialize(ManagerSingleton<AvatarManager>.instance.GetPlayerRootRotationalTransform());
 		}
-		_loadShopCoroutine = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(SetupShopData(flag));
+		_loadShopCoroutine = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(SetupShopData(isMale));
 		// SetupShopData clears _loadShopCoroutine when it finishes, which ends this wait; phrase
 		// items are only added after the grid exists.
 		while (_loadShopCoroutine != null)
@@ -392,10 +392,10 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	{
 		if ((bool)_sortObject)
 		{
-			Button component = _sortObject.GetComponent<Button>();
-			if ((bool)component)
+			Button sortButton = _sortObject.GetComponent<Button>();
+			if ((bool)sortButton)
 			{
-				component.onClick.AddListener(OpenSortingPanel);
+				sortButton.onClick.AddListener(OpenSortingPanel);
 			}
 			_sortTitle = _sortObject.GetComponentInChildren<LocText>();
 			if ((bool)_sortTitle)
@@ -476,16 +476,16 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	public void LoadAvatarGender()
 	{
 		// Reads the current look before switching. The target look is its opposite, passed as
-		// !flag.
-		bool flag = _playerInventory.IsCurrentLookMale();
-		_avatarGroupObjectsController.SetGender(!flag);
-		ManagerSingleton<AvatarManager>.instance.SetCurrentGender(flag);
+		// !isMale.
+		bool isMale = _playerInventory.IsCurrentLookMale();
+		_avatarGroupObjectsController.SetGender(!isMale);
+		ManagerSingleton<AvatarManager>.instance.SetCurrentGender(isMale);
 		_selectedCategory = -1;
 		if (_loadingAvatarGenderCoroutine != null)
 		{
 			StopCoroutine(_loadingAvatarGenderCoroutine);
 		}
-		_loadingAvatarGenderCoroutine = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(IE_LoadAvatarGender(!flag));
+		_loadingAvatarGenderCoroutine = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(IE_LoadAvatarGender(!isMale));
 	}
 
 	public IEnumerator IE_LoadAvatarGender(bool mLoaded)
@@ -574,23 +574,23 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		// anything. An id with no '-' would make the [1] lookup throw.
 		if (set.itemSetId.Contains("avatar_m"))
 		{
-			string[] array = set.itemSetId.Split('-');
-			if (array[1] == "002")
+			string[] idParts = set.itemSetId.Split('-');
+			if (idParts[1] == "002")
 			{
-				string iD = array[0] + "-001";
-				_shopContentsM.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Add(new AvatarCustomizationData(iD, SharedSDKUtils.AvatarCustomizationType.Face, cost, set.nameLocId, iD, costType));
-				AddToInternalDefaultOwned(iD);
+				string faceId = idParts[0] + "-001";
+				_shopContentsM.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Add(new AvatarCustomizationData(faceId, SharedSDKUtils.AvatarCustomizationType.Face, cost, set.nameLocId, faceId, costType));
+				AddToInternalDefaultOwned(faceId);
 				return;
 			}
 		}
 		else if (set.itemSetId.Contains("avatar_f"))
 		{
-			string[] array2 = set.itemSetId.Split('-');
-			if (array2[1] == "002")
+			string[] idParts = set.itemSetId.Split('-');
+			if (idParts[1] == "002")
 			{
-				string iD2 = array2[0] + "-001";
-				_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.Face).Add(new AvatarCustomizationData(iD2, SharedSDKUtils.AvatarCustomizationType.Face, cost, set.nameLocId, iD2, costType));
-				AddToInternalDefaultOwned(iD2);
+				string faceId = idParts[0] + "-001";
+				_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.Face).Add(new AvatarCustomizationData(faceId, SharedSDKUtils.AvatarCustomizationType.Face, cost, set.nameLocId, faceId, costType));
+				AddToInternalDefaultOwned(faceId);
 				return;
 			}
 		}
@@ -654,9 +654,9 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		}
 		else if (set.itemSetId.Contains("catchphrase_victory"))
 		{
-			AvatarCustomizationData item2 = new AvatarCustomizationData(set.itemSetId, SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory, cost, set.nameLocId, set.assetId, costType);
-			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory).Add(item2);
-			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory).Add(item2);
+			AvatarCustomizationData item = new AvatarCustomizationData(set.itemSetId, SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory, cost, set.nameLocId, set.assetId, costType);
+			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory).Add(item);
+			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory).Add(item);
 		}
 	}
 
@@ -664,17 +664,17 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	{
 		for (int i = 0; i < AvatarManager._animationsIntroGlobalList.Count; i++)
 		{
-			string text = AvatarManager._animationsIntroGlobalList[i];
-			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.EmotePose).Add(new AvatarCustomizationData(text, SharedSDKUtils.AvatarCustomizationType.EmotePose, 0, "Item Desc", text, CurrencyType.Invalid));
-			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.EmotePose).Add(new AvatarCustomizationData(text, SharedSDKUtils.AvatarCustomizationType.EmotePose, 0, "Item Desc", text, CurrencyType.Invalid));
-			AddToInternalDefaultOwned(text);
+			string introPoseId = AvatarManager._animationsIntroGlobalList[i];
+			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.EmotePose).Add(new AvatarCustomizationData(introPoseId, SharedSDKUtils.AvatarCustomizationType.EmotePose, 0, "Item Desc", introPoseId, CurrencyType.Invalid));
+			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.EmotePose).Add(new AvatarCustomizationData(introPoseId, SharedSDKUtils.AvatarCustomizationType.EmotePose, 0, "Item Desc", introPoseId, CurrencyType.Invalid));
+			AddToInternalDefaultOwned(introPoseId);
 		}
 		for (int j = 0; j < AvatarManager._animationsVictoryGlobalList.Count; j++)
 		{
-			string text2 = AvatarManager._animationsVictoryGlobalList[j];
-			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.VictoryPose).Add(new AvatarCustomizationData(text2, SharedSDKUtils.AvatarCustomizationType.VictoryPose, 0, "Item Desc", text2, CurrencyType.Invalid));
-			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.VictoryPose).Add(new AvatarCustomizationData(text2, SharedSDKUtils.AvatarCustomizationType.VictoryPose, 0, "Item Desc", text2, CurrencyType.Invalid));
-			AddToInternalDefaultOwned(text2);
+			string victoryPoseId = AvatarManager._animationsVictoryGlobalList[j];
+			_shopContentsM.GetListForType(SharedSDKUtils.AvatarCustomizationType.VictoryPose).Add(new AvatarCustomizationData(victoryPoseId, SharedSDKUtils.AvatarCustomizationType.VictoryPose, 0, "Item Desc", victoryPoseId, CurrencyType.Invalid));
+			_shopContentsF.GetListForType(SharedSDKUtils.AvatarCustomizationType.VictoryPose).Add(new AvatarCustomizationData(victoryPoseId, SharedSDKUtils.AvatarCustomizationType.VictoryPose, 0, "Item Desc", victoryPoseId, CurrencyType.Invalid));
+			AddToInternalDefaultOwned(victoryPoseId);
 		}
 	}
 
@@ -724,15 +724,15 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		AssignDefaultOwned(SharedSDKUtils.AvatarCustomizationType.Glasses, "glasses_f_none", "No Glasses", "No Glasses");
 		foreach (KeyValuePair<string, string> item in compendium.ToClientServiceDictionary())
 		{
-			if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(item.Key, out var value) && !value.itemSetId.EndsWith("none"))
+			if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(item.Key, out var itemSet) && !itemSet.itemSetId.EndsWith("none"))
 			{
-				AssignCustomizationData(value);
+				AssignCustomizationData(itemSet);
 			}
 			// Yields one frame after every 21 compendium entries so a large compendium does not
 			// stall a single frame.
-			int num = reliefCounter + 1;
-			reliefCounter = num;
-			if (num > 20)
+			int entriesSinceYield = reliefCounter + 1;
+			reliefCounter = entriesSinceYield;
+			if (entriesSinceYield > 20)
 			{
 				reliefCounter = 0;
 				yield return null;
@@ -756,14 +756,14 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			TextAsset textAsset = loadedAssetBundle.LoadAsset<TextAsset>(assetID);
 			if ((bool)textAsset)
 			{
-				List<string> list2 = new List<string>(textAsset.text.Split('\n'));
+				List<string> lines = new List<string>(textAsset.text.Split('\n'));
 				// Blank lines are skipped and every "-t" in a line is removed before the line is
 				// added.
-				for (int i = 0; i < list2.Count; i++)
+				for (int i = 0; i < lines.Count; i++)
 				{
-					if (!string.IsNullOrEmpty(list2[i]))
+					if (!string.IsNullOrEmpty(lines[i]))
 					{
-						string item = list2[i].Replace("-t", "");
+						string item = lines[i].Replace("-t", "");
 						list.Add(item);
 					}
 				}
@@ -804,13 +804,13 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	{
 		for (int i = 0; i < AvatarManager._catchphraseIntroGlobalList.Count; i++)
 		{
-			string text = AvatarManager._catchphraseIntroGlobalList[i];
-			AssignPhraseItemSet(new AvatarCustomizationData(text, SharedSDKUtils.AvatarCustomizationType.CatchphraseIntro, 0, "", text, CurrencyType.Invalid));
+			string introPhraseId = AvatarManager._catchphraseIntroGlobalList[i];
+			AssignPhraseItemSet(new AvatarCustomizationData(introPhraseId, SharedSDKUtils.AvatarCustomizationType.CatchphraseIntro, 0, "", introPhraseId, CurrencyType.Invalid));
 		}
 		for (int j = 0; j < AvatarManager._catchphraseVictoryGlobalList.Count; j++)
 		{
-			string text2 = AvatarManager._catchphraseVictoryGlobalList[j];
-			AssignPhraseItemSet(new AvatarCustomizationData(text2, SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory, 0, "", text2, CurrencyType.Invalid));
+			string victoryPhraseId = AvatarManager._catchphraseVictoryGlobalList[j];
+			AssignPhraseItemSet(new AvatarCustomizationData(victoryPhraseId, SharedSDKUtils.AvatarCustomizationType.CatchphraseVictory, 0, "", victoryPhraseId, CurrencyType.Invalid));
 		}
 		SpawnListItems();
 		_verticalListContent.gameObject.SetActive(value: false);
@@ -868,7 +868,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	private void RefreshItemMenu(int category)
 	{
-		bool flag = IsPhraseCategory((SharedSDKUtils.AvatarCustomizationType)category);
+		bool isPhrase = IsPhraseCategory((SharedSDKUtils.AvatarCustomizationType)category);
 		// Stops this component's coroutines before rebuilding. Coroutines started on
 		// AnywhereCoroutine, such as the snap scroll, are not affected.
 		StopAllCoroutines();
@@ -877,37 +877,37 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		_gridContent.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 		_verticalListContent.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 		_currSortedItemData = GetSortedCustomizationsForType((SharedSDKUtils.AvatarCustomizationType)category);
-		List<CustomizationItem> list = activeList;
-		_gridContent.gameObject.SetActive(!flag);
-		_verticalListContent.gameObject.SetActive(flag);
+		List<CustomizationItem> items = activeList;
+		_gridContent.gameObject.SetActive(!isPhrase);
+		_verticalListContent.gameObject.SetActive(isPhrase);
 		_itemScrollController.content = (RectTransform)activeContentParent;
 		int i;
 		for (i = 0; i < _currSortedItemData.Count; i++)
 		{
-			CustomizationItem customizationItem = list[i];
+			CustomizationItem customizationItem = items[i];
 			customizationItem.Setup(_currSortedItemData[i].ID, i);
 			customizationItem.SetOwned(IsOwned(_currSortedItemData[i]));
 			customizationItem.SetSelection(isSelected: false);
 		}
 		// Continues from where the previous loop stopped, hiding pooled items beyond the current
 		// data count.
-		for (; i < list.Count; i++)
+		for (; i < items.Count; i++)
 		{
-			list[i].gameObject.SetActive(false);
+			items[i].gameObject.SetActive(false);
 		}
-		UpdateVisibleItems(list, _currSortedItemData.Count);
+		UpdateVisibleItems(items, _currSortedItemData.Count);
 		_selectedItem = GetIndexForEquippedCustOfCurrentType();
 		_lastSelectedOwnedItem = _selectedItem;
 		// Reads the slot at _selectedItem, which assumes the pool holds at least as many items as
 		// the sorted data.
-		CustomizationItem currentItemList = GetCurrentItemList()[_selectedItem];
-		currentItemList.SetSelection(isSelected: true);
-		if (flag)
+		CustomizationItem selectedItemView = GetCurrentItemList()[_selectedItem];
+		selectedItemView.SetSelection(isSelected: true);
+		if (isPhrase)
 		{
 			_itemNameGO.SetActive(false);
 			_phraseDisplay.gameObject.SetActive(true);
 			_phraseDisplay.Show(_currSortedItemData[_selectedItem].ID);
-			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(SmoothSnapToTarget(currentItemList.RectTransform));
+			AnywhereCoroutine.Instance.unmanaged.StartCoroutine(SmoothSnapToTarget(selectedItemView.RectTransform));
 		}
 		else
 		{
@@ -927,30 +927,30 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	private int GetIndexForEquippedCustOfCurrentType()
 	{
 		SharedSDKUtils.AvatarCustomizationType avatarCustomizationType = (SharedSDKUtils.AvatarCustomizationType)_selectedCategory;
-		string text = ManagerSingleton<AvatarManager>.instance.GetPlayerAvatarEquippedItem(avatarCustomizationType);
-		bool flag = IsPhraseCategory(avatarCustomizationType);
+		string equippedId = ManagerSingleton<AvatarManager>.instance.GetPlayerAvatarEquippedItem(avatarCustomizationType);
+		bool isPhrase = IsPhraseCategory(avatarCustomizationType);
 		// While a hat is worn, the hair list highlights the hair kept aside for the removed hat,
 		// not the one currently equipped.
 		if (avatarCustomizationType == SharedSDKUtils.AvatarCustomizationType.Hair && !ManagerSingleton<AvatarManager>.instance.GetPlayerAvatarEquippedItem(SharedSDKUtils.AvatarCustomizationType.Hat).Contains("none"))
 		{
-			text = ManagerSingleton<AvatarManager>.instance.GetHairIDForRemovedHat();
+			equippedId = ManagerSingleton<AvatarManager>.instance.GetHairIDForRemovedHat();
 		}
 		// Equipped face ids are normalised to the "-001" form stored in the shop list. For example
 		// "x-003" becomes "x-001".
 		if (avatarCustomizationType == SharedSDKUtils.AvatarCustomizationType.Face)
 		{
-			text = text.Split('-')[0] + "-001";
+			equippedId = equippedId.Split('-')[0] + "-001";
 		}
 		int index;
 		for (index = 0; index < _currSortedItemData.Count; index++)
 		{
 			// Phrases are matched by ID and other categories by AssetName, because catchphrase
 			// data carries a separate assetId.
-			if (flag && string.Compare(_currSortedItemData[index].ID, text) == 0)
+			if (isPhrase && string.Compare(_currSortedItemData[index].ID, equippedId) == 0)
 			{
 				return index;
 			}
-			if (!flag && string.Compare(_currSortedItemData[index].AssetName, text) == 0)
+			if (!isPhrase && string.Compare(_currSortedItemData[index].AssetName, equippedId) == 0)
 			{
 				return index;
 			}
@@ -995,16 +995,16 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			GetCurrentItemList()[_selectedItem].SetBuyIcon(setIcon: false);
 			if (IsOwned(_currSortedItemData[idx]))
 			{
-				string text = _currSortedItemData[idx].ID;
+				string itemId = _currSortedItemData[idx].ID;
 				SetSelectedItem(idx);
 				_purchaseAvailable = false;
 				_lastSelectedOwnedItem = idx;
 				// Every "none" variant is stored in the inventory under the plain id "none".
-				if (text.Contains("none"))
+				if (itemId.Contains("none"))
 				{
-					text = "none";
+					itemId = "none";
 				}
-				_playerInventory.AddToInventory((int)_currSortedItemData[idx].GetCustomizationType(), text);
+				_playerInventory.AddToInventory((int)_currSortedItemData[idx].GetCustomizationType(), itemId);
 			}
 			else
 			{
@@ -1073,8 +1073,8 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		if (_portraitDrawerData == null)
 		{
 			BottomButtonSetup bottomButtonSetup = new BottomButtonSetup(show: true, "global_cancel", close: true, _purchaseCancelEvt);
-			AuxiliaryButtonSetup auxButtonSetup2 = new AuxiliaryButtonSetup(show: false);
-			_portraitDrawerData = new ModalDrawerSetupData("global_confirm_purchase", null, bottomButtonSetup, auxButtonSetup2, ModalElementContainer.BlockerState.BLOCK);
+			AuxiliaryButtonSetup auxButtonSetup = new AuxiliaryButtonSetup(show: false);
+			_portraitDrawerData = new ModalDrawerSetupData("global_confirm_purchase", null, bottomButtonSetup, auxButtonSetup, ModalElementContainer.BlockerState.BLOCK);
 		}
 		ManagerSingleton<RainierManager>.instance.genericModalDrawer.UpdateModalDrawer(_portraitDrawerData, new List<ModalDrawerOption.ModalOptionSetupData>
 		{
@@ -1215,36 +1215,36 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	private int GetOwnedItemCount()
 	{
-		int num = 0;
+		int ownedCount = 0;
 		foreach (AvatarCustomizationData currSortedItemDatum in _currSortedItemData)
 		{
 			if (IsOwned(currSortedItemDatum))
 			{
-				num++;
+				ownedCount++;
 			}
 		}
-		return num;
+		return ownedCount;
 	}
 
 	public void SelectNextItem(int direction)
 	{
 		GetCurrentItemList()[_selectedItem].SetSelection(isSelected: false);
-		int num = _selectedItem + direction;
+		int nextIndex = _selectedItem + direction;
 		// When unowned items are hidden, wrapping is limited to the owned count. This matches the
 		// visible items only if owned items come first, which is the Owned sort. A count of zero
 		// would make the modulo throw.
-		int num2 = ((!_showUnowned) ? GetOwnedItemCount() : _currSortedItemData.Count);
+		int selectableCount = ((!_showUnowned) ? GetOwnedItemCount() : _currSortedItemData.Count);
 		// Stepping left from 0 wraps to the last item. For example, with 5 items, -1 becomes 4 and
 		// 5 becomes 0.
-		if (num < 0)
+		if (nextIndex < 0)
 		{
-			num = num2 - 1;
+			nextIndex = selectableCount - 1;
 		}
 		else
 		{
-			num %= num2;
+			nextIndex %= selectableCount;
 		}
-		SetSelectedItem(num);
+		SetSelectedItem(nextIndex);
 		if (IsOwned(_currSortedItemData[_selectedItem]))
 		{
 			_lastSelectedOwnedItem = _selectedItem;
@@ -1492,27 +1492,27 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		// Pool size is the longest non-phrase category list, seeded with the Face count, so one
 		// grid serves every category; RefreshItemMenu indexes these items by sorted position and
 		// hides the surplus.
-		int num = _shopContents.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Count;
+		int poolSize = _shopContents.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Count;
 		foreach (SharedSDKUtils.AvatarCustomizationType key in _shopContents.customizationsByType.Keys)
 		{
 			if (key != SharedSDKUtils.AvatarCustomizationType.Face - 1 && !IsPhraseCategory(key))
 			{
-				num = Mathf.Max(num, _shopContents.GetListForType(key).Count);
+				poolSize = Mathf.Max(poolSize, _shopContents.GetListForType(key).Count);
 			}
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < poolSize; i++)
 		{
-			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("ItemCustomization", out var value) && (bool)ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab)
+			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("ItemCustomization", out var pool) && (bool)ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab)
 			{
-				Transform transform = value.Spawn(ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab.transform, _gridContent);
-				if ((bool)transform)
+				Transform spawned = pool.Spawn(ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab.transform, _gridContent);
+				if ((bool)spawned)
 				{
-					CustomizationItem component = transform.GetComponent<CustomizationItem>();
-					if ((bool)component)
+					CustomizationItem item = spawned.GetComponent<CustomizationItem>();
+					if ((bool)item)
 					{
-						component.Initialize(this);
-						component.gameObject.SetActive(false);
-						_spawnedCustomizationItems.Add(component);
+						item.Initialize(this);
+						item.gameObject.SetActive(false);
+						_spawnedCustomizationItems.Add(item);
 					}
 				}
 			}
@@ -1521,40 +1521,40 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	private void SpawnListItems()
 	{
-		Transform transform = null;
+		Transform prefab = null;
 		// Phrase rows are sized to the longest of Face and the two catchphrase lists; the Face
 		// seed means this pool is never smaller than the Face list.
-		int num = _shopContents.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Count;
+		int poolSize = _shopContents.customizationsByType[SharedSDKUtils.AvatarCustomizationType.Face].Count;
 		foreach (SharedSDKUtils.AvatarCustomizationType key in _shopContents.customizationsByType.Keys)
 		{
 			if (IsPhraseCategory(key))
 			{
-				num = Mathf.Max(num, _shopContents.GetListForType(key).Count);
+				poolSize = Mathf.Max(poolSize, _shopContents.GetListForType(key).Count);
 			}
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < poolSize; i++)
 		{
-			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("TextCustomization", out var value))
+			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("TextCustomization", out var pool))
 			{
 				if (GameManager.IsLandscapeAspectRatio())
 				{
-					transform = ManagerSingleton<ResourceManager>.instance._textLandscapeCustomizationPrefab;
+					prefab = ManagerSingleton<ResourceManager>.instance._textLandscapeCustomizationPrefab;
 				}
 				else
 				{
-					transform = ManagerSingleton<ResourceManager>.instance._textCustomizationPrefab;
+					prefab = ManagerSingleton<ResourceManager>.instance._textCustomizationPrefab;
 				}
-				if ((bool)transform)
+				if ((bool)prefab)
 				{
-					Transform transform2 = value.Spawn(transform, _verticalListContent);
-					if ((bool)transform2)
+					Transform spawned = pool.Spawn(prefab, _verticalListContent);
+					if ((bool)spawned)
 					{
-						CustomizationItem component = transform2.GetComponent<CustomizationItem>();
-						if ((bool)component)
+						CustomizationItem item = spawned.GetComponent<CustomizationItem>();
+						if ((bool)item)
 						{
-							component.Initialize(this);
-							component.gameObject.SetActive(false);
-							_spawnedPhraseCustomizations.Add(component);
+							item.Initialize(this);
+							item.gameObject.SetActive(false);
+							_spawnedPhraseCustomizations.Add(item);
 						}
 					}
 				}

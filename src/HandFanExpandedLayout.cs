@@ -86,31 +86,30 @@ public class HandFanExpandedLayout : HandLayout
 		base.Init(slots);
 		foreach (HandCardSlot slot in slots)
 		{
-			((Component)slot).transform.SetParent(null);
+			slot.transform.SetParent(null);
 		}
 		UpdateAnchorPosition();
 		// The slot parent is shifted by the radius, below for the local player and above for the
 		// opponent, and turned 90 degrees the opposite way. This puts the fan's arc at the anchor
 		// point.
-		bool flag = layoutController.handController.playerID == PlayerID.LOCAL;
-		((Component)layoutController.slotParent).transform.localPosition = (flag ? new Vector3(0f, 0f - radius, 0f) : new Vector3(0f, radius, 0f));
-		((Component)layoutController.slotParent).transform.localRotation = (flag ? Quaternion.Euler(0f, 0f, 90f) : Quaternion.Euler(0f, 0f, -90f));
+		bool isLocal = layoutController.handController.playerID == PlayerID.LOCAL;
+		layoutController.slotParent.transform.localPosition = (isLocal ? new Vector3(0f, 0f - radius, 0f) : new Vector3(0f, radius, 0f));
+		layoutController.slotParent.transform.localRotation = (isLocal ? Quaternion.Euler(0f, 0f, 90f) : Quaternion.Euler(0f, 0f, -90f));
 		// Slots are detached before the parent moves and reattached afterwards, so they keep their
 		// world positions. Their running tweens are killed so they don't fight the new parent.
 		foreach (HandCardSlot slot2 in slots)
 		{
-			Component component = slot2;
-			DOTween.Kill(component.transform);
-			component.transform.SetParent(layoutController.slotParent);
+			DOTween.Kill(slot2.transform);
+			slot2.transform.SetParent(layoutController.slotParent);
 		}
 	}
 
 	public override void Init(HandCardSlot slot)
 	{
 		holdDown = false;
-		((Component)slot).transform.SetParent(layoutController.slotParent);
-		((Component)slot).transform.localPosition = new Vector3(radius, 0f, 0f);
-		((Component)slot).transform.localScale = new Vector3(slotScale, slotScale, slotScale);
+		slot.transform.SetParent(layoutController.slotParent);
+		slot.transform.localPosition = new Vector3(radius, 0f, 0f);
+		slot.transform.localScale = new Vector3(slotScale, slotScale, slotScale);
 	}
 
 	public override void Close()
@@ -128,24 +127,24 @@ public class HandFanExpandedLayout : HandLayout
 		{
 			return;
 		}
-		Vector3 a = layoutController.slotParent.localEulerAngles;
+		Vector3 currentAngles = layoutController.slotParent.localEulerAngles;
 		// The limits are shifted by 90 because the parent sits rotated 90 degrees. For example,
 		// with both clamps at 10 the rest range is 80 to 100 degrees.
-		float num = (0f - rotationClampMin) + 90f;
-		float num2 = rotationClampMax + 90f;
+		float restMin = (0f - rotationClampMin) + 90f;
+		float restMax = rotationClampMax + 90f;
 		// Once the fan has settled inside its range with no velocity, it snaps exactly to the
 		// target and skips the easing.
-		if (Vector3.Distance(a, targetRotation) < 0.01f && Mathf.Approximately(currentVel, 0f) && a.z > num && a.z < num2)
+		if (Vector3.Distance(currentAngles, targetRotation) < 0.01f && Mathf.Approximately(currentVel, 0f) && currentAngles.z > restMin && currentAngles.z < restMax)
 		{
 			layoutController.slotParent.localEulerAngles = targetRotation;
 			return;
 		}
-		float num3 = currentVel * Time.deltaTime * scrollSpeed;
-		float num4 = targetRotation.z + num3;
+		float deltaZ = currentVel * Time.deltaTime * scrollSpeed;
+		float unclampedZ = targetRotation.z + deltaZ;
 		// The target may go up to elasticTolerance past either limit. The code below then pulls it
 		// back by at most elasticTension each frame.
-		targetRotation.z = MathLannoLix.ClampAngle(num4, num - elasticTolerance, num2 + elasticTolerance);
-		layoutController.slotParent.localEulerAngles = Vector3.Lerp(a, targetRotation, Time.deltaTime * 15f);
+		targetRotation.z = MathLannoLix.ClampAngle(unclampedZ, restMin - elasticTolerance, restMax + elasticTolerance);
+		layoutController.slotParent.localEulerAngles = Vector3.Lerp(currentAngles, targetRotation, Time.deltaTime * 15f);
 		// During a drag, velocity is used for one frame and then cleared, so no momentum builds up
 		// until the finger is released.
 		if (dragging)
@@ -153,15 +152,15 @@ public class HandFanExpandedLayout : HandLayout
 			currentVel = 0f;
 			return;
 		}
-		if (num4 > num2)
+		if (unclampedZ > restMax)
 		{
-			float num5 = Mathf.Min(1f, (num4 - num2) / elasticTolerance);
-			targetRotation.z -= num5 * elasticTension;
+			float overshoot = Mathf.Min(1f, (unclampedZ - restMax) / elasticTolerance);
+			targetRotation.z -= overshoot * elasticTension;
 		}
-		else if (num4 < num)
+		else if (unclampedZ < restMin)
 		{
-			float num6 = Mathf.Min(1f, (num - num4) / elasticTolerance);
-			targetRotation.z += num6 * elasticTension;
+			float overshoot = Mathf.Min(1f, (restMin - unclampedZ) / elasticTolerance);
+			targetRotation.z += overshoot * elasticTension;
 		}
 		// Velocity decays by scrollDeceleration per second and drops to zero once it is 0.1 or
 		// less.
@@ -171,49 +170,49 @@ public class HandFanExpandedLayout : HandLayout
 	public override void UpdateLayout(List<HandCardSlot> slots)
 	{
 		UpdateAnchorPosition();
-		Vector3 zero = default(Vector3);
-		zero.x = 0f;
-		zero.y = 0f;
-		zero.z = 0f;
-		Quaternion identity = Quaternion.identity;
+		Vector3 position = default(Vector3);
+		position.x = 0f;
+		position.y = 0f;
+		position.z = 0f;
+		Quaternion rotation = Quaternion.identity;
 		// The first angle centres the fan on zero. For example, 4 cards 15 degrees apart sit at
 		// -22.5, -7.5, 7.5 and 22.5 degrees.
-		float num = (0f - angleMargin) * (float)slots.Count / 2f + angleMargin / 2f;
-		bool flag = false;
-		bool flag2 = false;
-		int num2 = slots.Count;
+		float angle = (0f - angleMargin) * slots.Count / 2f + angleMargin / 2f;
+		bool passedEnergy = false;
+		bool passedTrainer = false;
+		int reverseIndex = slots.Count;
 		foreach (HandCardSlot slot in slots)
 		{
-			zero.x = radius * Mathf.Cos(Mathf.Deg2Rad * num);
-			zero.y = radius * Mathf.Sin(Mathf.Deg2Rad * num);
+			position.x = radius * Mathf.Cos(Mathf.Deg2Rad * angle);
+			position.y = radius * Mathf.Sin(Mathf.Deg2Rad * angle);
 			if (layoutController.handController.playerID == PlayerID.LOCAL)
 			{
-				identity = Quaternion.Euler(new Vector3(0f, 0f, 270f + num));
+				rotation = Quaternion.Euler(new Vector3(0f, 0f, 270f + angle));
 			}
 			else
 			{
-				identity = Quaternion.Euler(new Vector3(0f, 180f, 90f - num));
+				rotation = Quaternion.Euler(new Vector3(0f, 180f, 90f - angle));
 			}
-			slot.SetTransform(zero, identity, Vector3.one * slotScale);
-			num += angleMargin;
-			zero.z += Card3D.cardDepth;
+			slot.SetTransform(position, rotation, Vector3.one * slotScale);
+			angle += angleMargin;
+			position.z += Card3D.cardDepth;
 			if (sortable)
 			{
 				// energyI and trainerI count down from the slot total, so they line up with
 				// ScrollTo's reversed indexing. This assumes slots are sorted energy first, then
 				// trainer.
-				if (!flag && slot.type != HandFanController.FilterType.ENERGY)
+				if (!passedEnergy && slot.type != HandFanController.FilterType.ENERGY)
 				{
-					flag = true;
-					energyI = num2;
+					passedEnergy = true;
+					energyI = reverseIndex;
 				}
-				else if (flag && !flag2 && slot.type != HandFanController.FilterType.TRAINER)
+				else if (passedEnergy && !passedTrainer && slot.type != HandFanController.FilterType.TRAINER)
 				{
-					flag2 = true;
-					trainerI = num2;
+					passedTrainer = true;
+					trainerI = reverseIndex;
 				}
 			}
-			num2--;
+			reverseIndex--;
 		}
 		currentNumberOfCards = slots.Count;
 		RecalculateBounds(slots.Count);
@@ -221,36 +220,36 @@ public class HandFanExpandedLayout : HandLayout
 
 	private void UpdateAnchorPosition()
 	{
-		bool flag = layoutController.handController.playerID == PlayerID.LOCAL;
-		((Component)this).transform.rotation = ((Component)MonoSingleton<MatchManager>.instance.cam.mainCamera).transform.rotation;
-		CameraAnchorPoints.AnchorPoint anchorPoint = ((!flag) ? CameraAnchorPoints.AnchorPoint.TOP : CameraAnchorPoints.AnchorPoint.BOTTOM);
-		((Component)this).transform.position = (correctPosition = MonoSingleton<MatchManager>.instance.cam.anchorPoints.GetPoint(anchorPoint, distanceFromCamera, normalizedOffset));
+		bool isLocal = layoutController.handController.playerID == PlayerID.LOCAL;
+		this.transform.rotation = MonoSingleton<MatchManager>.instance.cam.mainCamera.transform.rotation;
+		CameraAnchorPoints.AnchorPoint anchorPoint = ((!isLocal) ? CameraAnchorPoints.AnchorPoint.TOP : CameraAnchorPoints.AnchorPoint.BOTTOM);
+		this.transform.position = (correctPosition = MonoSingleton<MatchManager>.instance.cam.anchorPoints.GetPoint(anchorPoint, distanceFromCamera, normalizedOffset));
 	}
 
 	private void RecalculateBounds(int numberOfSlots)
 	{
 		// With fewer than 4 cards (3 when avoiding a focused card) there's nothing to scroll, so
 		// the fan just centres.
-		int num = (avoidingFocusedCard ? 3 : 4);
-		if (numberOfSlots < num)
+		int minScrollableCount = (avoidingFocusedCard ? 3 : 4);
+		if (numberOfSlots < minScrollableCount)
 		{
 			rotationClampMin = 0f;
 			rotationClampMax = 0f;
 			ScrollTo(numberOfSlots / 2);
 			return;
 		}
-		float num2 = MonoSingleton<MatchManager>.instance.cam.mainCamera.WorldToScreenPoint(layoutController.slotParent.position + new Vector3(radius, 0f, 0f)).x;
+		float radiusScreenX = MonoSingleton<MatchManager>.instance.cam.mainCamera.WorldToScreenPoint(layoutController.slotParent.position + new Vector3(radius, 0f, 0f)).x;
 		// Screen half-width minus padding, divided by the radius's screen x, gives a cosine. If
 		// that ratio goes past 1, Acos returns NaN.
-		float num3 = ((float)Screen.width / 2f - paddingMax) / num2;
-		float num4 = ((float)Screen.width / 2f - paddingMin) / num2;
-		float num5 = 90f - Mathf.Acos(num4) * 57.29578f;
-		float num6 = 90f - Mathf.Acos(num3) * 57.29578f;
-		rotationClampMin = (rotationClampMax = angleMargin * (float)numberOfSlots / 2f);
+		float cosMax = (Screen.width / 2f - paddingMax) / radiusScreenX;
+		float cosMin = (Screen.width / 2f - paddingMin) / radiusScreenX;
+		float minAngleOffset = 90f - Mathf.Acos(cosMin) * 57.29578f;
+		float maxAngleOffset = 90f - Mathf.Acos(cosMax) * 57.29578f;
+		rotationClampMin = (rotationClampMax = angleMargin * numberOfSlots / 2f);
 		rotationClampMax += offsetRightSide;
-		rotationClampMin -= Mathf.Min(num5, maxAngleRange);
+		rotationClampMin -= Mathf.Min(minAngleOffset, maxAngleRange);
 		rotationClampMin = Mathf.Max(rotationClampMin, minAngleRangeLeft);
-		rotationClampMax -= Mathf.Min(num6, maxAngleRange);
+		rotationClampMax -= Mathf.Min(maxAngleOffset, maxAngleRange);
 		rotationClampMax = Mathf.Max(rotationClampMax, minAngleRangeRight);
 	}
 
@@ -287,7 +286,7 @@ public class HandFanExpandedLayout : HandLayout
 	{
 		for (int i = 0; i < allSlots.Count; i++)
 		{
-			if ((UnityEngine.Object)slot == (UnityEngine.Object)allSlots[i])
+			if (slot == allSlots[i])
 			{
 				ScrollTo(allSlots.Count - 1 - i);
 			}
@@ -298,16 +297,16 @@ public class HandFanExpandedLayout : HandLayout
 	{
 		// The index maps linearly onto the rotation. Each card adds angleMargin, starting from the
 		// lower clamp.
-		targetRotation.z = 90f - rotationClampMin + (float)cardI * angleMargin;
+		targetRotation.z = 90f - rotationClampMin + cardI * angleMargin;
 		currentVel = 0f;
 	}
 
 	public void LowerHand(float lowerDistanceOverride = 0f)
 	{
 		// An override of 0 means the default lowerDistanceInWorld is used.
-		Vector3 endValue = ((Component)this).transform.position + new Vector3(0f, 0f, (lowerDistanceOverride != 0f) ? (0f - lowerDistanceOverride) : (0f - lowerDistanceInWorld));
+		Vector3 endValue = this.transform.position + new Vector3(0f, 0f, (lowerDistanceOverride != 0f) ? (0f - lowerDistanceOverride) : (0f - lowerDistanceInWorld));
 		KillMoveTween();
-		moveTween = ((Component)this).transform.DOMove(endValue, 0.3f);
+		moveTween = this.transform.DOMove(endValue, 0.3f);
 	}
 
 	public void RaiseHand()
@@ -317,7 +316,7 @@ public class HandFanExpandedLayout : HandLayout
 		if (!holdDown)
 		{
 			KillMoveTween();
-			moveTween = ((Component)this).transform.DOMove(correctPosition, 0.3f);
+			moveTween = this.transform.DOMove(correctPosition, 0.3f);
 		}
 	}
 

@@ -67,17 +67,17 @@ public class HandCardSlot : CardMover, IComparable<HandCardSlot>, ICardInteracti
 			// shown here.
 			if (cardsHolder.childCount > 0)
 			{
-				List<Transform> list = new List<Transform>();
+				List<Transform> strayChildren = new List<Transform>();
 				List<SimpleMessageModalOption.SimpleMessageSetupData> dataForModalMessageDescription = new List<SimpleMessageModalOption.SimpleMessageSetupData>();
 				foreach (Transform item in cardsHolder)
 				{
-					string text = string.Format("CardsHolder is still the parent of {0}:{1}:", item.name, item.GetInstanceID());
-					list.Add(item);
-					dataForModalMessageDescription.Add(new SimpleMessageModalOption.SimpleMessageSetupData(text, SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.RawText));
+					string message = string.Format("CardsHolder is still the parent of {0}:{1}:", item.name, item.GetInstanceID());
+					strayChildren.Add(item);
+					dataForModalMessageDescription.Add(new SimpleMessageModalOption.SimpleMessageSetupData(message, SimpleMessageModalOption.SimpleMessageSetupData.MessageValueType.RawText));
 				}
-				foreach (Transform transform in list)
+				foreach (Transform child in strayChildren)
 				{
-					transform.SetParent(null);
+					child.SetParent(null);
 				}
 			}
 			UnityEngine.Object.Destroy(base.gameObject);
@@ -209,27 +209,27 @@ public class HandCardSlot : CardMover, IComparable<HandCardSlot>, ICardInteracti
 		// with i == 0 sits at the origin.
 		int i = cards.Count - 1;
 		spacing.z = Card3D.cardDepth;
-		bool flag = newlyMoved != null;
+		bool animateMove = newlyMoved != null;
 		foreach (Card3D card3D in cards)
 		{
-			Vector3 vector;
+			Vector3 offset;
 			// Past maxNumberOfVisualCards, cards only sink in depth and do not spread further.
 			// With the visual cap at 2 and i = 3, x and y stay at 1 * spacing and z becomes 3 *
 			// cardDepth.
 			if (i >= maxNumberOfVisualCards)
 			{
-				float num = (float)i * spacing.z;
-				vector = (maxNumberOfVisualCards - 1) * spacing;
-				vector.z = num;
+				float depth = i * spacing.z;
+				offset = (maxNumberOfVisualCards - 1) * spacing;
+				offset.z = depth;
 			}
 			else
 			{
-				vector = (float)i * spacing;
+				offset = i * spacing;
 			}
-			if (flag)
+			if (animateMove)
 			{
-				CardReparentAnimation arg = new CardReparentAnimation(cardsHolder, true);
-				CardAnimTimed cardAnimTimed = new CardAnimTimed(0f, Space.Self, vector);
+				CardReparentAnimation reparentAnim = new CardReparentAnimation(cardsHolder, true);
+				CardAnimTimed cardAnimTimed = new CardAnimTimed(0f, Space.Self, offset);
 				cardAnimTimed.easeType = Ease.Linear;
 				// Only the card at i == 0 updates the counter when its animation finishes, so the
 				// count changes once per move.
@@ -245,7 +245,7 @@ public class HandCardSlot : CardMover, IComparable<HandCardSlot>, ICardInteracti
 					cardAnimTimed.durationInSeconds = 0.3f;
 					cardAnimTimed.endingLayer = handLayer;
 					card3D.positioner.QueueAnimation(new CardAnimViewTransition(CardViewMode.BIG, true, true), this);
-					card3D.positioner.QueueAnimation(arg, this);
+					card3D.positioner.QueueAnimation(reparentAnim, this);
 				}
 				card3D.positioner.QueueAnimation(cardAnimTimed, this);
 				if (privatizeCardsOnSettle)
@@ -255,7 +255,7 @@ public class HandCardSlot : CardMover, IComparable<HandCardSlot>, ICardInteracti
 			}
 			else
 			{
-				card3D.positioner.QueueAnimation(new CardAnimTimed(0f, Space.Self, vector), this);
+				card3D.positioner.QueueAnimation(new CardAnimTimed(0f, Space.Self, offset), this);
 				this.SetCount(NumCardsInSlot);
 			}
 			// Only the card at i == 0 stays interactive. Every card except the one at the highest
@@ -461,33 +461,33 @@ public class HandCardSlot : CardMover, IComparable<HandCardSlot>, ICardInteracti
 		base.QueueInstantAnimToFinalPosition(pos);
 		// The offset index mirrors UpdateTransforms, counted from the end of the list. A
 		// positioner that is not in the list gives -1, which the clamp below turns into 0.
-		int num = this.cards.Count - 1 - this.cards.FindIndex((Card3D p) => p.positioner == pos);
-		if (num < 0)
+		int offsetIndex = this.cards.Count - 1 - this.cards.FindIndex((Card3D p) => p.positioner == pos);
+		if (offsetIndex < 0)
 		{
-			num = 0;
+			offsetIndex = 0;
 		}
-		Vector3 vector;
-		if (num >= this.maxNumberOfVisualCards)
+		Vector3 offset;
+		if (offsetIndex >= this.maxNumberOfVisualCards)
 		{
-			float num2 = (float)num * this.spacing.z;
-			vector = ((float)(this.maxNumberOfVisualCards - 1) * this.spacing);
-			vector.z = num2;
+			float depth = offsetIndex * this.spacing.z;
+			offset = ((this.maxNumberOfVisualCards - 1) * this.spacing);
+			offset.z = depth;
 		}
 		else
 		{
-			vector = (float)num * this.spacing;
+			offset = offsetIndex * this.spacing;
 		}
 		pos.QueueAnimation(new CardReparentAnimation(this.cardsHolder, true)
 		{
 			endingLayer = this.handLayer
 		}, this);
-		pos.QueueAnimation(new CardAnimTimed(0f, Space.Self, vector), this);
+		pos.QueueAnimation(new CardAnimTimed(0f, Space.Self, offset), this);
 		// Interaction and highlight are applied only when the card settles, using the count at
 		// that moment.
 		pos.QueueAnimation(new CardAnimEventTrigger(delegate (CardPositioner p)
 		{
-			p.card.interactions.canInteract = (num == 0);
-			p.card.view.blockedHighlight = (num < this.cards.Count - 1);
+			p.card.interactions.canInteract = (offsetIndex == 0);
+			p.card.view.blockedHighlight = (offsetIndex < this.cards.Count - 1);
 			if (p.card.cardInfo != null && this.privatizeCardsOnSettle)
 			{
 				this.CleanupCardOnSettle(p);

@@ -187,11 +187,9 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
         bool workingDeckExists = workingDeck != null;
         bool isTextFieldDirty = textSearchField && textSearchField.text != currentTextSearch.ToString();
 
-        bool result = filtersExist
+        return filtersExist
                       && workingDeckExists
                       && (MonoSingleton<CardFiltersDataManager>.instance.CardFilters.HasFilterStateChanged() || isTextFieldDirty || cardCategoryHasChanged || collectionDict.Count == 0);
-
-        return result;
     }
 
     private void Populate(string query)
@@ -330,13 +328,13 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                     // card wasn't found above is treated as DateTime.MinValue.
                     curCollection.Sort((B, A) =>
                     {
-                        DateTime bestNameA = releaseDatesBySet[A.GetPreferredDisplayCard().CardID.Split('_').First()];
-                        DateTime bestNameB = releaseDatesBySet[B.GetPreferredDisplayCard().CardID.Split('_').First()]; ;
+                        DateTime releaseDateA = releaseDatesBySet[A.GetPreferredDisplayCard().CardID.Split('_').First()];
+                        DateTime releaseDateB = releaseDatesBySet[B.GetPreferredDisplayCard().CardID.Split('_').First()]; ;
 
-                        int realeaseCompare = bestNameA.CompareTo(bestNameB);
+                        int releaseCompare = releaseDateA.CompareTo(releaseDateB);
                         
-                        if (realeaseCompare != 0)
-                            return realeaseCompare;
+                        if (releaseCompare != 0)
+                            return releaseCompare;
 
                         return B.CardNumber().CompareTo(A.CardNumber());
                     });
@@ -345,13 +343,13 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                 {
                     curCollection.Sort((A, B) =>
                     {
-                        DateTime bestNameA = releaseDatesBySet[A.GetPreferredDisplayCard().CardID.Split('_').First()];
-                        DateTime bestNameB = releaseDatesBySet[B.GetPreferredDisplayCard().CardID.Split('_').First()]; ;
+                        DateTime releaseDateA = releaseDatesBySet[A.GetPreferredDisplayCard().CardID.Split('_').First()];
+                        DateTime releaseDateB = releaseDatesBySet[B.GetPreferredDisplayCard().CardID.Split('_').First()]; ;
 
-                        int realeaseCompare = bestNameA.CompareTo(bestNameB);
+                        int releaseCompare = releaseDateA.CompareTo(releaseDateB);
 
-                        if (realeaseCompare != 0)
-                            return realeaseCompare;
+                        if (releaseCompare != 0)
+                            return releaseCompare;
 
                         return A.CardNumber().CompareTo(B.CardNumber());
                     });
@@ -370,13 +368,13 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                     // After sorting by stage, these indices mark where each stage block starts so
                     // that every block can be sorted by name. FindIndex returns -1 when a stage is
                     // absent, so an absent stage becomes an empty block at the neighbouring boundary.
-                    int baseStageInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
+                    int basicInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
                     int stage1Ind = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.STAGE1));
                     if (stage1Ind < 0)
                         stage1Ind = curCollection.FindLastIndex(e => e.Stage().HasFlag(FormatFlags.BASIC)) + 1;
-                    if (baseStageInd < 0)
-                        baseStageInd = stage1Ind;
-                    SortStagesAlphabetically(baseStageInd, stage1Ind);
+                    if (basicInd < 0)
+                        basicInd = stage1Ind;
+                    SortStagesAlphabetically(basicInd, stage1Ind);
                 }
                 else
                 {
@@ -384,13 +382,13 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                     {
                         return B.Stage().CompareTo(A.Stage());
                     });
-                    int baseStageInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2));
-                    int stage2Ind = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
+                    int stage2Ind = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2));
+                    int basicInd = curCollection.FindIndex(e => e.Stage().HasFlag(FormatFlags.BASIC));
+                    if (basicInd < 0)
+                        basicInd = curCollection.FindLastIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2) || e.Stage().HasFlag(FormatFlags.STAGE1)) + 1;
                     if (stage2Ind < 0)
-                        stage2Ind = curCollection.FindLastIndex(e => e.Stage().HasFlag(FormatFlags.STAGE2) || e.Stage().HasFlag(FormatFlags.STAGE1)) + 1;
-                    if (baseStageInd < 0)
-                        baseStageInd = stage2Ind;
-                    SortStagesAlphabetically(baseStageInd, stage2Ind);
+                        stage2Ind = basicInd;
+                    SortStagesAlphabetically(stage2Ind, basicInd);
                 }
 
                 break;
@@ -470,12 +468,12 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
                         // This grouping key is built differently from the sort key above: the base
                         // evolution is cut at its first underscore, and the card name is used
                         // without "_0000".
-                        string tempKey = string.IsNullOrEmpty(card.BaseEvolution()) ? card.LocalizedCardName() : card.BaseEvolution().Split('_').First();
+                        string chainKey = string.IsNullOrEmpty(card.BaseEvolution()) ? card.LocalizedCardName() : card.BaseEvolution().Split('_').First();
 
-                        if (evoSets.ContainsKey(tempKey))
-                            evoSets[tempKey].Add(card);
+                        if (evoSets.ContainsKey(chainKey))
+                            evoSets[chainKey].Add(card);
                         else
-                            evoSets.Add(tempKey, new List<ArchetypeDBCards>() { card });
+                            evoSets.Add(chainKey, new List<ArchetypeDBCards>() { card });
                     }
 
                     foreach (var cardList in evoSets.Values)
@@ -538,30 +536,30 @@ public class PopulateCollectionDrawer : MonoSingleton<PopulateCollectionDrawer>,
     /// </summary>
     private void SortStagesAlphabetically(int ind1, int ind2)
     {
-        List<ArchetypeDBCards> list1 = curCollection.GetRange(0, ind1).ToList();
-        List<ArchetypeDBCards> list2 = curCollection.GetRange(ind1, ind2-ind1).ToList();
-        List<ArchetypeDBCards> list3 = curCollection.GetRange(ind2, curCollection.Count-ind2).ToList();
+        List<ArchetypeDBCards> leadingBlock = curCollection.GetRange(0, ind1).ToList();
+        List<ArchetypeDBCards> middleBlock = curCollection.GetRange(ind1, ind2-ind1).ToList();
+        List<ArchetypeDBCards> trailingBlock = curCollection.GetRange(ind2, curCollection.Count-ind2).ToList();
 
         curCollection.Clear();
 
-        list1.Sort((e1, e2) =>
+        leadingBlock.Sort((e1, e2) =>
         {
             return string.Compare(e1.LocalizedCardName(), e2.LocalizedCardName(), StringComparison.InvariantCulture);
         });
 
-        list2.Sort((e1, e2) =>
+        middleBlock.Sort((e1, e2) =>
         {
             return string.Compare(e1.LocalizedCardName(), e2.LocalizedCardName(), StringComparison.InvariantCulture);
         });
 
-        list3.Sort((e1, e2) =>
+        trailingBlock.Sort((e1, e2) =>
         {
             return string.Compare(e1.LocalizedCardName(), e2.LocalizedCardName(), StringComparison.InvariantCulture);
         });
 
-        curCollection.AddRange(list1);
-        curCollection.AddRange(list2);
-        curCollection.AddRange(list3);
+        curCollection.AddRange(leadingBlock);
+        curCollection.AddRange(middleBlock);
+        curCollection.AddRange(trailingBlock);
     }
 
     private void CreateCardStacks(IEnumerable<ArchetypeDBCards> coll)

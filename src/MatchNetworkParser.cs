@@ -273,75 +273,58 @@ public class MatchNetworkParser : MatchComponent
                     switch (mod)
                     {
                         case AttachCardsModification attachCardMod:
-                            AttachCardsModification attachCardModification = attachCardMod;
-                            processingOperations.Enqueue(new AttachCardOperation(operation, attachCardModification));
+                            processingOperations.Enqueue(new AttachCardOperation(operation, attachCardMod));
                             break;
                         case ApplyDamageModification applyDamageMod:
-                            ApplyDamageModification applyDamageModification = applyDamageMod;
-                            processingOperations.Enqueue(new ApplyDamageOperation(operation, applyDamageModification));
+                            processingOperations.Enqueue(new ApplyDamageOperation(operation, applyDamageMod));
                             break;
                         case EvolveModification evolveMod:
-                            EvolveModification evolveModification = evolveMod;
-                            processingOperations.Enqueue(new EvolveOperation(operation, evolveModification));
+                            processingOperations.Enqueue(new EvolveOperation(operation, evolveMod));
                             break;
                         case HealModification healMod:
-                            HealModification healModification = healMod;
-                            processingOperations.Enqueue(new HealOperation(operation, healModification));
+                            processingOperations.Enqueue(new HealOperation(operation, healMod));
                             break;
                         case KnockOutModification koMod:
-                            KnockOutModification knockOutModification = koMod;
-                            processingOperations.Enqueue(new KOActionOperation(operation, knockOutModification));
+                            processingOperations.Enqueue(new KOActionOperation(operation, koMod));
                             break;
                         case ApplyStatusEffectModification statusEffectMod:
-                            ApplyStatusEffectModification statusEffectModification = statusEffectMod;
-                            processingOperations.Enqueue(new StatusEffectOperation(operation, statusEffectModification));
+                            processingOperations.Enqueue(new StatusEffectOperation(operation, statusEffectMod));
                             break;
                         case RemoveStatusEffectModification removeStatusEffectMod:
-                            RemoveStatusEffectModification removeStatusEffectModification = removeStatusEffectMod;
-                            processingOperations.Enqueue(new StatusEffectOperation(operation, removeStatusEffectModification));
+                            processingOperations.Enqueue(new StatusEffectOperation(operation, removeStatusEffectMod));
                             break;
                         case CoinFlipModification coinFlipMod:
-                            CoinFlipModification coinFlipModification = coinFlipMod;
-                            processingOperations.Enqueue(new CoinFlipOperation(operation, coinFlipModification));
+                            processingOperations.Enqueue(new CoinFlipOperation(operation, coinFlipMod));
                             break;
                         case MoveDCModification moveDCMod:
-                            MoveDCModification moveDCModification = moveDCMod;
-                            processingOperations.Enqueue(new ApplyDCOperation(operation, moveDCModification));
+                            processingOperations.Enqueue(new ApplyDCOperation(operation, moveDCMod));
                             break;
                         // Trigger creation has no animation and is not queued.
                         case CreateTriggerModification _:
                             break;
                         case CreateUITriggerModification uiTriggerMod:
-                            CreateUITriggerModification uiTriggerModification = uiTriggerMod;
-                            processingOperations.Enqueue(new ClientUiTriggerOperation(operation, uiTriggerModification));
+                            processingOperations.Enqueue(new ClientUiTriggerOperation(operation, uiTriggerMod));
                             break;
                         case EndGameModification endGameMod:
-                            EndGameModification endGameModification = endGameMod;
-                            processingOperations.Enqueue(new EndGameOperation(operation, endGameModification));
+                            processingOperations.Enqueue(new EndGameOperation(operation, endGameMod));
                             break;
                         case ShuffleCardsModification shuffleCardMod:
-                            ShuffleCardsModification shuffleCardModification = shuffleCardMod;
-                            processingOperations.Enqueue(new ShuffleOperation(operation, shuffleCardModification));
+                            processingOperations.Enqueue(new ShuffleOperation(operation, shuffleCardMod));
                             break;
                         case UpdateDurationModification updateDurationMod:
-                            UpdateDurationModification updateDurationModification = updateDurationMod;
-                            processingOperations.Enqueue(new UpdateDurationOperation(operation, updateDurationModification));
+                            processingOperations.Enqueue(new UpdateDurationOperation(operation, updateDurationMod));
                             break;
                         case MoveCardsModification moveCardMod:
-                            MoveCardsModification moveCardModification = moveCardMod;
-                            processingOperations.Enqueue(new MoveCardOperation(operation, moveCardModification));
+                            processingOperations.Enqueue(new MoveCardOperation(operation, moveCardMod));
                             break;
                         case SetMetaDataModification setMetaDataMod:
-                            SetMetaDataModification setMetaDataModification = setMetaDataMod;
-                            processingOperations.Enqueue(new SetMetaDataOperation(operation, setMetaDataModification));
+                            processingOperations.Enqueue(new SetMetaDataOperation(operation, setMetaDataMod));
                             break;
                         case RevealCardsModification revealMod:
-                            RevealCardsModification revealModification = revealMod;
-                            processingOperations.Enqueue(new RevealOperation(operation, revealModification));
+                            processingOperations.Enqueue(new RevealOperation(operation, revealMod));
                             break;
                         case SwapCardsModification swapMod:
-                            SwapCardsModification swapModification = swapMod;
-                            processingOperations.Enqueue(new SwapCardsOperation(operation, swapModification));
+                            processingOperations.Enqueue(new SwapCardsOperation(operation, swapMod));
                             break;
                     }
                 }

@@ -612,12 +612,12 @@ public class MoveCardOperation : MatchOperation
         }
 
         foreach ( PlayerCardOwner modOwner in modifiedOwners ) {
-            if (modOwner is IRequiresInsertPreparation insertCheck && !insertCheck.ValidateCompletedInsertion(out string issues )) {
-                blockReasonLog.AppendLine( $"{modOwner.name} T:{modOwner.GetType()} insrtFail\nIssues:\n{issues}" );
+            if (modOwner is IRequiresInsertPreparation insertCheck && !insertCheck.ValidateCompletedInsertion(out string insertionIssues )) {
+                blockReasonLog.AppendLine( $"{modOwner.name} T:{modOwner.GetType()} insrtFail\nIssues:\n{insertionIssues}" );
             }
 
-            if (modOwner is IRequiresRemovalPreparation removalCheck && !removalCheck.ValidateCompletedRemoval( out string issues2 )) {
-                blockReasonLog.AppendLine( $"{modOwner.name} T:{modOwner.GetType()} rmvFail.\nIssues:\n{issues2}" );
+            if (modOwner is IRequiresRemovalPreparation removalCheck && !removalCheck.ValidateCompletedRemoval( out string removalIssues )) {
+                blockReasonLog.AppendLine( $"{modOwner.name} T:{modOwner.GetType()} rmvFail.\nIssues:\n{removalIssues}" );
             }
         }
 

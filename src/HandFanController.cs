@@ -82,7 +82,7 @@ public class HandFanController : HandController, IShuffleable
 	/// </summary>
 	private HandState _currHandState = HandState.HIDDEN;
 
-	private IHandFanInteraction[] handInteractions = new IHandFanInteraction[5];
+	private IHandFanInteraction[] handInteractions = new IHandFanInteraction[(int)HandState.NUM_HANDSTATES];
 
 	protected HandCameraController cam;
 
@@ -107,16 +107,16 @@ public class HandFanController : HandController, IShuffleable
 	protected override void Awake()
 	{
 		base.Awake();
-		PlayerHandLayoutController playerHandLayoutController = (PlayerHandLayoutController)(object)LayoutController;
+		PlayerHandLayoutController playerHandLayoutController = (PlayerHandLayoutController)LayoutController;
 		base.Awake();
 		// Slots 1, 3 and 4 hold the EXPANDED, SELECTION and INSPECTION interactions.
 		// RequestSelection and RecallDraggedCards cast slots 1 and 3 to these exact types.
-		handInteractions[1] = new HandFanExpandedInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.EXPANDED), dragMover, bigCardMenu, allowTapInMotion: true, dragSensitivity, enforceHorizontalDragThreshold);
-		handInteractions[2] = new HandFanNoInteractions();
+		handInteractions[(int)HandState.EXPANDED] = new HandFanExpandedInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.EXPANDED), dragMover, bigCardMenu, allowTapInMotion: true, dragSensitivity, enforceHorizontalDragThreshold);
+		handInteractions[(int)HandState.HIDDEN] = new HandFanNoInteractions();
 		handInteractions[0] = new HandFanNoInteractions();
-		handInteractions[3] = new HandFanSelectionInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.SELECTION), bigCardMenu, dragMover, enforceHorizontalDragThreshold);
+		handInteractions[(int)HandState.SELECTION] = new HandFanSelectionInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.SELECTION), bigCardMenu, dragMover, enforceHorizontalDragThreshold);
 		// Inspection uses the EXPANDED layout asset, not a layout of its own.
-		handInteractions[4] = new HandFanInspectionInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.EXPANDED), bigCardMenu);
+		handInteractions[(int)HandState.INSPECTION] = new HandFanInspectionInteractions(this, playerHandLayoutController.GetLayoutForState(HandState.EXPANDED), bigCardMenu);
 		AddHandStateChangedCallback(OnHandStateChange);
 	}
 
@@ -178,7 +178,7 @@ public class HandFanController : HandController, IShuffleable
 
 	private void OnHandStateChange(HandState oldstate, HandState newstate)
 	{
-		((PlayerHandLayoutController)(object)LayoutController).ExpandSlots();
+		((PlayerHandLayoutController)LayoutController).ExpandSlots();
 	}
 
 	public override void AddCard(Card3D card)
@@ -260,7 +260,7 @@ public class HandFanController : HandController, IShuffleable
 	/// </summary>
 	public void RequestSelection(IEnumerable<string> validOptions)
 	{
-		((HandFanSelectionInteractions)(object)handInteractions[3]).SetupForSelectionRequest(validOptions);
+		((HandFanSelectionInteractions)handInteractions[(int)HandState.SELECTION]).SetupForSelectionRequest(validOptions);
 		SetHandState(HandState.SELECTION);
 	}
 
@@ -275,7 +275,7 @@ public class HandFanController : HandController, IShuffleable
 
 	public virtual void SetFilter(FilterType filterType)
 	{
-		((PlayerHandLayoutController)(object)LayoutController).SetFilter(filterType);
+		((PlayerHandLayoutController)LayoutController).SetFilter(filterType);
 	}
 
 	/// <summary>
@@ -297,7 +297,7 @@ public class HandFanController : HandController, IShuffleable
 				// Subscribers see the new state already stored. They get the old state only as an
 				// argument.
 				cam?.UpdateState(newState);
-				((PlayerHandLayoutController)(object)LayoutController).UpdateHandState();
+				((PlayerHandLayoutController)LayoutController).UpdateHandState();
 				ui?.UpdateState(newState);
 				onHandStateChanged?.Invoke(handState, newState);
 			}
@@ -332,8 +332,8 @@ public class HandFanController : HandController, IShuffleable
 	/// </summary>
 	public void RecallDraggedCards(bool isInstant = false)
 	{
-		((HandFanExpandedInteractions)(object)handInteractions[1]).RecallDraggedCards(isInstant);
-		((HandFanSelectionInteractions)(object)handInteractions[3]).RecallDraggedCards(isInstant);
+		((HandFanExpandedInteractions)handInteractions[(int)HandState.EXPANDED]).RecallDraggedCards(isInstant);
+		((HandFanSelectionInteractions)handInteractions[(int)HandState.SELECTION]).RecallDraggedCards(isInstant);
 	}
 
 	/// <summary>

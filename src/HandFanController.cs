@@ -357,17 +357,17 @@ public class HandFanController : HandController, IShuffleable
 
 	private List<Card3D> GetNonExcludedCards(List<Card3D> allCards, List<int> excludedIndices)
 	{
-		List<Card3D> list = new List<Card3D>();
-		int num = 0;
-		foreach (Card3D allCard in allCards)
+		List<Card3D> kept = new List<Card3D>();
+		int index = 0;
+		foreach (Card3D card in allCards)
 		{
-			if (!excludedIndices.Contains(num))
+			if (!excludedIndices.Contains(index))
 			{
-				list.Add(allCard);
+				kept.Add(card);
 			}
-			num++;
+			index++;
 		}
-		return list;
+		return kept;
 	}
 
 	public void ShuffleImmediate(List<int> excludedIndices, bool shuffleBeforeMovement)

@@ -80,9 +80,9 @@ public class InboxRewardIcon : MonoBehaviour
 				}
 				ItemSet itemSet = JsonConvert.DeserializeObject<ItemSet>(metadata);
 				string itemSetId = itemSet.itemSetId;
-				if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(itemSetId, out ItemSet val))
+				if (ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(itemSetId, out ItemSet databaseSet))
 				{
-					itemSet = val;
+					itemSet = databaseSet;
 					SetupItemSetGraphics(itemSet);
 				}
 				break;
@@ -90,10 +90,9 @@ public class InboxRewardIcon : MonoBehaviour
 			case InboxDataPayloadAction.Action.ITEMSET:
 				{
 					string id = metadata;
-					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val2))
+					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet setFromId))
 					{
-						ItemSet itemSet2 = val2;
-						SetupItemSetGraphics(itemSet2);
+						SetupItemSetGraphics(setFromId);
 					}
 					break;
 				}
@@ -122,10 +121,9 @@ public class InboxRewardIcon : MonoBehaviour
 			case InboxDataPayloadAction.Action.ITEMSET:
 				{
 					string id = metadata;
-					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet val))
+					if (id != null && ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(id, out ItemSet setFromId))
 					{
-						ItemSet itemSet2 = val;
-						AnywhereCoroutine.Instance.unmanaged.StartCoroutine(ClaimActionCoroutine(itemSet2.itemSet.ToArray()));
+						AnywhereCoroutine.Instance.unmanaged.StartCoroutine(ClaimActionCoroutine(setFromId.itemSet.ToArray()));
 					}
 					break;
 				}

@@ -187,7 +187,7 @@ public class HUBExpansionChallengeScreenController : HUBScreenController
 
     #region Server Updates
 
-    private void OnServerUpdate(ExpansionChallengeServerData obj)
+    private void OnServerUpdate(ExpansionChallengeServerData updatedData)
     {
         // Only one AnimateToNewState runs at a time; updates that arrive meanwhile set a flag, and
         // the running animation starts one more pass when it finishes.

@@ -469,11 +469,11 @@ public static class NetworkMatchController
         };
     }
 
-    private static void OnDirectMatchTimeout(ErrorResponse obj)
+    private static void OnDirectMatchTimeout(ErrorResponse error)
     {
         SendMatchmakingEndTelemetry(MatchmakingResult.DirectMatchTimeout);
         ManagerSingleton<OverlayManager>.instance.CloseOverlay(ManagerSingleton<OverlayManager>.instance.matchmakingOverlay);
-        MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), obj);
+        MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), error);
     }
 
     public static void CancelMatchmaking()
@@ -507,7 +507,7 @@ public static class NetworkMatchController
     /// <summary>
     /// A null error only closes the overlay; an error is also passed to the error handler.
     /// </summary>
-    private static void OnCancelMatchmakeTimeout(ErrorResponse obj = null)
+    private static void OnCancelMatchmakeTimeout(ErrorResponse error = null)
     {
         if (gameplayType == MatchLogic.GameplayType.Direct)
         {
@@ -520,12 +520,12 @@ public static class NetworkMatchController
         UnityMainThreadDispatcher.Instance()?.Enqueue(() =>
         {
             ManagerSingleton<OverlayManager>.instance.CloseOverlay(ManagerSingleton<OverlayManager>.instance.matchmakingOverlay);
-            if (obj != null)
-                MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), obj);
+            if (error != null)
+                MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), error);
         });
     }
 
-    private static void OnReceiveMatchCreatedTimeout(ErrorResponse obj = null)
+    private static void OnReceiveMatchCreatedTimeout(ErrorResponse error = null)
     {
         // A direct match has no queue to rejoin, so a timeout closes the overlay and reports the
         // error instead of requeuing.
@@ -535,16 +535,16 @@ public static class NetworkMatchController
             {
                 SendMatchmakingEndTelemetry(MatchmakingResult.DirectMatchmakingOverlayCancelledByTimeout);
                 ManagerSingleton<OverlayManager>.instance.CloseOverlay(ManagerSingleton<OverlayManager>.instance.matchmakingOverlay);
-                if (obj != null)
-                    MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), obj);
+                if (error != null)
+                    MatchErrorController.HandleMatchmakeError(new MatchmakeErrorContext(), error);
             });
         }
         else
         {
             UnityMainThreadDispatcher.Instance()?.Enqueue(() =>
             {
-                if (obj != null)
-                    SendMatchMakeErrorInsight(gameplayType.ToString(), obj.ToString());
+                if (error != null)
+                    SendMatchMakeErrorInsight(gameplayType.ToString(), error.ToString());
                 SendMatchmakingEndTelemetry(MatchmakingResult.RequeuedByTimeout);
                 // On a non-direct timeout the player is requeued, not dropped. An end event with
                 // RequeuedByTimeout is sent first, then a fresh start event, and then the overlay
@@ -630,12 +630,12 @@ public static class NetworkMatchController
         }
     }
 
-    private static void OnMatchOperationResult(string matchID, MatchLogic.MatchOperationResult obj, List<MatchLogic.ActionModification> actionModifications)
+    private static void OnMatchOperationResult(string matchID, MatchLogic.MatchOperationResult operationResult, List<MatchLogic.ActionModification> actionModifications)
     {
         if (currentMatchID.Equals(matchID))
         {
             UnityMainThreadDispatcher.Instance().Enqueue(() =>
-                MatchNetworkParser.QueueNetworkOperation(obj, actionModifications));
+                MatchNetworkParser.QueueNetworkOperation(operationResult, actionModifications));
         }
     }
 

@@ -402,14 +402,14 @@ public class HUBDeckSelectController : HUBScreenController, IDeckSelectListener
     /// </summary>
     public void UpdateDeckValidationStatus( DeckInfo deck )
     {
-        DeckValidPackageAndTime val = new DeckValidPackageAndTime(deck);
+        DeckValidPackageAndTime validation = new DeckValidPackageAndTime(deck);
         if( !curFormatDeckValidations.ContainsKey( deck.id ) )
         {
-            curFormatDeckValidations.Add( deck.id, val );
+            curFormatDeckValidations.Add( deck.id, validation );
         }
         else
         {
-            curFormatDeckValidations[deck.id] = val;
+            curFormatDeckValidations[deck.id] = validation;
         }
     }
 
@@ -1420,9 +1420,9 @@ public class HUBDeckSelectController : HUBScreenController, IDeckSelectListener
         // The starting number is parsed as an int, but the scan below parses as a long. A trailing
         // number too large for an int keeps the start at 2, though matching decks can still raise
         // it.
-        if (int.TryParse( copyNumCheck, out var num ))
+        if (int.TryParse( copyNumCheck, out var parsedCopyNum ))
         {
-            copyNum = num;
+            copyNum = parsedCopyNum;
         }
 
         for ( int i = 0; i < CurrDeckList.Length; ++i )

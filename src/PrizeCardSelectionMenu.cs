@@ -495,7 +495,7 @@ public class PrizeCardSelectionMenu : BattleMenu, IBoardSelectionListener, ISele
                     {
                         selectedPrizes[i].positioner.QueueAnimation(new CardAnimDelay(0.125f)
                         {
-                            OnComplete = (obj, pos) =>
+                            OnComplete = (anim, pos) =>
                             {
                                 ReturnSlottedPrizes();
                                 pos.card.SetVisuallyRevealed(true);

@@ -112,8 +112,8 @@ public class PrizeSelectionOverlayCustomView_V : PrizeSelectionOverlayCustomView
             foreach(CardMover slot in prizeSlots)
                 StartCoroutine(CardPresetAnimations.SlotShowAnim(slot.transform, slot.initScale));
             
-            foreach(AnimatedSetActive obj in canvasesToHideOnCardInspection)
-                obj.Show();
+            foreach(AnimatedSetActive canvas in canvasesToHideOnCardInspection)
+                canvas.Show();
 
             
         }
@@ -122,8 +122,8 @@ public class PrizeSelectionOverlayCustomView_V : PrizeSelectionOverlayCustomView
             foreach(CardMover slot in prizeSlots)
                 StartCoroutine(CardPresetAnimations.SlotShowAnim(slot.transform, Vector3.zero));
 
-            foreach(AnimatedSetActive obj in canvasesToHideOnCardInspection)
-                obj.Hide();
+            foreach(AnimatedSetActive canvas in canvasesToHideOnCardInspection)
+                canvas.Hide();
         }
     }
 

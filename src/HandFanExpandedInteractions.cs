@@ -131,7 +131,7 @@ public class HandFanExpandedInteractions : IHandFanInteraction, ICardInteraction
 		// The per-frame horizontal drag is scaled by screen width and sign-flipped into fan
 		// velocity. For example, dragging 108 pixels right on a 1080-pixel screen with sensitivity
 		// 1 gives -0.1.
-		layout.DragVelocity = (0f - dragSensitivity * frameDragVector.x) / (float)Screen.width;
+		layout.DragVelocity = (0f - dragSensitivity * frameDragVector.x) / Screen.width;
 	}
 
 	public void RecallDraggedCards(bool isInstant = false)
@@ -216,7 +216,7 @@ public class HandFanExpandedInteractions : IHandFanInteraction, ICardInteraction
 			}
 			if (card.positioner.CurrentMover is HandCardSlot && !card.positioner.isAnimating)
 			{
-				Transform parent = ((Component)card.positioner).transform.parent;
+				Transform parent = card.positioner.transform.parent;
 				slotAnim = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(CardPresetAnimations.SelectHandSlot(parent, card));
 				bigCardMenu.Show(card, parent);
 			}

@@ -18,7 +18,7 @@ public class ModalDrawerBuilder : MonoBehaviour
 
 	[Header("ModalDrawerEntryType enum determines slot assignments")]
 	[SerializeField]
-	private ModalDrawerOption[]						optionPrefabs = new ModalDrawerOption[37];
+	private ModalDrawerOption[]						optionPrefabs = new ModalDrawerOption[(int)ModalDrawerEntryType.Count];
 
 	/// <summary>
 	/// Pooled options are parented here while inactive or freshly spawned, until the drawer takes
@@ -39,8 +39,8 @@ public class ModalDrawerBuilder : MonoBehaviour
 	/// inactive to active in GetDrawerOption and back in ReleaseAllOptions, so it is in exactly one
 	/// list at a time.
 	/// </summary>
-	private List<ModalDrawerOption>[] inactiveOptions = new List<ModalDrawerOption>[37];
-	private List<ModalDrawerOption>[] activeOptions = new List<ModalDrawerOption>[37];
+	private List<ModalDrawerOption>[] inactiveOptions = new List<ModalDrawerOption>[(int)ModalDrawerEntryType.Count];
+	private List<ModalDrawerOption>[] activeOptions = new List<ModalDrawerOption>[(int)ModalDrawerEntryType.Count];
 	
 	// For transitioning to new drawer setup
 	private IEnumerable<ModalDrawerOption.ModalOptionSetupData> savedOptionData;
@@ -80,7 +80,7 @@ public class ModalDrawerBuilder : MonoBehaviour
 	
 	private void Init()
 	{
-		for (int i = 0; i < 37; ++i)
+		for (int i = 0; i < (int)ModalDrawerEntryType.Count; ++i)
 		{
 			inactiveOptions[i] = new List<ModalDrawerOption>();
 			activeOptions[i] = new List<ModalDrawerOption>();
@@ -528,7 +528,7 @@ public class ModalDrawerBuilder : MonoBehaviour
 	public void ReleaseAllOptions()
 	{
 		// Move all open elements back into inactive queue
-		for (int i = 0; i < 37; ++i)
+		for (int i = 0; i < (int)ModalDrawerEntryType.Count; ++i)
 		{
 			// The lists are null until Init has run; skipping them lets this be called before the
 			// first setup.

@@ -505,7 +505,7 @@ public class ModalDrawerBuilder : MonoBehaviour
 		// Cache
 		if (inactiveOptions[slot].Count == 0)
 		{
-			option = Instantiate(optionPrefabs[slot], temporaryParent) as ModalDrawerOption;
+			option = Instantiate(optionPrefabs[slot], temporaryParent);
 			activeOptions[slot].Add(option);
 		}
 		// prepare reused element

@@ -83,14 +83,14 @@ public class ShopProductCollection : HUBGroupController
 		{
 			// Falls back to friendlyName when no title key is set, and it is passed to the same
 			// by-ID setter.
-			string text = (string.IsNullOrEmpty(data.titleLocID) ? data.friendlyName : data.titleLocID);
+			string titleID = (string.IsNullOrEmpty(data.titleLocID) ? data.friendlyName : data.titleLocID);
 			if (string.IsNullOrEmpty(extraTitle))
 			{
-				titleText.SetTextByID(text);
+				titleText.SetTextByID(titleID);
 			}
 			else
 			{
-				titleText.SetTextByIDFormat(text, extraTitle);
+				titleText.SetTextByIDFormat(titleID, extraTitle);
 			}
 		}
 		if (subtitleText != null)
@@ -103,9 +103,9 @@ public class ShopProductCollection : HUBGroupController
 	{
 		// Removes placeholder children left under the holder in the scene before any real products
 		// are spawned.
-		foreach (Transform item in productHolder)
+		foreach (Transform placeholder in productHolder)
 		{
-			UnityEngine.Object.Destroy(item.gameObject);
+			UnityEngine.Object.Destroy(placeholder.gameObject);
 		}
 	}
 
@@ -134,26 +134,26 @@ public class ShopProductCollection : HUBGroupController
 			// the loop below reverses the walk for new-to-old.
 			Array.Sort(data.productDisplays);
 		}
-		bool flag = false;
+		bool anyProductCreated = false;
 		for (int i = 0; i < data.productDisplays.Length; i++)
 		{
-			int num = i;
+			int displayIndex = i;
 			if (sortingMode == SortMode.RELEASEDATE_NEW_TO_OLD)
 			{
 				// Walks the sorted array backwards, e.g. with 5 displays i = 0 reads index 4 and i
 				// = 4 reads index 0.
-				num = data.productDisplays.Length - 1 - i;
+				displayIndex = data.productDisplays.Length - 1 - i;
 			}
-			ProductDisplay productDisplay = data.productDisplays[num];
+			ProductDisplay productDisplay = data.productDisplays[displayIndex];
 			if (IsValidProductDisplay(productDisplay))
 			{
 				CreateProduct(productDisplay);
-				flag = true;
+				anyProductCreated = true;
 			}
 		}
 		// The shelf stays visible only if at least one display passed validation; an all-invalid
 		// list hides it the same way an empty one does.
-		base.gameObject.SetActive(flag);
+		base.gameObject.SetActive(anyProductCreated);
 		UpdateHeightFromReference();
 	}
 
@@ -241,12 +241,12 @@ public class ShopProductCollection : HUBGroupController
 			// shop offering.
 			ftueProductController = CreateProduct(product);
 			UpdateHeightFromReference();
-			HorizontalOrVerticalLayoutGroup componentInChildren = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
-			if ((bool)componentInChildren)
+			HorizontalOrVerticalLayoutGroup layoutGroup = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
+			if ((bool)layoutGroup)
 			{
 				// Height control is turned on only while the tutorial offer is present and turned
 				// off again in DestroyFtueProduct.
-				componentInChildren.childControlHeight = true;
+				layoutGroup.childControlHeight = true;
 			}
 		}
 	}
@@ -258,10 +258,10 @@ public class ShopProductCollection : HUBGroupController
 			ftueProductController.Destroy();
 			currentProducts.Remove(ftueProductController);
 			UpdateHeightFromReference();
-			HorizontalOrVerticalLayoutGroup componentInChildren = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
-			if ((bool)componentInChildren)
+			HorizontalOrVerticalLayoutGroup layoutGroup = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
+			if ((bool)layoutGroup)
 			{
-				componentInChildren.childControlHeight = false;
+				layoutGroup.childControlHeight = false;
 			}
 			ftueProductController = null;
 		}
@@ -296,12 +296,11 @@ public class ShopProductCollection : HUBGroupController
 		{
 			return;
 		}
-		MonoBehaviour[] array = managedComponents;
-		foreach (MonoBehaviour monoBehaviour in array)
+		foreach (MonoBehaviour managedComponent in managedComponents)
 		{
-			if (monoBehaviour != null)
+			if (managedComponent != null)
 			{
-				monoBehaviour.enabled = enabled;
+				managedComponent.enabled = enabled;
 			}
 		}
 	}

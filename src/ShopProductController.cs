@@ -44,12 +44,12 @@ public class ShopProductController : HUBGroupController
 		}
 		// Returns early without CustomInit when the item set is unknown, leaving productDisplay
 		// set but the graphics, title and price untouched.
-		if (!ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(product.itemSet.itemSetId, out var value))
+		if (!ManagerSingleton<ItemSetDatabaseManager>.instance.ItemSets.TryGetValue(product.itemSet.itemSetId, out var itemSet))
 		{
 			return;
 		}
 		CustomInit(product, collection);
-		Initialize(value);
+		Initialize(itemSet);
 	}
 
 	public void Initialize(ItemSet data)
@@ -61,9 +61,9 @@ public class ShopProductController : HUBGroupController
 			{
 				// A bundle with one entry shows that entry's amount, otherwise the number of
 				// entries, e.g. one entry of 10 shows 10, three entries show 3.
-				int num = ((data.itemSet.Count != 1) ? data.itemSet.Count : data.itemSet[0].amount);
+				int shownAmount = ((data.itemSet.Count != 1) ? data.itemSet.Count : data.itemSet[0].amount);
 				((Component)amountText).gameObject.SetActive(value: true);
-				amountText.SetTextByIDFormat(amountText.startResourceId, (collection != null && collection.showProductAmounts) ? num.ToString() : "");
+				amountText.SetTextByIDFormat(amountText.startResourceId, (collection != null && collection.showProductAmounts) ? shownAmount.ToString() : "");
 			}
 			else
 			{
@@ -72,8 +72,8 @@ public class ShopProductController : HUBGroupController
 		}
 		// The title is written only when the amount label is not showing, so a shown amount
 		// replaces the item-set title.
-		bool flag = (bool)amountText && ((Component)amountText).gameObject.activeSelf;
-		if (titleText != null && !flag)
+		bool amountShown = (bool)amountText && ((Component)amountText).gameObject.activeSelf;
+		if (titleText != null && !amountShown)
 		{
 			titleText.SetTextByID(data.itemSetId);
 		}
@@ -93,8 +93,8 @@ public class ShopProductController : HUBGroupController
 			else if (ManagerSingleton<CommerceManager>.instance.RequiresInAppPurchase(shopOffering))
 			{
 				ManagerSingleton<CommerceManager>.instance.GetInAppPurchaseProductId(shopOffering.shopOfferingId, out var iapProductID);
-				ManagerSingleton<CommerceManager>.instance.InAppPurchasing.GetPurchasePrice(iapProductID, out var result);
-				costTxt?.SetTextDirect(result);
+				ManagerSingleton<CommerceManager>.instance.InAppPurchasing.GetPurchasePrice(iapProductID, out var price);
+				costTxt?.SetTextDirect(price);
 			}
 			else
 			{
@@ -109,8 +109,8 @@ public class ShopProductController : HUBGroupController
 				// currency amount.
 				if (int.TryParse(priceEntry.Value, out var priceValue))
 				{
-					string text = RainierUIUtility.GetIconAndNumberLocForCurrency(priceEntry.Key);
-					costTxt?.SetTextByIDFormat(text, priceValue);
+					string priceLocID = RainierUIUtility.GetIconAndNumberLocForCurrency(priceEntry.Key);
+					costTxt?.SetTextByIDFormat(priceLocID, priceValue);
 				}
 				else
 				{

@@ -62,17 +62,17 @@ public class ShopProductController : HUBGroupController
 				// A bundle with one entry shows that entry's amount, otherwise the number of
 				// entries, e.g. one entry of 10 shows 10, three entries show 3.
 				int shownAmount = ((data.itemSet.Count != 1) ? data.itemSet.Count : data.itemSet[0].amount);
-				((Component)amountText).gameObject.SetActive(value: true);
+				amountText.gameObject.SetActive(value: true);
 				amountText.SetTextByIDFormat(amountText.startResourceId, (collection != null && collection.showProductAmounts) ? shownAmount.ToString() : "");
 			}
 			else
 			{
-				((Component)amountText).gameObject.SetActive(value: false);
+				amountText.gameObject.SetActive(value: false);
 			}
 		}
 		// The title is written only when the amount label is not showing, so a shown amount
 		// replaces the item-set title.
-		bool amountShown = (bool)amountText && ((Component)amountText).gameObject.activeSelf;
+		bool amountShown = (bool)amountText && amountText.gameObject.activeSelf;
 		if (titleText != null && !amountShown)
 		{
 			titleText.SetTextByID(data.itemSetId);
@@ -140,7 +140,7 @@ public class ShopProductController : HUBGroupController
 		if (graphicsLoader != null)
 		{
 			graphicsLoader.Unload();
-			MonoSingleton<ItemSetGraphicTemplates>.instance.DespawnItemSetGraphicLoaderAndReturnToPool(((Component)graphicsLoader).transform);
+			MonoSingleton<ItemSetGraphicTemplates>.instance.DespawnItemSetGraphicLoaderAndReturnToPool(graphicsLoader.transform);
 			graphicsLoader = null;
 		}
 	}

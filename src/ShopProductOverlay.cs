@@ -203,8 +203,7 @@ public class ShopProductOverlay : OverlayScreenGroup
             // May be null if retrieval service isn't fully updated.
             if(cardDataRow is not null)
             {
-                ArchetypeDBCards archetypedBCard = new ArchetypeDBCards(cardDataRow);
-                cardDataList.Add(archetypedBCard);
+                cardDataList.Add(new ArchetypeDBCards(cardDataRow));
             }
         }
 

@@ -112,9 +112,9 @@ public static class RainierEditorUtils
         itemSets = new Dictionary<string, ItemSet>();
 
         LocalConfigLoader loader = new LocalConfigLoader(dataPath, false);
-        var configDoc = loader.GetRawConfigDoc(editorConfigDocID, O =>
+        var configDoc = loader.GetRawConfigDoc(editorConfigDocID, error =>
         {
-            Debug.LogError(O.ToString());
+            Debug.LogError(error.ToString());
         });
 
         if (configDoc.values == null)
@@ -128,9 +128,9 @@ public static class RainierEditorUtils
             // Assumes each entry's content is a string-keyed dictionary; any other type throws
             // InvalidCastException.
             var dict = (Dictionary<string, object>)entry.content;
-            foreach (var val in dict)
+            foreach (var itemSetEntry in dict)
             {
-                var json = val.Value.ToString();
+                var json = itemSetEntry.Value.ToString();
                 JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings()
                 {
                     DateParseHandling = DateParseHandling.None,
@@ -138,7 +138,7 @@ public static class RainierEditorUtils
                 var itemSet = JsonConvert.DeserializeObject<ItemSet>(json, jsonSerializerSettings);
                 if (itemSet.itemSetId == null)
                 {
-                    Debug.LogError($"item set '{val.Key}' from '{configDoc.id}' has no itemSetID and is invalid!");
+                    Debug.LogError($"item set '{itemSetEntry.Key}' from '{configDoc.id}' has no itemSetID and is invalid!");
                     return false;
                 }
                 // Indexer assignment lets a later item set with the same id overwrite an earlier
@@ -160,18 +160,18 @@ public static class RainierEditorUtils
         var path = Path.Combine(Application.dataPath, "..", "..", "ConfigFilesStream", "Rainier", "0.0", editorConfigDocID + ".json");
         Debug.Log(path);
         IConfigLoader loader = new LocalConfigLoader(Path.GetDirectoryName(path), false);
-        var obj = await loader.GetValueAsync<Dictionary<string, ItemSet>>(editorConfigDocID, "itemsets", O =>
+        var loadedItemSets = await loader.GetValueAsync<Dictionary<string, ItemSet>>(editorConfigDocID, "itemsets", error =>
         {
-            Debug.LogError(O.ToString());
+            Debug.LogError(error.ToString());
         });
 
-        if (obj == null)
+        if (loadedItemSets == null)
         {
             Debug.LogWarning("failed to load database");
             return new Dictionary<string, ItemSet>();
         }
 
-        Debug.Log(string.Format("loaded database with '{0}' entries", obj.Count));
-        return obj;
+        Debug.Log(string.Format("loaded database with '{0}' entries", loadedItemSets.Count));
+        return loadedItemSets;
     }
 }

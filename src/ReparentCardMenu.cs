@@ -166,8 +166,8 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
 
     private float GetMessageBarYPos()
     {
-        IEnumerable<string> source = reparentSelection.reparentOptions.Select((ReparentOption X) => X.entityID);
-        return MonoSingleton<SelectionOverlayOpener>.instance.GetMessageBarYPos(source);
+        IEnumerable<string> optionEntityIDs = reparentSelection.reparentOptions.Select((ReparentOption option) => option.entityID);
+        return MonoSingleton<SelectionOverlayOpener>.instance.GetMessageBarYPos(optionEntityIDs);
     }
 
     /// <summary>
@@ -177,22 +177,22 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
     /// </summary>
     private List<string> GetSelectableCards()
     {
-        List<string> list = new List<string>();
-        int num = 0;
+        List<string> selectableParents = new List<string>();
+        int parentsThatSent = 0;
         foreach (ParentDetail senderDetail in senderDetails)
         {
-            if ((currentSelectedParent == null || string.Compare(senderDetail.id, currentSelectedParent.entityID) != 0) && !list.Contains(senderDetail.id))
+            if ((currentSelectedParent == null || string.Compare(senderDetail.id, currentSelectedParent.entityID) != 0) && !selectableParents.Contains(senderDetail.id))
             {
                 if (senderDetail.numSentOptions > 0)
                 {
-                    num++;
+                    parentsThatSent++;
                 }
                 if (senderDetail.numSentOptions < reparentSelection.maxSentPerParent || reparentSelection.unlimitedReparent)
                 {
                     var card = MatchManager.instance.GetCard(senderDetail.id);
                     if (reparentSelection.reparentOptions.Any(movableChild => card.IsCardAttached(movableChild.entityID)))
                     {
-                        list.Add(senderDetail.id);
+                        selectableParents.Add(senderDetail.id);
                     }
                 }
             }
@@ -200,17 +200,17 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
         // After maxSelectionParents different parents have sent cards, parents that have sent
         // nothing are no longer offered. The current parent is not counted here, so it does not
         // use up a slot while it is selected.
-        if (num >= reparentSelection.maxSelectionParents)
+        if (parentsThatSent >= reparentSelection.maxSelectionParents)
         {
-            foreach (ParentDetail senderDetail2 in senderDetails)
+            foreach (ParentDetail senderDetail in senderDetails)
             {
-                if (senderDetail2.numSentOptions == 0 && list.Contains(senderDetail2.id))
+                if (senderDetail.numSentOptions == 0 && selectableParents.Contains(senderDetail.id))
                 {
-                    list.Remove(senderDetail2.id);
+                    selectableParents.Remove(senderDetail.id);
                 }
             }
         }
-        return list;
+        return selectableParents;
     }
 
     /// <summary>
@@ -219,33 +219,33 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
     /// </summary>
     private List<string> GetValidReceivers()
     {
-        List<string> list = new List<string>();
-        int num = 0;
+        List<string> validReceivers = new List<string>();
+        int targetsThatReceived = 0;
         foreach (TargetDetail receiverDetail in receiverDetails)
         {
-            if (!list.Contains(receiverDetail.id))
+            if (!validReceivers.Contains(receiverDetail.id))
             {
                 if (receiverDetail.numReceivedOptions > 0)
                 {
-                    num++;
+                    targetsThatReceived++;
                 }
                 if (receiverDetail.numReceivedOptions < reparentSelection.maxRecvPerTarget || reparentSelection.unlimitedReparent)
                 {
-                    list.Add(receiverDetail.id);
+                    validReceivers.Add(receiverDetail.id);
                 }
             }
         }
-        if (num >= reparentSelection.maxTargets && !reparentSelection.unlimitedReparent)
+        if (targetsThatReceived >= reparentSelection.maxTargets && !reparentSelection.unlimitedReparent)
         {
-            foreach (TargetDetail receiverDetail2 in receiverDetails)
+            foreach (TargetDetail receiverDetail in receiverDetails)
             {
-                if (receiverDetail2.numReceivedOptions == 0 && list.Contains(receiverDetail2.id))
+                if (receiverDetail.numReceivedOptions == 0 && validReceivers.Contains(receiverDetail.id))
                 {
-                    list.Remove(receiverDetail2.id);
+                    validReceivers.Remove(receiverDetail.id);
                 }
             }
         }
-        return list;
+        return validReceivers;
     }
 
     protected override void OnOpen(BattleMenu PreviousMenu)
@@ -588,31 +588,31 @@ public class ReparentCardMenu : BattleMenu, IBoardSelectionListener, ICardDropLi
         // Dragged cards are recalled first, so the count below only includes moves that were
         // dropped.
         tempHand.RecallDraggedCards();
-        int num = 0;
+        int reparentedCount = 0;
         for (int i = 0; i < reparentSelection.reparentOptions.Count(); i++)
         {
             if (!string.IsNullOrEmpty(reparentSelection.reparentOptions[i].newParentEntityID))
             {
-                num++;
+                reparentedCount++;
             }
         }
-        int num2 = 0;
+        int autoAssignedCount = 0;
 
         // When time runs out, fills the remaining required moves in option order. It keeps giving
         // options to one target and moves to the next target once the running count reaches
         // maxRecvPerTarget. That count is never reset, so after the first target each later target
         // takes only one card. Example: with min 3 and max per target 2, options 0 and 1 go to
         // target 0 and option 2 goes to target 1.
-        for (int j = 0, k = 0; num < reparentSelection.minReparentedOptions && j < reparentSelection.toParents.Count() && k < reparentSelection.reparentOptions.Count(); k++)
+        for (int j = 0, k = 0; reparentedCount < reparentSelection.minReparentedOptions && j < reparentSelection.toParents.Count() && k < reparentSelection.reparentOptions.Count(); k++)
         {
             if (!string.IsNullOrEmpty(reparentSelection.reparentOptions[k].newParentEntityID))
             {
                 continue;
             }
             reparentSelection.reparentOptions[k].newParentEntityID = reparentSelection.toParents[j];
-            num++;
-            num2++;
-            if (num2 >= reparentSelection.maxRecvPerTarget)
+            reparentedCount++;
+            autoAssignedCount++;
+            if (autoAssignedCount >= reparentSelection.maxRecvPerTarget)
             {
                 j++;
             }

@@ -207,12 +207,12 @@ public class test_modalpopup : MonoBehaviour
     {
         // The button's listener reads wheelOption, which is only assigned after the drawer is
         // built below, so it cannot be captured here directly.
-        Button.ButtonClickedEvent loadLevelEvent = new Button.ButtonClickedEvent();
-        loadLevelEvent.AddListener(WheelOptionSubmitted);
+        Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
+        clickEvent.AddListener(WheelOptionSubmitted);
 
         ModalPopupSetupData modalSettings = new ModalPopupSetupData(
             "Num Scroll Test"                                                                 // header title text (leave blank if no header)
-            , new List<BottomButtonSetup>() { new BottomButtonSetup(true, "SELECT", false, loadLevelEvent, wheelStyleOverride) }  //button setups (bottom buttons or buttons, if null button isn't initialized)
+            , new List<BottomButtonSetup>() { new BottomButtonSetup(true, "SELECT", false, clickEvent, wheelStyleOverride) }  //button setups (bottom buttons or buttons, if null button isn't initialized)
             , new AuxiliaryButtonSetup()                                                      // auxiliary button setups
             , ModalElementContainer.BlockerState.CLOSE                                        // post processing blocker behaviour
             , 2000f                                                                           // animation duration
@@ -300,13 +300,13 @@ public class test_modalpopup : MonoBehaviour
         List<SimpleButtonModalOption.SimpleButtonSetupData> fakeOptions = new List<SimpleButtonModalOption.SimpleButtonSetupData>();
         for (int i = 0; i < ButtonGridButtonCount; i++)
         {
-            Button.ButtonClickedEvent loadLevelEvent = new Button.ButtonClickedEvent();
+            Button.ButtonClickedEvent clickEvent = new Button.ButtonClickedEvent();
             // The index is handed to Command.Obtain rather than captured by the lambda, so each
             // button logs its own number instead of the loop's final value.
             ICommand buttonDown = Command.Obtain(i, (index) => { Debug.Log(string.Format("{0} was clicked!", index)); });
-            loadLevelEvent.AddListener(buttonDown.Execute);
+            clickEvent.AddListener(buttonDown.Execute);
 
-            fakeOptions.Add(new SimpleButtonModalOption.SimpleButtonSetupData(string.Format("Button {0}", i), loadLevelEvent));
+            fakeOptions.Add(new SimpleButtonModalOption.SimpleButtonSetupData(string.Format("Button {0}", i), clickEvent));
         }
 
         return fakeOptions;

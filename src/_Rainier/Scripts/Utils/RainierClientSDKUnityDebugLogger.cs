@@ -27,7 +27,7 @@ namespace _Rainier.Scripts.Utils
             if ((enabledFlags & flags) > 0)
             {
                 // Prefix that tags these lines as coming from the SDK.
-                string text = "[RainierSDK]:" + message;
+                string prefixedMessage = "[RainierSDK]:" + message;
                 // Exact match: a combined value such as Warning plus Error falls to the default
                 // branch.
                 switch (flags)

@@ -28,12 +28,11 @@ public class ScrollRectDirectionButtons : MonoBehaviour
         wfs = new WaitForSeconds(0.5f / scroller.scrollSensitivity);
     }
 
-    private void ChangeScrollPosition(float newPos)
+    private void ChangeScrollPosition(float delta)
     {
         if (isVertical)
         {
-            var desiredPos = scrollContent.anchoredPosition.y + newPos;
-            scrollContent.SetAnchoredPosY(desiredPos);
+            scrollContent.SetAnchoredPosY(scrollContent.anchoredPosition.y + delta);
 
             // Direct anchor moves can overshoot the content bounds, so the normalized position is
             // clamped to 0..1.
@@ -49,8 +48,7 @@ public class ScrollRectDirectionButtons : MonoBehaviour
         }
         else
         {
-            var desiredPos = scrollContent.anchoredPosition.x + newPos;
-            scrollContent.SetAnchoredPosX(desiredPos);
+            scrollContent.SetAnchoredPosX(scrollContent.anchoredPosition.x + delta);
 
             if (scroller.horizontalNormalizedPosition < 0f)
             {

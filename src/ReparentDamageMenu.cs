@@ -126,7 +126,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		playerSelection = selectionRequest;
 		// The request's variable selection is assumed to be a DamageSelection. A different type
 		// makes this cast throw.
-		moveDamageMessage = (MatchLogic.DamageSelection)(object)playerSelection.variableSelection;
+		moveDamageMessage = (MatchLogic.DamageSelection)playerSelection.variableSelection;
 		if (NetworkMatchController.currentMatchInfo.GetAction(selectionRequest.originActionRefID) is MatchLogic.CardAction cardAction)
 		{
 			canInterrupt = cardAction.asOftenAsYouLike;
@@ -219,7 +219,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		// owner is recorded so ClearCardsWaitingForSelection can clear it later.
 		if (selectableCards.Count == 1 && currentSelectedParent == null)
 		{
-			owners.Add((PlayerCardOwner)(object)MonoSingleton<MatchManager>.instance.GetCard(selectableCards[0], MatchLogic.BoardPos.GRID).owner);
+			owners.Add((PlayerCardOwner)MonoSingleton<MatchManager>.instance.GetCard(selectableCards[0], MatchLogic.BoardPos.GRID).owner);
 			ReportSelection(MonoSingleton<MatchManager>.instance.GetCard(selectableCards[0], MatchLogic.BoardPos.GRID));
 			return;
 		}
@@ -413,7 +413,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 
 	public void ReportDrop(PlayerCardOwner newParent, Card3D droppedCard)
 	{
-		Card3D newParentCard = (Card3D)(object)newParent;
+		Card3D newParentCard = (Card3D)newParent;
 		// Damage is held in tens, so 30 is 3 counters. The conversion to counters is done in
 		// HealDamageFromEntity and AssignDamageToEntity.
 		int tensDamage = droppedCard.health.GetCurrentTensDamage();
@@ -656,7 +656,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		foreach (MatchLogic.DamageSelectionTo toDamageSelection in moveDamageMessage.toDamageSelections)
 		{
 			Card3D otherCard = MonoSingleton<MatchManager>.instance.GetCard(toDamageSelection.entityID, MatchLogic.BoardPos.GRID);
-			if ((UnityEngine.Object)otherCard != (UnityEngine.Object)card)
+			if (otherCard != card)
 			{
 				otherCard.StopWaitingForDrop();
 			}

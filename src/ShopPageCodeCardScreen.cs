@@ -694,11 +694,9 @@ public class ShopPageCodeCardScreen : ShopPageSubScreen, IDragDetectionListener,
     {
         normalizedCodeBuilder.Clear();
 
-        var upperCode = (string)code;
-
-        for (int i = 0; i < upperCode.Length; i++)
+        for (int i = 0; i < code.Length; i++)
         {
-            char c = upperCode[i];
+            char c = code[i];
             if (Char.IsLetterOrDigit(c))
             {
                 normalizedCodeBuilder.Append(Char.ToUpper(c));

@@ -409,8 +409,7 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
 
     public void SetParamPlayer(RainierAudioParam.PlayerParam param)
     {
-        float paramVal = (float)param;
-        SetParameter("Player", paramVal);
+        SetParameter("Player", (float)param);
     }
 
     public RainierAudioParam.EvolveOrTimerParam GetParamEvolveTimer()
@@ -425,8 +424,7 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
 
     public void SetParamEvolveTimer(RainierAudioParam.EvolveOrTimerParam param)
     {
-        float paramVal = (float)param;
-        SetParameter("Evolve", paramVal);
+        SetParameter("Evolve", (float)param);
     }
     
     /// <summary>

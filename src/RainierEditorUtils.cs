@@ -21,21 +21,21 @@ public static class RainierEditorUtils
     /// </summary>
     public static List<ConfigEntry<Dictionary<string, ItemSet>>> SplitItemSetsByDateRange(string keyName, List<ItemSet> initialValues)
     {
-        var temp = new List<ItemSetDateValue>();
+        var datedItemSets = new List<ItemSetDateValue>();
         foreach (var itemSet in initialValues)
-            temp.Add(new ItemSetDateValue()
+            datedItemSets.Add(new ItemSetDateValue()
             {
                 itemSet = itemSet
             });
 
-        var dictionary = Utils.SplitValuesByDateRange(keyName, temp);
+        var entriesByRange = Utils.SplitValuesByDateRange(keyName, datedItemSets);
         var itemSetEntries = new List<ConfigEntry<Dictionary<string, ItemSet>>>();
-        foreach (var entry in dictionary.Values)
+        foreach (var entry in entriesByRange.Values)
         {
             var itemSetDictionary = new Dictionary<string, ItemSet>();
             // Dictionary.Add throws if two item sets in the same range share an id.
-            foreach (var val in entry.content)
-                itemSetDictionary.Add(val.id, val.itemSet);
+            foreach (var datedItemSet in entry.content)
+                itemSetDictionary.Add(datedItemSet.id, datedItemSet.itemSet);
 
             itemSetEntries.Add(new ConfigEntry<Dictionary<string, ItemSet>>
             {

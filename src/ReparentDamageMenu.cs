@@ -831,13 +831,13 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 				string destinationEid = destinations[destinationIndex].entityID;
 				AccountForAddedDamage(destinationEid, increment);
 			}
-			foreach (MatchLogic.DamageSelectionFinal finalDamageSelection2 in moveDamageMessage.finalDamageSelections)
+			foreach (MatchLogic.DamageSelectionFinal finalDamageSelection in moveDamageMessage.finalDamageSelections)
 			{
-				int delta = finalDamageSelection2.newDamageCounters - initialDamageCounters[finalDamageSelection2.entityID];
+				int delta = finalDamageSelection.newDamageCounters - initialDamageCounters[finalDamageSelection.entityID];
 				if (delta != 0)
 				{
 					// Convert counters back to tens. Example: delta -2 heals 20.
-					MonoSingleton<MatchManager>.instance.GetCard(finalDamageSelection2.entityID, MatchLogic.BoardPos.GRID).health.ModifyDamageTotal(delta * 10, delta > 0);
+					MonoSingleton<MatchManager>.instance.GetCard(finalDamageSelection.entityID, MatchLogic.BoardPos.GRID).health.ModifyDamageTotal(delta * 10, delta > 0);
 				}
 			}
 		}

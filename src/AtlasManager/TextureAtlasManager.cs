@@ -360,21 +360,21 @@ namespace AtlasManager
             if (!useNative)
             {
                 // Create a generic Texture2D object with arbitrary dimensions.
-                Texture2D sprite2 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                ImageConversion.LoadImage(sprite2, spriteData);  // Use this if it is compressed png format
+                Texture2D spriteTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+                ImageConversion.LoadImage(spriteTexture, spriteData);  // Use this if it is compressed png format
 
-                StoredAtlasSprite spriteData2 = SpriteInitialize(spriteName);
-                if (spriteData2 != null)
+                StoredAtlasSprite storedSprite = SpriteInitialize(spriteName);
+                if (storedSprite != null)
                 {
                     // Copies exactly one cell from the texture's origin; a source smaller than the
                     // cell makes CopyTexture fail, and a larger one is cropped.
-                    Graphics.CopyTexture(sprite2, 0, 0, 0, 0, spriteData2.spriteWidth,
-                        spriteData2.spriteHeight, atlasTexture, 0, 0,
-                        (int)spriteData2.positionInAtlas.x, (int)spriteData2.positionInAtlas.y);
+                    Graphics.CopyTexture(spriteTexture, 0, 0, 0, 0, storedSprite.spriteWidth,
+                        storedSprite.spriteHeight, atlasTexture, 0, 0,
+                        (int)storedSprite.positionInAtlas.x, (int)storedSprite.positionInAtlas.y);
                 }
                 // The temporary texture is freed whether or not a slot was found.
-                UnityEngine.Object.Destroy(sprite2);
-                return spriteData2;
+                UnityEngine.Object.Destroy(spriteTexture);
+                return storedSprite;
             }
 
 
@@ -423,8 +423,8 @@ namespace AtlasManager
         public StoredAtlasSprite CreateSpriteFromResources(string spriteLocation, string spriteName, bool useNative)
         {
             //Get the texture from the Resources folder
-            Texture2D sprite2 = Resources.Load(spriteLocation, typeof(Texture2D)) as Texture2D;
-            if (sprite2 == null)
+            Texture2D spriteTexture = Resources.Load(spriteLocation, typeof(Texture2D)) as Texture2D;
+            if (spriteTexture == null)
             {
                 return null;
             }
@@ -438,13 +438,13 @@ namespace AtlasManager
                 {
                     // Same one-cell copy as the streaming path; source and atlas formats must be
                     // compatible for CopyTexture.
-                    Graphics.CopyTexture(sprite2, 0, 0, 0, 0, storedData.spriteWidth,
+                    Graphics.CopyTexture(spriteTexture, 0, 0, 0, 0, storedData.spriteWidth,
                         storedData.spriteHeight, atlasTexture, 0, 0,
                         (int)storedData.positionInAtlas.x, (int)storedData.positionInAtlas.y);
                 }
                 // Unloads the source asset after copying, so the atlas holds its own copy of the
                 // pixels.
-                Resources.UnloadAsset(sprite2);
+                Resources.UnloadAsset(spriteTexture);
                 return storedData;
             }
 

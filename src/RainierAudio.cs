@@ -158,8 +158,8 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
         {
             // The value is always clamped to 0..1 before it is stored. For example, 1.5 is saved
             // as 1.0.
-            float val = Mathf.Clamp(value, 0f, 1.0f);
-            PlayerPrefs.SetFloat(RainierAudio.MUSIC_VOLUME_KEY, val);
+            float clampedVolume = Mathf.Clamp(value, 0f, 1.0f);
+            PlayerPrefs.SetFloat(RainierAudio.MUSIC_VOLUME_KEY, clampedVolume);
 
             // Dont set volume if muted
             bool musicMuted = GlobalMusicMuteStatus();
@@ -172,7 +172,7 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
                 try
                 {
                     var bus = FMODUnity.RuntimeManager.GetVCA("vca:/Music");
-                    bus.setVolume(val);
+                    bus.setVolume(clampedVolume);
                 }
                 catch (System.Exception)
                 {
@@ -189,8 +189,8 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
         }
         set
         {
-            float val = Mathf.Clamp(value, 0f, 1.0f);
-            PlayerPrefs.SetFloat(RainierAudio.SFX_VOLUME_KEY, val);
+            float clampedVolume = Mathf.Clamp(value, 0f, 1.0f);
+            PlayerPrefs.SetFloat(RainierAudio.SFX_VOLUME_KEY, clampedVolume);
 
             // Dont set volume if muted
             bool sfxMuted = GlobalSFXMuteStatus();
@@ -199,7 +199,7 @@ public class RainierAudio : ManagerSingleton<RainierAudio>, LANNOLIX.Audio.API.I
                 try
                 {
                     var bus = FMODUnity.RuntimeManager.GetVCA("vca:/SFX");
-                    bus.setVolume(val);
+                    bus.setVolume(clampedVolume);
                 }
                 catch (System.Exception)
                 {

@@ -231,15 +231,15 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
     /// <returns>SpawnPool</returns>
     private SpawnPool SetupNewPool(String poolName)
     {
-        SpawnPool p = PoolManager.Pools.Create(poolName);
-        if (p != null)
+        SpawnPool pool = PoolManager.Pools.Create(poolName);
+        if (pool != null)
         {
             // dontDestroyOnLoad keeps the pool and its preloaded instances alive across scene
             // loads.
-            p.dontDestroyOnLoad = true;
+            pool.dontDestroyOnLoad = true;
         }
 
-        return p;
+        return pool;
     }
 
     /// <summary>
@@ -251,15 +251,15 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
     /// <returns></returns>
     private SpawnPool SetupNewPool(String poolName, Transform poolPrefab, int initalSpawnCount)
     {
-        SpawnPool p = SetupNewPool(poolName);
+        SpawnPool pool = SetupNewPool(poolName);
         // A pool whose prefab is unassigned is still created and returned, only without a prefab
         // pool.
         if (poolPrefab)
         {
-            CreatePrefabPools(p, poolPrefab, initalSpawnCount, false, false, false);
+            CreatePrefabPools(pool, poolPrefab, initalSpawnCount, false, false, false);
         }
 
-        return p;
+        return pool;
     }
 
     /// <summary>
@@ -272,15 +272,15 @@ public class ResourceManager : ManagerSingleton<ResourceManager>
     /// <returns></returns>
     private SpawnPool SetupNewPool(String poolName, IEnumerable<Transform> poolPrefabs, int initialSpawnCount)
     {
-        SpawnPool p = SetupNewPool(poolName);
+        SpawnPool pool = SetupNewPool(poolName);
         // Each prefab in poolPrefabs gets the same initialSpawnCount. A null entry in the array is
         // passed on without a check.
-        foreach (Transform pool in poolPrefabs)
+        foreach (Transform poolPrefab in poolPrefabs)
         {
-            CreatePrefabPools(p, pool, initialSpawnCount, false, false, false);
+            CreatePrefabPools(pool, poolPrefab, initialSpawnCount, false, false, false);
         }
 
-        return p;
+        return pool;
     }
 
     /// <summary>

@@ -120,41 +120,41 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
 
     private MenuButtonController GetFtueButtonController(ScreenType screen)
     {
-        MenuButtonController mbc = null;
+        MenuButtonController buttonController = null;
         switch (screen)
         {
             case ScreenType.Play:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.playScreenButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.playScreenButtonController;
                 break;
             case ScreenType.Deck:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.deckScreenButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.deckScreenButtonController;
                 break;
             case ScreenType.Social:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.socialScreenbuttonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.socialScreenbuttonController;
                 break;
             case ScreenType.Shop:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.shopScreenButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.shopScreenButtonController;
                 break;
             case ScreenType.ExpansionChallenge:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.challengeScreenButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.challengeScreenButtonController;
                 break;
             case ScreenType.Popup:
-                mbc = ManagerSingleton<RainierManager>.instance._popupButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._popupButtonController;
                 break;
             case ScreenType.DeckEditor:
-                mbc = ManagerSingleton<RainierManager>.instance._mainMenuController.deckEditorScreenButtonController;
+                buttonController = ManagerSingleton<RainierManager>.instance._mainMenuController.deckEditorScreenButtonController;
                 break;
             case ScreenType.ItemGrant:
-                mbc = ManagerSingleton<OverlayManager>.instance.itemGrantButtonController;
+                buttonController = ManagerSingleton<OverlayManager>.instance.itemGrantButtonController;
                 break;
             case ScreenType.RewardsPopup:
-                mbc = ManagerSingleton<OverlayManager>.instance.rewardsPopupButtonController;
+                buttonController = ManagerSingleton<OverlayManager>.instance.rewardsPopupButtonController;
                 break;
             default:
                 break;
         }
 
-        return mbc;
+        return buttonController;
     }
 
     private void CheckIfFtueStateDataIsAvailable(ScreenType screen)
@@ -299,8 +299,8 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
 	//wait out all nav related data
     private IEnumerator WaitForTransition()
     {
-        MainMenuController mmc = ManagerSingleton<RainierManager>.instance._mainMenuController;
-        while (mmc.navBusy)
+        MainMenuController mainMenuController = ManagerSingleton<RainierManager>.instance._mainMenuController;
+        while (mainMenuController.navBusy)
         {
             yield return null;
         }
@@ -321,11 +321,11 @@ public class RainierScreenIndicator : RainierStateMachineBehaviour
 	//used for the step of needing a specific screen actively being open like replay
     private IEnumerator WaitForScreen()
     {
-        MainMenuController mmc = ManagerSingleton<RainierManager>.instance._mainMenuController;
-        MainMenuNavigation_P mmn = mmc.navigation;
+        MainMenuController mainMenuController = ManagerSingleton<RainierManager>.instance._mainMenuController;
+        MainMenuNavigation_P navigation = mainMenuController.navigation;
         // Waits for nav to settle and the current screen to be the one awaited; both must hold on
         // the same frame.
-        while (mmc.navBusy || mmn.currentScreen != yieldScreen)
+        while (mainMenuController.navBusy || navigation.currentScreen != yieldScreen)
         {
             yield return null;
         }

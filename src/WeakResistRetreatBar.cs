@@ -53,14 +53,14 @@ public class WeakResistRetreatBar : MonoBehaviour
             return;
         }
 
-        var wr = card.cardInfo.resistanceTyping;
-        var ws = card.cardInfo.weaknessTyping;
+        var resistanceTypes = card.cardInfo.resistanceTyping;
+        var weaknessTypes = card.cardInfo.weaknessTyping;
         // With no weaknesses, every icon is cleared and the amount text is emptied.
-        if(ws.Count == 0)
+        if(weaknessTypes.Count == 0)
         {
-            foreach(var t in weaknessIcons)
+            foreach(var icon in weaknessIcons)
             {
-                t.color = Color.clear;
+                icon.color = Color.clear;
                 weaknessAmt.SetTextDirect("");
             }
         }
@@ -68,27 +68,27 @@ public class WeakResistRetreatBar : MonoBehaviour
         {
             // When there are more types than icons, the array grows by cloning the first icon into
             // the region. This needs at least one icon to be serialized.
-            if(weaknessIcons.Length < ws.Count)
+            if(weaknessIcons.Length < weaknessTypes.Count)
             {
-                var newArray = new RawImage[ws.Count];
+                var grownIcons = new RawImage[weaknessTypes.Count];
                 int i = 0;
                 for(; i < weaknessIcons.Length; i++)
                 {
-                    newArray[i] = weaknessIcons[i];
+                    grownIcons[i] = weaknessIcons[i];
                 }
-                for(; i < ws.Count; i++)
+                for(; i < weaknessTypes.Count; i++)
                 {
-                    newArray[i] = Instantiate(weaknessIcons[0], weaknessRegion);
+                    grownIcons[i] = Instantiate(weaknessIcons[0], weaknessRegion);
                 }
 
-                weaknessIcons = newArray;
+                weaknessIcons = grownIcons;
             }
 
             var iconIndex = 0;
-            foreach(var wk in ws)
+            foreach(var weaknessType in weaknessTypes)
             {
                 weaknessIcons[iconIndex].color = Color.white;
-                weaknessIcons[iconIndex].texture = ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(wk);
+                weaknessIcons[iconIndex].texture = ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(weaknessType);
 
                 iconIndex++;
             }
@@ -102,38 +102,38 @@ public class WeakResistRetreatBar : MonoBehaviour
             weaknessAmt.SetTextDirect($"x{card.cardInfo.weaknessAmount}");
         }
 
-        if(wr.Count == 0)
+        if(resistanceTypes.Count == 0)
         {
-            foreach(var t in resistIcons)
+            foreach(var icon in resistIcons)
             {
-                t.color = Color.clear;
+                icon.color = Color.clear;
             }
             resistAmt.SetTextDirect("");
         }
         else
         {
-            if(resistIcons.Length < wr.Count)
+            if(resistIcons.Length < resistanceTypes.Count)
             {
-                var newArray = new RawImage[wr.Count];
+                var grownIcons = new RawImage[resistanceTypes.Count];
                 int i = 0;
                 for(; i < resistIcons.Length; i++)
                 {
-                    newArray[i] = resistIcons[i];
+                    grownIcons[i] = resistIcons[i];
                 }
-                for(; i < wr.Count; i++)
+                for(; i < resistanceTypes.Count; i++)
                 {
-                    newArray[i] = Instantiate(resistIcons[0], resistRegion);
+                    grownIcons[i] = Instantiate(resistIcons[0], resistRegion);
                 }
 
-                resistIcons = newArray;
+                resistIcons = grownIcons;
             }
 
             {
                 var iconIndex = 0;
-                foreach(var res in wr)
+                foreach(var resistanceType in resistanceTypes)
                 {
                     resistIcons[iconIndex].color = Color.white;
-                    resistIcons[iconIndex].texture = ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(res);
+                    resistIcons[iconIndex].texture = ManagerSingleton<ResourceManager>.instance.GetEnergyIconLowRes(resistanceType);
                     iconIndex++;
                 }
                 for(; iconIndex < resistIcons.Length; iconIndex++)

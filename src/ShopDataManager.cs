@@ -160,7 +160,7 @@ public class ShopDataManager : ManagerSingleton<ShopDataManager>
         // "pageData" would collide with the page itself.
         foreach (var collectionJSON in ((IEnumerable<JToken>)pageDataJSON[collectionsConfigKey] ?? new JArray()).ToArray().ToList())
         {
-            string collectionName = ((JToken)collectionJSON).Value<string>(keyNameConfigKey);
+            string collectionName = collectionJSON.Value<string>(keyNameConfigKey);
             // A collection listed in pageData but absent from the document is skipped, so the page
             // still loads with that collection missing.
             if (pageConfigDocument.keys.ContainsKey(collectionName))

@@ -284,10 +284,10 @@ public class ScannedCardListView : MonoBehaviour
     /// The item is stored so the confirm callback knows what to remove, since the modal button
     /// carries no argument.
     /// </summary>
-    private void OnItemViewDeleteClicked(ScannedCardListViewItem obj)
+    private void OnItemViewDeleteClicked(ScannedCardListViewItem itemView)
     {
-        _deletionCandidate = obj.data;
-        ShowConfirmDeleteItemModal(obj.data);
+        _deletionCandidate = itemView.data;
+        ShowConfirmDeleteItemModal(itemView.data);
     }
 
     private void ShowConfirmDeleteItemModal(ScannedCardItemData itemData)

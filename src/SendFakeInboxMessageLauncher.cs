@@ -39,10 +39,10 @@ public class SendFakeInboxMessageLauncher : MonoBehaviour
         }
     }
 
-    private void OnSentMessageCallback(SendFakeInboxMessageController obj)
+    private void OnSentMessageCallback(SendFakeInboxMessageController controller)
     {
         string payload;
-        obj.GenerateInboxMessage().data.TryGetValue("payload", out payload);
+        controller.GenerateInboxMessage().data.TryGetValue("payload", out payload);
     }
     
     void OnCloseFormButton(SendFakeInboxMessageController sendFakeInboxMessageController)

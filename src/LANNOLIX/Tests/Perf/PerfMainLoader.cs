@@ -73,7 +73,7 @@ namespace LANNOLIX.Tests.Perf
             yield break;
         }
 
-        private void OnSceneComplete(AbstractPerfTestScene obj)
+        private void OnSceneComplete(AbstractPerfTestScene completedScene)
         {
             StartCoroutine(LaunchNextScene());
         }

@@ -46,12 +46,12 @@ namespace _Rainier.Scripts.Managers.StartUp
                     DisplayRestartMessage);
         }
 
-        void DisplayRestartMessage(SimpleMessageContext obj)
+        void DisplayRestartMessage(SimpleMessageContext context)
         {
             // Clears other overlays so the restart notice is on top.
             if(OverlayManager.instance)
                 OverlayManager.instance.CloseAllOverlays();
-            simpleMessage.OpenNewMessage(obj.TitleText, obj.MessageText, obj.ConfirmText, Confirm, null, true);
+            simpleMessage.OpenNewMessage(context.TitleText, context.MessageText, context.ConfirmText, Confirm, null, true);
         }
 
         void Confirm()

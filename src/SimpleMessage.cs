@@ -84,7 +84,7 @@ public class SimpleMessage : MonoBehaviour
     private static string Localize(string locId)
     {
         if (string.IsNullOrEmpty(locId) || LocalizationManager.Instance == null) return locId ?? "";
-        string text = LocalizationManager.Instance.GetString(locId);
-        return string.IsNullOrEmpty(text) ? locId : text;
+        string localized = LocalizationManager.Instance.GetString(locId);
+        return string.IsNullOrEmpty(localized) ? locId : localized;
     }
 }

@@ -26,30 +26,30 @@ namespace _Rainier.Scripts.Config.Implementations
             {
                 content[itemSet.itemSetId] = JToken.FromObject(itemSet, serializer);
             }
-            var obj = new JObject
+            var entryJson = new JObject
             {
                 ["keyName"] = entry.keyName,
                 ["dates"] = JToken.FromObject(entry.dates ?? new DateRange(), serializer),
                 ["content"] = content,
             };
-            obj.WriteTo(writer);
+            entryJson.WriteTo(writer);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null) return null;
-            JObject obj = JObject.Load(reader);
+            JObject entryJson = JObject.Load(reader);
             var entry = existingValue as ConfigEntryItemSetDatabase ?? new ConfigEntryItemSetDatabase();
-            entry.keyName = (string)obj["keyName"];
-            entry.dates = obj["dates"]?.ToObject<DateRange>(serializer) ?? new DateRange();
-            JToken content = obj["content"];
+            entry.keyName = (string)entryJson["keyName"];
+            entry.dates = entryJson["dates"]?.ToObject<DateRange>(serializer) ?? new DateRange();
+            JToken content = entryJson["content"];
             if (content is JObject byId)
             {
-                entry.content = byId.Properties().Select(p => p.Value.ToObject<ItemSet>(serializer)).ToList();
+                entry.content = byId.Properties().Select(property => property.Value.ToObject<ItemSet>(serializer)).ToList();
             }
-            else if (content is JArray list)
+            else if (content is JArray itemSetArray)
             {
-                entry.content = list.ToObject<List<ItemSet>>(serializer);
+                entry.content = itemSetArray.ToObject<List<ItemSet>>(serializer);
             }
             else
             {

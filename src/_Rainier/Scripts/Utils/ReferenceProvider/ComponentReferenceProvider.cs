@@ -36,12 +36,12 @@ namespace _Rainier.Scripts.Utils.ReferenceProvider
             }
 
             component = default;
-            if (typedObjects.TryGetValue(typeof(T), out object something))
+            if (typedObjects.TryGetValue(typeof(T), out object storedReference))
             {
 
                 // A stored value that is not a T, or a stored null, gives false and does not fall
                 // through to the fallback.
-                component = something as T;
+                component = storedReference as T;
                 
                 return component != null;
             }

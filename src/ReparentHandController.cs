@@ -225,7 +225,7 @@ public class ReparentHandController : HandController, IBoardSelectionListener
 			return;
 		}
 		// Return cards to previous owner. Defer until they're confirmed if needed.
-		var ownedCs = GetOwnedCards().ToArray();
+		var cardsToReturn = GetOwnedCards().ToArray();
 		ICardOwner owner;
 		// Cards return to a parent card directly. Other owners may go through the waiting owner
 		// until the server confirms.
@@ -240,10 +240,10 @@ public class ReparentHandController : HandController, IBoardSelectionListener
 				: previousOwner;	
 		}
 		
-		for( int i = 0; i < ownedCs.Length; ++i )
+		for( int i = 0; i < cardsToReturn.Length; ++i )
 		{
-			ownedCs[i].ResetCardCategoryOverride();
-			ownedCs[i].SetOwnership( owner );
+			cardsToReturn[i].ResetCardCategoryOverride();
+			cardsToReturn[i].SetOwnership( owner );
 		}
 	}
 

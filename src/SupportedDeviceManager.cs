@@ -40,46 +40,46 @@ public class SupportedDeviceManager : ManagerSingleton<SupportedDeviceManager>
     {
         // Three states: 1 is undecided, 0 is supported and int.MaxValue is unsupported. The loop
         // stops once the value leaves 1.
-        int NOTSUPPORTED = 1;
+        int supportState = 1;
         // Keeps only the digit runs. For example, "Mac OS X 10.15.7" gives 10, 15 and 7, and the
         // leading empty entry is removed below.
         string[] osVersionData = System.Text.RegularExpressions.Regex.Split(SystemInfo.operatingSystem, @"\D+");
-        List<string> list = new List<string>(osVersionData);
-        if (list.Count == 0) { return false; }
+        List<string> versionParts = new List<string>(osVersionData);
+        if (versionParts.Count == 0) { return false; }
 
-        for (int i = list.Count - 1; i >= 0; i--)
+        for (int i = versionParts.Count - 1; i >= 0; i--)
         {
-            if (string.IsNullOrEmpty(list[i])) { list.RemoveAt(i); }
+            if (string.IsNullOrEmpty(versionParts[i])) { versionParts.RemoveAt(i); }
         }
 
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < versionParts.Count; i++)
         {
-            if (NOTSUPPORTED == 1)
+            if (supportState == 1)
             {
-                int thisNum = Int32.Parse(list[i]);
+                int versionNumber = Int32.Parse(versionParts[i]);
                 switch (i)
                 {
                     case 0:
                         // A major version below 10 is rejected and above 10 is accepted. Exactly
                         // 10 is decided by the minor version, which must be at least 14, so 10.13
                         // fails and 10.14 passes.
-                        if (thisNum < 10)
+                        if (versionNumber < 10)
                         {
-                            NOTSUPPORTED = int.MaxValue;
+                            supportState = int.MaxValue;
                         }
-                        else if (thisNum > 10)
+                        else if (versionNumber > 10)
                         {
-                            NOTSUPPORTED = 0;
+                            supportState = 0;
                         }
                         break;
                     case 1:
-                        if (thisNum < 14)
+                        if (versionNumber < 14)
                         {
-                            NOTSUPPORTED = int.MaxValue;
+                            supportState = int.MaxValue;
                         }
                         else
                         {
-                            NOTSUPPORTED = 0;
+                            supportState = 0;
                         }
                         break;
                     // A lone "10" with no minor version leaves the state undecided, and the method
@@ -87,20 +87,20 @@ public class SupportedDeviceManager : ManagerSingleton<SupportedDeviceManager>
                     case 2:
                         break;
                     default:
-                        if (NOTSUPPORTED == 1)
+                        if (supportState == 1)
                         {
-                            NOTSUPPORTED = int.MaxValue;
+                            supportState = int.MaxValue;
                         }
                         break;
                 }
             }
-            if (NOTSUPPORTED != 1)
+            if (supportState != 1)
             {
                 break;
             }
         }
 
-        return NOTSUPPORTED == 0;
+        return supportState == 0;
 
     }
 }

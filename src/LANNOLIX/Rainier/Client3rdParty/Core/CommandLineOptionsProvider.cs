@@ -83,9 +83,9 @@ namespace LANNOLIX.Rainier.Client3rdParty.Core
                 // match anywhere in an argument.
                 if (argument.StartsWith("CleSaveState="))
                 {
-                    string _CleSaveState = argument.Substring("CleSaveState=".Length);
+                    string savedGameState = argument.Substring("CleSaveState=".Length);
 
-                    UnityEngine.PlayerPrefs.SetString("LastSavedGameState", _CleSaveState);
+                    UnityEngine.PlayerPrefs.SetString("LastSavedGameState", savedGameState);
                     UnityEngine.PlayerPrefs.Save();
                 }
                 else if (argument == "FindMatch")

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 64: test-driver commands, answered through the AltUnity runner's response queue.
+    // Test-driver commands, answered through the AltUnity runner's response queue.
     public class AltUnityDriverTests : EngineTest
     {
         private static string Send(string typeName, params object[] args)

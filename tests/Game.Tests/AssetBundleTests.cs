@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Job 62: bundle-backed graphics and the match preload, over the bundle manager (a bundle is a Resources folder).
+    // Bundle-backed graphics and the match preload, over the bundle manager (a bundle is a Resources folder).
     public class AssetBundleTests : EngineTest
     {
         private readonly List<string> bundles = new List<string>();
@@ -97,7 +97,7 @@ namespace Game.Tests
             Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(extra));
         }
 
-        // Job 63: the card graphic preview tool loads its card bundle on start. With the card's thumbnail bundle already in
+        // The card graphic preview tool loads its card bundle on start. With the card's thumbnail bundle already in
         // memory the card front shows its own copy of the default material with the thumbnail; the full material (from the bundle's
         // manifest) leaves it there when it can't be applied.
         [Fact]
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.Equal(thumb, loader.cardFrontMesh.sharedMaterial.GetTexture("_MainTex").name);
             Assert.Null(defaultMaterial.GetTexture("_MainTex"));
         }
-        // Job 63: the streaming-bundle test tool loads its "meowth" bundle on start and shows the bundle's "image" texture.
+        // The streaming-bundle test tool loads its "meowth" bundle on start and shows the bundle's "image" texture.
         [Fact]
         public void StreamingBundleToolShowsTheBundlesImage()
         {

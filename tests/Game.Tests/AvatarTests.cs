@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Jobs 58 and 20: the profile's outfit editor from the hub of the program's own start, opened by the top bar's nav button (its category buttons and item buttons clicked),
+    // The profile's outfit editor from the hub of the program's own start, opened by the top bar's nav button (its category buttons and item buttons clicked),
     // with the shipped outfit data (hair and the first hat owned by every player, a hat priced in soft and one in hard currency).
     public class AvatarTests : EngineTest
     {
@@ -74,7 +74,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "hat_f_none", "hat_f_001-001", "hat_f_002-001" }, profile.GetSortedCustomizationsForType(AvatarCustomizationType.Hat).Select(d => d.ID));
         }
 
-        // Job 59, from the hub of a returning player: the deck screen's test button starts an offline test match of the
+        // From the hub of a returning player: the deck screen's test button starts an offline test match of the
         // selected deck against the bot, for which the client set no outfit; the opponent is loaded in the client's default
         // outfit (its avatar, hair, top, legs and shoes, each in its slot; no art ships, so the outfit is read from what the
         // opponent's avatar is loading).

@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Job 36: collection filter, sort and search.
+    // Collection filter, sort and search.
     public class CollectionTests : EngineTest
     {
         private const string Filters = @"{
@@ -51,7 +51,7 @@ namespace Game.Tests
         private static string[] Run(string query) =>
             CardDatabaseManager.instance.Select(query).Select(c => c.CardID.ToUpperInvariant()).OrderBy(id => int.Parse(id.Substring(4))).ToArray();
 
-        // Job 36, from a returning player's hub, by clicks: the starter deck opened in the deck editor, whose collection drawer
+        // From a returning player's hub, by clicks: the starter deck opened in the deck editor, whose collection drawer
         // lists the category its tab picks (four creatures, then four trainers; one tab on at a time, the one on not clicked
         // off; the creatures again when their tab is picked again), narrowed by the filter picked in the overlay the filter button
         // opens (lightning creatures; the type filter does not cover trainers) and by the search text typed; a text no card has
@@ -122,7 +122,7 @@ namespace Game.Tests
             Assert.Empty(Run(QueryBuilder.GetQueryBySet("ST9")));
             Assert.Equal("", QueryBuilder.GetQueryBySet(""));
         }
-            // Job 37: at start-up the dust manager reads the shipped dust tables and has the server dust only the cards held
+            // At start-up the dust manager reads the shipped dust tables and has the server dust only the cards held
         // beyond their table's cap (energy's cap is 60); the cap is then known per card. A held card the client's card
         // compendium does not know (a newer set's) is left alone and does not stop the check.
         [Theory]

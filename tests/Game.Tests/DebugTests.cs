@@ -9,12 +9,12 @@ using Player;
 
 namespace Game.Tests
 {
-    // Job 67: the debug layover and its console; then the command-set files, the stub generator and the runner's rules.
+    // The debug layover and its console; then the command-set files, the stub generator and the runner's rules.
     // (ENABLE_DEBUG as in the game's debug build: the save and toggle calls are conditional.)
     public class DebugTests : EngineTest
     {
 
-        // Job 67 (and job 4's environment switch): in the development build the DebugManager creates its layover from
+        // In the development build the DebugManager creates its layover from
         // the prefab and registers its commands as the start initializes it. The layover starts hidden; once the hub is up
         // (the start-up scene unloaded: the prefab's rows outlive it) the backquote key opens it on its directories, a
         // directory's button shows its commands and Back returns. Its console tab runs
@@ -62,7 +62,7 @@ namespace Game.Tests
             Assert.Equal(GameManager.StartupSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
-        // Jobs 67 and 63: the on-screen toggle opens the layover (and is hidden while it is open); the panel buttons open
+        // The on-screen toggle opens the layover (and is hidden while it is open); the panel buttons open
         // the favourites (listing a favourite saved earlier), the command sets (none loaded yet) and the bundle viewer
         // (no bundle picked in the bundle explorer, also after its Textures header button); the panels' close button closes
         // them.

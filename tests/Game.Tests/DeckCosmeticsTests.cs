@@ -12,7 +12,7 @@ namespace Game.Tests
 {
     public class DeckCosmeticsTests : EngineTest
     {
-        // Job 35, from the hub of a returning player whose starter deck comes in the red box, with the three shipped deck boxes
+        // From the hub of a returning player whose starter deck comes in the red box, with the three shipped deck boxes
         // on the server (red owned, gold for 300 coins, blue for 200 crystals the player lacks): the decks screen's options
         // button opens the deck options, whose customize button opens the customization screen on the box category, the red
         // box selected; a click on the gold box shows the purchase button, which asks to confirm; bought, the coins are taken

@@ -66,7 +66,7 @@ namespace Game.Tests
             Click(PopupButton(option));
         }
 
-        // Job 31, by clicks: the list shows the server's decks; a deck is picked, favourited (saved to the server when the
+        // By clicks: the list shows the server's decks; a deck is picked, favourited (saved to the server when the
         // screen is left), found by search, listed again in the other format; the active deck can't be deleted, another one
         // is deleted from the server once confirmed; a new deck is created and opened in the editor.
         [Fact]
@@ -108,7 +108,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 32, by clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
+        // By clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
         // adds a copy and its remove button removes it (the validity drawer listing the too-small deck's error); a card held
         // four times in a full deck can't be added again; the overlay's close button hides it, its input blocker with it.
         [Fact]
@@ -143,7 +143,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Jobs 33 and 7, by clicks: a deck is exported as text and imported back from the create button's drawer as a new
+        // By clicks: a deck is exported as text and imported back from the create button's drawer as a new
         // deck with the same cards, opened in the editor, and the import's telemetry is sent; a text of no deck is refused
         // with its reasons and adds no deck.
         [Fact]
@@ -169,7 +169,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 34, by clicks: the rename popup takes the typed name, which the list shows and the server keeps; a blank name
+        // By clicks: the rename popup takes the typed name, which the list shows and the server keeps; a blank name
         // keeps the old one.
         [Fact]
         public void DeckIsRenamedAndABlankNameKeepsTheOld()
@@ -190,7 +190,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 38, by clicks: a too-small deck is refused for a test match (its popup), a legal one starts the match.
+        // By clicks: a too-small deck is refused for a test match (its popup), a legal one starts the match.
         [Fact]
         public void TooSmallDeckIsRefusedForATestMatchAndALegalOneStartsIt()
         {

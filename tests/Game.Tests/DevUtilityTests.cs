@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Job 68: dev utility forms.
+    // Dev utility forms.
     public class DevUtilityTests : EngineTest
     {
 

@@ -13,7 +13,7 @@ namespace Game.Tests
 {
     public class FriendsTests : EngineTest
     {
-        // Job 40, from the hub of a returning player with two friends and a pending request on the server, by clicks: the
+        // From the hub of a returning player with two friends and a pending request on the server, by clicks: the
         // social screen opened, the friends tab lists the request, then the online friend, then the offline one; its add
         // button opens the add-friend overlay (hidden until then), where each typed name's answer shows while its clip plays,
         // then the name can be typed again: an existing friend's name is refused, a name the server knows no player by is

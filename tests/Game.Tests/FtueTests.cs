@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 56-57: the tutorial state machine and its scripted match. FTUEManager's Animator runs the shipped controller
+    // The tutorial state machine and its scripted match. FTUEManager's Animator runs the shipped controller
     // of the server's tutorial version (src/Resources/ftuecontrollers/FTUEController_1.json) with the game's FTUE states.
     public class FtueTests : EngineTest
     {
@@ -42,7 +42,7 @@ namespace Game.Tests
             Assert.False(target.raycastTarget);
         }
 
-        // Jobs 56-57: a new player (checkpoint 0) gets the tutorial from the program's start: once the main menu is up its
+        // A new player (checkpoint 0) gets the tutorial from the program's start: once the main menu is up its
         // Animator runs the setup (the tutorial deck saved), the opening dialogue (tapped through), the forced play screen and
         // checkpoint 1 (saved on the server before the graph moves on), then the first battle's window, whose Play button
         // sets the tutorial match's sides and starts the forced PVE match: the Match scene loads, the scripted opponent
@@ -97,7 +97,7 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Job 56: a player who saved checkpoint 1 resumes at the battle window, whose Skip button saves checkpoint 2 (the
+        // A player who saved checkpoint 1 resumes at the battle window, whose Skip button saves checkpoint 2 (the
         // window closes) and the closing dialogue completes the tutorial, which saves the final checkpoint and stops the
         // Animator; a player at the final checkpoint then starts with no tutorial (no dialogue, no controller).
         [Fact]

@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     public class GameManagerStartTests : EngineTest
     {
-        // Jobs 2, 3, 4 and 8: the start runs through the real managers in dependency order: the language prompt (English
+        // The start runs through the real managers in dependency order: the language prompt (English
         // picked, its confirmation cancelled once, then picked again and continued, each with a click), sign-in and the
         // connection to the server stand-in, then every other manager, and loads the main menu scene, whose hub shows its
         // first screen.
@@ -54,7 +54,7 @@ namespace Game.Tests
             Assert.Same(menu.playScreenController, menu.navigation.currentScreen);
             Assert.Same(first, GameManager.instance);
             // Every hub screen is a part of the scene, which the hub's Start initialized (the league tower among them); the
-            // profile's avatar view parts registered with the avatar manager (job 20), so leaving the profile resets its camera.
+            // profile's avatar view parts registered with the avatar manager, so leaving the profile resets its camera.
             var initialized = typeof(HUBGroupController).GetField("_isInitialized", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             var screens = menu.GetComponentsInChildren<HUBScreenController>();
             Assert.Contains(menu.leagueTowerController, screens);
@@ -63,7 +63,7 @@ namespace Game.Tests
             AvatarManager.instance.ResetProfileItemsForClose();
         }
 
-        // Job 3, debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without
+        // Debug login (CleDebugLogin): a skipped login signs in the player through the sign-in stand-in without
         // the language prompt, and the start reaches the main menu.
         [Fact]
         public void SkippedDebugLoginSignsInWithoutThePromptAndReachesTheMainMenu()
@@ -78,7 +78,7 @@ namespace Game.Tests
             Assert.Equal(GameManager.GetFallbackMainMenuSceneName(), SceneManager.GetActiveScene().name);
         }
 
-        // Jobs 2 and 8: a start whose settings address answers nothing stops at the startup screen's error popup, whose one
+        // A start whose settings address answers nothing stops at the startup screen's error popup, whose one
         // button reads "Retry"; the start goes no further. Once the settings are there, Retry (clicked) restarts from the
         // start-up scene, and the new start gets past the settings to the language prompt.
         [Fact]
@@ -114,7 +114,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 2: a forced update (the settings' "forceupdate", with a store link) stops the start at its prompt, which waits
+        // A forced update (the settings' "forceupdate", with a store link) stops the start at its prompt, which waits
         // for the player past the loader's 60 s time-out; its Update button (clicked) opens the store link and the prompt
         // stays, the start going no further.
         [Fact]

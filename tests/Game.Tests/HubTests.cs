@@ -29,7 +29,7 @@ namespace Game.Tests
 {
     public class HubTests : EngineTest
     {
-        // Job 11, from a returning player's hub, by clicks: the top bar's nav buttons open the decks, social (the profile
+        // From a returning player's hub, by clicks: the top bar's nav buttons open the decks, social (the profile
         // in landscape), shop and league tower screens, each screen's OnActivate run (the deck list shows the server's
         // decks); a click while a switch still runs is dropped; the nav bar shows its back arrow from two screens deep,
         // which goes back a screen, and home (the play button) returns to the play screen. Nothing is logged as an error.
@@ -73,7 +73,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 21, from the hub of a returning player: the hub's invokers claim the match currency the server holds and
+        // From the hub of a returning player: the hub's invokers claim the match currency the server holds and
         // work its match experience through the shipped level table ("prestige-level-data", 100 per level from level 1):
         // 250 on a fresh player reaches level 3 with 50 over, the level-up overlay shows level 3, and the finalized claim
         // has the server apply the level and grant its reward; the level's rewards screen then shows the reward's coins, and
@@ -115,7 +115,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 21, refused: match experience short of the next level fills the bar only; no level-up shows, no level or reward.
+        // Refused: match experience short of the next level fills the bar only; no level-up shows, no level or reward.
         [Fact]
         public void HubExperienceShortOfTheNextLevelRaisesNoLevel()
         {
@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.Equal((1, 30, soft), (server.Prestige.CurrentLevel, server.Prestige.CurrentLevelExperience, server.Currencies[CurrencyType.Soft]));
         }
 
-        // Job 21, a prestige: experience past the tier's level cap (50) starts the next prestige tier at level 1; the
+        // A prestige: experience past the tier's level cap (50) starts the next prestige tier at level 1; the
         // prestige-up overlay then goes on, as a level-up does, to the level's rewards screen.
         [Fact]
         public void HubExperiencePastTheLevelCapPrestigesAndShowsTheRewards()
@@ -157,7 +157,7 @@ namespace Game.Tests
             return urls;
         }
 
-        // Job 12, from the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
+        // From the hub: the overflow button opens the menu, whose links open their addresses (support and forums for
         // a player of age, as the sign-in has it), whose terms and privacy buttons open their pages (each closed by its back
         // button), and whose quit asks first: no keeps the game running, yes quits; close shuts the menu; its recent news
         // button opens the news. Nothing of it throws.
@@ -205,7 +205,7 @@ namespace Game.Tests
             Assert.Empty(thrown);
         }
 
-        // Job 13, from the hub: the overflow menu's about button opens the about page, whose publisher button opens the
+        // From the hub: the overflow menu's about button opens the about page, whose publisher button opens the
         // publisher's site; credits and sharing open nothing.
         [Fact]
         public void AboutPageFromTheOverflowMenuOpensThePublishersSite()
@@ -220,7 +220,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "https://www.publisher.example" }, urls);
         }
 
-        // Job 15, at QuestManager.CompleteQuest (DailyQuestPanelParts needs the quest panel prefabs of the hub scene):
+        // At QuestManager.CompleteQuest (DailyQuestPanelParts needs the quest panel prefabs of the hub scene):
         // a finished quest is claimed once and pays its reward; an unfinished one is refused.
         [Fact]
         public void CompletingAFinishedQuestPaysItsRewardOnceAndAnUnfinishedOneIsRefused()
@@ -249,7 +249,7 @@ namespace Game.Tests
             Assert.False(open.isClaimed);
             Assert.Equal(before + 50, server.Currencies[CurrencyType.Soft]);
         }
-        // Job 15, from a returning player's hub with a live challenge (three tiers, two quests): the top bar's challenge
+        // From a returning player's hub with a live challenge (three tiers, two quests): the top bar's challenge
         // button opens the screen, which lists its tiers and opens the pass from its get-pass button; a click on the unfinished
         // quest asks with the popup, whose replace has the server draw a quest from its pool into that slot (the panels show
         // it); a click on the finished quest claims it and pays its reward, and its come-back countdown counts whole days in
@@ -317,7 +317,7 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Job 17, from the hub the start reaches, whose MainMenuLoadOpenBoosters checks for held boosters, up to the first
+        // From the hub the start reaches, whose MainMenuLoadOpenBoosters checks for held boosters, up to the first
         // pack shown by the scene's ContentItemGrantingOverlay (from its booster template; no 3D pack asset): after the 3 s
         // wait each held booster is opened on the server, copies beyond a card's cap come back as dust, and the first pack
         // is shown.
@@ -348,7 +348,7 @@ namespace Game.Tests
             Assert.True(server.Currencies[CurrencyType.Trader] > 0);
         }
 
-        // Job 17: a held booster shown in the hub's granting overlay is opened by mouse taps on it: the first tap opens the
+        // A held booster shown in the hub's granting overlay is opened by mouse taps on it: the first tap opens the
         // pack on its first card, each later tap reveals the next card (its name in the reward's title), and the tap after
         // the last card sends the pack away.
         [Fact]
@@ -371,7 +371,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => !pack, 120));
         }
 
-        // Job 17 rule: the server refuses a pack id that names no card set; the granting's pack opening gives that pack's
+        // The server refuses a pack id that names no card set; the granting's pack opening gives that pack's
         // entry no cards (the error is logged) and the pack stays held, while a known pack beside it opens.
         [Fact]
         public void UnknownPackIdOpensNothing()
@@ -386,7 +386,7 @@ namespace Game.Tests
             Assert.Equal("zz9_booster", Assert.Single(server.Boosters).Key);
         }
 
-        // Job 18, up to the last card's reveal (the results screen's Activate needs the hub's MainMenuController): the pack
+        // Up to the last card's reveal (the results screen's Activate needs the hub's MainMenuController): the pack
         // opens on the first tap, taps within the pause are ignored, each later tap sends one card away, and the last one is
         // turned over.
         [Fact]
@@ -450,7 +450,7 @@ namespace Game.Tests
             return label;
         }
 
-        // Job 20, from the hub of a returning player whose server keeps ranked standard stats: the top bar's nav button opens
+        // From the hub of a returning player whose server keeps ranked standard stats: the top bar's nav button opens
         // the profile; picking Female switches Male off and the server's look to female (Male again, tapped while on, stays
         // on); the stats tab shows each stat the server keeps with its text (one it lacks as 0). The hub's start (nothing
         // pending) logs no error.
@@ -480,7 +480,7 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
-        // Job 14, from the hub: the overflow menu's inbox page lists the server's unseen messages (newest first) and marks them
+        // From the hub: the overflow menu's inbox page lists the server's unseen messages (newest first) and marks them
         // received, the menu's unread dot showing that some are not (it follows the inbox cache's refresh); a message already seen stays hidden and unmarked. Claiming the
         // gift's reward grants its card on the server, which drops the message, and shows it in the granting overlay.
         [Fact]
@@ -529,7 +529,7 @@ namespace Game.Tests
                 (ModalDrawerEntryType.StandardMessage, message), (ModalDrawerEntryType.BannerImage, banner));
         }
 
-        // Job 19 rule: messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,
+        // Messages the server queues are shown by RainierManager's once-a-second check in the generic modal drawer,
         // one at a time: the title and each entry by its type (an entry of no known type adds nothing); the next waits
         // until the drawer has closed, then reuses the pooled options.
         [Fact]
@@ -584,7 +584,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 19, as the program joins it: in a match, the operation saver's save (a case name and a span of the match's
+        // As the program joins it: in a match, the operation saver's save (a case name and a span of the match's
         // operations, as the debug layover's input and sliders give them) goes to the server, which answers with the case:
         // its file is written under the desktop's saved-operations folder and the "Server Response" opens in the start-up
         // scene's generic drawer. An empty case name sends nothing. (No code of the first commit records the match's
@@ -636,7 +636,7 @@ namespace Game.Tests
 
         private static string Shown(Component root, string name) => root.GetComponentsInChildren<TMP_Text>(true).Single(t => t.name == name).text;
 
-        // Job 16, in the hub the start reaches, whose gifts overlay fetched the gifts config in its Start, from
+        // In the hub the start reaches, whose gifts overlay fetched the gifts config in its Start, from
         // CheckForUnclaimedGifts (SeasonEndRewardsSetter calls it once the season check is done): the configured gift sets
         // the server hasn't given yet (an unknown item set is dropped) are shown one at a time; claiming one has the server
         // grant it behind the pending popup and hands it to the reward-granting overlay; closing that overlay's summary lets

@@ -15,7 +15,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 43-53: the match board, driven through the board pieces and operations the server's results reach.
+    // The match board, driven through the board pieces and operations the server's results reach.
     public class MatchBoardTests : EngineTest
     {
 
@@ -68,7 +68,7 @@ namespace Game.Tests
             return manager;
         }
 
-        // Job 43: the rock-paper-scissors result the match start shows: both choices, then the local player's outcome.
+        // The rock-paper-scissors result the match start shows: both choices, then the local player's outcome.
         [Fact]
         public void RpsResultShowsBothChoicesAndTheLocalPlayersOutcome()
         {
@@ -100,7 +100,7 @@ namespace Game.Tests
             Assert.True(Visible(parts["playerChoiceVisibilityController"]));
         }
 
-        // Job 43: a coin flip result, run by the network parser as it queues it: lead-in message, each coin shown once its
+        // A coin flip result, run by the network parser as it queues it: lead-in message, each coin shown once its
         // animation reports complete, counters, then overlay and message closed. (The match comes from the server stand-in's
         // matchmaking; the MatchManager is built as the match scene holds it.)
         [Fact]
@@ -148,7 +148,7 @@ namespace Game.Tests
             Assert.False(Visible((Component)typeof(CentralMessageBar).GetField("activeSetter", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(match.MessageBarScreenSpace)));
         }
 
-        // Jobs 38 and 43, through the path that runs: the match against the bot starts in the Match scene as the player builds it;
+        // Through the path that runs: the match against the bot starts in the Match scene as the player builds it;
         // the server's opening, as NetworkMatchController hands it on, opens the scene's coin flip overlay (the deck's
         // coin, closed once its controller has landed it and its result shown), enters the setup (both decks laid out) and deals: each side's hand and
         // prizes leave its deck, the local hand showing the server's cards. A deck of few basics whose first deal (by the
@@ -185,7 +185,7 @@ namespace Game.Tests
             Assert.Equal((7, 6, board.p2Deck.Count), (opponent.hand.GetOwnedCards().Count(), opponent.prize.GetOwnedCards().Count(), opponent.deck.GetOwnedCards().Count()));
         }
 
-        // Jobs 44, 49 and 50, from the scene's own controls: with a creature dropped as the starter, two clicks of the
+        // From the scene's own controls: with a creature dropped as the starter, two clicks of the
         // end-turn button send one EndTurn, and the turn's draws leave both decks and hands as the server's; the setup ends (its creatures revealed), the bot sets up and plays its turn whenever it goes first, and
         // the player's turn comes with its move time: the action timer shows 15 s before it runs out, and running out
         // sends the EndTurn the server applies (the bot's turn follows).
@@ -213,12 +213,12 @@ namespace Game.Tests
             Click(button);
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.LocalTurn && info.GetBoardState().p2Active != null && !MatchNetworkParser.PerformingAnimations(), 4000, 0.05f));
             Assert.Equal(1, endTurns);
-            // Job 44: the turn's draws leave both sides' decks and hands as the server's.
+            // The turn's draws leave both sides' decks and hands as the server's.
             var board = info.GetBoardState();
             var them = MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT);
             Assert.Equal((board.p1Deck.Count, board.p2Deck.Count, board.p1Hand.Count, board.p2Hand.Count),
                 (local.deck.GetOwnedCards().Count(), them.deck.GetOwnedCards().Count(), local.hand.GetOwnedCards().Count(), them.hand.GetOwnedCards().Count()));
-            // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest (job 50);
+            // The setup ends with its creatures revealed: the opponent's active spot, its card flipped and at rest;
             // the scene's reveal grid drawer stands closed, ready to open.
             var opponent = (OpponentActiveController)MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).active;
             Assert.True(opponent.IsActiveSpotRevealed());
@@ -235,7 +235,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => MatchManager.instance.currentState == MatchManager.MatchState.OpponentTurn, 4000, 0.05f));
         }
 
-        // Job 43: the setup's banner asks for the active creature (as the shipped English table words it), with no done button
+        // The setup's banner asks for the active creature (as the shipped English table words it), with no done button
         // (the setup can't end yet), and its starter timer places a creature when the player's move time runs out; the banner
         // then offers done, whose click ends the setup (one EndTurn) and closes it.
         [Fact]
@@ -261,7 +261,7 @@ namespace Game.Tests
             Assert.False(done.gameObject.activeSelf);
         }
 
-        // Job 49: in the player's turn the player's match clock (from the 25 minutes of the player's default settings) runs
+        // In the player's turn the player's match clock (from the 25 minutes of the player's default settings) runs
         // down; the opponent's stands.
         [Fact]
         public void ThePlayersClockRunsDownInTheirTurn()
@@ -283,7 +283,7 @@ namespace Game.Tests
             Assert.Equal(theirs, sidebar.Oppo.PlayerClock.RemainingTime);
         }
 
-        // Job 44 (ApplyDamage/Heal operations end in DamageCounterController.Initialize).
+        // ApplyDamage/Heal operations end in DamageCounterController.Initialize.
         [Fact]
         public void DamageCounterShowsDamageWithImpactAndHealingWithout()
         {
@@ -309,7 +309,7 @@ namespace Game.Tests
             Assert.False(particles.activeSelf);
         }
 
-        // Job 47, at WeakResistRetreatBar.SetupRetreatEntry (the stack overlay's attack list calls it; the overlay itself
+        // At WeakResistRetreatBar.SetupRetreatEntry (the stack overlay's attack list calls it; the overlay itself
         // needs its card carousel prefab, and a card on the board needs its full view, see MatchCardTests): a bar that
         // disables rather than hides shows a creature whose retreat cost is above the entry's icon limit with the short
         // display, attached over needed, its button off while the creature is not the active one; a hiding bar hides it.
@@ -361,7 +361,7 @@ namespace Game.Tests
             Assert.False(retreat.gameObject.activeSelf);
         }
 
-        // Job 49: the turn clock's animator state.
+        // The turn clock's animator state.
         [Fact]
         public void MatchClockResetRunsTheClockAndOpponentTurnStopsIt()
         {
@@ -376,7 +376,7 @@ namespace Game.Tests
             Assert.True(animator.GetBool("Reset"));
         }
 
-        // Job 52: the in-match hover setting is loaded from and saved to the player's preferences.
+        // The in-match hover setting is loaded from and saved to the player's preferences.
         [Fact]
         public void HoverSettingLoadsDefaultOnAndKeepsThePlayersChoice()
         {
@@ -400,7 +400,7 @@ namespace Game.Tests
             Assert.False(Open().hoverToggle.isOn);
         }
 
-        // Job 53: the prize counter on the battle HUD.
+        // The prize counter on the battle HUD.
         [Fact]
         public void PrizeCounterShowsTheInitialAndUpdatedCount()
         {
@@ -415,7 +415,7 @@ namespace Game.Tests
             Assert.Equal("5", text.text);
         }
 
-        // Job 47 rules: the attack overlay's split of a card's actions (ActionListUtils): abilities, bench abilities,
+        // The attack overlay's split of a card's actions (ActionListUtils): abilities, bench abilities,
         // attach and evolve go with the abilities, attacks apart, each action once, other types dropped.
         [Fact]
         public void ActionsSplitIntoAbilitiesAndAttacksEachOnce()
@@ -438,7 +438,7 @@ namespace Game.Tests
             Assert.Equal((4, 2), (abilityCount, attackCount));
         }
 
-        // Job 51, at AvatarManager.SendEmote (PlayEmote needs the match scene's MatchManager and avatar controller):
+        // At AvatarManager.SendEmote (PlayEmote needs the match scene's MatchManager and avatar controller):
         // an emote reaches the server's match at most once per 3.5 s cooldown.
         [Fact]
         public void EmoteIsSentToTheMatchAtMostOncePerCooldown()

@@ -9,7 +9,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 45-48, 50, 51, 53 and the hand sort: the cards of a match (Card3D) built as their prefab holds them, on a match made
+    // The cards of a match (Card3D) built as their prefab holds them, on a match made
     // by the server stand-in's matchmaking, in the Match scene as the player builds it (MatchManager, board and menus).
     public class MatchCardTests : EngineTest
     {
@@ -124,7 +124,7 @@ namespace Game.Tests
         private static BoardSelectionMenu SelectionMenu() =>
             (BoardSelectionMenu)typeof(SelectionOverlayOpener).GetField("boardSelectionMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectionOverlayOpener.instance);
 
-        // Job 48: the server asks the player to pick one of two creatures on the board; the board selection menu opens with
+        // The server asks the player to pick one of two creatures on the board; the board selection menu opens with
         // the hand locked, the player taps one, and the answer naming it goes to the server (which holds it) and ends the request.
         [Fact]
         public void BoardSelectionRequestSendsTheTappedCreature()
@@ -163,7 +163,7 @@ namespace Game.Tests
             Assert.False(menu.isOpen || bench.AwaitingSelection);
         }
 
-        // Job 48: a server result that comes while the board selection is open ends it; the card that asked for it goes
+        // A server result that comes while the board selection is open ends it; the card that asked for it goes
         // back from the focus spot to its place on the bench.
         [Fact]
         public void BoardSelectionEndedByAServerResultReturnsItsSourceCard()
@@ -192,7 +192,7 @@ namespace Game.Tests
             Assert.True(source.IsInOwnerSlot());
         }
 
-        // Job 50: a card tapped in the discard pile's card grid opens the big card inspection with that card on the large-card
+        // A card tapped in the discard pile's card grid opens the big card inspection with that card on the large-card
         // mover; tapping another grid card while it is open swaps the inspected card and sends the first back to the pile.
         // (Deepest point built: DiscardDisplayOverlay.ReportSelection, which a tap on a grid card reaches through the card's
         // tap override; the grid itself is the custom view's modal card grid.)
@@ -225,7 +225,7 @@ namespace Game.Tests
             Assert.False(attack.isOpen);
         }
 
-        // Jobs 45-47, 49-51, 53 on the Match scene's board, with clicks and drops only, in a match against the bot started by
+        // On the Match scene's board, with clicks and drops only, in a match against the bot started by
         // the hub's Play with the player's legal deck (two kinds of basics, an evolution, Lightning energies): an energy is refused by the bench's drop
         // target and a creature by the pending card's (a trainer's spot); the starter and a bench basic are dropped into place; the end-turn button ends the setup once; an attack
         // is not offered without its energy; an energy dropped on the active creature pays the Lightning attack, clicked in
@@ -399,7 +399,7 @@ namespace Game.Tests
             return me;
         }
 
-        // Job 45: a trainer (an item) in the hand is refused by the pending card's drop target in the setup; in the player's
+        // A trainer (an item) in the hand is refused by the pending card's drop target in the setup; in the player's
         // turn it is dropped there, sent as its action's use, and goes through the pending spot to the discard (on the
         // server's board and the scene's).
         [Fact]
@@ -418,7 +418,7 @@ namespace Game.Tests
             Assert.DoesNotContain(me.hand.GetOwnedCards(), c => c.entityID == trainer.entityID);
         }
 
-        // Job 47: the evolved creature's ability, usable in the player's turn, is taken from its card menu and shown as the
+        // The evolved creature's ability, usable in the player's turn, is taken from its card menu and shown as the
         // creature's action; used, it is no longer usable this turn (its option off).
         [Fact]
         public void ACreaturesAbilityIsUsedFromItsMenuOnceATurn()
@@ -466,7 +466,7 @@ namespace Game.Tests
             Assert.Equal(new[] { first, later, trainer, energy, null }, hand);
         }
 
-        // Job 44: an attack's damage result from the server, as NetworkMatchController hands it on, hits both creatures: each
+        // An attack's damage result from the server, as NetworkMatchController hands it on, hits both creatures: each
         // FX event lands, shows its damage on the card and reports back, so the operation completes (well within its 6 s
         // time-out) and the queue settles. (The start-up's FX manager, with the board's FX view of the Match scene, the
         // blank attack effects and its event prefab; the resource manager pools the cards' badges.)

@@ -14,10 +14,10 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 54-55: match end and league.
+    // Match end and league.
     public class MatchEndTests : EngineTest
     {
-        // Jobs 52 and 54: in a match against the bot, the Match scene's settings button opens the in-match settings, whose
+        // In a match against the bot, the Match scene's settings button opens the in-match settings, whose
         // sliders set the music and effects volumes; its concede asks first and yes concedes (the server answers with the
         // end-game result): the results scene shows the result, and past the stats page its return button fades out through
         // the transition manager and loads the main menu once; a second click is not taken.
@@ -55,7 +55,7 @@ namespace Game.Tests
             Assert.Equal(1, loads);
         }
 
-        // Job 54 by play: in a match from the hub's Play, each side with one creature (a legal deck of one basic and its
+        // By play: in a match from the hub's Play, each side with one creature (a legal deck of one basic and its
         // energies), the player's active creature is given an energy each turn and attacks from its menu until the bot's
         // only creature is knocked out: the server ends the match, the results show (each side's stats as played), and
         // Continue returns to the hub; no error is logged in the match.
@@ -99,7 +99,7 @@ namespace Game.Tests
             var tap = new TouchInfo(Vector3.zero, null, false);
             Button Yes() => UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.IsActive() && b.GetComponentInChildren<TMP_Text>()?.text == "Global_Yes");
             Click(endTurn);
-            // Job 50: a tap on the opponent's creature opens its inspection, whose close button closes it.
+            // A tap on the opponent's creature opens its inspection, whose close button closes it.
             Settle(() => manager.currentState == MatchManager.MatchState.LocalTurn);
             var opponent = manager.GetCard(board.p2Active.entityID);
             opponent.interactions.OnDown(tap);
@@ -160,7 +160,7 @@ namespace Game.Tests
 
         private static T F<T>(object holder, string field) => (T)holder.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(holder);
 
-        // Job 54 rule: a reward icon handed to its counter flies to the counter and shrinks along its curve.
+        // A reward icon handed to its counter flies to the counter and shrinks along its curve.
         [Fact]
         public void RewardIconFliesToItsNewParentOnce()
         {
@@ -181,7 +181,7 @@ namespace Game.Tests
             Assert.True(icon.transform.localScale.x < 0.05f);
         }
 
-        // Job 55, from a returning player's hub, by clicks, with a season (the server's config) ending in three days, league 1
+        // From a returning player's hub, by clicks, with a season (the server's config) ending in three days, league 1
         // reached (150 points) with a medal (500 coins) and league 2 not, keeping boosters for the season: the league tower
         // opens from the top bar with its countdown in days and hours as the shipped English table words them (the play menu's
         // small timer shows in the last week), its season points and its progress bar's current and best points. League 1's
@@ -261,7 +261,7 @@ namespace Game.Tests
             Assert.Equal("Ranked", overlays.infoPopup.headerText.GetComponent<TMP_Text>().text);
         }
 
-        // Job 55, refused: the player's season on the server (2) is past the current season of the config (1), so the
+        // Refused: the player's season on the server (2) is past the current season of the config (1), so the
         // league tower's button leaves the hub where it is and the popup tells the feature is unavailable.
         [Fact]
         public void LeagueTowerRefusesEntryWhenThePlayersSeasonIsPastTheCurrentOne()
@@ -279,7 +279,7 @@ namespace Game.Tests
             Assert.Equal("feature_not_available", popup.GetComponentInChildren<SimpleMessageModalOption>().GetComponentInChildren<TextMeshProUGUI>().text);
         }
 
-        // Job 55 rule: the season countdown (TimeLeftDisplay) shows the largest units left, as the shipped English table words
+        // The season countdown (TimeLeftDisplay) shows the largest units left, as the shipped English table words
         // them, and nothing below zero.
         [Fact]
         public void SeasonCountdownShowsTheLargestUnitsLeft()

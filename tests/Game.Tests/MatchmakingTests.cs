@@ -8,10 +8,10 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 39-42: matchmaking and the legacy lobby front end.
+    // Matchmaking and the legacy lobby front end.
     public class MatchmakingTests : EngineTest
     {
-        // Job 39, private lobby, by clicks and keys: a player who keeps the legacy settings on (a saved preference) types a
+        // Private lobby, by clicks and keys: a player who keeps the legacy settings on (a saved preference) types a
         // lobby code into the settings page's match settings, which keep letters and digits, upper-cased; Play then queues
         // with the code and the server pairs a private match.
         [Fact]
@@ -38,7 +38,7 @@ namespace Game.Tests
             Assert.Equal("Private", StandInServer.LocalServer.Instance.Matches.Lookup.Values.Single().matchDetails.gameplayType);
         }
 
-        // Job 39, casual, by clicks: the play screen's casual tab switches to casual play and, the first time, opens the
+        // Casual, by clicks: the play screen's casual tab switches to casual play and, the first time, opens the
         // casual info popup, which its close button closes; Play then queues a casual match.
         [Fact]
         public void CasualTabQueuesACasualMatchAfterItsPopupCloses()
@@ -57,7 +57,7 @@ namespace Game.Tests
             Assert.Equal("Casual", StandInServer.LocalServer.Instance.Matches.Lookup.Values.Single().matchDetails.gameplayType);
         }
 
-        // Job 42: the legacy name entry restores the saved name and server addresses, shows the address fields only for
+        // The legacy name entry restores the saved name and server addresses, shows the address fields only for
         // the custom server choice, and Confirm starts the connecting animation.
         [Fact]
         public void NameEntryRestoresSavedAddressesAndConfirmStartsConnecting()
@@ -95,7 +95,7 @@ namespace Game.Tests
             Assert.True(loading.GetBool("LoadStart"));
         }
 
-        // Job 41: from a returning player's hub, a match found as the hub's Play button asks for it: the versus scene loads
+        // From a returning player's hub, a match found as the hub's Play button asks for it: the versus scene loads
         // over the hub, shows both players' names once the opponent avatar is loaded, and its group's Animator, running
         // its controller, plays the intro into the idle state the screen waits for before it closes the matchmaking
         // overlay; once both avatars' intro poses are done the screen starts the match, which unloads the versus scene,
@@ -152,7 +152,7 @@ namespace Game.Tests
         private static UnityEngine.UI.Button PlayButton(MainMenuController hub) =>
             (UnityEngine.UI.Button)typeof(HUBRankedController).GetField("playButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hub.rankedController);
 
-        // Job 39, from a returning player's hub, by clicks: Play opens the matchmaking overlay, which shows a tip while the
+        // From a returning player's hub, by clicks: Play opens the matchmaking overlay, which shows a tip while the
         // player waits in the queue for an opponent; its cancel leaves the queue and the server's answer closes it.
         [Fact]
         public void PlayQueuesWithATipShownAndACancelLeavesTheQueue()
@@ -173,7 +173,7 @@ namespace Game.Tests
             Assert.Null(NetworkMatchController.currentMatchInfo);
         }
 
-        // Job 39, refused: the active deck lacks a card (59 of 60), so Play asks with the popup's two buttons: cancel
+        // Refused: the active deck lacks a card (59 of 60), so Play asks with the popup's two buttons: cancel
         // closes it and nothing is queued; "go to decks" opens the hub's deck list through the top bar.
         [Fact]
         public void PlayWithAnInvalidDeckOffersCancelOrTheDecks()
@@ -236,7 +236,7 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Job 38, up to NetworkMatchController.StartOfflineMatch (its LoadOfflineMatchScene needs the hub's avatar
+        // Up to NetworkMatchController.StartOfflineMatch (its LoadOfflineMatchScene needs the hub's avatar
         // controllers): the deck panel's test button checks the selected deck, shows the loading blocker, sets the player
         // up for the offline AI with that deck, switches offline and joins a TEST match; OnMatchCreated loads the opponent
         // avatar, then the blocker is hidden.

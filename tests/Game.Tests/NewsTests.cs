@@ -15,7 +15,7 @@ namespace Game.Tests
 {
     public class NewsTests : EngineTest
     {
-        // Job 22, from the hub of a returning player whose server holds two pages of news, unread: the hub's season check
+        // From the hub of a returning player whose server holds two pages of news, unread: the hub's season check
         // opens the news overlay with the first page's header and title; next pages on (close only on the last page),
         // previous back (neither shows where there is no page to go to); close marks the news read on the server.
         [Fact]

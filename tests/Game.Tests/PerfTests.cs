@@ -12,7 +12,7 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 65-66: the perf scene runner and cross-scene load-time metrics.
+    // The perf scene runner and cross-scene load-time metrics.
     public class PerfTests : EngineTest
     {
 

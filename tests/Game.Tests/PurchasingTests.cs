@@ -26,7 +26,7 @@ namespace Game.Tests
             return store;
         }
 
-        // Job 29: a store purchase is fulfilled through shop commerce; the server grants it only once it is paid.
+        // A store purchase is fulfilled through shop commerce; the server grants it only once it is paid.
         [Fact]
         public void StorePurchaseIsFulfilledThroughCommerceOnlyWhenPaid()
         {

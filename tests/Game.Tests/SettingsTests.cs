@@ -10,11 +10,11 @@ using static Game.Tests.SceneBuilding;
 
 namespace Game.Tests
 {
-    // Jobs 60-61: display, audio and language settings, from the settings screens the hub and match menus hold.
+    // Display, audio and language settings, from the settings screens the hub and match menus hold.
     public class SettingsTests : EngineTest
     {
 
-        // Job 60, from the hub's settings page (opened from the overflow menu): the display size list shows the resolutions
+        // From the hub's settings page (opened from the overflow menu): the display size list shows the resolutions
         // with the stored one; a chosen one asks with the popup's cancel and confirm: cancel goes back to the old one, confirm
         // keeps it; the music and effects volumes dragged on their sliders are kept, and the mute toggles mute the music and
         // the effects (kept in the preferences).
@@ -74,7 +74,7 @@ namespace Game.Tests
             Assert.Equal((1600, 900, FullScreenMode.ExclusiveFullScreen), (Screen.width, Screen.height, Screen.fullScreenMode));
         }
 
-        // Job 61, from the hub's settings page: the button of the language in use does nothing; picking another asks first
+        // From the hub's settings page: the button of the language in use does nothing; picking another asks first
         // (cancel keeps the language), confirming saves the new language and restarts the game, which reaches the hub in it.
         [Fact]
         public void PickedLanguageIsConfirmedThenSavedAndTheGameRestarts()

@@ -52,7 +52,7 @@ namespace Game.Tests
             return hub.overlays.productOverlay;
         }
 
-        // Job 23: the shop builds one tab and page for each page of the shipped manifest (bundles, currency, code redemption);
+        // The shop builds one tab and page for each page of the shipped manifest (bundles, currency, code redemption);
         // the bundles page shows the products of its popular, latest and leaving collections with their prices, and the
         // currency tab switches to the currency page with its coin offer; the crystal collection, which the page leaves out,
         // stays hidden.
@@ -89,7 +89,7 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Job 23, from a manifest the server serves with a featured page first and an expansion page last: the featured page
+        // From a manifest the server serves with a featured page first and an expansion page last: the featured page
         // shows the products of its featured and specials collections (its empty challenge pass collection stays hidden),
         // and the expansion tab switches to the expansion's page with its booster and the expansion in its selection list.
         [Fact]
@@ -129,9 +129,9 @@ namespace Game.Tests
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
-        // Job 24: a product opened from the shop lists its items (two boosters in one slot); bought for its coin price, the
+        // A product opened from the shop lists its items (two boosters in one slot); bought for its coin price, the
         // server takes the coins and holds the boosters, and the granting overlay shows what was bought until its collect-all
-        // and summary are clicked, which bring the hub's top bar back. Job 25: a product
+        // and summary are clicked, which bring the hub's top bar back. A product
         // priced in crystals the player lacks is refused by the server with nothing taken, and the shop overlay opens the
         // currency page saying what is missing, with its offers (the page is made once and reused on the next refusal).
         [Fact]
@@ -173,7 +173,7 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Job 28: the bundles page's "view all" lists every product of the page by release month, newest month first, one
+        // The bundles page's "view all" lists every product of the page by release month, newest month first, one
         // month a row (those in view); a booster's item in its product overlay opens the booster's drop rates: one row for each of its six
         // cards, the first three folding their small chances into the extra message; its close button closes it (and the product overlay under it).
         [Fact]
@@ -200,7 +200,7 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Job 27, on the shop's code redemption page: typed codes (the field upper-cases them and drops other characters)
+        // On the shop's code redemption page: typed codes (the field upper-cases them and drops other characters)
         // are checked with the server, which knows the codes of its table: the two shipped ones join the list, an unknown
         // one is refused with the server's reason and a malformed one before the server is asked. Collecting redeems the
         // list: each code's contents are granted once and shown in the granting overlay; the same code again is refused.
@@ -243,7 +243,7 @@ namespace Game.Tests
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
-        // Job 30, from a returning player's hub with a live challenge (four tiers; tiers 0 and 1's paid rewards, coins and
+        // From a returning player's hub with a live challenge (four tiers; tiers 0 and 1's paid rewards, coins and
         // crystals on the free tiers 1-3, each reward set in the client's item sets and on the server): the top bar's challenge
         // button opens the screen; the get-pass button opens the pass overlay, whose pass page shows tier 0's paid reward;
         // buying the pass short of crystals is refused with what is missing and nothing charged. A click on tier 3's locked
@@ -357,7 +357,7 @@ namespace Game.Tests
             Assert.Empty(exceptions);
         }
 
-        // Job 24, at ShopPageUtils: an unpaid store purchase is refused,
+        // At ShopPageUtils: an unpaid store purchase is refused,
         // nothing is granted, and the refusal is shown as the purchase error.
         [Fact]
         public void UnpaidStorePurchaseIsRefusedAndShownAsPurchaseError()
@@ -504,7 +504,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
         }
 
-        // Job 26: the shop lists one item per offer of its JSON file, each showing its reward and price; a confirmed offer paid in coins is bought
+        // The shop lists one item per offer of its JSON file, each showing its reward and price; a confirmed offer paid in coins is bought
         // on the server behind the pending overlay, and a cash offer is refused as unpaid (granted only once paid).
         [Fact]
         public void CurrencyShopBuysConfirmedCoinOfferAndRefusesUnpaidCashOffer()

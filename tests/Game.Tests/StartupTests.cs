@@ -14,7 +14,7 @@ namespace Game.Tests
 {
     public class StartupTests : EngineTest
     {
-        // Job 10: the player started with debug arguments; CommandLineOptionsProvider reads them during the start-up and
+        // The player started with debug arguments; CommandLineOptionsProvider reads them during the start-up and
         // keeps the timer switches in PlayerPrefs for the match code.
         [Fact]
         public void DebugStartArgumentsAreReadAtStartUpAndTurnTheMatchTimersOff()
@@ -26,7 +26,7 @@ namespace Game.Tests
             Assert.Equal(-1, PlayerPrefs.GetInt("prefsMatchTimer", 5));
         }
 
-        // Job 2: the player started on a machine with no network (a namespace whose only interface is a loopback that is
+        // The player started on a machine with no network (a namespace whose only interface is a loopback that is
         // down) stops at the settings manager behind the connection popup, which stays past the loader's 60 s time-out
         // (4000 frames); no later manager starts. With the machine's network up the start goes on (GameManagerStartTests).
         [Fact]
@@ -53,7 +53,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 1: the program starts at its splash scene, "Preload", whose EndPreload loads the start-up scene over it,
+        // The program starts at its splash scene, "Preload", whose EndPreload loads the start-up scene over it,
         // unloads "Preload", fades its transition image out and removes itself with the image; the start-up scene's
         // objects stay, and the start goes on in it.
         [Fact]
@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.True(GameManager.instance.GetManagersInLoadOrder()[0].isInitialized);
         }
 
-        // Job 6: the device check takes the check of the player it runs on: the Windows player (as this player
+        // The device check takes the check of the player it runs on: the Windows player (as this player
         // plays it) is supported, whatever OS version the machine reports ("Unix 6.x" here would fail the macOS
         // check), so the start goes on with no error header raised.
         [Fact]
@@ -92,7 +92,7 @@ namespace Game.Tests
             Assert.False(manager.hasError);
         }
 
-        // Job 7: AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
+        // AppLaunch goes out at once; later events wait for the telemetry config document; the launch time goes
         // out once the start-up scene is left. A deck-import event, under the default verbosity bar, goes out as the server's
         // telemetry settings ask.
         [Fact]
@@ -124,7 +124,7 @@ namespace Game.Tests
             Assert.Equal(("deck-import", "NO_CARDS", "No cards"), (sent[3].Name, sent[3].Data["status"], sent[3].Data["fail_reason"]));
         }
 
-        // Job 9, from the hub's settings page (opened from the overflow menu), which shows the signed-in player's name: its
+        // From the hub's settings page (opened from the overflow menu), which shows the signed-in player's name: its
         // log-out button asks first, in the start-up's message box kept across scenes; cancel keeps the player signed in,
         // confirm forgets the player and the sign-in, then restarts, and the new start asks the language again and signs the
         // player back in.
@@ -152,7 +152,7 @@ namespace Game.Tests
             Assert.Equal(("local-player", 4321), (LocalServer.Instance.AccountId, LocalServer.Instance.Currencies[SharedLogicUtils.source.DataTypes.CurrencyType.Soft]));
         }
 
-        // Job 9, from the hub's settings page: its delete-account button asks in the page's popup; cancel deletes nothing,
+        // From the hub's settings page: its delete-account button asks in the page's popup; cancel deletes nothing,
         // confirm deletes the account on the server with all it holds; its notice, confirmed, logs out and restarts, and the
         // new start signs in a new account.
         [Fact]
@@ -200,7 +200,7 @@ namespace Game.Tests
             Assert.True(LoginManager.instance.loggedIn);
         }
 
-        // Job 4, from the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
+        // From the start (as GameManagerStartTests runs it, to the hub): in the main menu, a global message pushed by
         // the server reaches NetworkManager through the client handler; a "ReconnectRequest" is published on the game
         // manager's message bus and the main menu scene's restart prompt (its SimpleMessageEventSubscriber's message box)
         // opens; another message type is ignored; confirming the prompt restarts.
@@ -245,7 +245,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => network.client?.PlatformClient != null, 10));
         }
 
-        // Job 5: a new player signs the terms, then the analytics choice; both reach the server, the stage is kept for a
+        // A new player signs the terms, then the analytics choice; both reach the server, the stage is kept for a
         // restart, and an account still to migrate gets the migration prompt. A restart at that stage resumes there.
         [Fact]
         public void ConsentFlowSignsTermsAndAnalyticsThenOffersMigration()

@@ -78,7 +78,7 @@ namespace UnityEngine
             m_Behaviours.Clear();
             if (m_Controller == null) return;
             foreach (var p in m_Controller.parameters)
-                m_Parameters[StringToHash(p.Key)] = p.Value == AnimatorControllerParameterType.Float ? 0f : p.Value == AnimatorControllerParameterType.Int ? (object)0 : false;
+                m_Parameters[StringToHash(p.Key)] = p.Value == AnimatorControllerParameterType.Float ? 0f : p.Value == AnimatorControllerParameterType.Int ? 0 : false;
             foreach (var state in m_Controller.states)
                 m_Behaviours[state.name] = state.CreateBehaviours();
         }

@@ -23,8 +23,8 @@ namespace UnityEngine
                 {
                     if (File.Exists(FilePath))
                         foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties())
-                            s_Values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)p.Value.Value<int>()
-                                : p.Value.Type == JTokenType.Float ? p.Value.Value<float>() : (object)p.Value.Value<string>();
+                            s_Values[p.Name] = p.Value.Type == JTokenType.Integer ? p.Value.Value<int>()
+                                : p.Value.Type == JTokenType.Float ? p.Value.Value<float>() : p.Value.Value<string>();
                 }
                 catch (System.Exception e)
                 {

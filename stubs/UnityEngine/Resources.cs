@@ -93,12 +93,12 @@ namespace UnityEngine
                         else field.SetValue(component, PartOf(part, field.FieldType));
                     }
                     LinkParts(prefab, paths.Where(p => p.Item3 == null).Select(p => (p.Item1, p.Item2)).ToList());
-                    return type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
+                    return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
                 }
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var go = new GameObject(Path.GetFileName(path), type == typeof(RectTransform), false) { m_IsAsset = true };
-                    if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)) return go.m_Transform is Component c && type != typeof(GameObject) ? c : (Object)go;
+                    if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)) return go.m_Transform is Component c && type != typeof(GameObject) ? c : go;
                     var comp = (Component)Activator.CreateInstance(type, true);
                     comp.m_GameObject = go;
                     go.m_Components.Add(comp);
@@ -194,7 +194,7 @@ namespace UnityEngine
 
         static bool IsPart(Type type) => type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 
-        static object PartOf(Transform part, Type type) => type == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(type);
+        static object PartOf(Transform part, Type type) => type == typeof(GameObject) ? part.gameObject : part.GetComponent(type);
 
         static FieldInfo FieldOf(Type type, string name)
         {

@@ -121,7 +121,7 @@ namespace LANNOLIX.Localization
             {
                 object[] args = formatArgs;
                 if (argsAreIds)
-                    args = Array.ConvertAll(formatArgs, a => (object)(manager ? manager.GetString(a as string) : a));
+                    args = Array.ConvertAll(formatArgs, a => manager ? manager.GetString(a as string) : a);
                 try
                 {
                     text = string.Format(text, args);

@@ -106,7 +106,7 @@ namespace SharedLogicUtils.source.CardData
                     if (p.Name == "cardFormat" || p.Name == "cardStage")
                         row[p.Name] = (long)ParseFlags(p.Value);
                     else if (p.Value.Type != JTokenType.Null)
-                        row[p.Name] = table.Columns[p.Name].DataType == typeof(long) ? (object)p.Value.Value<long>() : p.Value.ToString();
+                        row[p.Name] = table.Columns[p.Name].DataType == typeof(long) ? p.Value.Value<long>() : p.Value.ToString();
                 }
                 string localized = card[languageTag + " Card Name"]?.ToString() ?? card["en Card Name"]?.ToString();
                 if (localized != null)

@@ -211,7 +211,7 @@ namespace MatchLogic
 
         public string GetGameEndReasonLocID(bool isPlayer1)
         {
-            bool won = winner == (isPlayer1 ? 1 : 2);
+            bool won = winner == (isPlayer1 ? PlayerValues.PLAYER_1_ID : PlayerValues.PLAYER_2_ID);
             return "match_end_" + (string.IsNullOrEmpty(gameEndReason) ? "default" : gameEndReason) + (won ? "_win" : "_loss");
         }
     }

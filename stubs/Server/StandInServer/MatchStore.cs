@@ -180,7 +180,7 @@ namespace StandInServer
             Recompute(match);
 
             bool heads = OfflineSetup.coinState >= 0 && match.scripted ? OfflineSetup.coinState == 0 : Random.Next(2) == 0;
-            match.firstPlayer = heads ? 1 : 2;
+            match.firstPlayer = heads ? PlayerValues.PLAYER_1_ID : PlayerValues.PLAYER_2_ID;
             // The flip is the player's coin: heads the player wins it, tails the bot.
             match.coinFlipsWon[heads ? 0 : 1]++;
             var result = Result(match, "CoinFlip", null, null);
@@ -264,7 +264,7 @@ namespace StandInServer
         private bool CanMove(MatchInfo match, bool player1, bool inSetup = false)
         {
             return match.matchState == MatchInfo.MatchState.Active && match.pendingSelection == null
-                && (match.turnPlayer == (player1 ? 1 : 2) || inSetup && match.turnPlayer == 0);
+                && (match.turnPlayer == (player1 ? PlayerValues.PLAYER_1_ID : PlayerValues.PLAYER_2_ID) || inSetup && match.turnPlayer == 0);
         }
 
         private static List<CardEntity> Bench(MatchBoard board, bool player1) => board.GetMatchEntities(player1 ? BoardPos.P1Bench : BoardPos.P2Bench).OfType<CardEntity>().ToList();
@@ -614,7 +614,7 @@ namespace StandInServer
             }
             Send(match, result);
             // A bot that knocked out the player's active creature ends its turn once the player has chosen the next.
-            if (match.pendingSelection == null && match.turnPlayer == 2 && match.botAutoplay)
+            if (match.pendingSelection == null && match.turnPlayer == PlayerValues.PLAYER_2_ID && match.botAutoplay)
             {
                 DoEndTurn(match, false, "BotEndTurn");
             }
@@ -631,7 +631,7 @@ namespace StandInServer
                 if (match.turnPlayer == 0)
                 {
                     // A scripted tutorial goes first as its board says.
-                    match.firstPlayer = match.scripted ? (OfflineSetup.goFirst ? 1 : 2) : match.firstPlayer;
+                    match.firstPlayer = match.scripted ? (OfflineSetup.goFirst ? PlayerValues.PLAYER_1_ID : PlayerValues.PLAYER_2_ID) : match.firstPlayer;
                     result.actionModifications.Add(SetupStatus(-1, ""));
                     Send(match, result);
                     BotSetup(match);
@@ -640,7 +640,7 @@ namespace StandInServer
                     return;
                 }
                 Send(match, result);
-                StartTurn(match, player1 ? 2 : 1);
+                StartTurn(match, player1 ? PlayerValues.PLAYER_2_ID : PlayerValues.PLAYER_1_ID);
                 return;
             }
             if (player1)
@@ -667,7 +667,7 @@ namespace StandInServer
         private void StartTurn(MatchInfo match, int side)
         {
             var board = match.GetBoardState();
-            bool player1 = side == 1;
+            bool player1 = side == PlayerValues.PLAYER_1_ID;
             SetTurn(match, side);
             match.canEndTurn = player1;
             match.endTurnRequested = false;
@@ -712,7 +712,7 @@ namespace StandInServer
         internal void BotTurn(MatchInfo match)
         {
             var board = match.GetBoardState();
-            if (match.turnPlayer != 2 || match.matchState != MatchInfo.MatchState.Active)
+            if (match.turnPlayer != PlayerValues.PLAYER_2_ID || match.matchState != MatchInfo.MatchState.Active)
             {
                 return;
             }
@@ -734,7 +734,7 @@ namespace StandInServer
             {
                 DoUseCard(match, false, active.entityID, attack.actionGuid, "BotUseCard");
             }
-            if (match.turnPlayer == 2 && match.pendingSelection == null && match.matchState == MatchInfo.MatchState.Active)
+            if (match.turnPlayer == PlayerValues.PLAYER_2_ID && match.pendingSelection == null && match.matchState == MatchInfo.MatchState.Active)
             {
                 DoEndTurn(match, false, "BotEndTurn");
             }
@@ -756,7 +756,7 @@ namespace StandInServer
             match.offers.Clear();
             match.canRetreat = false;
             bool setup = match.turnPlayer == 0;
-            if (match.matchState != MatchInfo.MatchState.Active || match.pendingSelection != null || !setup && match.turnPlayer != 1)
+            if (match.matchState != MatchInfo.MatchState.Active || match.pendingSelection != null || !setup && match.turnPlayer != PlayerValues.PLAYER_1_ID)
             {
                 return;
             }
@@ -815,15 +815,15 @@ namespace StandInServer
         {
             var board = match.GetBoardState();
             match.turnPlayer = side;
-            match.myPlayerInfo.operationRemainingTime = match.operationTimer && side != 2 ? OperationTime : 0f;
+            match.myPlayerInfo.operationRemainingTime = match.operationTimer && side != PlayerValues.PLAYER_2_ID ? OperationTime : 0f;
             float now = UnityEngine.Time.unscaledTime;
             foreach (var info in new[] { match.myPlayerInfo, match.opPlayerInfo }.Where(p => p.timeActive))
             {
                 info.matchRemainingTime = Math.Max(0f, info.matchRemainingTime - (now - match.clockStarted));
             }
             match.clockStarted = now;
-            match.myPlayerInfo.timeActive = match.matchTimer && side != 2;
-            match.opPlayerInfo.timeActive = match.matchTimer && side == 2;
+            match.myPlayerInfo.timeActive = match.matchTimer && side != PlayerValues.PLAYER_2_ID;
+            match.opPlayerInfo.timeActive = match.matchTimer && side == PlayerValues.PLAYER_2_ID;
             board.boardEntity.SetMetaData(MetaDataKey.TurnPlayer, side);
             board.boardEntity.SetMetaData(MetaDataKey.currentTurnPlayerIndex, side);
             board.boardEntity.SetMetaData(MetaDataKey.TurnPhase, side == 0 ? 0 : 1);

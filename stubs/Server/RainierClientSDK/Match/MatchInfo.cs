@@ -57,7 +57,7 @@ namespace RainierClientSDK
         // actions printed on each card, what each card may do now, the open selection request and the answers the server
         // has taken.
         internal int turnPlayer;
-        internal int firstPlayer = 1;
+        internal int firstPlayer = PlayerValues.PLAYER_1_ID;
         // A scripted (tutorial) match keeps its deck order and its bot moves only as the tutorial's steps say, until
         // the bot is started; otherwise the bot plays its turns by itself.
         internal bool scripted;

@@ -511,7 +511,7 @@ namespace Game.Tests
         {
             var server = LocalServer.Instance;
             server.Currencies[CurrencyType.Soft] = 1500;
-            server.ShopOfferings[((CurrencyType)2).ToString()] = new RainierShopOffering
+            server.ShopOfferings[CurrencyType.Hard.ToString()] = new RainierShopOffering
                 { PriceEntry = { [CurrencyType.Soft] = "100" }, Entry = { currencies = { [CurrencyType.Hard] = 1 } } };
             var (_, gems, coins, overlays) = CurrencyShopScene();
             int pendingShown = 0;
@@ -527,7 +527,7 @@ namespace Game.Tests
             Assert.Equal(new object[] { "PurchaseStart", "PurchaseSuccess" },
                 LANNOLIX.NewRelic.NewRelicManager.instance.api.Posted.Select(e => e.attributes["name"]).ToArray());
 
-            server.ShopOfferings[((CurrencyType)1).ToString()] = new RainierShopOffering
+            server.ShopOfferings[CurrencyType.Soft.ToString()] = new RainierShopOffering
                 { PriceEntry = { [CurrencyType.CASH] = "499" }, Entry = { currencies = { [CurrencyType.Soft] = 1 } } };
             Buy(coins);
             Assert.Equal(500L, server.Currencies[CurrencyType.Soft]);
@@ -545,7 +545,7 @@ namespace Game.Tests
             LocalizationManager.Instance.SetLocalizationTable(new Dictionary<string, string> { ["shop_insufficient_funds"] = "Missing: {0}" });
             var server = LocalServer.Instance;
             server.Currencies[CurrencyType.Soft] = 300;
-            server.ShopOfferings[((CurrencyType)2).ToString()] = new RainierShopOffering
+            server.ShopOfferings[CurrencyType.Hard.ToString()] = new RainierShopOffering
                 { PriceEntry = { [CurrencyType.Soft] = "100" }, Entry = { currencies = { [CurrencyType.Hard] = 1 } } };
             var (_, gems, _, overlays) = CurrencyShopScene();
 

@@ -53,18 +53,18 @@ namespace UnityEngine
             foreach (var c in src.m_Components.ToArray())
             {
                 if (c is Transform || !Object.IsAlive(c)) continue;
-                var nc = (Component)Activator.CreateInstance(c.GetType(), true);
-                nc.m_GameObject = go;
-                go.m_Components.Add(nc);
-                if (nc is MonoBehaviour mb) Engine.AddBehaviour(mb);
-                map[c] = nc;
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                copy.m_GameObject = go;
+                go.m_Components.Add(copy);
+                if (copy is MonoBehaviour mb) Engine.AddBehaviour(mb);
+                map[c] = copy;
             }
             foreach (var child in src.m_Transform.m_Children.ToArray())
             {
-                var cc = CloneTree(child.m_GameObject, map);
-                Engine.RemoveRoot(cc);
-                cc.m_Transform.m_Parent = go.m_Transform;
-                go.m_Transform.m_Children.Add(cc.m_Transform);
+                var childCopy = CloneTree(child.m_GameObject, map);
+                Engine.RemoveRoot(childCopy);
+                childCopy.m_Transform.m_Parent = go.m_Transform;
+                go.m_Transform.m_Children.Add(childCopy.m_Transform);
             }
             return go;
         }
@@ -151,15 +151,15 @@ namespace UnityEngine
             if (depth > MaxDepth || typeof(Delegate).IsAssignableFrom(t)) return Skip;
             if (v is Array a)
             {
-                var na = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) { var e = CloneValue(a.GetValue(i), map, depth + 1); if (e != Skip) na.SetValue(e, i); }
-                return na;
+                var arrayCopy = Array.CreateInstance(t.GetElementType(), a.Length);
+                for (int i = 0; i < a.Length; i++) { var e = CloneValue(a.GetValue(i), map, depth + 1); if (e != Skip) arrayCopy.SetValue(e, i); }
+                return arrayCopy;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                var nl = (IList)Activator.CreateInstance(t);
-                foreach (var item in (IList)v) { var e = CloneValue(item, map, depth + 1); nl.Add(e == Skip ? null : e); }
-                return nl;
+                var listCopy = (IList)Activator.CreateInstance(t);
+                foreach (var item in (IList)v) { var e = CloneValue(item, map, depth + 1); listCopy.Add(e == Skip ? null : e); }
+                return listCopy;
             }
             if (!IsSerializable(t)) return Skip;
             object copy;

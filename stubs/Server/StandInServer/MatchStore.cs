@@ -285,7 +285,6 @@ namespace StandInServer
         private bool CanPlace(MatchInfo match, bool player1, CardEntity card, BoardPos pos)
         {
             var board = match.GetBoardState();
-            var record = Record(card);
             if (card == null || !IsBasic(card))
             {
                 return false;

@@ -313,7 +313,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		_itemScrollController.scrollSensitivity = 50f;
 		_blurCameraComponent = ManagerSingleton<OverlayManager>.instance._blurCameraComponent;
 		_avatarViewParts = ManagerSingleton<AvatarManager>.instance.GetAvatarViewParts();
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			ManagerSingleton<AvatarManager>.instance.ParentAvatars(_avatarViewParts.playerAvatarTransformHolder, _avatarViewParts.opponentAvatarTransformHolder);
 		}
@@ -337,7 +337,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		}
 		_playerInventory.InitializeCurrentOutfit();
 		bool isMale = _playerInventory.IsCurrentLookMale();
-		if ((bool)_itemNameGO)
+		if (_itemNameGO)
 		{
 			_itemLocTextName = _itemNameGO.GetComponentInChildren<LocText>();
 		}
@@ -346,7 +346,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		_avatarGroupObjectsController.Initialize(this);
 		ManagerSingleton<AvatarManager>.instance.SetGenderLoad(isMale);
 		ManagerSingleton<AvatarManager>.instance.SetCurrentGender(isMale);
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.Initialize(ManagerSingleton<AvatarManager>.instance.GetPlayerRootRotationalTransform());
 		}
@@ -390,15 +390,15 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void InitializeSorting()
 	{
-		if ((bool)_sortObject)
+		if (_sortObject)
 		{
 			Button sortButton = _sortObject.GetComponent<Button>();
-			if ((bool)sortButton)
+			if (sortButton)
 			{
 				sortButton.onClick.AddListener(OpenSortingPanel);
 			}
 			_sortTitle = _sortObject.GetComponentInChildren<LocText>();
-			if ((bool)_sortTitle)
+			if (_sortTitle)
 			{
 				_sortTitle.SetTextByID(GetStringLocID(_currentSortType));
 			}
@@ -519,7 +519,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void InternalActivation()
 	{
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.Activate();
 			_avatarViewParts.avatarCameraController.ResetCharacterOrientation(snap: true);
@@ -544,7 +544,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		ResetFromClose();
 		ManagerSingleton<AvatarManager>.instance.ResetProfileItemsForClose();
 		SaveCustomizations();
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			_avatarViewParts.SetDisplayItems(turnOn: false);
 			_avatarViewParts.avatarCameraController.DeActivate();
@@ -754,7 +754,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		if (loadedAssetBundle != null)
 		{
 			TextAsset textAsset = loadedAssetBundle.LoadAsset<TextAsset>(assetID);
-			if ((bool)textAsset)
+			if (textAsset)
 			{
 				List<string> lines = new List<string>(textAsset.text.Split('\n'));
 				// Blank lines are skipped and every "-t" in a line is removed before the line is
@@ -780,7 +780,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		{
 			RemoveAllItemsInLists();
 			SpawnGridItems();
-			if ((bool)_verticalListContent && (bool)_verticalListContent.gameObject)
+			if (_verticalListContent && _verticalListContent.gameObject)
 			{
 				_verticalListContent.gameObject.SetActive(value: false);
 			}
@@ -1037,7 +1037,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		{
 			_blurCameraComponent = ManagerSingleton<OverlayManager>.instance._blurCameraComponent;
 		}
-		if ((bool)_blurCameraComponent)
+		if (_blurCameraComponent)
 		{
 			_blurCameraComponent._forceBlurBypass = true;
 		}
@@ -1086,7 +1086,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	private void PurchaseDrawerClosed()
 	{
 		_purchaseConfirmIsOpen = false;
-		if ((bool)_blurCameraComponent)
+		if (_blurCameraComponent)
 		{
 			_blurCameraComponent._forceBlurBypass = false;
 		}
@@ -1105,7 +1105,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 				1
 			}
 		};
-		if ((bool)_blurCameraComponent)
+		if (_blurCameraComponent)
 		{
 			_blurCameraComponent._forceBlurBypass = false;
 		}
@@ -1159,7 +1159,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			// item before the list is rebuilt.
 			AssignSelectionToInventory();
 			RefreshItemMenu(_selectedCategory);
-			if ((bool)_blurCameraComponent)
+			if (_blurCameraComponent)
 			{
 				_blurCameraComponent._forceBlurBypass = false;
 			}
@@ -1406,7 +1406,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 			_isInExpandedState = true;
 			SetCurrentAvatarStateAndItemsMenu(CurrentAvatarUIState.FullOpen);
 		}
-		if ((bool)_avatarGroupObjectsController)
+		if (_avatarGroupObjectsController)
 		{
 			_avatarGroupObjectsController.DeActivateAll();
 			_avatarGroupObjectsController.Activate(avatarCustomizationType);
@@ -1416,7 +1416,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	public void SetCameraState(SharedSDKUtils.AvatarCustomizationType selectedCategory)
 	{
 		_currentFocalIndex = GetFocalPointForAvatarSlot(selectedCategory);
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.MoveToFocalPoint(_currentFocalIndex);
 		}
@@ -1427,7 +1427,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		_isInExpandedState = !_isInExpandedState;
 		if (_isInExpandedState)
 		{
-			if ((bool)_avatarViewParts)
+			if (_avatarViewParts)
 			{
 				_avatarViewParts.avatarCameraController.MoveToFocalPoint(_currentFocalIndex);
 			}
@@ -1435,7 +1435,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		}
 		else
 		{
-			if ((bool)_avatarViewParts)
+			if (_avatarViewParts)
 			{
 				_avatarViewParts.avatarCameraController.MoveToFocalPoint(CameraFocalPoints.Overview);
 			}
@@ -1462,7 +1462,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void ResetCharacter()
 	{
-		if ((bool)_avatarViewParts)
+		if (_avatarViewParts)
 		{
 			_avatarViewParts.avatarCameraController.ResetCharacterOrientation();
 			_avatarViewParts.avatarCameraController.MoveToFocalPoint(CameraFocalPoints.Overview);
@@ -1502,13 +1502,13 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 		}
 		for (int i = 0; i < poolSize; i++)
 		{
-			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("ItemCustomization", out var pool) && (bool)ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab)
+			if (global::PathologicalGames.PoolManager.Pools.TryGetValue("ItemCustomization", out var pool) && ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab)
 			{
 				Transform spawned = pool.Spawn(ManagerSingleton<ResourceManager>.instance._itemCustomizationPrefab.transform, _gridContent);
-				if ((bool)spawned)
+				if (spawned)
 				{
 					CustomizationItem item = spawned.GetComponent<CustomizationItem>();
-					if ((bool)item)
+					if (item)
 					{
 						item.Initialize(this);
 						item.gameObject.SetActive(false);
@@ -1544,13 +1544,13 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 				{
 					prefab = ManagerSingleton<ResourceManager>.instance._textCustomizationPrefab;
 				}
-				if ((bool)prefab)
+				if (prefab)
 				{
 					Transform spawned = pool.Spawn(prefab, _verticalListContent);
-					if ((bool)spawned)
+					if (spawned)
 					{
 						CustomizationItem item = spawned.GetComponent<CustomizationItem>();
-						if ((bool)item)
+						if (item)
 						{
 							item.Initialize(this);
 							item.gameObject.SetActive(false);
@@ -1564,7 +1564,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 
 	public void DragEvent(Vector2 vec)
 	{
-		if (_canDrag && (bool)_avatarViewParts && (bool)_avatarViewParts.avatarCameraController)
+		if (_canDrag && _avatarViewParts && _avatarViewParts.avatarCameraController)
 		{
 			_avatarViewParts.avatarCameraController.DragEvent(vec);
 		}
@@ -1603,7 +1603,7 @@ public class HUBProfileController : HUBScreenController, IElementSelector
 	public void CloseGroupObjectsListAndResetCamera()
 	{
 		_avatarGroupObjectsController.CloseList();
-		if ((bool)_avatarViewParts && (bool)_avatarViewParts.avatarCameraController)
+		if (_avatarViewParts && _avatarViewParts.avatarCameraController)
 		{
 			_avatarViewParts.avatarCameraController.ResetCharacterOrientation();
 		}

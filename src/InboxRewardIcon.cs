@@ -230,7 +230,7 @@ public class InboxRewardIcon : MonoBehaviour
 	/// </summary>
 	public void Cleanup()
 	{
-		if ((bool)this.itemSetGraphics)
+		if (this.itemSetGraphics)
 		{
 			MonoSingleton<ItemSetGraphicTemplates>.instance.DespawnItemSetGraphicLoaderAndReturnToPool(this.itemSetGraphics.transform);
 			this.itemSetGraphics = null;

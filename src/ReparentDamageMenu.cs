@@ -300,7 +300,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		awaitingDrop = false;
 		inspectBoardButton.Hide();
 		// Unity's null check, so a destroyed origin card is skipped.
-		if ((bool)effectOriginCard)
+		if (effectOriginCard)
 		{
 			effectOriginCard.ReturnToOwner();
 		}
@@ -379,7 +379,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 				{
 					card.PrepareForDrop(this);
 				}
-				else if ((bool)selection)
+				else if (selection)
 				{
 					card.StopWaitingForDrop();
 				}
@@ -417,7 +417,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 		// Damage is held in tens, so 30 is 3 counters. The conversion to counters is done in
 		// HealDamageFromEntity and AssignDamageToEntity.
 		int tensDamage = droppedCard.health.GetCurrentTensDamage();
-		if ((bool)currentSelectedParent)
+		if (currentSelectedParent)
 		{
 			// Heal the source before crediting the target so the sent and received bookkeeping
 			// sees both halves. When placing new damage there is no source.
@@ -624,7 +624,7 @@ public class ReparentDamageMenu : BattleMenu, IBoardSelectionListener, ICardDrop
 	{
 		// Unregister first so a late interrupt cannot run the close path a second time.
 		matchOperationInterrupt = (UnityEngine.Events.UnityAction<bool>)Delegate.Remove(matchOperationInterrupt, new UnityEngine.Events.UnityAction<bool>(MatchInterrupt));
-		if ((bool)currentSelectedParent)
+		if (currentSelectedParent)
 		{
 			tempHand.ReturnParentToBoard();
 		}

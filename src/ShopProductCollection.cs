@@ -242,7 +242,7 @@ public class ShopProductCollection : HUBGroupController
 			ftueProductController = CreateProduct(product);
 			UpdateHeightFromReference();
 			HorizontalOrVerticalLayoutGroup layoutGroup = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
-			if ((bool)layoutGroup)
+			if (layoutGroup)
 			{
 				// Height control is turned on only while the tutorial offer is present and turned
 				// off again in DestroyFtueProduct.
@@ -253,13 +253,13 @@ public class ShopProductCollection : HUBGroupController
 
 	public void DestroyFtueProduct()
 	{
-		if ((bool)ftueProductController)
+		if (ftueProductController)
 		{
 			ftueProductController.Destroy();
 			currentProducts.Remove(ftueProductController);
 			UpdateHeightFromReference();
 			HorizontalOrVerticalLayoutGroup layoutGroup = GetComponentInChildren<HorizontalOrVerticalLayoutGroup>();
-			if ((bool)layoutGroup)
+			if (layoutGroup)
 			{
 				layoutGroup.childControlHeight = false;
 			}

@@ -55,9 +55,9 @@ public class ShopProductController : HUBGroupController
 	public void Initialize(ItemSet data)
 	{
 		LoadProductGraphics(data);
-		if ((bool)amountText)
+		if (amountText)
 		{
-			if ((bool)collection && collection.showProductAmounts)
+			if (collection && collection.showProductAmounts)
 			{
 				// A bundle with one entry shows that entry's amount, otherwise the number of
 				// entries, e.g. one entry of 10 shows 10, three entries show 3.
@@ -72,7 +72,7 @@ public class ShopProductController : HUBGroupController
 		}
 		// The title is written only when the amount label is not showing, so a shown amount
 		// replaces the item-set title.
-		bool amountShown = (bool)amountText && amountText.gameObject.activeSelf;
+		bool amountShown = amountText && amountText.gameObject.activeSelf;
 		if (titleText != null && !amountShown)
 		{
 			titleText.SetTextByID(data.itemSetId);

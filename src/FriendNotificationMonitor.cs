@@ -23,8 +23,8 @@ public class FriendNotificationMonitor : MonoBehaviour
     [SerializeField] private ComponentReferenceProvider _serviceReferenceProvider;
 
     private IFriendService _friendsQuery;
-    private Coroutine requestCoroutineHandle;
     private Coroutine getFriendsCoroutineHandle;
+    private Coroutine requestCoroutineHandle;
 
 
     private static FriendNotificationMonitor _instance;
@@ -62,7 +62,7 @@ public class FriendNotificationMonitor : MonoBehaviour
         get
         {
             // True when either coroutine runs.
-            return requestCoroutineHandle != null || getFriendsCoroutineHandle != null;
+            return getFriendsCoroutineHandle != null || requestCoroutineHandle != null;
         }
     }
     private RequestOptions requestOptions;
@@ -114,14 +114,12 @@ public class FriendNotificationMonitor : MonoBehaviour
 
         if (options.HasFlag(RequestOptions.Friends))
         {
-            // The handle names are swapped: requestCoroutineHandle runs the friends loop and
-            // getFriendsCoroutineHandle runs the requests loop.
-            requestCoroutineHandle = StartCoroutine(MakeGetFriendsQueryOnInterval());
+            getFriendsCoroutineHandle = StartCoroutine(MakeGetFriendsQueryOnInterval());
         }
 
         if (options.HasFlag(RequestOptions.Requests))
         {
-            getFriendsCoroutineHandle = StartCoroutine(MakeGetFriendRequestQueryOnInterval());
+            requestCoroutineHandle = StartCoroutine(MakeGetFriendRequestQueryOnInterval());
         }
 
         // Subscribed every call, and removed when monitoring stops.
@@ -135,15 +133,15 @@ public class FriendNotificationMonitor : MonoBehaviour
             MatchMaker.onDirectMatchInvitation -= OnDirectMatchInvitation;
         }
 
-        if (requestCoroutineHandle != null)
-        {
-            StopCoroutine(requestCoroutineHandle);
-            requestCoroutineHandle = null;
-        }
         if (getFriendsCoroutineHandle != null)
         {
             StopCoroutine(getFriendsCoroutineHandle);
             getFriendsCoroutineHandle = null;
+        }
+        if (requestCoroutineHandle != null)
+        {
+            StopCoroutine(requestCoroutineHandle);
+            requestCoroutineHandle = null;
         }
     }
 

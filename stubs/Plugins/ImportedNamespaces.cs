@@ -1,4 +1,4 @@
-// Replacement for plug-in namespaces that src imports without using any of their types (MEC, Rewired, NaughtyAttributes, AltUnity driver parts, SceneTools, MaterialUI).
+// Replacement for plug-in namespaces that src imports without using any of their types (MEC, Rewired, NaughtyAttributes, AltUnity driver parts, SceneTools, MaterialUI, Massive).
 namespace MEC { internal static class Imported { } }
 namespace Rewired { internal static class Imported { } }
 namespace NaughtyAttributes { internal static class Imported { } }

@@ -48,6 +48,8 @@ namespace Game.Tests
             SceneBuilding.Click(popup.GetComponentsInChildren<UnityEngine.UI.Button>().Last());
             Assert.True(Engine.RunUntil(() => Worn(AvatarCustomizationType.Hat) == "hat_m_002-001", 300));
             Assert.Equal((soft - 300, 1), (server.Currencies[CurrencyType.Soft], server.OwnedOutfitItems["hat_m_002-001"]));
+            // The success message stays up for a second of real time before the purchase closes it.
+            Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(2); return !OverlayManager.instance.IsCurrentOverlay(OverlayManager.instance.pendingPopupOverlay); }, 1000));
             // One priced in hard currency, which the player lacks: refused, nothing charged or granted.
             SceneBuilding.Click(Shown()[Pick(AvatarCustomizationType.Hat, "hat_m_003-001")].mBtn);
             // The player answers once the confirmation is up (the last one's closing may still run).

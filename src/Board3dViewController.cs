@@ -70,8 +70,8 @@ public class Board3dViewController : MonoBehaviour
     private Transform _renderFXMainHolder = default; // Parent Transform for the Color RenderTexture FX
 
     /// <summary>
-    /// Bench holders are never assigned here, so bench anchoring parents to whatever these fields
-    /// hold when it runs.
+    /// Of the bench holders only the mask ones are assigned, in Start, to each side's bench; bench
+    /// anchoring parents to them.
     /// </summary>
     private Transform _renderBenchPlayerFXDefaultHolder = default; // Parent Transform for the Board RenderTexture FX
     private Transform _renderBenchPlayerFXMaskHolder = default; // Parent Transform for the Mask RenderTexture FX
@@ -137,6 +137,10 @@ public class Board3dViewController : MonoBehaviour
             _renderFXMaskHolder =
                 _CoreUtils.FindTransformChildByName(maskBoardObject.gameObject, "RenderTexture_FX_Anchor");
         }
+
+        // Bench effects are anchored on their side's bench.
+        _renderBenchPlayerFXMaskHolder = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).bench.transform;
+        _renderBenchOpponentFXMaskHolder = MatchManager.instance.board.GetPlayer(PlayerID.OPPONENT).bench.transform;
 
         // The FX controller only receives the main and mask holders; the default holder is found
         // but not passed on.

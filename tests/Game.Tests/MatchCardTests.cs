@@ -418,6 +418,18 @@ namespace Game.Tests
             Assert.DoesNotContain(me.hand.GetOwnedCards(), c => c.entityID == trainer.entityID);
         }
 
+        // A basic dropped on the bench in the setup shows the bench's effect on that bench.
+        [Fact]
+        public void ABasicPlacedOnTheBenchShowsTheBenchEffectThere()
+        {
+            Match();
+            var bench = MatchManager.instance.board.GetPlayer(PlayerID.LOCAL).bench;
+            var basic = match.GetBoardState().p1Hand.First(c => c.cardSourceID == "st1_3");
+            Assert.True(Drop(bench, basic));
+            Settle(() => MatchManager.instance.GetCard(basic.entityID).owner == bench);
+            Assert.Contains(bench.transform.Cast<Transform>(), fx => fx.name.StartsWith("BoardInteraction_Bench_Basic"));
+        }
+
         // The evolved creature's ability, usable in the player's turn, is taken from its card menu and shown as the
         // creature's action; used, it is no longer usable this turn (its option off).
         [Fact]

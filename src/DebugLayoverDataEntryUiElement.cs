@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Base for argument inputs: a GUI change updates the display, normalises, caches, then maybe fires
+/// Base for argument inputs: a GUI change normalises, updates the display, caches, then maybe fires
 /// callbacks.
 /// </summary>
 public abstract class DebugLayoverDataEntryUiElement<TSetup, TOutput>: DebugLayoverUiElement<TSetup>, IDebugCommandArgumentProvider 
@@ -27,9 +27,8 @@ public abstract class DebugLayoverDataEntryUiElement<TSetup, TOutput>: DebugLayo
 
     public void OnValueChangedInGui(TOutput newValue)
     {
-        // The display shows the raw value before normalising.
-        UpdateValueDisplay(newValue);
         newValue = NormalizeModifiedValue(newValue);
+        UpdateValueDisplay(newValue);
         SetterInterface?.UpdateCachedValue(newValue);
 
         if (SetterInterface?.ShouldInvokeValueChangedCallback ?? false)

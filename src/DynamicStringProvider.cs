@@ -79,9 +79,10 @@ public class DynamicStringProvider : IDynamicStringProvider, IRainierDynamicStri
     {
         string effectStrVariable = appliedStatusEffect.strVal;
         int effectIntVariable = appliedStatusEffect.intVal;
-        // The action name is tried first and the effect's string value is the fallback, but only
-        // on null; an empty action name is kept as it is.
-        return new EffectContextData(GetActionInfoName(effectParams) ?? effectStrVariable, effectStrVariable, effectIntVariable, isPlayer1, effectParams);
+        // The action name is tried first and the effect's string value is the fallback when it is
+        // empty.
+        string actionName = GetActionInfoName(effectParams);
+        return new EffectContextData(String.IsNullOrEmpty(actionName) ? effectStrVariable : actionName, effectStrVariable, effectIntVariable, isPlayer1, effectParams);
     }
 
     /// <summary>

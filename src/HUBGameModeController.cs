@@ -248,10 +248,10 @@ public class HUBGameModeController : MonoBehaviour
 
   public static void RestoreGameTypeModeBackup()
   {
-    // Mode is restored before type; restoring Ranked then forces Standard again, overriding a
+    // Type is restored before mode, as restoring Ranked forces Standard, which would override a
     // backed-up expanded mode.
-    RestoreGameMode();
     RestoreGameType();
+    RestoreGameMode();
   }
 
   public static void BackupGameTypeMode()

@@ -108,6 +108,26 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
+        // Ranked in the expanded format (picked on the decks screen): a friend challenge's deck choice opens the decks
+        // screen in the standard format, and back on the play screen the ranked expanded choice is restored.
+        [Fact]
+        public void ChallengeDeckChoiceRestoresRankedExpanded()
+        {
+            OpenDecks();
+            Click(decks.GetComponentsInChildren<Button>().Single(b => b.name == "standardFormatButton"));
+            var buttons = hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().ToDictionary(b => b.navDestination, b => b.navButton);
+            Click(buttons[hub.playScreenController]);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.playScreenController && !hub.navBusy, 60));
+            Object.FindObjectOfType<LANNOLIX.UI.PlaySubGroups.SendJoinMatchOverlayScreenGroup>(true).OpenDeckManager();
+            Click(buttons[decks]);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == decks && !hub.navBusy, 60));
+            Assert.Equal(MatchLogic.GameMode.Standard, HUBGameModeController.gameMode);
+            Click(buttons[hub.playScreenController]);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.playScreenController && !hub.navBusy, 60));
+            Engine.RunFrames(2);
+            Assert.Equal((MatchLogic.GameplayType.Ranked, MatchLogic.GameMode.Expanded), (HUBGameModeController.gameplayType, HUBGameModeController.gameMode));
+        }
+
         // By clicks: the small deck is opened in the editor, a card stub opens the add-card overlay, its add button
         // adds a copy and its remove button removes it (the validity drawer listing the too-small deck's error); a card held
         // four times in a full deck can't be added again; the overlay's close button hides it, its input blocker with it.

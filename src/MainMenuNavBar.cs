@@ -18,15 +18,15 @@ public class MainMenuNavBar : HUBGroupController
 
     public void Hide(bool temporary = false)
     {
-        if (!showing)
-        {
-            return;
-        }
-
         // A temporary hide keeps intentToShow, so Refresh shows the bar again.
         if (!temporary)
         {
             intentToShow = false;
+        }
+
+        if (!showing)
+        {
+            return;
         }
 
         canvas.enabled = false;
@@ -36,13 +36,13 @@ public class MainMenuNavBar : HUBGroupController
     {
         // The back arrow is updated even when the bar is already showing.
         backBtnHolder.SetActive(showBackArrow);
+        intentToShow = true;
 
         if (showing)
         {
             return;
         }
 
-        intentToShow = true;
         canvas.enabled = true;
     }
 

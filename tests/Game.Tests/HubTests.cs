@@ -73,6 +73,20 @@ namespace Game.Tests
             Assert.Empty(errors);
         }
 
+        // On the decks screen (the nav bar shown), a temporary hide of the bar and then a lasting one: refreshed, it stays hidden.
+        [Fact]
+        public void NavBarHiddenForGoodAfterATemporaryHideStaysHiddenOnRefresh()
+        {
+            var hub = HubNewsRead();
+            Click(hub.topController.GetComponentsInChildren<PersistentNavButtonGroup>().Single(b => b.navDestination == hub.deckSelectController).navButton);
+            Assert.True(Engine.RunUntil(() => hub.navigation.currentScreen == hub.deckSelectController && !hub.navBusy, 60));
+            var bar = hub.globalObjects.navBar;
+            bar.Hide(true);
+            bar.Hide();
+            bar.Refresh();
+            Assert.False(bar.GetComponent<Canvas>().enabled);
+        }
+
         // From the hub of a returning player: the hub's invokers claim the match currency the server holds and
         // work its match experience through the shipped level table ("prestige-level-data", 100 per level from level 1):
         // 250 on a fresh player reaches level 3 with 50 over, the level-up overlay shows level 3, and the finalized claim

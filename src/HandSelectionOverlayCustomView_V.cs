@@ -76,8 +76,7 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
     {
         base.OnClose(NextMenu);
 
-        // Only an unmanaged runner's coroutine stored in transitioning is stopped;
-        // CardViewTransition runs on this component and never assigns that field.
+        // A card-view transition still running on the unmanaged runner is stopped.
         if (transitioning != null)
         {
             AnywhereCoroutine.Instance.unmanaged.StopCoroutine(transitioning);
@@ -91,7 +90,7 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         {
             // Coming back from a card view restores the drawer and slots; any other menu uses the
             // base drawer handling.
-            StartCoroutine(CardViewTransition(turnOff: true));
+            transitioning = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(CardViewTransition(turnOff: true));
             SetSlotVisibility(isVisible: true);
         }
         else
@@ -110,7 +109,7 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
         // Called after opening the Card Inspection Menu
         if (NextMenu is CardInspectionMenu || NextMenu is BigCardMenu)
         {
-            StartCoroutine(CardViewTransition(turnOff: false));
+            transitioning = AnywhereCoroutine.Instance.unmanaged.StartCoroutine(CardViewTransition(turnOff: false));
             SetSlotVisibility(isVisible: false);
         }
         else
@@ -121,8 +120,8 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
 
     public void SetSlotVisibility(bool isVisible)
     {
-        // Stops every coroutine on this component, including a running CardViewTransition, so slot
-        // animations and the fade never fight over the same transforms.
+        // Stops every slot animation on this component, so a show and a hide never fight over the same
+        // transforms; CardViewTransition runs on the unmanaged runner and goes on.
         StopAllCoroutines();
         if (isVisible)
         {
@@ -144,14 +143,14 @@ public class HandSelectionOverlayCustomView_V : EntitySelectionOverlayCustomView
 
     /// <summary>
     /// Over durationToBC seconds, turnOff true scales the card from one to zero and fades the
-    /// drawer from 1 to prevMenuAlphaOffTarget; false runs it in reverse.
+    /// drawer from prevMenuAlphaOffTarget back to 1; false runs it in reverse.
     /// </summary>
     IEnumerator CardViewTransition(bool turnOff)
     {
         float modeTransitionLength = MonoSingleton<MatchManager>.instance.paths.durationToBC;
         float prevUIAlphaOffTarget = MonoSingleton<MatchManager>.instance.paths.prevMenuAlphaOffTarget;
-        float startAlpha = turnOff ? 1 : prevUIAlphaOffTarget;
-        float endAlpha = turnOff ? prevUIAlphaOffTarget : 1;
+        float startAlpha = turnOff ? prevUIAlphaOffTarget : 1;
+        float endAlpha = turnOff ? 1 : prevUIAlphaOffTarget;
         Vector3 startScale = turnOff ? Vector3.one : Vector3.zero;
         Vector3 endScale = turnOff ? Vector3.zero : Vector3.one;
 

@@ -511,5 +511,26 @@ namespace Game.Tests
             Assert.Equal(1, benched.health.GetCurrentTensDamage());
         }
 
+        // The portrait hand selection's view (built as a scene fills it; the landscape scene's hand overlay holds the
+        // horizontal one), left for the card inspection its overlay opens and returned to as the overlay calls it: the
+        // drawer fades to the off target while the inspecting card grows in, then fades back in as the card shrinks away.
+        [Fact]
+        public void HandSelectionDrawerFadesOutForACardInspectionAndBackOnReturn()
+        {
+            Match();
+            var handOverlay = (HandSelectionOverlay)typeof(SelectionOverlayOpener).GetField("handOverlay", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SelectionOverlayOpener.instance);
+            var view = Child<HandSelectionOverlayCustomView_V>(handOverlay, "HandSelectionView_V");
+            Player.SceneContent.FillSerializedFields(view, new List<MonoBehaviour>());
+            var drawer = (CanvasGroup)typeof(HandSelectionOverlayCustomView_V).GetField("ModalDrawerCanvas", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            var card = (PositionCardInRect)typeof(HandSelectionOverlayCustomView_V).GetField("initiatingCard", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+
+            view.OnLeave(handOverlay.cardInspectionMenu);
+            Engine.RunFrames(30);
+            Assert.Equal((0.4f, Vector3.one), (drawer.alpha, card.transform.localScale));
+            view.OnReturn(handOverlay.cardInspectionMenu);
+            Engine.RunFrames(30);
+            Assert.Equal((1f, Vector3.zero), (drawer.alpha, card.transform.localScale));
+        }
+
     }
 }

@@ -25,8 +25,8 @@ public class InboxManager : ManagerSingleton<InboxManager>
     private Coroutine _continuousUpdate;
     
     /// <summary>
-    /// Keyed by the pagination key returned with each page, so the first page is stored under the
-    /// key that leads to the second, and the last page under an empty or null key.
+    /// Keyed by the pagination key each page was requested with, so the first page is stored under
+    /// the empty key and each later page under the key returned with the page before it.
     /// </summary>
     private Dictionary<string, InboxResponse> _lastInboxResponses = new Dictionary<string, InboxResponse>();
     private const float _secondsUntilNextUpdate = 10f; // How long to wait after the responses are cached to query the inbox again
@@ -130,8 +130,8 @@ public class InboxManager : ManagerSingleton<InboxManager>
             // Each page needs the key from the previous page, so pages are fetched one after
             // another, never in parallel.
             yield return GetLatestMessages(paginationKey, rainierInboxResponse);
-            paginationKey = rainierInboxResponse.GetPaginationKey();
             _lastInboxResponses[paginationKey] = rainierInboxResponse;
+            paginationKey = rainierInboxResponse.GetPaginationKey();
         }
         while (!string.IsNullOrEmpty(paginationKey) && paginationKey != ""); // If the pagination key is "" or null there is nothing more to download
 
@@ -169,13 +169,17 @@ public class InboxManager : ManagerSingleton<InboxManager>
         do
         {
             var inboxResponse = GetCachedInboxResponse(paginationKey);
-            // If a key has no stored page, paginationKey is not changed and the loop asks for the
-            // same key again.
+            // If a key has no stored page (a reload has not fetched it yet), the pages found so far
+            // are returned.
             if (inboxResponse != null)
             {
                 cachedResponses.Add(inboxResponse);
                 paginationKey = inboxResponse.GetPaginationKey();
             } 
+            else
+            {
+                break;
+            }
         } while (!string.IsNullOrEmpty(paginationKey) && paginationKey != ""); // If the pagination key is "" or null there is nothing more to download
         
         return cachedResponses;

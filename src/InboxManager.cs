@@ -199,13 +199,13 @@ public class InboxManager : ManagerSingleton<InboxManager>
     }
 
     /// <summary>
-    /// Skips the wait between refreshes. If no refresh is in progress, it returns after one frame
-    /// without waiting for the next reload.
+    /// Skips the wait between refreshes and waits until the next reload has finished.
     /// </summary>
     public IEnumerator UpdateCachedMessages()
     {
         // Cancel the continuous timer
         _secondsRemainingUntilUpdate = -1f;
+        _cacheIsUpdating = true;
         
         yield return null;
         

@@ -527,6 +527,22 @@ namespace Game.Tests
             Assert.DoesNotContain(server.InboxMessages, m => m.messageId == "gift");
         }
 
+        // From the hub: a refresh of the inbox cache forced while it waits out its ten seconds between reloads (as the inbox
+        // page and a claim force it) ends only once the cache holds what the server has now.
+        [Fact]
+        public void ForcedInboxRefreshEndsWithTheReloadedCache()
+        {
+            HubNewsRead();
+            var inbox = ManagerSingleton<InboxManager>.instance;
+            Engine.RunFrames(20);
+            LocalServer.Instance.InboxMessages.Add(new InboxMessageInfo { messageId = "new" });
+            bool done = false;
+            System.Collections.IEnumerator Refresh() { yield return inbox.UpdateCachedMessages(); done = true; }
+            inbox.StartCoroutine(Refresh());
+            Assert.True(Engine.RunUntil(() => done, 100));
+            Assert.Equal(new[] { "new" }, inbox.GetCachedInboxResponses().SelectMany(r => r.GetInboxData()).Select(m => m.messageId));
+        }
+
         // The hub's generic modal drawer as its prefab has it: a ModalDrawer with a close button, and the builder with the
         // long text, message and banner option prefabs.
         private static ModalDrawerBuilder ModalDrawerScene()

@@ -11,7 +11,7 @@ public class RawImageAspectRatioLoader : RawImageGraphicLoader
 
     protected override IEnumerator OnLoadComplete(string loadedAssetName)
     {
-        base.OnLoadComplete(loadedAssetName);
+        yield return base.OnLoadComplete(loadedAssetName);
 
         // Float cast avoids integer division, e.g. 300 / 200 gives 1.5 rather than 1.
         aspectFitter.aspectRatio = (float)cardImage.texture.width / cardImage.texture.height;

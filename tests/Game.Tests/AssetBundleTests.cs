@@ -63,6 +63,24 @@ namespace Game.Tests
             Assert.False(AssetBundleManager.instance.IsAssetBundleLoaded(first));
         }
 
+        // The aspect-ratio loader shows the bundle's texture and fits the image to its width to height ratio.
+        [Fact]
+        public void AspectRatioLoaderShowsTheTextureAndFitsItsRatio()
+        {
+            string bundle = Bundle(64, 32);
+            var loader = new GameObject("Banner").AddComponent<RawImageAspectRatioLoader>();
+            SceneBuilding.Set(loader, "cardImage", loader.gameObject.AddComponent<RawImage>());
+            var fitter = loader.gameObject.AddComponent<AspectRatioFitter>();
+            SceneBuilding.Set(loader, "aspectFitter", fitter);
+            Engine.Step();
+            bool loaded = false;
+            IEnumerator Loaded(string b) { loaded = true; yield break; }
+
+            loader.StartLoad(bundle, Loaded);
+            Assert.True(Engine.RunUntil(() => loaded, 30));
+            Assert.Equal(2f, fitter.aspectRatio);
+        }
+
         [Fact]
         public void MissingOrEmptyBundleNamesReportFailure()
         {

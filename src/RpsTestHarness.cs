@@ -66,8 +66,8 @@ public class RpsTestHarness : MonoBehaviour
 
     private RPSPlayerResult GetResultFromChoices(RpsResultDisplay.RpsChoice playerchoice, RpsResultDisplay.RpsChoice oppochoice)
     {
-        // Results are from the player's side; a choice outside rock, paper and scissors that is
-        // not a tie counts as a loss.
+        // Results are given as the winner's player slot, as a match reports them; a choice outside
+        // rock, paper and scissors that is not a tie counts as a loss.
         if (playerchoice == oppochoice)
         {
             return RPSPlayerResult.TIE;
@@ -80,10 +80,10 @@ public class RpsTestHarness : MonoBehaviour
             // Paper beats Rock
             || (playerchoice == RpsResultDisplay.RpsChoice.PAPER && oppochoice == RpsResultDisplay.RpsChoice.ROCK))
         {
-            return RPSPlayerResult.WIN;
+            return NetworkMatchController.isPlayer1 ? RPSPlayerResult.PLAYER1_WON : RPSPlayerResult.PLAYER2_WON;
         }
 
-        return RPSPlayerResult.LOSE;
+        return NetworkMatchController.isPlayer1 ? RPSPlayerResult.PLAYER2_WON : RPSPlayerResult.PLAYER1_WON;
     }
 
     string GetStringForChoice(RpsResultDisplay.RpsChoice choice)

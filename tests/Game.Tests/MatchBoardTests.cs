@@ -100,6 +100,26 @@ namespace Game.Tests
             Assert.True(Visible(parts["playerChoiceVisibilityController"]));
         }
 
+        // The harness's key 2 previews the inspector's pair of choices with its outcome: rock over scissors shows a win.
+        [Fact]
+        public void RpsHarnessKeyPreviewsAWinningPairAsAWin()
+        {
+            var display = new GameObject("Rps").AddComponent<RpsResultDisplay>();
+            foreach (string f in new[] { "visibilityController", "playerChoiceVisibilityController", "opponentChoiceVisibilityController" })
+                Set(display, f, Shown(f));
+            var animator = display.gameObject.AddComponent<Animator>();
+            Set(display, "resultsAnimator", animator);
+            Set(display, "playerChoiceIcon", new GameObject("Mine").AddComponent<RawImage>());
+            Set(display, "opponentChoiceIcon", new GameObject("Theirs").AddComponent<RawImage>());
+            var harness = new GameObject("Harness").AddComponent<RpsTestHarness>();
+            Set(harness, "results", display);
+            Set(harness, "playerChoice", RpsResultDisplay.RpsChoice.ROCK);
+            Set(harness, "opponentChoice", RpsResultDisplay.RpsChoice.SCISSORS);
+
+            Key(KeyCode.Alpha2);
+            Assert.Equal(1, animator.GetInteger("Result"));
+        }
+
         // A coin flip result, run by the network parser as it queues it: lead-in message, each coin shown once its
         // animation reports complete, counters, then overlay and message closed. (The match comes from the server stand-in's
         // matchmaking; the MatchManager is built as the match scene holds it.)

@@ -26,6 +26,15 @@ namespace Game.Tests
             Assert.Equal(-1, PlayerPrefs.GetInt("prefsMatchTimer", 5));
         }
 
+        // A server environment given at launch is saved as the chosen one, as the debug layover's switch saves it.
+        [Fact]
+        public void AServerEnvironmentArgumentIsSavedAsTheChosenEnvironment()
+        {
+            RunPlayer("dotnet", PlayerDll, "120", "serverEnvironment=LOCAL");
+
+            Assert.Equal("LOCAL", PlayerPrefs.GetString("LANNOLIX.Build.ActiveServerEnv", ""));
+        }
+
         // The player started on a machine with no network (a namespace whose only interface is a loopback that is
         // down) stops at the settings manager behind the connection popup, which stays past the loader's 60 s time-out
         // (4000 frames); no later manager starts. With the machine's network up the start goes on (GameManagerStartTests).

@@ -116,7 +116,7 @@ namespace LANNOLIX.Rainier.Client3rdParty.Core
                 }
                 else if (argument.Contains("serverEnvironment="))
                 {
-                    argument.Replace("serverEnvironment=", "");
+                    LANNOLIX.Build.GameVersionInfo.instance.SetActiveEnv(LANNOLIX.Build.GameVersionInfo.instance.serverEnvs.Find(env => env.envName == argument.Replace("serverEnvironment=", "")));
                     UnityEngine.PlayerPrefs.Save();
                 }
             }
